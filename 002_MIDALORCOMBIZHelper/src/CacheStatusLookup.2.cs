@@ -1,0 +1,313 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CyvaVel.WcfCommon;
+using System.Data;
+using CyvaVel.WcfCommon.DTO;
+using System.Data.Common;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json;
+using CyvaVel.Core.DB;
+
+namespace MIDALOR.COM.BIZHelper
+{
+    public partial class CacheStatusLookup
+    {
+        /// <summary>
+        /// Builds a display copy of ds: each pats column (Key = column number, Value = kind code)
+        /// is replaced by a string column "__c&lt;Key&gt;" holding JSON. Kinds: 19 user list, 2 or
+        /// 13 single status, 12 single user, 20 status list, 10 attachment list, 11 single
+        /// attachment. Returns ds unchanged if a required setting is absent, and an empty table on
+        /// any exception.
+        /// </summary>
+        public static DataTable coo_object(object[] args, DataTable ds, List<KeyValuePair<int, int>> pats)
+        {
+            try
+            {
+                var configs = args[5] as List<CooConfigurationDTO>;
+                var xml_cache_name = configs.Where(x => x.configuration_key.ToLower() == "cache_name").ToList();
+                if (xml_cache_name.Count == 0)
+                {
+                    return ds;
+                }
+                var xml_db_conn = configs.Where(x => x.configuration_key.ToLower() == "db_conn").ToList();
+                if (xml_db_conn.Count == 0)
+                {
+                    return ds;
+                }
+                var xml_companyid = configs.Where(x => x.configuration_key.ToLower() == "companyid").ToList();
+                if (xml_companyid.Count == 0)
+                {
+                    return ds;
+                }
+                var xml_fileserver = configs.Where(x => x.configuration_key.ToLower() == "file_server").ToList();
+                if (xml_fileserver.Count == 0)
+                {
+                    return ds;
+                }
+
+                var fileserver = xml_fileserver[0].configuration_value;
+                var cache_name = xml_cache_name[0].configuration_value;
+                var db_conn = xml_db_conn[0].configuration_value;
+                var companyid = Convert.ToInt32(xml_companyid[0].configuration_value);
+                var new_ds = new DataTable();
+                var columns = new List<string>();
+                var normal = new Dictionary<string, string>();
+
+                foreach (DataColumn col in ds.Columns)
+                {
+                    var name = col.ColumnName;
+                    columns.Add(name);
+                    // Columns named like "c7" become "__c7" so their JSON output cannot share a
+                    // name with the raw value; normal maps the new name back to the source name.
+                    if (Regex.IsMatch(name, @"^c\d+$", RegexOptions.IgnoreCase))
+                    {
+                        name = "__" + name;
+                    }
+                    normal.Add(name, col.ColumnName);
+                    // The first digit run in the name picks the column number, e.g. "__c7" gives
+                    // 7; a matched column becomes string typed because it will hold JSON text.
+                    var rx = Regex.Match(name, @"\d+").Value;
+                    if (!string.IsNullOrWhiteSpace(rx) && pats.Any(x => x.Key == Convert.ToInt32(rx)))
+                    {
+                        new_ds.Columns.Add(name, typeof(string));
+                    }
+                    else
+                    {
+                        new_ds.Columns.Add(name, col.DataType);
+                    }
+                }
+
+                var users = pats.Where(x => x.Value == 19).ToList();
+                var statussets = pats.Where(x => x.Value == 2 || x.Value == 13).ToList();
+                var signs = pats.Where(x => x.Value == 12).ToList();
+                var multiStatus = pats.Where(x => x.Value == 20).ToList();
+                var multiAtt = pats.Where(x => x.Value == 10).ToList();
+                var multiSign = pats.Where(x => x.Value == 11).ToList();
+
+                var columns_pattern = new List<string>();
+                foreach (var cp in pats)
+                {
+                    columns_pattern.Add("c" + cp.Key);
+                }
+
+                // First pass gathers every referenced id across all rows so users, statuses and
+                // attachments are each fetched once, not once per row.
+                var attids = new List<Guid>();
+                var userids = new List<string>();
+                var statusids = new List<int>();
+                foreach (DataRow dr in ds.Rows)
+                {
+                    foreach (var multi in multiAtt)
+                    {
+                        if (dr["c" + multi.Key] != DBNull.Value)
+                        {
+                            // Attachment lists are split on commas without trimming, so a leading
+                            // or trailing comma gives an empty piece and new Guid throws, which
+                            // ends the whole call in the catch block.
+                            string[] ids = dr["c" + multi.Key].ToString().Split(new char[] { ',' });
+                            foreach (string id in ids)
+                            {
+                                attids.Add(new Guid(id));
+                            }
+                        }
+                    }
+                    foreach (var sign in multiSign)
+                    {
+                        if (dr["c" + sign.Key] != DBNull.Value)
+                        {
+                            attids.Add(new Guid(dr["c" + sign.Key].ToString()));
+                        }
+                    }
+                    foreach (var user in signs)
+                    {
+                        if (dr["c" + user.Key] != DBNull.Value)
+                        {
+                            userids.Add(dr["c" + user.Key].ToString());
+                        }
+                    }
+                    foreach (var user in users)
+                    {
+                        if (dr["c" + user.Key] != DBNull.Value)
+                        {
+                            // User list pieces are kept as strings here but parsed as Guid in the
+                            // second pass.
+                            userids.AddRange(dr["c" + user.Key].ToString().Split(new char[] { ',' }));
+                        }
+                    }
+                    foreach (var status in statussets)
+                    {
+                        if (dr["c" + status.Key] != DBNull.Value)
+                        {
+                            statusids.Add(Convert.ToInt32(dr["c" + status.Key]));
+                        }
+                    }
+                    foreach (var status in multiStatus)
+                    {
+                        if (dr["c" + status.Key] != DBNull.Value)
+                        {
+                            string[] ids = dr["c" + status.Key].ToString().Split(new char[] { ',' });
+                            foreach (string id in ids)
+                            {
+                                statusids.Add(Convert.ToInt32(id));
+                            }
+
+                        }
+                    }
+                }
+
+                var listUsers = get_users(cache_name, companyid, userids);
+                var listStatussets = get_status(cache_name, companyid, statusids);
+                var listAtts = get_atts(db_conn, companyid, attids);
+
+                // Second pass builds the output rows; pats columns are skipped when copying, and
+                // their "__c" column is filled below instead.
+                foreach (DataRow dr in ds.Rows)
+                {
+                    var new_dr = new_ds.NewRow();
+                    foreach (var normalitem in normal)
+                    {
+                        if (!columns_pattern.Contains(normalitem.Value))
+                        {
+                            new_dr[normalitem.Key] = dr[normalitem.Value];
+                        }
+                    }
+                    foreach (var multi in multiAtt)
+                    {
+                        // The default "[]" stays when the cell is null or nothing matches, so
+                        // readers always get valid JSON.
+                        new_dr["__c" + multi.Key] = "[]";
+                        if (dr["c" + multi.Key] != DBNull.Value)
+                        {
+                            // Unlike the first pass, surrounding commas are trimmed here, e.g.
+                            // ",a,b," gives two ids.
+                            string[] strids = dr["c" + multi.Key].ToString().Trim(new char[] { ',' }).Split(new char[] { ',' });
+                            var ids = new List<Guid>() { };
+                            foreach (string strid in strids)
+                            {
+                                ids.Add(new Guid(strid));
+                            }
+
+                            var atts = listAtts.Where(x => ids.Contains(x.id)).ToList();
+                            foreach (var att in atts)
+                            {
+                                // Paths already starting with http are kept as given. Otherwise
+                                // backslashes become "/" and "/100/" is placed before the file
+                                // name, then the file server prefix is added, e.g. "a\\b.png"
+                                // becomes fileserver + "a/100/b.png".
+                                if (!att.FilePath.ToLower().StartsWith("http"))
+                                {
+                                    // FilePath is changed on the object held in listAtts, and the
+                                    // http test above keeps a second row that refers to the same
+                                    // attachment from having the rewrite applied again.
+                                    att.FilePath = System.Text.RegularExpressions.Regex.Replace(att.FilePath, @"\\+", "/");
+                                    att.FilePath = fileserver + System.Text.RegularExpressions.Regex.Replace(att.FilePath, @"(\/|\\)+(?=[^\/\\]+$)", "/100/");
+                                }
+                            }
+
+                            new_dr["__c" + multi.Key] = JsonConvert.SerializeObject(atts);
+                        }
+                    }
+                    foreach (var sign in multiSign)
+                    {
+                        // A single attachment defaults to "{}" rather than "[]" since it
+                        // serializes as one object.
+                        new_dr["__c" + sign.Key] = "{}";
+                        if (dr["c" + sign.Key] != DBNull.Value)
+                        {
+                            var att = listAtts.FirstOrDefault(x => x.id.ToString() == dr["c" + sign.Key].ToString());
+
+                            if (att != null && !att.FilePath.ToLower().StartsWith("http"))
+                            {
+                                att.FilePath = System.Text.RegularExpressions.Regex.Replace(att.FilePath, @"\\+", "/");
+                                att.FilePath = fileserver + System.Text.RegularExpressions.Regex.Replace(att.FilePath, @"(\/|\\)+(?=[^\/\\]+$)", "/100/");
+                            }
+                            if (att != null)
+                            {
+                                new_dr["__c" + sign.Key] = JsonConvert.SerializeObject(att);
+                            }
+                        }
+                    }
+                    foreach (var user in signs)
+                    {
+                        // With a null cell this serializes a new empty cUser; with an id that is
+                        // not found, item becomes null and the JSON is "null".
+                        cUser item = new cUser();
+                        if (dr["c" + user.Key] != DBNull.Value)
+                        {
+                            item = listUsers.FirstOrDefault(x => x.id.ToString() == dr["c" + user.Key].ToString());
+                            if (item != null)
+                            {
+                                // The password is blanked on a deep copy so the user objects in
+                                // listUsers stay as they were.
+                                var _item = common.DeepClone(item);
+                                _item.PassWord = "";
+                                item = _item;
+                            }
+                        }
+                        new_dr["__c" + user.Key] = JsonConvert.SerializeObject(item);
+                    }
+                    foreach (var user in users)
+                    {
+                        new_dr["__c" + user.Key] = "[]";
+                        if (dr["c" + user.Key] != DBNull.Value)
+                        {
+                            // Each piece must parse as a Guid; a bad piece throws and the whole
+                            // table is lost.
+                            var ids = dr["c" + user.Key].ToString().Split(new char[] { ',' }).Select(a => new Guid(a)).ToList();
+                            var item = listUsers.Where(x => ids.Contains(x.id)).Select(x =>
+                            {
+                                var _item = common.DeepClone(x);
+                                _item.PassWord = "";
+                                return _item;
+                            }).ToList();
+                            new_dr["__c" + user.Key] = JsonConvert.SerializeObject(item);
+                        }
+                    }
+                    foreach (var status in statussets)
+                    {
+                        new_dr["__c" + status.Key] = "{}";
+                        if (dr["c" + status.Key] != DBNull.Value)
+                        {
+                            var item = listStatussets.FirstOrDefault(x => x.id.ToString() == dr["c" + status.Key].ToString());
+                            if (item != null)
+                            {
+                                // data1 is cleared on the object from listStatussets itself, not
+                                // on a copy, so it stays empty for later rows too.
+                                item.data1 = "";
+                                new_dr["__c" + status.Key] = JsonConvert.SerializeObject(item);
+                            }
+                        }
+                    }
+                    foreach (var status in multiStatus)
+                    {
+                        new_dr["__c" + status.Key] = "[]";
+                        if (dr["c" + status.Key] != DBNull.Value)
+                        {
+                            var ids = dr["c" + status.Key].ToString().Split(new char[] { ',' }).Select(a => Convert.ToInt32(a)).ToList();
+                            var items = listStatussets.Where(x => ids.Contains(x.id)).ToList();
+                            foreach (var item in items)
+                            {
+                                item.data1 = "";
+                            }
+                            new_dr["__c" + status.Key] = JsonConvert.SerializeObject(items);
+                        }
+                    }
+                    new_ds.Rows.Add(new_dr);
+                }
+
+                return new_ds;
+            }
+            catch (Exception e)
+            {
+                // Reads args[5] again because configs from the try block is out of scope here; the
+                // debug_log setting must exist or FirstOrDefault yields null and this line throws.
+                var configs = args[5] as List<CooConfigurationDTO>;
+                var debug_log = configs.FirstOrDefault(x => x.configuration_key == "debug_log").configuration_value;
+                util.LOG(e, debug_log);
+            }
+            // Reached only after a logged exception; callers get an empty table with no columns.
+            return new DataTable();
+        }
+    }
+}

@@ -1,0 +1,321 @@
+using CyvaVel.WcfCommon.DTO;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Data;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json;
+using CyvaVel.Core;
+using CyvaVel.WcfCommon.Metadata;
+using System.Drawing.Imaging;
+using CyvaVel.WcfCommon.Parameter;
+
+namespace MIDALOR.COM.BIZHelper
+{
+    public partial class CacheStatusLookup
+    {
+        /// <summary>
+        /// Finds a category that both categoryId and joinCategoryId join to, for use as a bridge
+        /// when the two have no direct join. It returns that category's id only when no direct link
+        /// exists in either direction, and 0 otherwise. For example, with joins 5→9 and 7→9 and no
+        /// 5↔7 link, get3join(5, 7, …) returns 9.
+        /// </summary>
+        protected static int get3join(int categoryId, int joinCategoryId, List<CyvaVel.WcfCommon.DTO.CooViewJoinDTO> lvjs)
+        {
+            var vjj1 =
+                      (from x in lvjs
+                       where x.joinCategoryId == categoryId
+                       select x).ToList();
+
+            var vjj2 =
+                   (from x in lvjs
+                    where x.joinCategoryId == joinCategoryId
+                    select x).ToList();
+
+            var tmpMiddle = (from x in lvjs
+                             where (x.categoryId == categoryId && x.joinCategoryId == joinCategoryId)
+                             || (x.categoryId == joinCategoryId && x.joinCategoryId == categoryId)
+                             select x).ToList();
+
+            var middleId = (from j1 in vjj1
+                            from j2 in vjj2
+                            where j1.categoryId == j2.categoryId
+                            select j1.categoryId).ToList();
+
+            // A direct join in either direction takes precedence, so no bridge is reported then.
+            // When several bridges exist, the first one in list order wins.
+            if (middleId.Count > 0 && tmpMiddle.Count == 0)
+            {
+                return middleId[0].Value;
+            }
+            return 0;
+        }
+
+        protected static string RelatedCategoryFilter(int categoryId, int? joinCategoryId, List<SearchCondition> listSC, List<CooItemPatternDTO> listPatterns, List<CooViewJoinDTO> allViewJoins)
+        {
+            if (!joinCategoryId.HasValue)
+            {
+                return string.Empty;
+            }
+            string sqlWhere = string.Empty;
+            string strWheres = string.Empty;
+            sqlWhere =
+                   " select  CyvaVel_" + joinCategoryId + ".* ,bb.server_identity as joinId from CyvaVel_" + joinCategoryId + " CyvaVel_" + joinCategoryId +
+                   " inner join @tempItem bb on " + BuildJoinConditionWithAlias(allViewJoins, categoryId, joinCategoryId.Value, "bb");
+                   
+            sqlWhere +=
+                        " insert into @ids(zid,categoryId) select CyvaVel_" + joinCategoryId 
+                        + ".server_identity, " + joinCategoryId +
+                        "  from CyvaVel_" + joinCategoryId + " CyvaVel_" + joinCategoryId +
+                   " inner join @tempItem bb on " + BuildJoinConditionWithAlias(allViewJoins, categoryId, joinCategoryId.Value, "bb");
+
+            // Every pattern category other than the join category is reached through the join
+            // category. Each one gets its own select/insert pair, chained onto @tempItem through
+            // joinCategoryId.
+            var lpfj = (from x in listPatterns
+                        where x.categoryId != joinCategoryId
+                        select x).ToList();
+
+            lpfj
+                .ForEach(x =>
+                {
+                    int pid = x.categoryId.Value;
+                    strWheres += " select  CyvaVel_" + pid + ".* ,bb.server_identity as joinId from CyvaVel_" + pid + " CyvaVel_" + pid +
+                        " inner join   CyvaVel_" + joinCategoryId + "   CyvaVel_" + joinCategoryId + " " +
+                          " \r\n\r\n                 on " + BuildJoinCondition(allViewJoins, joinCategoryId.Value, pid) +
+                          "  inner join   @tempItem bb on " + BuildJoinConditionWithAlias(allViewJoins, categoryId, joinCategoryId.Value, "bb");
+
+                    strWheres +=
+                       " insert into @ids(zid,categoryId) select CyvaVel_" + pid + ".server_identity, " + pid + " from CyvaVel_" + pid + " CyvaVel_" + pid +
+                        " inner join   CyvaVel_" + joinCategoryId + "   CyvaVel_" + joinCategoryId + " " +
+                          " \r\n\r\n                 on " + BuildJoinCondition(allViewJoins, joinCategoryId.Value, pid) +
+                          "  inner join   @tempItem bb on " + BuildJoinConditionWithAlias(allViewJoins, categoryId, joinCategoryId.Value, "bb");
+
+                });
+
+            sqlWhere += strWheres;
+
+            return sqlWhere;
+        }
+
+        /// <summary>
+        /// Collects the digits after each "c" in order, keeping duplicates. For example, "c12 &gt;
+        /// 0 and c7 = c12" gives [12, 7, 12]. A digit run too long for an int makes Convert.ToInt32
+        /// throw.
+        /// </summary>
+        protected static List<int> getRulePats(string ruleStr)
+        {
+            List<int> tempIds = new List<int>();
+            System.Text.RegularExpressions.MatchCollection mc = System.Text.RegularExpressions.Regex.Matches(ruleStr, @"c(\d+)");
+            foreach (System.Text.RegularExpressions.Match m in mc)
+            {
+                tempIds.Add(Convert.ToInt32(m.Groups[1].Value));
+            }
+
+            return tempIds;
+        }
+
+        protected static string rowRuleExtractionGroup(string rowRule)
+        {
+            string outputStr = string.Empty;
+            List<CooItemPatternDTO> allPats = new List<CooItemPatternDTO>();
+            
+            // Each currentGroup=token is replaced either by an outer apply onto CooUsersAutoGroup
+            // or by an empty string. The apply keeps the single row whose categoryId matches the
+            // pattern's category, preferring it over the category-neutral rows where categoryId is
+            // null or 0, because of the descending order.
+            outputStr = Regex.Replace(rowRule, @"currentGroup\s*?=\s*?([a-z0-9A-Z_]+)", m =>
+            {
+                string tempid = m.Groups[1].Value.ToLower();
+
+                if (System.Text.RegularExpressions.Regex.IsMatch(tempid, @"^c\d+$"))
+                {
+                    var p = allPats.Find(x => "c" + x.ID.ToString() == tempid);
+                    if (p != null)
+                    {
+                        return @"
+                               outer apply (
+
+                                  select top 1 *  from CooUsersAutoGroup autogroup
+ 
+                                  where  CyvaVel_" + p.categoryId + @"." + tempid + @" =autogroup.userId and  (isnull(autogroup.categoryId,0)=0 or  isnull(autogroup.categoryId,0)=" + p.categoryId + @"  )
+ 
+                                   order by autogroup.categoryId desc ) autogroup
+                                ";
+                    }
+                }
+
+                return "";
+            }, RegexOptions.IgnoreCase);
+
+
+            return outputStr;
+        }
+
+        /// <summary>
+        /// The replacements run in a fixed order. The role, user and group tokens are resolved
+        /// first, and only then are bare cNN column names qualified. That way a "c12 = '…'"
+        /// produced by currentUser is still rewritten to "a&lt;categoryId&gt;.c12" in the last
+        /// pass.
+        /// </summary>
+        protected static string rowRuleExtraction(string rowRule, List<CooItemRoleDTO> allroles,
+            cUser CurrentUser, List<CooCategoryGroupDTO> pgs, List<CooItemPatternDTO> extPats, int CompanyId, 
+            List<CooGroupSetDTO> groupSets)
+        {
+            string outputStr = string.Empty;
+                    
+            //rowRule匹配所有currentRole=xxx格式角色解析
+            Regex Reg = new Regex(@"currentRole\s*?=\s*?([a-z0-9A-Z_]+)");
+            outputStr = Regex.Replace(rowRule, @"currentRole\s*?=\s*?([a-z0-9A-Z_]+)", m =>
+            {
+                string RoleName = m.Groups[1].Value.ToLower();
+                // Role names are stored as "<CompanyId>:<name>", so the lookup is scoped to the
+                // current company. A role that is not found removes the token entirely instead of
+                // producing a false condition.
+                var role = allroles.Find(x => x.RoleName.ToLower() == CompanyId + ":" + RoleName);
+                if (role != null)
+                {
+                    // " 1=1 " and " 2=1 " are constant true and false predicates, so the
+                    // surrounding rule text stays valid SQL. The check is a substring test on the
+                    // comma-joined role id string.
+                    if (CurrentUser.RoleIds.ToLower().Contains(role.RoleId.ToString().ToLower()))
+                        return " 1=1 ";
+                    else return " 2=1 ";
+                }
+                return string.Empty;
+            }, RegexOptions.IgnoreCase);
+
+            //匹配所有currentUser=xxx
+            outputStr = Regex.Replace(outputStr, @"currentUser\s*?=\s*?([a-z0-9A-Z_]+)", m =>
+                                      {
+                                          string str = m.Groups[1].Value.ToLower();
+                                          // A token starting with "c" is treated as a column
+                                          // holding a user id and compared with the current user.
+                                          // A literal GUID is decided immediately. Anything else
+                                          // becomes false.
+                                          if (str.StartsWith("c"))
+                                          {
+                                              return str + " = '" + CurrentUser.UserId.ToString().ToLower() + "' ";
+                                          }
+
+                                          if (StringExtensions.IsGuid(str))
+                                          {
+                                              if (CurrentUser.UserId.ToString().ToLower() == str.ToLower())
+                                                  return " 1=1 ";
+                                          }
+                                          return " 2=1 ";
+                                      }, RegexOptions.IgnoreCase);
+
+
+            // Nested groups are expanded first, so both the in-list and the membership test see
+            // subgroups.
+            var gIds = expandGroupIds(CurrentUser.GroupIds, groupSets);
+            outputStr = Regex.Replace(outputStr, @"currentGroup\s*?=\s*?([a-z0-9A-Z_]+)", m =>
+            {
+                string tempstr = m.Groups[1].Value.ToLower();
+                if (System.Text.RegularExpressions.Regex.IsMatch(tempstr, @"^c\d+$"))
+                {
+                    if (gIds.IsSplitGuid())
+                    {
+                        string v = string.Empty;
+                        var p = extPats.Find(x => ("c" + x.ID.ToString()) == tempstr);
+                        v = gIds.Replace(",", "','");
+                        v = " autogroup.groupId in  ('" + v + "')";
+                        return v;
+
+                    }
+                }
+                else
+                {
+                    var p = pgs.Find(x => x.groupName.ToLower() == tempstr.ToLower());
+                    if (p != null)
+                    {
+                        if (gIds.IsSplitGuid())
+                        {
+                            if (gIds.ToLower().Contains(p.groupId.ToString().ToLower()))
+                                return " 1=1 ";
+                        }
+                    }
+                }
+                return " 2=1 ";
+            }, RegexOptions.IgnoreCase);
+
+
+
+            // The lookbehind requires whitespace before "c", so a cNN at the very start of the
+            // string or right after "(" is left unchanged. An unknown pattern id becomes the
+            // literal '0'.
+            outputStr = Regex.Replace(outputStr, @"(?<=[\s])c(\d+)", m =>
+                   {
+                       string tempid = m.Groups[1].Value.ToLower();
+                       var p = extPats.Find(x => x.ID.ToString() == tempid);
+                       if (p != null)
+                       {
+                           return "a" + p.categoryId + "." + m.Value;
+                       }
+                       return "'0'";
+
+                   }, RegexOptions.IgnoreCase);
+
+            return outputStr;
+
+
+        }
+
+        #region 组串减少
+        /// <summary>
+        /// For empty or malformed input, the result is the all-zero GUID string, so callers always
+        /// receive a value that passes IsSplitGuid. The result contains the expansion plus the
+        /// original ids, with duplicates removed.
+        /// </summary>
+        public static string expandGroupIds(string groupIds, List<CooGroupSetDTO> groupSets)
+        {
+            if (string.IsNullOrWhiteSpace(groupIds) || !(groupIds.IsSplitGuid()))
+                return System.Guid.Empty.ToString();
+            var ggIds = groupIds.Split(',');
+            List<string> treelist = new List<string>();
+            var asls = expandGroup(ggIds.ToList(), groupSets, treelist);
+
+            asls.AddRange(ggIds);
+            return String.Join(",", asls.Distinct().ToArray());
+        }
+
+        protected static List<string> expandGroup(List<string> groupIds, List<CooGroupSetDTO> lgs, List<string> treelist)
+        {
+
+            // Finds the rows whose main group is one of the current ids. These ids are replaced by
+            // their subgroups on each round.
+            var mainGroups = (from c in lgs
+                              from d in groupIds
+                              where c.mainGroup.ToString().ToLower() == d.ToLower()
+                              select c).ToList();
+            var includeGroups = (from c in lgs
+                                 from d in treelist
+                                 where c.subGroup.ToString().ToLower() == d.ToLower()
+                                 select c).ToList();
+            // Recursion stops as soon as any set row has a subgroup already recorded in treelist.
+            // After the first round, the subgroups just added are in treelist, so this check ends
+            // the recursion on the next call. It also stops when there is nothing left to expand.
+            if (includeGroups.Count > 0)
+            {
+                return groupIds;
+            }
+            if (mainGroups.Count == 0)
+            {
+                return groupIds;
+            }
+
+            var asls = mainGroups.Select(x => x.mainGroup.ToString().ToLower()).ToList();
+            // The main group ids are lowercased before Except. Only ids that already match in
+            // lowercase are removed.
+            groupIds = groupIds.Except(asls).ToList();
+            foreach (var m in mainGroups)
+            {
+                groupIds.Add(m.subGroup.ToString());
+                treelist.Add(m.subGroup.ToString());
+            }
+            return expandGroup(groupIds, lgs, treelist);
+        }
+        #endregion
+    }
+}

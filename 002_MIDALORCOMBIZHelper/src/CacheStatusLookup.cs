@@ -1,0 +1,392 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Data;
+using System.Data.Common;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json;
+using CyvaVel.WcfCommon;
+using CyvaVel.WcfCommon.DTO;
+
+namespace MIDALOR.COM.BIZHelper
+{
+    public partial class CacheStatusLookup
+    {
+        /// <summary>
+        /// Builds a new DataSet in which every column named in pats ("c" + key) is renamed "__c" +
+        /// key and holds a JSON string. Pat values select the kind of conversion: 2 or 13 is a
+        /// single status, 20 a comma list of statuses, 12 a single user, 19 a comma list of users,
+        /// 11 a single attachment, 10 a comma list of attachments. Returns the input unchanged when
+        /// any required configuration entry is missing.
+        /// </summary>
+        public static DataSet coo_object(object[] args, DataSet ds, List<KeyValuePair<int, int>> pats)
+        {
+            DataSet net_ds = new DataSet();
+            List<CooConfigurationDTO> dbs = new List<CooConfigurationDTO>();
+            // The configuration list arrives at args[5] or, failing that, args[4]. args must hold
+            // at least six entries or the index throws before any fallback is tried.
+            if (args[5].GetType() == typeof(List<CooConfigurationDTO>))
+                dbs = args[5] as List<CooConfigurationDTO>;
+            else
+                dbs = args[4] as List<CooConfigurationDTO>;
+
+            // Keys are compared lower-cased, so "Cache_Name" and "cache_name" both match. When a
+            // key appears more than once, only the first entry is used.
+            List<CooConfigurationDTO> cachenames = dbs.Where(x => x.configuration_key.ToLower() == "cache_name").ToList();
+            if (cachenames.Count == 0)
+                return ds;
+
+            List<CooConfigurationDTO> connstrs = dbs.Where(x => x.configuration_key.ToLower() == "db_conn").ToList();
+            if (connstrs.Count == 0)
+                return ds;
+
+            List<CooConfigurationDTO> companyids = dbs.Where(x => x.configuration_key.ToLower() == "companyid").ToList();
+            if (companyids.Count == 0)
+                return ds;
+
+            List<CooConfigurationDTO> fileservers = dbs.Where(x => x.configuration_key.ToLower() == "file_server").ToList();
+            if (fileservers.Count == 0)
+                return ds;
+            string fileserver = fileservers[0].configuration_value;
+            string cachename = cachenames[0].configuration_value;
+            string connstr = connstrs[0].configuration_value;
+            // Throws if companyid is not an integer. This is outside the try block, so the
+            // exception reaches the caller.
+            int companyId = Convert.ToInt32(companyids[0].configuration_value);
+            // This may be empty. The catch block reads debug_log[0] anyway, so a failure with no
+            // debug_log entry throws from the handler itself.
+            List<CooConfigurationDTO> debug_log = dbs.Where(x => x.configuration_key.ToLower() == "debug_log").ToList();
+
+            List<string> users_str_list = new List<string>();
+            List<int> stats_int_list = new List<int>();
+            List<Guid> atts_guid_list = new List<Guid>();
+
+            // There are two passes. The first collects every referenced id from all tables, so
+            // users, statuses and attachments are each loaded once per call instead of once per
+            // row.
+            try
+            {
+                foreach (DataTable dt in ds.Tables)
+                {
+                    get_refers(cachename, companyId, connstr, dt, pats, ref users_str_list, ref stats_int_list, ref atts_guid_list);
+                }
+
+                List<cUser> users_list = get_users(cachename, companyId, users_str_list);
+                List<CooStatusDTO> stats_list = get_status(cachename, companyId, stats_int_list);
+                List<AttachmentDTO> atts_list = get_atts(connstr, companyId, atts_guid_list);
+
+                // The returned tables are new objects. Callers get net_ds, not ds, whenever
+                // configuration is complete, even if a table failed partway through.
+                foreach (DataTable dt in ds.Tables)
+                {
+                    DataTable net_dt = new DataTable();
+                    List<string> columns_name = new List<string>();
+                    Dictionary<string, string> kvps = new Dictionary<string, string>();
+                    foreach (DataColumn dc in dt.Columns)
+                    {
+                        columns_name.Add(dc.ColumnName);
+                        string tmpname = dc.ColumnName;
+                        // This takes the first run of digits anywhere in the name. For example,
+                        // "x12y" gives "12". A column then becomes a string column if that number
+                        // is a pat key, even when the name is not exactly "c12".
+                        string columnNumberString = Regex.Match(dc.ColumnName, @"\d+").Value;
+                        // Only names of the exact form c<digits> get the "__" prefix. For example,
+                        // "C7" becomes "__C7". The kvps map keeps the new name pointing back to
+                        // the source name.
+                        if (System.Text.RegularExpressions.Regex.IsMatch(tmpname, @"^c\d+$", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
+                            tmpname = "__" + dc.ColumnName;
+
+                        kvps.Add(tmpname, dc.ColumnName);
+
+                        if (!string.IsNullOrWhiteSpace(columnNumberString) && pats.Any(x => x.Key == Convert.ToInt32(columnNumberString)))
+                            net_dt.Columns.Add(tmpname, typeof(string));
+                        else
+                            net_dt.Columns.Add(tmpname, dc.DataType);
+                    }
+
+                    List<KeyValuePair<int, int>> timeIndexes = pats.Where(x => (x.Value == 2 || x.Value == 13) && columns_name.Contains("c" + x.Key)).ToList();
+                    List<KeyValuePair<int, int>> userIndexes = pats.Where(x => x.Value == 12 && columns_name.Contains("c" + x.Key)).ToList();
+                    List<KeyValuePair<int, int>> userIndexes1 = pats.Where(x => x.Value == 19 && columns_name.Contains("c" + x.Key)).ToList();
+                    List<KeyValuePair<int, int>> multistateIndex = pats.Where(x => x.Value == 20 && columns_name.Contains("c" + x.Key)).ToList();
+                    List<KeyValuePair<int, int>> multiattIndex = pats.Where(x => x.Value == 10 && columns_name.Contains("c" + x.Key)).ToList();
+                    List<KeyValuePair<int, int>> attIndex = pats.Where(x => x.Value == 11 && columns_name.Contains("c" + x.Key)).ToList();
+
+                    // This includes every pat key, even ones absent from this table, so their raw
+                    // values are never copied into the output.
+                    List<string> coo_cs = new List<string>();
+                    foreach (var item in pats)
+                    {
+                        coo_cs.Add("c" + item.Key);
+                    }
+
+                    foreach (DataRow item in dt.Rows)
+                    {
+                        var dr = net_dt.NewRow();
+
+                        foreach (var kvp in kvps)
+                        {
+                            // Matching here is case-sensitive. A source column "C7" is not in
+                            // coo_cs, so its raw value is copied. The typed branches below only
+                            // address "c"/"__c" + key.
+                            if (!coo_cs.Contains(kvp.Value))
+                                dr[kvp.Key] = item[kvp.Value];
+                        }
+
+                        foreach (var single_multiatt_kvp in multiattIndex)
+                        {
+                            // The default is "[]" when the cell is null. It stays "[]" when no
+                            // stored attachment matches.
+                            dr["__c" + single_multiatt_kvp.Key] = "[]";
+                            if (item["c" + single_multiatt_kvp.Key] != DBNull.Value)
+                            {
+                                List<Guid> guids = new List<Guid>();
+                                // Trim(',') drops leading and trailing commas, so ",a,b," parses
+                                // as two GUIDs. Any blank or non-GUID part throws and ends the
+                                // whole conversion.
+                                foreach (string guid_str in item["c" + single_multiatt_kvp.Key].ToString().Trim(',').Split(','))
+                                {
+                                    guids.Add(new Guid(guid_str));
+                                }
+                                List<AttachmentDTO> atts = atts_list.Where(x => guids.Contains(x.ItemId)).ToList();
+                                foreach (AttachmentDTO att in atts)
+                                {
+                                    // This rewrite changes the shared DTO in atts_list. Because
+                                    // the result starts with the file server URL, later rows see
+                                    // it as already rewritten only if fileserver begins with
+                                    // "http". Otherwise the prefix is applied again.
+                                    if (!att.FilePath.ToLower().StartsWith("http"))
+                                    {
+                                        att.FilePath = Regex.Replace(att.FilePath, @"\\+", "/");
+                                        // Backslashes first become "/". Then the separator run
+                                        // before the last path segment is replaced with "/100/".
+                                        // For example, "a\\b\\f.png" becomes "a/b/f.png" and then
+                                        // fileserver + "a/b/100/f.png".
+                                        att.FilePath = fileserver + Regex.Replace(att.FilePath, @"(\/|\\)+(?=[^\/\\]+$)", @"/100/");
+                                    }
+                                }
+                                dr["__c" + single_multiatt_kvp.Key] = JsonConvert.SerializeObject(atts);
+                            }
+                        }
+
+                        foreach (var single_att_kvp in attIndex)
+                        {
+                            dr["__c" + single_att_kvp.Key] = "{}";
+                            if (item["c" + single_att_kvp.Key] != DBNull.Value)
+                            {
+                                // The match is on the cell's string form against the Guid's
+                                // ToString, which is lower-case and hyphenated. A cell stored in
+                                // another GUID format will not match.
+                                AttachmentDTO att = atts_list.FirstOrDefault(a => item["c" + single_att_kvp.Key].ToString() == a.ItemId.ToString());
+                                if (att != null && !att.FilePath.ToLower().StartsWith("http"))
+                                {
+                                    att.FilePath = Regex.Replace(att.FilePath, @"\\+", "/");
+                                    att.FilePath = fileserver + Regex.Replace(att.FilePath, @"(\/|\\)+(?=[^\/\\]+$)", @"/100/");
+                                }
+                                if (att != null)
+                                    dr["__c" + single_att_kvp.Key] = JsonConvert.SerializeObject(att);
+                            }
+                        }
+
+                        foreach (var att_kvp in userIndexes)
+                        {
+                            // A null cell, or an id with no match, yields a serialized empty
+                            // cUser. A missing match sets user to null, which serializes as
+                            // "null".
+                            cUser user = new cUser();
+                            if (item["c" + att_kvp.Key] != DBNull.Value)
+                            {
+                                user = users_list.FirstOrDefault(u => item["c" + att_kvp.Key].ToString() == u.Oid.ToString());
+                                if (user != null)
+                                {
+                                    // The password is blanked on a deep copy, so the cached user
+                                    // in users_list is never altered and is not exposed in the
+                                    // JSON.
+                                    cUser net_user = common.DeepClone<cUser>(user);
+                                    net_user.PassWord = "";
+                                    user = net_user;
+                                }
+                            }
+                            dr["__c" + att_kvp.Key] = JsonConvert.SerializeObject(user);
+                        }
+
+                        foreach (var multiatt_kvp in userIndexes1)
+                        {
+                            dr["__c" + multiatt_kvp.Key] = "[]";
+                            if (item["c" + multiatt_kvp.Key] != DBNull.Value)
+                            {
+                                // Unlike the attachment list, this does not trim commas. A
+                                // trailing comma gives an empty part, and new Guid throws on it.
+                                List<Guid> tids = item["c" + multiatt_kvp.Key].ToString().Split(',').AsEnumerable().Select(a => new Guid(a)).ToList();
+
+                                List<cUser> users = users_list.Where(u => tids.Contains(u.Oid)).Select(u =>
+                                {
+                                    cUser net_user = common.DeepClone<cUser>(u);
+                                    net_user.PassWord = "";
+                                    return net_user;
+                                }).ToList();
+
+                                dr["__c" + multiatt_kvp.Key] = JsonConvert.SerializeObject(users);
+                            }
+                        }
+
+                        foreach (var att_kvp in timeIndexes)
+                        {
+                            dr["__c" + att_kvp.Key] = "{}";
+                            if (item["c" + att_kvp.Key] != DBNull.Value)
+                            {
+                                // Convert.ToInt32 throws for a non-numeric cell, and that aborts
+                                // the whole conversion.
+                                CooStatusDTO stat = stats_list.FirstOrDefault(u => u.StateId == Convert.ToInt32(item["c" + att_kvp.Key]));
+                                if (stat != null)
+                                    dr["__c" + att_kvp.Key] = JsonConvert.SerializeObject(stat);
+                            }
+                        }
+
+                        foreach (var multistate_kvp in multistateIndex)
+                        {
+                            dr["__c" + multistate_kvp.Key] = "[]";
+                            if (item["c" + multistate_kvp.Key] != DBNull.Value)
+                            {
+                                List<int> tids = item["c" + multistate_kvp.Key].ToString().Split(',').AsEnumerable().Select(a => Convert.ToInt32(a)).ToList();
+
+                                List<CooStatusDTO> stats = stats_list.Where(u => tids.Contains(u.StateId)).ToList();
+
+                                dr["__c" + multistate_kvp.Key] = JsonConvert.SerializeObject(stats);
+                            }
+                        }
+
+                        net_dt.Rows.Add(dr);
+                    }
+
+                    net_ds.Tables.Add(net_dt);
+                }
+
+                return net_ds;
+            }
+            catch (Exception ex)
+            {
+                // On failure, the partly filled net_ds is returned: only tables finished before
+                // the error are present.
+                util.LOG(ex, debug_log[0].configuration_value);
+                return net_ds;
+            }
+        }
+        public static DataSet coo_object(object[] args, DataSet ds, string pats_str)
+        {
+            List<KeyValuePair<int, int>> pats = new List<KeyValuePair<int, int>>();
+            // Accepts "key:value" pairs separated by ';', for example "3:12;5:20". Any other
+            // format, including a trailing ';' or an empty string, yields an empty pats list, so
+            // no column is converted.
+            if (System.Text.RegularExpressions.Regex.IsMatch(pats_str, @"^(\d+:\d+;)*?\d+:\d+$"))
+            {
+                string[] patArray = pats_str.Split(';');
+                foreach (string pat in patArray)
+                {
+                    string[] net_pat = pat.Split(':');
+                    pats.Add(new KeyValuePair<int, int>(Convert.ToInt32(net_pat[0]), Convert.ToInt32(net_pat[1])));
+                }
+            }
+            return coo_object(args, ds, pats);
+        }
+
+        /// <summary>
+        /// This is the single-table form. It relies on a coo_object overload taking a DataTable and
+        /// a pat list.
+        /// </summary>
+        public static DataTable coo_object(object[] args, DataTable ds, string pats_str)
+        {
+            List<KeyValuePair<int, int>> pats = new List<KeyValuePair<int, int>>();
+            if (System.Text.RegularExpressions.Regex.IsMatch(pats_str, @"^(\d+:\d+;)*?\d+:\d+$"))
+            {
+                string[] patArray = pats_str.Split(';');
+                foreach (string pat in patArray)
+                {
+                    string[] net_pat = pat.Split(':');
+                    pats.Add(new KeyValuePair<int, int>(Convert.ToInt32(net_pat[0]), Convert.ToInt32(net_pat[1])));
+                }
+            }
+            return coo_object(args, ds, pats);
+        }
+
+        /// <summary>
+        /// Collects raw ids in place. Duplicates are kept, as each occurrence is added. The parsing
+        /// here must accept every form the output pass accepts. A malformed value throws before any
+        /// lookup happens.
+        /// </summary>
+        protected static void get_refers(string cache_name, int companyId, string db_conn, DataTable dt, List<KeyValuePair<int, int>> pats, ref List<string> users_str_list, ref List<int> stats_int_list, ref List<Guid> atts_guid_list)
+        {
+
+            List<string> dt_cols = new List<string>();
+            foreach (DataColumn dc in dt.Columns)
+            {
+                dt_cols.Add(dc.ColumnName);
+            }
+
+            List<KeyValuePair<int, int>> timeIndexes = pats.Where(x => (x.Value == 2 || x.Value == 13) && dt_cols.Contains("c" + x.Key)).ToList();
+            List<KeyValuePair<int, int>> userIndexes = pats.Where(x => x.Value == 12 && dt_cols.Contains("c" + x.Key)).ToList();
+            List<KeyValuePair<int, int>> userIndexes1 = pats.Where(x => x.Value == 19 && dt_cols.Contains("c" + x.Key)).ToList();
+            List<KeyValuePair<int, int>> multistateIndex = pats.Where(x => x.Value == 20 && dt_cols.Contains("c" + x.Key)).ToList();
+            List<KeyValuePair<int, int>> multiattIndex = pats.Where(x => x.Value == 10 && dt_cols.Contains("c" + x.Key)).ToList();
+            List<KeyValuePair<int, int>> attIndex = pats.Where(x => x.Value == 11 && dt_cols.Contains("c" + x.Key)).ToList();
+
+            foreach (DataRow item in dt.Rows)
+            {
+
+                foreach (var multiatt_kvp in multiattIndex)
+                {
+                    if (item["c" + multiatt_kvp.Key] != DBNull.Value)
+                    {
+                        // Unlike the output pass, there is no Trim(','). Leading or trailing
+                        // commas give empty parts that throw here.
+                        foreach (string guid in item["c" + multiatt_kvp.Key].ToString().Split(','))
+                        {
+                            atts_guid_list.Add(new Guid(guid));
+                        }
+                    }
+                }
+
+                foreach (var att_kvp in attIndex)
+                {
+                    if (item["c" + att_kvp.Key] != DBNull.Value)
+                    {
+                        atts_guid_list.Add(new Guid(item["c" + att_kvp.Key].ToString()));
+                    }
+                }
+
+                foreach (var kvp in userIndexes)
+                {
+                    if (item["c" + kvp.Key] != DBNull.Value)
+                    {
+                        // User ids are kept as strings. Parsing is left to get_users.
+                        users_str_list.Add(item["c" + kvp.Key].ToString());
+                    }
+                }
+                foreach (var kvp in userIndexes1)
+                {
+                    if (item["c" + kvp.Key] != DBNull.Value)
+                    {
+                        users_str_list.AddRange(item["c" + kvp.Key].ToString().Split(','));
+                    }
+                }
+                foreach (var kvp in timeIndexes)
+                {
+                    if (item["c" + kvp.Key] != DBNull.Value)
+                    {
+                        stats_int_list.Add(Convert.ToInt32(item["c" + kvp.Key]));
+                    }
+                }
+
+                foreach (var kvp in multistateIndex)
+                {
+                    if (item["c" + kvp.Key] != DBNull.Value)
+                    {
+                        foreach (string state_str in item["c" + kvp.Key].ToString().Split(','))
+                        {
+                            stats_int_list.Add(Convert.ToInt32(state_str));
+                        }
+                    }
+                }
+            }
+        }
+    }
+}

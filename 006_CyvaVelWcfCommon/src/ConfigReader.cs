@@ -1,0 +1,9 @@
+using CyvaVel.WcfCommon;
+
+namespace CyvaVel.WcfCommon
+{
+    /// <summary>
+    /// Callers raise file events through this signature.
+    /// </summary>
+    public delegate void FileEventHandler(object sender, FileEventArgs e); 
+}

@@ -1,0 +1,18 @@
+using System.ServiceModel;
+using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
+using System.ServiceModel.Channels;
+using System.Web.Security;
+using CyvaVel.Common;
+namespace CyvaVel.WcfCommon
+{
+    /// <summary>
+    /// None is zero and is the default; Credentials sits between None and All.
+    /// </summary>
+    public enum ContentEncryptionType
+    {
+        None,
+        Credentials,
+        All
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+
+namespace CyvaVel.WcfCommon.DTO
+{
+    /// <summary>
+    /// One user Guid value of an item for the field patternId.
+    /// </summary>
+    [Serializable]
+    public class CooItemUserDTO
+    {
+        public int ID { get; set; }
+        public int? companyId { get; set; }
+        public int? categoryId { get; set; }
+        public Guid? data { get; set; }
+        public int? patternId { get; set; }
+        public int? itemId { get; set; }
+        public DateTime? t { get; set; }
+    }
+}

@@ -1,0 +1,557 @@
+/*
+ * Turns a list of SearchCondition items into a filter expression string and its parameter values.
+ * BUILDFILTER walks the list by index and drops each condition whose val1 fails the check for its
+ * pTypeId. It hands each surviving condition to buildCondition, which appends an && or || clause
+ * against column S{categoryId}.C{patternId} and records a value keyed by that index. Clauses are
+ * concatenated in list order with no brackets around them. After the loop, the recorded values are
+ * appended to the caller's parameters list.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CyvaVel.WcfCommon.DTO;
+using CyvaVel.Core;
+using CyvaVel.Core.Models;
+using CyvaVel.Core.ViewModels;
+using System.Data.SqlClient;
+using System.Web.Security;
+using Ionic.Zip;
+
+namespace CyvaVel.WcfCommon
+{
+    public static class tools
+    {
+        /// <summary>
+        /// parameter已经经过指定，而且赋值完成
+        /// </summary>
+        /// <param name="lsc"></param>
+        /// <param name="parameters"></param> 
+        public static string BUILDFILTER(List<SearchCondition> lsc, ref List<object> parameters)
+        {
+            // This seed is always true, so every appended clause can start with its own && or ||
+            // joiner. With no accepted conditions, the result is just this seed.
+            var whereSTR = " 1==1 ";
+            // Values are keyed by the condition's index u in lsc, which is also the number written
+            // into each @u placeholder. Skipped conditions leave gaps in the keys.
+            Dictionary<int, object> paras = new Dictionary<int, object>();
+            for (int u = 0; u < lsc.Count; u++)
+            {
+                var item = lsc[u];
+                // Each pTypeId has its own check on val1. A condition that fails its check is
+                // skipped with continue, and a pTypeId with no case here is ignored entirely.
+                switch (item.pTypeId)
+                {
+                    case 1:
+                    case 21:
+                        if (item.val1 == null || String.IsNullOrWhiteSpace(item.val1.ToString()))
+                        {
+                            continue;
+                        }
+                        //执行到这里，说明一定是一个有效的输入
+                        whereSTR = buildCondition(whereSTR, item, ref paras, ref u);
+                        break;
+                    // Skips a val1 of exactly "0" as well as any value failing IsSplitInt.
+                    // buildCondition later splits the accepted text on commas.
+                    case 13:
+                    case 17:
+                    case 20:
+                        if (item.val1 == null || (item.val1.ToString() == "0" || !item.val1.ToString().IsSplitInt()))
+                        {
+                            continue;
+                        }
+                        whereSTR = buildCondition(whereSTR, item, ref paras, ref u);
+                        break;
+                    // Accepted only when val1 passes IsSplitGuid. A list that passes reaches
+                    // buildCondition and is handled there by the in-list operations.
+                    case 12:
+                        if (item.val1 == null || !item.val1.ToString().IsSplitGuid())
+                        {
+                            continue;
+                        }
+                        whereSTR = buildCondition(whereSTR, item, ref paras, ref u);
+                        break;
+                    case 5:
+                    case 7:
+                        if (item.val1 == null || String.IsNullOrWhiteSpace(item.val1.ToString()))
+                        {
+                            continue;
+                        }
+                        whereSTR = buildCondition(whereSTR, item, ref paras, ref u);
+                        break;
+                    // Unlike pTypeId 13, 17 and 20, a val1 of "0" is accepted here and becomes a
+                    // real comparison with zero.
+                    case 2:
+                    case 3:
+                        if (item.val1 == null || (!item.val1.ToString().IsSplitInt()))
+                        {
+                            continue;
+                        }
+                        whereSTR = buildCondition(whereSTR, item, ref paras, ref u);
+                        break;
+                    case 19:
+                        if (item.val1 == null || String.IsNullOrWhiteSpace(item.val1.ToString()) || !item.val1.ToString().IsSplitGuid())
+                        {
+                            continue;
+                        }
+                        whereSTR = buildCondition(whereSTR, item, ref paras, ref u);
+                        break;
+                    // Decimal text must pass IsDouble here; buildCondition then parses it with
+                    // Convert.ToDecimal.
+                    case 4:
+                        if (item.val1 == null || String.IsNullOrWhiteSpace(item.val1.ToString()) || !item.val1.ToString().IsDouble())
+                        {
+                            continue;
+                        }
+                        whereSTR = buildCondition(whereSTR, item, ref paras, ref u);
+                        break;
+                    case 6:
+                        if (item.val1 == null || String.IsNullOrWhiteSpace(item.val1.ToString()))
+                        {
+                            continue;
+                        }
+                        // A value that IsDateTIme rejects still passes if DateTime.TryParse
+                        // accepts it under the current culture. Only text that both reject is
+                        // skipped.
+                        if (!item.val1.ToString().IsDateTIme())//只是为了验证输入是否正确
+                        {
+                            DateTime typeres;
+                            if (!DateTime.TryParse(item.val1.ToString(), out typeres))
+                            {
+                                continue;
+                            }
+                        }
+                        whereSTR = buildCondition(whereSTR, item, ref paras, ref u);
+                        break;
+                    case 16:
+
+                        // Whatever orderBy holds, a null val1 is skipped, so this condition
+                        // filters only when val1 is set.
+                        if (item.val1 == null && !item.orderBy.HasValue)//如果不限制，跳转下一个
+                        {
+                            continue;
+                        }
+                        if (item.val1 == null)
+                        {//如果val1为null,那么字段主要是用来排序的一个字段，它在循环中负责传递
+                            continue;
+                        }
+                        whereSTR = buildCondition(whereSTR, item, ref paras, ref u);
+                        break;
+                    case 18://目前使用在树形结构分类查询
+                        // Kept when either val1 or val2 is set. buildCondition tries val1 as a
+                        // parentId first and falls back to val2.
+                        if (item.val1 == null && item.val2 == null)
+                        {
+                            continue;
+                        }
+                        whereSTR = buildCondition(whereSTR, item, ref paras, ref u);
+                        break;
+                }
+            }
+            // Values are appended in the order paras enumerates its keys, and any entries already
+            // in the caller's list stay in front of them.
+            foreach (var item in paras.Keys)
+            {
+                parameters.Add(paras[item]);
+            }
+            return whereSTR;
+        }
+
+        private static string buildCondition(string whereSTR, SearchCondition sc, ref Dictionary<int, object> parameters, ref Int32 u)
+        {
+            // With categoryId 7 and patternId 3, every column reference below reads S7.C3.
+            string CategoryCode = sc.categoryId.ToString();
+            switch (sc.pTypeId)
+            {
+                case 1://bit
+                    // For a string, Convert.ToBoolean accepts only "True" or "False" in any case
+                    // and throws FormatException otherwise. A val1 of "1" therefore fails here,
+                    // even though BUILDFILTER only required non-blank text.
+                    parameters.Add(u, Convert.ToBoolean(sc.val1));
+                    // Only 4 (&& !=) and 14 (|| !=) are distinct here; every other operation, 11
+                    // included, gives && ==.
+                    switch (sc.operation)
+                    {
+                        case 4:
+                            whereSTR += " &&  S" + CategoryCode + ".C" + sc.patternId + "  !=  @" + u + " ";
+                            break;
+                        case 14:
+                            whereSTR += " ||  S" + CategoryCode + ".C" + sc.patternId + "  !=  @" + u + " ";
+                            break;
+                        default:
+                            whereSTR += "  &&  S" + CategoryCode + ".C" + sc.patternId + "  ==  @" + u + " ";
+                            break;
+
+                    }
+                    break;
+                case 2://int
+                case 3://tock
+                    // A comma-list val1 rather than a single int leaves dvalue at 0. That 0 is
+                    // stored under u even when the clause inlines the list.
+                    dynamic dvalue = sc.val1.ToString().IsInt() ? Convert.ToInt32(sc.val1) : 0;
+                    switch (sc.operation)
+                    {
+                        case 0:
+                            // This clause uses no placeholder, though a value is still stored for
+                            // u below.
+                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  IS null ";
+                            break;
+                        case 1:
+                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  == @" + u + " ";
+                            break;
+                        case 2:
+                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + " <  @" + u + " ";
+                            break;
+                        case 3:
+                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + " >  @" + u + " ";
+                            break;
+                        case 4:
+                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  !=  @" + u + " ";
+                            break;
+                        case 7:
+                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + " >=  @" + u + " ";
+                            break;
+                        case 8:
+                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + " <=  @" + u + " ";
+                            break;
+                        case 5:
+                            // Each list item is written into the text as given, not bound as a
+                            // parameter, and 2=1 is a false seed for the OR chain. For val1 "3,5"
+                            // the clause is, spacing aside, && ( 2=1 || S7.C3 == 3 || S7.C3 == 5
+                            // ).
+                            string[] adf = sc.val1.ToString().Split(',');
+                            whereSTR += " &&  ( 2=1 ";
+                            foreach (var item in adf)
+                            {
+                                whereSTR += "  ||  S" + CategoryCode + ".C" + sc.patternId + " == " + item;
+                            }
+                            whereSTR += " )";
+                            break;
+                        case 11:
+                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + "  == @" + u + " ";
+                            break;
+                        case 12:
+                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + " <  @" + u + " ";
+                            break;
+                        case 13:
+                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + " >  @" + u + " ";
+                            break;
+                        case 14:
+                            whereSTR += "  || S" + CategoryCode + ".C" + sc.patternId + "  !=  @" + u + " ";
+                            break;
+                        case 17:
+                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + " >=  @" + u + " ";
+                            break;
+                        case 18:
+                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + " <=  @" + u + " ";
+                            break;
+                        case 15:
+                            string[] adff = sc.val1.ToString().Split(',');
+                            whereSTR += " ||  ( 2=1 ";
+                            foreach (var item in adff)
+                            {
+                                whereSTR += "  ||  S" + CategoryCode + ".C" + sc.patternId + " == " + item + "";
+                            }
+                            whereSTR += " )";
+                            break;
+                    }
+                    // This runs after the switch, so a value is stored for u whatever the
+                    // operation, including 0, 5, 15 and unlisted codes.
+                    parameters.Add(u, dvalue);
+                    break;
+                case 4://decimal
+                case 6://date
+                    // The value is converted before the clause is chosen. A date that BUILDFILTER
+                    // accepted via DateTime.TryParse goes through Convert.ToDateTime, which also
+                    // parses with the current culture.
+                    switch (sc.pTypeId)
+                    {
+                        case 4:
+                            parameters.Add(u, Convert.ToDecimal(sc.val1));
+                            break;
+                        case 6:
+                            parameters.Add(u, Convert.ToDateTime(sc.val1));
+                            break;
+                    }
+                    // Uses the same operation table as the int branch, minus the in-list
+                    // operations 5 and 15, which add no clause here.
+                    switch (sc.operation)
+                    {
+                        case 0:
+                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  IS null ";
+                            break;
+                        case 1:
+                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  == @" + u + " ";
+                            break;
+                        case 2:
+                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + " <  @" + u + " ";
+                            break;
+                        case 3:
+                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + " >  @" + u + " ";
+                            break;
+                        case 4:
+                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  !=  @" + u + " ";
+                            break;
+                        case 7:
+                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + " >=  @" + u + " ";
+                            break;
+                        case 8:
+                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + " <=  @" + u + " ";
+                            break;
+                        case 11:
+                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + "  == @" + u + " ";
+                            break;
+                        case 12:
+                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + " <  @" + u + " ";
+                            break;
+                        case 13:
+                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + " >  @" + u + " ";
+                            break;
+                        case 14:
+                            whereSTR += "  || S" + CategoryCode + ".C" + sc.patternId + "  !=  @" + u + " ";
+                            break;
+                        case 17:
+                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + " >=  @" + u + " ";
+                            break;
+                        case 18:
+                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + " <=  @" + u + " ";
+                            break;
+                    }
+                    break;
+
+                case 12://Guid
+                    // A list val1 leaves gv as Guid.Empty; only the single-value operations use
+                    // @u.
+                    dynamic gv = sc.val1.ToString().IsGuid() ? new Guid(sc.val1.ToString()) : Guid.Empty;
+                    switch (sc.operation)
+                    {
+                        case 1:
+                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  == @" + u + " ";
+                            break;
+                        case 4:
+                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  !=  @" + u + " ";
+                            break;
+                        case 5:
+                            // Each item becomes a double-quoted literal in the text rather than a
+                            // Guid parameter.
+                            string[] als = sc.val1.ToString().Split(',');
+                            whereSTR += " &&  ( 2=1 ";
+                            foreach (var item in als)
+                            {
+                                whereSTR += "  ||  S" + CategoryCode + ".C" + sc.patternId + " == \"" + item + "\" ";
+                            }
+                            whereSTR += " )";
+                            break;
+                        case 11:
+                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + "  == @" + u + " ";
+                            break;
+                        case 14:
+                            whereSTR += "  || S" + CategoryCode + ".C" + sc.patternId + "  !=  @" + u + " ";
+                            break;
+                        case 15:
+                            string[] alalas = sc.val1.ToString().Split(',');
+                            whereSTR += " ||  ( 2=1 ";
+                            foreach (var item in alalas)
+                            {
+                                whereSTR += "  ||  S" + CategoryCode + ".C" + sc.patternId + " == \"" + item + "\" ";
+                            }
+                            whereSTR += " )";
+                            break;
+                        // Ordering operations add no clause for Guid columns.
+                        case 2: break;
+                        case 3: break;
+                        case 12: break;
+                        case 13: break;
+                    }
+                    parameters.Add(u, gv);
+
+                    break;
+                case 5://string
+                case 7:
+                    // Stored before the switch; operations other than 1, 5, 6, 11 and 16 keep the
+                    // value but add no clause.
+                    parameters.Add(u, Convert.ToString(sc.val1));
+                    switch (sc.operation)
+                    {
+                        case 1:
+                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  == @" + u + " ";
+                            break;
+                        case 5:
+                            string[] ass = sc.val1.ToString().Split(',');
+                            whereSTR += " &&  ( 2=1 ";
+                            foreach (var item in ass)
+                            {
+                                // Embedded quotes are doubled before quoting: val1 a"b,c gives
+                                // S7.C3 == "a""b" and S7.C3 == "c". A comma inside a wanted value
+                                // splits it in two.
+                                whereSTR += "  ||  S" + CategoryCode + ".C" + sc.patternId + " == \"" + item.Replace("\"", "\"\"") + "\" ";
+                            }
+                            whereSTR += " )";
+                            break;
+
+                        case 6:
+                            // Substring match against the bound value; operation 16 is the same
+                            // test joined with ||.
+                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + ".Contains(@" + u + ") ";
+                            break;
+                        case 11:
+                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + "  == @" + u + " ";
+                            break;
+                        case 16:
+                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + ".Contains(@" + u + ") ";
+                            break;
+                    }
+                    break;
+                case 13://table
+                case 16://sysuser
+                    // v is 0 whenever val1 is not a single int, which includes every list handled
+                    // by the else branch below.
+                    dynamic v = sc.val1.ToString().IsInt() ? Convert.ToInt32(sc.val1) : 0;
+
+                    // pTypeId 16 compares the row's own ID instead of column C{patternId}.
+                    string cname = "C" + sc.patternId;
+                    if (sc.pTypeId == 16)
+                    {
+                        cname = "ID";
+                    }
+                    // A single int uses @u. A value that fails both this check and IsSplitInt adds
+                    // no clause but still stores 0 under u.
+                    if (sc.val1.ToString().IsInt())
+                    {
+                        switch (sc.operation)
+                        {
+                            case 1:
+                            // Operation 5 falls back to plain equality when val1 is a single int.
+                            case 5:
+                                whereSTR += " && S" + CategoryCode + "." + cname + "  == @" + u + " ";
+                                break;
+                            case 2:
+                                whereSTR += " && S" + CategoryCode + "." + cname + "  <  @" + u + " ";
+
+                                break;
+                            case 3:
+                                whereSTR += " && S" + CategoryCode + "." + cname + "  >  @" + u + " ";
+
+                                break;
+                            case 4:
+                                whereSTR += " && S" + CategoryCode + "." + cname + "  !=  @" + u + " ";
+
+                                break;
+                            case 7:
+                                whereSTR += " && S" + CategoryCode + "." + cname + "  >=  @" + u + " ";
+
+                                break;
+                            case 8:
+                                whereSTR += " && S" + CategoryCode + "." + cname + "  <=  @" + u + " ";
+
+                                break;
+                            case 11:
+                                whereSTR += " || S" + CategoryCode + "." + cname + "  == @" + u + " ";
+
+                                break;
+                            case 12:
+                                whereSTR += " || S" + CategoryCode + "." + cname + "  <  @" + u + " ";
+
+                                break;
+                            case 13:
+                                whereSTR += " || S" + CategoryCode + "." + cname + "  >  @" + u + " ";
+
+                                break;
+                            case 14:
+                                whereSTR += " || S" + CategoryCode + "." + cname + "  !=  @" + u + " ";
+
+                                break;
+                            case 17:
+                                whereSTR += " || S" + CategoryCode + "." + cname + "  >=  @" + u + " ";
+
+                                break;
+                            case 18:
+                                whereSTR += " || S" + CategoryCode + "." + cname + "  <=  @" + u + " ";
+
+                                break;
+                            case 15:
+                                // Operation 15 is likewise equality, joined with ||.
+                                whereSTR += " || S" + CategoryCode + "." + cname + "  == @" + u + " ";
+
+                                break;
+                        }
+                    }
+                    else if (sc.val1.ToString().IsSplitInt())
+                    {
+                        // The list form ignores operation, always joins with &&, inlines each item
+                        // and builds the column as C{patternId}. For val1 "4,9" the clause is,
+                        // spacing aside, && ( 2=1 || S7.C3 == 4 || S7.C3 == 9 ).
+                        string[] aasass = sc.val1.ToString().Split(',');
+                        whereSTR += " &&  ( 2=1 ";
+                        foreach (var item in aasass)
+                        {
+                            whereSTR += "  ||  S" + CategoryCode + ".C" + sc.patternId + " == " + item + " ";
+                        }
+                        whereSTR += " )";
+                    }
+                    parameters.Add(u, v);
+
+                    break;
+                case 19:
+                    #region 包含任意一个
+                    // Matches when any listed item is a whole element of a comma-separated column.
+                    // Both sides are wrapped in commas, so for column "12,5" the test
+                    // ",12,5,".Contains(",5,") is true, while item 1 gives ",1," and is false.
+                    // Items are inlined inside the quotes.
+                    string[] asd = sc.val1.ToString().Split(',');
+                    whereSTR += " &&  ( 2=1 ";
+                    foreach (var item in asd)
+                    {
+                        string ka = "\"," + item + ",\"";
+                        whereSTR += "  ||  (\",\"+S" + CategoryCode + ".C" + sc.patternId + " +\",\").Contains( " + ka + " )";
+                    }
+                    whereSTR += " )";
+                    // The whole val1 string is stored under u, though the clause never names @u.
+                    parameters.Add(u, Convert.ToString(sc.val1));
+                    #endregion
+                    break;
+                case 20:
+                    // pTypeId 20 builds the same any-element test as 19.
+                    string[] asdb = sc.val1.ToString().Split(',');
+                    whereSTR += " &&  ( 2=1 ";
+                    foreach (var item in asdb)
+                    {
+                        string ka = "\"," + item + ",\"";
+                        whereSTR += "  ||  (\",\"+S" + CategoryCode + ".C" + sc.patternId + " +\",\").Contains( " + ka + " )";
+                    }
+                    whereSTR += " )";
+                    parameters.Add(u, Convert.ToString(sc.val1));
+                    break;
+                case 18://树形结构catalog表之分类使用
+                    // A single-int val1 takes precedence: it filters on parentId through @u, and
+                    // val2 is ignored.
+                    if (sc.val1 != null && sc.val1.ToString().IsInt())//查询一个指定parentId的分类项
+                    {
+                        parameters.Add(u, Convert.ToInt32(sc.val1));
+                        whereSTR += " && S" + CategoryCode + ".parentId  == @" + u + " ";
+                    }
+                    else if (sc.val2 != null)//查询一个指定root的全部分类项
+                    {
+                        // val2 is read as "root,depth": "4,2" gives && S7.rootId == 4 && S7.depth
+                        // <= 2, both inlined after Convert.ToInt32. A root of 0 or less adds no
+                        // root test, and a missing or non-int second part adds no depth limit.
+                        string[] vk = sc.val2.ToString().Split(',');
+                        if (vk.Length >= 1 && vk[0].IsInt() && Convert.ToInt32(vk[0]) > 0)
+                        {
+                            whereSTR += " && S" + CategoryCode + ".rootId  == " + Convert.ToInt32(vk[0]) + " ";
+                        }
+                        //深度限定
+                        if (vk.Length > 1 && vk[1].IsInt())
+                        {
+                            whereSTR += " && S" + CategoryCode + ".depth  <=  " + Convert.ToInt32(vk[1]) + " ";
+                        }
+                        // Stores val1 as text even though neither clause uses @u. When val1 is set
+                        // but not an int and val2 is null, neither a clause nor a value is added.
+                        parameters.Add(u, Convert.ToString(sc.val1));
+                    }
+                    break;
+
+            }
+            return whereSTR;
+        }
+    }
+}

@@ -1,0 +1,242 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
+using System.Data.Entity.ModelConfiguration.Configuration;
+using System.IdentityModel;
+using System.IdentityModel.Policy;
+using System.IdentityModel.Selectors;
+using System.Linq;
+using System.ServiceModel;
+using System.Text.RegularExpressions;
+using System.Web.Security;
+
+using CyvaVel.Core;
+using CyvaVel.Data.Mapping;
+using CyvaVel.WcfCommon;
+using CyvaVel.WcfCommon.DTO;
+using CyvaVel.WcfServer;
+using System.Data.SqlClient;
+using System.Data;
+using CyvaVel.WcfServer.ServerCore.Caching;
+using System.Web.Configuration;
+using System.Web;
+using CyvaVel.WcfServer.ServerCore;
+using System.Data.Entity;
+
+namespace CyvaVel.WcfServer
+{
+    public class AccountService : BaseService, IAccountService
+    {
+
+        public bool CreateUser(string UserName, string Password, string Email, out string msg, string companyName)
+        {
+            if (ServerCore.SCS.ListCompany().Any(x => x.cname.ToLower() == companyName.ToLower()))
+            {
+                msg = "公司名已存在！";
+                return false;
+            }
+
+            DataTable preDt = TmpDataProvider.GetDataTable(@"select top 1 * from [dbo].[Company] where cname like '%__pre%' order by cname");
+            if (preDt.Rows.Count > 0)
+            {
+                ///sql   for company
+                string preDbString = ServerCore.SCS.databaseString(Convert.ToInt32(preDt.Rows[0]["ID"]));
+
+                DataTable dt = DataProvider.GetDataTable(@"select top 1 * from [dbo].[Company] where cname like '%__pre%' order by cname", preDbString);
+                if (dt.Rows.Count > 0)
+                {
+                    List<SqlParameter> plist = new List<SqlParameter>();
+                    plist.Add(new SqlParameter("@cname", companyName));
+                    plist.Add(new SqlParameter("@oldcname", dt.Rows[0]["cname"].ToString()));
+
+                    TmpDataProvider.GetDataSet(@"update [dbo].[Company] set cname =@cname ,dname=@cname where  cname =@oldcname ", plist.ToArray());
+                    DataProvider.GetDataSet(@"update [dbo].[Company] set cname =@cname ,dname=@cname where  cname =@oldcname ", preDbString, plist.ToArray());
+
+                    plist = new List<SqlParameter>();
+                    plist.Add(new SqlParameter("@UserName", UserName));
+                    plist.Add(new SqlParameter("@LowerName", UserName.ToLower()));
+                    plist.Add(new SqlParameter("@xingming", System.Text.RegularExpressions.Regex.Replace(UserName, @"^\d+:", "")));
+                    plist.Add(new SqlParameter("@sadmin", dt.Rows[0]["sadmin"].ToString()));
+                    DataProvider.GetDataSet(@"update [dbo].[aspnet_Users]  set UserName = [dbo].[ufn_RegExReplace](UserName,'(?<=\d+:).+',@UserName,1) , LoweredUserName = [dbo].[ufn_RegExReplace](LoweredUserName,'(?<=\d+:).+',@LowerName,1) ,xingming = @xingming   where UserId =@sadmin ", preDbString, plist.ToArray());
+                    plist = new List<SqlParameter>();
+                    plist.Add(new SqlParameter("@Password", Password));
+                    plist.Add(new SqlParameter("@Email", Email));
+                    plist.Add(new SqlParameter("@LoweredEmail", Email.ToLower()));
+                    plist.Add(new SqlParameter("@sadmin", dt.Rows[0]["sadmin"].ToString()));
+                    DataProvider.GetDataSet(@"update [dbo].[aspnet_Membership] set Password = @Password  , Email =@Email , LoweredEmail=@LoweredEmail where UserId =@sadmin ", preDbString, plist.ToArray());
+                    ServerCore.SCS.updateCompany();
+                    ServerCore.SCS.updateCompanyUsers(Convert.ToInt32(dt.Rows[0]["ID"]));
+                    msg = "注册成功！";
+                    return true;
+                }
+            }
+
+
+
+
+
+
+            List<SqlParameter> plistcopy = new List<SqlParameter>();
+            plistcopy.Add(new SqlParameter("@cname", companyName));
+            plistcopy.Add(new SqlParameter("@dname", companyName));
+
+
+            int companyId = Convert.ToInt32(TmpDataProvider.GetDataSet(@"insert into [company](cname,dname) values(@cname,@dname) 
+                                          select    SCOPE_IDENTITY() as iid ", plistcopy.ToArray()).Tables[0].Rows[0][0]);
+
+            plistcopy = new List<SqlParameter>();
+            plistcopy.Add(new SqlParameter("@companyId", companyId));
+            plistcopy.Add(new SqlParameter("@dbId", newDBid));
+            TmpDataProvider.ExecuteScalar(@"insert into [coo](companyId,dbId) values(@companyId,@dbId)", plistcopy.ToArray());
+
+            
+            ServerCore.SCS.updateCompany();
+            ServerCore.SCS.updateConfig();
+            
+            ///sql   for company
+
+            string dbstring = ServerCore.SCS.databaseString(companyId);
+
+
+
+
+            plistcopy = new List<SqlParameter>();
+            plistcopy.Add(new SqlParameter("@ID", companyId));
+            plistcopy.Add(new SqlParameter("@cname", companyName));
+            plistcopy.Add(new SqlParameter("@dname", companyName));
+
+
+            DataProvider.GetDataSet(@"insert into [dbo].[Company](ID,cname,dname) values(@ID,@cname,@dname)", dbstring, plistcopy.ToArray());
+           
+
+#region
+            foreach (string str in new string[]{"category","roles","pattern","status","columnAuth","Auth","ViewList",
+            "Page","Element","Event","Users","WorkFlow","TagAuth","PageAuth","Tag","ItemOrder","Template"})
+            {
+                CooCacheTime new_CooCacheTime = new CooCacheTime();
+                new_CooCacheTime.cacheName = str;
+                new_CooCacheTime.cacheTime = DateTime.Now;
+                new_CooCacheTime.companyId = companyId;
+                ctx.CooCacheTime.Add(new_CooCacheTime);
+                ctx.SaveChanges();
+            }
+            #endregion
+
+            string creator=UserName;
+            UserName = companyId + ":" + UserName;
+            bool result = false;
+
+            Guid code = new Guid();
+            
+            plistcopy = new List<SqlParameter>();
+            plistcopy.Add(new SqlParameter("@UserName", UserName));
+            plistcopy.Add(new SqlParameter("@ApplicationName", "CyvaVel"));
+            plistcopy.Add(new SqlParameter("@Password", Password));
+            plistcopy.Add(new SqlParameter("@Email", Email));
+            plistcopy.Add(new SqlParameter("@PasswordSalt", string.Empty));
+            plistcopy.Add(new SqlParameter("@PasswordQuestion", string.Empty));
+            plistcopy.Add(new SqlParameter("@PasswordAnswer", string.Empty));
+            plistcopy.Add(new SqlParameter("@IsApproved", true));
+            plistcopy.Add(new SqlParameter("@CurrentTimeUtc", DateTime.Now));
+            plistcopy.Add(new SqlParameter("@CreateDate", DateTime.Now));
+            plistcopy.Add(new SqlParameter("@UniqueEmail", SqlDbType.BigInt));
+            plistcopy.Add(new SqlParameter("@PasswordFormat", SqlDbType.BigInt));
+            SqlParameter sp=new SqlParameter("@UserId", code);
+            sp.Direction = ParameterDirection.Output;
+            plistcopy.Add(sp);
+            DataProvider.ProcedureScalar("[dbo].[aspnet_Membership_CreateUser]", dbstring, plistcopy.ToArray());
+
+
+            code = new Guid(sp.Value.ToString());
+
+            DataProvider.ExecuteNonQuery(@"update  [dbo].[aspnet_Membership] set companyId=" + companyId + @" where userid='" + code.ToString() + @"' 
+                                              update  [dbo].[aspnet_Users] set companyId=" + companyId + @" ,xingming='"+StringExtensions.sqlChar(creator)+@"' where userid='" + code.ToString() + @" ' 
+                                              update  [dbo].[Company] set sadmin='" + code.ToString() + @"' where id= "+companyId, dbstring);
+
+            
+            string roleName=companyId+":admin";
+
+            plistcopy = new List<SqlParameter>();
+            plistcopy.Add(new SqlParameter("@ApplicationName", "CyvaVel"));
+            plistcopy.Add(new SqlParameter("@RoleName", roleName));
+           
+            DataProvider.ProcedureScalar("[dbo].[aspnet_Roles_CreateRole]", dbstring, plistcopy.ToArray());
+
+            DataTable dt2 = DataProvider.GetDataTable(@"select RoleId from    [dbo].[aspnet_Roles] where RoleName= '" + StringExtensions.sqlChar(roleName) + @"'                  
+                update  [dbo].[aspnet_Roles] set  companyId=" + companyId + @",Description='Administrator' where RoleName='" + StringExtensions.sqlChar(roleName) + @"' ", dbstring);
+
+            if (dt2.Rows.Count > 0)
+            {
+                plistcopy = new List<SqlParameter>();
+                plistcopy.Add(new SqlParameter("@ApplicationName", "CyvaVel"));
+                plistcopy.Add(new SqlParameter("@UserNames", UserName));
+                plistcopy.Add(new SqlParameter("@RoleNames", roleName));
+                plistcopy.Add(new SqlParameter("@CurrentTimeUtc", DateTime.Now));
+                DataProvider.ProcedureScalar("[dbo].[aspnet_UsersInRoles_AddUsersToRoles]", dbstring, plistcopy.ToArray());
+                DataProvider.ExecuteNonQuery(@"update   [dbo].[aspnet_UsersInRoles]  set companyId=" + companyId + @" where UserId='" + code.ToString() + @"'", dbstring);
+
+            }
+
+            string roleName2=companyId+":user";
+            plistcopy = new List<SqlParameter>();
+            plistcopy.Add(new SqlParameter("@ApplicationName", "CyvaVel"));
+            plistcopy.Add(new SqlParameter("@RoleName", roleName2));
+
+            DataProvider.ProcedureScalar("[dbo].[aspnet_Roles_CreateRole]", dbstring, plistcopy.ToArray());
+
+            DataProvider.GetDataTable(@"select RoleId from    [dbo].[aspnet_Roles] where RoleName= '" + StringExtensions.sqlChar(roleName2) + @"'                  
+                update  [dbo].[aspnet_Roles] set  companyId=" + companyId + @",Description='user' where RoleName='" + StringExtensions.sqlChar(roleName2) + @"' ", dbstring);
+
+            ServerCore.SCS.updateCompanyUsers(companyId);
+
+            result = true;
+            msg = "注册成功！";
+            return result;
+        }
+        public bool Login(string username, string password, string company, out int companyId)
+        {
+            companyId = 0;
+            List<CompanyDTO> dt = ServerCore.SCS.ListCompany().Where(x => x.cname.ToLower() == company.ToLower()).ToList();
+            if (dt.Count == 0)
+            {
+                return false;
+            }
+            companyId = dt[0].ID;
+            username = companyId + ":" + username;
+            if (ServerCore.SCS.ValidateUser(username, password))
+            {
+                return true;
+            }
+
+            return false;
+        }
+        public bool CheckUserName(string UserName)
+        {
+            
+          return false;
+        }
+        public string ChangePassword(string UserName, string OldPassword, string NewPassword)
+        {
+            return "statusggok";
+        }
+        public MembershipUser GetUser(string UserName)
+        {
+            this.AspNet_changeDb();
+            return Membership.GetUser(UserName);
+        }
+        public CompanyDTO GetCurrentCompany(string companyName)
+        {
+            if (string.IsNullOrWhiteSpace(companyName))
+            {
+                return new CompanyDTO(); 
+            }
+            List<CompanyDTO> dt = ServerCore.SCS.ListCompany().Where(x => x.cname == companyName).ToList();
+            if (dt.Count > 0)
+            {
+                return dt[0];
+            }
+            return new CompanyDTO(); 
+        }
+    }
+}

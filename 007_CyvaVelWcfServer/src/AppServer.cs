@@ -1,0 +1,24 @@
+using System.ServiceModel;
+using CyvaVel.WcfServer;
+
+namespace CyvaVel.WcfServer
+{
+    public static class AppServer
+    {
+        private static ServiceHost host;
+        static AppServer()
+        {
+            host = new ServiceHost(typeof(ServerInfoService));
+        }
+
+        public static void Start()
+        {
+            host.Open();
+        }
+
+        public static void Close()
+        {
+            host.Close();
+        }
+    }
+}

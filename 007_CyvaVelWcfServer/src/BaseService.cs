@@ -1,0 +1,186 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.IdentityModel;
+using System.IdentityModel.Policy;
+using System.IdentityModel.Selectors;
+using System.Linq;
+using System.Security.Principal;
+using System.ServiceModel;
+using System.Web;
+using System.Reflection;
+using System.Web.Configuration;
+using System.Web.Security;
+
+using CyvaVel.Core;
+using CyvaVel.Data.Mapping;
+using CyvaVel.WcfCommon;
+using CyvaVel.WcfCommon.DTO;
+using System.Net.NetworkInformation;
+using CyvaVel.WcfServer.ServerCore.Caching;
+using CyvaVel.WcfServer.ServerCore;
+
+namespace CyvaVel.WcfServer
+{
+    public class BaseService
+    {
+        public int newDBid;
+        public CyvaVelEntities ctx = new CyvaVelEntities();
+        private Dictionary<int, configCacheDb> cfgDb = new Dictionary<int, configCacheDb>();
+        private Dictionary<int, configCache> cfg = new Dictionary<int, configCache>();
+        private string dbstr = string.Empty;
+
+        public string dbString()
+        {
+            return WebConfigurationManager.AppSettings["ConnectiongString"];
+        }
+
+        public void AspNet_changeDb()
+        {
+            string con = dbString();
+            FieldInfo dbefi = Membership.Provider.GetType().BaseType.GetField(
+               "_sqlConnectionString", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (dbefi != null)
+            {
+                dbefi.SetValue(Membership.Provider, con);
+            }
+            FieldInfo dbefi2 = System.Web.Security.Roles.Provider.GetType().BaseType.GetField(
+                "_sqlConnectionString", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (dbefi2 != null)
+            {
+                dbefi2.SetValue(Roles.Provider, con);
+            }
+        }
+
+
+        public void changeDatabase(DbContext db)
+        {
+
+            cfg = SCS.DictionaryConfig(out cfgDb);
+            string companyI = string.Empty;
+            if (ServiceSecurityContext.Current!=null)
+            {
+                companyI = ServiceSecurityContext.Current.PrimaryIdentity.Name;
+
+            }
+            else if (HttpContext.Current!=null&&HttpContext.Current.User!=null)
+            {
+                companyI = HttpContext.Current.User.Identity.Name;
+            }
+            if (string.IsNullOrWhiteSpace(companyI) || companyI.IndexOf(':') <= 0)
+            {
+                List<configCacheDb> cfgDblist = cfgDb.Values.OrderBy(x => x.icount).ToList();
+              
+                if (cfgDblist.Count > 0)
+                {
+                    ConnectionTools.ChangeDatabase(
+                        db, cfgDblist[0].initialCatalog, cfgDblist[0].dataSource, cfgDblist[0].userId, cfgDblist[0].password);
+                }
+                newDBid = cfgDblist[0].ID;
+            }
+            else
+            {
+                int companyId = Convert.ToInt32(companyI.Substring(0, companyI.IndexOf(':')));
+
+                ConnectionTools.ChangeDatabase(
+               db, cfgDb[cfg[companyId].dbId].initialCatalog, cfgDb[cfg[companyId].dbId].dataSource, cfgDb[cfg[companyId].dbId].userId, cfgDb[cfg[companyId].dbId].password);
+                newDBid = cfg[companyId].dbId;
+            }
+        }
+
+        public int companyId
+        {
+            get
+            {
+                int companyId = 0;
+                string companyI = string.Empty;
+                if (ServiceSecurityContext.Current != null)
+                {
+                    companyI = ServiceSecurityContext.Current.PrimaryIdentity.Name;
+
+                }
+                else if (HttpContext.Current != null && HttpContext.Current.User != null)
+                {
+                    companyI = HttpContext.Current.User.Identity.Name;
+                }
+                if (!string.IsNullOrWhiteSpace(companyI) && companyI.IndexOf(':') > 0)
+                { int.TryParse(companyI.Substring(0, companyI.IndexOf(':')), out companyId); }
+                return companyId;
+            }
+        }
+
+        public string Grole
+        {
+            get
+            {
+                string rl = string.Empty;
+                string tname=string.Empty;
+                if (ServiceSecurityContext.Current!=null)
+                {
+                    tname = ServiceSecurityContext.Current.PrimaryIdentity.Name;
+
+                }
+                else if (HttpContext.Current!=null&&HttpContext.Current.User!=null)
+                {
+                    tname = HttpContext.Current.User.Identity.Name;
+                }
+                if (companyId > 0)
+                {
+                    List<cUser> c = SCS.ListCompanyUsers(companyId).Where(x => x.UserName.ToLower() == tname.ToLower()).ToList();
+                    if (c.Count > 0)
+                    {
+                        rl = c[0].RoleIds;
+                    }
+                }
+                return rl;
+            }
+        }
+        public Guid Guser
+        {
+            get
+            {
+                Guid gid = Guid.Empty;
+                string tname=string.Empty;
+                if (ServiceSecurityContext.Current!=null)
+                {
+                    tname = ServiceSecurityContext.Current.PrimaryIdentity.Name;
+
+                }
+                else if (HttpContext.Current!=null&&HttpContext.Current.User!=null)
+                {
+                    tname = HttpContext.Current.User.Identity.Name;
+                }
+                if (companyId > 0)
+                {
+                    List<cUser> c = SCS.ListCompanyUsers(companyId).Where(x => x.UserName.ToLower() == tname.ToLower()).ToList();
+                    if (c.Count > 0)
+                    {
+                        gid = c[0].UserId.Value;
+                    }
+                }
+                return gid;
+            }
+        }
+
+
+
+
+        public string currentUserName
+        {
+            get
+            {
+                string rl = string.Empty;
+                if (ServiceSecurityContext.Current!=null)
+                {
+                    rl=ServiceSecurityContext.Current.PrimaryIdentity.Name;
+                }
+                else if (HttpContext.Current!=null&&HttpContext.Current.User!=null)
+                {
+                    rl=HttpContext.Current.User.Identity.Name;
+                }
+                return rl;
+            }
+        }
+
+    }
+}

@@ -1,0 +1,9 @@
+using CyvaVel.WcfCommon;
+
+namespace CyvaVel.WcfServer
+{
+
+    public partial class CooItemService : BaseService, ICooItemService
+    {
+    }
+}

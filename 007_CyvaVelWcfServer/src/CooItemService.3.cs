@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.ServiceModel;
+using System.Security.Cryptography;
+using System.Security.Authentication;
+using CyvaVel.WcfCommon;
+using CyvaVel.Core;
+using CyvaVel.Data;
+using CyvaVel.Data.Common;
+using System.Xml.Serialization;
+using System.Web.Hosting;
+using CyvaVel.WcfCommon.DTO;
+using System.Text.RegularExpressions;
+
+namespace CyvaVel.WcfServer
+{
+    public class CooItemService : BaseService, ICooItemService
+    {
+        #region PrivateMethod
+
+        /// <summary>
+        /// makeCaculateStr
+        /// </summary>
+        private string MakeCaculateStr(string eventString, List<CooItemPatternDTO> pats, List<int> extColumns, Dictionary<int, string> dc)
+        {
+            Regex regexs = new Regex(@"@\((?>\((?<Open>)|\)(?<-Open>)|(?:(?![\(\)]).)*)*(?(Open)(?!))\)", RegexOptions.IgnoreCase);
+            Regex regex = new Regex(@"\[(\d+)\]", RegexOptions.IgnoreCase);
+            MatchCollection parentheses = regexs.Matches(eventString);
+            string convertStr = string.Empty;
+            string convertType = "int";
+            string convertSetType = "intSET";
+            for (int ii = 0; ii < parentheses.Count; ii++)
+            {
+                //去掉前面@符号集合
+                string s = parentheses[ii].Value.Substring(1);
+
+                //取出的变量名，然后进行转换
+                s = Regex.Replace(s, @"\[(\d+)\]", match =>
+                {
+                    CooItemPatternDTO pattern = pats.Find(x => x.ID.ToString() == match.Groups[1].Value);
+                    if (pattern == null)
+                    {
+                        return string.Empty;
+                    }
+                    if (pattern.pTypeId == 4)
+                    {
+                        convertType = "DECIMAL(18,4)";
+                        convertSetType = "floatSET";
+                    }
+                    else
+                    {
+                        convertType = "int";
+                        convertSetType = "intSET";
+                    }
+                    if (!extColumns.Contains(pattern.ID))
+                    {
+                        return "Convert(" + convertType + ",[dbo].[ufn_RegexMatchNumberic](a" + pattern.categoryId + "." + convertSetType + ",'(?<=<" + pattern.ID + ":)[\\d-]+'))";
+                    }
+                    else
+                    {
+                        return "a" + pattern.categoryId + "." + dc[pattern.ID];
+                    }
+                }, RegexOptions.IgnoreCase);
+                convertStr += s + ",";
+            }
+            return convertStr.Trim(new char[] { ',' });
+        }
+
+        #endregion PrivateMethod
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.Linq;
+using System.ServiceModel;
+using CyvaVel.Data.Mapping;
+using CyvaVel.WcfCommon;
+using CyvaVel.Common;
+
+namespace CyvaVel.WcfServer {
+    public partial class CooItemService : BaseService, CyvaVel.WcfCommon.ICooItemService
+	{
+        /// <summary>
+        /// Returns the number of items in the category that belong to the caller's company; an
+        /// unknown category gives 0.
+        /// </summary>
+        public int ListCount(int categoryId)
+        {
+            // Filtering on companyId keeps other companies' items out of the count, and Count() is
+            // run by the database.
+            return (from x in ctx.CooItems where x.categoryId == categoryId && x.companyId == companyId select x).Count();
+        }
+
+    }
+}

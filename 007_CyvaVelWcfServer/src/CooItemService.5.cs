@@ -1,0 +1,953 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text.RegularExpressions;
+using CyvaVel.WcfCommon;
+using CyvaVel.Data;
+
+using CyvaVel.WcfServer.ServerCore;
+using CyvaVel.Core;
+using System.Data;
+using System.Data.SqlClient;
+using System.Data.SqlTypes;
+using System.ServiceModel;
+using NMemory;
+using NMemory.Tables;
+using NMemory.Indexes;
+using CyvaVel.WcfCommon.DTO;
+using Newtonsoft.Json;
+
+
+namespace CyvaVel.WcfServer
+{
+    /// <summary>
+    /// 云查询服务
+    /// </summary>
+    public partial class CooItemService : BaseService, ICooItemService
+    {
+       
+      
+        /// <summary>
+        /// 集合查询元素
+        /// </summary>
+        /// <param name="listSC"></param> 搜索条件
+        /// <param name="categoryId"></param>
+        /// <param name="pageIndex"></param>
+        /// <param name="pageSize"></param>
+        /// <param name="listPatterns"></param>
+        /// <returns></returns>
+        public DynamicPage ListCooItem(List<SearchCondition> listSC, int categoryId, int pageIndex, int pageSize, List<CooItemPatternDTO> listPatterns,List<CooViewJoinDTO> listviewjoins, out Dictionary<string, string> ret2,int pageId,int formatPageId)
+        {
+
+            var allPatterns = SCS.ListCompanyCategoryPatterns(companyId, categoryId);
+            //指数列
+            var indexColumn = allPatterns.Where(an => (an.pTypeId == 2 || an.pTypeId == 3)).Select(an => an.ID).ToList();
+            //自身映射组列
+            var mapedColumn = SCS.IndexColumnMapping(companyId, categoryId);
+            // T 搜索参数
+            var sqlPara = new List<SqlParameter>();
+            var otherCategoryPatterns = listSC.SelectMany(an => listviewjoins, (n, m) => new { sc = n, jid = m }).Where(z => z.sc.otherCategoryId != null).Select(an => new { otherCategoryId = an.sc.otherCategoryId, sc = an.sc }).ToList();
+
+            if (otherCategoryPatterns.Count > 0)
+            {
+                var otherIds = otherCategoryPatterns.Select(an => an.sc.patternId).ToList();
+                listSC = listSC.Where(an => !otherIds.Contains(an.patternId)).ToList();
+            }
+
+            //待返回数据
+            Dictionary<string, string> retNumber = new Dictionary<string, string>();
+            bool otherCategorySearch = false;
+
+            if (listSC.Any(an => an.otherCategoryId > 0))
+            {
+                otherCategorySearch = true;
+            }
+
+
+            if (pageIndex < 1)
+            {
+                pageIndex = 1;
+            }
+
+            if (pageSize < 6)
+            {
+                pageSize = 6;
+            }
+
+            var beginIndex = (pageIndex - 1) * pageSize;
+            var endIndex = pageIndex * pageSize;
+
+
+            var hasBaseItemSrole = false;
+
+            var cat = SCS.ListCompanyItemAuth(companyId,categoryId);
+
+
+            foreach (var s in cat.Where(an => an.itemSpecial == true).Select(an=>an.entityId).ToList())
+            {
+                var rr = Grole.ToLower();
+                if (s != null && rr.Contains(s.ToString().ToLower()))
+                {
+                    hasBaseItemSrole = true;
+                    break;
+                }
+            }
+            var pAuthUserId = new List<int>();
+            if (!hasBaseItemSrole)
+            {
+                pAuthUserId = cat.Where(an => an.authModify == true).Select(an => an.parentItemAttrid).ToList();
+            }
+          
+            List<int> pAuthUserGrupId = new List<int>();
+
+            if (!hasBaseItemSrole)
+            {
+                var userGroupItemAuthIds = cat.Where(an => an.authModify == true).Select(an => an.parentItemAttrid).ToList();
+                var method13Ids = allPatterns.Where(an => an.pTypeId == 13 || an.pTypeId == 17 || an.pTypeId == 12 || an.pTypeId == 20).ToList();
+                foreach (var a in method13Ids)
+                {
+
+                    if (!listSC.Any(an=>an.patternId==a.ID ))
+                    {
+                        SearchCondition sc = new SearchCondition();
+                        sc.pTypeId = 19;
+                        sc.val1 = "";
+                        sc.patternId = a.ID;
+                        listSC.Add(sc);
+                    }
+                }
+
+                foreach (var m in method13Ids)
+                {
+                    if (userGroupItemAuthIds.Contains(m.ID))
+                        pAuthUserGrupId.Add(m.ID);
+                }
+            }
+
+            var strSql = string.Empty;
+            var strOther3 = string.Empty;
+            var strBmkway = string.Empty;
+            var rrrr = string.Empty;
+            var strOrderby = "aa.indexId";
+            var strColumns = string.Empty;
+            var strJoinCol = " aa.status>0 ";
+            var strAdd = " \r\n                              select ID as zid from @tempItem ";
+            var strDetail = "\r\n                                      select * from  [dbo].[CooItem] where ID in (select 0 as zid ";
+            if (listviewjoins.Any(an => an.relationType == 1))
+            {
+                strAdd += " \r\n                             union select parentId as zid from @tempItem where parentId>0 union select rootId as zid from @tempItem ";
+                strDetail += "\r\n                                 union select parentId as zid from @tempItem where parentId>0 union select rootId as zid from @tempItem ";
+            }
+           
+          
+            if (listviewjoins.Count > 0)
+            {
+           
+                var joincategoryids = listviewjoins.Select(an => an.joinCategoryId).Distinct().ToList();
+                foreach (var ct in joincategoryids) 
+                {
+                    strAdd += " union " + JoinCategoryFilter(ct, new List<SearchCondition>());
+                    strDetail += " union " + JoinCategoryFilter(ct, new List<SearchCondition>());
+                }
+
+
+            }
+            strAdd = " \r\n                         insert into @ids\r\n                                          " + strAdd;
+            strDetail += " )";
+            bool otherQuery = false;
+
+
+            bool formatQuery=false;
+
+            string strOther = string.Empty;
+            string rretPattern2 = string.Empty;
+
+            var usedPatterns = new List<CooItemPatternDTO>();
+
+            if (pageId > 0 || formatPageId > 0)
+            {
+                var pageSQL = SCS.ListCompanyPageEvent(companyId);
+
+                var cooPages = SCS.ListCompanyPage(companyId);
+
+                if (pageId > 0)
+                {
+                    var sd1 = pageSQL.SelectMany(an => cooPages, (n, m) => new { eventSr = n, eventPage = m }).Where(an => an.eventSr.cooPageId == pageId).Select(v => v.eventSr).ToList();
+                    if (sd1.Count > 0)
+                    {
+                        strOther = sd1[0].eventSource;
+
+                        if (strOther.StartsWith("NK:"))
+                        {
+                            var cpyList = SCS.ListCompany().Where(an => an.companyId == companyId).ToList();
+                            if (cpyList.Count > 0 && !string.IsNullOrWhiteSpace(cpyList[0].salt))
+                            {
+                                otherQuery = true;
+
+                                strOther = StringCipher.Decrypt(strOther.Substring(3), cpyList[0].salt);
+                            }
+                            else
+                            {
+                                strOther = "";
+                            }
+                        }
+                        Regex r2 = new Regex(@"\[([^\[\]]+)\]", RegexOptions.IgnoreCase);
+                        var foo2 = r2.Matches(strOther);
+                        var lcountStr = new List<string>();
+                        for (int i2 = 0; i2 < foo2.Count; i2++)
+                        {
+                            lcountStr.Add(foo2[i2].Groups[1].Value);
+                        }
+                        lcountStr = lcountStr.Distinct().ToList();
+
+                        usedPatterns = allPatterns.Where(an => lcountStr.Any(pp => pp == an.eName)).ToList();
+
+                        foreach (var a in usedPatterns)
+                        {
+                            if (!listSC.Any(an => an.patternId == a.ID))
+                            {
+                                SearchCondition sc = new SearchCondition();
+                                sc.patternId = a.ID;
+                                sc.pTypeId = (int)a.pTypeId;
+                                listSC.Add(sc);
+                            }
+                        }
+
+                    }
+
+
+                }
+
+                if (formatPageId > 0)
+                {
+                    var formatR = pageSQL.Where(an => an.cooPageId == formatPageId).ToList();
+                    if (formatR.Count > 0 && !string.IsNullOrWhiteSpace(formatR[0].eventSource) && CyvaVel.WcfServer.ServerCore.Service.common.CheckForValid(formatR[0].eventSource))
+                    {
+                        rretPattern2 = formatR[0].eventSource;
+                        formatQuery = true;
+                    }
+                }
+
+
+            }
+
+
+            if (formatQuery)
+            {
+                var fids = listSC.Select(an => an.patternId).Distinct().ToList();
+
+
+                var clear0 = System.Text.RegularExpressions.Regex.Matches(rretPattern2, @"\[(\d+)\]\s+(=|<|>|in|like)?\s*?\{(\d+)\}");
+
+
+            
+                var tempDc = new   Dictionary<int, int>();
+                for (int i2 = 0; i2 < clear0.Count; i2++)
+                {
+                    tempDc.Add(Convert.ToInt32(clear0[i2].Groups[3].Value) , Convert.ToInt32(clear0[i2].Groups[1].Value));
+                }
+
+
+                var removeIndexDupe = tempDc.Where(an => !fids.Contains(an.Key)).Select(an=>an.Key).ToList();
+                foreach (var a in removeIndexDupe)
+                {
+                   rretPattern2 = System.Text.RegularExpressions.Regex.Replace(rretPattern2, @"\[\d+\]\s+\{" + a + @"\}", "1=1");
+                }
+
+
+                rrrr = rretPattern2;
+            }
+
+
+            int bmki = 0;
+            int dc = 0;
+           
+
+            foreach (var sc in listSC)
+            {
+                dc++;
+                switch (sc.pTypeId)
+                {
+                    case 1:
+                        //单行文本
+
+                        if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()))
+                        {
+                          
+
+                            rrrr = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, rrrr, sc, bmki, formatQuery,  ref sqlPara, ref dc);
+
+                            
+                        }
+                        break;
+
+                    case 15:
+                        sqlPara.Add(ServerCore.Service.common.MakeParaInt("@_p" + dc, sc.val1));
+                        strJoinCol = " aa.status= @_p" + dc;
+                        break;
+
+                    case 5:
+                    case 7:
+                        //邮箱
+                        if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()))
+                        {
+                            rrrr = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, rrrr, sc, bmki,formatQuery,  ref sqlPara, ref dc);
+                        }
+                        break;
+                    case 2:
+                        //整数
+                    case 3:
+                        if (pageId > 0)
+                        {
+                            if (usedPatterns.Any(an => an.pTypeId == sc.pTypeId && an.eName == sc.pName))
+                            {
+                                var ename = usedPatterns.Find(an => an.pTypeId == sc.pTypeId && an.eName == sc.pName).eName;
+
+
+                              
+                                    var ztr2 = indexColumn.Contains(sc.patternId) ? mapedColumn[sc.patternId] : @"Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d-]+'))";
+                                    strOther = strOther.Replace("[" + ename + "]", ztr2);
+                                
+                               
+                            }
+                        }
+                        if (sc.val1 != null && CyvaVel.Core.StringExtensions.IsSplitInt(sc.val1.ToString()))
+                        {
+                            rrrr = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, rrrr, sc, bmki,formatQuery,  ref sqlPara, ref dc);
+                        }
+                        if (sc.orderBy != null)
+                        {
+                            if (sc.orderBy > 0)
+                            {
+                                if (!otherCategorySearch)
+                                {
+                                    if (mapedColumn.Keys.Contains(sc.patternId))
+                                    {
+
+                                        strOrderby = mapedColumn[sc.patternId];
+
+                                        if (sc.orderBy == 2)
+                                        {
+                                            strOrderby = mapedColumn[sc.patternId] + "  desc";
+                                        }
+                                    }
+                                }
+                                else
+                                {
+                                    strBmkway = " left join   [dbo].[CooItem] bbb on aa.rootId=bbb.ID ";
+                                    switch (sc.orderBy)
+                                    {
+                                        case 1:
+                                            strOrderby = "bbb.ID ,aa.rootid desc,aa.treeIndex desc";
+                                            break;
+                                        case 2:
+                                            strOrderby = "bbb.ID  desc  ,aa.rootid desc,aa.treeIndex desc";
+                                            break;
+                                        default:
+                                            strOrderby = "bbb.ID  ,aa.rootid desc,aa.treeIndex desc ";
+                                            break;
+                                    }
+                                }
+                            }
+                        }
+                        break;
+                    case 19:
+                        // guid
+                        if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()) && CyvaVel.Core.StringExtensions.IsSplitGuid(sc.val1.ToString()))
+                        {
+                            rrrr = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, rrrr, sc, bmki, formatQuery, ref sqlPara, ref dc);
+                        }
+                        break;
+                    case 13:
+                    case 17:
+                    case 20:
+                        //用户组,内容组
+                        if (sc.val1 != null && sc.val1.ToString() != "0" && CyvaVel.Core.StringExtensions.IsSplitInt(sc.val1.ToString()))
+                        {
+                            rrrr = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, rrrr, sc, bmki,formatQuery, ref sqlPara, ref dc);
+
+                        }
+                        break;
+                    
+                    case 12:
+                        //用户
+                        if (sc.val1 != null && CyvaVel.Core.StringExtensions.IsSplitGuid(sc.val1.ToString()))
+                        {
+                            rrrr = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, rrrr, sc, bmki,formatQuery, ref sqlPara, ref dc);
+                        }
+                        break;
+                    case 4:
+                        //浮点数
+                        if (pageId > 0)
+                        {
+                            if (usedPatterns.Any(an => an.pTypeId == sc.pTypeId && an.eName == sc.pName))
+                            {
+                                var ename = usedPatterns.Find(an => an.pTypeId == sc.pTypeId && an.eName == sc.pName).eName;
+
+
+
+                                var ztr2 = indexColumn.Contains(sc.patternId) ? mapedColumn[sc.patternId] : @"Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.floatSET,'(?<=<" + sc.patternId + @":)[\d\.-]+'))";
+                                      
+
+                                strOther = strOther.Replace("[" + ename + "]", ztr2);
+                            }
+                        }
+                        if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()) && CyvaVel.Core.StringExtensions.IsDouble(sc.val1.ToString()))
+                        {
+                            rrrr = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, rrrr, sc, bmki,formatQuery,  ref sqlPara, ref dc);
+                        }
+                        if (sc.orderBy != null)
+                        {
+                            if (sc.orderBy > 0)
+                            {
+                                if (!otherCategorySearch)
+                                {
+                                    if (mapedColumn.Keys.Contains(sc.patternId))
+                                    {
+
+                                        strOrderby = mapedColumn[sc.patternId];
+
+                                        if (sc.orderBy == 2)
+                                        {
+                                            strOrderby = mapedColumn[sc.patternId] + "  desc";
+                                        }
+                                    }
+                                }
+                                else
+                                {
+                                    strBmkway = " left join   [dbo].[CooItem] bbb on aa.rootId=bbb.ID ";
+                                    switch (sc.orderBy)
+                                    {
+                                        case 1:
+                                            strOrderby = "bbb.ID ,aa.rootid desc,aa.treeIndex desc";
+                                            break;
+                                        case 2:
+                                            strOrderby = "bbb.ID  desc  ,aa.rootid desc,aa.treeIndex desc";
+                                            break;
+                                        default:
+                                            strOrderby = "bbb.ID  ,aa.rootid desc,aa.treeIndex desc ";
+                                            break;
+                                    }
+                                }
+                            }
+                        }
+                        break;
+
+                    case 6:
+                        // 日期
+                        if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()))
+                        {
+                            if (!CyvaVel.Core.StringExtensions.IsDateTIme(sc.val1.ToString()))
+                            {
+                                DateTime d9 = new DateTime();
+                                if (!DateTime.TryParse(sc.val1.ToString(), out d9))
+                                {
+                                    continue;
+                                }
+                            }
+                            rrrr = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, rrrr, sc, bmki,formatQuery,  ref sqlPara, ref dc);
+                        }
+                        if (sc.orderBy != null)
+                        {
+                            if (sc.orderBy > 0)
+                            {
+                                if (!otherCategorySearch)
+                                {
+                                    if (mapedColumn.Keys.Contains(sc.patternId))
+                                    {
+
+                                        strOrderby = mapedColumn[sc.patternId];
+
+                                        if (sc.orderBy == 2)
+                                        {
+                                            strOrderby = mapedColumn[sc.patternId] + "  desc";
+                                        }
+                                    }
+                                }
+                                else
+                                {
+                                    strBmkway = " left join   [dbo].[CooItem] bbb on aa.rootId=bbb.ID ";
+                                    switch (sc.orderBy)
+                                    {
+                                        case 1:
+                                            strOrderby = "bbb.ID ,aa.rootid desc,aa.treeIndex desc";
+                                            break;
+                                        case 2:
+                                            strOrderby = "bbb.ID  desc  ,aa.rootid desc,aa.treeIndex desc";
+                                            break;
+                                        default:
+                                            strOrderby = "bbb.ID  ,aa.rootid desc,aa.treeIndex desc ";
+                                            break;
+                                    }
+                                }
+                            }
+                        }
+                        break;
+                    case 16:
+                        // 统计组
+                        if (sc.val1 == null && sc.orderBy == null)
+                        {
+                            continue;
+                        }
+                        if (sc.val1 != null)
+                        {
+                            rrrr = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, rrrr, sc, bmki,formatQuery, ref sqlPara, ref dc);
+                        }
+                        if (sc.orderBy != null)
+                        {
+                            if (otherCategorySearch)
+                            {
+                                strBmkway = " left join   [dbo].[CooItem] bbb on aa.rootId=bbb.ID ";
+                                switch (sc.orderBy)
+                                {
+                                    case 1:
+                                        strOrderby = "bbb.ID ,aa.rootid desc,aa.treeIndex desc";
+                                        break;
+                                    case 2:
+                                        strOrderby = "bbb.ID  desc  ,aa.rootid desc,aa.treeIndex desc";
+                                        break;
+                                    default:
+                                        strOrderby = "bbb.ID  ,aa.rootid desc,aa.treeIndex desc ";
+                                        break;
+                                }
+                            }
+                            else
+                            {
+                                switch (sc.orderBy)
+                                {
+                                    case 1:
+                                        strOrderby = " aa.indexId asc";
+                                        break;
+                                    case 2:
+                                        strOrderby = " aa.indexId desc";
+                                        break;
+                                    default:
+                                        break;
+                                }
+                            }
+
+                        }
+
+                        break;
+
+                    case 18:
+                        //目录分类
+
+                        if (sc.val1 != null || sc.val2 != null)
+                        {
+
+
+                            if (sc.val1 != null && CyvaVel.Core.StringExtensions.IsInt(sc.val1.ToString()))
+                            {
+                                rrrr = CyvaVel.WcfServer.ServerCore.Service.common.sqlReplace(rrrr, sc, " aa.parentId = " + MappingId(Convert.ToInt32(sc.val1), categoryId), formatQuery);
+                            }
+
+                            if (sc.val2 != null)
+                            {
+                                string[] gg = sc.val2.ToString().Split(',');
+                                if (gg.Length > 0 && CyvaVel.Core.StringExtensions.IsInt(gg[0]) && Convert.ToInt32(gg[0]) > 0)
+                                {
+                                    rrrr = CyvaVel.WcfServer.ServerCore.Service.common.sqlReplace(rrrr, sc, " aa.rootId = " + MappingId(Convert.ToInt32(gg[0]), categoryId), formatQuery);
+                                }
+                                if (gg.Length > 1 && CyvaVel.Core.StringExtensions.IsInt(gg[1]))
+                                {
+                                    rrrr = CyvaVel.WcfServer.ServerCore.Service.common.sqlReplace(rrrr, sc, " isnull(aa.depth,0) <=" + gg[1].ToString(), formatQuery);
+                                }
+                            }
+
+                        }
+
+                        break;
+
+                    default:
+                        break;
+                }
+
+              
+            }
+
+            //构造sql语句
+            if (string.IsNullOrWhiteSpace(strOrderby)||strOrderby == "aa.indexId")
+            {
+                if (!otherCategorySearch)
+                {
+                    strOrderby = "aa.indexId desc";
+                }
+                else
+                {
+                    strBmkway = " left join   [dbo].[CooItem] bbb on aa.rootId=bbb.ID ";
+                    strOrderby = "bbb.ID desc,aa.rootid desc,aa.treeIndex desc";
+
+                }
+            }
+            // 强化查询
+            if (otherCategoryPatterns.Count>0)
+            {
+
+
+                
+                var jids = otherCategoryPatterns.Where(an=>an.otherCategoryId>0 ).Select(an=> an.otherCategoryId.Value).Distinct().ToList();
+
+                foreach (var j in jids)
+                {
+                    var otherIndexColumn = SCS.ListCompanyCategoryPatterns(companyId,j).Where(an => an.pTypeId == 2 || an.pTypeId == 3).Select(an => an.ID).ToList();
+                    var otherMapedColumn = SCS.IndexColumnMapping(companyId,j);
+
+                    if (!strOther3.Contains("jjj")) strOther3 += " inner join  [dbo].[CooItemJoin] jjj on aa.ID= jjj.baseId ";
+
+               
+
+
+                    var sc2222 = otherCategoryPatterns.Where(an => an.otherCategoryId == j).Select(an => new SearchCondition() { pTypeId = an.sc.pTypeId, patternId = an.sc.patternId,val1 = an.sc.val1 }).ToList();
+
+
+
+                    strOther3 = strOther3  + "inner join   [dbo].[CooItem] aj" + j.ToString() + " on jjj.joinId =  aj" + j.ToString() + ".ID ";
+
+                    foreach (var sc in sc2222)
+                    {
+                        dc++;
+                        switch (sc.pTypeId)
+                        {
+                            case 1:
+                                //单行文本
+
+                                if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()))
+                                {
+                                    rrrr = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, rrrr, sc, j, formatQuery, ref sqlPara, ref dc);
+                                }
+                                break;
+
+                            case 5:
+                            case 7:
+                                //邮箱
+                                if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()))
+                                {
+                                    rrrr = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, rrrr, sc, j, formatQuery, ref sqlPara, ref dc);
+                                }
+                                break;
+                            case 13:
+                            case 17:
+                            case 20:
+                                //用户组,内容组
+                                if (sc.val1 != null && sc.val1.ToString() != "0" && CyvaVel.Core.StringExtensions.IsSplitInt(sc.val1.ToString()))
+                                {
+                                    rrrr = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, rrrr, sc, j, formatQuery, ref sqlPara, ref dc); ;
+                                }
+                                break;
+                            case 12:
+                                //用户
+                                if (sc.val1 != null && CyvaVel.Core.StringExtensions.IsGuid(sc.val1.ToString()))
+                                {
+                                    rrrr = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, rrrr, sc, j, formatQuery, ref sqlPara, ref dc);
+                                }
+                                break;
+                            case 15:
+
+                                    rrrr += " a" + j + ".status >0 ";
+                                
+
+                                break;
+
+                            case 2:
+                            case 3:
+                                //整数
+                                if (sc.val1 != null && CyvaVel.Core.StringExtensions.IsInt(sc.val1.ToString()))
+                                {
+                                    rrrr = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, rrrr, sc, j, formatQuery, ref sqlPara, ref dc);
+                                }
+                                break;
+                            case 19:
+                                // guid
+                                if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()) && CyvaVel.Core.StringExtensions.IsSplitGuid(sc.val1.ToString()))
+                                {
+                                    rrrr = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, rrrr, sc, j, formatQuery, ref sqlPara, ref dc);
+                                }
+                                break;
+                            case 4:
+                                //浮点数
+                                if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()) && CyvaVel.Core.StringExtensions.IsDouble(sc.val1.ToString()))
+                                {
+                                    rrrr = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, rrrr, sc, j, formatQuery , ref sqlPara, ref dc);
+                                }
+
+                                break;
+
+                            case 6:
+                                // 日期
+                                if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()) && CyvaVel.Core.StringExtensions.IsDateTIme(sc.val1.ToString()))
+                                {
+                                    rrrr = ServerCore.Service.common.sqlReplace(otherIndexColumn, otherMapedColumn, rrrr, sc, j, formatQuery , ref sqlPara, ref dc);
+                                }
+
+                                break;
+                        }
+
+
+
+
+                    }
+                   
+                }
+           
+            }
+
+            if (hasBaseItemSrole)
+            {
+                strSql = "select  ROW_NUMBER() OVER ( ORDER BY " + strOrderby + " ) AS RowNum, aa.*  from  [dbo].[CooItem] aa " + strOther3 + strBmkway + "  where aa.companyId=" + companyId + " and aa.categoryId=" + categoryId + " and " + strJoinCol + rrrr;
+            }
+            else
+            {
+                strSql = "select  ROW_NUMBER() OVER ( ORDER BY " + strOrderby + " ) AS RowNum, aa.*   " + strColumns + " from  [dbo].[CooItem] aa  " + strOther3 + strBmkway + "  where aa.companyId=" + companyId + " and aa.categoryId=" + categoryId + " and  " + strJoinCol + rrrr + " and (  ";
+
+                var strAuth = string.Empty;
+                foreach (var uid in pAuthUserId)
+                {
+                    if (mapedColumn.Keys.Contains(uid))
+                    {
+                        dc++;
+                        sqlPara.Add(ServerCore.Service.common.MakeParaGuid("@_p" + dc, Guser));
+                        strAuth += string.IsNullOrWhiteSpace(strAuth) ? " aa." + mapedColumn[uid] + " = @_p" + dc : " or  aa." + mapedColumn[uid] + " = @_p" + dc;
+                    }
+                    else
+                    {
+                        dc++;
+                        sqlPara.Add(ServerCore.Service.common.MakeParaGuid("@_p" + dc, Guser));
+                        strAuth += string.IsNullOrWhiteSpace(strAuth) ? " aa.userSET like '%<" + uid + ":' + CONVERT(nvarchar(36), @_p" + dc + ") + '%' " : " or   aa.userSET like '%<" + uid + ":' + CONVERT(nvarchar(36), @_p" + dc + ") + '%' ";
+                    }
+                }
+
+                foreach (var gid in pAuthUserGrupId)
+                {
+                    dc++;
+                    sqlPara.Add(ServerCore.Service.common.MakePara2("@_p" + dc, Guser.ToString()));
+                    strAuth += string.IsNullOrWhiteSpace(strAuth) ? " aa.userGroupSET like '%<" + gid + ":%' + @_p" + dc + " + '%' " : " or   aa.userGroupSET like '%<" + gid + ":%' + @_p" + dc + " + '%' ";
+                }
+
+                strSql = strSql + strAuth + " )";
+            }
+
+            if (!CyvaVel.Core.cs.IllegalExpression(strOther) && !otherQuery)
+            {
+                strOther = string.Empty;
+            }
+
+            if (!string.IsNullOrEmpty(strOther))
+            {
+                strOther = "," + strOther;
+            }
+
+
+            var str0 = string.Empty;
+            str0 = Regex.Replace(strSql, @"ROW_NUMBER[\s\S]+from", " count(*) " + strOther.sqlChar() + " from ", RegexOptions.IgnoreCase);
+
+
+            var ss6 = dc + 1;
+            var ss7 = dc + 2;
+            sqlPara.Add(new SqlParameter("@_p" + ss6, beginIndex));
+            sqlPara.Add(new SqlParameter("@_p" + ss7, endIndex));
+
+            strSql = "select * from (" + strSql + " ) as zz where RowNum>@_p" + ss6 + " and RowNum<=@_p" + ss7;
+
+            strSql = strSql + " " + str0;
+
+            strSql = @"
+                        declare @ids table
+                        (
+                          zid int
+                        )
+
+                        declare @tempItem  table
+                        (
+                            RowNum int,
+                            [ID] [int] ,
+	                        [parentId] [int] ,
+	                        [status] [int] ,
+	                        [depth] [int] ,
+	                        [companyId] [int] ,
+	                        [intSET] [nvarchar](max) ,
+	                        [datetimeSET] [nvarchar](max) ,
+	                        [floatSET] [nvarchar](max) ,
+	                        [userSET] [nvarchar](max) ,
+	                        [stringSET] [nvarchar](max) ,
+	                        [wikiSET] [nvarchar](max) ,
+	                        [statGroupSET] [nvarchar](max) ,
+	                        [categoryId] [int] ,
+	                        [workflowId] [int] ,
+	                        [userGroupSET] [nvarchar](max) ,
+	                        [boolSET] [nvarchar](max) ,
+	                        [attachmentSET] [nvarchar](max) ,
+	                        [tagSET] [nvarchar](max) ,
+	                        [indexId] [int] ,
+	                        [rootId] [int] ,
+	                        [treeIndex] [float] ,
+	                        [t] [datetime] ,
+	                        [bkSessionId] [int] ,
+	                        [i0] [int] ,
+	                        [i1] [int] ,
+	                        [i2] [int] ,
+	                        [i3] [int] ,
+	                        [i4] [int] ,
+	                        [i5] [int] ,
+	                        [i6] [int] ,
+	                        [i7] [int] ,
+	                        [i8] [int] ,
+	                        [i9] [int] ,
+	                        [f0] [decimal](18, 4) ,
+	                        [f1] [decimal](18, 4) ,
+	                        [f2] [decimal](18, 4) ,
+	                        [f3] [decimal](18, 4) ,
+	                        [f4] [decimal](18, 4) ,
+	                        [f5] [decimal](18, 4) ,
+	                        [f6] [decimal](18, 4) ,
+	                        [f7] [decimal](18, 4) ,
+	                        [f8] [decimal](18, 4) ,
+	                        [f9] [decimal](18, 4) ,
+	                        [d0] [datetime] ,
+	                        [d1] [datetime] ,
+	                        [d2] [datetime] ,
+	                        [d3] [datetime] ,
+	                        [d4] [datetime] ,
+	                        [d5] [datetime] ,
+	                        [d6] [datetime] ,
+	                        [d7] [datetime] ,
+	                        [d8] [datetime] ,
+	                        [d9] [datetime] ,
+	                        [g0] [uniqueidentifier] ,
+	                        [g1] [uniqueidentifier] ,
+	                        [g2] [uniqueidentifier] ,
+	                        [g3] [uniqueidentifier] ,
+	                        [g4] [uniqueidentifier]                           
+                        )  
+                        insert into @tempItem
+                        " + strSql;
+
+
+            strSql =  strSql + " \r\n                      select * from @tempItem";
+            strSql = strSql + strAdd;
+            strSql = strSql + strDetail;
+            strSql = strSql + "select * from  [dbo].[CooItemJoin] where companyId=" + companyId + " and  baseId in (select zid from @ids) ";
+            strSql = strSql + "select * from  [dbo].[Attachment] where companyId=" + companyId + " and  itemId in (select zid from @ids) ";
+
+            
+            DataSet ds = DataProvider.GetDataSet(strSql, dbString(), sqlPara.ToArray());
+
+            var retCooItemSS = new DynamicPage();
+            retCooItemSS.itemCount = Convert.ToInt32(ds.Tables[0].Rows[0][0]);
+            retCooItemSS.StatisticsSTR = string.Empty;
+            for (int i = 1; i < ds.Tables[0].Columns.Count; i++)
+            {
+                retCooItemSS.StatisticsSTR += ds.Tables[0].Rows[0][i].ToString() + ",";
+            }
+
+            retCooItemSS.StatisticsSTR = retCooItemSS.StatisticsSTR.Trim(',');
+
+
+            //元素集合
+            //主查询
+            List<CooItemDTO> el00 = new List<CooItemDTO>();
+            if (ds.Tables[1].Rows.Count > 0)
+            {
+                el00 = ds.Tables[1].AsEnumerable().Select(DataRowExt.ItemDTO).ToList();
+            }
+            //分表查询
+            List<CooItemDTO> elX = new List<CooItemDTO>();
+            if (ds.Tables[2].Rows.Count > 0)
+            {
+                elX = ds.Tables[2].AsEnumerable().Select(DataRowExt.ItemDTO).ToList();
+            }
+            //联系查询
+            List<CooItemJoinDTO> elJoins = new List<CooItemJoinDTO>();
+            if (ds.Tables[3].Rows.Count > 0)
+            {
+                elJoins = ds.Tables[3].AsEnumerable().Select(DataRowExt.JoinDTO).ToList();
+            }
+            //附件查询
+            List<AttachmentDTO> elAtta = new List<AttachmentDTO>();
+            if (ds.Tables[4].Rows.Count > 0)
+            {
+                elAtta = ds.Tables[4].AsEnumerable().Select(DataRowExt.AttaDTO).ToList();
+            }
+
+
+            //元素返回
+            var el0 = new List<dynamic>();
+
+            el0 = makeStupid(listPatterns, el00, elX, elAtta, elJoins, indexColumn, mapedColumn);
+
+            // 关联分类元素
+            var columnAuths = SCS.ListColumnAuth(companyId);
+            var roleIds = Grole.Split(',').Select(an => Guid.Parse(an)).ToList();
+            columnAuths = columnAuths.Where(an => roleIds.Any(r => r == an.roleId)).ToList();
+
+            foreach (var jid in listviewjoins.Select(an => an.joinCategoryId).Distinct().ToList())
+            {
+                var subPatterns = SCS.ListCompanyCategoryPatterns(companyId, jid);
+                subPatterns = subPatterns.SelectMany(an => listviewjoins, (n, m) => new { pattern = n, join = m })
+                    .SelectMany(an => columnAuths, (n, m) => new { pj = n, auth = m })
+                    .Where(an => an.auth.patternId == an.pj.pattern.ID && an.pj.join.joinCategoryId == an.pj.pattern.categoryId)
+                    .Select(an => an.pj.pattern).ToList();
+                subPatterns = subPatterns.OrderBy(an => an.ID).ToList();
+                if (jid == categoryId)
+                {
+                    subPatterns = listPatterns;
+                }
+
+                var subIndexColumn = SCS.ListCompanyCategoryPatterns(companyId, jid).Where(an => an.pTypeId == 2 || an.pTypeId == 3).Select(an => an.ID).ToList();
+                var subMapedColumn = SCS.IndexColumnMapping(companyId, jid);
+                var subCooItemRet = elX.Where(an => an.categoryId == jid).ToList();
+                var subItems = makeStupid(subPatterns, subCooItemRet, new List<CooItemDTO>(), elAtta, elJoins, subIndexColumn, subMapedColumn);
+
+                if (jid == categoryId)
+                {
+                    for (int f = 0; f < subItems.Count; f++)
+                    {
+                        var join = new CooItemJoinDTO();
+                        if (el00.Where(an => an.ID == subCooItemRet[f].parentId).ToList().Count > 0)
+                        {
+                            join.baseId = el00.Where(an => an.ID == subCooItemRet[f].parentId).ToList()[0].indexId;
+                        }
+                        else
+                        {
+                            join.baseId = el00.Where(an => an.ID == subCooItemRet[f].rootId).ToList()[0].indexId;
+                        }
+                        join.joinCategoryId = subCooItemRet[f].categoryId;
+                        join.joinId = subCooItemRet[f].indexId;
+                        var kv = new KeyValuePair<string, CooItemJoinDTO>(categoryId.ToString() + "_" + join.joinId.ToString(), join);
+                        retNumber.Add(JsonConvert.SerializeObject(kv), JsonConvert.SerializeObject(subItems[f]));
+                    }
+                }
+                else
+                {
+                    for (int f = 0; f < subItems.Count; f++)
+                    {
+                        var subjoins = elJoins.Where(an => an.joinId == subCooItemRet[f].ID).ToList();
+                        if (subjoins.Count > 0)
+                        {
+                            int? subIndexId = elX.Find(an => an.ID == subjoins[0].joinId).indexId;
+                            var kv = new KeyValuePair<string, CooItemJoinDTO>(subjoins[0].joinCategoryId.ToString() + "_" + subIndexId.ToString(), subjoins[0]);
+                            retNumber.Add(JsonConvert.SerializeObject(kv), JsonConvert.SerializeObject(subItems[f]));
+                        }
+                    }
+                }
+            }
+
+            retCooItemSS.listItems = new List<string>();
+            foreach (var b in el0)
+            {
+                retCooItemSS.listItems.Add(FilterNull(JsonConvert.SerializeObject(b)));
+            }
+
+            ret2 = retNumber;
+
+            return retCooItemSS;
+        }
+
+    
+
+
+
+     
+    }
+}

@@ -1,0 +1,564 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.ServiceModel;
+using System.Text;
+using CyvaVel.WcfCommon;
+using CyvaVel.WcfCommon.DTO;
+using CyvaVel.WcfCommon.Security;
+using CyvaVel.Data;
+using CyvaVel.WcfServer;
+using CyvaVel.WcfServer.ServerCore;
+using CyvaVel.Core;
+using System.Data.SqlClient;
+using System.Text.RegularExpressions;
+
+namespace CyvaVel.WcfServer
+{
+    public partial class CooItemService : BaseService, CyvaVel.WcfCommon.ICooItemService
+    {
+        /// <summary>
+        /// Builds one dynamic row object per item in listCooItemRet, holding one slot per pattern
+        /// plus trailing slots for depth and tree index. Pattern fields come from the item itself
+        /// or, for patterns of another category, from the first joined item of that category.
+        /// </summary>
+        protected List<object> makeStupid2(List<CooItemPatternDTO> listPatterns, List<CooItemDTO> listCooItemRet, List<CooItemDTO> listCooItemOther, List<AttachmentDTO> listAttachments, List<CooItemJoinDTO> listCooItemJoins, List<int> excolumns, Dictionary<int, string> dc, Dictionary<int, int> mappingIds)
+        {
+            //StupidDynamic
+            var retCog = new List<object>();
+            //Pattern version , category , parentid , fulltext search
+            var coLogicJoinNum = listPatterns.Count + 3;
+            // Returns before any company lookups when there is nothing to build.
+            if (listCooItemRet.Count == 0)
+            {
+                return retCog;
+            }
+
+
+
+            var listCompanyPatterns = SCS.ListCompanyPatterns(this.companyId);
+
+            var listViewJoins = SCS.ListViewJoins(this.companyId);
+
+            //filter Pattern Permisison
+            var allowedPatterns = SCS.allowedPatterns(listPatterns, companyId, Guser);
+
+            var sb = new StringBuilder();
+
+            // Pairs each joined item with every join record whose joinId equals its ID, so a join
+            // can later be found by baseId and joinCategoryId.
+            var listCjc = listCooItemOther.SelectMany(c => listCooItemJoins, (c, d) => new t<CooItemDTO, CooItemJoinDTO>(c, d)).Where(a => a.c.ID == a.d.joinId).Select(a => new t<CooItemDTO, CooItemJoinDTO>(a.c, a.d)).ToList();
+
+
+            //order patterns               
+            listPatterns = listPatterns.OrderBy(x => x.ID).ToList();
+
+            // Passing true makes this throw when no row type exists for the slot count, rather
+            // than returning null.
+            var type = Type.GetType("CyvaVel.Core.StupidDynamic_" + coLogicJoinNum + ",CyvaVel.Core", true);
+            foreach (var ci in listCooItemRet)
+            {
+                //stupidDynamic
+                var o = Activator.CreateInstance(type);
+
+                // Slot index for the current pattern. It must advance exactly once per pattern,
+                // including skipped ones, or later values land in the wrong slot.
+                int num = 0;
+
+                foreach (var p in listPatterns)
+                {
+
+                    bool canShow = true;
+                    // A pattern the user may not see still takes its slot. Its value is left at
+                    // the type's default.
+                    if (!allowedPatterns.Any(x => x.ID == p.ID))
+                    {
+                        canShow = false;
+                    }
+
+
+                    CooItemDTO currentCi = ci;
+
+                    // For a pattern from another category, the value comes from the first joined
+                    // item of that category. If there is none, the slot stays empty.
+                    if (p.categoryId != ci.categoryId)
+                    {
+                        currentCi = null;
+
+
+                        var foundrets = listCjc.Where(x => x.d.baseId == ci.ID && x.d.joinCategoryId == p.categoryId).ToList();
+
+                        if (foundrets.Count > 0)
+                        {
+                            currentCi = foundrets[0].c;
+                        }
+                    }
+
+                    if (currentCi == null)
+                    {
+                        // Advances the slot before skipping, so later patterns keep their
+                        // positions.
+                        num++; // for STE
+                        continue;
+                    }
+
+                    switch (p.pTypeId)
+                    {
+                        // Type 15 writes nothing and leaves the slot at its default.
+                        case 15:
+                            {
+                                break;
+                            }
+                        case 2: //number
+                        case 3: //number
+                            {
+                                if (currentCi != null && canShow)
+                                {
+                                    int? v = null;
+                                    // Patterns listed in excolumns are read from a DTO property
+                                    // whose name dc holds for that pattern ID, so dc must contain
+                                    // every such ID.
+                                    if (excolumns.Contains(p.ID))
+                                    {
+                                        v = (int?)currentCi.GetType().GetProperty(dc[p.ID]).GetValue(currentCi, null);
+                                    }
+                                    else
+                                    {
+                                        if (!string.IsNullOrWhiteSpace(currentCi.intSET))
+                                        {
+                                            // Values are stored as "<patternId:value/>". For
+                                            // pattern 12, "<12:-5/>" yields -5. With no match,
+                                            // Groups[1] is an empty string and the value stays
+                                            // null.
+                                            var foundString = Regex.Match(currentCi.intSET, "<" + p.ID + @":([\d-]+)/>").Groups[1].Value;
+                                            if (!string.IsNullOrWhiteSpace(foundString))
+                                            {
+                                                v = Convert.ToInt32(foundString);
+                                            }
+                                        }
+                                    }
+                                    type.GetProperty("v" + num).SetValue(o, v, null);
+                                }
+                                break;
+                            }
+                        case 21: //public
+                            {
+                                if (canShow && currentCi != null)
+                                {
+                                    var tv = false;
+                                    if (currentCi.isPublic != null)
+                                    {
+                                        tv = currentCi.isPublic.Value;
+                                    }
+                                    type.GetProperty("v" + num).SetValue(o, tv, null);
+                                }
+                                break;
+                            }
+                        case 1:  //boolean
+                            {
+                                // The match ignores case, so "<4:TRUE/>" also counts as true.
+                                if (canShow && !string.IsNullOrWhiteSpace(currentCi.boolSET) && currentCi != null)
+                                {
+                                    var v = false;
+                                    sb = new StringBuilder();
+                                    sb.AppendFormat(@"<{0}:(true|false)\/>", p.ID);
+
+                                    var foundString = Regex.Match(currentCi.boolSET, sb.ToString(), RegexOptions.IgnoreCase).Groups[1].Value;
+                                    if (foundString.ToLower() == "true")
+                                    {
+                                        v = true;
+                                    }
+
+
+                                    // False is never written, so the slot keeps its default.
+                                    if (!v)
+                                    {
+                                        break;
+                                    }
+
+                                    type.GetProperty("v" + num).SetValue(o, v, null);
+
+                                }
+                                break;
+                            }
+                        case 10: //Attachments
+                            {
+                                if (!string.IsNullOrWhiteSpace(currentCi.attachmentSET) && canShow && currentCi != null)
+                                {
+                                    sb = new StringBuilder();
+                                    // The same pattern may appear several times in attachmentSET,
+                                    // one ID per tag, and all matches are collected.
+                                    sb.AppendFormat("<{0}:(\\d+)\\/>", p.ID);
+
+                                    var matches = Regex.Matches(currentCi.attachmentSET, sb.ToString());
+                                    var attids = new List<int>();
+                                    for (int i = 0; i < matches.Count; i++)
+                                    {
+                                        attids.Add(Convert.ToInt32(matches[i].Groups[1].Value));
+                                    }
+                                    var rets = new List<AttachmentDTO>();
+                                    // Keeps this item's attachments whose IDs are not among those
+                                    // listed for this pattern. The slot is set only if at least
+                                    // one remains.
+                                    rets = listAttachments.Where(x => x.itemId == currentCi.ID && !attids.Contains(x.ID)).ToList();
+
+                                    if (rets.Count > 0)
+                                    {
+                                        type.GetProperty("v" + num).SetValue(o, rets, null);
+                                    }
+                                }
+
+                                break;
+                            }
+                        case 11:  //Primary Attachments
+                            {
+                                if (!string.IsNullOrWhiteSpace(currentCi.attachmentSET) && canShow && currentCi != null)
+                                {
+                                    sb = new StringBuilder();
+                                    sb.AppendFormat("<{0}:(\\d+)\\/>", p.ID);
+
+                                    var foundString = Regex.Match(currentCi.attachmentSET, sb.ToString()).Groups[1].Value;
+                                    if (!string.IsNullOrWhiteSpace(foundString))
+                                    {
+                                        // If the listed ID is absent from listAttachments, rd
+                                        // stays a new DTO with no Filename, so nothing is written.
+                                        var dbm = listAttachments.Where(x => x.ID == Convert.ToInt32(foundString)).ToList();
+                                        var rd = new AttachmentDTO();
+                                        if (dbm.Count > 0)
+                                        {
+                                            rd = dbm[0];
+                                        }
+
+                                        if (rd != null)
+                                        {
+                                            if (!string.IsNullOrWhiteSpace(rd.Filename))
+                                            {
+                                                type.GetProperty("v" + num).SetValue(o, rd, null);
+                                            }
+                                        }
+
+                                    }
+                                }
+                                break;
+                            }
+                        case 18:
+                            {
+                                if (canShow && currentCi != null)
+                                {
+                                    // The raw parent ID is translated through mappingIds. A parent
+                                    // with no mapping leaves the slot empty.
+                                    if (currentCi.parentId != null && mappingIds.ContainsKey(currentCi.parentId.Value))
+                                    {
+                                        type.GetProperty("v" + num).SetValue(o, mappingIds[currentCi.parentId.Value], null);
+                                    }
+                                }
+                                break;
+                            }
+                        case 13:
+                            {
+                                if (canShow && currentCi != null)
+                                {
+                                    // A missing workflow is written as 0, not left null.
+                                    int v = 0;
+                                    if (currentCi.workflowId != null)
+                                    {
+                                        v = currentCi.workflowId.Value;
+                                    }
+                                    type.GetProperty("v" + num).SetValue(o, v, null);
+                                }
+                                break;
+                            }
+                        case 14:
+                            {
+                                if (canShow && currentCi != null)
+                                {
+                                    var founds = listCooItemJoins.Where(x => x.baseId == currentCi.ID && x.joinCategoryId == p.categoryId).ToList();
+                                    if (founds.Count > 0)
+                                    {
+                                        // Written as "categoryId_joinId". A join to item 42 in
+                                        // category 7 gives "7_42".
+                                        type.GetProperty("v" + num).SetValue(o, founds[0].joinCategoryId + "_" + founds[0].joinId, null);
+                                    }
+                                }
+                                break;
+                            }
+                        case 16:
+                            {
+                                if (canShow && currentCi != null)
+                                {
+                                    // Requires indexId to have a value. Reading Value on a null
+                                    // indexId throws.
+                                    type.GetProperty("v" + num).SetValue(o, currentCi.indexId.Value, null);
+                                }
+                                break;
+                            }
+                        case 17: //tag
+                            {
+                                if (canShow && currentCi != null && !string.IsNullOrWhiteSpace(currentCi.tagSET))
+                                {
+                                    sb = new StringBuilder();
+                                    sb.AppendFormat(@"<{0}:([\d,]+)\/>", p.ID);
+
+                                    var foundString = Regex.Match(currentCi.tagSET, sb.ToString()).Groups[1].Value;
+                                    List<CooTagNormalDTO> tags = new List<CooTagNormalDTO>();
+                                    if (!string.IsNullOrWhiteSpace(foundString))
+                                    {
+                                        // The captured group is a comma list. "3,8" selects tags 3
+                                        // and 8 from the company's tag list.
+                                        var tids = foundString.Split(',').AsEnumerable().Select(a => { return Convert.ToInt32(a); }).ToList();
+                                        tags = SCS.ListTagNormals(companyId).Where(x => tids.Contains(x.ID)).ToList();
+                                    }
+
+                                    // The list is written even when no tags matched, so the slot
+                                    // can hold an empty list.
+                                    type.GetProperty("v" + num).SetValue(o, tags, null);
+                                }
+                                break;
+                            }
+                        case 12: //user
+                            {
+                                if (canShow && currentCi != null)
+                                {
+                                    var user = new cUser();
+                                    // Starts as Guid.Empty rather than null, so the lookup below
+                                    // also runs when no user is stored. A Guid.Empty ID simply
+                                    // finds no user.
+                                    Guid? userid = Guid.Empty;
+                                    if (excolumns.Contains(p.ID))
+                                    {
+                                        userid = (Guid?)currentCi.GetType().GetProperty(dc[p.ID]).GetValue(currentCi, null);
+                                    }
+                                    else
+                                    {
+                                        if (!string.IsNullOrWhiteSpace(currentCi.userSET))
+                                        {
+                                            var foundString = Regex.Match(currentCi.userSET, "<" + p.ID + ":([^>]+)/>").Groups[1].Value;
+                                            if (!string.IsNullOrWhiteSpace(foundString))
+                                            {
+                                                userid = new Guid(foundString);
+                                            }
+                                        }
+                                    }
+                                    if (userid != null)
+                                    {
+                                        // Find returns null when no company user has that ID. The
+                                        // break below then leaves the slot at its default.
+                                        user = SCS.ListCompanyUsers(companyId).Find(delegate (cUser x) { return x.UserId == userid; });
+                                    }
+
+                                    if (user == null)
+                                    {
+                                        break;
+                                    }
+
+                                    type.GetProperty("v" + num).SetValue(o, user, null);
+                                }
+                                break;
+                            }
+                        case 4: //float
+                            {
+                                if (canShow && currentCi != null)
+                                {
+                                    decimal? v = null;
+
+                                    if (excolumns.Contains(p.ID))
+                                    {
+                                        v = (decimal?)currentCi.GetType().GetProperty(dc[p.ID]).GetValue(currentCi, null);
+                                    }
+                                    else
+                                    {
+                                        if (!string.IsNullOrWhiteSpace(currentCi.floatSET))
+                                        {
+                                            // Accepts digits, "." and "-". "<9:-1.5/>" yields -1.5
+                                            // via Convert.ToDecimal, which uses the current
+                                            // culture.
+                                            var foundString = Regex.Match(currentCi.floatSET, "<" + p.ID + @":([\d\.-]+)/>").Groups[1].Value;
+                                            if (!string.IsNullOrWhiteSpace(foundString))
+                                            {
+                                                v = Convert.ToDecimal(foundString);
+                                            }
+                                        }
+                                    }
+                                    // A missing value is not written, so the slot keeps its
+                                    // default.
+                                    if (!v.HasValue)
+                                    {
+                                        break;
+                                    }
+                                    type.GetProperty("v" + num).SetValue(o, v, null);
+                                }
+                                break;
+                            }
+                        case 19:
+                            {
+                                if (canShow && currentCi != null && !string.IsNullOrWhiteSpace(currentCi.userGroupSET))
+                                {
+
+                                    sb = new StringBuilder();
+                                    sb.AppendFormat(@"<{0}:([^>]+)\/>", p.ID);
+
+                                    // Written as the raw captured text. It is an empty string when
+                                    // this pattern has no entry.
+                                    var v = Regex.Match(currentCi.userGroupSET, sb.ToString()).Groups[1].Value;
+
+                                    type.GetProperty("v" + num).SetValue(o, v, null);
+                                }
+                                break;
+                            }
+                        case 20:
+                            {
+                                if (canShow && currentCi != null && !string.IsNullOrWhiteSpace(currentCi.statGroupSET))
+                                {
+
+                                    sb = new StringBuilder();
+                                    sb.AppendFormat(@"<{0}:([^>]+)\/>", p.ID);
+
+                                    var v = Regex.Match(currentCi.statGroupSET, sb.ToString()).Groups[1].Value;
+
+                                    type.GetProperty("v" + num).SetValue(o, v, null);
+                                }
+                                break;
+                            }
+                        case 5: //string
+                            {
+                                if (canShow && currentCi != null)
+                                {
+
+                                    // For joined categories whose view relation is 2 or 4, values
+                                    // from all joined items are joined with commas. Joined items
+                                    // with an empty stringSET contribute nothing.
+                                    if (p.categoryId != ci.categoryId && listViewJoins.Any(x => x.joinCategoryId == p.categoryId && (x.nRelation == 2 || x.nRelation == 4)))
+                                    {//resolve on multi join(2-m)
+
+                                        var founds = listCjc.Where(x => x.d.baseId == ci.ID && x.d.joinCategoryId == p.categoryId).ToList();
+                                        if (founds.Count > 0)
+                                        {
+                                            var foundString = string.Empty;
+                                            foreach (var f in founds)
+                                            {
+
+                                                if (!string.IsNullOrWhiteSpace(f.c.stringSET))
+                                                {
+                                                    foundString += Regex.Match(f.c.stringSET, "<" + p.ID + @":([^>]+)\/>").Groups[1].Value + ",";
+                                                }
+                                            }
+                                            // Trimming removes only leading and trailing commas. A
+                                            // joined item without an entry for this pattern still
+                                            // leaves an empty element inside, such as "a,,b".
+                                            foundString = foundString.Trim(',');
+                                            type.GetProperty("v" + num).SetValue(o, foundString.UnProtectSpecChar(), null);
+                                        }
+                                        // The multi-join branch always ends here, so the
+                                        // single-item lookup below applies only to one-to-one
+                                        // cases.
+                                        break;
+                                    }
+
+                                    if (!string.IsNullOrWhiteSpace(currentCi.stringSET))
+                                    {
+                                        sb = new StringBuilder();
+                                        sb.AppendFormat(@"<{0}:([^>]+)\/>", p.ID);
+
+                                        var foundString = Regex.Match(currentCi.stringSET, sb.ToString()).Groups[1].Value;
+
+                                        type.GetProperty("v" + num).SetValue(o, foundString.UnProtectSpecChar(), null);
+                                    }
+                                }
+                                break;
+                            }
+                        case 7: //wiki
+                            {
+                                if (!string.IsNullOrWhiteSpace(currentCi.wikiSET) && canShow && currentCi != null)
+                                {
+                                    sb = new StringBuilder();
+                                    sb.AppendFormat(@"<{0}:([^>]+)\/>", p.ID);
+
+                                    var foundString = Regex.Match(currentCi.wikiSET, sb.ToString()).Groups[1].Value;
+
+                                    type.GetProperty("v" + num).SetValue(o, foundString.UnProtectSpecChar(), null);
+                                }
+                                break;
+                            }
+                        case 6: //datatime
+                            {
+                                if (canShow && currentCi != null)
+                                {
+                                    DateTime? v = null;
+                                    if (excolumns.Contains(p.ID))
+                                    {
+                                        v = (DateTime?)currentCi.GetType().GetProperty(dc[p.ID]).GetValue(currentCi, null);
+                                    }
+                                    else
+                                    {
+                                        if (!string.IsNullOrWhiteSpace(currentCi.datetimeSET))
+                                        {
+                                            // The captured text is parsed by Convert.ToDateTime
+                                            // with the current culture.
+                                            var foundString = Regex.Match(currentCi.datetimeSET, "<" + p.ID + ":([^>]+)/>").Groups[1].Value;
+                                            if (!string.IsNullOrWhiteSpace(foundString))
+                                            {
+                                                v = Convert.ToDateTime(foundString);
+                                            }
+                                        }
+                                    }
+                                    if (!v.HasValue)
+                                    {
+                                        break;
+                                    }
+                                    type.GetProperty("v" + num).SetValue(o, v, null);
+
+                                }
+                                break;
+                            }
+                        default:
+                            // Unknown pattern types explicitly set the slot to null.
+                            type.GetProperty("v" + num).SetValue(o, null, null);
+                            break;
+                    }
+                    num++;
+
+                    // Depth goes into the first slot after the pattern slots. It is rewritten on
+                    // every pattern pass with the same value.
+                    type.GetProperty("v" + (coLogicJoinNum - 3)).SetValue(o, ci.depth, null);
+                }
+                // treeIndex takes the last slot. Slot coLogicJoinNum - 2 is never written here.
+                type.GetProperty("v" + (coLogicJoinNum - 1)).SetValue(o, ci.treeIndex, null);
+                retCog.Add(o);
+            }
+            return retCog;
+        }
+        protected CooItemDTO FilterCooItem(CooItemDTO ci, List<CooItemPatternDTO> listPatterns, List<CooItemPatternDTO> originalPattherns)
+        {
+            //filter Pattern Permisison
+            throw new Exception("not implement");
+        }
+        /// <summary>
+        /// Sets status to 1 for the given item indexIds, limited to this company and the given
+        /// category. IDs outside either are left unchanged.
+        /// </summary>
+        public void FindBack(List<int> ids, int cateId)
+        {
+            // Required because Aggregate below throws on an empty sequence.
+            if (ids.Count == 0)
+            {
+                return;
+            }
+
+            var strOfids = new List<string>();
+            var pars = new List<SqlParameter>();
+            // One SQL parameter per ID keeps values out of the query text. Three IDs give
+            // "@itemId0,@itemId1,@itemId2".
+            for (int n = 0; n < ids.Count; n++)
+            {
+                strOfids.Add("@itemId" + n);
+                pars.Add(new SqlParameter("@itemId" + n, ids[n]));
+            }
+
+            var strOfids2 = strOfids.Aggregate((i, j) => i + "," + j);
+
+            pars.Add(new SqlParameter("@cateId", cateId));
+            pars.Add(new SqlParameter("@companyId", companyId));
+            DataProvider.ExecuteSql("update  [dbo].[CooItem] set status=1 where indexId in (" + strOfids2 + ") and companyId =@companyId and categoryId=@cateId ", dbString(), pars.ToArray());
+        }
+    }
+}

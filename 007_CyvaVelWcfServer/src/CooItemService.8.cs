@@ -1,0 +1,852 @@
+/*
+ * Builds one SQL Server query that groups one category of a company's items, and returns each
+ * grouped row as JSON text. First it reads the company's pattern definitions and index-column map,
+ * moves conditions on other categories into a join list, and works out row-level access. Then it
+ * builds three string fragments in step: inner select columns, outer aggregate columns and
+ * group-by columns. The WHERE text comes from the search conditions, optionally shaped by a page
+ * template, and values go into a shared parameter list whose names are numbered by one counter.
+ * After execution each row is copied by position into a loaded type with properties v0, v1 and so
+ * on, then serialized.
+ */
+using CyvaVel.Core;
+using CyvaVel.Data;
+using CyvaVel.WcfCommon;
+using CyvaVel.WcfCommon.DTO;
+using CyvaVel.WcfServer.ServerCore;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using System.ServiceModel;
+using System.ServiceModel.Activation;
+using System.Linq.Expressions;
+using System.Web;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json;
+
+namespace CyvaVel.WcfServer
+{
+    public partial class CooItemService : BaseService, ICooItemService
+    {
+
+        #region group condition get list  
+        /// <summary>
+        /// lgc drives the columns. Each entry's pTypeId picks whether its pattern is counted,
+        /// summed, grouped or bucketed by date. After sorting by orderType, an entry's position
+        /// gives both its SQL column order and the vN property it fills. listSC filters the rows,
+        /// and a positive formatPageId can supply a WHERE template. companyId, Grole and Guser are
+        /// read from the enclosing service rather than passed in.
+        /// </summary>
+        public List<string> ListCooItemGroup(List<SearchCondition> listSC, int categoryId,
+            List<CooViewJoinDTO> listviewjoins,
+            int pageId, int formatPageId, int maxSize, List<GroupCondition> lgc)
+        {
+
+            // All pattern definitions of the company across categories. Later steps compare each
+            // pattern's categoryId with categoryId to tell base-table patterns from ones that need
+            // a join.
+            List<CooItemPatternDTO> app = ServerCore.SCS.ListCompanyPatterns(companyId);
+      
+            // Clamps the row limit used by the final select top: 5000 becomes 1000, 3 becomes 10,
+            // and 250 stays 250.
+            maxSize = (maxSize > 1000) ? 1000 : maxSize;
+            maxSize = (maxSize < 10) ? 10 : maxSize;
+
+            // Patterns with ShowType 3, 17, 18 or 12 have their own index column, looked up in
+            // indexMap, and are read directly. Every other pattern's value is cut out of a packed
+            // text column such as intSET with a regex. Only patterns in this list can be bucketed
+            // by date.
+            List<int> daterPatIds = app.Where(p => (p.ShowType == 3 || p.ShowType == 17 || p.ShowType == 18 || p.ShowType == 12)).Select(p => p.ID).ToList();
+          
+            // Maps a pattern id to its index column name. Every grouped pattern in daterPatIds
+            // must be present here, or the indexer throws KeyNotFoundException.
+            var indexMap = ServerCore.SCS.IndexColumnMapping(companyId);
+            List<SqlParameter> parameters = new List<SqlParameter>();
+
+            // Pairs every search condition with its pattern and keeps those whose pattern belongs
+            // to another category, tagging each with that category as joinId. Conditions whose
+            // patternId matches no pattern drop out here and stay in listSC.
+            var joinSCs = listSC.SelectMany(s => app.Where(a => a.ID == s.patternId), (s, pat) => new { Sc = s, Pattern = pat }).Where(d => d.Pattern.categoryId != categoryId).Select(d => new { joinId = (int?)d.Pattern.categoryId, sc = d.Sc }).ToList();
+
+            if (joinSCs.Count > 0)
+            {
+                // Removes the join conditions from listSC so the base-table loop below never sees
+                // them; the join section handles them instead.
+                List<int> otherIds = joinSCs.Select(d => d.sc.patternId).ToList();
+                listSC = listSC.Where(p => !otherIds.Contains(p.patternId)).ToList();
+            }  
+
+            // When true, the user sees every item of the category and no per-row user filter is
+            // appended.
+            bool hasAuth = false;
+
+            var auths = ServerCore.SCS.ListCompanyItemAuth(companyId, categoryId);
+            // Looks for a non-local auth entry whose groupId text occurs, case-insensitively,
+            // inside Grole. For example, groupId 35 grants access when Grole contains 35. The
+            // first hit stops the loop.
+            foreach (var grole in auths.Where(p => p.isLocal == false && p.groupId != null).Select(p => p.groupId).ToList())
+            {
+                var userGrole = Grole.ToLower();
+                if (grole.HasValue && userGrole.Contains(grole.ToString().ToLower()))
+                {
+                    hasAuth = true;
+                    break;
+                }
+            }
+
+            // Without group access, type 2 auth entries name patterns whose stored user must match
+            // Guser. The null filter means the ?? 0 fallback never applies.
+            List<int> allGuserIds = new List<int>();
+            if (!hasAuth)
+                allGuserIds = auths.Where(p => p.authType == 2 && p.guserId != null).Select(p => p.guserId ?? 0).ToList();
+
+            // Top-level patterns named by local auth entries. Rows are later admitted when Guser
+            // appears in the user group text for one of them.
+            List<int> browerPatIds = new List<int>();
+
+            if (!hasAuth)
+            {
+                // parentPId of every local auth entry, used as the set of allowed top-level
+                // patterns.
+                var rootPats = auths.Where(p => p.isLocal).Select(p => p.parentPId).ToList();
+                var topPats = app.Where(p => p.parentPId == 0).ToList();
+
+                foreach (var p in topPats)
+                {
+                    if (!listSC.Any(s => s.patternId == p.ID))
+                    {
+                        // Adds a placeholder condition for each top-level pattern no condition
+                        // covers. Its val1 is blank, so it fails the case 19 test below and adds
+                        // no filter by itself.
+                        listSC.Add(new SearchCondition() { pTypeId = 19, val1 = "", patternId = p.ID });
+                    }
+                }
+                                
+                foreach (var p in topPats)
+                {
+                    if (rootPats.Contains(p.ID))
+                    {
+                        browerPatIds.Add(p.ID);
+                    }
+                }
+
+            }
+
+            List<CooItemPatternDTO> allPats = app;
+            
+            string sqlStr = string.Empty;
+            string showPats = string.Empty;
+
+            // Maps each grouped pattern id to the id as text, which becomes the suffix of its
+            // column alias. A pattern listed twice in lgc makes ToDictionary throw
+            // ArgumentException, so each pattern can be grouped only once. An entry whose pattern
+            // is not in app gets no key, so later lookups for it throw.
+            var asTableDict = lgc.SelectMany(p => app, (p, d) => new { Group = p, Pattern = d }).Where(x => x.Pattern.ID == x.Group.patternId).Select(x => new KeyValuePair<int, string>(x.Group.patternId, x.Pattern.ID.ToString())).ToList().ToDictionary(k => k.Key, e => e.Value);
+            
+            // For each grouped pattern, builds the tail of its table alias: "a" for the base
+            // category, giving table alias aa, or "j" plus the category id for another one, giving
+            // aj7 for category 7. Combined with asTableDict, pattern 42 becomes column alias aa_42
+            // or aj7_42.
+            var cdic = allPats.SelectMany(p => lgc, (p, d) => new { Pattern = p, Group = d }).Where(x => x.Group.patternId == x.Pattern.ID).Select(x => new { col1 = x.Group.patternId, col2 = x.Pattern.categoryId, col3 = x.Pattern.categoryId == categoryId ? "a" : "j" + x.Pattern.categoryId }).ToList();
+            var pdic = cdic.ToDictionary(k => k.col1, e => e.col3);
+            if (cdic.Any(s => s.col2 != categoryId)) //判断所有指标 是否和item在同一 分类
+            {
+     
+                // Queues each grouped pattern from another category as a bare condition holding
+                // only patternId. This makes sure its category is joined even when no search
+                // condition names it.
+                var otherSC = cdic.SelectMany(p => app.Where(d => d.ID == p.col1), (p, d) => new { ac = p, Pattern = d }).Where(p => p.ac.col2 != categoryId).Select(p => new { joinId = (int?)p.ac.col2, sc = new SearchCondition() { patternId = p.Pattern.ID } }).ToList();
+                joinSCs.AddRange(otherSC);
+
+            }
+
+            string partjoin = string.Empty;
+            string selName = string.Empty;
+            string sumName = string.Empty;
+            // Default status filter for the base table. A pTypeId 15 condition replaces it with an
+            // exact parameterized status.
+            string str1 = " aa.status>0 ";
+
+            // Sorting here fixes the column order in all three fragments and the vN index each
+            // value is written to after the query.
+            lgc = lgc.OrderBy(p => p.orderType).ToList();
+            for (int i = 0; i < lgc.Count; i++)
+            {
+
+                // Each case appends to up to three fragments: sqlStr holds the inner select
+                // columns, sumName the outer select list, and selName the group-by list. Columns
+                // added to selName become group keys; those only in sumName must be aggregates.
+                switch (lgc[i].pTypeId)
+                {
+                    // A count needs no inner column; the outer query counts the rows in each group
+                    // as _count.
+                    case 0:
+                        sumName += ",count(*) as _count";
+                        break;
+                    case 2:
+                        // Grouped integer: read from the index column when the pattern has one,
+                        // otherwise extracted as a number from intSET.
+                        if (daterPatIds.Contains(lgc[i].patternId))
+                        {
+                            sqlStr += ",a" + pdic[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + " as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        }
+                        else
+                        {
+                            // The regex takes the text between "<id:" and "/>". For pattern 42 it
+                            // captures what follows <42: up to the next slash or closing bracket,
+                            // and the result is converted to INT.
+                            sqlStr += ", Convert(INT,[dbo].[ufn_RegexMatchNumberic](a" + pdic[lgc[i].patternId] + ".intSET,'(?<=<" + lgc[i].patternId.ToString() + ":)[^\\/>]+(?=\\/>)')) as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        }
+                        // The outer select turns nulls into 0, while the raw value stays the group
+                        // key.
+                        sumName += ",isnull(a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId] + ",0) as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        selName += ",a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        break;
+                    // Same extraction as case 2, but the value is summed per group instead of
+                    // grouped, so it is not added to selName.
+                    case 3:
+
+                        if (daterPatIds.Contains(lgc[i].patternId))
+                        {
+                            sqlStr += ",a" + pdic[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + " as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        }
+                        else
+                        {
+                            sqlStr += ", Convert(INT,[dbo].[ufn_RegexMatchNumberic](a" + pdic[lgc[i].patternId] + ".intSET,'(?<=<" + lgc[i].patternId.ToString() + ":)[^\\/>]+(?=\\/>)')) as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        }
+                        sumName += ", isnull(sum(a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId] + "),0) as  a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        break;
+                    // Groups by the workflowId column of the item's table; a null workflow shows
+                    // as 0.
+                    case 13:
+                        sqlStr += ",a" + pdic[lgc[i].patternId] + ".workflowId as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        sumName += ",isnull(a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId] + ",0) as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        selName += ",a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+
+                        break;
+                    // Groups by a user id. Without an index column, the text from userSET is
+                    // converted to uniqueidentifier, which the row mapping below casts to Guid.
+                    case 12:
+                        if (daterPatIds.Contains(lgc[i].patternId))
+                        {
+                            sqlStr += ",a" + pdic[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + " as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        }
+                        else
+                        {
+                            sqlStr += ", Convert(uniqueidentifier,[dbo].[ufn_RegexMatch](a" + pdic[lgc[i].patternId] + ".userSET,'(?<=<" + lgc[i].patternId.ToString() + ":)[^\\/>]+(?=\\/>)')) as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        }
+                        sumName += ",a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        selName += ",a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        break;
+                    // A decimal value summed per group, read from floatSET as decimal(18,4) when
+                    // the pattern has no index column.
+                    case 4:
+                        if (daterPatIds.Contains(lgc[i].patternId))
+                        {
+                            sqlStr += ",a" + pdic[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + " as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        }
+                        else
+                        {
+                            sqlStr += ", Convert(decimal(18,4),[dbo].[ufn_RegexMatchNumberic](a" + pdic[lgc[i].patternId] + ".floatSET,'(?<=<" + lgc[i].patternId.ToString() + ":)[^\\/>]+(?=\\/>)')) as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        }
+                        sumName += ", isnull(sum(a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId] + "),0) as  a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        break;
+                    // Groups by a text value from stringSET; the outer select turns nulls into an
+                    // empty string.
+                    case 5:
+                        sqlStr += ",[dbo].[ufn_RegexMatch](a" + pdic[lgc[i].patternId] + ".stringSET,'(?<=<" + lgc[i].patternId.ToString() + ":)[^\\/>]+(?=\\/>)') as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        sumName += ", isnull(a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId] + ",'') as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        selName += ",a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        break;
+                    // Date bucket: only patterns in daterPatIds produce a column, and Format picks
+                    // year, quarter, month, week or day. Any other Format, or a pattern outside
+                    // daterPatIds, adds nothing.
+                    case 6:
+                        switch (lgc[i].Format)
+                        {
+                            case (int)Format.Year:
+                                if (daterPatIds.Contains(lgc[i].patternId))
+                                {
+                                    // datediff from 0 counts whole periods since the SQL Server
+                                    // base date, so every date in the same year gets the same
+                                    // _year number. The outer dateAdd turns that number back into
+                                    // the first day of the period. A date 115 years past the base
+                                    // gives _year 115 and maps to the start of that year.
+                                    sqlStr += ", datediff (year, 0,a" + pdic[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + ")  as _year";
+                                    sumName += ",  dateAdd (year, _year,0) as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                                    // Groups on the bucket number, not on the rebuilt date.
+                                    selName += " ,_year";
+                                }
+                                break;
+                            case (int)Format.Season:
+
+                                if (daterPatIds.Contains(lgc[i].patternId) && daterPatIds.Contains(lgc[i].patternId))
+                                {
+                                    sqlStr += ", datediff (quarter, 0,a" + pdic[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + ")  as _season";
+                                    sumName += ",  dateAdd (quarter, _season,0) as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                                    selName += " ,_season";
+                                }
+                                break;
+                            case (int)Format.Month:
+                                if (daterPatIds.Contains(lgc[i].patternId) && daterPatIds.Contains(lgc[i].patternId))
+                                {
+                                    sqlStr += ", datediff (month, 0,a" + pdic[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + ")  as _month";
+                                    sumName += ",  dateAdd (month, _month,0) as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                                    selName += " ,_month";
+                                }
+                                break;
+                            case (int)Format.Week:
+                                if (daterPatIds.Contains(lgc[i].patternId) && daterPatIds.Contains(lgc[i].patternId))
+                                {
+                                    sqlStr += ", datediff (week, 0,a" + pdic[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + ")  as _week";
+                                    sumName += ",  dateAdd (week, _week,0) as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                                    selName += " ,_week";
+                                }
+                                break;
+                            case (int)Format.Day:
+                                if (daterPatIds.Contains(lgc[i].patternId) && daterPatIds.Contains(lgc[i].patternId))
+                                {
+                                    sqlStr += ", datediff (day, 0,a" + pdic[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + ")  as _day";
+                                    sumName += ",  dateAdd (day, _day,0) as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                                    selName += " ,_day";
+                                }
+                                break;
+
+
+                        }
+                        break;
+                }
+            }
+
+
+            // Says whether the WHERE text starts from a page template in jsql instead of from an
+            // empty string.
+            bool isJPage = false;
+
+            string jsql = string.Empty;
+
+            if (formatPageId > 0)
+            {
+                // The company's page events. The one with ID formatPageId supplies eventSource as
+                // the template when CheckForValid accepts it.
+                var listpage = ServerCore.SCS.ListCompanyPageEvent(companyId);
+
+                if (formatPageId > 0)
+                {
+                    var selPage = listpage.Where(p => p.ID == formatPageId).ToList();
+                    if (selPage.Count > 0 && !string.IsNullOrWhiteSpace(selPage[0].eventSource) && Service.common.CheckForValid(selPage[0].eventSource))
+                    {
+                        jsql = selPage[0].eventSource;
+                        isJPage = true;
+                    }
+                }
+            }
+
+            if (isJPage)
+            {
+                // Finds template pieces like "[12] = {3}": group 1 is a pattern id, group 2 an
+                // optional operator, and group 3 the placeholder number.
+                var regex1 = new System.Text.RegularExpressions.Regex(@"\[(\d+)\]\s+(=|<|>|in|like)?\s*?\{(\d+)\}");
+
+                var mats = regex1.Matches(jsql);
+                var matSC = new Dictionary<int, int>();
+                for (int j = 0; j < mats.Count; j++)
+                {
+
+                    // Keyed by placeholder number, with the pattern id as value. Placeholder
+                    // numbers must be unique in the template, since Add throws on a repeated key.
+                    matSC.Add(Convert.ToInt32(mats[j].Groups[3].Value), Convert.ToInt32(mats[j].Groups[1].Value));
+
+                }
+                var fids = listSC.Select(p => p.patternId).Distinct().ToList();
+
+                // For every template pattern that no search condition uses, a piece of the form
+                // "[digits] {id}" is replaced with 1=1, so that clause always holds.
+                foreach (var itemId in matSC.Where(f => !fids.Contains(f.Value)).Select(k => k.Value).ToList())
+                {
+                    jsql = Regex.Replace(jsql, "\\[\\d+\\]\\s+\\{" + itemId + "\\}", "1=1");
+                }
+
+                // The edited template becomes the starting WHERE text handed to the sqlReplace
+                // calls below.
+                showPats = jsql;
+            }
+
+            // 0 marks base-table conditions; the join section passes the joined category id
+            // instead.
+            int joinCategoryId = 0;
+            // Counter for the parameter names @_p1, @_p2 and so on. It rises once per condition
+            // here and is passed by ref, so helpers can raise it further and later names stay
+            // unique. The join and access sections keep counting from where this loop ends.
+            int cc = 0;
+            foreach (var q in listSC)
+            {
+                cc++;
+
+                // Each case checks that val1 has the shape its type needs before calling
+                // sqlReplace. A condition that fails the check, or a pTypeId with no case, adds no
+                // filter.
+                switch (q.pTypeId)
+                {
+                    case 1:
+                        //textbox search type
+                        if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()))
+                        {
+                            showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref cc);
+                        }
+                        break;
+                    case 13:
+                    case 17:
+                    case 20:
+
+                        // Lists of integers, where a value of exactly "0" means no filter.
+                        if (q.val1 != null && !(q.val1.ToString() == "0") && q.val1.ToString().IsSplitInt())
+                        {
+                            showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref cc);
+                        }
+                        break;
+                    case 12:
+
+                        if (q.val1 != null && q.val1.ToString().IsSplitGuid())
+                        {
+                            showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref cc);
+                        }
+                        break;
+                    // Status condition: the value is bound as an integer parameter and replaces
+                    // the default status>0 filter. If several appear, the last one wins.
+                    case 15:
+                        parameters.Add(Service.common.MakeParaInt("@_p" + cc, q.val1));
+                        str1 = " aa.status= @_p" + cc;
+                        break;
+                    case 5:
+                    case 7:
+                        {
+                            if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()))
+                            {
+                                showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref cc);
+                            }
+
+                            break;
+
+                        }
+                    case 2:
+                    case 3:
+                        {
+
+                            if (q.val1 != null && q.val1.ToString().IsSplitInt())
+                            {
+                                showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref cc);
+                            }
+                            break;
+                        }
+                    case 19:
+                        {
+
+                            // Needs a non-blank list of Guids. The placeholders added for
+                            // top-level patterns have a blank val1 and stop here.
+                            if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsSplitGuid())
+                            {
+                                showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref cc);
+                            }
+                            break;
+
+                        }
+                    case 4:
+                        {
+
+                            if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsDouble())
+                            {
+                                showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref cc);
+                            }
+                            break;
+
+                        }
+                    case 6:
+                        {
+                            if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()))
+                            {
+                                DateTime dt;
+                                // Accepts the value when IsDateTIme approves it or
+                                // DateTime.TryParse can parse it; dt itself is never used.
+                                if (q.val1.ToString().IsDateTIme() || (DateTime.TryParse(q.val1.ToString(), out dt)))
+                                {
+                                    showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref cc);
+                                }
+                            }
+
+                            break;
+                        }
+                    // An orderBy without val1 passes the outer test but adds nothing here.
+                    case 16:
+                        {
+
+                            if (q.val1 != null || q.orderBy != null)
+                            {
+                                if (q.val1 != null)
+                                {
+                                    showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref cc);
+                                }
+                            }
+
+                            break;
+
+                        }
+                    // Tree filter: val1 is a parent id and val2 holds "root,depth". With val1 8
+                    // and val2 "15,2", it adds aa.parentId = MappingId(8, categoryId), aa.rootId =
+                    // MappingId(15, categoryId) and isnull(aa.depth,0) <=2.
+                    case 18:
+                        if (q.val1 != null || q.val2 != null)
+                        {
+                            if (q.val1 != null && q.val1.ToString().IsInt())
+                            {
+                                showPats = Service.common.sqlReplace(showPats, q, " aa.parentId = " + MappingId(Convert.ToInt32(q.val1), categoryId), isJPage);
+                            }
+
+                            if (q.val2 != null)
+                            {
+                                var val2 = q.val2.ToString().Split(',');
+                                // A root of 0 or less is ignored. The depth text is checked with
+                                // IsInt before it is written into the SQL.
+                                if (val2.Length > 0 && ((string)val2[0]).IsInt() && Convert.ToInt32(val2[0]) > 0)
+                                {
+                                    showPats = Service.common.sqlReplace(showPats, q, " aa.rootId = " + MappingId(Convert.ToInt32(val2[0]), categoryId), isJPage);
+                                }
+
+                                if (val2.Length > 1 && ((string)val2[1]).IsInt() )
+                                {
+                                    showPats = Service.common.sqlReplace(showPats, q, " isnull(aa.depth,0) <=" + val2[1].ToString(), isJPage);
+                                }
+                            }
+
+
+
+                        }
+
+                        break;
+
+                }
+            }
+
+
+
+            #region join
+            //item join  ===============
+            if (joinSCs.Count > 0)
+            {
+                // Each joined category is handled once, however many conditions point to it.
+                foreach (var jpatId in joinSCs.Where(p => p.joinId.HasValue).Select(p => p.joinId.Value).Distinct().ToList())
+                {
+                    // Uses the same ShowType filter as daterPatIds and the same kind of index map,
+                    // but for the joined category, so sqlReplace2 gets that category's index
+                    // columns.
+                    var joinPats = ServerCore.SCS.ListCompanyCategoryPatterns(companyId, jpatId).Where(p => (p.ShowType == 3 || p.ShowType == 17 || p.ShowType == 18 || p.ShowType == 12)).Select(p => p.ID).ToList();
+                    var joinpatIndex = ServerCore.SCS.IndexColumnMapping(companyId, jpatId);
+
+                    // The link table CooItemJoin is joined once as jjj, mapping a base item
+                    // (baseId) to a joined item (joinId). The Contains test stops a second copy
+                    // being added for the next category.
+                    if (!partjoin.Contains("jjj"))
+                        partjoin += " inner join  [dbo].[CooItemJoin] jjj on aa.ID= jjj.baseId ";
+
+                    var otherSCs = joinSCs.Where(p => p.joinId == jpatId).Select(p => p.sc).ToList();
+
+                    // The joined item gets alias aj plus its category id, such as aj7. This
+                    // matches the "a" plus pdic prefix used for its columns in the select.
+                    partjoin = partjoin + "inner join   [dbo].[CooItem] aj" + jpatId.ToString() + " on jjj.joinId =  aj" + jpatId.ToString() + ".ID ";
+
+                    // Handles the conditions for this category only. cc keeps rising, so their
+                    // parameter names follow the base-table ones.
+                    foreach (var q in otherSCs)
+                    {
+                        cc++;
+                        switch (q.pTypeId)
+                        {
+                            case 1:
+                                //textbox search type
+                                if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()))
+                                {
+                                    showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref cc);
+                                }
+                                break;
+                            case 13:
+                            case 17:
+                            case 20:
+
+                                if (q.val1 != null && !(q.val1.ToString() == "0") && q.val1.ToString().IsSplitInt())
+                                {
+                                    showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref cc);
+                                }
+                                break;
+                            case 12:
+
+                                if (q.val1 != null && q.val1.ToString().IsGuid())
+                                {
+                                    showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref cc);
+                                }
+                                break;
+                            case 15:
+                                // For joined items, the status check is appended as plain text
+                                // without a parameter.
+                                showPats = showPats + " a" + jpatId + ".status >0 ";
+                                break;
+                            case 5:
+                            case 7:
+                                {
+                                    if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()))
+                                    {
+                                        showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref cc);
+                                    }
+
+                                    break;
+
+                                }
+                            case 2:
+                            case 3:
+                                {
+
+                                    if (q.val1 != null && q.val1.ToString().IsInt())
+                                    {
+                                        showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref cc);
+                                    }
+                                    break;
+                                }
+                            case 19:
+                                {
+
+                                    if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsSplitGuid())
+                                    {
+                                        showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref cc);
+                                    }
+                                    break;
+
+                                }
+                            case 4:
+                                {
+
+                                    if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsDouble())
+                                    {
+                                        showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref cc);
+                                    }
+                                    break;
+
+                                }
+                            case 6:
+                                {
+                                    if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsDateTIme())
+                                    {
+                                        showPats = Service.common.sqlReplace(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref cc);
+                                    }
+
+                                    break;
+                                }
+                        }
+                    }
+                }
+            }
+
+    
+            #endregion
+            
+           
+
+
+            // With group access, the query is limited only by company, category, status and the
+            // search conditions.
+            if (hasAuth)
+            {
+                // Trim removes the leading commas left by the column fragments, so the list starts
+                // with a column.
+                sqlStr = "select  " + sqlStr.Trim(',') + "  from  [dbo].[CooItem] aa " + partjoin + "  where aa.companyId=" + companyId + " and aa.categoryId=" + categoryId + " and " + str1 + showPats;
+            }
+            else
+            {
+                // Without group access, an extra parenthesized block is opened and then filled
+                // from allGuserIds and browerPatIds. It is closed after both loops.
+                sqlStr = "select    " + sqlStr.Trim(',') + " from  [dbo].[CooItem] aa  " + partjoin + "  where aa.companyId=" + companyId + " and aa.categoryId=" + categoryId + " and  " + str1 + showPats+ " and ( 2=2  ";
+
+                var sqlupdate = string.Empty;
+                foreach (var gd in allGuserIds)
+                {
+                    // A user pattern with an index column is compared to a Guid parameter.
+                    // Otherwise userSET text is matched with LIKE against the pattern's <id:
+                    // marker. Each branch adds one parameter under the next cc number.
+                    if (indexMap.Keys.Contains(gd))
+                    {
+                        cc++;
+                        parameters.Add(Service.common.MakeParaGuid("@_p" + cc, Guser));
+                        sqlupdate = string.IsNullOrWhiteSpace(sqlupdate) ? " aa." + indexMap[gd] + " = @_p" + cc : " or  aa." + indexMap[gd] + " = @_p" + cc;
+                    }
+                    else
+                    {
+                        cc++;
+                        parameters.Add(Service.common.MakePara2("@_p" + cc, Guser.ToString()));
+                        sqlupdate = string.IsNullOrWhiteSpace(sqlupdate) ? " aa.userSET like '%<" + gd + ":@_p" + cc + "%' " : " or   aa.userSET like '%<" + gd + ":@_p" + cc + "%' ";
+                    }
+                }
+
+                // Admits rows by top-level pattern through the user group text, each adding
+                // another parameter.
+                foreach (var gd in browerPatIds)
+                {
+                    cc++;
+                    parameters.Add(Service.common.MakePara2("@_p" + cc, Guser.ToString()));
+                    sqlupdate = string.IsNullOrWhiteSpace(sqlupdate) ? " aa.userGroupSET like '%<" + gd+":%@_p" + cc + "%' " : " or   aa.userSET like '%<" + gd + ":%@_p" + cc + "%' ";
+                
+                }
+
+                // Closes the block opened with 2=2.
+                sqlStr = sqlStr + sqlupdate + " )";
+            }
+
+
+            // Drops leading separators so each list starts with a name. ",count(*) as
+            // _count,isnull(...)" becomes "count(*) as _count,isnull(...)", and ", isnull(sum("
+            // becomes "isnull(sum(".
+            sumName = Regex.Replace(sumName, @"^[^_a-zA-Z\d]+", "");
+            selName = Regex.Replace(selName, @"^[^_a-zA-Z\d]+", "");
+            // The filtered rows become subquery zz. The outer query groups them by selName and
+            // returns at most maxSize groups.
+            sqlStr = "select top " + maxSize + " " + sumName + " from (" + sqlStr + " ) as zz  group by   " + selName;
+
+
+
+            //order by
+            var cond = lgc.Find(p => p.orderType == 1);
+            // c is the pattern of the first lgc entry with orderType 1. A value of 0 means there
+            // is no such entry, or it has patternId 0, and the query falls back to ordering by
+            // group size.
+            int c = 0;
+            if (cond != null)
+                c = cond.patternId;
+            if (c > 0)
+            {
+                // A date bucket orders by its period number ascending, oldest first. Other columns
+                // order by their alias descending.
+                if (cond.Format > 0)
+                {
+                    switch (cond.Format)
+                    {
+                        case (int)Format.Year:
+                            sqlStr += "  order by _year asc";
+                            break;
+                        case (int)Format.Season:
+                            sqlStr += "  order by _season asc";
+                            break;
+                        case (int)Format.Month:
+                            sqlStr += "  order by _month asc";
+                            break;
+                        case (int)Format.Week:
+                            sqlStr += "  order by _week asc";
+                            break;
+                        case (int)Format.Day:
+                            sqlStr += "  order by _day asc";
+                            break;
+                    }
+                }
+                else
+                {
+                    sqlStr = sqlStr + "  order by a" + pdic[c] + "_" + asTableDict[c] + " desc";
+                }
+
+            }
+            else
+            {
+                // Largest groups first when no column is chosen.
+                sqlStr += "  order by count(*) desc ";
+            }
+
+            //execute summary sql
+
+
+            var ds = DataProvider.GetDataSet(sqlStr, dbString(), parameters.ToArray());
+
+            // Company users, used to turn a grouped user id into a cUser object.
+            var companyUsers = ServerCore.SCS.ListCompanyUsers(companyId);
+            var colLen = lgc.Count;
+
+            // Loads a type named after the number of lgc entries, for example StupidDynamic_3 for
+            // three entries. Passing true makes GetType throw when no such type exists. Properties
+            // v0 up to one less than that count are set by name below.
+            Type type = Type.GetType("CyvaVel.Core.StupidDynamic_" + colLen.ToString() + ",CyvaVel.Core", true);
+
+            var result = new List<String>();
+
+            // Each row becomes one new instance, filled in lgc order and serialized to one string.
+            for (int j = 0; j < ds.Tables[0].Rows.Count; j++)
+            {
+                object instance = Activator.CreateInstance(type);
+                var currow = ds.Tables[0].Rows[j];
+
+                string columnName = string.Empty;
+                int columnCount = 0;
+                foreach (var f in lgc)
+                {
+                    // columnName is rebuilt only for entries with a pattern; case 0 reads _count
+                    // and needs none.
+                    if(f.patternId>0)
+                    columnName = "a" + pdic[f.patternId] + "_" + asTableDict[f.patternId];
+
+                    switch (f.pTypeId)
+                    {
+                        case 0:
+                            // columnCount, not the pattern, picks the property: the first entry
+                            // fills v0, the second v1, and so on.
+                            instance.GetType().GetProperty("v" + columnCount.ToString()).SetValue(instance, Convert.ToInt32(currow["_count"]), null);
+                            break;
+                        case 2:
+                            instance.GetType().GetProperty("v" + columnCount.ToString()).SetValue(instance, Convert.ToInt32(currow[columnName]), null);
+                            break;
+                        case 3:
+                            instance.GetType().GetProperty("v" + columnCount.ToString()).SetValue(instance, Convert.ToInt32(currow[columnName]), null);
+                            break;
+                        case 4:
+                            instance.GetType().GetProperty("v" + columnCount.ToString()).SetValue(instance, Convert.ToDecimal(currow[columnName]), null);
+                            break;
+                        case 5:
+                            instance.GetType().GetProperty("v" + columnCount.ToString()).SetValue(instance, currow[columnName].ToString(), null);
+                            break;
+                        case 6:
+                            // The date bucket value is stored as the query returns it, without
+                            // conversion.
+                            instance.GetType().GetProperty("v" + columnCount.ToString()).SetValue(instance, currow[columnName], null);
+                            break;
+                        case 12:
+                            var tusers = new cUser();
+
+                            // A null user id, or one not found in companyUsers, leaves an empty
+                            // cUser in the property.
+                            if (currow[columnName] != DBNull.Value)
+                            {
+                                // The cast to Guid needs the column value to be a
+                                // uniqueidentifier.
+                                var initiators = companyUsers.Where(d => d.ID == ((Guid)currow[columnName])).ToList();
+                                if (initiators.Count > 0)
+                                {
+                                    tusers = initiators[0];
+                                }
+                            }
+
+                            instance.GetType().GetProperty("v" + columnCount.ToString()).SetValue(instance, tusers, null);
+                            break;
+                        case 13:
+
+                            instance.GetType().GetProperty("v" + columnCount.ToString()).SetValue(instance, Convert.ToInt32(currow[columnName]), null);
+                            break;
+                    }
+                    // Advances for every entry, including ones no case handles, so positions stay
+                    // aligned with lgc.
+                    columnCount++;
+                }
+                // The instance is serialized with Json.NET and passed through FilterNull before
+                // being added.
+                result.Add(FilterNull(JsonConvert.SerializeObject(instance)));
+            }
+
+            // One JSON string per group row, in the order the query returned them.
+            return result;
+        }
+
+        #endregion
+    }
+}

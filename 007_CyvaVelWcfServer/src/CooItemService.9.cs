@@ -1,0 +1,15 @@
+using CyvaVel.Core;
+using CyvaVel.WcfCommon;
+using CyvaVel.WcfCommon.ServiceDTO;
+using CyvaVel.WcfServer.Util;
+using System.Runtime.Caching;
+
+namespace CyvaVel.WcfServer
+{
+    public partial class CooItemService : BaseService, ICooItemService
+    {
+        public void startCache()
+        {
+        }
+    }
+}

@@ -1,0 +1,488 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Text;
+using System.Text.RegularExpressions;
+using CyvaVel.Core;
+using CyvaVel.Data.Mapping;
+using CyvaVel.WcfCommon;
+using CyvaVel.WcfCommon.DTO;
+using CyvaVel.WcfServer.ServerCore;
+
+namespace CyvaVel.WcfServer
+{
+    public partial class CooItemService : BaseService, ICooItemService
+    {
+        /// <summary>
+        /// 批量更新条目
+        /// </summary>
+        /// <param name="updateList"></param>
+        /// <param name="cateId"></param>
+        /// <param name="tlist"></param>
+        /// <returns></returns>
+        public string bulkUpdateItem(Dictionary<int, List<ItemValuePair>> updateList, int cateId,
+            List<ListItemValuePair> tlist, int pageId)
+        {
+            // The permission check runs before any read or write; on failure the only return value
+            // is this message, and no record is touched.
+            if (!CheckPageAuth(pageId))
+            {
+                return "没有权限";
+            }
+            // Patterns with isSortStatistic >= 0 are stored in their own dedicated columns, named
+            // by sortDic, rather than inside the tagged *SET strings. Every numeric, date and user
+            // branch below checks this list to choose between the two storage paths.
+            var ints = SCS.ListCompanyCategoryPatterns(companyId, cateId).Where(x => x.isSortStatistic >= 0).Select(y => y.ID).ToList();
+
+            var sortDic = SCS.IndexColumnMapping(companyId, cateId);
+
+
+            //编号 to id
+            var idDic = new Dictionary<int, int>();
+            var str = string.Empty;
+            {
+                idDic = UnMappingDictionaryIds(updateList.Keys.ToList(), cateId);
+                var list = Enumerable.Empty<object>().Select(r => new { key = 0, patId = 0, ptyeId = 0, value = (object)null }).ToList();
+                //批量
+                foreach (var item in updateList)
+                {
+                    foreach (var itemvaluepair in item.Value)
+                    {
+                        list.Add(new { key = item.Key, patId = itemvaluepair.patternId, ptyeId = itemvaluepair.ptyeId, value = (object)itemvaluepair.value });
+                    }
+                }
+
+                // Phase one only groups by pattern and then by value: a value is written in bulk
+                // only when at least two entries share the same pattern and the same value. A
+                // pattern sent for a single record, or a value used by only one record, produces
+                // no update here and is left to the per-record pass over tlist.
+                var repeatkeys = (from x in list
+                                  group x by x.patId into g
+                                  select new { Key = g.Key, Count = g.Count() } into z
+                                  where z.Count > 1
+                                  select z);
+
+                var uplist = Enumerable.Empty<object>().Select(r => new { key = 0, value = (object)null }).ToList();
+
+                foreach (var repeatkey in repeatkeys)
+                {
+                    var c = repeatkey;
+                    foreach (var items in
+                            from y in list where y.patId == c.Key group y by y.value into g select new { Key = g.Key, Count = g.Count() } into z where z.Count > 1 select z)
+                    {
+                        uplist.Add(new { key = c.Key, value = items.Key });
+                    }
+                }
+
+                // newlist keeps only the entries whose (patternId, value) pair appears in uplist,
+                // so each uplist row maps back to the record keys that asked for that exact value.
+                var newlist = list.SelectMany(c => uplist, (c, d) => new { c, d }).Where(a => a.c.patId == a.d.key && a.c.value.Equals(a.d.value)).Select(a => a.c).ToList();
+
+                var pats = SCS.ListCompanyCategoryPatterns(companyId, cateId);
+                foreach (var kv in uplist)
+                {
+                    var updateStr = newlist.Where(c => c.patId == kv.key).Select(x => x.key).ToList();
+                    // "up" is built from the mapped database IDs, not the caller's keys. A key
+                    // missing from idDic is silently dropped, and if none match, "up" may be empty
+                    // and the IN clause would have nothing to select.
+                    var up = idDic.Where(c => updateStr.Contains(c.Key)).Select(c => c.Value).ToList().MakeIds();
+                    // Find returns null when the pattern id is not one of the category's patterns,
+                    // and reading pTypeId then throws. The pattern type drives which column is
+                    // written, not the ptyeId the caller sent.
+                    var ptyeId = (int)pats.Find(n => n.ID == kv.key).pTypeId;
+                    var sqlupdate = new StringBuilder();
+                    switch (ptyeId)
+                    {
+                        case 1:  //bool
+                        case 17: //Tag
+                            sqlupdate = new StringBuilder();
+                            sqlupdate.AppendFormat("<{0}:{1}/>", kv.key, kv.value);
+                            var columnstr = string.Empty;
+                            // Only cases 1 and 17 reach this switch, so only the boolSET and
+                            // tagSET arms can run.
+                            switch (ptyeId)
+                            {
+                                case 1: columnstr = "boolSET"; break;
+                                case 17: columnstr = "tagSET"; break;
+                                case 5: columnstr = "stringSET"; break;
+                                case 7: columnstr = "wikiSET"; break;
+                                case 19: columnstr = "userGroupSET"; break;
+                                case 20: columnstr = "statGroupSET"; break;
+                                default: columnstr = "boolSET"; break;
+                            }
+                            var paras = new List<SqlParameter>();
+                            paras.Add(new SqlParameter("@data", sqlupdate.ToString()));
+                            // The pattern replaces the first "<patternId:...>" tag in the column,
+                            // or appends at the end ($) when none exists, so each column holds at
+                            // most one tag per pattern after the update. The lookbehind blocks a
+                            // match past an earlier tag with the same id. The final argument 1 is
+                            // handed to ufn_RegExReplace as shown.
+                            DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + columnstr + "= [dbo].[ufn_RegExReplace](" + columnstr + ",'(?<!<" + kv.key + ":[^>]*/>.*)(<" + "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + up + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
+                            break;
+                        case 21://公开成员 public col
+                            if (kv.value != null)
+                            {
+                                var isPublic = "true";
+                                // Any value other than a case-insensitive "true" is stored as
+                                // false, so "1" or "yes" clears the flag. A null value skips the
+                                // update entirely.
+                                if (kv.value.ToString().ToLower() != "true")
+                                {
+                                    isPublic = "false";
+                                }
+                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set  isPublic= '" + isPublic + "' where ID in (" + up + ")  and companyId =" + companyId + "", dbString(), new SqlParameter[0]);
+                            }
+                            break;
+
+                        case 5://字符串
+                        case 7: //富文本
+                            sqlupdate = new StringBuilder();
+                            // Unlike the bool and tag branch, text values are passed through
+                            // ProtectSpecChar, and null becomes a string through NullToString
+                            // before being wrapped in the tag.
+                            sqlupdate.AppendFormat("<{0}:{1}/>", kv.key, cs.NullToString(kv.value).ProtectSpecChar());
+                            columnstr = string.Empty;
+                            switch (ptyeId)
+                            {
+
+                                case 5: columnstr = "stringSET"; break;
+                                case 7: columnstr = "wikiSET"; break;
+
+                            }
+                            paras = new List<SqlParameter>();
+                            paras.Add(new SqlParameter("@data", sqlupdate.ToString()));
+                            DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + columnstr + " = [dbo].[ufn_RegExReplace](" + columnstr + ",'(?<!<" + kv.key + ":[^>]*/>.*)(<" + "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + up + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
+                            break;
+                        case 2://整数
+                        case 3:
+                            paras = new List<SqlParameter>();
+                            if (ints.Contains(kv.key))
+                            {
+                                paras.Add(ServerCore.Service.common.MakeParaInt("@data", kv.value));
+                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + up + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
+                            }
+                            else
+                            {
+                                sqlupdate = new StringBuilder();
+                                sqlupdate.AppendFormat("<{0}:{1}/>", kv.key, kv.value);
+                                paras.Add(ServerCore.Service.common.MakePara2("@data", sqlupdate.ToString()));
+                                DataProvider.ExecuteSql(
+                                    "update  [dbo].[CooItem] set intSET = [dbo].[ufn_RegExReplace](intSET,'(?<!<" +
+                                    kv.key + ":[^>]*/>.*)(<" + "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + up +
+                                    ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
+                            }
+                            break;
+                        case 4:
+                            paras = new List<SqlParameter>();
+                            if (ints.Contains(kv.key))
+                            {
+                                paras.Add(ServerCore.Service.common.MakeParaDecimal("@data", kv.value));
+                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + up + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
+                            }
+                            else
+                            {
+                                sqlupdate = new StringBuilder();
+                                sqlupdate.AppendFormat("<{0}:{1}/>", kv.key, kv.value);
+                                paras.Add(ServerCore.Service.common.MakePara2("@data", sqlupdate.ToString()));
+                                DataProvider.ExecuteSql(
+                                "update  [dbo].[CooItem] set floatSET = [dbo].[ufn_RegExReplace](floatSET,'(?<!<" + kv.key +
+                                ":[^>]*/>.*)(<" +
+                                "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + up + ")  and companyId =" + companyId +
+                                "", dbString(), paras.ToArray());
+                            }
+                            break;
+                        case 6:
+                            paras = new List<SqlParameter>();
+                            if (ints.Contains(kv.key))
+                            {
+                                paras.Add(ServerCore.Service.common.MakeParaDateTime("@data", kv.value));
+                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + up + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
+                            }
+                            else
+                            {
+                                sqlupdate = new StringBuilder();
+                                sqlupdate.AppendFormat("<{0}:{1}/>", kv.key, kv.value);
+                                paras.Add(ServerCore.Service.common.MakePara2("@data", sqlupdate.ToString()));
+                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set datetimeSET = [dbo].[ufn_RegExReplace](datetimeSET,'(?<!<" + kv.key + ":[^>]*/>.*)(<" + "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + up + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
+                            }
+                            break;
+
+                        case 12://用户
+                            paras = new List<SqlParameter>();
+                            // The user branch writes nothing unless the value parses as a Guid, so
+                            // an empty or null user never clears the field in bulk.
+                            if (kv.value != null && ((object)kv.value).ToString().IsGuid())
+                            {
+                                if (ints.Contains(kv.key))
+                                {
+                                    paras.Add(ServerCore.Service.common.MakeParaGuid("@data", new Guid(((object)kv.value).ToString())));
+                                    DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + up + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
+                                }
+                                else
+                                {
+                                    sqlupdate = new StringBuilder();
+                                    sqlupdate.AppendFormat("<{0}:{1}/>", kv.key, kv.value);
+                                    paras.Add(ServerCore.Service.common.MakePara2("@data", sqlupdate.ToString()));
+                                    DataProvider.ExecuteSql(
+                                   "update  [dbo].[CooItem] set userSET = [dbo].[ufn_RegExReplace](userSET,'(?<!<" + kv.key +
+                                   ":[^>]*/>.*)(<" +
+                                   "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + up + ")  and companyId =" +
+                                   companyId + "", dbString(), paras.ToArray());
+                                }
+                            }
+                            break;
+
+                        case 13://workflow
+
+                            paras = new List<SqlParameter>();
+                            // The workflow value is passed as-is with no integer check, unlike the
+                            // per-record pass, which requires IsInt.
+                            paras.Add(new SqlParameter("@data", kv.value));
+                            DataProvider.ExecuteSql(
+                                " update  [dbo].[CooItem] set " +
+                                " [workflowId] =@data" +
+                                "\t where ID in (" + up + ")  and companyId =" + companyId +
+                                "", dbString(), paras.ToArray());
+
+                            break;
+                    }
+                }
+
+
+
+            }
+
+            // Phase two applies each record's own values through the entity. Records are looked up
+            // by indexId within the category and company; when no row is found the entry is
+            // skipped without error. Only the first match is modified.
+            foreach (var i in tlist)
+            {
+                var listSql = new List<SqlParameter>();
+                var item = ctx.CooItems.Where(x => x.indexId == i.itemId && x.categoryId == cateId && x.companyId == companyId).ToList();
+                if (item.Count != 0)
+                {
+                    CooItem t = null;
+                    t = item[0];
+
+                    if (i.list.Any(x => x.ptyeId == 5))//字符串
+                    {
+                        var strqueryies = i.list.Where(x => x.ptyeId == 5).ToList();
+                        for (var n = 0; n < strqueryies.Count; n++)
+                        {
+                            var update = new StringBuilder();
+                            update = new StringBuilder();
+                            update.AppendFormat("<{0}:{1}/>", strqueryies[n].patternId, cs.NullToString((object)strqueryies[n].value).ProtectSpecChar());
+                            // Same first-tag-or-append rule as the SQL version, done in .NET with
+                            // case-insensitive matching.
+                            t.stringSET = Regex.Replace(t.stringSET, "(?<!<" + strqueryies[n].patternId + ":[^>]*/>.*)(<" + "" + strqueryies[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                        }
+                    }
+
+                    if (i.list.Any(x => x.ptyeId == 7))//富文本
+                    {
+                        var strqueryies = i.list.Where(x => x.ptyeId == 7).ToList();
+                        for (var n = 0; n < strqueryies.Count; n++)
+                        {
+                            var update = new StringBuilder();
+                            update = new StringBuilder();
+                            update.AppendFormat("<{0}:{1}/>", strqueryies[n].patternId, cs.NullToString((object)strqueryies[n].value).ProtectSpecChar());
+                            t.wikiSET = Regex.Replace(t.wikiSET, "(?<!<" + strqueryies[n].patternId + ":[^>]*/>.*)(<" + "" + strqueryies[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                        }
+                    }
+                    if (i.list.Any(x => x.ptyeId == 13))//workflow
+                    {
+                        var strqueryies = i.list.Where(x => x.ptyeId == 13).ToList();
+
+                        // Only the first workflow entry is used; any later workflow entries for
+                        // the same record are ignored.
+                        if (strqueryies[0].value != null && ((object)strqueryies[0].value).ToString().IsInt())
+                        {
+                            t.workflowId = Convert.ToInt32(strqueryies[0].value);
+                        }
+                    }
+
+                    if (i.list.Any(x => x.ptyeId == 1))//bool
+                    {
+                        var strqueryies = i.list.Where(x => x.ptyeId == 1).ToList();
+                        for (var n = 0; n < strqueryies.Count; n++)
+                        {
+                            var update = new StringBuilder();
+                            update = new StringBuilder();
+                            update.AppendFormat("<{0}:{1}/>", strqueryies[n].patternId, strqueryies[n].value);
+                            t.boolSET = Regex.Replace(t.boolSET, "(?<!<" + strqueryies[n].patternId + ":[^>]*/>.*)(<" + "" + strqueryies[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                        }
+                    }
+
+                    if (i.list.Any(x => x.ptyeId == 17))//17 //Tag
+                    {
+                        var strqueryies = i.list.Where(x => x.ptyeId == 17).ToList();
+                        for (var n = 0; n < strqueryies.Count; n++)
+                        {
+                            var update = new StringBuilder();
+                            update = new StringBuilder();
+                            update.AppendFormat("<{0}:{1}/>", strqueryies[n].patternId, strqueryies[n].value);
+                            t.tagSET = Regex.Replace(t.tagSET, "(?<!<" + strqueryies[n].patternId + ":[^>]*/>.*)(<" + "" + strqueryies[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                        }
+                    }
+                    if (i.list.Any(x => x.ptyeId == 19))//19 //userGroupSET
+                    {
+                        var strqueryies = i.list.Where(x => x.ptyeId == 19).ToList();
+                        for (var n = 0; n < strqueryies.Count; n++)
+                        {
+                            var update = new StringBuilder();
+                            update = new StringBuilder();
+                            update.AppendFormat("<{0}:{1}/>", strqueryies[n].patternId, strqueryies[n].value);
+                            t.userGroupSET = Regex.Replace(t.userGroupSET, "(?<!<" + strqueryies[n].patternId + ":[^>]*/>.*)(<" + "" + strqueryies[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                        }
+                    }
+                    if (i.list.Any(x => x.ptyeId == 20))//20 //statGroup
+                    {
+                        var strqueryies = i.list.Where(x => x.ptyeId == 20).ToList();
+                        for (var n = 0; n < strqueryies.Count; n++)
+                        {
+                            var update = new StringBuilder();
+                            update = new StringBuilder();
+                            update.AppendFormat("<{0}:{1}/>", strqueryies[n].patternId, strqueryies[n].value);
+                            // Type 20 values are written into tagSET here, while the bulk column
+                            // switch names statGroupSET for 20.
+                            t.tagSET = Regex.Replace(t.tagSET, "(?<!<" + strqueryies[n].patternId + ":[^>]*/>.*)(<" + "" + strqueryies[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                        }
+                    }
+
+                    if (i.list.Any(x => x.ptyeId == 2 || x.ptyeId == 3))//整数
+                    {
+                        var queries = i.list.Where(x => x.ptyeId == 2 || x.ptyeId == 3).ToList();
+
+                        foreach (var q in queries)
+                        {
+                            if (((object)q.value) != null && ((object)q.value).ToString().IsInt())
+                            {
+                                if (ints.Contains(q.patternId))
+                                {
+                                    // The property is named by sortDic, and the raw value is
+                                    // assigned by reflection; SetValue throws if its runtime type
+                                    // does not match the property type, even though IsInt passed
+                                    // on the string form.
+                                    t.GetType().GetProperty(sortDic[q.patternId]).SetValue(t, q.value, null);
+                                }
+                                else
+                                {
+                                    var update = new StringBuilder();
+                                    update = new StringBuilder();
+                                    update.AppendFormat("<{0}:{1}/>", q.patternId, q.value);
+                                    t.intSET = Regex.Replace(t.intSET, "(?<!<" + q.patternId + ":[^>]*/>.*)(<" + "" + q.patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+
+                                }
+                            }
+                        }
+                    }
+
+                    if (i.list.Any(x => x.ptyeId == 4))//double
+                    {
+                        var queries = i.list.Where(x => x.ptyeId == 4).ToList();
+
+                        foreach (var q in queries)
+                        {
+                            if (((object)q.value) != null && ((object)q.value).ToString().IsDouble())
+                            {
+                                if (ints.Contains(q.patternId))
+                                {
+                                    t.GetType().GetProperty(sortDic[q.patternId]).SetValue(t, Convert.ToDecimal(q.value), null);
+                                }
+                                else
+                                {
+                                    var update = new StringBuilder();
+                                    update = new StringBuilder();
+                                    update.AppendFormat("<{0}:{1}/>", q.patternId, q.value);
+                                    t.floatSET = Regex.Replace(t.floatSET, "(?<!<" + q.patternId + ":[^>]*/>.*)(<" + "" + q.patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+
+                                }
+                            }
+                        }
+                    }
+
+                    if (i.list.Any(x => x.ptyeId == 6))//datetime
+                    {
+                        var queries = i.list.Where(x => x.ptyeId == 6).ToList();
+                        foreach (var q in queries)
+                        {
+                            DateTime time;
+
+
+                            // A value passes when IsDateTIme accepts it or DateTime.TryParse does.
+                            // A null value skips both checks and is then ignored by the null test
+                            // below, so a null date is never written.
+                            if (((object)q.value) != null && !((object)q.value).ToString().IsDateTIme())
+                            {
+                                if (!DateTime.TryParse(((object)q.value).ToString(), out time))
+                                {
+                                    continue;
+                                }
+                            }
+
+                            if (((object)q.value) != null)
+                            {
+                                if (ints.Contains(q.patternId))
+                                {
+                                    // Convert.ToDateTime uses the server's current culture, so the
+                                    // stored date depends on that culture for strings such as
+                                    // "03/04/2020".
+                                    t.GetType().GetProperty(sortDic[q.patternId]).SetValue(t, Convert.ToDateTime(q.value), null);
+                                }
+                                else
+                                {
+                                    var update = new StringBuilder();
+                                    update = new StringBuilder();
+                                    update.AppendFormat("<{0}:{1}/>", q.patternId, q.value);
+                                    t.datetimeSET = Regex.Replace(t.datetimeSET, "(?<!<" + q.patternId + ":[^>]*/>.*)(<" + "" + q.patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+
+                                }
+                            }
+                        }
+                    }
+
+                    if (i.list.Any(x => x.ptyeId == 12))//user
+                    {
+                        var queries = i.list.Where(x => x.ptyeId == 12).ToList();
+                        foreach (var q in queries)
+                        {
+                            if (((object)q.value) != null && ((object)q.value).ToString().IsGuid())
+                            {
+                                if (ints.Contains(q.patternId))
+                                {
+                                    t.GetType().GetProperty(sortDic[q.patternId]).SetValue(t, new Guid(((object)q.value).ToString()), null);
+                                }
+                                else
+                                {
+                                    var update = new StringBuilder();
+                                    update = new StringBuilder();
+                                    update.AppendFormat("<{0}:{1}/>", q.patternId, q.value);
+                                    t.userSET = Regex.Replace(t.userSET, "(?<!<" + q.patternId + ":[^>]*/>.*)(<" + "" + q.patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+
+                                }
+                            }
+                        }
+                    }
+                    // Marking the whole entity Modified makes Entity Framework write every column,
+                    // not only the ones changed above. SaveChanges runs once per record, so a
+                    // failure partway leaves earlier records saved.
+                    ctx.Entry(t).State = System.Data.Entity.EntityState.Modified;
+                    ctx.SaveChanges();
+                    // str is never assigned after its initialization, so this extra SQL never
+                    // runs.
+                    if (str != string.Empty)
+                    {
+                        DataProvider.ExecuteSql(str, dbString(), listSql.ToArray());
+                    }
+                }
+            }
+
+
+
+            // An empty string means success; the only other result is the permission message.
+            return "";
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Web;
+using System.Runtime.Caching;
+using Microsoft.ApplicationServer.Caching;
+using CyvaVel.Data;
+
+namespace CyvaVel.WcfServer.ServerCore
+{
+    /// <summary>
+    /// Holds no members yet.
+    /// </summary>
+    class CacheObjs
+    {
+    }
+}

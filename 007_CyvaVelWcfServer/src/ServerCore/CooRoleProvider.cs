@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Specialized;
+using System.Web.Security;
+using System.Reflection;
+using System.ServiceModel;
+using CyvaVel.WcfServer.ServerCore;
+
+namespace CyvaVel.WcfServer.ServerCore
+{
+    /// <summary>
+    /// Must derive from SqlRoleProvider, because the private field it overwrites is looked up on
+    /// the direct base type.
+    /// </summary>
+    public class CooRoleProvider : SqlRoleProvider
+    {
+        /// <summary>
+        /// 此类必须继承SqlRoleProvider类
+        /// </summary>
+        public override void Initialize(string name, NameValueCollection config)
+        {
+            // 让系统本身处理数据连接字符串的初始化
+            base.Initialize(name, config);
+            // 使用反射的方法改变_sqlConnectionString的值
+            FieldInfo fi = this.GetType().BaseType.GetField("_sqlConnectionString", BindingFlags.NonPublic | BindingFlags.Instance);
+            // 设置_sqlConnectionString的新值
+            string confi = ServiceSecurityContext.Current.PrimaryIdentity.Name;
+            // With no identity name, the connection string from configuration stays in use;
+            // otherwise the company id before the colon selects the database.
+            if (!String.IsNullOrWhiteSpace(confi))
+            {
+                fi.SetValue(this, SCS.databaseString(Convert.ToInt32(confi.Substring(0, confi.IndexOf(':')))));
+            }
+        }
+    }
+}

@@ -1,0 +1,2198 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Globalization;
+using CyvaVel.WcfCommon.DTO;
+using System.Text.RegularExpressions;
+using System.Data;
+using System.Data.SqlClient;
+using CyvaVel.WcfCommon.DAO;
+using CyvaVel.Core;
+using System.Linq.Expressions;
+using CyvaVel.WcfCommon.Common;
+using System.ServiceModel.Activation;
+using System.ServiceModel;
+using CyvaVel.Data;
+using CyvaVel.Data.Entity;
+using System.Web.Configuration;
+using System.Runtime.Caching;
+using Microsoft.ApplicationServer.Caching;
+using CyvaVel.WcfCommon.Constants;
+namespace CyvaVel.WcfServer.ServerCore.Service
+{
+    public static class common
+    {
+        /// <summary>
+        /// 创建经典字符串参数
+        /// </summary>
+        /// <param name="name">参数名</param>
+        /// <param name="val">参数值</param>
+        /// <returns>参数对象</returns>
+        public static   SqlParameter MakePara2(string name, object val)
+        {
+           // Size 255 applies to an input NVarChar, so longer values are cut to 255 characters
+           // when sent. Every LIKE and regex pattern built below passes through here.
+           return  new   SqlParameter(name,  SqlDbType.NVarChar,255,ParameterDirection.Input, true,  0,0 ,  string.Empty, DataRowVersion.Current , val);
+        }
+        /// <summary>
+        /// 创建int参数
+        /// </summary>
+        /// <param name="name">参数名</param>
+        /// <param name="val">参数值</param>
+        /// <returns>参数对象</returns>
+        public static SqlParameter MakeParaInt(string name, object val)
+        {
+            return new SqlParameter(name, SqlDbType.Int , 32, ParameterDirection.Input, true  , 0  , 0 , string.Empty , DataRowVersion.Current , val );
+        }
+        /// <summary>
+        /// 创建decimal参数
+        /// </summary>
+        /// <param name="name">参数名</param>
+        /// <param name="val">参数值</param>
+        /// <returns>参数对象</returns>
+        public static SqlParameter MakeParaDecimal(string name, object val)
+        {
+            // Precision and scale are passed as 0, so the provider works them out from the value.
+            return new SqlParameter(name, SqlDbType.Decimal, 32, ParameterDirection.Input, true, 0, 0, string.Empty, DataRowVersion.Current, val);
+        }
+        /// <summary>
+        /// 创建日期参数
+        /// </summary>
+        /// <param name="name">参数名</param>
+        /// <param name="val">参数值</param>
+        /// <returns>参数对象</returns>
+        public static SqlParameter MakeParaDateTime(string name, object val)
+        {
+            return new SqlParameter(name, SqlDbType.DateTime, 8, ParameterDirection.Input, true, 0, 0, string.Empty, DataRowVersion.Current, val);
+        }
+        /// <summary>
+        /// 创建uniqueidentifie参数
+        /// </summary>
+        /// <param name="name">参数名</param>
+        /// <param name="val">参数值</param>
+        /// <returns>参数对象</returns>
+        public static SqlParameter MakeParaGuid(string name, object val)
+        {
+            return new SqlParameter(name, SqlDbType.UniqueIdentifier, 32, ParameterDirection.Input, true, 0, 0, string.Empty, DataRowVersion.Current, val);
+        }
+        /// <summary>
+        /// 更新服务器缓存
+        /// </summary>
+        /// <param name="key">服务器缓存key</param>
+        public static void updateCacheTime(string key,int companyId)
+        {
+            string sqlConnectionString = SCS.databaseString(companyId);
+            // Single quotes are doubled because the key is concatenated into the SQL text. A null
+            // key concatenates as an empty cacheName.
+            string safeKey = key == null ? null : key.Replace("'", "''");
+            // Update first, then insert only if no row exists, in one batch, so each
+            // cacheName/companyId pair keeps a single row.
+            DataProvider.ExecuteNonQuery("update  [dbo].[CooCacheTime] set cacheTime=getdate() where cacheName='" + safeKey +"' and companyId="+companyId+ @"
+
+                if not exists(select * from  [dbo].[CooCacheTime] where cacheName='" + safeKey + "' and companyId=" + companyId + ") begin   insert into   [dbo].[CooCacheTime](cacheName,cacheTime,companyId) values('" + safeKey + "',getdate()," + companyId + ")  end  ", sqlConnectionString);
+            // Runs after the database write, so the in-process timestamp refresh follows the
+            // stored one.
+            SCS.updateCacheTime(companyId);
+        }
+        /// <summary>
+        /// 获取服务器端缓存时间列表
+        /// </summary>
+        /// <returns>服务器缓存key</returns>
+        public static   List<CooCacheTimeDTO > listCacheTime(int companyId)
+        {
+            return SCS.ListCacheTime(companyId);
+        }
+        
+        /// <summary>
+        /// 正则测试
+        /// </summary>
+        /// <param name="s">字符串</param>
+        /// <returns>
+        /// true
+        ///false 
+        ///</returns>
+        public static   bool CheckForValid(string s)
+        {
+            // Accepts only braces, brackets, parentheses, the words and/or (any case), digits and
+            // whitespace, so "(1 and 2) or 3" passes and "1 and x" fails. The + needs at least one
+            // character, so an empty string returns false; a null string makes IsMatch throw.
+            Regex rx3 = new Regex("^(\\{|\\}|\\[|\\]|\\(|\\)|and|or|\\d|\\s)+$", RegexOptions.IgnoreCase);
+            return rx3.IsMatch(s);
+        }
+
+        /// <summary>
+        /// Linq格式检查方法
+        /// </summary>
+        /// <param name="s">字符串</param>
+        /// <param name="listpats">模型字段列表</param>
+        /// <returns>true/false</returns>
+        public static   bool CheckForValidLinq(string s, List<CooItemPatternDTO> listpats)
+        {
+        
+            // With no fields the alternation would be "()", which matches everywhere, so an empty
+            // list is rejected up front.
+            if (listpats.Count == 0)
+            {
+                return false;
+            }
+            string restr = string.Empty;
+            foreach (CooItemPatternDTO c in listpats)
+            {
+              
+                // Builds one alternative per field, for example \[price\]. Only the brackets are
+                // escaped, so a regex metacharacter inside eName keeps its regex meaning.
+                restr = restr + @"\[" + c.eName + "\\]|";
+
+            }
+            restr = "(" + restr.Trim(new char[] { '|' }) + ")";
+            // Field references are removed before the whitelist test, so a field name never has to
+            // pass the token whitelist itself. For example, with eName "price", "[price]*2"
+            // becomes "*2", which passes.
+            string instr = Regex.Replace(s, restr, "");
+            // Whitelist for what remains: aggregate names, arithmetic operators, commas,
+            // parentheses, aN.data column references, numbers, CASE keywords, "as" and single
+            // quotes. Any other character makes the expression invalid.
+            Regex rx3 = new Regex(@"^(sum|avg|max|min|\/|\*|\+|-|,|\(|\)|a\d+\.data|\s|\d+(\.\d+)?|case|when|in|then|else|end|as|')+$", RegexOptions.IgnoreCase);
+            if (!rx3.IsMatch(instr))
+            {
+                return false;
+            }
+
+            return true;
+        }
+        /// <summary>
+        /// 替换
+        /// </summary>
+        /// <param name="whereSTR">字符串</param>
+        /// <param name="sc">选择条件</param>
+        /// <param name="rep">替换字段</param>
+        /// <param name="formatEnable">格式化否</param>
+        /// <returns>替换后字符串</returns>
+        public static   string sqlReplace( string whereSTR, SearchCondition sc, string rep, bool formatEnable)
+        {
+            string b = string.Empty;
+         
+            switch (sc.pTypeId)
+            {
+               
+                case EnumPatternType.SelectType://选择 
+                    {
+                        // When formatting is off, the condition is appended with " and " and the
+                        // method returns at once, so the placeholder text stays untouched.
+                        if (!formatEnable)
+                            return whereSTR + " and " + rep + " =  1";
+
+                        switch (sc.operation)
+                        {
+                            case 1:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= 1");
+                                break;
+                            case 4:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "< 1");
+                                break;
+                            default:
+                                // Operations a branch does not handle become the always-true
+                                // "1=1", so the surrounding boolean expression stays valid.
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                break;
+                        }
+                        break;
+                    }
+                case EnumPatternType.IntType://整数
+                case EnumPatternType.UserSelectType://用户选择
+                    {
+                        if (!formatEnable)
+                            return whereSTR + " and " + rep + " = 1 ";
+
+                        switch (sc.operation)
+                        {
+                            case 1:
+                            case 5:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= 1");
+                                break;
+                            case 4:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "< 1");
+                                break;
+                            default:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                break;
+                        }
+                        break;
+                    }
+                case EnumPatternType.StringType://字符串
+                case EnumPatternType.WikiType://超链接
+                    {
+                        if (!formatEnable)
+                            return whereSTR + " and " + rep + " = 1 ";
+
+                        if (sc.operation == 1 || sc.operation == 6)
+                        {
+                            b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= 1");
+                        }
+                        else
+                        {
+                            b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                        }
+                        break;
+                    }
+                case EnumPatternType.RelationType://关联类
+                case EnumPatternType.SimpleFloatType://浮点型
+                case EnumPatternType.DateTimeType://日期型
+                case EnumPatternType.IndexType://项目进度
+                    {
+                         switch (sc.operation)
+                         {
+                             case 1://=
+                                 if (!formatEnable)
+                                     return whereSTR + " and " + rep + " =   " + SqlValue(sc.val1.ToString());
+                                 b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= " + SqlValue(sc.val1.ToString()));
+                                 break;
+                            case 2://<
+                                 if (!formatEnable)
+                                     return whereSTR + " and " + rep + " <   " + SqlValue(sc.val1.ToString());
+                                 b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " < " + SqlValue(sc.val1.ToString()));
+                                 break;
+                            case 3://>
+                                 if (!formatEnable)
+                                     return whereSTR + " and " + rep + " >   " + SqlValue(sc.val1.ToString());
+                                 b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " > " + SqlValue(sc.val1.ToString()));
+                                 break;
+                             // In this method operation 7 emits <= and operation 8 emits >=.
+                             case 7://<=
+                                 if (!formatEnable)
+                                     return whereSTR + " and " + rep + " <=   " + SqlValue(sc.val1.ToString());
+                                 b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " <= " + SqlValue(sc.val1.ToString()));
+                                 break;
+                            case 8://>=
+                                 if (!formatEnable)
+                                     return whereSTR + " and " + rep + " >=   " + SqlValue(sc.val1.ToString());
+                                 b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " >= " + SqlValue(sc.val1.ToString()));
+                                 break;
+                             case 5://in
+                                 if (!formatEnable)
+                                     return whereSTR + " and " + rep + " in  (" + SqlValueList(sc.val1.ToString()) + ")";
+
+                                 // Only IndexType with a comma list or an integer gets a real IN
+                                 // clause. Every other case falls through to "1=1".
+                                 if (sc.val1.ToString().Contains(",") || sc.val1.ToString().IsInt())
+                                 {
+                                     if (sc.pTypeId == EnumPatternType.IndexType)
+                                     {
+                                         b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " in (" + SqlValueList(sc.val1.ToString()) + ")");
+                                         break;
+                                     }
+                                 }
+                                 b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                 break;
+                             default:
+                                 b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                 break;
+                         }
+                        break;
+                    }
+
+                case EnumPatternType.UserGroup://小组
+                case EnumPatternType.AutoNumber://自动编号
+                   {
+                        if (!formatEnable)
+                            return whereSTR + " and " + rep + " = 1 ";
+
+                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= 1");
+                        break;
+                    }
+                case EnumPatternType.WorkFlowType://工作流类型
+                case EnumPatternType.UserParent://父类
+                    {
+                        if (!formatEnable)
+                            return whereSTR + " and " + rep;
+                        // rep is inserted as a complete condition, with no operator or value
+                        // added.
+                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep); 
+                        break;
+                    }
+                case   EnumPatternType.LikeType ://模糊类型
+                    {
+                          if (!formatEnable)
+                            return whereSTR + " and " + rep  +" = " +SqlValue(sc.val1.ToString ());
+                          b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " = " + SqlValue(sc.val1.ToString()));
+                        break;
+                    }
+
+            }
+            return b;
+        
+        }
+
+
+        /// <summary>
+        /// 替换3
+        /// </summary>
+        /// <param name="extColumns">列名集合</param>
+        /// <param name="dc">字段</param>
+        /// <param name="whereSTR">where条件</param>
+        /// <param name="sc">选择条件</param>
+        /// <param name="pat">模型字段</param>
+        /// <param name="k">第几个模型</param>
+        /// <param name="formatEnable">是否格式化</param>
+        /// <param name="parameters">参数</param>
+        /// <param name="u">参数编号</param>
+        /// <returns>替换后字符串</returns>
+        public static   string sqlReplace3( List<int> extColumns, Dictionary<int, string> dc, string whereSTR, SearchCondition sc, CooItemPatternDTO pat,int k, bool formatEnable, ref  List<SqlParameter> parameters,ref int u)
+        {
+
+            string c = pat.categoryId.ToString();
+            StringBuilder sb = new StringBuilder();
+            string b = string.Empty;
+          
+            switch (sc.pTypeId)
+            {
+              
+                case EnumPatternType.SelectType://选择 
+                    {
+                        sb = new StringBuilder();
+                        // SET columns store entries as <patternId:value/>. For patternId 12 and
+                        // value 3 the pattern is "%<12:3/>%", a LIKE match for that exact entry.
+                        sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
+                        // Added before the operation switch, so operations that yield "1=1" still
+                        // leave @_p{u} in the list, unused.
+                        parameters.Add(MakePara2( "@_p" +u,sb.ToString() ));
+                        if (!formatEnable)
+                            return whereSTR + " and  a" + c + ".boolSET like @_p"+u + " ";
+                   
+                        switch (sc.operation)
+                        {
+                            case 1:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".boolSET like @_p" + u + " ");
+                                break;
+                            case 4:
+                                // Operation 4 negates the same LIKE pattern.
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".boolSET not like @_p" + u + " ");
+                                break;
+                            default:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                break;
+                        }
+                        break;
+                    }
+                case EnumPatternType.PublicType://公开
+                    {
+                        int t = 0;
+                        // Only the text "true", in any case, maps to 1; every other value maps to
+                        // 0.
+                        if (sc.val1.ToString().ToLower() == "true")
+                        {
+                            t = 1;
+                        }
+                        if (!formatEnable)
+                            return whereSTR + " and  a" + c + ".isPublic = " + t + " ";
+                        
+                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".isPublic = " + t);
+                        break;
+                    }
+                case EnumPatternType.IntType://整数
+                case EnumPatternType.RelationType://关联类
+                    {
+                        // Fields in extColumns have their own typed column, named by
+                        // dc[patternId]. A patternId missing from dc throws KeyNotFoundException.
+                        if (extColumns.Contains(sc.patternId))
+                        {
+                            // Operation 5 gets one parameter per list item below, so the single
+                            // parameter is skipped here.
+                            if (sc.val1.ToString().IsInt() && sc.operation != 5)
+                            {
+                                parameters.Add(MakeParaInt("@_p"+u, sc.val1));
+                            }
+
+                            switch (sc.operation)
+                            {
+                                case 1:
+                                    if (!formatEnable)
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ");
+                                    break;
+                                case 2://<
+                                    if (!formatEnable)
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " < @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " < @_p" + u + " ");
+                                    break;
+                                case 3://>
+                                    if (!formatEnable)
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " > @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " > @_p" + u + " ");
+                                    break;
+                                case 4:
+                                    if (!formatEnable)
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ");
+                                    break;
+                                 
+
+                                case 7://>=
+                                    if (!formatEnable)
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " >= @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " >= @_p" + u + " ");
+                                    break;
+
+                                case 8://<=
+                                    if (!formatEnable)
+                                        return whereSTR + " and  a" + c + "." + dc[sc.patternId] + " <= @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <= @_p" + u + " ");
+                                    break;
+
+                                case 5:
+                                    {
+                                        // Each item gets its own @_p{u} and u is advanced, leaving
+                                        // u one past the last name used. For "4,7" with u=10 the
+                                        // result is "in ( @_p10, @_p11)" and u ends at 11.
+                                        // MakeParaInt receives the raw string items.
+                                        string[] ss = sc.val1.ToString().Split(',');
+                                        string s2 = string.Empty;
+                                        foreach (string s in ss)
+                                        {
+                                            parameters.Add(MakeParaInt("@_p"+u, s));
+                                            s2 = s2 + " @_p"+u+",";
+                                            u = u + 1;
+                                        }
+                                        if (!formatEnable)
+                                            return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + s2.Trim(new char[] { ',' }) + ")";
+
+                                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + s2.Trim(new char[] { ',' }) + ")");
+
+                                    }
+                                  
+                                    break;
+                                default:
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                    break;
+                            }
+                            break;
+                        }
+
+                        parameters.Add(MakeParaInt("@_p" + u,sc.val1));
+                        // The ref parameter u cannot be captured by the lambdas below, so its
+                        // value is copied into a local first.
+                        int u2 = u;
+                        switch (sc.operation)
+                        {
+                            case 1:
+                                {
+                                    // Replaces the int parameter just added with a string LIKE
+                                    // pattern under the same name.
+                                    parameters.RemoveAll(x => x.ParameterName == "@_p" + u2);
+                                    parameters.Add(MakePara2("@_p" + u, "%<" + sc.patternId + ":" + sc.val1.ToString() + "/>%"));
+
+                                    if (!formatEnable)
+                                        return whereSTR + " and  a" + c + ".intSET  like @_p" + u + "  ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  a" + c + ".intSET  like @_p" + u + "  ");
+                                    break;
+
+                                }
+                            case 2://小于
+                                if (!formatEnable)
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )"+" < @_p" + u + " ";
+                              
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "< @_p" + u + " ");
+                    
+                                break;
+                            case 3://大于
+                                if (!formatEnable)
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" +"> @_p" + u + " ";
+                         
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) > @_p" + u + " ");
+                       
+                                break;
+                            case 4:
+                                if (!formatEnable)
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "<> @_p" + u + " ";
+                           
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}",
+                                    "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "<> @_p" + u + " ");
+                            
+                                break;
+                          
+                            case 7://大于等于
+                                if (!formatEnable)
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + ">= @_p" + u + " ";
+                                
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + ">= @_p" + u + " ");
+                        
+                                break;
+
+                            case 8://小于等于
+                                if (!formatEnable)
+                                    return whereSTR + " and    Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+'))" + " <= @_p" + u + " ";
+                      
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "<= @_p" + u + " ");
+                    
+                                break;
+                          
+                            case 5:
+                                {
+                                    parameters.RemoveAll(x => x.ParameterName == "@_p" + u2);
+                                    // A list "3,5" becomes the regex <12:(3|5)\/> for patternId
+                                    // 12, tested by the database regex function.
+                                    string s2 = sc.val1.ToString().Replace(",", "|");
+                                    sb = new StringBuilder();
+                                    sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, s2);
+                                    parameters.Add(MakePara2("@_p" + u, sb.ToString ()));
+                                    if (!formatEnable)
+                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](a" + c + ".intSET,@_p" + u + " ,1) = 1 ";
+                            
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](a" + c + ".intSET,@_p" + u + " ,1) = 1 ");
+
+                                    break;
+                                }
+                            default:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                break;
+                        }
+
+                        break;
+                    }
+
+                case EnumPatternType.SimpleFloatType://浮点型
+                case EnumPatternType.DateTimeType://日期型
+                    {
+
+                        if (extColumns.Contains(sc.patternId))
+                        {
+                            // Decimal for floats, DateTime for dates; the value is passed as given
+                            // in sc.val1.
+                            if (sc.pTypeId == EnumPatternType.SimpleFloatType)
+                            {
+                                parameters.Add(MakeParaDecimal("@_p"+u, sc.val1));
+                            }
+                            else
+                            {
+                                parameters.Add(MakeParaDateTime("@_p"+u, sc.val1));
+
+                            }
+                            switch (sc.operation)
+                            {
+                                case 1:
+                                    if (!formatEnable)
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ");
+                                    break;
+                                case 2://<
+                                    if (!formatEnable)
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " < @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " < @_p" + u + " ");
+                                    break;
+                                case 3://>
+                                    if (!formatEnable)
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " > @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " > @_p" + u + " ");
+                                    break;
+                                case 4:
+                                    if (!formatEnable)
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ");
+                                    break;
+                                
+
+                                case 7://大于等于
+                                    if (!formatEnable)
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " >= @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " >= @_p" + u + " ");
+                                    break;
+
+                                case 8://小于等于
+                                    if (!formatEnable)
+                                        return whereSTR + " and  a" + c + "." + dc[sc.patternId] + " <= @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <= @_p" + u + " ");
+                                    break;
+
+                                default:
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                    break;
+                            }
+                            break;
+
+                        }
+
+
+                        // The value is pulled out of the float or datetime SET column and
+                        // converted before comparing, using decimal(18,4) or datetime.
+                        string d = "a" + c + ".floatSET";
+                        string d2 = "decimal(18,4)";
+                        string g = "RegexMatchNumberic";
+                        if (sc.pTypeId == EnumPatternType.DateTimeType)
+                        {
+                            d = "a" + c + ".datetimeSET";
+                            d2 = "datetime";
+                            g = "RegexMatchDateTime";
+                        }
+                        if (sc.pTypeId == EnumPatternType.SimpleFloatType)
+                        {
+                            parameters.Add(MakeParaDecimal("@_p"+u, sc.val1));
+                        }
+                        else
+                        {
+                            parameters.Add(MakeParaDateTime("@_p"+u, sc.val1));
+                          
+                        }
+                        switch (sc.operation)
+                        {
+                            case 1:
+                                if (!formatEnable)
+                                    return whereSTR + " and    Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + u + " ";
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + u + " ");
+                                break;
+                            case 2://小于
+                                if (!formatEnable)
+                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "< @_p" + u + " ";
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) < @_p" + u + " ");
+                                break;
+                            case 3://大于
+                                if (!formatEnable)
+                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "> @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) > @_p" + u + " ");
+                                break;
+                            case 4://不等于
+                                if (!formatEnable)
+                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<> @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}",
+                                    "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<> @_p" + u + " ");
+                                break;
+                              
+                            case 7://大于等于
+                                if (!formatEnable)
+                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + ">= @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_"+g+"](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) >= @_p" + u + " ");
+                                break;
+
+                            case 8://小于等于
+                                if (!formatEnable)
+                                    return whereSTR + " and    Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<= @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <= @_p" + u + " ");
+                                break;
+                            default:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                break;
+                        }
+                        break;
+                    }
+                case EnumPatternType.UserSelectType://用户选择
+                    {
+                        if (extColumns.Contains(sc.patternId))
+                        {
+
+                            // A single GUID parameter is added only when val1 parses as a GUID and
+                            // the operation is not a list.
+                            if (sc.val1.ToString().IsGuid() && sc.operation != 5)
+                            {
+                                parameters.Add( MakeParaGuid("@_p"+u, new Guid(sc.val1.ToString())));
+                            }
+                            switch (sc.operation)
+                            {
+                                case 1:
+
+                                    if (!formatEnable)
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ");
+                                    
+                                    break;
+                              
+                                case 4:
+                                    if (!formatEnable)
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ");
+                                    break;
+                               
+                               
+                                case 5:
+                                    {
+                                        string[] ss = sc.val1.ToString().Split(',');
+                                        string s2 = string.Empty;
+                                        foreach (string s in ss)
+                                        {
+                                            // new Guid throws FormatException for any item that is
+                                            // not a GUID, including an empty item from a trailing
+                                            // comma.
+                                            parameters.Add(MakeParaGuid("@_p"+u,    new Guid( s)));
+                                            s2 = s2 + " @_p"+u+",";
+                                            u = u + 1;
+                                        }
+                                        if (!formatEnable)
+                                            return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + s2.Trim(new char[] { ',' }) + ")";
+
+                                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + s2.Trim(new char[] { ',' }) + ")");
+
+                                    }
+                                  
+                                    break;
+                                default:
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                    break;
+                            }
+                            break;
+
+                        }
+
+
+                        string e = "a" + c + ".userSET";
+                        string e2 = "uniqueidentifier";
+                        parameters.Add(MakeParaGuid("@_p"+u, sc.val1));
+                            int u2 = u;
+                        switch (sc.operation)
+                        {
+                            case 1:
+                                // ISNULL gives a fixed GUID when no entry exists for the pattern,
+                                // so Convert never receives NULL.
+                                if (!formatEnable)
+                                    return whereSTR + " and    Convert(" + e2 + ",isnull([dbo].[ufn_RegexMatch](" + e + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + e2 + ",isnull([dbo].[ufn_RegexMatch](" + e + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + u + " ");
+                                break;
+                          
+                            case 5:
+                                {
+                                    parameters.RemoveAll(x => x.ParameterName == "@_p"+u2);
+                                    string s2 = sc.val1.ToString().Replace(",", "|");
+                                    sb = new StringBuilder();
+                                    sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, s2);
+                                    parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                                    if (!formatEnable)
+                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](" + e + ",@_p" + u + " ,1) = 1 ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](" + e + ",@_p" + u + " ,1) = 1 ");
+                                    
+                                    break;
+                                }
+                            default:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                break;
+                        }
+                        break;
+                    }
+              
+                case EnumPatternType.StringType://字符串
+                case EnumPatternType.WikiType://超链接
+                    {
+                        sb = new StringBuilder();
+                        string g = string.Empty;
+                        switch (sc.pTypeId)
+                        {
+                            case EnumPatternType.StringType:
+                                g = "a" + c + ".stringSET";
+                                break;
+                            case EnumPatternType.WikiType:
+                                g = "a" + c + ".wikiSET";
+                                break;
+                            default:
+                                g = "a" + c + ".stringSET";
+                                break;
+                        }
+                        switch (sc.operation)
+                        {
+                            case 1:
+                                {
+                                    sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
+                                    parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                                    if (!formatEnable)
+                                        return whereSTR + " and " + g + " like @_p"+u+" ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + g + " like @_p"+u+" ");
+                                    break;
+                                }
+                            case 6:
+                                {
+                                    // Operation 6 matches the value anywhere inside the entry, for
+                                    // example "%<12:%abc%/>%".
+                                    sb.AppendFormat(@"%<{0}:%{1}%/>%", sc.patternId, sc.val1);
+                                    StringBuilder sb2 = new StringBuilder();
+                                    // The second, negated pattern excludes rows where the value is
+                                    // matched only across the boundary of two adjacent entries.
+                                    sb2.AppendFormat(@"%<{0}:%><%{1}%/>%", sc.patternId, sc.val1);
+                                    parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                                    // This branch uses two names, @_p{u-1} and @_p{u}, so u is
+                                    // advanced here and ends on the second name.
+                                    u = u + 1;
+                                    int u3 = u;
+                                    parameters.Add(MakePara2("@_p" + u3, sb2.ToString()));
+                                    if (!formatEnable)
+                                        return whereSTR + " and " + g + " like @_p" + (u - 1) + " and " + g + " not like @_p" + u3 + " ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + g + " like @_p" + (u - 1) + " and " + g + " not like @_p" + u3 + " ");
+                                    break;
+                                }
+                            default:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                break;
+                        }
+                        break;
+                    }
+            
+                case EnumPatternType.WorkFlowType://工作流类型
+                case EnumPatternType.IndexType://项目进度
+                    {
+                        string h = "@_p" + u;
+                        string f = "a" + k + ".data";
+                        if (sc.pTypeId == EnumPatternType.WorkFlowType)
+                        {
+                            f = "a" + c + ".workFlowId";
+                        }
+                        if (sc.pTypeId == EnumPatternType.IndexType)
+                        {
+                            f = "a" + c + ".indexId";
+                        }
+                        // A single integer gets a plain comparison. A comma list of integers is
+                        // handled below and supports only operation 5. Any other value leaves the
+                        // result as string.Empty.
+                        if (sc.val1.ToString().IsInt())
+                        {
+                            parameters.Add(MakeParaInt(h, sc.val1));
+                            switch (sc.operation)
+                            {
+                                case 1://=
+                                    if (!formatEnable)
+                                        return whereSTR + " and " + f + " =   " + h;
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " = " + h);
+                                    break;
+                                case 2://<
+                                    if (!formatEnable)
+                                        return whereSTR + " and " + f + " <   " + h;
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  < " + h);
+                                    break;
+                                case 3://>
+                                    if (!formatEnable)
+                                        return whereSTR + " and " + f + " >   " + h;
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  > " + h);
+                                    break;
+                                case 7://>=
+                                    if (!formatEnable)
+                                        return whereSTR + " and " + f + " >=   " + h;
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  >= " + h);
+                                    break;
+                                case 8:// <=
+                                    if (!formatEnable)
+                                        return whereSTR + " and " + f + " <=   " + h;
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  <= " + h);
+                                    break;
+                                case 5://in
+                                    if (!formatEnable)
+                                        return whereSTR + " and " + f + " in (" + h + ")";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " in (" + h + ") ");
+                                    break;
+                                default:
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                    break;
+                            }
+                            break;
+                        }
+
+                        // IsSplitInt values with any operation other than 5 become "1=1".
+                        if (sc.val1.ToString().IsSplitInt())
+                        {
+                            if (sc.operation != 5)
+                            {
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                break;
+                            }
+
+                            string[] ss = sc.val1.ToString().Split(',');
+                            string s2 = string.Empty;
+                            foreach (string s in ss)
+                            {
+                                parameters.Add(MakeParaInt("@_p" + u, s));
+                                s2 = s2 + " @_p" + u + ",";
+                                u = u + 1;
+                            }
+                            if (!formatEnable)
+                                return whereSTR + " and " + f + " in  (" + s2.Trim(new char[] { ',' }) + ")";
+
+                            b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " in (" + s2.Trim(new char[] { ',' }) + ")");
+
+                        }
+                        break;
+                    }
+                case EnumPatternType.UserGroup://小组
+                    {
+                        sb = new StringBuilder();
+                        // Matches val1 anywhere inside the group entry. val1 is placed raw into
+                        // the regex, so its metacharacters stay active.
+                        sb.AppendFormat(@"<{0}:.*{1}.*/>", sc.patternId, sc.val1);
+                        parameters.Add(MakePara2("@_p" + u, sb.ToString()));
+                        if (!formatEnable)
+                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + c + ".userGroupSET,@_p"+u+", 1)=1";
+
+                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + c + ".userGroupSET,@_p"+u+", 1)=1 ");
+                        break;
+                    }
+                case EnumPatternType.AutoNumber://自动编号
+                    {
+                        sb = new StringBuilder();
+                        // Matches val1 as one element of a comma-separated number list inside the
+                        // entry, for example 5 within <12:3,5,9/>.
+                        sb.AppendFormat(@"<{0}:(\d+,)*?{1}(,\d+)*?/>", sc.patternId, sc.val1);
+                        parameters.Add(MakePara2("@_p" + u, sb.ToString()));
+                        if (!formatEnable)
+                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + c + ".statGroupSET,@_p"+u+", 1)=1";
+
+                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + c + ".statGroupSET,@_p"+u+", 1)=1 ");
+                        break;
+                    }
+                case EnumPatternType.UserParent://父类
+                    {
+                        // The value is bound as an int and compared with parentId.
+                        string h = "@_p" + u;
+                        parameters.Add(MakeParaInt(h, sc.val1));
+                        if (!formatEnable)
+                            return whereSTR + " and  a" + c + ".parentId = " + h;
+
+                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".parentId = " + h);
+                        break;
+                    }
+                case EnumPatternType.LikeType://模糊类型
+                    {
+                        sb = new StringBuilder();
+                        sb.AppendFormat(@"<{0}:(\d+,)*?{1}(,\d+)*?/>", sc.patternId, sc.val1);
+                        parameters.Add(MakePara2("@_p" + u, sb.ToString()));
+                        if (!formatEnable)
+                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + c +".tagSET,@_p"+u+", 1)=1";
+
+                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + c + ".tagSET,@_p"+u+", 1)=1 ");
+                        break;
+                    }
+                  
+            }
+            return b;
+        
+        }
+
+        /// <summary>
+        /// 替换 sql
+        /// </summary>
+        /// <param name="extColumns">扩展列集合</param>
+        /// <param name="dc">字段</param>
+        /// <param name="whereSTR">where条件</param>
+        /// <param name="sc">选择条件</param>
+        /// <param name="k">模型编号</param>
+        /// <param name="formatEnable">是否格式化</param>
+        /// <param name="parameters">参数</param>
+        /// <param name="u">参数编号</param>
+        /// <returns>替换后字符串</returns>
+        public static string sqlReplace(List<int> extColumns, Dictionary<int, string> dc, string whereSTR, SearchCondition sc, int k, bool formatEnable,  ref  List<SqlParameter> parameters, ref int u)
+        {
+            StringBuilder sb = new StringBuilder();
+            string b = string.Empty;
+            switch (sc.pTypeId)
+            {
+              
+                case EnumPatternType.SelectType://选择 
+                    {
+                        sb = new StringBuilder();
+                        sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
+                        parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                        if (!formatEnable)
+                            return whereSTR+" and  aa.boolSET like @_p"+u + " ";
+
+                        switch (sc.operation)
+                        {
+                            case 1:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa.boolSET like @_p"+u+" ");
+                                break;
+                            case 4:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa.boolSET not like @_p"+u+" ");
+                                break;
+                            default:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                break;
+                        }
+                        break;
+                    }
+                case EnumPatternType.IntType://整数
+                case EnumPatternType.RelationType://关联类
+                    {
+                        if (extColumns.Contains(sc.patternId))
+                        {
+                            if (sc.val1.ToString().IsInt() && sc.operation != 5)
+                            {
+                                parameters.Add(MakeParaInt("@_p"+u, sc.val1));
+                            }
+
+                            switch (sc.operation)
+                            {
+                                case 1:
+                                    if (!formatEnable)
+                                        return whereSTR + " and aa." + dc[sc.patternId] + "  = @_p" + u + " ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + "  = @_p" + u + " ");
+                                    break;
+                                case 2://<
+                                    if (!formatEnable)
+                                        return whereSTR + " and aa." + dc[sc.patternId] + " < @_p" + u + " ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " < @_p" + u + " ");
+                                    break;
+                                case 3://>
+                                    if (!formatEnable)
+                                        return whereSTR + " and aa." + dc[sc.patternId] + " > @_p" + u + " ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " > @_p" + u + " ");
+                                    break;
+                                case 4:
+                                    if (!formatEnable)
+                                        return whereSTR + " and aa." + dc[sc.patternId] + " <> @_p" + u + " ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " <> @_p" + u + " ");
+                                    break;
+                                
+
+                                case 7://大于等于
+                                    if (!formatEnable)
+                                        return whereSTR + " and aa." + dc[sc.patternId] + " >= @_p" + u + " ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " >= @_p" + u + " ");
+                                    break;
+
+                                case 8://小于等于
+                                    if (!formatEnable)
+                                        return whereSTR + " and  aa." + dc[sc.patternId] + " <= @_p" + u + " ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " <= @_p" + u + " ");
+                                    break;
+                                case 5:
+                                    {
+                                        string[] ss = sc.val1.ToString().Split(',');
+                                        string s2 = string.Empty;
+                                        foreach (string s in ss)
+                                        {
+                                            parameters.Add(MakeParaInt("@_p"+u, s));
+                                            s2 = s2 + " @_p"+u+",";
+                                            u = u + 1;
+                                        }
+                                        if (!formatEnable)
+                                            return whereSTR + " and  aa." + dc[sc.patternId] + "  in  (" + s2.Trim(new char[] { ',' }) + ")";
+
+                                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + "  in (" + s2.Trim(new char[] { ',' }) + ")");
+
+                                    }
+
+                                    break;
+                                default:
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                    break;
+                            }
+                            break;
+                        }
+                        parameters.Add(MakeParaInt("@_p" + u, sc.val1));
+                        int u2 = u;
+                        switch (sc.operation)
+                        {
+                            case 1:
+                                {
+                                    parameters.RemoveAll(x => x.ParameterName == "@_p" + u2);
+                                    parameters.Add(MakePara2("@_p" + u , "%<" + sc.patternId + ":" + sc.val1.ToString() + "/>%"));
+                                    if (!formatEnable)
+                                        return whereSTR + " and  aa.intSET  like @_p" + u + "  ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  aa.intSET  like @_p" + u + "  ");
+
+
+                                    break;
+
+                                }
+
+                            case 2://小于
+                                if (!formatEnable)
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') ) < @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "< @_p" + u + " ");
+
+                                break;
+                            case 3://大于
+                                if (!formatEnable)
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "> @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) > @_p" + u + " ");
+
+                                break;
+                            case 4:
+                                if (!formatEnable)
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "<> @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}",
+                                    "   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "<> @_p" + u + " ");
+
+                                break;
+                           
+
+                            case 7://大于等于
+                                if (!formatEnable)
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + ">= @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + ">= @_p" + u + " ");
+
+                                break;
+
+                            case 8://小于等于
+                                if (!formatEnable)
+                                    return whereSTR + " and    Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+'))" + " <= @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "<= @_p" + u + " ");
+
+                                break;
+                            case 5:
+                                {
+                                    parameters.RemoveAll(x => x.ParameterName == "@_p" + u2);
+                                    string s2 = sc.val1.ToString().Replace(",", "|");
+                                    sb = new StringBuilder();
+                                    sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, s2);
+                                    parameters.Add(MakePara2("@_p" + u, sb.ToString()));
+                                    if (!formatEnable)
+                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](aa.intSET,@_p" + u + " ,1) = 1 ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](aa.intSET,@_p" + u + " ,1) = 1 ");
+                                    
+                                    break;
+                                }
+                            default:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                break;
+                        }
+
+                        break;
+                    }
+
+                case EnumPatternType.SimpleFloatType://浮点型
+                case EnumPatternType.DateTimeType://日期型
+                    {
+                        if (extColumns.Contains(sc.patternId))
+                        {
+                            if (sc.pTypeId == EnumPatternType.SimpleFloatType)
+                            {
+                                parameters.Add(MakeParaDecimal("@_p"+u, sc.val1));
+                            }
+                            else
+                            {
+                                parameters.Add(MakeParaDateTime("@_p"+u, sc.val1));
+
+                            }
+                            switch (sc.operation)
+                            {
+                                case 1:
+                                    if (!formatEnable)
+                                        return whereSTR + " and aa." + dc[sc.patternId] + "  = @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + "  = @_p" + u + " ");
+                                    break;
+                                case 2://<
+                                    if (!formatEnable)
+                                        return whereSTR + " and aa." + dc[sc.patternId] + " < @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " < @_p" + u + " ");
+                                    break;
+                                case 3://>
+                                    if (!formatEnable)
+                                        return whereSTR + " and aa." + dc[sc.patternId] + " > @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " > @_p" + u + " ");
+                                    break;
+                                case 4:
+                                    if (!formatEnable)
+                                        return whereSTR + " and aa." + dc[sc.patternId] + " <> @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " <> @_p" + u + " ");
+                                    break;
+                                
+
+                                case 7://大于等于
+                                    if (!formatEnable)
+                                        return whereSTR + " and aa." + dc[sc.patternId] + " >= @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " >= @_p" + u + " ");
+                                    break;
+
+                                case 8://小于等于
+                                    if (!formatEnable)
+                                        return whereSTR + " and  aa." + dc[sc.patternId] + " <= @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " <= @_p" + u + " ");
+                                    break;
+
+                                default:
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                    break;
+                            }
+                            break;
+
+                        }
+
+
+                        string d = "aa.floatSET";
+                        string d2 = "decimal(18,4)";
+                        string g = "RegexMatchNumberic";
+                        if (sc.pTypeId == EnumPatternType.DateTimeType)
+                        {
+                            d = "aa.datetimeSET";
+                            d2 = "datetime";
+                            g = "RegexMatchDateTime";
+                        }
+                        if (sc.pTypeId == EnumPatternType.SimpleFloatType)
+                        {
+                            parameters.Add(MakeParaDecimal("@_p"+u, sc.val1));
+                        }
+                        else
+                        {
+                            parameters.Add(MakeParaDateTime("@_p"+u, sc.val1));
+
+                        }
+                        switch (sc.operation)
+                        {
+                            case 1:
+                                if (!formatEnable)
+                                    return whereSTR + " and    Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + u + " ");
+
+                                break;
+                            case 2://小于
+                                if (!formatEnable)
+                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "< @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) < @_p" + u + " ");
+
+                                break;
+                            case 3://大于
+                                if (!formatEnable)
+                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "> @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) > @_p" + u + " ");
+
+                                break;
+                            case 4://不等于
+                                if (!formatEnable)
+                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<> @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}",
+                                    "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<> @_p" + u + " ");
+
+                                break;
+                           
+
+                            case 7://大于等于
+                                if (!formatEnable)
+                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + ">= @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) >= @_p" + u + " ");
+
+                                break;
+
+                            case 8://小于等于
+                                if (!formatEnable)
+                                    return whereSTR + " and    Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<= @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <= @_p" + u + " ");
+
+                                break;
+                            default:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                break;
+                        }
+                        break;
+                    }
+                case EnumPatternType.UserSelectType://用户选择
+                    {
+                        if (extColumns.Contains(sc.patternId))
+                        {
+
+                            if (sc.val1.ToString().IsGuid() && sc.operation != 5)
+                            {
+                                parameters.Add(MakeParaGuid("@_p"+u, new Guid(sc.val1.ToString())));
+                            }
+                            switch (sc.operation)
+                            {
+                                case 1:
+
+                                    if (!formatEnable)
+                                        return whereSTR + " and aa." + dc[sc.patternId] + "  = @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + "  = @_p" + u + " ");
+
+                                    break;
+                            
+                                case 4:
+                                    if (!formatEnable)
+                                        return whereSTR + " and aa." + dc[sc.patternId] + " <> @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " <> @_p" + u + " ");
+                                    break;
+                                
+                                case 5:
+                                    {
+                                        string[] ss = sc.val1.ToString().Split(',');
+                                        string s2 = string.Empty;
+                                        foreach (string s in ss)
+                                        {
+                                            parameters.Add(MakeParaGuid("@_p"+u, new Guid(s)));
+                                            s2 = s2 + " @_p"+u+",";
+                                            u = u + 1;
+                                        }
+                                        if (!formatEnable)
+                                            return whereSTR + " and  aa." + dc[sc.patternId] + "  in  (" + s2.Trim(new char[] { ',' }) + ")";
+
+                                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + "  in (" + s2.Trim(new char[] { ',' }) + ")");
+
+                                    }
+                                   
+                                    break;
+                                default:
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                    break;
+                            }
+                            break;
+
+                        }
+
+
+                        string e = "aa.userSET";
+                        string e2 = "uniqueidentifier";
+
+
+                        parameters.Add(MakeParaGuid("@_p"+u, sc.val1));
+                            int u2 =u;
+                        switch (sc.operation)
+                        {
+                            case 1:
+
+                                if (!formatEnable)
+                                    return whereSTR + " and    Convert(" + e2 + ",isnull([dbo].[ufn_RegexMatch](" + e + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + e2 + ",isnull([dbo].[ufn_RegexMatch](" + e + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + u + " ");
+                                break;
+                            
+                            case 5:
+                                {
+                                    parameters.RemoveAll(x => x.ParameterName == "@_p"+u2);
+                                    string s2 = sc.val1.ToString().Replace(",", "|");
+                                    sb = new StringBuilder();
+                                    sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, s2);
+                                    parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                                    if (!formatEnable)
+                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](" + e + ",@_p" + u + " ,1) = 1 ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](" + e + ",@_p" + u + " ,1) = 1 ");
+                                    
+                                    break;
+                                }
+                            default:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                break;
+                        }
+                        break;
+                    }
+
+                case EnumPatternType.StringType://字符串
+                case EnumPatternType.WikiType://超链接
+                    {
+                        sb = new StringBuilder();
+                        string g = string.Empty;
+                        switch (sc.pTypeId)
+                        {
+                            case EnumPatternType.StringType:
+                                g = "aa.stringSET";
+                                break;
+                            case EnumPatternType.WikiType:
+                                g = "aa.wikiSET";
+                                break;
+                            default:
+                                g = "aa.stringSET";
+                            break;
+                        }
+                        switch (sc.operation)
+                        {
+                            case 1:
+                                {
+                                  
+                        
+                                    sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
+                                    parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                                    if (!formatEnable)
+                                        return whereSTR+" and "+g+ " like @_p"+u+" ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " "+g+" like @_p"+u+" ");
+                                    break;
+                                }
+                            case 6:
+                                {
+                                    // Unlike sqlReplace3, operation 6 here uses only the positive
+                                    // LIKE pattern and does not advance u.
+                                    sb.AppendFormat(@"%<{0}:%{1}%/>%", sc.patternId, sc.val1);
+                                    parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                                    if (!formatEnable)
+                                        return whereSTR +" and "+g+" like @_p" + u + " ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + g + " like @_p"+u+" ");
+                                    break;
+                                }
+                            default:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                break;
+                        }
+                        break;
+                    }
+             
+                case EnumPatternType.WorkFlowType://工作流类型
+                case EnumPatternType.IndexType://项目进度
+                    {
+                        string h = "@_p" + u;
+                        // k is used only for this default alias, which is replaced for both types
+                        // this branch handles.
+                        string f = "a" + k + ".data";
+                        if (sc.pTypeId == EnumPatternType.WorkFlowType)
+                        {
+                            f = "aa.workFlowId";
+                        }
+                        if (sc.pTypeId == EnumPatternType.IndexType)
+                        {
+                            f = "aa.indexId";
+                        }
+                        if (sc.val1.ToString().IsInt())
+                        {
+                            parameters.Add(MakeParaInt(h, sc.val1));
+                            switch (sc.operation)
+                            {
+                                case 1://=
+                                    if (!formatEnable)
+                                        return whereSTR + " and " + f + " =   " + h;
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " = " + h);
+                                    break;
+                                case 2://<
+                                    if (!formatEnable)
+                                        return whereSTR + " and " + f + " <   " + h;
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  < " + h);
+                                    break;
+                                case 3://>
+                                    if (!formatEnable)
+                                        return whereSTR + " and " + f + " >   " + h;
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  > " + h);
+                                    break;
+                                case 7://>=
+                                    if (!formatEnable)
+                                        return whereSTR + " and " + f + " >=   " + h;
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  >= " + h);
+                                    break;
+                                case 8:// <=
+                                    if (!formatEnable)
+                                        return whereSTR + " and " + f + " <=   " + h;
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  <= " + h);
+                                    break;
+                                case 5://in
+                                    if (!formatEnable)
+                                        return whereSTR + " and " + f + " in (" + h + ")";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " in (" + h + ") ");
+                                    break;
+                                default:
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                    break;
+                            }
+                            break;
+                        }
+
+                        if (sc.val1.ToString().IsSplitInt())
+                        {
+                            if (sc.operation != 5)
+                            {
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                break;
+                            }
+
+                            string[] ss = sc.val1.ToString().Split(',');
+                            string s2 = string.Empty;
+                            foreach (string s in ss)
+                            {
+                                parameters.Add(MakeParaInt("@_p" + u , s));
+                                s2 = s2 + " @_p" + u + ",";
+                                u = u + 1;
+                            }
+                            if (!formatEnable)
+                                return whereSTR + " and " + f + " in  (" + s2.Trim(new char[] { ',' }) + ")";
+                            b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " in (" + s2.Trim(new char[] { ',' }) + ")");
+
+                        }
+                        break;
+                    }
+                case EnumPatternType.UserGroup://小组
+                    {
+                        sb = new StringBuilder();
+                        sb.AppendFormat(@"<{0}:.*{1}.*/>", sc.patternId, sc.val1);
+                        parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                        if (!formatEnable)
+                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](aa.userGroupSET,@_p"+u+", 1)=1";
+                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](aa.userGroupSET,@_p" + u + ", 1)=1 ");
+                        break;
+                    }
+                case EnumPatternType.AutoNumber://自动编号
+                    {
+                        sb = new StringBuilder();
+                        sb.AppendFormat(@"<{0}:(\d+,)*?{1}(,\d+)*?/>", sc.patternId, sc.val1);
+                        parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                        if (!formatEnable)
+                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](aa.statGroupSET,@_p"+u+", 1)=1";
+
+                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](aa.statGroupSET,@_p" + u + ", 1)=1 ");
+                        break;
+                    }
+                case EnumPatternType.UserParent://父类
+                    {
+                        string h = "@_p" + u;
+                        parameters.Add(MakeParaInt(h, sc.val1));
+                        if (!formatEnable)
+                            return whereSTR + " and  aa.parentId = " + h;
+
+                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa.parentId = " + h);
+                        break;
+                    }
+                case EnumPatternType.LikeType://模糊
+                    {
+                        // sb is reused without being reset; it is empty on entry to this branch.
+                        sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
+                        parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                        if (!formatEnable)
+                            return whereSTR + " and aa.tagSET like @_p"+u+"";
+
+                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa.tagSET like @_p" + u + " ");
+                        break;
+                    }
+            }
+            return b;
+        
+        }
+        /// <summary>
+        /// 替换sql2
+        /// </summary>
+        /// <param name="extColumns">扩展列集合</param>
+        /// <param name="dc">字段模型</param>
+        /// <param name="whereSTR">where字符串</param>
+        /// <param name="sc">选择条件</param>
+        /// <param name="c">实体模型索引号</param>
+        /// <param name="formatEnable">是否格式化</param>
+        /// <param name="parameters">参数</param>
+        /// <param name="u">参数号</param>
+        /// <returns>替换后字符串</returns>
+        public static string sqlReplace2(List<int> extColumns, Dictionary<int, string> dc, string whereSTR, SearchCondition sc, int c, bool formatEnable, ref List<SqlParameter> parameters, ref int u)
+        {
+            StringBuilder sb = new StringBuilder();
+            string b = string.Empty;
+
+            switch (sc.pTypeId)
+            {
+                
+                case EnumPatternType.SelectType://选择  
+                    {
+
+                        sb = new StringBuilder();
+                        sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
+                        parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                        if (!formatEnable)
+                            return whereSTR + " and  a"+c+".boolSET like @_p"+u +"";
+
+                        switch (sc.operation)
+                        {
+                            case 1:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".boolSET like @_p"+u+"");
+                                break;
+                            case 4:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".boolSET not like @_p"+u+"");
+                                break;
+                            default:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                break;
+                        }
+                        break;
+                    }
+                case EnumPatternType.IntType://整数
+                case EnumPatternType.RelationType://关联类
+                    {
+                        if (extColumns.Contains(sc.patternId))
+                        {
+                            if (sc.val1.ToString().IsInt() && sc.operation != 5)
+                            {
+                                parameters.Add(MakeParaInt("@_p"+u, sc.val1));
+                            }
+
+                            switch (sc.operation)
+                            {
+                                case 1:
+                                    if (!formatEnable)
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ");
+                                    break;
+                                case 2://<
+                                    if (!formatEnable)
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " < @_p" + u + " ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " < @_p" + u + " ");
+                                    break;
+                                case 3://>
+                                    if (!formatEnable)
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " > @_p" + u + " ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " > @_p" + u + " ");
+                                    break;
+                                case 4:
+                                    if (!formatEnable)
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ");
+                                    break;
+                                    
+                                
+                                case 7://>等于
+                                    if (!formatEnable)
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " >= @_p" + u + " ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " >= @_p" + u + " ");
+                                    break;
+                                case 8:
+                                    if (!formatEnable)
+                                        return whereSTR + " and  a" + c + "." + dc[sc.patternId] + " <= @_p" + u + " ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <= @_p" + u + " ");
+                                    break;
+                                case 5:
+                                    {
+                                        // Drops any parameter already named @_p{u}, so the first
+                                        // list item does not add a second parameter with that
+                                        // name.
+                                        int u3 = u;
+                                        parameters.RemoveAll(x => x.ParameterName == "@_p" + u3);
+
+                                        string[] ss = sc.val1.ToString().Split(',');
+                                        string s2 = string.Empty;
+                                        foreach (string s in ss)
+                                        {
+                                            parameters.Add(MakeParaInt("@_p"+u, s));
+                                            s2 = s2 + " @_p"+u+",";
+                                            u = u + 1;
+                                        }
+                                        if (!formatEnable)
+                                            return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + s2.Trim(new char[] { ',' }) + ")";
+
+                                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + s2.Trim(new char[] { ',' }) + ")");
+                                       
+                                    }
+                                    break;
+                                default:
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                    break;
+                            }
+                            break;
+                        }
+                        // In this method the fallback parameter is created as NVarChar, not Int.
+                        parameters.Add(MakePara2("@_p" +u , sc.val1));
+                        int u2 = u;
+                        switch (sc.operation)
+                        {
+                            case 1:
+                                {
+                                    parameters.RemoveAll(x => x.ParameterName == "@_p" + u2);
+                                    parameters.Add(MakePara2("@_p" + u , "%<" + sc.patternId + ":" + sc.val1.ToString() + "/>%"));
+
+                                    if (!formatEnable)
+                                        return whereSTR + " and  a" + c + ".intSET  like @_p" + u + "  ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  a" + c + ".intSET  like @_p" + u + "  ");
+
+
+                                    break;
+
+                                }
+                            case 2://小于
+                                if (!formatEnable)
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) < @_p" + u + " ";
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "< @_p" + u + " ");
+
+                                break;
+                            case 3://大于
+                                if (!formatEnable)
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) > @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) > @_p" + u + " ");
+
+                                break;
+                            case 4:
+                                if (!formatEnable)
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) <> @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}",
+                                    "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) <> @_p" + u + " ");
+
+                                break;
+                           
+                            case 7://大于等于
+                                if (!formatEnable)
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) >= @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) >= @_p" + u + " ");
+
+                                break;
+
+                            case 8://小于等于
+                                if (!formatEnable)
+                                    return whereSTR + " and    Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) <= @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) <= @_p" + u + " ");
+
+                                break;
+                            case 5:
+                                {
+                                    parameters.RemoveAll(x => x.ParameterName == "@_p" + u2);
+                                    string s2 = sc.val1.ToString().Replace(",", "|");
+                                    sb = new StringBuilder();
+                                    sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, s2);
+                                    parameters.Add(MakePara2("@_p" + u, sb.ToString()));
+                                    if (!formatEnable)
+                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](a" + c + ".intSET,@_p" + u + " ,1) = 1 ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](a" + c + ".intSET,@_p" + u + " ,1) = 1 ");
+                                    
+                                    break;
+                                }
+                            default:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                break;
+                        }
+
+                        break;
+                    }
+
+                case EnumPatternType.SimpleFloatType://浮点型
+                case EnumPatternType.DateTimeType://日期型
+                    {
+                        if (extColumns.Contains(sc.patternId))
+                        {
+                            if (sc.pTypeId == EnumPatternType.SimpleFloatType)
+                            {
+                                parameters.Add(MakeParaDecimal("@_p"+u, sc.val1));
+                            }
+                            else
+                            {
+                                parameters.Add(MakeParaDateTime("@_p"+u, sc.val1));
+
+                            }
+                            switch (sc.operation)
+                            {
+                                case 1:
+                                    if (!formatEnable)
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ");
+                                    break;
+                                case 2://<
+                                    if (!formatEnable)
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " < @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " < @_p" + u + " ");
+                                    break;
+                                case 3://>
+                                    if (!formatEnable)
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " > @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " > @_p" + u + " ");
+                                    break;
+                                case 4:
+                                    if (!formatEnable)
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ");
+                                    break;
+                                    
+                                
+                                case 7://大于等于
+                                    if (!formatEnable)
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " >= @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " >= @_p" + u + " ");
+                                    break;
+
+                                case 8://小于等于
+                                    if (!formatEnable)
+                                        return whereSTR + " and  a" + c + "." + dc[sc.patternId] + " <= @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <= @_p" + u + " ");
+                                    break;
+                                default:
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                    break;
+                            }
+                            break;
+
+                        }
+
+
+                        string g = "RegexMatchNumberic";
+                        string d = "a" + c + ".floatSET";
+                        string d2 = "decimal(18,4)";
+                        if (sc.pTypeId == EnumPatternType.DateTimeType)
+                        {
+                            d = "a" + c + ".datetimeSET";
+                            d2 = "datetime";
+                            g = "RegexMatchDateTime";
+                        }
+                        if (sc.pTypeId == EnumPatternType.SimpleFloatType)
+                        {
+                            parameters.Add(MakeParaDecimal("@_p"+u, sc.val1));
+                        }
+                        else
+                        {
+                            parameters.Add(MakeParaDateTime("@_p"+u, sc.val1));
+
+                        }
+                        switch (sc.operation)
+                        {
+                            case 1:
+                                if (!formatEnable)
+                                    return whereSTR + " and    Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + u + " ");
+
+                                break;
+                            case 2://小于
+                                if (!formatEnable)
+                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) < @_p" + u + " ";
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) < @_p" + u + " ");
+
+                                break;
+                            case 3://大于
+                                if (!formatEnable)
+                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) > @_p" + u + " ";
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) > @_p" + u + " ");
+
+                                break;
+                            case 4://不等于
+                                if (!formatEnable)
+                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <> @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}",
+                                    "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <> @_p" + u + " ");
+
+                                break;
+                         
+                            case 7://大于等于
+                                if (!formatEnable)
+                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) >= @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) >= @_p" + u + " ");
+
+                                break;
+
+                            case 8://小于等于
+                                if (!formatEnable)
+                                    return whereSTR + " and    Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <= @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <= @_p" + u + " ");
+
+                                break;
+                            default:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                break;
+                        }
+                        break;
+                    }
+                case EnumPatternType.UserSelectType://用户选择
+                    {
+                        if (extColumns.Contains(sc.patternId))
+                        {
+
+                            if (sc.val1.ToString().IsGuid() && sc.operation != 5)
+                            {
+                                parameters.Add(MakeParaGuid("@_p"+u, new Guid(sc.val1.ToString())));
+                            }
+                            switch (sc.operation)
+                            {
+                                case 1:
+
+                                    if (!formatEnable)
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ");
+
+                                    break;
+                            
+                                case 4:
+                                    if (!formatEnable)
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ";
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ");
+                                    break;
+                              
+                                case 5:
+                                    {
+                                        int u3 = u;
+                                        parameters.RemoveAll(x => x.ParameterName == "@_p" + u3);
+
+                                        string[] ss = sc.val1.ToString().Split(',');
+                                        string s2 = string.Empty;
+                                        foreach (string s in ss)
+                                        {
+                                            // The raw string item is passed to MakeParaGuid
+                                            // without being converted to a Guid.
+                                            parameters.Add(MakeParaGuid("@_p"+u, s));
+                                            s2 = s2 + " @_p"+u+",";
+                                            u = u + 1;
+                                        }
+                                        if (!formatEnable)
+                                            return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + s2.Trim(new char[] { ',' }) + ")";
+
+                                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + s2.Trim(new char[] { ',' }) + ")");
+
+                                    }
+                                   
+                                    break;
+                                default:
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                    break;
+                            }
+                            break;
+
+                        }
+
+
+                        string e = "a" + c + ".userSET";
+                        string e2 = "uniqueidentifier";
+                        parameters.Add(MakeParaGuid("@_p"+u, sc.val1));
+                            int u2 =u;
+                        switch (sc.operation)
+                        {
+                            case 1:
+
+                                if (!formatEnable)
+                                    return whereSTR + " and    Convert(" + e2 + ",isnull([dbo].[ufn_RegexMatch](" + e + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + u + " ";
+
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + e2 + ",isnull([dbo].[ufn_RegexMatch](" + e + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + u + " ");
+                                break;
+                          
+                            case 5:
+                                {
+                                    parameters.RemoveAll(x => x.ParameterName == "@_p"+u2);
+                                    string s2 = sc.val1.ToString().Replace(",", "|");
+                                    sb = new StringBuilder();
+                                    sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, s2);
+                                    parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                                    if (!formatEnable)
+                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](" + e + ",@_p" + u + " ,1) = 1 ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](" + e + ",@_p" + u + " ,1) = 1 ");
+                                   
+                                    break;
+                                }
+                            default:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                break;
+                        }
+                        break;
+                    }
+            
+                case EnumPatternType.StringType://字符串
+                case EnumPatternType.WikiType://超链接
+                    {
+                        sb = new StringBuilder();
+                        string g = string.Empty;
+                        switch (sc.pTypeId)
+                        {
+                            case EnumPatternType.StringType:
+                                g = "a" + c + ".stringSET";
+                                break;
+                            case EnumPatternType.WikiType:
+                                g = "a" + c + ".wikiSET";
+                                break;
+                            default:
+                                g = "a" + c + ".stringSET";
+                                break;
+                        }
+                        switch (sc.operation)
+                        {
+                            case 1:
+                                {
+                                    sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
+                                    parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                                    if (!formatEnable)
+                                        return whereSTR + " and " + g + " like @_p" + u + " ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + g + " like @_p" + u + " ");
+                                    break;
+                                }
+                            case 6:
+                                {
+                                    sb.AppendFormat(@"%<{0}:%{1}%/>%", sc.patternId, sc.val1);
+                                    parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                                    if (!formatEnable)
+                                        return whereSTR + " and " + g + " like @_p" + u + " ";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + g + " like @_p"+u+" ");
+                                    break;
+                                }
+                            default:
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                break;
+                        }
+                        break;
+                    }
+                case EnumPatternType.WorkFlowType://工作流类型
+                case EnumPatternType.IndexType://项目进度
+                    {
+                        string h = "@_p" + u;
+                        // f stays empty only for types that never reach this branch.
+                        string f = string.Empty;
+                        if (sc.pTypeId == EnumPatternType.WorkFlowType)
+                        {
+                            f = "a" + c + ".workFlowId";
+                        }
+                        if (sc.pTypeId == EnumPatternType.IndexType)
+                        {
+                            f = "a" + c + ".indexId";
+                        }
+                        if (sc.val1.ToString().IsInt())
+                        {
+                            parameters.Add(MakeParaInt(h, sc.val1));
+                            switch (sc.operation)
+                            {
+                                case 1://=
+                                    if (!formatEnable)
+                                        return whereSTR + " and " + f + " =   " + h;
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " = " + h);
+                                    break;
+                                case 2://<
+                                    if (!formatEnable)
+                                        return whereSTR + " and " + f + " <   " + h;
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  < " + h);
+                                    break;
+                                case 3://>
+                                    if (!formatEnable)
+                                        return whereSTR + " and " + f + " >   " + h;
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  > " + h);
+                                    break;
+                                case 7://>=
+                                    if (!formatEnable)
+                                        return whereSTR + " and " + f + " >=   " + h;
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  >= " + h);
+                                    break;
+                                case 8:// <=
+                                    if (!formatEnable)
+                                        return whereSTR + " and " + f + " <=   " + h;
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  <= " + h);
+                                    break;
+                                case 5://in
+                                    if (!formatEnable)
+                                        return whereSTR + " and " + f + " in (" + h + ")";
+
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " in (" + h + ") ");
+                                    break;
+                                default:
+                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                    break;
+                            }
+                            break;
+                        }
+
+                        if (sc.val1.ToString().IsSplitInt())
+                        {
+                            if (sc.operation != 5)
+                            {
+                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                break;
+                            }
+
+                            string[] ss = sc.val1.ToString().Split(',');
+                            string s2 = string.Empty;
+                            foreach (string s in ss)
+                            {
+                                parameters.Add(MakeParaInt("@_p" + u, s));
+                                s2 = s2 + " @_p" + u + ",";
+                                u = u + 1;
+                            }
+                            if (!formatEnable)
+                                return whereSTR + " and " + f + " in  (" + s2.Trim(new char[] { ',' }) + ")";
+                            b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " in (" + s2.Trim(new char[] { ',' }) + ")");
+
+                        }
+                        break;
+                    }
+
+                case   EnumPatternType.UserGroup://小组
+                    {
+                        sb = new StringBuilder();
+                        sb.AppendFormat(@"<{0}:.*{1}.*/>", sc.patternId, sc.val1);
+                        parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                        if (!formatEnable)
+                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + c + ".userGroupSET,@_p"+u+", 1)=1";
+                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + c + ".userGroupSET,@_p" + u + ", 1)=1 ");
+                        break;
+                    }
+                case    EnumPatternType.AutoNumber://自动编号
+                    {
+                        sb = new StringBuilder();
+                        sb.AppendFormat(@"<{0}:(\d+,)*?{1}(,\d+)*?/>", sc.patternId, sc.val1);
+                        parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                        if (!formatEnable)
+                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + c + ".statGroupSET,@_p"+u+", 1)=1";
+
+                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + c + ".statGroupSET,@_p" + u + ", 1)=1 ");
+                        break;
+                    }
+                case     EnumPatternType.UserParent://父类
+                    {
+                        string h = "@_p" + u;
+                        parameters.Add(MakeParaInt(h, sc.val1));
+                        if (!formatEnable)
+                            return whereSTR + " and  a" + c + ".parentId = " + h;
+
+                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".parentId = " + h);
+                        break;
+                    }
+                
+             
+                case   EnumPatternType.LikeType://模糊类型
+                    {
+                        sb = new StringBuilder();
+                        sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
+                        parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                        if (!formatEnable)
+                            return whereSTR + " and a" + c + ".tagSET like @_p"+u+"" ;
+
+                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".tagSET like @_p"+u+" ");
+                        break;
+                    }
+                  
+            }
+            return b;
+        
+        }
+
+        private static string SqlValue(string s)
+        {
+            decimal n;
+            // NumberStyles.Float accepts a sign, a decimal point and an exponent, so "1e3" or
+            // "-2.5" is emitted bare. Anything else becomes a quoted literal, for example O'Neil
+            // becomes 'O''Neil'.
+            if (decimal.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out n))
+                return s;
+            return "'" + s.Replace("'", "''") + "'";
+        }
+
+        private static string SqlValueList(string s)
+        {
+            // Each comma-separated item is formatted on its own, so "1,a" becomes 1,'a'. Empty
+            // items become ''.
+            return string.Join(",", s.Split(',').Select(x => SqlValue(x)));
+        }
+
+        public static string getDate()
+        {
+             // Keeps only the digits of the current culture's short date. The length and field
+             // order therefore follow the server culture, and unpadded months or days give fewer
+             // digits.
+             return   Regex.Replace(DateTime.Now.ToShortDateString(), @"\D", "");
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using System;
+using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
+using System.ServiceModel.Channels;
+using System.ServiceModel;
+using System.ServiceModel.Security;
+using CyvaVel.WcfServer.ServerCore;
+
+namespace CyvaVel.WcfServer
+{
+    /// <summary>
+    /// Adds a "cacheTime" header to every reply, built from the calling company's cache settings.
+    /// </summary>
+    public class ServerMessageInspector :  System.ServiceModel.Dispatcher.IDispatchMessageInspector
+    {
+        public object AfterReceiveRequest(ref Message request, IClientChannel channel, InstanceContext instanceContext)
+        {
+            return null;
+        }
+
+        public void BeforeSendReply(ref Message reply, object correlationState)
+        {
+            int companyId = 0;
+            string config = ServiceSecurityContext.Current.PrimaryIdentity.Name;
+            if (!String.IsNullOrWhiteSpace(config))
+            {
+                // The identity name is read as "companyId:..."; a name without a colon makes
+                // IndexOf return -1 and Substring throw, and a non-numeric prefix leaves companyId
+                // at 0.
+                Int32.TryParse(config.Substring(0, config.IndexOf(':')), out companyId);
+            }
+
+            // With no identity name, companyId stays 0 and the cache time is looked up for company
+            // 0.
+            var cacheTime = Service.common.listCacheTime(companyId);
+            MessageHeader head = MessageHeader.CreateHeader("cacheTime", "http://localhost", cacheTime);
+            reply.Headers.Add(head);
+        }
+    }
+
+}

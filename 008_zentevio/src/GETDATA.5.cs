@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Data;
+using CyvaVel.WcfCommon.DTO;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace zentevio
+{
+    #region getdata utils
+
+    
+    public partial class GETDATA:ZENTEVIOBase
+    {
+
+        private List<CooItemPatternDTO> typePats(string pTypeIdCols)
+        {
+            List<CooItemPatternDTO> result = new List<CooItemPatternDTO>();
+            JObject tdt = (JObject)JsonConvert.DeserializeObject(pTypeIdCols);
+            foreach (JProperty prop in tdt.Properties())
+            {
+                CooItemPatternDTO pat = new CooItemPatternDTO();
+                pat.ID = Convert.ToInt32(prop.Name);
+                pat.pTypeId = Convert.ToInt32(prop.Value.ToString());
+                result.Add(pat);
+            }
+            return result;
+        }
+
+        //get {} item list
+        private List<string> matchListString(string s)
+        {
+            Regex rs = new Regex(@"\{[^\{\}]+\}");
+
+            MatchCollection matches = rs.Matches(s);
+            List<string> result = new List<string>();
+            foreach (Match m in matches)
+            {
+                result.Add(m.Value);
+            }
+            return result;
+        }
+
+        private int? parseMainCategoryId(string s)
+        {
+            int mainCateId = 0;
+            string mainIdStr = Regex.Match(s, @"(?<=^\s*?\{\s*?)\d+").Value;
+            if (!string.IsNullOrWhiteSpace(mainIdStr))
+            {
+                mainCateId = Convert.ToInt32(mainIdStr);
+            }
+            return mainCateId;
+        }
+
+        private List<CooItemPatternDTO> string2pats(string viewCols)
+        {
+            List<CooItemPatternDTO> result = new List<CooItemPatternDTO>();
+            JObject jv = (JObject)JsonConvert.DeserializeObject(viewCols);
+            foreach (JProperty prop in jv.Properties())
+            {
+                List<int> pids = JsonConvert.DeserializeObject<List<int>>(prop.Value.ToString());
+                var pats_temp = pids.SelectMany(c => pats, (c, d) => new { c, d }).Where(a => a.c == a.d.ID).Select(a => a.d).ToList();
+                result.AddRange(pats_temp);
+            }
+            return result;
+        }
+
+
+        private Dictionary<string, string> GetPageInfo2(string pageInfo)
+        {
+            Dictionary<string, string> pageInfoT = new Dictionary<string, string>();
+            JObject tdt = (JObject)JsonConvert.DeserializeObject(pageInfo);
+            foreach (JProperty item in tdt.Properties())
+            {
+                if (!pageInfoT.ContainsKey(item.Name))
+                {
+                    pageInfoT.Add(item.Name, item.Value.ToString());
+                }
+            }
+            return pageInfoT;
+        }
+
+        private void GetPageInfo(string pageInfo, ref int? pageIndex, ref int? pageSize, ref string pageExpression)
+        {
+            JObject tdt = (JObject)JsonConvert.DeserializeObject(pageInfo);
+            foreach (JProperty item in tdt.Properties())
+            {
+                if (item.Name == "pageIndex")
+                {
+                    pageIndex = Convert.ToInt32(item.Value.ToString());
+                }
+                if (item.Name == "pageSize")
+                {
+                    pageSize = Convert.ToInt32(item.Value.ToString());
+                }
+                if (item.Name == "pageExpression")
+                {
+                    pageExpression = item.Value.ToString();
+                }
+            }
+
+        }
+
+        #endregion
+
+
+
+        #region  caculate
+
+        protected string getCalFormula(string caculateSource, DataTable dt)
+        {
+            //解析 计算公式
+
+            string result = string.Empty;
+            string pattern = @"@\((?>\((?<Open>)|\)(?<-Open>)|(?:(?![\(\)]).)*)*(?(Open)(?!))\)";
+
+            //构造计算器
+            List<string> calList = new List<string>();
+            for (int i = 1; i < dt.Columns.Count; i++)
+            {
+                calList.Add(dt.Rows[0][i].ToString());
+            }
+
+            if (calList.Count > 0)
+            {
+                result = Regex.Replace(caculateSource, pattern, (m) =>
+                {
+                    char[] TrimChar = new char[] { '@', '(', ')' };
+                    string s = m.Value.Trim(TrimChar);
+                    string toExeEventString = Regex.Replace(s, @"\d+",
+                        (m2) =>
+                        {
+                            int trow = Convert.ToInt32(m2.Value) - 1;
+                            if (calList.Count > trow) // 判断现在数据源数量是否存在对应的列 如果有则返回该列否则返回原值
+                            {
+                                return calList[trow];
+                            }
+                            else
+                            {
+                                return m2.Value;
+                            }
+                        }
+                        );
+
+                    string ss = odreEvalBase.jsEval(toExeEventString).ToString();  //调用js
+                    return ss;
+
+
+                }, RegexOptions.IgnoreCase);
+            }
+            return result;
+        }
+
+
+        //解析计算公式的数值
+        protected string makeCalFormula(string eventString, List<CooItemPatternDTO> pats)
+        {
+            Regex divisionRegex1 = new Regex(@"@\((?>\((?<Open>)|\)(?<-Open>)|(?:(?![\(\)]).)*)*(?(Open)(?!))\)", RegexOptions.IgnoreCase);
+
+
+            Regex reg = new Regex(@"\[(\d+)\]", RegexOptions.IgnoreCase);
+
+            MatchCollection divisionRegex1Mathches = divisionRegex1.Matches(eventString);
+
+            string result = string.Empty;
+            for (int i = 0; i < divisionRegex1Mathches.Count; i++)
+            {
+                string s = divisionRegex1Mathches[i].Value.Substring(1);
+                s = Regex.Replace(s, @"\[(\d+)\]", (m2) =>
+                {
+                    int patId = Convert.ToInt32(m2.Value.Trim(new char[] { '[', ']' }));
+                    CooItemPatternDTO pat = pats.Where(p => p.ID == patId).FirstOrDefault();
+                    if (pat != null)
+                        return pat.t_rootCol;
+
+                    return string.Empty;
+
+                }, RegexOptions.IgnoreCase);
+
+                result += s + ",";
+            }
+            return result.Trim(new char[] { ',' });
+        }
+
+        #endregion
+    }
+
+}

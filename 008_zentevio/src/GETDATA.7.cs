@@ -1,0 +1,692 @@
+using System;
+using System.Collections.Generic;
+
+using CyvaVel.WcfCommon.DTO;
+using CyvaVel.Utils;
+using System.Web;
+using System.Text;
+using System.Linq;
+using Newtonsoft.Json;
+using System.Data.SqlClient;
+using System.Data;
+using CyvaVel.WcfCommon.Service;
+using Newtonsoft.Json.Linq;
+using CyvaVel.WcfCommon.DTO.FinancialDTO;
+
+using CyvaVel.WcfCommon;
+using System.Windows.Media.Animation;
+using System.Net.NetworkInformation;
+using System.Transactions;
+using CyvaVel.Utils.WeChat;
+using System.Runtime.InteropServices;
+
+using System.Data.OleDb;
+
+using System.Dynamic;
+using System.Security.Cryptography;
+using System.Runtime.Caching;
+
+using CyvaVel.WcfCommon.DTO.RelationDTO;
+
+
+namespace zentevio
+{
+    public partial class GETDATA : ZENTEVIOBase
+    {
+      
+
+        /// <summary>
+        /// Builds one row per record in listCooItemRet and one column "__c&lt;ID&gt;" per pattern,
+        /// typed by pTypeId. Cells can be filled from linked records in listCooItemOther.
+        /// Attachment, user and status references are appended to the three ref lists, so
+        /// duplicates from many rows stay in them. Any exception is logged and the table built so
+        /// far is returned, which can be partial or have no rows.
+        /// </summary>
+        protected DataTable makeIntelligenceFullThinOld(List<CooItemPatternDTO> listPatterns, List<CooDataTableList> listCooItemRet, List<CooDataTableList> listCooItemOther, ref List<string> listAtt, ref List<string> listUsers, ref List<int?> listStatus)
+        {
+            DataTable ret = new DataTable();
+
+            try
+            {
+
+
+                if (dev)
+                {
+                    tool.LOG(listPatterns);
+
+                    tool.LOG(listCooItemRet);
+
+                    tool.LOG(listCooItemOther);
+                }
+
+                DateTime now = DateTime.Now;
+                int nTraceLogId = companyId.Value;
+                Guid? userId = user.UserId;
+
+                // With no records the table is returned before any column is added, so callers get
+                // a table with no columns at all, not just an empty one.
+                if (listCooItemRet.Count == 0)
+                {
+                    return ret;
+                }
+
+                CooItemPatternDTO patSortBack = listPatterns.FirstOrDefault(x => { return x.category_sortBack == true; });
+
+                List<CooItemPatternDTO> pats = this.pats;
+                List<CooViewJoinDTO> viewJoins = this.viewJoins;
+                List<CooItemPatternDTO> allPats = this.pats;
+
+                StringBuilder sb = new StringBuilder();
+
+
+                // Columns are added in ascending pattern ID order, and the row loop below walks
+                // the same sorted list.
+                listPatterns = listPatterns.OrderBy(x => x.ID).ToList();
+
+                foreach (var p in listPatterns)
+                {
+                    // Columns of the result are named "__c<ID>", while source rows are read by
+                    // "c<ID>". Both prefixes must stay in step with the readers of each.
+                    string colName = "__c" + p.ID;
+
+                    switch (p.pTypeId)
+                    {
+                        case 1:
+                        case 21:
+                             {
+                                ret.Columns.Add(colName, typeof(Boolean));
+                                break;
+                            }
+                        case 3:
+                        case 16:
+                             {
+                                ret.Columns.Add(colName, typeof(Int32));
+                                break;
+                            }
+                        // A tree pattern also adds fixed-name columns rootId, treeIndex, depth,
+                        // treeNode and treeText. A second pattern of type 18 would add them again
+                        // and DataTable would throw on the duplicate name, so at most one is
+                        // expected per call.
+                        case 18:
+                            {
+                                ret.Columns.Add(colName, typeof(string));
+                                ret.Columns.Add("rootId", typeof(Guid));
+                                ret.Columns.Add("treeIndex", typeof(float));
+                                ret.Columns.Add("depth", typeof(Int32));
+                                ret.Columns.Add("treeNode");
+                                ret.Columns.Add("treeText");
+                                break;
+                            }
+                        case 4:
+                            {
+                                ret.Columns.Add(colName, typeof(Decimal));
+                                break;
+                            }
+                        case 22:
+                        case 23:
+                            {
+                                ret.Columns.Add(colName, typeof(Guid));
+                                break;
+                            }
+                        case 6:
+                            {
+                                ret.Columns.Add(colName, typeof(DateTime));
+                                break;
+                            }
+                        // Types 2, 13 and 20 hold integer status values in the source, but here
+                        // the column is a string, so "[]" and comma lists can be stored in it.
+                        case 2:
+                        case 5:
+                        case 7:
+                        case 10:
+                        case 11:
+                        case 12:
+                        case 13:
+                        case 17:
+                        case 19:
+                        case 20:
+                        case 24:
+                        case 26:
+                            {
+                                ret.Columns.Add(colName, typeof(string));
+
+                                break;
+                            }
+                        // Types with no column here (for example 15) must not write a cell below,
+                        // or the indexer throws for an unknown column.
+                        default:
+                            {
+                                break;
+                            }
+                    }
+                }
+
+                // Added after the field columns so it is always the last column. Every row sets it
+                // from ci.server_identity.Value, which throws if that is null.
+                ret.Columns.Add("server_identity", typeof(Guid));
+
+                var level1Pats = listPatterns.Where(x => x.isSortStatistic == -1).Select(x => x.ID);
+
+                foreach (var ci in listCooItemRet)
+                {
+                    // The comment says "C column sequence"; i is not used further on.
+                    int i = 0; //C列序列
+                    DataRow r = ret.NewRow();
+
+                    foreach (var p in listPatterns)
+                    {
+                        
+                        string colName = "__c" + p.ID;
+
+                        bool bPattern = true;
+
+
+                        // A pattern missing from this.pats is still given a column, but most types
+                        // leave its cell empty.
+                        if (!pats.Any(x => x.ID == p.ID))
+                            bPattern = false;
+
+                        CooDataTableList cooip = ci;
+
+                        // A pattern from another category takes its value from a linked record.
+                        // cooip is reset to null so that with no match the guarded types skip the
+                        // cell.
+                        if (p.categoryId != ci.categoryId)
+                        {
+
+                            if (dev)
+                            {
+                                tool.LOG(p);
+
+                                tool.LOG("join Category pattern");
+                            }
+
+                            cooip = null;
+
+                            // A one-to-one compound join (type 3 to type 2) into this category
+                            // picks the linked record with the same server_identity as the current
+                            // row.
+                            if (viewJoins.Any(x => x.categoryId2 == p.categoryId && x.pTypeId1 == 3 && x.pTypeId2 == 2 && x.isOneToOne == true && x.compoundJoin == true))
+                            {
+
+
+                                CooViewJoinDTO compundJoin = viewJoins.Find(x => x.categoryId2 == p.categoryId && x.pTypeId1 == 3 && x.pTypeId2 == 2 && x.isOneToOne == true && x.compoundJoin == true);
+                                // A non-compound one-to-one join, if there is one, takes the place
+                                // of the compound join. Only its categoryId2 is used, and that
+                                // equals p.categoryId either way.
+                                CooViewJoinDTO vj = viewJoins.Find(x => x.categoryId2 == p.categoryId   && (x.pTypeId1 == 3 || x.pTypeId1 == 17 || x.pTypeId1 == 2) && x.pTypeId2 == 2 && x.isOneToOne == true && x.compoundJoin != true);
+
+                                if (vj != null)
+                                {
+                                    compundJoin = vj;
+                                }
+
+                                var tmp = listCooItemOther.Where(o2 => o2.categoryId == compundJoin.categoryId2 && o2.server_identity == ci.server_identity).ToList();
+
+                                if (tmp.Count > 0)
+                                {
+                                    cooip = tmp[0];
+                                }
+
+                            }
+
+                            else
+                            {
+                                // With no such join, the first record of that category in
+                                // listCooItemOther is used for every row alike, not one matched to
+                                // ci.
+                                var tmp = listCooItemOther.Where(o2 => o2.categoryId == p.categoryId).ToList();
+
+                                if (tmp.Count > 0)
+                                {
+                                    cooip = tmp[0];
+                                }
+                            }
+
+                        }
+
+
+                        switch (p.pTypeId)
+                        {
+                            case 18://任务树
+                                {
+                                    if (cooip == null || !bPattern)
+                                    {
+                                        // Inside the switch, continue moves on to the next pattern
+                                        // of the inner loop, leaving this cell as DBNull. Break
+                                        // only leaves the switch.
+                                        continue;
+                                    }
+
+                                    // depth, rootId and treeIndex come from the current row ci,
+                                    // not from the linked record cooip.
+                                    if (ci.depth != null)
+                                        r["depth"] = ci.depth.Value;
+                                    else r["depth"] = DBNull.Value;
+
+                                    if (ci.rootId != null)
+                                    {
+                                        r["rootId"] = ci.rootId.Value;
+                                    }
+                                    else
+                                    {
+                                        r["rootId"] = DBNull.Value;
+                                    }
+
+                                    if (ci.treeIndex != null)
+                                        r["treeIndex"] = ci.treeIndex.Value;
+                                    else r["treeIndex"] = DBNull.Value;
+
+                                    // ToString turns DBNull into an empty string, so these three
+                                    // text cells are never null.
+                                    r[colName] = cooip.row["c" + p.ID].ToString();
+                                    r["treeNode"] = cooip.row["treeNode"].ToString();
+                                    r["treeText"] = cooip.row["treeText"].ToString();
+
+                                    break;
+                                }
+                            case 3:
+                                {
+                                    if (cooip == null || !bPattern)
+                                    {
+                                        continue;
+                                    }
+                                    r[colName] = cooip.row["c" + p.ID];
+                                    break;
+                                }
+                            case 16:
+                                {
+                                    if (cooip == null || !bPattern)
+                                    {
+                                        continue;
+                                    }
+                                    // Type 16 stores the record's own ID, not a column value.
+                                    r[colName] = cooip.ID;//整数
+                                    break;
+                                }
+                            case 1://复选框
+                            case 21:
+                                 {
+                                    if (!bPattern || cooip == null)
+                                    {
+                                        continue;
+                                    }
+
+                                    r[colName] = cooip.row["c" + p.ID];
+                                    break;
+                                }
+                            // Types 10, 20 and 19 do not check cooip or bPattern, so a
+                            // cross-category pattern with no linked record throws
+                            // NullReferenceException here. The catch then ends the whole build.
+                            case 10://关联主名
+                                {
+                                    // A null list is shown as "[]". Otherwise the raw comma list
+                                    // is kept, and each part is recorded as an attachment
+                                    // reference.
+                                    r[colName] = cooip.row["c" + p.ID] == DBNull.Value ? "[]" : cooip.row["c" + p.ID];
+
+                                    if (cooip.row["c" + p.ID] != DBNull.Value)
+                                        listAtt.AddRange(cooip.row["c" + p.ID].ToString().Split(','));
+                                    break;
+                                }
+                            // Archive attachments get no column and no value.
+                            case 15://归档附件
+                                {
+                                    break;
+                                }
+                            case 11://附件
+                                {
+                                    r[colName] = cooip.row["c" + p.ID];
+                                    if (cooip.row["c" + p.ID] != DBNull.Value)
+                                    {
+                                        listAtt.Add(cooip.row["c" + p.ID].ToString());
+                                    }
+                                    break;
+                                }
+                            // Type 17 gets a string column, but it is left empty here.
+                            case 17:
+                                {
+                                    break;
+                                }
+                            case 23:
+                            case 22:
+                                {
+                                    if (!bPattern || cooip == null)
+                                    {
+                                        continue;
+                                    }
+
+                                    r[colName] = cooip.row["c" + p.ID];
+
+                                    break;
+                                }
+                            case 20:
+                                {
+                                    r[colName] = cooip.row["c" + p.ID] == DBNull.Value ? "[]" : cooip.row["c" + p.ID];
+
+                                    if (cooip.row["c" + p.ID] != DBNull.Value)
+                                    {
+                                        // Every comma-separated part must parse as Int32, or
+                                        // Convert.ToInt32 throws and the build ends in the catch.
+                                        // For example "3,7" adds 3 and 7.
+                                        listStatus.AddRange(cooip.row["c" + p.ID].ToString().Split(',').Select(c => (int?)Convert.ToInt32(c)).ToList());
+                                    }
+                                    break;
+                                }
+                            case 19: //多人主名
+                                {
+                                    r[colName] = cooip.row["c" + p.ID] == DBNull.Value ? "[]" : cooip.row["c" + p.ID];
+
+                                    if (cooip.row["c" + p.ID] != DBNull.Value)
+                                    {
+                                        listUsers.AddRange(cooip.row["c" + p.ID].ToString().Split(','));
+                                    }
+                                    break;
+                                }
+                            case 13://状态
+                                {
+                                    r[colName] = cooip.row["c" + p.ID];
+
+                                    if (cooip.row["c" + p.ID] != DBNull.Value)
+                                    {
+                                        // A non-null status must convert to Int32; the value is
+                                        // recorded for later lookup.
+                                        listStatus.Add(Convert.ToInt32(cooip.row["c" + p.ID]));
+                                    }
+                                    break;
+                                }
+                            case 26://下拉
+                                {
+                                    r[colName] = cooip.row["c" + p.ID];
+                                    break;
+                                }
+                            case 2: //选项
+                                {
+                                    r[colName] = cooip.row["c" + p.ID];
+
+                                    if (cooip.row["c" + p.ID] != DBNull.Value)
+                                    {
+                                        listStatus.Add(Convert.ToInt32(cooip.row["c" + p.ID]));
+                                    }
+                                    break;
+                                }
+
+
+                            case 12://人名
+
+                                {
+                                    if (!bPattern || cooip == null)
+                                    {
+                                        continue;
+                                    }
+                                    // This local user shadows the class member and is not used.
+                                    cUser user = new cUser();
+
+                                    Guid? userId2 = new Guid?(Guid.Empty);
+
+                                    // A null cell becomes Guid.Empty, so the column shows the
+                                    // empty Guid string and that string is still added to
+                                    // listUsers. A non-Guid text makes new Guid throw.
+                                    userId2 = new Guid?(cooip.row["c" + p.ID] != DBNull.Value ? new Guid(cooip.row["c" + p.ID].ToString()) : Guid.Empty);
+                                    r[colName] = userId2.ToString();
+
+                                    listUsers.Add(userId2.ToString());
+                                    break;
+                                }
+                            case 4: // 数字
+                                {
+                                    if (!bPattern || cooip == null)
+                                    {
+                                        continue;
+                                    }
+                                    r[colName] = cooip.row["c" + p.ID];
+                                    break;
+                                }
+                            case 7://文本
+                                {
+                                    if (!bPattern || cooip == null)
+                                    {
+                                        continue;
+                                    }
+                                    r[colName] = cooip.row["c" + p.ID] == DBNull.Value ? String.Empty : protect_square(cooip.row["c" + p.ID].ToString());
+                                    break;
+                                }
+
+                            case 24:
+                                {
+                                    if (!bPattern || cooip == null)
+                                    {
+                                        continue;
+                                    }
+
+                                    string txt = string.Empty;
+                                    // The address, city and coordinates are joined into JSON by
+                                    // hand, with no escaping. A quote in txt or city would break
+                                    // the JSON. Null coordinates become empty strings, for example
+                                    // "longitude":"".
+                                    txt = cooip.row["c" + p.ID] != DBNull.Value ? cooip.row["c" + p.ID].ToString() : string.Empty;
+
+                                    string city = cooip.city;
+                                    decimal? longitude = cooip.longitude;
+                                    decimal? latitude = cooip.latitude;
+
+                                    string jsonForLocationMap = "{\"address\":\"" + txt + "\",\"city\":\"" + city + "\",\"longitude\":\"" + longitude + "\",\"latitude\":\"" + latitude + "\"}";
+
+                                    r[colName] = jsonForLocationMap; 
+
+                                    break;
+                                }
+                            case 5: //其他
+                                {
+
+
+                                    if (!bPattern)
+                                    {
+                                        continue;
+                                    }
+
+                                    // Type 5 from another category finds its value through the
+                                    // join graph on its own, so a cooip of null is allowed here.
+                                    if (p.categoryId != ci.categoryId)
+                                    {
+                                        if (dev)
+                                        {
+                                            tool.LOG(p);
+
+                                            tool.LOG("other Category pattern");
+                                        }
+
+                                        // A one-to-one join from a type 3 into a type 5 of this
+                                        // category. A non-compound variant wins over it, as in the
+                                        // general case above.
+                                        if (viewJoins.Any(x => x.categoryId2 == p.categoryId && x.pTypeId1 == 3 && x.pTypeId2 == 5 && x.isOneToOne == true))
+                                        {
+                                            CooViewJoinDTO myvj = viewJoins.Find(x => x.categoryId2 == p.categoryId && x.pTypeId1 == 3 && x.pTypeId2 == 5 && x.isOneToOne == true);
+
+                                            var vj = viewJoins.Find(x => x.categoryId2 == p.categoryId && (x.pTypeId1 == 2 || x.pTypeId1 == 3 || x.pTypeId1 == 17) && x.pTypeId2 == 5 && x.isOneToOne == true && x.compoundJoin != true);
+
+                                            if (vj != null)
+                                            {
+                                                myvj = vj;
+                                            }
+
+                                            // For nRelation 2 or 3 the linked record is looked up
+                                            // in ci's own category; for nRelation 1, in p's
+                                            // category. Only the first match is used, and it is
+                                            // not filtered by the current row.
+                                            if (myvj.nRelation == 2 || myvj.nRelation == 3)
+                                            {
+                                                var p3 =
+
+                                                    (from o2 in listCooItemOther
+                                                     join o1 in listCooItemRet on o2.server_identity equals (myvj.isOneToOne == true ? o1.server_identity : null)
+                                                     where o2.pTypeId == 3 && o2.property == "server_identity" && o2.categoryId == ci.categoryId
+                                                     select o2).ToList();
+
+                                                if (p3.Count() > 0)
+                                                {
+                                                    string txt = string.Empty;
+
+                                                    if (p3.ToList()[0].row["c" + p.ID] != DBNull.Value)
+                                                    {
+                                                        txt = p3.ToList()[0].row["c" + p.ID].ToString();
+                                                    }
+
+                                                    r[colName] = txt;
+                                                }
+                                            }
+
+                                            else if (myvj.nRelation == 1)
+                                            {
+                                                var p3 =
+
+                                                    (from o2 in listCooItemOther
+                                                     join o1 in listCooItemRet on o2.server_identity equals (myvj.isOneToOne == true ? o1.server_identity : null)
+                                                     where o2.pTypeId == 3 && o2.property == "server_identity" && o2.categoryId == p.categoryId
+                                                     select o2).ToList();
+
+                                                if (p3.Count() > 0)
+                                                {
+                                                    string txt = string.Empty;
+
+                                                    if (p3.ToList()[0].row["c" + p.ID] != DBNull.Value)
+                                                    {
+                                                        txt = p3.ToList()[0].row["c" + p.ID].ToString();
+                                                    }
+
+                                                    r[colName] = txt;
+                                                }
+                                            }
+
+
+                                        }
+                                        else
+                                        {
+                                            // With no direct join, joins touching ci's category
+                                            // and joins touching p's category are paired when they
+                                            // share a categoryId, meaning both link through one
+                                            // middle category.
+                                            var vjj1 = viewJoins.Where(v => v.categoryId1 == ci.categoryId || v.categoryId2 == ci.categoryId).ToList();
+                                            var vjj2 = viewJoins.Where(v => v.categoryId1 == p.categoryId || v.categoryId2 == p.categoryId).ToList();
+
+                                            var j3 = (from j1 in vjj1
+                                                      from j2 in vjj2
+                                                      where j1.categoryId == j2.categoryId
+                                                      select j1.categoryId).ToList();
+
+                                            if (j3.Count > 0)
+                                            {
+                                                // Linked records of type 17 ("nCategoryId") that
+                                                // share the current row's server_identity and belong
+                                                // to a category joined to p's category.
+                                                var tmp = listCooItemOther.Where(o2 => o2.pTypeId == 17 && o2.property == "nCategoryId" && o2.server_identity == ci.server_identity
+                                                    && vjj2.Any(v => v.categoryId1 == o2.categoryId || v.categoryId2 == o2.categoryId)).ToList();
+
+                                                var p3 =
+                                                    (from o1 in tmp
+                                                     from o2 in listCooItemOther
+                                                     where o2.categoryId == p.categoryId && o2.server_identity == o1.server_identity
+                                                     select o2).ToList();
+
+                                                if (p3.Count > 0)
+                                                {
+                                                    string txt = string.Empty;
+                                                    // Every non-null value found is joined with commas.
+                                                    // For example "a" and "b" give "a,b", and the Trim
+                                                    // drops the trailing comma.
+                                                    foreach (var q in p3)
+                                                    {
+                                                        if (q.row["c" + p.ID] != DBNull.Value)
+                                                        {
+                                                            txt += q.row["c" + p.ID].ToString() + ",";
+                                                        }
+                                                    }
+                                                    txt = txt.Trim(',');
+
+                                                    r[colName] = txt;
+                                                }
+                                            }
+                                            else
+                                            {
+                                                string txt = string.Empty;
+                                                if (cooip != null)
+                                                    txt = cooip.row["c" + p.ID].ToString();
+
+                                                r[colName] = txt;
+                                            }
+                                        }
+
+                                        // Applied to every cross-category result. When no branch
+                                        // set the cell, DBNull.ToString gives "", so the cell
+                                        // becomes protect_square("").
+                                        r[colName] = protect_square(r[colName].ToString());
+                                    }
+
+                                    else
+                                    {
+                                        string txt = string.Empty;
+                                        if (cooip != null)
+                                        {
+                                            // For the same category a null cooip leaves the cell
+                                            // DBNull instead of an empty string.
+                                            txt = cooip.row["c" + p.ID] != DBNull.Value ? cooip.row["c" + p.ID].ToString() : string.Empty;
+
+                                            r[colName] = protect_square(txt);
+                                        }
+                                    }
+                                    break;
+                                }
+
+                            case 6: //日期
+                                {
+                                    if (!bPattern || cooip == null)
+                                    {
+                                        continue;
+                                    }
+                                    r[colName] = cooip.row["c" + p.ID];
+                                    // && binds tighter than ||, so the raw value is kept when
+                                    // p.property contains "type" (and is not blank) or when the
+                                    // cell is null. Otherwise it is formatted as "yyyy-MM-dd" in a
+                                    // DateTime column, where DataTable parses it back to a date at
+                                    // midnight.
+                                    if (!String.IsNullOrWhiteSpace(p.property) && p.property.IndexOf("type") >= 0 || cooip.row["c" + p.ID] == DBNull.Value)
+                                    {
+                                        r[colName] = cooip.row["c" + p.ID];
+                                    }
+                                    else
+                                    {
+                                        r[colName] = Convert.ToDateTime(cooip.row["c" + p.ID]).ToString("yyyy-MM-dd");
+                                    }
+                                    break;
+                                }
+                            default:
+                                {
+                                    // Unknown types with no pattern or no linked record are
+                                    // skipped. Here break and continue act the same, since nothing
+                                    // follows the switch in the loop.
+                                    if (!bPattern || cooip == null)
+                                    {
+                                        break;
+                                    }
+                                    r[colName] = cooip.row["c" + p.ID];
+                                    break;
+                                }
+                        }
+                    }
+
+
+                    r["server_identity"] = ci.server_identity.Value;
+                    ret.Rows.Add(r);
+                }
+
+            }
+            catch (Exception ex)
+            {
+                tool.LOG(ex);
+            }
+
+            return ret;
+
+        }
+    }
+}

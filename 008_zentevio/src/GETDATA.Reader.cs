@@ -1,0 +1,209 @@
+namespace zentevio
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Web;
+    using System.Web.UI;
+    using System.Web.UI.HtmlControls;
+    using System.Data;
+    using System.Text;
+
+    public partial class GETDATA :ZENTEVIOBase
+    {
+        /// <summary>
+        /// Rewrites sourceTable in place and returns the same instance. Every pattern's column
+        /// "__c" + ID must exist in the table. Dictionary lookups only read; nothing is added to
+        /// them.
+        /// </summary>
+        public DataTable mappingResource(List<CyvaVel.WcfCommon.DTO.CooItemPatternDTO> viewPats, DataTable sourceTable, ref Dictionary<string, string> attDic, ref Dictionary<string, string> userDic, ref Dictionary<int, string> statusDic, ref Dictionary<int, string> departmentDic)
+        {
+            foreach (DataRow row in sourceTable.Rows)
+            {
+                foreach (var pat in viewPats)
+                {
+                    var field = "__c" + pat.ID;
+                    // pTypeId selects the output shape. Single types give one object, and types
+                    // 10, 19 and 20 give a JSON array.
+                    switch (pat.pTypeId)
+                    {
+                        // Types 14 to 18 and any type not listed keep their stored value
+                        // unchanged.
+                        case 14:
+
+                            break;
+                        case 15:
+
+                            break;
+                        case 16:
+                            break;
+                        case 17:
+                            break;
+                        case 18:
+                            break;
+                        case 2: //称谓
+                        case 13://会议状态
+                            // "{}" is the empty marker for single-value fields. Any other text
+                            // must parse as an integer, or Convert.ToInt32 throws and the whole
+                            // mapping stops.
+                            if (row[field] == DBNull.Value || row[field].ToString() == "{}")
+                            {
+                                // Both null and unknown IDs become ID 0 with an empty name, so the
+                                // caller always gets the same object shape.
+                                row[field] = "{\"ID\": 0 ,\"statusName\":\"\" }";
+                            }
+                            else
+                            {
+                                string dataId = row[field].ToString();
+                                if (statusDic.ContainsKey(Convert.ToInt32(dataId)))
+                                {
+                                    // The ID is written unquoted as a number. The name comes from
+                                    // statusDic as it is stored.
+                                    row[field] = string.Format("{{\"ID\":{0},\"statusName\":\"{1}\"}}", Convert.ToInt32(dataId), statusDic[Convert.ToInt32(dataId)]);
+                                }
+                                else
+                                {
+                                    row[field] = "{\"ID\": 0 ,\"statusName\":\"\" }";
+                                }
+                            }
+                            break;
+                        case 26: //部门
+
+                            if (row[field] == DBNull.Value || row[field].ToString() == "{}")
+                            {
+                                row[field] = "{\"ID\": 0 ,\"departmentName\":\"\" }";
+                            }
+                            else
+                            {
+                                string dataId = row[field].ToString();
+                                if (departmentDic.ContainsKey(Convert.ToInt32(dataId)))
+                                {
+                                    row[field] = string.Format("{{\"ID\":{0},\"departmentName\":\"{1}\"}}", Convert.ToInt32(dataId), departmentDic[Convert.ToInt32(dataId)]);
+                                }
+                                else
+                                {
+                                    row[field] = "{\"ID\": 0 ,\"departmentName\":\"\" }";
+                                }
+                            }
+                            break;
+                        case 11: //附件
+                            if (row[field] == DBNull.Value || row[field].ToString() == "{}")
+                            {
+                                row[field] = "{ \"att_identity\":\"\",\"FilePath\":\"\" }";
+                            }
+                            else
+                            {
+                                string dataIdentity = row[field].ToString();
+                                // attDic keys must be lower case, because lookups use ToLower. The
+                                // output keeps the stored casing, so "AbC" matches key "abc" and
+                                // is written back as "AbC".
+                                if (attDic.ContainsKey(dataIdentity.ToLower()))
+                                {
+                                    row[field] = string.Format("{{ \"att_identity\":\"{0}\",\"FilePath\":\"{1}\" }}", dataIdentity, attDic[dataIdentity.ToLower()]);
+                                }
+                                else
+                                {
+                                    row[field] = "{ \"att_identity\":\"\",\"FilePath\":\"\" }";
+                                }
+                            }
+                            break;
+                        case 12: //人员
+                            if (row[field] == DBNull.Value || row[field].ToString() == "{}")
+                            {
+                                row[field] = "{ \"UserId\":\"\",\"XingMing\":\"\" }";
+                            }
+                            else
+                            {
+                                string dataIdentity = row[field].ToString();
+                                // userDic follows the same lower-case key rule as attDic. A
+                                // missing user gives empty UserId and XingMing, not the stored
+                                // identifier.
+                                if (userDic.ContainsKey(dataIdentity.ToLower()))
+                                {
+                                    row[field] = string.Format("{{ \"UserId\":\"{0}\",\"XingMing\":\"{1}\" }}", dataIdentity, userDic[dataIdentity.ToLower()]);
+                                }
+                                else
+                                {
+                                    row[field] = "{ \"UserId\":\"\",\"XingMing\":\"\" }";
+                                }
+                            }
+                            break;
+                        case 10://批量附件
+                            // List fields use "[]" as the empty marker, not "{}". A stored "{}"
+                            // here is split and looked up as an ordinary identifier.
+                            if (row[field] == DBNull.Value || row[field].ToString() == "[]")
+                            {
+                                row[field] = "[]";
+                            }
+                            else
+                            {
+                                string dataIdentity = row[field].ToString();
+                                // Items are split on bare commas and not trimmed, so "a, b" looks
+                                // up " b". Identifiers that are not in the dictionary are left out
+                                // of the array, with no placeholder.
+                                string[] identityAry = dataIdentity.Split(',');
+                                var resultAtt = new StringBuilder();
+                                foreach (var item in identityAry)
+                                {
+                                    var tmpIdentity = item;
+                                    if (attDic.ContainsKey(tmpIdentity.ToLower()))
+                                    {
+                                        resultAtt.AppendFormat("{{ \"att_identity\":\"{0}\",\"FilePath\":\"{1}\" }},", tmpIdentity, attDic[tmpIdentity.ToLower()]);
+                                    }
+                                }
+                                // Each matched item adds a trailing comma, and Trim removes the
+                                // last one. Two hits give "[{...},{...}]" and no hits give "[]".
+                                row[field] = "[" + resultAtt.ToString().Trim(',') + "]";
+                            }
+                            break;
+                        case 19://批量人员
+                            if (row[field] == DBNull.Value || row[field].ToString() == "[]")
+                            {
+                                row[field] = "[]";
+                            }
+                            else
+                            {
+                                string dataIdentity = row[field].ToString();
+                                string[] identityAry = dataIdentity.Split(',');
+                                var resultAtt = new StringBuilder();
+                                foreach (var item in identityAry)
+                                {
+                                    var tmpIdentity = item;
+                                    if (userDic.ContainsKey(tmpIdentity.ToLower()))
+                                    {
+                                        resultAtt.AppendFormat("{{ \"UserId\":\"{0}\",\"XingMing\":\"{1}\" }},", tmpIdentity, userDic[tmpIdentity.ToLower()]);
+                                    }
+                                }
+                                row[field] = "[" + resultAtt.ToString().Trim(',') + "]";
+                            }
+                            break;
+                        case 20: //批量状态
+                            if (row[field] == DBNull.Value || row[field].ToString() == "[]")
+                            {
+                                row[field] = "[]";
+                            }
+                            else
+                            {
+                                string dataIdentity = row[field].ToString();
+                                string[] identityAry = dataIdentity.Split(',');
+                                var resultAtt = new StringBuilder();
+                                foreach (var item in identityAry)
+                                {
+                                    var tmpIdentity = item;
+                                    // Every item must parse as an integer, including the empty
+                                    // item from a trailing comma. Otherwise Convert.ToInt32
+                                    // throws.
+                                    if (statusDic.ContainsKey(Convert.ToInt32(tmpIdentity)))
+                                    {
+                                        resultAtt.AppendFormat("{{ \"ID\":{0},\"statusName\":\"{1}\" }},", Convert.ToInt32(tmpIdentity), statusDic[Convert.ToInt32(tmpIdentity)]);
+                                    }
+                                }
+                                row[field] = "[" + resultAtt.ToString().Trim(',') + "]";
+                            }
+                            break;
+                    }
+                }
+            }
+            return sourceTable;
+        }
+    }
+}

@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CyvaVel.WcfCommon.DTO;
+using System.Data.SqlClient;
+using System.Data;
+
+namespace zentevio {
+    public partial class GETDATA : ZENTEVIOBase {
+
+        public List<CooDataTableList> GetCooDataTableList(int? categoryId, string whereClause, GETDATA gd) {
+            var isCooItem = gd.pats.Any(a => a.categoryId == categoryId);
+            var rs = new List<CooDataTableList>();
+            var sql = $"select *,CAST(CAST(0 as BINARY) AS UNIQUEIDENTIFIER) as joinId from  [dbo].[CyvaVel_{categoryId}] ";
+            if (!string.IsNullOrWhiteSpace(whereClause)) {
+                whereClause = whereClause.Replace("where", "");
+                sql += " where " + whereClause;
+            }
+            var dt = DataProviderX.GetDataTable(sql, gd.getConfig("db_conn"));
+            rs = dataTable3List(dt, categoryId.Value, isCooItem);
+            return rs;
+        }
+
+        private SqlParameter MakeParameter(int cTypeId, int patternId, object value) {
+            var para = new SqlParameter();
+            switch (cTypeId) {
+                case -1:
+                    para = MakeParaGuid("@global_identity", value == null ? value : new Guid(value.ToString()));
+                    break;
+                case 0:
+                    para = MakeParaGuid("@server_identity", value == null ? value : new Guid(value.ToString()));
+                    break;
+                case 1:
+                case 21:
+                    para = MakeParaBool("@c" + patternId, value);
+                    break;
+                case 2:
+                case 3:
+                case 13:
+                case 26:
+                    para = MakeParaInt("@c" + patternId, value);
+                    break;
+                case 4:
+                    para = MakeParaDecimal("@c" + patternId, value);
+                    break;
+                case 5:
+                case 7:
+                case 10:
+                case 11:
+                case 17:
+                case 19:
+                case 20:
+                case 24:
+                    if (value == null)
+                        para = new SqlParameter("@c" + patternId, DBNull.Value);
+                    else
+                        para = new SqlParameter("@c" + patternId, value);
+                    break;
+                case 6:
+                    para = MakeParaDateTime("@c" + patternId, value);
+                    break;
+                case 12:
+                case 18:
+                case 22:
+                case 23:
+                    para = MakeParaGuid("@c" + patternId, value == null ? value : new Guid(value.ToString()));
+                    break;
+            }
+            return para;
+        }
+
+        public SqlParameter MakeParaBool(string name, object val) {
+            //注意2013这里很坑，需要指定size等信息
+            var para = new SqlParameter(name, SqlDbType.Bit, 1, ParameterDirection.Input, true, 0, 0, String.Empty, DataRowVersion.Current, val ?? DBNull.Value);
+            return para;
+        }
+
+        // 2013 需要指定size 大于等于255
+        public SqlParameter MakePara2(string name, object val) {
+            var para = new SqlParameter(name, SqlDbType.NVarChar, 255, ParameterDirection.Input, true, 0, 0, String.Empty, DataRowVersion.Current, val ?? DBNull.Value); ;
+            return para;
+        }
+
+        public SqlParameter MakeParaInt(string name, object val) {
+            var para = new SqlParameter(name, SqlDbType.Int, 32, ParameterDirection.Input, true, 0, 0, String.Empty, DataRowVersion.Current, val ?? DBNull.Value);
+            return para;
+        }
+        public SqlParameter MakeParaDecimal(string name, object val) {
+            var para = new SqlParameter(name, SqlDbType.Decimal, 32, ParameterDirection.Input, true, 0, 0, String.Empty, DataRowVersion.Current, val ?? DBNull.Value);
+            return para;
+        }
+
+        public SqlParameter MakeParaDateTime(string name, object val) {
+            var para = new SqlParameter(name, SqlDbType.DateTime, 8, ParameterDirection.Input, true, 0, 0, String.Empty, DataRowVersion.Current, val ?? DBNull.Value);
+            return para;
+        }
+
+        public SqlParameter MakeParaGuid(string name, object val) {
+            var para = new SqlParameter(name, SqlDbType.UniqueIdentifier, 32, ParameterDirection.Input, true, 0, 0, String.Empty, DataRowVersion.Current, val ?? DBNull.Value);
+            return para;
+        }
+        
+    }
+}

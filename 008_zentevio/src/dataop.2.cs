@@ -1,0 +1,357 @@
+using MIDALOR.COM.SQLWrap;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Data.SqlClient;
+using CyvaVel.WcfCommon.DTO;
+ 
+
+using CyvaVel.WcfCommon;
+using CyvaVel.WcfCommon.DTO;
+using System.Text.RegularExpressions;
+using CyvaVel.Core;
+using Excel;
+using System.IO;
+
+namespace zentevio
+{
+    public partial class dataop
+    {
+
+        /// <summary>
+        /// Builds one ListItemValuePair per spreadsheet row for the patterns of mainCategoryId.
+        /// Names are first collected across all rows so that a single round trip resolves users and
+        /// statuses. Columns without a matching pattern are ignored.
+        /// </summary>
+        public static List<ListItemValuePair> DataTable2ListItem(GETDATA gd,DataTable dt, int? mainCategoryId)
+        {
+            List<CooItemPatternDTO> pats = gd.pats.Where(c => c.pCategoryId == mainCategoryId).ToList();
+            Dictionary<string, CooItemPatternDTO> column2IP = new Dictionary<string, CooItemPatternDTO>();
+            foreach (DataColumn dc in dt.Columns)
+            {
+                // Column names are trimmed and lower-cased, but pName is compared as stored, so
+                // only lower-case pattern names can match.
+                CooItemPatternDTO ppptt = pats.FirstOrDefault(c => c.pName == dc.ColumnName.Trim().ToLower());
+                if (ppptt != null)
+                {
+                    // Two columns that normalize to the same name make Add throw.
+                    column2IP.Add(dc.ColumnName.Trim().ToLower(), ppptt);
+                }
+            }
+            List<string> lstLoginName = new List<string>();
+            List<string> lststatusName = new List<string>();
+            Dictionary<string, string> userDic = new Dictionary<string, string>();
+            Dictionary<string, int> statusDic = new Dictionary<string, int>();
+            var ret = new List<ListItemValuePair>();
+
+            foreach (DataRow row in dt.Rows)
+            {
+                foreach (var p in column2IP)
+                {
+                    if (p.Value.pTypeId == (int)CyvaVel.EnumComponentType.AccountLogin || p.Value.pTypeId == (int)CyvaVel.EnumComponentType.cMultiAccountsLogin || p.Value.pTypeId == (int)CyvaVel.EnumComponentType.cMultiEpicPhaseStatus)
+                    {
+                        if (!string.IsNullOrWhiteSpace(row[p.Key].ToString()))
+                        {
+                            // Splits on ASCII or full-width period and comma, so "a,b。c" yields
+                            // three names. Empty pieces such as the one after a trailing comma are
+                            // kept.
+                            string[] ck = Regex.Split(row[p.Key].ToString(), "[.。，,]");
+                            lstLoginName.AddRange(ck);
+                        }
+                        
+                    }
+                    if (p.Value.pTypeId == (int)CyvaVel.EnumComponentType.姓名 || p.Value.pTypeId == (int)CyvaVel.EnumComponentType.cMultiUsers)
+                    {
+                        if (!string.IsNullOrWhiteSpace(row[p.Key].ToString()))
+                        {
+                            string[] ck = Regex.Split(row[p.Key].ToString(), "[.。，,]");
+                            lststatusName.AddRange(ck);
+                        }
+                    }
+                }
+            }
+
+            // Throws if no db_conn entry exists, unlike GetDataTable and GetDataSet below, which
+            // return empty results.
+            string appSql = gd.configurations.FirstOrDefault(x => x.configuration_key == "db_conn").configuration_value;
+            // The first result table is filled from the names collected for 姓名 and cMultiUsers
+            // columns, and the second from the AccountLogin, cMultiAccountsLogin and
+            // cMultiEpicPhaseStatus columns. Single quotes are doubled before being embedded. An
+            // empty list still yields in (''), so both tables always exist.
+            DataSet ds = MIDALOR.COM.SQLWrap.DataProvider.GetDataSet(string.Format(@"
+				 
+					select * from aspnet_users  where XingMing in ('{0}')
+					select *  from cooStatus where statusName in ('{1}')
+					", string.Join("','", lststatusName.Select(x => x.Replace("'", "''"))), string.Join("','", lstLoginName.Select(x => x.Replace("'", "''")))), appSql);
+
+            // Distinct compares the anonymous pairs by value, so only exact duplicate rows
+            // collapse. One XingMing with two different UserIds makes ToDictionary throw. Keys
+            // match case-sensitively against the cell text.
+            userDic = ds.Tables[0].AsEnumerable().Select(c => new  { UserId = c.Field<Guid?>("UserId").ToString().ToLower(), XingMing = c.Field<string>("XingMing") }).ToList().Distinct().ToDictionary((x=>x.XingMing),(x=>x.UserId));
+            // A null ID makes .Value throw, and one statusName with two IDs makes ToDictionary
+            // throw.
+            statusDic = ds.Tables[1].AsEnumerable().Select(c =>  new  { ID = c.Field<int?>("ID").Value, statusName =c.Field<string>("statusName") }).ToList().Distinct().ToDictionary((x => x.statusName), (x => x.ID));
+
+            foreach (DataRow row in dt.Rows)
+            {
+                ListItemValuePair LIVP = new ListItemValuePair();
+                // mainCategoryId must have a value here, or this throws.
+                LIVP.categoryId = mainCategoryId.Value;
+                foreach (var p in column2IP)
+                {
+                    switch (p.Value.pTypeId)
+                    {
+                        case (int)CyvaVel.EnumComponentType.cAccount:
+                            break;
+                        case (int)CyvaVel.EnumComponentType.cAutoAllocateAccount:
+                            break;
+                        case (int)CyvaVel.EnumComponentType.cFilledAccount:
+                            break;
+                        case (int)CyvaVel.EnumComponentType.AccountRelation:
+                            break;
+                        // An integer cell sets the item ID. Any other value leaves itemId at its
+                        // default.
+                        case (int)CyvaVel.EnumComponentType.cAutoIdentity:
+                            if (row[p.Key].ToString()!=null && row[p.Key].ToString().IsInt())
+                            {
+                                LIVP.itemId = Convert.ToInt32(row[p.Key]);
+                            }
+                            break;
+                        case (int)CyvaVel.EnumComponentType.AccountLogin:
+                        case (int)CyvaVel.EnumComponentType.cMultiAccountsLogin:
+                           
+                            
+                            if (!string.IsNullOrWhiteSpace(row[p.Key].ToString()))
+                            {
+                                // The whole cell text is the lookup key here, without splitting,
+                                // so a cell holding several comma-separated names matches only if
+                                // that exact string is a statusName.
+                                if (statusDic.ContainsKey(row[p.Key].ToString()))
+                                {
+                                    LIVP.PUSH(p.Value.ID, (int)p.Value.pTypeId, statusDic[row[p.Key].ToString()]);
+                                }                                
+                            }
+                            break;
+                        case (int)CyvaVel.EnumComponentType.姓名:
+                            if (!string.IsNullOrWhiteSpace(row[p.Key].ToString()))
+                            {
+
+                                if (userDic.ContainsKey(row[p.Key].ToString()))
+                                {
+                                    LIVP.PUSH(p.Value.ID, (int)p.Value.pTypeId, userDic[row[p.Key].ToString()]);
+                                }
+                                                                 
+                            }
+                            break;
+                        case (int)CyvaVel.EnumComponentType.cMultiUsers:
+                            if (!string.IsNullOrWhiteSpace(row[p.Key].ToString()))
+                            {
+                                // This is all-or-nothing. If any listed name is missing from
+                                // userDic, the field is not pushed at all for this row. Otherwise
+                                // the stored value is the user GUIDs joined by commas in cell
+                                // order.
+                                string[] lstUser = Regex.Split(row[p.Key].ToString(), "[.。，,]");
+                                bool allFound = true;
+                                foreach (var allN in lstUser)
+                                {
+                                    if (!userDic.ContainsKey(allN))
+                                    {
+                                        allFound = false;
+                                        break;
+                                    }
+                                }
+                                if (allFound)
+                                {
+                                    LIVP.PUSH(p.Value.ID, (int)p.Value.pTypeId, string.Join<Guid>(",", lstUser.Select(x => new Guid(userDic[x]))));
+                                }
+                            }
+                            
+                            break;
+                        case (int)CyvaVel.EnumComponentType.cMultiEpicPhaseStatus:
+                            if (!string.IsNullOrWhiteSpace(row[p.Key].ToString()))
+                            {
+                                // As with cMultiUsers, one unknown status drops the whole field.
+                                // For example, "a,b" with IDs 3 and 7 is stored as "3,7".
+                                string[] allN = Regex.Split(row[p.Key].ToString(), "[.。，,]");
+                                bool allFound = true;
+                                foreach(var a in allN)
+                                {
+                                    if (!statusDic.ContainsKey(a))
+                                    {
+                                        allFound = false;
+                                        break;
+                                    }
+                                }
+                                if (allFound)
+                                {
+                                    LIVP.PUSH(p.Value.ID, (int)p.Value.pTypeId, string.Join<int>(",", allN.Select(x => statusDic[x])));
+                                }
+                            }
+                            break;
+                        // All other types are pushed as the raw cell text, including empty cells.
+                        default:
+                            LIVP.PUSH(p.Value.ID, (int)p.Value.pTypeId, row[p.Key].ToString());
+                            break;
+
+                    }
+
+                }
+                ret.Add(LIVP);
+            }            
+                        
+            return ret;
+
+        }
+
+
+        /// <summary>
+        /// An all-digits id is treated as a row ID in CyvaVel_{categoryId} and mapped to that row's
+        /// server_identity. Any other non-blank id is parsed directly as a Guid.
+        /// </summary>
+        public static Guid? correctGuid(string id, int? categoryId,GETDATA gd)
+        {
+            Guid? xx = null;
+            if (string.IsNullOrWhiteSpace(id))
+            {
+                // Blank or null input gives null.
+                return xx;
+            }
+            bool IsNum = System.Text.RegularExpressions.Regex.IsMatch(id, @"^\d+$");
+            if(!IsNum)
+            {
+                // Throws FormatException if id is neither digits nor a valid Guid.
+                xx = new Guid(id);
+            }
+            else
+            {
+                DataTable tableX = GetDataTable($"select top 1 * from CyvaVel_{categoryId} where ID = {id}", gd);
+
+                // No matching row leaves the result null.
+                if (tableX.Rows.Count > 0)
+                {
+                    xx = new Guid(tableX.Rows[0]["server_identity"].ToString());
+                }
+
+            }
+            return xx;
+        }
+
+
+
+        /// <summary>
+        /// Returns an empty table when the db_conn setting is absent, rather than throwing.
+        /// </summary>
+        public static DataTable GetDataTable(string sql, GETDATA gd)
+        {
+            DataTable table = new DataTable();
+
+            CooConfigurationDTO co = gd.configurations
+                   .FirstOrDefault(x => x.configuration_key == "db_conn");
+
+            if (co != null)
+            {
+                table = DataProviderX.GetDataTable(sql, co.configuration_value);
+            }
+
+            return table;
+        }
+
+
+        public static DataSet GetDataSet(string sql, GETDATA gd)
+        {
+            DataSet table = new DataSet();
+
+            CooConfigurationDTO co = gd.configurations
+                   .FirstOrDefault(x => x.configuration_key == "db_conn");
+
+            if (co != null)
+            {
+                table = DataProviderX.GetDataSet(sql, co.configuration_value);
+            }
+
+            return table;
+        }
+
+        /// <summary>
+        /// 执行SQL语句，返回DataSet
+        /// </summary>
+        /// <param name="sql">SQL语句</param>
+        /// <returns>DataSet</returns>
+        public static DataSet GetDataSet(string sql, GETDATA gd, params SqlParameter[] cmdParms)
+        {
+            DataSet table = new DataSet();
+
+            CooConfigurationDTO co = gd.configurations
+                   .FirstOrDefault(x => x.configuration_key == "db_conn");
+
+            if (co != null)
+            {
+                table = DataProviderX.GetDataSet(sql, co.configuration_value, cmdParms);
+            }
+
+            return table;
+        }
+
+        /// <summary>
+        /// 执行SQL语句，返回结果（int）。
+        /// </summary>
+        /// <param name="sql">SQL语句</param>
+        /// <returns>结果（int）</returns>
+        public static int ExecuteSql(string sql, GETDATA gd, params SqlParameter[] cmdParms)
+        {
+            int table = 0;
+
+            CooConfigurationDTO co = gd.configurations
+                   .FirstOrDefault(x => x.configuration_key == "db_conn");
+
+            if (co != null)
+            {
+                table = DataProviderX.ExecuteSql(sql, co.configuration_value, cmdParms);
+            }
+
+            return table;
+        }
+
+        public static DataSet dataSetFromExcel(string excelPath, bool IsFirstRowAsColumnNames)
+        {
+            DataSet source;
+            try
+            {
+                FileStream stream = File.Open(excelPath, FileMode.Open, FileAccess.Read);
+                IExcelDataReader iexcelDataReader;
+                // The extension check is case-sensitive, so ".XLS" files go to the OpenXml reader.
+                if (excelPath.EndsWith(".xls"))
+                {
+                     iexcelDataReader = ExcelReaderFactory.CreateBinaryReader(stream);
+                }
+                else
+                {
+                    iexcelDataReader = ExcelReaderFactory.CreateOpenXmlReader(stream);
+                }
+                iexcelDataReader.IsFirstRowAsColumnNames = IsFirstRowAsColumnNames;
+                source = iexcelDataReader.AsDataSet();
+                iexcelDataReader.Close();
+
+            }
+            catch (Exception)
+            {
+                return new DataSet();
+            }
+            return source;
+        }
+
+        /// <summary>
+        /// Treats the first row as column names, which DataTable2ListItem relies on to match
+        /// patterns.
+        /// </summary>
+        public static DataSet dataSetFromExcel(string excelPath)
+        {
+            return zentevio.dataop.dataSetFromExcel(excelPath, true);
+        }
+
+    }
+
+
+    
+}

@@ -1,0 +1,187 @@
+using System;
+using System.IO;
+using System.Web;
+using CyvaVel.WcfCommon.EDM;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using Excel;
+using System.Data;
+using CyvaVel.WcfCommon.Util;
+using CyvaVel.WcfCommon.DTO;
+using CyvaVel.WcfCommon;
+using CyvaVel.Core.Common.Contants;
+using System.Data.SqlClient;
+using CyvaVel.Core;
+using System.Security.Cryptography;
+using ICSharpCode.SharpZipLib.Zip;
+using System.Runtime.Caching;
+using System.Messaging;
+using System.Runtime.Serialization.Json;
+using JPush;
+using CyvaVel.WcfCommon.GlobalSettings;
+
+namespace zentevio
+{
+    public partial class dataop
+    {
+
+
+
+
+        #region 
+
+		public static ReturnWrap filesMtime(GETDATA gd)
+        {
+            ReturnWrap rw = new ReturnWrap();
+            // These defaults are returned as they are when no queryString is given.
+            rw.message = "not set";
+            rw.data = "[]";
+
+            if (gd.argsDic.ContainsKey("queryString"))
+            {
+                string path = gd.configurations.FirstOrDefault(x => x.configuration_key == "path").configuration_value;
+                
+                List<dynamic> list = JsonConvert.DeserializeObject<List<dynamic>>(gd.argsDic["queryString"].ToString());
+
+                // Directories stay in the returned list unchanged but get no comparison.
+                List<dynamic> filelist = list.Where(x => !((bool?)x.isDirectory).Value).ToList();
+
+                if(filelist.Count == 0)
+                {
+                    rw.data = JsonConvert.SerializeObject(list);
+                    return rw;
+                }
+
+                // Only the first file's id decides the branch, so the whole batch is treated as
+                // one directory kind.
+                var testfile = ((string)filelist[0].id);
+
+                //backend目录
+                if (testfile.Contains("backend")) {
+
+                    // Seeded with "0" so the IN list is never empty, even when no id yields a page
+                    // number.
+                    List<string> pageIds = new List<string>{ "0"};
+
+                    foreach (var item in filelist)
+                    {
+                        // Takes the digits before an optional "r" and ".linq", so "...\123r.linq"
+                        // gives "123". Ids without that pattern give an empty string and are
+                        // skipped.
+                        string pageId = Regex.Match((string)item.id,@"(\d+)r?\.linq", RegexOptions.IgnoreCase).Groups[1].Value;
+                        if (!String.IsNullOrWhiteSpace(pageId)) pageIds.Add(pageId);
+                    }
+                    DataTable dt_events = GetDataTable(String.Format("select * from CooPageEvent  where pageId in ({0}) ", string.Join(",",pageIds)), gd);
+
+                    var events = dt_events.AsEnumerable().Select(c => new
+                    {
+                        id = c.Field<int?>("ID"),
+                        pageId = c.Field<int?>("pageId"),
+                        eventType = c.Field<int?>("eventType"),
+                        t = c.Field<DateTime?>("t")
+                    }).ToList();
+
+                    foreach (var item in filelist)
+                    {
+                        string pageId = Regex.Match((string)item.id,@"(\d+)r?\.linq", RegexOptions.IgnoreCase).Groups[1].Value;
+                        int? eventType2 = (int?)item.eventType;
+                       DateTime? mtime = (DateTime?)item.mtime;
+
+
+                       if (!String.IsNullOrWhiteSpace(pageId))
+                        {
+                            // Both pageId and eventType must match. Only the first matching event
+                            // is used.
+                            var edata = events.FirstOrDefault(o => o.pageId.ToString() == pageId && o.eventType == eventType2);
+                            if(edata != null)
+                            {
+                                // These fields are added onto the client's own objects, so they
+                                // appear in the serialized list. Unmatched files come back without
+                                // ts or mtime2.
+                                item.eventId = edata.id;
+
+                                item.mtime2 = edata.t;
+
+
+                                //当前文件时间与最后更新时间是否大约一秒
+                                TimeSpan? ts = mtime - edata.t;
+                                // Ticks divided by 10,000,000 gives whole seconds, truncated
+                                // toward zero: 2.9 s gives 2 and -1.5 s gives -1. Positive means
+                                // the client file is newer than the event.
+                                long ts2 = ts.Value.Ticks / 10000000L;
+                                // A gap of one second or less either way counts as in sync and is
+                                // reported as 0.
+                                if (Math.Abs(ts2) <= 1) ts2 = 0;
+                                item.ts = ts2;
+                            }
+
+                        }
+                    }
+                    rw.data = JsonConvert.SerializeObject(list);
+                }
+                
+                
+                //nodeDirectory目录
+                if (testfile.Contains("nodeDirectory")) {
+
+                    string path2demo = gd.configurations.FirstOrDefault(x => x.configuration_key == "nodePath").configuration_value;
+
+                    foreach (var item in filelist)
+                    {
+                        string fn = (string)item.id;
+
+                        // Drops everything up to and including "nodeDirectory\". The remaining
+                        // relative path is joined to nodePath with "src\" removed.
+                        fn = Regex.Replace(fn, "^.+nodeDirectory\\\\", "");
+                        string nodeBase = path2demo.Replace("src\\", "");
+                        fn = nodeBase + fn;
+
+                        DateTime? mtime = (DateTime?)item.mtime;
+                        // Only files that resolve inside nodeBase are read from disk.
+                        if (IsWithinNodeBase(nodeBase, fn) && File.Exists(fn)) {
+                            DateTime mtime2 = File.GetLastWriteTime(fn);
+                            item.mtime2 = mtime2;
+
+                                //当前文件时间与最后更新时间是否大约一秒
+                                TimeSpan? dt = mtime - mtime2;
+                                long ts = dt.Value.Ticks / 10000000L;
+                                if (Math.Abs(ts) <= 1) ts = 0;
+                                item.ts = ts;
+                        }
+
+                    }
+
+                    rw.data = JsonConvert.SerializeObject(list);
+                }
+
+
+
+            }
+            return rw;
+        }
+
+        private static bool IsWithinNodeBase(string baseDir, string fileName)
+        {
+            try
+            {
+                // An empty base means the current directory. A trailing separator is added so a
+                // prefix match cannot hit a sibling folder whose name merely starts the same way.
+                string root = baseDir.Length == 0
+                    ? Directory.GetCurrentDirectory().TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar
+                    : Path.GetFullPath(baseDir);
+                string target = Path.GetFullPath(fileName);
+                return target.StartsWith(root, StringComparison.OrdinalIgnoreCase);
+            }
+            catch (Exception)
+            {
+                // Any path that cannot be resolved counts as outside.
+                return false;
+            }
+        }
+
+		#endregion
+
+    }
+}

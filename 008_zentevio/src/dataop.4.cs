@@ -1,0 +1,260 @@
+using CyvaVel.Core.WcfProxy;
+using CyvaVel.WcfCommon.DTO;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.IO;
+using System.Text.RegularExpressions;
+using System.Web.Configuration;
+using System.Web;
+using CyvaVel.WcfCommon.Enums;
+using System.IO.Compression;
+using ICSharpCode.SharpZipLib.Zip;
+using CyvaVel.Core.Tools;
+using System.Runtime.Caching;
+using ICSharpCode.SharpZipLib.Checksums;
+using CyvaVel.WcfCommon.DAO;
+
+namespace zentevio
+{
+    public partial class dataop
+    {
+        public static ReturnWrap parseTemplate(GETDATA gd)
+        {
+            var rw = new ReturnWrap();
+            var path = gd.configurations.FirstOrDefault(x => x.configuration_key == "path").configuration_value;
+            var p1 = Regex.Match(path, @"[^\\]+(?=\\$)").Value;
+            var p0 = Regex.Match(path, @"^.+\\(?=[^\\]+\\$)").Value;
+            var text = "";
+            var webDirectory = "";
+
+            using (StreamReader sr = new StreamReader(p0 + "config.txt", Encoding.UTF8)) {
+                text = sr.ReadToEnd();
+            }
+
+            dynamic o = JsonConvert.DeserializeObject(text);
+            webDirectory = (string)o.webDirectory;
+            var td = webDirectory + p1 + @"\web\design\" + gd.companyId + @"\";
+            string[] filenames = Directory.GetFiles(td, "*.*", SearchOption.AllDirectories);
+            string[] pathnames = Directory.GetDirectories(td, "*.*", SearchOption.AllDirectories);
+
+            List<string> fs = filenames.ToList();
+            fs.Add(webDirectory + p1 + @"\index.html");
+
+            foreach (string filename in fs) {
+                if (!filename.Contains(@"\tpl\") && filename.ToLower().EndsWith(".html")) {
+                    // master page
+                    string masterPage = string.Empty;
+                    using (StreamReader sr = new StreamReader(filename, Encoding.UTF8)) {
+                        masterPage = sr.ReadToEnd();
+                    }
+
+                    List<string> templateRelativePath = new List<string>();
+
+                    MatchCollection mc = Regex.Matches(masterPage, @"<!--\s*?([^-]{0,255}.html)\s*?-->", RegexOptions.IgnoreCase);
+                    foreach (Match m in mc) {
+                        templateRelativePath.Add(m.Groups[1].Value);
+                    }
+
+                    templateRelativePath = templateRelativePath.Distinct().ToList();
+
+                    if (templateRelativePath.Count == 0) {
+                        continue;
+                    }
+
+                    foreach (var t in templateRelativePath) {
+                        var templateContent = string.Empty;
+                        using (StreamReader sr = new StreamReader(td + t, Encoding.UTF8)) {
+                            templateContent = sr.ReadToEnd();
+                        }
+
+                        // replace
+                        masterPage = Regex.Replace(masterPage, @"<!--\s*?" + t + @"\s*?-->[\s\S]*?<!--\s*?" + t + @"\s*?-->", new MatchEvaluator(m => "<!-- " + t + " -->" + templateContent + "<!-- " + t + " -->"));
+                    }
+
+                    using (StreamWriter sw = new StreamWriter(filename, false, Encoding.UTF8)) {
+                        sw.Write(masterPage);
+                    }
+                }
+            }
+
+            rw.data = JsonConvert.SerializeObject(new { Key = "done!", Value = "000000" });
+            rw.message = "自定格式";
+            rw.returnCode = "000000";
+            return rw;
+        }
+
+        public static ReturnWrap createfile(GETDATA gd)
+        {
+            var rw = new ReturnWrap();
+            var path = gd.configurations.FirstOrDefault(x => x.configuration_key == "path").configuration_value;
+            var p1 = Regex.Match(path, @"[^\\]+(?=\\$)").Value;
+            var p0 = Regex.Match(path, @"^.+\\(?=[^\\]+\\$)").Value;
+            var text = "";
+            var webDirectory = "";
+
+            using (StreamReader sr = new StreamReader(p0 + "config.txt", Encoding.UTF8)) {
+                text = sr.ReadToEnd();
+            }
+
+            dynamic o = JsonConvert.DeserializeObject(text);
+            webDirectory = (string)o.webDirectory;
+            var td = webDirectory + p1 + @"\web\design\" + gd.companyId + @"\";
+
+            var pathName = string.Empty;
+            var fileName = string.Empty;
+            var nodeDirectory = string.Empty;
+            var baseDirectory = string.Empty;
+
+            var nodeLocation = gd.configurations.FirstOrDefault(x => x.configuration_key == "nodePath");
+            if (nodeLocation != null) {
+                nodeDirectory = nodeLocation.configuration_value;
+            }
+
+            if (gd.argsDic.ContainsKey("queryString")) {
+                dynamic o1 = JsonConvert.DeserializeObject(gd.argsDic["queryString"].ToString());
+                pathName = (string)o1.path;
+                var pathType = (int?)o1.pathType;
+                fileName = (string)o1.name;
+                if (pathType == 1 && !pathName.Contains(".")) {
+                    pathName = Regex.Replace(pathName, @"^site[\\]*", "");
+                    pathName = td + pathName;
+                    baseDirectory = td;
+                } else if (pathType == 3 && !pathName.Contains(".") && !string.IsNullOrWhiteSpace(nodeDirectory)) {
+                    pathName = Regex.Replace(pathName, @"^nodeDirectory\\src[\\]*", "");
+                    pathName = nodeDirectory + pathName;
+                    baseDirectory = nodeDirectory;
+                } else {
+                    pathName = "";
+                }
+            }
+
+            if (!string.IsNullOrWhiteSpace(pathName) && !isUnderDirectory(baseDirectory, pathName + "\\" + fileName)) {
+                pathName = "";
+            }
+
+            var returnStr = tool.retWrap("已创建", "000000");
+            if (!string.IsNullOrWhiteSpace(pathName)) {
+                // 创建文件
+                if (fileName.Contains(".")) {
+                    string fn = pathName + "\\" + fileName;
+                    if (!File.Exists(fn)) {
+                        File.Create(fn).Dispose();
+                    } else {
+                        returnStr = tool.retWrap("已存在", "000003");
+                    }
+                }
+                // 创建目录
+                else {
+                    string fp = pathName + "\\" + fileName;
+                    if (!Directory.Exists(fp)) {
+                        Directory.CreateDirectory(fp);
+                    } else {
+                        returnStr = tool.retWrap("已存在", "000003");
+                    }
+                }
+
+                rw.data = JsonConvert.SerializeObject(returnStr);
+            }
+
+            return rw;
+        }
+
+        private static bool isUnderDirectory(string baseDir, string target)
+        {
+            var root = Path.GetFullPath(baseDir).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+            var full = Path.GetFullPath(target).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+            return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static ReturnWrap saveConfig(GETDATA gd)
+        {
+            var rw = new ReturnWrap();
+
+            var serverPath = gd.getConfig("serverPath");
+            var fpath = serverPath + @"web\cooConfig.js";
+            var fileContent = string.Empty;
+            using (StreamReader sr = new StreamReader(fpath)) {
+                fileContent = sr.ReadToEnd();
+            }
+
+            var pairList = new List<ComboBoxPairs>();
+
+            JObject o1 = (JObject)JsonConvert.DeserializeObject(gd.argsDic["queryString"].ToString());
+            foreach (JProperty prop in o1.Properties()) {
+                pairList.Add(new ComboBoxPairs(prop.Name, prop.Value.ToString()));
+            }
+
+            // 找config部分
+            var regex = new System.Text.RegularExpressions.Regex(@"(?<=configObj""\s*?:\s*?)\{(?>[^\{\}]+|\{(?<Open>)|\}(?<-Open>))*(?(Open)(?!))\}", RegexOptions.IgnoreCase);
+            var configStr = regex.Match(fileContent).Value;
+            var configObj = (JObject)JsonConvert.DeserializeObject(configStr);
+            // 看是否需要修改主页文件的版本号
+            bool modifyIndex = false;
+            string version = string.Empty;
+            foreach (var kv in configObj.Properties()) {
+                var valStr = kv.Value.ToString();
+                Type kvType = kv.Value.GetType();
+                if (kvType.ToString() == "Newtonsoft.Json.Linq.JValue") {
+                    if (pairList.Any(x => x._Key == kv.Name)) {
+                        var vp = pairList.FirstOrDefault(x => x._Key == kv.Name);
+                        // bool类型
+                        if (Regex.IsMatch(vp._Value.ToLower(), "true|false")) {
+                            kv.Value = Convert.ToBoolean(vp._Value);
+                        } else if (vp._Key == "version") {
+                            modifyIndex = true;
+                            version = vp._Value;
+                            kv.Value = vp._Value;
+                        } else if (Regex.IsMatch(vp._Value, @"^\d+$")) {
+                            kv.Value = Convert.ToInt32(vp._Value);
+                        } else {
+                            kv.Value = vp._Value;
+                        }
+                    }
+                }
+                // 配置
+                else {
+                    var kvObj = (JObject)kv.Value;
+                    foreach (var kv2 in kvObj.Properties()) {
+                        if (pairList.Any(x => x._Key == kv2.Name)) {
+                            var vp = pairList.FirstOrDefault(x => x._Key == kv2.Name);
+                            // bool类型
+                            if (Regex.IsMatch(vp._Value.ToLower(), "true|false")) {
+                                kv2.Value = Convert.ToBoolean(vp._Value);
+                            } else if (Regex.IsMatch(vp._Value, @"^\d+$")) {
+                                kv2.Value = Convert.ToInt32(vp._Value);
+                            } else {
+                                kv2.Value = vp._Value;
+                            }
+                        }
+                    }
+                }
+            }
+            // 更新主文件index.html内版本
+            var serverIndexPath = serverPath + @"\web\index.html";
+            if (modifyIndex) {
+                var serverIndexContent = string.Empty;
+                using (StreamReader sr = new StreamReader(serverIndexPath, Encoding.UTF8)) {
+                    serverIndexContent = sr.ReadToEnd();
+                }
+                serverIndexContent = Regex.Replace(serverIndexContent, @"\?\d+", @"?" + version);
+                using (StreamWriter sw = new StreamWriter(serverIndexPath, false, Encoding.UTF8)) {
+                    sw.Write(serverIndexContent);
+                }
+            }
+
+            fileContent = Regex.Replace(fileContent, @"(?<=configObj""\s*?:\s*?)\{(?>[^\{\}]+|\{(?<Open>)|\}(?<-Open>))*(?(Open)(?!))\}", new MatchEvaluator(m => configObj.ToString()));
+
+            using (StreamWriter sw = new StreamWriter(fpath, false, Encoding.UTF8)) {
+                sw.Write(fileContent);
+            }
+
+            rw.data = JsonConvert.SerializeObject(new { result = "ok" });
+
+            return rw;
+        }
+    }
+}

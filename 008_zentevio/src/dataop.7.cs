@@ -1,0 +1,346 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Data.OleDb;
+using Microsoft.Win32;
+using System.Messaging;
+using Excel;  //操作零图Excel
+using System;
+using System.IO;
+
+using CyvaVel.Core.DataAnnotations;
+using CyvaVel.Core.Provider;
+using CyvaVel.WcfCommon.DTO;
+using CyvaVel.WcfCommon.Provider;
+using MIDALOR.COM;
+using CyvaVel.WcfCommon.Enum;
+
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Web.Security;
+using MIDALOR.COM.SQLWrap;
+
+using JPush.Model;
+using System.Web;
+
+using Aliyun.Acs.Core;
+using Aliyun.Acs.Core.Exceptions;
+using Aliyun.Acs.Core.Profile;
+using Aliyun.Acs.Dysmsapi.Model.V20170525;
+using Newtonsoft.Json;
+namespace zentevio
+{
+    /// <summary>
+    /// 业务访问数据库操作类
+    /// </summary>
+	public partial class dataop
+	{
+        /// <summary>
+        /// 能进入这个方法，说明框架已知道附件上传成功,应用可能再做一些查询、修改等操作符
+        /// gd为入参的临时存储对象
+        /// </summary> 
+        public static ReturnWrap afterFileUpload(GETDATA gd)
+        {
+            ReturnWrap wrap = new ReturnWrap();
+            string vdPath = gd.configurations.FirstOrDefault(x => x.configuration_key == "path").configuration_value;
+
+            string appName = Regex.Match(vdPath, @"[^\\]+(?=\\$)").Value; //CooApp（虚拟目录名，用于web.ico等图标）的上级目录及web.config的名称，如c:/inetpub/wwwroot/CooApp
+            string baseParentDirectory = Regex.Match(vdPath, @"^.+\\(?=[^\\]+\\$)").Value;//c:/inetpub/wwwroot
+            string rootDirectory = String.Empty;//设计模式上传目录的绝对路径
+            string fileServer = gd.configurations.FirstOrDefault(x => x.configuration_key == "fileServer").configuration_value;//ftp路径
+            using (StreamReader sr = new StreamReader(baseParentDirectory + @"config.txt", Encoding.UTF8))
+            {
+                rootDirectory = sr.ReadToEnd();
+            }
+            dynamic obj = JsonConvert.DeserializeObject(rootDirectory);
+            rootDirectory = (string)obj.webDirectory;
+            string filesDir = rootDirectory + appName + @"\web\design\" + gd.companyId + @"\";//文件存放的路径
+
+            string nodeDir = String.Empty;
+            var node = gd.configurations.FirstOrDefault(x => x.configuration_key == "nodePath");
+            if (node != null)
+            {
+                nodeDir = node.configuration_value;
+            }
+            int? pathType = 0; //存放附件的位置，1：fileServer 2：webDirectory 3: nodeDirectory
+            string relativePath = String.Empty;//设计界面入库的附件相对路径
+            List<AttachmentDTO> attachmentList = new List<AttachmentDTO>();
+            if (gd.argsDic.ContainsKey("queryString"))
+            {
+                //使用queryString
+                dynamic queryString = JsonConvert.DeserializeObject(gd.argsDic["queryString"].ToString());
+                pathType = (int?)queryString.pathType;
+                relativePath = (string)queryString.relativePath;
+                attachmentList = JsonConvert.DeserializeObject<List<AttachmentDTO>>(JsonConvert.SerializeObject(queryString.attachmentList));
+            }
+            if (relativePath.Contains("."))
+            {
+                relativePath = Regex.Replace(relativePath, @"\\[^\/\\]+$", "");
+            }
+            foreach (AttachmentDTO item in attachmentList)
+            {
+                switch (pathType)
+                {
+                    //如果是传到文件服务器
+                    case 1:
+                        string origRelativePath = Regex.Replace(relativePath, @"^site\\*", "");
+                        if (!string.IsNullOrWhiteSpace(origRelativePath))
+                            origRelativePath = origRelativePath + @"\";
+                        string localFile = filesDir + origRelativePath + item.Filename;//服务器上文件存放的绝对路径
+                        string source = fileServer + gd.companyId + @"\" + Regex.Replace(item.FilePath, @"^.+\/" + gd.companyId + @"\/", "").Replace("/", @"\");
+                        if (!IsWithinDirectory(filesDir, localFile) || !IsWithinDirectory(fileServer + gd.companyId + @"\", source))
+                            break;
+                        if (System.IO.File.Exists(localFile))
+                        {
+                            System.IO.File.Delete(localFile);
+                        }
+
+                        System.IO.File.Move(@source, localFile);
+                        break;
+                    //如果是传到应用程序目录
+                    case 2:
+                        origRelativePath = Regex.Replace(relativePath, @"^webDirectory\\*", "");
+                        if (!string.IsNullOrWhiteSpace(origRelativePath))
+                            origRelativePath = origRelativePath + @"\";
+                        localFile = rootDirectory + appName + @"\" + origRelativePath + item.Filename;//服务器上文件存放的绝对路径
+                        source = fileServer + gd.companyId + @"\" + Regex.Replace(item.FilePath, @"^.+\/" + gd.companyId + @"\/", "").Replace("/", @"\");
+                        if (!IsWithinDirectory(rootDirectory + appName + @"\", localFile) || !IsWithinDirectory(fileServer + gd.companyId + @"\", source))
+                            break;
+                        if (System.IO.File.Exists(localFile))
+                        {
+                            System.IO.File.Delete(localFile);
+                        }
+
+                        System.IO.File.Move(@source, localFile);
+                        break;
+                    //如果是传到节点目录
+                    case 3:
+                        if (!string.IsNullOrWhiteSpace(nodeDir))
+                        {
+                            origRelativePath = Regex.Replace(relativePath, @"^nodeDirectory\\*", "");
+                            if (!string.IsNullOrWhiteSpace(origRelativePath))
+                                origRelativePath = origRelativePath + @"\";
+                            localFile = nodeDir.Replace(@"src\", "") + origRelativePath + item.Filename;//服务器上文件存放的绝对路径
+                            source = fileServer + gd.companyId + @"\" + Regex.Replace(item.FilePath, @"^.+\/" + gd.companyId + @"\/", "").Replace("/", @"\");
+                            if (!IsWithinDirectory(nodeDir.Replace(@"src\", ""), localFile) || !IsWithinDirectory(fileServer + gd.companyId + @"\", source))
+                                break;
+                            if (System.IO.File.Exists(localFile))
+                            {
+                                System.IO.File.Delete(localFile);
+                            }
+                            System.IO.File.Move(@source, localFile);
+                        }
+                        break;
+                }
+            }
+           
+            wrap.data = JsonConvert.SerializeObject(attachmentList);
+            wrap.message = "自定格式";
+            wrap.returnCode = "000000";
+            return wrap;
+        }
+
+        private static bool IsWithinDirectory(string baseDir, string path)
+        {
+            string root = Path.GetFullPath(string.IsNullOrEmpty(baseDir) ? "." : baseDir);
+            if (!root.EndsWith(@"\"))
+                root = root + @"\";
+            string full = Path.GetFullPath(path);
+            return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
+        }
+
+
+
+
+
+
+
+
+
+        public static Guid? createUser(int? companyId, string username, string password, string commaRoles, string default_app_gid, List<CooConfigurationDTO> configs)
+        { 
+           return  createUser(companyId, username, username, password, commaRoles, default_app_gid, configs);
+        }
+
+        public static Guid? createUser(int? companyId, string xingMing, string username, string password, string commaRoles, string default_app_gid, List<CooConfigurationDTO> configs)
+        {
+  
+            Guid userId = Guid.NewGuid();
+
+            string conn = configs.FirstOrDefault(x => x.configuration_key == "db_conn").configuration_value;
+            var sqlParams = new List<System.Data.SqlClient.SqlParameter>();
+            var userIdParam = new SqlParameter("@UserId", SqlDbType.UniqueIdentifier, 32, ParameterDirection.Output, true, 0, 0, String.Empty, DataRowVersion.Current, Guid.Empty); ;
+            sqlParams.Add(new SqlParameter("@ApplicationName", "CyvaVel"));
+            sqlParams.Add(new SqlParameter("@UserName", companyId + ":"+username));
+            sqlParams.Add(new SqlParameter("@Password", password));
+            sqlParams.Add(new SqlParameter("@PasswordSalt", "PASSWORD_SALT_PLACEHOLDER"));
+            sqlParams.Add(new SqlParameter("@Email", String.Empty));
+            sqlParams.Add(new SqlParameter("@PasswordQuestion", String.Empty));
+            sqlParams.Add(new SqlParameter("@PasswordAnswer", String.Empty));
+            sqlParams.Add(new SqlParameter("@IsApproved", SqlDbType.Bit, 1, ParameterDirection.Input, true, 0, 0, String.Empty, DataRowVersion.Current, true));
+            sqlParams.Add(new SqlParameter("@CurrentTimeUtc", DateTime.Now));
+            sqlParams.Add(new SqlParameter("@CreateDate", DateTime.Now));
+            sqlParams.Add(new SqlParameter("@UniqueEmail", SqlDbType.BigInt));
+            sqlParams.Add(new SqlParameter("@PasswordFormat", SqlDbType.BigInt));
+            sqlParams.Add(userIdParam);
+            DataSet ds = DataProvider.ProcedureDataSet("aspnet_Membership_CreateUser", sqlParams.ToArray(), "result", conn);
+
+            string[] roleArr = commaRoles.Split(',');
+
+            string asString = string.Join(",", roleArr.Select(r => ConvertRoleGid(companyId,r)));
+ 
+            var sqlParamsx = new List<System.Data.SqlClient.SqlParameter>();
+            sqlParamsx.Add(new SqlParameter("@ApplicationName", "CyvaVel"));
+            sqlParamsx.Add(new SqlParameter("@UserNames", companyId + ":"+username));
+            sqlParamsx.Add(new SqlParameter("@RoleNames", asString));
+            sqlParamsx.Add(new SqlParameter("@CurrentTimeUtc", DateTime.Now));
+
+            DataProvider.ProcedureDataSet("aspnet_UsersInRoles_AddUsersToRoles", sqlParamsx.ToArray(), "result", conn);
+
+            string default_avatar = "https://center.example/NodeWeb/images/avatar/default.jpg";
+            string sql = @"
+									update aspnet_Membership set companyId = " + companyId + @",comment=@prop where UserId='" + userIdParam.Value.ToString() + @"'
+									update aspnet_Users set companyId = " + companyId + @",xingming=@name where UserId='" + userIdParam.Value.ToString() + @"'
+									update aspnet_UsersInRoles set companyId = " + companyId + " where UserId='" + userIdParam.Value.ToString() + @"'		
+									 	
+								";
+
+
+            var sqlParamsy = new List<System.Data.SqlClient.SqlParameter>();
+            sqlParamsy.Add(new SqlParameter("@name", xingMing));
+            sqlParamsy.Add(new SqlParameter("@img", default_avatar));
+
+            string strProp = default_avatar + ",," + default_app_gid;
+            sqlParamsy.Add(new SqlParameter("@prop", strProp));
+
+            DataProvider.GetDataSet(sql,conn,sqlParamsy.ToArray());
+
+            return new Guid(userIdParam.Value.ToString());
+
+        }
+
+
+
+        public static ReturnWrap PrivateIndexWrap(int? categoryId, int? userColumnId, Guid? userId, List<CooConfigurationDTO> configs)
+        {
+            string db_conn = configs.FirstOrDefault(x => x.configuration_key == "db_conn").configuration_value;
+            return PrivateIndexWrap(categoryId, userColumnId, userId, db_conn);
+        }
+
+        public static ReturnWrap PrivateIndexWrap(int? categoryId, int? userColumnId, Guid? userId, string db_conn)
+        {
+            ReturnWrap wrap = new ReturnWrap();
+            DataTable result = new DataTable();
+            result.Columns.Add("itemId", typeof(int));
+
+            int itemId = 0;//全部提交任务的定义为0
+
+            DataRow dr = result.NewRow();
+
+            DataTable dt = DataProvider.GetDataTable(String.Format(@"
+		select * from CyvaVel_{0} where c{1} = '{2}'
+		", categoryId, userColumnId, userId), db_conn);
+
+            if (dt.Rows.Count > 0)
+            {
+                itemId = Convert.ToInt32(dt.Rows[0]["ID"]);
+            }
+
+            dr[0] = itemId;
+            
+            result.Rows.Add(dr);
+            wrap.data = result;
+            wrap.returnCode = "000000";
+            wrap.returnType = 0;
+            return wrap;
+
+        }
+
+        public static string UpdateUserProperty(Guid? userId, KeyValuePair<string, string> kv, string db_conn)
+        {
+            string childCompanyId = String.Empty;
+
+            string k = kv.Key;
+            string val = kv.Value;
+            k = Regex.Replace(k, "['\"\\[\\{\\}\\]\\:;]", "");
+            val = Regex.Replace(val, "['\"\\[\\{\\}\\]\\:;]", "");
+
+            //更新、查询aspnet表爱数数据表aspnet_Membership
+            DataTable dt = DataProvider.GetDataTable(String.Format(@"
+		select * from aspnet_Membership where UserId = '{0}'
+		", userId), db_conn);
+
+            if (dt.Rows.Count > 0)
+            { 
+                string origComment = dt.Rows[0]["Comment"].ToString();
+                if (string.IsNullOrWhiteSpace(origComment))
+                {
+                    origComment = string.Format("url:;{0}:{1}", k, val);
+                }
+                else
+                {
+                    if (origComment.Contains(";"))
+                    {//新数据存储格式
+                        if (origComment.Contains(k + ":"))//若已经存在同样的key
+                        {
+                            origComment = Regex.Replace(origComment, @"(" + k + @":[^:;]*)", k + ":" + val);
+                        }
+                        else
+                        {
+                            origComment = origComment + ";" + k + ":" + val;
+                        }
+                    }
+                    else
+                    {//原始数据格式
+                        var origCommentArr = origComment.Split(',');
+                        if (origCommentArr.Length == 3)
+                        {
+                            var commentKeys = new List<string>();
+                            commentKeys.Add("url");
+                            commentKeys.Add("mobile");
+                            commentKeys.Add("weappid");
+
+                            if (commentKeys.Contains(k))
+                            {
+                                origComment = String.Empty;
+                                for (int i = 0; i <= 2; i++)
+                                {
+                                    if (commentKeys[i] == k)
+                                    {
+                                        origComment = origComment + k + ":" + val + ";";
+                                    }
+                                    else
+                                    {
+                                        origComment = origComment + commentKeys[i] + ":" + origCommentArr[i] + ";";
+                                    }
+                                }
+                                origComment = Regex.Replace(origComment, ";$", "");
+                            }
+                            else
+                            {
+                                //轻量应用敏捷开发中的特殊情况
+                                origComment = String.Empty;
+                                for (int i = 0; i <= 2; i++)
+                                {
+                                    origComment = origComment + commentKeys[i] + ":" + origCommentArr[i] + ";";
+                                }
+                                origComment = origComment + k + ":" + val;
+                            }
+                        }
+
+                    }
+                }
+                DataProviderX.ExecuteNonQuery(String.Format(@"
+		update aspnet_Membership set Comment='{1}' where UserId = '{0}'
+		", userId, origComment.Replace("'", "''")), db_conn);
+            }
+            return childCompanyId;
+        }
+
+
+	} 
+}

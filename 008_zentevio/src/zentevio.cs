@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Xml.Serialization;
+
+using CyvaVel.Multimedia.Messaging;
+using CyvaVel.WcfCommon;
+using System.ServiceModel;
+using CyvaVel.Json;
+using CyvaVel.WcfCommon.DTO;
+using MIDALOR.COM;
+using MIDALOR.COM.SQLWrap;
+
+
+
+using JPush;
+using CyvaVel.Common;
+
+//AliDayu短信平台
+using Top.Api;
+using Top.Api.Request;
+using Top.Api.Response;
+using Top.Api.Util;
+
+
+//AliYun短信平台SDK
+using Aliyun.Acs.Dysmsapi.Model.V20170525;
+using Aliyun.Acs.Core.Exceptions;
+using Aliyun.Acs.Dysmsapi;
+using Aliyun.Acs.Core;
+using Aliyun.Acs.Core.Profile;
+
+namespace zentevio
+{
+    public partial class GETDATA :  ZENTEVIOBase
+    {
+    }
+    public class PUSHDATA :  ZENTEVIOBase
+    {
+        public static bool IsPropertyExist(dynamic settings, string name)
+        {
+            // This checks for a CLR property on the runtime type, so members that are not real
+            // properties are not seen.
+            return settings.GetType().GetProperty(name) != null;
+        }
+
+        public ReturnWrap MoveTableToRecycleBin(ZENTEVIOTable mt)
+        {
+            List<dynamic> list = mt.list;
+            var mainCategoryId = mt.mainCategoryId;
+            ReturnWrap rw = new ReturnWrap();
+            List<Guid?> sids = new List<Guid?>();
+            List<int?> ids = new List<int?>();
+
+            foreach (var item in list)
+            {
+                if (IsPropertyExist(item, "ID"))
+                    ids.Add((int?)item.ID);
+
+                if (IsPropertyExist(item, "server_identity"))
+                    sids.Add((Guid?)item.server_identity);
+            }
+
+
+            // Having no key at all is the only failure code. Otherwise success is returned even if
+            // no row matched.
+            if (ids.Count == 0 && sids.Count == 0)
+            {
+                rw.message = "数据对象中未包含主键，删除失败";
+                rw.returnCode = "000003";
+                return rw;
+            }
+
+            string tableName = "CyvaVel_" + mainCategoryId;
+            // "status = 0" is the recycle-bin mark, and a record is moved there rather than
+            // deleted. Doubling "]" keeps the bracketed table name from being closed early.
+            string sqltemplate = string.Format(" update [{0}] set status =0 where 1=1 ", tableName.Replace("]", "]]"));
+            string condition = string.Empty;
+            if (ids.Count > 0)
+            {
+                // Joining nullable ints writes a null as an empty entry, so the list can contain
+                // ",,". The leading 0 keeps the IN list from starting with a comma.
+                condition = string.Format(" and ID in (0,{0})", string.Join(",", ids));
+            }
+            else if (sids.Count > 0)
+            {
+                // Server identities are used only when no record carried an ID. The all-zero GUID
+                // entry fills the same place as the 0 in the ID list.
+                condition = string.Format(" and server_identity in ('00000000-0000-0000-0000-000000000000','{0}')", string.Join("','", sids));
+            }
+
+            if(!string.IsNullOrWhiteSpace(condition)){
+                DataProvider.ExecuteNonQuery(sqltemplate + condition, db_conn);
+            }
+
+            rw.returnCode = "000000";
+
+            return rw;
+        }
+
+        public PUSHDATA(object[] args)
+            : base(args)
+        {
+
+        }
+    }
+}
