@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using System.ServiceModel;
 using System.Data;
 using System.IO;
-using CyvaVel.WcfCommon.BLL;
 using CyvaVel.WcfCommon.DTO;
-using CyvaVel.Core.CallAPI;
-using Ionic.Zip;
 using System.Web.Security;
-using CyvaVel.Core.SystemManage;
 using System.Collections.Concurrent;
 
 namespace CyvaVel.WcfCommon

@@ -3,8 +3,6 @@
  * the item as valid.
  */
 using CyvaVel.Core;
-using CyvaVel.Core.ViewModels;
-using CyvaVel.Core.Models;
 using System.Data.SqlClient;
 namespace CyvaVel.WcfCommon
 {

@@ -3,7 +3,6 @@ using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 using System.ServiceModel.Channels;
 using System.Web.Security;
-using CyvaVel.Common;
 namespace CyvaVel.WcfCommon
 {
     /// <summary>

@@ -11,11 +11,8 @@ using System.Collections.Generic;
 using System.Linq;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.Core;
-using CyvaVel.Core.Models;
-using CyvaVel.Core.ViewModels;
 using System.Data.SqlClient;
 using System.Web.Security;
-using Ionic.Zip;
 
 namespace CyvaVel.WcfCommon
 {
