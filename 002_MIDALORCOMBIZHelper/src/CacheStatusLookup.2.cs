@@ -4,10 +4,10 @@ using System.Linq;
 using CyvaVel.WcfCommon;
 using System.Data;
 using CyvaVel.WcfCommon.DTO;
+using CyvaVel.Core;
 using System.Data.Common;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
-using CyvaVel.Core.DB;
 
 namespace MIDALOR.COM.BIZHelper
 {
@@ -188,7 +188,7 @@ namespace MIDALOR.COM.BIZHelper
                                 ids.Add(new Guid(strid));
                             }
 
-                            var atts = listAtts.Where(x => ids.Contains(x.id)).ToList();
+                            var atts = listAtts.Where(x => ids.Contains(x.att_identity.GetValueOrDefault())).ToList();
                             foreach (var att in atts)
                             {
                                 // Paths already starting with http are kept as given. Otherwise
@@ -215,7 +215,7 @@ namespace MIDALOR.COM.BIZHelper
                         new_dr["__c" + sign.Key] = "{}";
                         if (dr["c" + sign.Key] != DBNull.Value)
                         {
-                            var att = listAtts.FirstOrDefault(x => x.id.ToString() == dr["c" + sign.Key].ToString());
+                            var att = listAtts.FirstOrDefault(x => x.att_identity.ToString() == dr["c" + sign.Key].ToString());
 
                             if (att != null && !att.FilePath.ToLower().StartsWith("http"))
                             {
@@ -235,7 +235,7 @@ namespace MIDALOR.COM.BIZHelper
                         cUser item = new cUser();
                         if (dr["c" + user.Key] != DBNull.Value)
                         {
-                            item = listUsers.FirstOrDefault(x => x.id.ToString() == dr["c" + user.Key].ToString());
+                            item = listUsers.FirstOrDefault(x => x.UserId.ToString() == dr["c" + user.Key].ToString());
                             if (item != null)
                             {
                                 // The password is blanked on a deep copy so the user objects in
@@ -255,7 +255,7 @@ namespace MIDALOR.COM.BIZHelper
                             // Each piece must parse as a Guid; a bad piece throws and the whole
                             // table is lost.
                             var ids = dr["c" + user.Key].ToString().Split(new char[] { ',' }).Select(a => new Guid(a)).ToList();
-                            var item = listUsers.Where(x => ids.Contains(x.id)).Select(x =>
+                            var item = listUsers.Where(x => ids.Contains(x.UserId.GetValueOrDefault())).Select(x =>
                             {
                                 var _item = common.DeepClone(x);
                                 _item.PassWord = "";
@@ -269,7 +269,7 @@ namespace MIDALOR.COM.BIZHelper
                         new_dr["__c" + status.Key] = "{}";
                         if (dr["c" + status.Key] != DBNull.Value)
                         {
-                            var item = listStatussets.FirstOrDefault(x => x.id.ToString() == dr["c" + status.Key].ToString());
+                            var item = listStatussets.FirstOrDefault(x => x.ID.ToString() == dr["c" + status.Key].ToString());
                             if (item != null)
                             {
                                 // data1 is cleared on the object from listStatussets itself, not
@@ -285,7 +285,7 @@ namespace MIDALOR.COM.BIZHelper
                         if (dr["c" + status.Key] != DBNull.Value)
                         {
                             var ids = dr["c" + status.Key].ToString().Split(new char[] { ',' }).Select(a => Convert.ToInt32(a)).ToList();
-                            var items = listStatussets.Where(x => ids.Contains(x.id)).ToList();
+                            var items = listStatussets.Where(x => ids.Contains(x.ID)).ToList();
                             foreach (var item in items)
                             {
                                 item.data1 = "";

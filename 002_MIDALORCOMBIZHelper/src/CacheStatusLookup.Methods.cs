@@ -6,9 +6,7 @@ using System.Data;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using CyvaVel.Core;
-using CyvaVel.WcfCommon.Metadata;
 using System.Drawing.Imaging;
-using CyvaVel.WcfCommon.Parameter;
 
 namespace MIDALOR.COM.BIZHelper
 {

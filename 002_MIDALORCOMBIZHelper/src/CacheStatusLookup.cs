@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
+using CyvaVel.Core;
 
 namespace MIDALOR.COM.BIZHelper
 {
@@ -147,7 +148,7 @@ namespace MIDALOR.COM.BIZHelper
                                 {
                                     guids.Add(new Guid(guid_str));
                                 }
-                                List<AttachmentDTO> atts = atts_list.Where(x => guids.Contains(x.ItemId)).ToList();
+                                List<AttachmentDTO> atts = atts_list.Where(x => guids.Contains(x.att_identity.GetValueOrDefault())).ToList();
                                 foreach (AttachmentDTO att in atts)
                                 {
                                     // This rewrite changes the shared DTO in atts_list. Because
@@ -176,7 +177,7 @@ namespace MIDALOR.COM.BIZHelper
                                 // The match is on the cell's string form against the Guid's
                                 // ToString, which is lower-case and hyphenated. A cell stored in
                                 // another GUID format will not match.
-                                AttachmentDTO att = atts_list.FirstOrDefault(a => item["c" + single_att_kvp.Key].ToString() == a.ItemId.ToString());
+                                AttachmentDTO att = atts_list.FirstOrDefault(a => item["c" + single_att_kvp.Key].ToString() == a.att_identity.ToString());
                                 if (att != null && !att.FilePath.ToLower().StartsWith("http"))
                                 {
                                     att.FilePath = Regex.Replace(att.FilePath, @"\\+", "/");
@@ -195,7 +196,7 @@ namespace MIDALOR.COM.BIZHelper
                             cUser user = new cUser();
                             if (item["c" + att_kvp.Key] != DBNull.Value)
                             {
-                                user = users_list.FirstOrDefault(u => item["c" + att_kvp.Key].ToString() == u.Oid.ToString());
+                                user = users_list.FirstOrDefault(u => item["c" + att_kvp.Key].ToString() == u.UserId.ToString());
                                 if (user != null)
                                 {
                                     // The password is blanked on a deep copy, so the cached user
@@ -218,7 +219,7 @@ namespace MIDALOR.COM.BIZHelper
                                 // trailing comma gives an empty part, and new Guid throws on it.
                                 List<Guid> tids = item["c" + multiatt_kvp.Key].ToString().Split(',').AsEnumerable().Select(a => new Guid(a)).ToList();
 
-                                List<cUser> users = users_list.Where(u => tids.Contains(u.Oid)).Select(u =>
+                                List<cUser> users = users_list.Where(u => tids.Contains(u.UserId.GetValueOrDefault())).Select(u =>
                                 {
                                     cUser net_user = common.DeepClone<cUser>(u);
                                     net_user.PassWord = "";
@@ -236,7 +237,7 @@ namespace MIDALOR.COM.BIZHelper
                             {
                                 // Convert.ToInt32 throws for a non-numeric cell, and that aborts
                                 // the whole conversion.
-                                CooStatusDTO stat = stats_list.FirstOrDefault(u => u.StateId == Convert.ToInt32(item["c" + att_kvp.Key]));
+                                CooStatusDTO stat = stats_list.FirstOrDefault(u => u.ID == Convert.ToInt32(item["c" + att_kvp.Key]));
                                 if (stat != null)
                                     dr["__c" + att_kvp.Key] = JsonConvert.SerializeObject(stat);
                             }
@@ -249,7 +250,7 @@ namespace MIDALOR.COM.BIZHelper
                             {
                                 List<int> tids = item["c" + multistate_kvp.Key].ToString().Split(',').AsEnumerable().Select(a => Convert.ToInt32(a)).ToList();
 
-                                List<CooStatusDTO> stats = stats_list.Where(u => tids.Contains(u.StateId)).ToList();
+                                List<CooStatusDTO> stats = stats_list.Where(u => tids.Contains(u.ID)).ToList();
 
                                 dr["__c" + multistate_kvp.Key] = JsonConvert.SerializeObject(stats);
                             }
