@@ -18,11 +18,11 @@ using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfServer;
 using System.Data.SqlClient;
 using System.Data;
-using CyvaVel.WcfServer.ServerCore.Caching;
 using System.Web.Configuration;
 using System.Web;
 using CyvaVel.WcfServer.ServerCore;
 using System.Data.Entity;
+using MIDALOR.COM.SQLWrap;
 
 namespace CyvaVel.WcfServer
 {

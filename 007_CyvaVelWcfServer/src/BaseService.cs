@@ -17,7 +17,6 @@ using CyvaVel.Data.Mapping;
 using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
 using System.Net.NetworkInformation;
-using CyvaVel.WcfServer.ServerCore.Caching;
 using CyvaVel.WcfServer.ServerCore;
 
 namespace CyvaVel.WcfServer

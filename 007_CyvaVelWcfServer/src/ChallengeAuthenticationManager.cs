@@ -11,7 +11,6 @@ using System.Security.Authentication;
 using System.Security.Principal;
 using CyvaVel.WcfCommon.DTO;
 using System.Collections;
-using CyvaVel.WcfServer.ServerCore.Caching;
 
 namespace CyvaVel.WcfServer
 {

@@ -9,7 +9,7 @@ using CyvaVel.Data;
 
 namespace CyvaVel.WcfServer
 {
-    public class CooItemService : BaseService, ICooItemService
+    public partial class CooItemService : BaseService, ICooItemService
     {
         /// <summary>
         /// Always returns a new empty list; clist, cateId and companyId are not read.

@@ -7,7 +7,6 @@ using System.Security.Authentication;
 using CyvaVel.WcfCommon;
 using CyvaVel.Core;
 using CyvaVel.Data;
-using CyvaVel.Data.Common;
 using System.Xml.Serialization;
 using System.Web.Hosting;
 using CyvaVel.WcfCommon.DTO;
@@ -15,7 +14,7 @@ using System.Text.RegularExpressions;
 
 namespace CyvaVel.WcfServer
 {
-    public class CooItemService : BaseService, ICooItemService
+    public partial class CooItemService : BaseService, ICooItemService
     {
         #region PrivateMethod
 

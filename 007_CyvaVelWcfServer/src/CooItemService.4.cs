@@ -4,7 +4,6 @@ using System.Linq;
 using System.ServiceModel;
 using CyvaVel.Data.Mapping;
 using CyvaVel.WcfCommon;
-using CyvaVel.Common;
 
 namespace CyvaVel.WcfServer {
     public partial class CooItemService : BaseService, CyvaVel.WcfCommon.ICooItemService

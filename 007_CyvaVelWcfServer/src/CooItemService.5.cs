@@ -12,11 +12,9 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Data.SqlTypes;
 using System.ServiceModel;
-using NMemory;
-using NMemory.Tables;
-using NMemory.Indexes;
 using CyvaVel.WcfCommon.DTO;
 using Newtonsoft.Json;
+using MIDALOR.COM.SQLWrap;
 
 
 namespace CyvaVel.WcfServer
@@ -134,7 +132,7 @@ namespace CyvaVel.WcfServer
             var strJoinCol = " aa.status>0 ";
             var strAdd = " \r\n                              select ID as zid from @tempItem ";
             var strDetail = "\r\n                                      select * from  [dbo].[CooItem] where ID in (select 0 as zid ";
-            if (listviewjoins.Any(an => an.relationType == 1))
+            if (listviewjoins.Any(an => an.nRelation == 1))
             {
                 strAdd += " \r\n                             union select parentId as zid from @tempItem where parentId>0 union select rootId as zid from @tempItem ";
                 strDetail += "\r\n                                 union select parentId as zid from @tempItem where parentId>0 union select rootId as zid from @tempItem ";
@@ -173,14 +171,14 @@ namespace CyvaVel.WcfServer
 
                 if (pageId > 0)
                 {
-                    var sd1 = pageSQL.SelectMany(an => cooPages, (n, m) => new { eventSr = n, eventPage = m }).Where(an => an.eventSr.cooPageId == pageId).Select(v => v.eventSr).ToList();
+                    var sd1 = pageSQL.SelectMany(an => cooPages, (n, m) => new { eventSr = n, eventPage = m }).Where(an => an.eventSr.pageId == pageId).Select(v => v.eventSr).ToList();
                     if (sd1.Count > 0)
                     {
                         strOther = sd1[0].eventSource;
 
                         if (strOther.StartsWith("NK:"))
                         {
-                            var cpyList = SCS.ListCompany().Where(an => an.companyId == companyId).ToList();
+                            var cpyList = SCS.ListCompany().Where(an => an.ID == companyId).ToList();
                             if (cpyList.Count > 0 && !string.IsNullOrWhiteSpace(cpyList[0].salt))
                             {
                                 otherQuery = true;
@@ -221,7 +219,7 @@ namespace CyvaVel.WcfServer
 
                 if (formatPageId > 0)
                 {
-                    var formatR = pageSQL.Where(an => an.cooPageId == formatPageId).ToList();
+                    var formatR = pageSQL.Where(an => an.pageId == formatPageId).ToList();
                     if (formatR.Count > 0 && !string.IsNullOrWhiteSpace(formatR[0].eventSource) && CyvaVel.WcfServer.ServerCore.Service.common.CheckForValid(formatR[0].eventSource))
                     {
                         rretPattern2 = formatR[0].eventSource;

@@ -5,13 +5,13 @@ using System.ServiceModel;
 using System.Text;
 using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
-using CyvaVel.WcfCommon.Security;
 using CyvaVel.Data;
 using CyvaVel.WcfServer;
 using CyvaVel.WcfServer.ServerCore;
 using CyvaVel.Core;
 using System.Data.SqlClient;
 using System.Text.RegularExpressions;
+using MIDALOR.COM.SQLWrap;
 
 namespace CyvaVel.WcfServer
 {

@@ -24,6 +24,8 @@ using System.Linq.Expressions;
 using System.Web;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
+using MIDALOR.COM.SQLWrap;
+using Service = CyvaVel.WcfServer.ServerCore.Service;
 
 namespace CyvaVel.WcfServer
 {
@@ -57,7 +59,7 @@ namespace CyvaVel.WcfServer
             // indexMap, and are read directly. Every other pattern's value is cut out of a packed
             // text column such as intSET with a regex. Only patterns in this list can be bucketed
             // by date.
-            List<int> daterPatIds = app.Where(p => (p.ShowType == 3 || p.ShowType == 17 || p.ShowType == 18 || p.ShowType == 12)).Select(p => p.ID).ToList();
+            List<int> daterPatIds = app.Where(p => (p.pTypeId == 3 || p.pTypeId == 17 || p.pTypeId == 18 || p.pTypeId == 12)).Select(p => p.ID).ToList();
           
             // Maps a pattern id to its index column name. Every grouped pattern in daterPatIds
             // must be present here, or the indexer throws KeyNotFoundException.
@@ -540,7 +542,7 @@ namespace CyvaVel.WcfServer
                     // Uses the same ShowType filter as daterPatIds and the same kind of index map,
                     // but for the joined category, so sqlReplace2 gets that category's index
                     // columns.
-                    var joinPats = ServerCore.SCS.ListCompanyCategoryPatterns(companyId, jpatId).Where(p => (p.ShowType == 3 || p.ShowType == 17 || p.ShowType == 18 || p.ShowType == 12)).Select(p => p.ID).ToList();
+                    var joinPats = ServerCore.SCS.ListCompanyCategoryPatterns(companyId, jpatId).Where(p => (p.pTypeId == 3 || p.pTypeId == 17 || p.pTypeId == 18 || p.pTypeId == 12)).Select(p => p.ID).ToList();
                     var joinpatIndex = ServerCore.SCS.IndexColumnMapping(companyId, jpatId);
 
                     // The link table CooItemJoin is joined once as jjj, mapping a base item
@@ -820,7 +822,7 @@ namespace CyvaVel.WcfServer
                             {
                                 // The cast to Guid needs the column value to be a
                                 // uniqueidentifier.
-                                var initiators = companyUsers.Where(d => d.ID == ((Guid)currow[columnName])).ToList();
+                                var initiators = companyUsers.Where(d => d.UserId == ((Guid)currow[columnName])).ToList();
                                 if (initiators.Count > 0)
                                 {
                                     tusers = initiators[0];

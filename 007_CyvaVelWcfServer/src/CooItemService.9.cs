@@ -1,7 +1,5 @@
 using CyvaVel.Core;
 using CyvaVel.WcfCommon;
-using CyvaVel.WcfCommon.ServiceDTO;
-using CyvaVel.WcfServer.Util;
 using System.Runtime.Caching;
 
 namespace CyvaVel.WcfServer

@@ -13,6 +13,7 @@ namespace CyvaVel.WcfServer
     using System.Linq;
     using System.Text;
     using System.Text.RegularExpressions;
+    using MIDALOR.COM.SQLWrap;
 
     public partial class CooItemService : BaseService, ICooItemService
     {

@@ -10,6 +10,7 @@ using CyvaVel.Data.Mapping;
 using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfServer.ServerCore;
+using MIDALOR.COM.SQLWrap;
 
 namespace CyvaVel.WcfServer
 {

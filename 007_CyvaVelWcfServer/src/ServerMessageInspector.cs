@@ -5,6 +5,7 @@ using System.ServiceModel.Channels;
 using System.ServiceModel;
 using System.ServiceModel.Security;
 using CyvaVel.WcfServer.ServerCore;
+using Service = CyvaVel.WcfServer.ServerCore.Service;
 
 namespace CyvaVel.WcfServer
 {

@@ -143,6 +143,7 @@ namespace CyvaVel.WcfCommon.DTO
         public int? isSortStatistic { get; set; }
         public DateTime? t { get; set; }
         public string property { get; set; }
+        public int parentPId { get; set; }
     }
 
 

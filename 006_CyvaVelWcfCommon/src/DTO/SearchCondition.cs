@@ -19,6 +19,8 @@ namespace CyvaVel.WcfCommon.DTO
         public int pTypeId { get; set; }
         public Nullable<int> orderBy { get; set; }
         public Nullable<int> categoryId { get; set; }
+        public Nullable<int> otherCategoryId { get; set; }
+        public string pName { get; set; }
         
         /// <summary>
         /// Needed so a serializer can create an instance before setting its members.
@@ -67,6 +69,7 @@ namespace CyvaVel.WcfCommon.DTO
         public Nullable<bool> orderBy { get; set; }
         public int Format { get; set; }
         public int GroupBy { get; set; }
+        public int orderType { get; set; }
     }
 
     /// <summary>

@@ -1,6 +1,5 @@
 using System.Web;
 using System.Runtime.Caching;
-using Microsoft.ApplicationServer.Caching;
 using CyvaVel.Data;
 
 namespace CyvaVel.WcfServer.ServerCore

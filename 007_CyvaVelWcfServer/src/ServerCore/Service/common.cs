@@ -7,18 +7,15 @@ using CyvaVel.WcfCommon.DTO;
 using System.Text.RegularExpressions;
 using System.Data;
 using System.Data.SqlClient;
-using CyvaVel.WcfCommon.DAO;
 using CyvaVel.Core;
 using System.Linq.Expressions;
-using CyvaVel.WcfCommon.Common;
 using System.ServiceModel.Activation;
 using System.ServiceModel;
 using CyvaVel.Data;
-using CyvaVel.Data.Entity;
 using System.Web.Configuration;
 using System.Runtime.Caching;
-using Microsoft.ApplicationServer.Caching;
 using CyvaVel.WcfCommon.Constants;
+using MIDALOR.COM.SQLWrap;
 namespace CyvaVel.WcfServer.ServerCore.Service
 {
     public static class common

@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using CyvaVel.Core;
+using CyvaVel.Data;
+using CyvaVel.Data.Mapping;
+using CyvaVel.WcfCommon;
+using CyvaVel.WcfCommon.DTO;
+using MIDALOR.COM.SQLWrap;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace CyvaVel.WcfServer
+{
+    /// <summary>
+    /// A pair of values (c, d), as the item joins are paired in makeStupid2.
+    /// </summary>
+    public class t<A, B>
+    {
+        public t(A c, B d)
+        {
+            this.c = c;
+            this.d = d;
+        }
+
+        public A c { get; set; }
+        public B d { get; set; }
+    }
+
+    public partial class CooItemService : BaseService, ICooItemService
+    {
+        /// <summary>
+        /// indexId → CooItem.ID for the given indexIds of a category (table CooItemIndex).
+        /// </summary>
+        protected Dictionary<int, int> UnMappingDictionaryIds(List<int> indexIds, int? categoryId)
+        {
+            var dic = new Dictionary<int, int>();
+            if (indexIds.Count == 0) return dic;
+            var dt = DataProvider.GetDataTable("select indexId, itemId from [dbo].[CooItemIndex] where companyId=@companyId and categoryId=@categoryId and indexId in (" + indexIds.MakeIds() + ")", dbString(),
+                new SqlParameter("@companyId", companyId), new SqlParameter("@categoryId", (object)categoryId ?? DBNull.Value));
+            foreach (DataRow r in dt.Rows)
+            {
+                dic[Convert.ToInt32(r["indexId"])] = Convert.ToInt32(r["itemId"]);
+            }
+            return dic;
+        }
+
+        protected List<int> MappingIds(List<int> indexIds, int? categoryId)
+        {
+            var dic = UnMappingDictionaryIds(indexIds, categoryId);
+            return indexIds.Where(dic.ContainsKey).Select(i => dic[i]).ToList();
+        }
+
+        /// <summary>
+        /// The CooItem.ID of an indexId in a category; 0 when there is none.
+        /// </summary>
+        protected int MappingId(int indexId, int? categoryId)
+        {
+            var ids = MappingIds(new List<int> { indexId }, categoryId);
+            return ids.Count > 0 ? ids[0] : 0;
+        }
+
+        /// <summary>
+        /// makeStupid2 with the parent ids mapped from the items at hand (ID → indexId).
+        /// </summary>
+        protected List<dynamic> makeStupid(List<CooItemPatternDTO> listPatterns, List<CooItemDTO> listCooItemRet, List<CooItemDTO> listCooItemOther, List<AttachmentDTO> listAttachments, List<CooItemJoinDTO> listCooItemJoins, List<int> excolumns, Dictionary<int, string> dc)
+        {
+            var mappingIds = new Dictionary<int, int>();
+            foreach (var ci in listCooItemRet.Concat(listCooItemOther).Where(x => x.indexId != null))
+            {
+                mappingIds[ci.ID] = ci.indexId.Value;
+            }
+            return makeStupid2(listPatterns, listCooItemRet, listCooItemOther, listAttachments, listCooItemJoins, excolumns, dc, mappingIds).Cast<dynamic>().ToList();
+        }
+
+        /// <summary>
+        /// Drops the properties whose value is null from a JSON object.
+        /// </summary>
+        protected string FilterNull(string json)
+        {
+            var token = JToken.Parse(json);
+            var container = token as JContainer;
+            if (container == null) return json;
+            foreach (var p in container.Descendants().OfType<JProperty>().Where(x => x.Value.Type == JTokenType.Null).ToList())
+            {
+                p.Remove();
+            }
+            return token.ToString(Formatting.None);
+        }
+
+        /// <summary>
+        /// A "select … as zid" of the items of joinCategoryId linked to the items in @tempItem.
+        /// </summary>
+        protected string JoinCategoryFilter(int? joinCategoryId, List<SearchCondition> conditions)
+        {
+            return " select jjf.joinId as zid from [dbo].[CooItemJoin] jjf where jjf.companyId=" + companyId + " and jjf.joinCategoryId=" + Convert.ToInt32(joinCategoryId) + " and jjf.baseId in (select ID from @tempItem) ";
+        }
+
+        public void BulkInsertCooItems(CooItem[] items, bool keepIdentity, int cid)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void BulkInsertCrossFire(List<CooItem> main, List<CooItemCross> raw, string server, int cid)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

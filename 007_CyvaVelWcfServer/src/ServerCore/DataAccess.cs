@@ -1,0 +1,101 @@
+using System;
+using System.Configuration;
+using System.Data;
+using System.Data.Entity;
+using System.Data.Entity.Infrastructure;
+using System.Data.SqlClient;
+using System.IO;
+using CyvaVel.WcfCommon.DTO;
+using CyvaVel.Data;
+using MIDALOR.COM.SQLWrap;
+
+namespace CyvaVel.WcfServer
+{
+    /// <summary>
+    /// DataProvider against the master database (Company, coo and the database registry); its
+    /// connection string is the "CyvaVelMaster" entry of connectionStrings.
+    /// </summary>
+    public static class TmpDataProvider
+    {
+        public static string ConnectionString
+        {
+            get { return ConfigurationManager.ConnectionStrings["CyvaVelMaster"].ConnectionString; }
+        }
+
+        public static DataSet GetDataSet(string sql, params SqlParameter[] ps)
+        {
+            return DataProvider.GetDataSet(sql, ConnectionString, ps);
+        }
+
+        public static DataTable GetDataTable(string sql, params SqlParameter[] ps)
+        {
+            return DataProvider.GetDataTable(sql, ConnectionString, ps);
+        }
+
+        public static object ExecuteScalar(string sql, params SqlParameter[] ps)
+        {
+            return DataProvider.ExecuteScalar(sql, ConnectionString, ps);
+        }
+    }
+
+    public static class ConnectionTools
+    {
+        /// <summary>
+        /// Points the context's store connection at another catalog before the context first opens it.
+        /// </summary>
+        public static void ChangeDatabase(DbContext source, string initialCatalog, string dataSource, string userId, string password)
+        {
+            var sqlCnxStringBuilder = new SqlConnectionStringBuilder(source.Database.Connection.ConnectionString);
+            if (!string.IsNullOrEmpty(initialCatalog)) sqlCnxStringBuilder.InitialCatalog = initialCatalog;
+            if (!string.IsNullOrEmpty(dataSource)) sqlCnxStringBuilder.DataSource = dataSource;
+            if (!string.IsNullOrEmpty(userId)) sqlCnxStringBuilder.UserID = userId;
+            if (!string.IsNullOrEmpty(password)) sqlCnxStringBuilder.Password = password;
+            if (source.Database.Connection.State != ConnectionState.Closed) source.Database.Connection.Close();
+            source.Database.Connection.ConnectionString = sqlCnxStringBuilder.ConnectionString;
+        }
+    }
+
+    /// <summary>
+    /// Reads a row into a DTO: every public property whose name matches a column takes its value.
+    /// </summary>
+    public static class DataRowExt
+    {
+        public static T To<T>(DataRow r) where T : new()
+        {
+            var o = new T();
+            foreach (var p in typeof(T).GetProperties())
+            {
+                if (!p.CanWrite || !r.Table.Columns.Contains(p.Name) || r.IsNull(p.Name)) continue;
+                var t = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
+                object v = r[p.Name];
+                p.SetValue(o, t.IsInstanceOfType(v) ? v : (t == typeof(Guid) ? new Guid(v.ToString()) : Convert.ChangeType(v, t)), null);
+            }
+            return o;
+        }
+
+        public static CooItemDTO ItemDTO(DataRow r) { return To<CooItemDTO>(r); }
+        public static CooItemJoinDTO JoinDTO(DataRow r) { return To<CooItemJoinDTO>(r); }
+        public static AttachmentDTO AttaDTO(DataRow r) { return To<AttachmentDTO>(r); }
+    }
+}
+
+namespace CyvaVel.WcfServer.ServerCore
+{
+    public static class SysLog
+    {
+        private static readonly object sync = new object();
+
+        /// <summary>
+        /// Appends a line to log/yyyyMMdd.txt under appSettings "LogPath" (default: the program's folder).
+        /// </summary>
+        public static void LogTxt(string txt)
+        {
+            string dir = Path.Combine(ConfigurationManager.AppSettings["LogPath"] ?? AppDomain.CurrentDomain.BaseDirectory, "log");
+            lock (sync)
+            {
+                Directory.CreateDirectory(dir);
+                File.AppendAllText(Path.Combine(dir, DateTime.Now.ToString("yyyyMMdd") + ".txt"), DateTime.Now.ToString("HH:mm:ss ") + txt + Environment.NewLine);
+            }
+        }
+    }
+}
