@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.IO;
+using System.Linq;
+using Alachisoft.NCache.Runtime;
+using Alachisoft.NCache.Web.Caching;
+using CyvaVel.Core;
+using CyvaVel.Distributed.CacheDTO;
+using CyvaVel.WcfCommon.DTO;
+using MIDALOR.COM.BIZHelper;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Backend.Tests
+{
+    /// <summary>Jobs of MIDALOR.COM.BIZHelper (002) that need no database.</summary>
+    public class BizHelperTests
+    {
+        const string CacheName = "biz_tests";
+        const int CompanyId = 5;
+        static readonly Guid Alice = Guid.NewGuid();
+
+        static BizHelperTests()
+        {
+            // What the host's cache writer does: users and statuses of the company into the cache.
+            var cache = NCache.InitializeCache(CacheName);
+            var user = new UserCacheDTO { companyId = CompanyId };
+            CompareDiff.CopyClassToCacheDTO(new cUser { UserName = "alice", UserId = Alice, PassWord = "secret", XingMing = "Alice" }, user);
+            cache.Insert("user:" + Alice, user, DateTime.Now.AddHours(1), Cache.NoSlidingExpiration, CacheItemPriority.Normal);
+            foreach (var s in new[] { new CooStatusDTO { ID = 1, statusName = "open", companyId = CompanyId, data1 = "x" }, new CooStatusDTO { ID = 2, statusName = "done", companyId = CompanyId } })
+            {
+                var sc = new StatusCacheDTO();
+                CompareDiff.CopyClassToCacheDTO(s, sc);
+                cache.Insert("status:" + s.ID, sc, DateTime.Now.AddHours(1), Cache.NoSlidingExpiration, CacheItemPriority.Normal);
+            }
+            cache.Dispose();
+        }
+
+        internal static List<CooConfigurationDTO> Configs(string dbConn = "Data Source=127.0.0.1,14330;Initial Catalog=CyvaVel;User ID=sa;Password=sa")
+        {
+            var kv = new Dictionary<string, string> { { "cache_name", CacheName }, { "db_conn", dbConn }, { "companyid", CompanyId.ToString() },
+                { "file_server", "http://files/" }, { "debug_log", Path.Combine(Path.GetTempPath(), "biz_debug.log") } };
+            return kv.Select(x => new CooConfigurationDTO { configuration_key = x.Key, configuration_value = x.Value }).ToList();
+        }
+
+        static DataTable Items()
+        {
+            var dt = new DataTable("items");
+            dt.Columns.Add("ID", typeof(int));
+            dt.Columns.Add("c3", typeof(Guid));
+            dt.Columns.Add("c4", typeof(string));
+            dt.Rows.Add(1, Alice, "1,2");
+            dt.Rows.Add(2, DBNull.Value, DBNull.Value);
+            return dt;
+        }
+
+        [Fact]
+        public void CooObjectDataSetFormTurnsUserAndStatusColumnsIntoJson()
+        {
+            var ds = new DataSet();
+            ds.Tables.Add(Items());
+            var args = new object[6];
+            args[5] = Configs();
+
+            var outDs = CacheStatusLookup.coo_object(args, ds, "3:12;4:20");
+
+            var row = outDs.Tables[0].Rows[0];
+            var user = JObject.Parse((string)row["__c3"]);
+            Assert.Equal("alice", (string)user["UserName"]);
+            Assert.Equal("", (string)user["PassWord"]);
+            var stats = JArray.Parse((string)row["__c4"]);
+            Assert.Equal(new[] { "done", "open" }, stats.Select(x => (string)x["statusName"]).OrderBy(x => x));
+            Assert.Equal("[]", outDs.Tables[0].Rows[1]["__c4"]);
+        }
+
+        [Fact]
+        public void CooObjectDataTableFormReadsSingleStatus()
+        {
+            var dt = new DataTable();
+            dt.Columns.Add("ID", typeof(int));
+            dt.Columns.Add("c7", typeof(int));
+            dt.Rows.Add(1, 2);
+            var args = new object[6];
+            args[5] = Configs();
+
+            var outDt = CacheStatusLookup.coo_object(args, dt, new List<KeyValuePair<int, int>> { new KeyValuePair<int, int>(7, 13) });
+
+            Assert.Equal("done", (string)JObject.Parse((string)outDt.Rows[0]["__c7"])["statusName"]);
+            Assert.Equal(1, outDt.Rows[0]["ID"]);
+        }
+
+        [Fact]
+        public void TestCacheShowsTheCachedEntry()
+        {
+            var json = CacheStatusLookup.test_cache(CacheName, "status:1");
+            Assert.Equal("open", (string)JObject.Parse(json)["statusName"]);
+        }
+
+        [Fact]
+        public void ExpandGroupIdsAddsSubGroups()
+        {
+            Guid a = Guid.NewGuid(), b = Guid.NewGuid();
+            var sets = new List<CooGroupSetDTO> { new CooGroupSetDTO { mainGroup = a, subGroup = b } };
+
+            var ids = CacheStatusLookup.expandGroupIds(a.ToString(), sets).Split(',');
+
+            Assert.Equal(new[] { a.ToString(), b.ToString() }.OrderBy(x => x), ids.OrderBy(x => x));
+            Assert.Equal(Guid.Empty.ToString(), CacheStatusLookup.expandGroupIds("not a guid", sets));
+        }
+
+        [Theory]
+        [InlineData(1, 4, "True", " and  ISNULL(CyvaVel_8.c3,0) <>  @_p1 ", SqlDbType.Bit)]
+        [InlineData(21, 1, "true", " and  CyvaVel_8.isPublic = 1 ", null)]
+        [InlineData(2, 3, "5", " and CyvaVel_8.c3 > @_p1 ", SqlDbType.Int)]
+        [InlineData(3, 5, "5,6", " and  CyvaVel_8.c3  in  ( @_p1, @_p2)", SqlDbType.Int)]
+        [InlineData(4, 7, "2.5", " and CyvaVel_8.c3 >= @_p1 ", SqlDbType.Decimal)]
+        [InlineData(6, 8, "2020-01-02", " and  CyvaVel_8.c3 <= @_p1 ", SqlDbType.DateTime)]
+        [InlineData(12, 1, "00000000-0000-0000-0000-000000000001", " and CyvaVel_8.c3  = @_p1 ", SqlDbType.UniqueIdentifier)]
+        [InlineData(5, 6, "ab", " and CyvaVel_8.c3 like @_p1 ", SqlDbType.NVarChar)]
+        [InlineData(13, 5, "1,2", " and CyvaVel_8.c3 in  ( @_p1, @_p2)", SqlDbType.Int)]
+        [InlineData(16, 1, "7", " and CyvaVel_8.ID =   @_p1", SqlDbType.Int)]
+        [InlineData(20, 5, "4", " and [dbo].[ufn_RegExIsMatch](','+ CyvaVel_8.c3 +',' ,@_p1, 1)=1", SqlDbType.NVarChar)]
+        public void SqlReplace3BuildsTheConditionOfEachFieldType(int pTypeId, int operation, string val, string sql, SqlDbType? type)
+        {
+            var ps = new List<SqlParameter>();
+            int u = 1;
+            var sc = new SearchCondition { patternId = 3, pTypeId = pTypeId, operation = operation, val1 = val, findex = 1 };
+
+            Assert.Equal(sql, "".sqlReplace3(sc, new CooItemPatternDTO { ID = 3, categoryId = 8 }, 0, false, ref ps, ref u));
+            Assert.Equal(type, ps.Select(p => (SqlDbType?)p.SqlDbType).FirstOrDefault());
+        }
+
+        [Fact]
+        public void SqlReplaceFillsThePlaceholderWithLiterals()
+        {
+            var sc = new SearchCondition { pTypeId = 3, operation = 3, val1 = "10", findex = 2 };
+            Assert.Equal("[1] {1} and t.amount > 10", common.sqlReplace("[1] {1} and [2] {2}", sc, "t.amount", true));
+        }
+
+        [Fact]
+        public void SqlReplace2MatchesTaggedSetColumns()
+        {
+            var ps = new List<SqlParameter>();
+            int u = 4;
+            var sc = new SearchCondition { patternId = 12, pTypeId = 1, operation = 1, val1 = true, findex = 1 };
+
+            var sql = new common().sqlReplace2(new List<int>(), new Dictionary<int, string>(), "", sc, 2, false, ref ps, ref u);
+
+            Assert.Equal(" and  a2.boolSET like @_p4", sql);
+            Assert.Equal("%<12:True/>%", ps[0].Value);
+        }
+
+        [Fact]
+        public void CheckForValidAcceptsOnlyConditionTokens()
+        {
+            var c = new common();
+            Assert.True(c.CheckForValid("[1] {1} and ([2] {2} or [3] {3})"));
+            Assert.False(c.CheckForValid("[1] {1} xor [2] {2}"));
+            var pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { eName = "qty" } };
+            Assert.True(c.CheckForValidLinq("sum([qty])*2", pats));
+            Assert.False(c.CheckForValidLinq("sum([price])", pats));
+        }
+
+        [Fact]
+        public void CheckDataMapsNamesToIdsAndRejectsBadRows()
+        {
+            var dt = new DataTable();
+            dt.Columns.Add("Owner");
+            dt.Columns.Add("State");
+            dt.Columns.Add("Qty");
+            dt.Rows.Add("Alice", "open", "5");
+            dt.Rows.Add("Nobody", "open", "6");
+            dt.Rows.Add("Alice", "open", "x");
+            var pats = new List<CooItemPatternDTO> {
+                new CooItemPatternDTO { ID = 3, categoryId = 8, pName = "Owner", pTypeId = 12 },
+                new CooItemPatternDTO { ID = 4, categoryId = 8, pName = "State", pTypeId = 13 },
+                new CooItemPatternDTO { ID = 5, categoryId = 8, pName = "Qty", pTypeId = 5, validator = @"^\d+$" } };
+            var statuses = new List<CooStatusDTO> { new CooStatusDTO { ID = 11, statusName = "open", groupId = 1 } };
+            var maps = new List<CooStatusMapDTO> { new CooStatusMapDTO { patternId = 4, groupId = 1 } };
+            var users = new List<cUser> { new cUser { UserId = Alice, XingMing = "Alice" } };
+
+            var rejected = AttachmentImporter.checkData(statuses, users, maps, ref dt, pats);
+
+            Assert.Equal(2, rejected.Rows.Count);
+            Assert.Single(dt.Rows);
+            Assert.Equal(Alice, dt.Rows[0]["Owner"]);
+            Assert.Equal(11, dt.Rows[0]["State"]);
+        }
+
+        [Fact]
+        public void ExportedWorkbookReadsBack()
+        {
+            var dt = new DataTable("Sheet1");
+            dt.Columns.Add("Name");
+            dt.Columns.Add("Qty");
+            dt.Rows.Add("bolt", "12");
+            var ds = new DataSet();
+            ds.Tables.Add(dt);
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+
+            AttachmentImporter.ExportDataSet(ds, path);
+            var back = AttachmentImporter.Get_table_from_exel(path);
+            File.Delete(path);
+
+            Assert.Equal(new[] { "Name", "Qty" }, back.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal("bolt", back.Rows[0]["Name"]);
+            Assert.Equal("12", back.Rows[0]["Qty"]);
+        }
+    }
+}
