@@ -118,7 +118,7 @@ namespace MIDALOR.COM.BIZHelper
             // machine's culture.
             var today = Regex.Replace(DateTime.Now.ToShortDateString(), @"\D", "");
 
-            Directory.CreateDirectory(att_folder + companyId + "\\" + today);
+            Directory.CreateDirectory(fsPath(att_folder + companyId + "\\" + today));
             // Walks the extracted tree breadth first, starting at the temp root.
             while (folder_queue.Count > 0)
             {
@@ -133,7 +133,7 @@ namespace MIDALOR.COM.BIZHelper
                     var r = attachment_table.NewRow();
                     // The path relative to the temp folder, with separators turned into
                     // underscores. For example, "A1\x.png" becomes "A1_x.png". This works because
-                    // temp_folder ends with a backslash.
+                    // temp_folder ends with a separator.
                     r["Filename"] = Regex.Replace(s.Replace(temp_folder, ""), @"\\|\/", "_");
                     r["att_identity"] = Guid.NewGuid();
                     r["FilePath"] = companyId + "\\" + today + "\\" + r["att_identity"].ToString() + ext;
@@ -144,7 +144,7 @@ namespace MIDALOR.COM.BIZHelper
                     // Takes the name of the folder that directly contains the file. For example,
                     // "...\A1\x.png" gives sku "A1". Files at the temp root get whatever folder
                     // holds temp_folder.
-                    r["sku"] = Regex.Match(s, @"[^\\\/]+(?=\\[^\\\/]+$)", RegexOptions.IgnoreCase).Value ?? string.Empty;
+                    r["sku"] = Regex.Match(s, @"[^\\\/]+(?=[\\\/][^\\\/]+$)", RegexOptions.IgnoreCase).Value ?? string.Empty;
                     if (first_image == Guid.Empty)
                     {
                         first_image = new Guid(r["att_identity"].ToString());
@@ -153,8 +153,8 @@ namespace MIDALOR.COM.BIZHelper
 
                     attachment_table.Rows.Add(r);
 
-                    File.Copy(s, att_folder + companyId + "\\" + today + "\\" + r["att_identity"].ToString() + ext);
-                    CyvaVel.Core.util.MakeThumbImg(att_folder + companyId + "\\" + today + "\\" + r["att_identity"].ToString() + ext, 200);
+                    File.Copy(s, fsPath(att_folder + companyId + "\\" + today + "\\" + r["att_identity"].ToString() + ext));
+                    CyvaVel.Core.util.MakeThumbImg(fsPath(att_folder + companyId + "\\" + today + "\\" + r["att_identity"].ToString() + ext), 200);
                 }
 
                 foreach (var s in Directory.EnumerateDirectories(current_folder))
@@ -199,19 +199,28 @@ namespace MIDALOR.COM.BIZHelper
         }
 
         /// <summary>
-        /// Appends a trailing backslash if one is missing, so folder and file names can be joined
-        /// by plain concatenation. For example, "D:\att" becomes "D:\att\".
+        /// Appends a trailing directory separator if one is missing, so folder and file names can
+        /// be joined by plain concatenation. For example, "D:\att" becomes "D:\att\".
         /// </summary>
         private static string normalizePath(string p)
         {
-            if (p.EndsWith("\\"))
+            if (p.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
                 return p;
             }
             else
             {
-                return p + "\\";
+                return p + Path.DirectorySeparatorChar;
             }
+        }
+
+        /// <summary>
+        /// A path joined with backslashes, as stored in FilePath, with the separator of the
+        /// machine's file system.
+        /// </summary>
+        private static string fsPath(string p)
+        {
+            return p.Replace('\\', Path.DirectorySeparatorChar);
         }
 
         /// <summary>
@@ -239,9 +248,9 @@ namespace MIDALOR.COM.BIZHelper
             var att_folder = configuration.SingleOrDefault(x => x.configuration_key == "fileServer").configuration_value;
             var companyId = configuration.SingleOrDefault(x => x.configuration_key == "companyId").configuration_value;
             var today = Regex.Replace(DateTime.Now.ToShortDateString(), @"\D", "");
-            if (!Directory.Exists(att_folder + companyId + "\\" + today))
+            if (!Directory.Exists(fsPath(att_folder + companyId + "\\" + today)))
             {
-                Directory.CreateDirectory(att_folder + companyId + "\\" + today);
+                Directory.CreateDirectory(fsPath(att_folder + companyId + "\\" + today));
             }
             file.att_identity = Guid.NewGuid();
             file.companyId = int.Parse(companyId);
@@ -257,7 +266,7 @@ namespace MIDALOR.COM.BIZHelper
             if (fail_count > 0)
             {
                 file.Filename = "导入异常" + Regex.Replace(DateTime.Now.ToString(), @"\D", "") + ".xlsx";
-                AttachmentImporter.ExportDataSet(ds, att_folder + file.FilePath);
+                AttachmentImporter.ExportDataSet(ds, fsPath(att_folder + file.FilePath));
                 using (var insertConnection = new SqlConnection(db_conn))
                 using (var insertCommand = new SqlCommand(@"insert into [Attachment](att_identity,Filename,FilePath,UploadDate,companyId)
             values (@att_identity,@Filename,@FilePath,@UploadDate,@companyId) select @@identity ", insertConnection))
