@@ -85,6 +85,7 @@ namespace CyvaVel.WcfServer
             int companyId = Convert.ToInt32(TmpDataProvider.GetDataSet(@"insert into [company](cname,dname) values(@cname,@dname) 
                                           select    SCOPE_IDENTITY() as iid ", plistcopy.ToArray()).Tables[0].Rows[0][0]);
 
+            changeDatabase(ctx);
             plistcopy = new List<SqlParameter>();
             plistcopy.Add(new SqlParameter("@companyId", companyId));
             plistcopy.Add(new SqlParameter("@dbId", newDBid));
@@ -213,12 +214,13 @@ namespace CyvaVel.WcfServer
         }
         public bool CheckUserName(string UserName)
         {
-            
-          return false;
+            this.AspNet_changeDb();
+            return Membership.GetUser(UserName) != null;
         }
         public string ChangePassword(string UserName, string OldPassword, string NewPassword)
         {
-            return "statusggok";
+            this.AspNet_changeDb();
+            return Membership.Provider.ChangePassword(UserName, OldPassword, NewPassword) ? "statusggok" : "statusggerror";
         }
         public MembershipUser GetUser(string UserName)
         {
