@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
+using CyvaVel.Core;
 using CyvaVel.Data;
+using CyvaVel.Data.Mapping;
 
 namespace CyvaVel.WcfServer
 {
@@ -41,17 +43,38 @@ namespace CyvaVel.WcfServer
 
         public bool CreateMSG(CooMessageRWDTO cmsg, List<CooTagAuthListDTO> taglist)
         {
-            throw new NotImplementedException();
+            var m = new CooMessage { itemId = cmsg.itemId, creator = Guser, mContent = cmsg.mContent, createTime = DateTime.Now, updateTime = DateTime.Now, isRoot = true, status = 1, mCount = 0, companyId = companyId, replyUser = cmsg.replyUser, needFeedBack = cmsg.needFeedBack, categoryId = cmsg.categoryId };
+            foreach (var tag in taglist ?? new List<CooTagAuthListDTO>())
+            {
+                m.CooTagAuthLists.Add(new CooTagAuthList { tagAuthId = tag.tagAuthId, companyId = companyId, t = DateTime.Now });
+            }
+            ctx.CooMessages.Add(m);
+            return ctx.SaveChanges() > 0;
         }
 
         public bool ReplyMessage(CooMessageRWDTO cmsg)
         {
-            throw new NotImplementedException();
+            var root = ctx.CooMessages.FirstOrDefault(x => x.ID == cmsg.parentId && x.companyId == companyId);
+            if (root == null) return false;
+            ctx.CooMessages.Add(new CooMessage { itemId = root.itemId, creator = Guser, parentId = root.ID, mContent = cmsg.mContent, createTime = DateTime.Now, updateTime = DateTime.Now, isRoot = false, status = 1, companyId = companyId, replyUser = root.creator, categoryId = root.categoryId });
+            root.mCount = (root.mCount ?? 0) + 1;
+            root.updateTime = DateTime.Now;
+            return ctx.SaveChanges() > 0;
         }
 
         public List<CooMessageRWDTO> SingleMessage(int messageId, bool setRead)
         {
-            throw new NotImplementedException();
+            var list = ctx.CooMessages.Where(x => (x.ID == messageId || x.parentId == messageId) && x.companyId == companyId).OrderBy(x => x.ID).ToList();
+            if (setRead)
+            {
+                var user = Guser;
+                foreach (var m in list.Where(x => !ctx.CooMessageOps.Any(o => o.messageId == x.ID && o.mUser == user)).ToList())
+                {
+                    ctx.CooMessageOps.Add(new CooMessageOp { messageId = m.ID, mUser = user, isRead = true, isReply = false, companyId = companyId });
+                }
+                ctx.SaveChanges();
+            }
+            return list.Select(x => { var d = new CooMessageRWDTO(); CompareDiff.CopyClassToDTO(x, d); return d; }).ToList();
         }
 
         public void Fileback(int messageId)
@@ -61,12 +84,16 @@ namespace CyvaVel.WcfServer
 
         public List<CooLogDTO> GetLogByItemId(int itemId, int cateId)
         {
-            throw new NotImplementedException();
+            int id = MappingId(itemId, cateId);
+            return ctx.CooLogs.Where(x => x.itemId == id && x.companyId == companyId).OrderBy(x => x.ID).ToList()
+                .Select(x => { var d = new CooLogDTO(); CompareDiff.CopyClassToDTO(x, d); return d; }).ToList();
         }
 
         public List<CyvaVelFlowLogDTO> GetWorkFlowLogByItemId(int itemId, int cateId)
         {
-            throw new NotImplementedException();
+            int id = MappingId(itemId, cateId);
+            return ctx.CyvaVelFlowLogs.Where(x => x.itemId == id && x.companyId == companyId).OrderBy(x => x.ID).ToList()
+                .Select(x => { var d = new CyvaVelFlowLogDTO(); CompareDiff.CopyClassToDTO(x, d); return d; }).ToList();
         }
 
         public int checkData(int cateId, int patternID, String data, List<CooItemPatternDTO> listcip)
@@ -76,7 +103,10 @@ namespace CyvaVel.WcfServer
 
         public bool CheckUnique(String s, CooItemPatternDTO cp, int itemId)
         {
-            throw new NotImplementedException();
+            // s is unique when no other item of the pattern's category holds it in the pattern's tag.
+            var stored = "<" + cp.ID + ":" + s.ProtectSpecChar() + "/>";
+            return !ctx.CooItems.Any(x => x.categoryId == cp.categoryId && x.companyId == companyId && x.status > 0 && x.indexId != itemId
+                && (x.stringSET.Contains(stored) || x.intSET.Contains(stored) || x.floatSET.Contains(stored) || x.datetimeSET.Contains(stored)));
         }
     }
 }

@@ -32,13 +32,13 @@ namespace CyvaVel.WcfServer
     public partial class CooItemService : BaseService, ICooItemService
     {
         /// <summary>
-        /// indexId → CooItem.ID for the given indexIds of a category (table CooItemIndex).
+        /// indexId → CooItem.ID for the given indexIds of a category.
         /// </summary>
         protected Dictionary<int, int> UnMappingDictionaryIds(List<int> indexIds, int? categoryId)
         {
             var dic = new Dictionary<int, int>();
             if (indexIds.Count == 0) return dic;
-            var dt = DataProvider.GetDataTable("select indexId, itemId from [dbo].[CooItemIndex] where companyId=@companyId and categoryId=@categoryId and indexId in (" + indexIds.MakeIds() + ")", dbString(),
+            var dt = DataProvider.GetDataTable("select indexId, ID as itemId from [dbo].[CooItem] where companyId=@companyId and categoryId=@categoryId and indexId in (" + indexIds.MakeIds() + ")", dbString(),
                 new SqlParameter("@companyId", companyId), new SqlParameter("@categoryId", (object)categoryId ?? DBNull.Value));
             foreach (DataRow r in dt.Rows)
             {
@@ -98,9 +98,17 @@ namespace CyvaVel.WcfServer
             return " select jjf.joinId as zid from [dbo].[CooItemJoin] jjf where jjf.companyId=" + companyId + " and jjf.joinCategoryId=" + Convert.ToInt32(joinCategoryId) + " and jjf.baseId in (select ID from @tempItem) ";
         }
 
+        /// <summary>
+        /// Saves the items as the company's; their IDs are filled in on return.
+        /// </summary>
         public void BulkInsertCooItems(CooItem[] items, bool keepIdentity, int cid)
         {
-            throw new NotImplementedException();
+            foreach (var item in items)
+            {
+                item.companyId = cid;
+            }
+            ctx.CooItems.AddRange(items);
+            ctx.SaveChanges();
         }
 
         public void BulkInsertCrossFire(List<CooItem> main, List<CooItemCross> raw, string server, int cid)
