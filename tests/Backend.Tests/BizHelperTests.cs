@@ -10,6 +10,7 @@ using CyvaVel.Core;
 using CyvaVel.Distributed.CacheDTO;
 using CyvaVel.WcfCommon.DTO;
 using MIDALOR.COM.BIZHelper;
+using MIDALOR.COM.SQLWrap;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -21,6 +22,7 @@ namespace Backend.Tests
         const string CacheName = "biz_tests";
         const int CompanyId = 5;
         static readonly Guid Alice = Guid.NewGuid();
+        internal static Guid AliceId { get { return Alice; } }
 
         static BizHelperTests()
         {
@@ -207,6 +209,68 @@ namespace Backend.Tests
             Assert.Equal(new[] { "Name", "Qty" }, back.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
             Assert.Equal("bolt", back.Rows[0]["Name"]);
             Assert.Equal("12", back.Rows[0]["Qty"]);
+        }
+    }
+}
+
+namespace Backend.Tests
+{
+    /// <summary>Jobs of MIDALOR.COM.BIZHelper (002) against the SQL Server stand-in (stubs/sqlserver.sh start).</summary>
+    public class BizHelperDbTests
+    {
+        const string Conn = "Data Source=127.0.0.1,14330;Initial Catalog=CyvaVel;User ID=sa;Password=sa";
+        static readonly Random Rnd = new Random();
+
+        static int NewCategory(string columns)
+        {
+            int cat = Rnd.Next(100000, 999999);
+            DataProvider.ExecuteSql("create table CyvaVel_" + cat + " (ID int identity(1,1) primary key, [status] int, server_identity uniqueidentifier, ga nchar(4), gb nchar(4), gc nchar(4), g nchar(255)" + columns + ")", Conn);
+            return cat;
+        }
+
+        static Guid NewAttachment(string name)
+        {
+            var att = Guid.NewGuid();
+            DataProvider.ExecuteSql("insert into Attachment (Filename, FilePath, companyId, att_identity) values (@n, @p, 5, @a)", Conn,
+                new SqlParameter("@n", name), new SqlParameter("@p", "5\\20200101\\" + name), new SqlParameter("@a", att));
+            return att;
+        }
+
+        [Fact]
+        public void GetAttsReadsTheCompanysAttachments()
+        {
+            var att = NewAttachment("a.png");
+            var atts = CacheStatusLookup.get_atts(Conn, 5, new List<Guid> { att, Guid.NewGuid() });
+            Assert.Equal("a.png", atts.Single().Filename);
+        }
+
+        [Fact]
+        public void WrapListPagesTheCategoryWithConditionsAndReferences()
+        {
+            int cat = NewCategory(", c3 uniqueidentifier, c4 int, c5 nvarchar(max)");
+            Guid item = Guid.NewGuid(), att = NewAttachment("b.png");
+            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity, c3, c4, c5) values (1, @i, @u, 2, @a)", Conn,
+                new SqlParameter("@i", item), new SqlParameter("@u", BizHelperTests.AliceId), new SqlParameter("@a", att.ToString()));
+            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity, c4) values (1, @i, 1)", Conn, new SqlParameter("@i", Guid.NewGuid()));
+            DataProvider.ExecuteSql("insert into AttachmentMap (categoryId, companyId, att_identity, server_identity) values (@c, 5, @a, @i)", Conn,
+                new SqlParameter("@c", cat), new SqlParameter("@a", att), new SqlParameter("@i", item));
+            var args = new object[10];
+            args[1] = new List<SearchCondition> { new SearchCondition { patternId = 4, pTypeId = 13, operation = 1, val1 = "2", categoryId = cat } };
+            args[3] = (int?)5;
+            args[4] = BizHelperTests.Configs(Conn);
+            args[5] = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 3, categoryId = cat, pTypeId = 12 },
+                new CooItemPatternDTO { ID = 4, categoryId = cat, pTypeId = 13 }, new CooItemPatternDTO { ID = 5, categoryId = cat, pTypeId = 10 } };
+            args[6] = (int?)1;
+            args[7] = (int?)10;
+            args[9] = new List<CooViewJoinDTO>();
+
+            var page = CacheStatusLookup.wrap_list(args, "select * from CyvaVel_" + cat);
+
+            Assert.Equal(1, page.itemCount);
+            var row = page.listItems.Rows.Cast<DataRow>().Single();
+            Assert.Equal("alice", (string)JObject.Parse((string)row["__c3"])["UserName"]);
+            Assert.Equal("done", (string)JObject.Parse((string)row["__c4"])["statusName"]);
+            Assert.Equal("b.png", (string)JArray.Parse((string)row["__c5"]).Single()["Filename"]);
         }
     }
 }
