@@ -1,0 +1,1 @@
+-- aspnet procedures: see below
