@@ -6,6 +6,8 @@ using CyvaVel.WcfCommon.DTO;
 using CyvaVel.Core;
 using CyvaVel.Data;
 using CyvaVel.Data.Mapping;
+using CyvaVel.WcfServer.ServerCore;
+using Newtonsoft.Json;
 
 namespace CyvaVel.WcfServer
 {
@@ -18,7 +20,28 @@ namespace CyvaVel.WcfServer
 
         public String DetailCooItem(int itemId, int pageId, out List<CooItemJoinDTO> outJoins, out Dictionary<int, List<string>> subRelated)
         {
-            throw new NotImplementedException();
+            // itemId is the item's row ID; its joins and the joined items (per category) come with it.
+            var ci = ctx.CooItems.First(x => x.ID == itemId && x.companyId == companyId);
+            var joins = ctx.CooItemJoins.Where(x => x.baseId == ci.ID && x.companyId == companyId).ToList()
+                .Select(x => { var d = new CooItemJoinDTO(); CompareDiff.CopyClassToDTO(x, d); return d; }).ToList();
+            var joinIds = joins.Select(x => x.joinId).ToList();
+            var others = ctx.CooItems.Where(x => joinIds.Contains(x.ID) && x.companyId == companyId && x.status > 0).ToList()
+                .Select(x => { var d = new CooItemDTO(); CompareDiff.CopyClassToDTO(x, d); return d; }).ToList();
+            var atts = ctx.Attachments.Where(x => x.itemId == ci.ID && x.companyId == companyId).ToList()
+                .Select(x => { var d = new AttachmentDTO(); CompareDiff.CopyClassToDTO(x, d); return d; }).ToList();
+            var main = new CooItemDTO();
+            CompareDiff.CopyClassToDTO(ci, main);
+            outJoins = joins;
+            subRelated = new Dictionary<int, List<string>>();
+            foreach (var g in others.GroupBy(x => x.categoryId ?? 0))
+            {
+                var subPatterns = SCS.ListCompanyCategoryPatterns(companyId, g.Key);
+                subRelated[g.Key] = makeStupid(subPatterns, g.ToList(), new List<CooItemDTO>(), atts, joins, subPatterns.Where(x => x.pTypeId == 2 || x.pTypeId == 3).Select(x => x.ID).ToList(), SCS.IndexColumnMapping(companyId, g.Key))
+                    .Select(x => FilterNull(JsonConvert.SerializeObject((object)x))).ToList();
+            }
+            var patterns = SCS.ListCompanyCategoryPatterns(companyId, ci.categoryId);
+            var item = makeStupid(patterns, new List<CooItemDTO> { main }, others, atts, joins, patterns.Where(x => x.pTypeId == 2 || x.pTypeId == 3).Select(x => x.ID).ToList(), SCS.IndexColumnMapping(companyId, ci.categoryId));
+            return FilterNull(JsonConvert.SerializeObject((object)item[0]));
         }
 
         public DynamicPage ListCooItem2(List<SearchCondition> listSC, int categoryId, int pageIndex, int pageSize, out Dictionary<string, List<string>> ret2, int pageId, Dictionary<int, List<SearchCondition>> relatedSearchConditions)
@@ -33,12 +56,43 @@ namespace CyvaVel.WcfServer
 
         public void UpdateComplexItem(int pageId, ListItemValuePair complexItem, Dictionary<int, int> deletedItems)
         {
-            throw new NotImplementedException();
+            // The main item, then its related items (new ones are created), then the deleted ones
+            // (item → category).
+            UpdateCooItem(complexItem, pageId);
+            foreach (var r in complexItem.relatedList ?? new List<ListItemValuePair>())
+            {
+                if (r.itemId > 0) UpdateCooItem(r, pageId);
+                else createItem(r);
+            }
+            foreach (var d in deletedItems ?? new Dictionary<int, int>())
+            {
+                DeleteItemByID(d.Key, d.Value);
+            }
         }
 
         public CooMessageRWListDTO ListCooMessage(List<LogSearchCondition> listSc, int categoryId, int pageIndex, int pageSize)
         {
-            throw new NotImplementedException();
+            // The company's root messages of the category (all categories when categoryId is 0),
+            // newest first, filtered by the conditions (pname names a message member: 1 =, 6 contains).
+            var user = Guser;
+            var all = ctx.CooMessages.Where(x => x.companyId == companyId && x.isRoot == true && (categoryId <= 0 || x.categoryId == categoryId)).OrderByDescending(x => x.ID).ToList();
+            foreach (var sc in listSc ?? new List<LogSearchCondition>())
+            {
+                var prop = typeof(CooMessage).GetProperty(sc.pname ?? "");
+                if (prop == null || sc.val1 == null) continue;
+                var v = sc.val1.ToString();
+                all = all.Where(x => { var o = prop.GetValue(x, null); return o != null && (sc.operation == 6 ? o.ToString().Contains(v) : o.ToString() == v); }).ToList();
+            }
+            var ids = all.Select(x => x.ID).ToList();
+            var ops = ctx.CooMessageOps.Where(o => o.mUser == user && ids.Contains(o.messageId.Value)).ToList();
+            if (pageIndex < 1) pageIndex = 1;
+            return new CooMessageRWListDTO
+            {
+                itemCount = all.Count,
+                unreadCount = all.Count(x => !ops.Any(o => o.messageId == x.ID && o.isRead == true)),
+                feedbackCount = all.Count(x => x.needFeedBack > 0 && !ops.Any(o => o.messageId == x.ID && o.isReply == true)),
+                listItems = all.Skip((pageIndex - 1) * pageSize).Take(pageSize).Select(x => { var d = new CooMessageRWDTO(); CompareDiff.CopyClassToDTO(x, d); return d; }).ToList()
+            };
         }
 
         public bool CreateMSG(CooMessageRWDTO cmsg, List<CooTagAuthListDTO> taglist)
@@ -79,7 +133,17 @@ namespace CyvaVel.WcfServer
 
         public void Fileback(int messageId)
         {
-            throw new NotImplementedException();
+            // The caller answers a message that asks for feedback.
+            var user = Guser;
+            var op = ctx.CooMessageOps.FirstOrDefault(o => o.messageId == messageId && o.mUser == user);
+            if (op == null)
+            {
+                op = new CooMessageOp { messageId = messageId, mUser = user, companyId = companyId };
+                ctx.CooMessageOps.Add(op);
+            }
+            op.isRead = true;
+            op.isReply = true;
+            ctx.SaveChanges();
         }
 
         public List<CooLogDTO> GetLogByItemId(int itemId, int cateId)
@@ -98,7 +162,12 @@ namespace CyvaVel.WcfServer
 
         public int checkData(int cateId, int patternID, String data, List<CooItemPatternDTO> listcip)
         {
-            throw new NotImplementedException();
+            // 0: accepted; 1: the value fails the pattern's validator; 2: a unique pattern already holds it.
+            var cp = (listcip ?? new List<CooItemPatternDTO>()).Find(x => x.ID == patternID) ?? SCS.ListCompanyCategoryPatterns(companyId, cateId).Find(x => x.ID == patternID);
+            if (cp == null) return 0;
+            if (!string.IsNullOrWhiteSpace(cp.validator) && cp.validator.Length > 2 && !System.Text.RegularExpressions.Regex.IsMatch(data ?? "", cp.validator)) return 1;
+            if (cp.isUnique == true && !CheckUnique(data, cp, 0)) return 2;
+            return 0;
         }
 
         public bool CheckUnique(String s, CooItemPatternDTO cp, int itemId)

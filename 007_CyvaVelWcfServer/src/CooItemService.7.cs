@@ -80,6 +80,14 @@ namespace CyvaVel.WcfServer
         public void DeleteItemByID(
 				int itemId, int cateId)
         {
+            AspNet_changeDb();
+            var _roles = Roles.GetRolesForUser();
+            var allowRs = ctx.CooItemAuths.Where(x => x.companyId == companyId && x.categoryId == cateId).Select(x => x.cRole).ToList();
+            if (!_roles.Any(x => allowRs.Contains(x)))
+                return;
+            DataProvider.ExecuteSql(@"delete from [dbo].[CooItemJoin] where companyId=@companyId and (baseId in (select ID from [dbo].[CooItem] where indexId=@itemId and companyId=@companyId and categoryId=@cateId) or joinId in (select ID from [dbo].[CooItem] where indexId=@itemId and companyId=@companyId and categoryId=@cateId))
+                delete from [dbo].[CooItem] where indexId=@itemId and companyId=@companyId and categoryId=@cateId", dbString(),
+                new SqlParameter("@itemId", itemId), new SqlParameter("@cateId", cateId), new SqlParameter("@companyId", companyId));
         }
 
 
