@@ -15,7 +15,18 @@ namespace CyvaVel.WcfServer
     {
         public bool TestSearch(List<SearchCondition> listSC, int categoryId, int pageIndex, int pageSize, List<CooItemPatternDTO> listPatterns, List<CooViewJoinDTO> listviewjoins, int pageId, String eventSource)
         {
-            throw new NotImplementedException();
+            // Whether the search runs: a page SQL that CheckForValid refuses, or a failing query, says no.
+            if (!string.IsNullOrWhiteSpace(eventSource) && !ServerCore.Service.common.CheckForValid(eventSource)) return false;
+            try
+            {
+                Dictionary<string, string> outlist;
+                ListCooItem(listSC, categoryId, pageIndex, pageSize, listPatterns, listviewjoins, out outlist, pageId, 0);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         public String DetailCooItem(int itemId, int pageId, out List<CooItemJoinDTO> outJoins, out Dictionary<int, List<string>> subRelated)
@@ -46,12 +57,28 @@ namespace CyvaVel.WcfServer
 
         public DynamicPage ListCooItem2(List<SearchCondition> listSC, int categoryId, int pageIndex, int pageSize, out Dictionary<string, List<string>> ret2, int pageId, Dictionary<int, List<SearchCondition>> relatedSearchConditions)
         {
-            throw new NotImplementedException();
+            // ListCooItem over the category's allowed patterns and view joins; the conditions on
+            // related categories go in as conditions of those categories (otherCategoryId).
+            var conditions = new List<SearchCondition>(listSC ?? new List<SearchCondition>());
+            foreach (var kv in relatedSearchConditions ?? new Dictionary<int, List<SearchCondition>>())
+            {
+                foreach (var sc in kv.Value)
+                {
+                    sc.otherCategoryId = kv.Key;
+                    conditions.Add(sc);
+                }
+            }
+            var patterns = SCS.allowedPatterns(SCS.ListCompanyCategoryPatterns(companyId, categoryId), companyId, Guser);
+            var joins = SCS.ListViewJoins(companyId).Where(x => x.categoryId == categoryId).ToList();
+            Dictionary<string, string> outlist;
+            var page = ListCooItem(conditions, categoryId, pageIndex, pageSize, patterns, joins, out outlist, pageId, 0);
+            ret2 = outlist.GroupBy(x => x.Key).ToDictionary(x => x.Key, x => x.Select(v => v.Value).ToList());
+            return page;
         }
 
         public bool TestListCooItem(List<SearchCondition> listSC, int categoryId, List<CooItemPatternDTO> listPatterns, List<CooViewJoinDTO> listviewjoins, int pageId, String eventSource)
         {
-            throw new NotImplementedException();
+            return TestSearch(listSC, categoryId, 1, 6, listPatterns, listviewjoins, pageId, eventSource);
         }
 
         public void UpdateComplexItem(int pageId, ListItemValuePair complexItem, Dictionary<int, int> deletedItems)

@@ -111,9 +111,40 @@ namespace CyvaVel.WcfServer
             ctx.SaveChanges();
         }
 
+        /// <summary>
+        /// Links each related item to the main items whose value of pattern mainId equals the
+        /// related item's value of pattern relatedId (CooItemJoin rows both ways, in server's database).
+        /// </summary>
         public void BulkInsertCrossFire(List<CooItem> main, List<CooItemCross> raw, string server, int cid)
         {
-            throw new NotImplementedException();
+            foreach (var cross in raw)
+            {
+                foreach (var r in cross.list)
+                {
+                    var key = TagValue(r, cross.relatedId);
+                    if (key == null) continue;
+                    foreach (var m in main.Where(x => TagValue(x, cross.mainId) == key))
+                    {
+                        DataProvider.ExecuteSql(@"insert into [dbo].[CooItemJoin](baseId, joinId, companyId, baseCategoryId, joinCategoryId, t) values(@m, @r, @cid, @mc, @rc, getdate())
+                            insert into [dbo].[CooItemJoin](baseId, joinId, companyId, baseCategoryId, joinCategoryId, t) values(@r, @m, @cid, @rc, @mc, getdate())", server,
+                            new SqlParameter("@m", m.ID), new SqlParameter("@r", r.ID), new SqlParameter("@cid", cid),
+                            new SqlParameter("@mc", (object)m.categoryId ?? DBNull.Value), new SqlParameter("@rc", (object)r.categoryId ?? DBNull.Value));
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The value an item holds for a pattern in its tagged SET columns (&lt;patternId:value/&gt;), or null.
+        /// </summary>
+        private static string TagValue(CooItem item, int patternId)
+        {
+            foreach (var set in new[] { item.stringSET, item.intSET, item.floatSET, item.datetimeSET, item.userSET, item.boolSET, item.wikiSET })
+            {
+                var m = System.Text.RegularExpressions.Regex.Match(set ?? "", "<" + patternId + ":([^>]*)/>");
+                if (m.Success) return m.Groups[1].Value.UnProtectSpecChar();
+            }
+            return null;
         }
     }
 }
