@@ -4,6 +4,7 @@ using CyvaVel.WcfCommon.DTO;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.SqlClient;
+using MIDALOR.COM.SQLWrap;
 
 namespace zentevio
 {
@@ -54,7 +55,7 @@ namespace zentevio
 				// parameter, not spliced into the SQL; % or _ typed by the user still act as
 				// wildcards.
 				parameter.Add(new SqlParameter("@key", "%" + search_db.val1 + "%"));
-				DataSet ds = DataProviderX.GetDataSet(
+				DataSet ds = DataProvider.GetDataSet(
 				@"
 		select aa.c31 from CyvaVel_3 aa left join CyvaVel_4 bb on aa.c32 = bb.server_identity		
 		where  bb.c41 like @key and aa.status>0", gd.getConfig("db_conn"), parameter.ToArray());
@@ -94,7 +95,7 @@ namespace zentevio
 				List<Guid?> ids = new List<Guid?>();
 				List<SqlParameter> parameter = new List<SqlParameter>();
 				parameter.Add(new SqlParameter("@key", "%" + search_db.val1 + "%"));
-				DataSet ds = DataProviderX.GetDataSet(
+				DataSet ds = DataProvider.GetDataSet(
 				@"
 		select aa.c74 from CyvaVel_7 aa left join CyvaVel_4 bb on aa.c75 = bb.server_identity		
 		where  bb.c41 like @key and aa.status>0", gd.getConfig("db_conn"), parameter.ToArray());
@@ -131,7 +132,7 @@ namespace zentevio
 				List<Guid?> ids = new List<Guid?>();
 				List<SqlParameter> parameter = new List<SqlParameter>();
 				parameter.Add(new SqlParameter("@key", "%" + search_db.val1 + "%"));
-				DataSet ds = DataProviderX.GetDataSet(
+				DataSet ds = DataProvider.GetDataSet(
 				@"
 		select aa.c74 from CyvaVel_7 aa left join CyvaVel_4 bb on aa.c75 = bb.server_identity		
 		where  bb.c41 like @key and aa.status>0", gd.getConfig("db_conn"), parameter.ToArray());
@@ -158,6 +159,9 @@ namespace zentevio
 	}
 	public class myClass
 	{
+		/// <summary>
+		/// This method does nothing.
+		/// </summary>
 		public static void test()
 		{
 

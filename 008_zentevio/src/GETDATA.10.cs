@@ -5,11 +5,11 @@ using CyvaVel.WcfCommon.DTO;
 using CyvaVel.Core;
 using System.Text.RegularExpressions;
 using System.Data;
-using CyvaVel.Core.Service;
+using MIDALOR.COM.SQLWrap;
 
 namespace zentevio
 {
-    public class GETDATA : ZENTEVIOBase
+    public partial class GETDATA : ZENTEVIOBase
     {
         private string build_conditions(string where, List<SearchCondition> listSC,int level,int key,int max_level)
         {
@@ -100,7 +100,7 @@ namespace zentevio
             if (item.itemId >0 && 
                 (!item.server_identity.HasValue || item.server_identity.Value == Guid.Empty))
             {
-                var dt = DataProviderX.GetDataTable("select server_identity from CyvaVel_"+item.categoryId+" where ID = " + item.itemId, gd.getConfig("db_conn"));
+                var dt = DataProvider.GetDataTable("select server_identity from CyvaVel_"+item.categoryId+" where ID = " + item.itemId, gd.getConfig("db_conn"));
                 if (dt.Rows.Count > 0 && dt.Rows[0][0] != DBNull.Value)
                 {
                     item.server_identity = new Guid(dt.Rows[0][0].ToString());
@@ -113,7 +113,7 @@ namespace zentevio
         {
             if (idw.ID > 0 && idw.SERVER_IDENTITY == Guid.Empty)
             {
-                var dt = DataProviderX.GetDataTable("select server_identity from CyvaVel_" + categoryId + " where ID = " + idw.ID, gd.getConfig("db_conn"));
+                var dt = DataProvider.GetDataTable("select server_identity from CyvaVel_" + categoryId + " where ID = " + idw.ID, gd.getConfig("db_conn"));
                 if (dt.Rows.Count > 0 && dt.Rows[0][0] != DBNull.Value)
                 {
                     idw.SERVER_IDENTITY = new Guid(dt.Rows[0][0].ToString());
@@ -130,7 +130,7 @@ namespace zentevio
             if (item.itemId > 0 &&
                 (!item.server_identity.HasValue || item.server_identity.Value == Guid.Empty))
             {
-                var dt = DataProviderX.GetDataTable("select server_identity from CyvaVel_" + item.categoryId + " where ID = " + item.itemId, gd.getConfig("db_conn"));
+                var dt = DataProvider.GetDataTable("select server_identity from CyvaVel_" + item.categoryId + " where ID = " + item.itemId, gd.getConfig("db_conn"));
                 if (dt.Rows.Count > 0 && dt.Rows[0][0] != DBNull.Value)
                 {
                     result = new Guid(dt.Rows[0][0].ToString());
@@ -141,7 +141,7 @@ namespace zentevio
         }
         protected DataTable getRow(int? categoryId, int? itemId, GETDATA gd)
         {
-            var dt = DataProviderX.GetDataTable("select * from CyvaVel_" + categoryId + " where ID = " + itemId, gd.getConfig("db_conn"));
+            var dt = DataProvider.GetDataTable("select * from CyvaVel_" + categoryId + " where ID = " + itemId, gd.getConfig("db_conn"));
 
             return dt;
         }

@@ -2,7 +2,6 @@ using MIDALOR.COM;
 using Newtonsoft.Json;
 using CyvaVel.WcfCommon.DTO;
 using Newtonsoft.Json.Linq;
-using CyvaVel.WcfCommon.Util;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -10,6 +9,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
+using MIDALOR.COM.SQLWrap;
 
 using  CyvaVel.Core;
 
@@ -43,7 +43,7 @@ namespace zentevio  {
                         case 10: {
                                 string attNames = null;
                                 if (s.value != null && s.value.ToString().IsSplitInt()) {
-                                    var dt_att = DataProviderX.GetDataTable(
+                                    var dt_att = DataProvider.GetDataTable(
                                                                         "select * from   Attachment where  ID in (" +
                                                                         (s.value) + ") "
                                                                         , gd.getConfig("db_conn"));
@@ -74,7 +74,7 @@ namespace zentevio  {
                         case 11: {
                                 string attNames = null;
                                 if (s.value != null && s.value.ToString().IsInt()) {
-                                    var dt_att_maps = DataProviderX.GetDataTable(
+                                    var dt_att_maps = DataProvider.GetDataTable(
                                        @"select  stuff((select  ',' +  isnull(CONVERT(nvarchar(36),  att_identity ),'')    from  Attachment
 
  where  ID in (" +
@@ -124,7 +124,7 @@ namespace zentevio  {
 
 
                 if (sb.ToString().Length > 3 || a.list.Count == 0) {
-                    DataProviderX.ExecuteSql(
+                    DataProvider.ExecuteSql(
                                         sql,
                                         gd.getConfig("db_conn")
                                         , parameters.ToArray()
@@ -152,7 +152,7 @@ namespace zentevio  {
                           ",
                           pat14.categoryId, pat14.ID, viewJoin.baseId, sid, a.itemId);
                             }
-                            DataProviderX.ExecuteNonQuery(sb14.ToString(), gd.getConfig("db_conn"));
+                            DataProvider.ExecuteNonQuery(sb14.ToString(), gd.getConfig("db_conn"));
                         }
                     }
                 }
@@ -173,7 +173,7 @@ namespace zentevio  {
 
                         var sqlTree = string.Format(@" update CyvaVel_{0} set  treeText=@treeText  where 
                      treeNode =@treeNode   ", a.categoryId);
-                        DataProviderX.ExecuteSql(sqlTree, gd.getConfig("db_conn"),
+                        DataProvider.ExecuteSql(sqlTree, gd.getConfig("db_conn"),
                             new[] { new SqlParameter("@treeText", v51.value.ToString()), new SqlParameter("@treeNode", treePath) });
                     }
                 }
@@ -220,7 +220,7 @@ namespace zentevio  {
 
                         sql2 = string.Format(sql2, pt18.categoryId, null, null, a.itemId, depth, sqlMove);
 
-                        DataProviderX.ExecuteSql(sql2, gd.getConfig("db_conn"),
+                        DataProvider.ExecuteSql(sql2, gd.getConfig("db_conn"),
                             new[] {
                                 new SqlParameter("@movePattern", pathPattern),
                                 new SqlParameter("@moveTarget", parentPath + "." + a.itemId),
@@ -261,7 +261,7 @@ namespace zentevio  {
 
                     // attachments that are already mapped
 
-                    var dt_nInA = DataProviderX.GetDataTable(@"select aa.id from Attachment  aa inner join AttachmentMap bb on aa.att_identity = bb.att_identity
+                    var dt_nInA = DataProvider.GetDataTable(@"select aa.id from Attachment  aa inner join AttachmentMap bb on aa.att_identity = bb.att_identity
 
 where aa.ID   in (" + string.Join(",", attachmentIds) + ")", gd.getConfig("db_conn"));
 
@@ -275,7 +275,7 @@ where aa.ID   in (" + string.Join(",", attachmentIds) + ")", gd.getConfig("db_co
 
 
                     foreach (var add in k2) {
-                        var dt_AHave = DataProviderX.GetDataTable(
+                        var dt_AHave = DataProvider.GetDataTable(
                             string.Format(@"select top 1 * from Attachment where ID={0} ", add)
 
                             , gd.getConfig("db_conn"));
@@ -295,7 +295,7 @@ where aa.ID   in (" + string.Join(",", attachmentIds) + ")", gd.getConfig("db_co
 						values({0},{1},{2},'{3}','{4}')						
 						", a.itemId, a.categoryId, gd.companyId, dt_AHave.Rows[0]["att_identity"].ToString(), att_identity);
 
-                            DataProviderX.ExecuteNonQuery(
+                            DataProvider.ExecuteNonQuery(
                                                                             sql_InserUserToCateAttachment
                                                                             , gd.getConfig("db_conn"));
                         }//end of map

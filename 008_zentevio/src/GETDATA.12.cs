@@ -9,6 +9,7 @@ using System.Linq;
 using CyvaVel.WcfCommon.DTO;
 using System.Text.RegularExpressions;
 using CyvaVel.WcfCommon;
+using MIDALOR.COM.SQLWrap;
 
 
 namespace zentevio
@@ -118,7 +119,7 @@ namespace zentevio
                         {
                             // All grandchildren are assumed to share the first grandchild's
                             // category, so every id in reData1 is updated in that one table.
-                            DataProviderX.ExecuteSql(@"update  [dbo].[CyvaVel_" + it.relatedList[0].categoryId + @"]  set [status]=0   where ID in (" + reData1.Trim(',') + ") ", gd.getConfig("db_conn"));
+                            DataProvider.ExecuteSql(@"update  [dbo].[CyvaVel_" + it.relatedList[0].categoryId + @"]  set [status]=0   where ID in (" + reData1.Trim(',') + ") ", gd.getConfig("db_conn"));
                             var vals2 = new List<KeyValuePair<int, int>>();
                             vals2 = reData1.Trim(',').Split(',').Select(t => new KeyValuePair<int, int>(it.relatedList[0].categoryId, Convert.ToInt32(t))).ToList();
                         }
@@ -137,7 +138,7 @@ namespace zentevio
                        update  [dbo].[CyvaVel_" + v.Key + @"] set [status]=0    where ID in (" + Math.Abs(v.Value) + @")
                         ";
                     }
-                    DataProviderX.ExecuteSql(sql, gd.getConfig("db_conn"));
+                    DataProvider.ExecuteSql(sql, gd.getConfig("db_conn"));
                     var vals2 = new List<KeyValuePair<int, int>>();
                     vals2 = vals.Select(c => new KeyValuePair<int, int>(c.Key, c.Value)).ToList();
 

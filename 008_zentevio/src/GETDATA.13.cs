@@ -11,12 +11,10 @@ using System.Text.RegularExpressions;
 namespace zentevio
 {
     using DocumentFormat.OpenXml.Packaging;
-    using Excel;
-    using JPush;
-    using LINQPad;
     using Newtonsoft.Json;
     using System.Data.SqlClient;
-    public class GETDATA : ZENTEVIOBase
+    using MIDALOR.COM.SQLWrap;
+    public partial class GETDATA : ZENTEVIOBase
     {
             public int updateCreateItem(List<CyvaVel.WcfCommon.DTO.ListItemValuePair> list, GETDATA gd)
             {
@@ -144,7 +142,7 @@ namespace zentevio
                                             select * from [dbo].[CyvaVel_{0}]   where ID in ({1}) 
                                             update   [dbo].[CyvaVel_{0}] set [status]=0   where ID in ({1}) ", item22.Key, item22.Value);
                                             }
-                                            DataSet dst = DataProviderX.GetDataSet(str200, gd.getConfig("db_conn"));
+                                            DataSet dst = DataProvider.GetDataSet(str200, gd.getConfig("db_conn"));
                                             for (int i = 0; i < others5.Count; i++)
                                             {
                                                 klist.Add(new KeyValuePair<string, CyvaVel.WcfCommon.DTO.ListItemValuePair>("4,5", others5[i]));
@@ -162,7 +160,7 @@ namespace zentevio
                                      select * from  [dbo].[CyvaVel_{0}]    where ID in ({1})    
                                      update [dbo].[CyvaVel_{0}] set [status]=0   where ID in ({1})", item2.Key, item2.Value);
                                     }
-                                    DataSet dt = DataProviderX.GetDataSet(str30, gd.getConfig("db_conn"));
+                                    DataSet dt = DataProvider.GetDataSet(str30, gd.getConfig("db_conn"));
                                     for (int i = 0; i < others0.Count; i++)
                                     {
                                         klist.Add(new KeyValuePair<string, CyvaVel.WcfCommon.DTO.ListItemValuePair>("4,5", others0[i]));
@@ -274,7 +272,7 @@ namespace zentevio
                                             select *  from  [dbo].[CyvaVel_{0}]    where ID in ({1}) 
                                             update  [dbo].[CyvaVel_{0}] set [status]=0   where ID in ({1}) ", item221.Key, item221.Value);
                                             }
-                                            DataSet dst = DataProviderX.GetDataSet(str300, gd.getConfig("db_conn"));
+                                            DataSet dst = DataProvider.GetDataSet(str300, gd.getConfig("db_conn"));
                                             for (int i = 0; i < others7.Count; i++)
                                             {
                                                 klist.Add(new KeyValuePair<string, CyvaVel.WcfCommon.DTO.ListItemValuePair>("4,5", others7[i]));
@@ -292,7 +290,7 @@ namespace zentevio
                                          select  *  from  [dbo].[CyvaVel_{0}]    where ID in ({1})  
                                          update [dbo].[CyvaVel_{0}] set [status]=0   where ID in ({1}) ", item2.Key, item2.Value);
                                     }
-                                    DataSet dt = DataProviderX.GetDataSet(str3060, gd.getConfig("db_conn"));
+                                    DataSet dt = DataProvider.GetDataSet(str3060, gd.getConfig("db_conn"));
                                     for (int i = 0; i < others6.Count; i++)
                                     {
                                         klist.Add(new KeyValuePair<string, CyvaVel.WcfCommon.DTO.ListItemValuePair>("4,5", others6[i]));
@@ -319,7 +317,7 @@ namespace zentevio
                         update  [dbo].[CyvaVel_{0}] set status=0  where ID = {1} 
                         ", item.Key.categoryId, item.Key.itemId);
                         }
-                        DataSet ds2 = DataProviderX.GetDataSet(strsql, gd.getConfig("db_conn"));
+                        DataSet ds2 = DataProvider.GetDataSet(strsql, gd.getConfig("db_conn"));
                         List<KeyValuePair<int, int>> others2 = new List<KeyValuePair<int, int>>();
                         foreach (var item1 in list2)
                         {

@@ -5,23 +5,19 @@ using System.Data.SqlClient;
 using CyvaVel.Core;
 using DocumentFormat.OpenXml.Drawing;
 using System.Data;
-using CyvaVel.Lib.Models.DTO;
 using System.Text.RegularExpressions;
 
-using Pattern = CyvaVel.Lib.Models.DTO.Pattern;
 using CyvaVel.WcfCommon.DTO;
 
-using CyvaVel.Core.Service;
 using Newtonsoft.Json;
-using CyvaVel.WcfCommon.JPush;
 using DocumentFormat.OpenXml.Spreadsheet;
 using ICSharpCode.SharpZipLib.Zip;
-using Excel;
+using MIDALOR.COM.SQLWrap;
 
 
 namespace zentevio
 {
-    public class GETDATA : ZENTEVIOBase
+    public partial class GETDATA : ZENTEVIOBase
     {
        
         #region 建筑类
@@ -252,7 +248,7 @@ namespace zentevio
                                 DataSet ds = new DataSet();
                                 if (sc.val1.ToString().IsGuid())
                                 {
-                                    ds = DataProviderX.GetDataSet(string.Format("select top 1 * from CyvaVel_{0} where  server_identity ='{1}' ", sc.categoryId, sc.val1), db_conn);
+                                    ds = DataProvider.GetDataSet(string.Format("select top 1 * from CyvaVel_{0} where  server_identity ='{1}' ", sc.categoryId, sc.val1), db_conn);
 
                                 }
                                 else
@@ -261,7 +257,7 @@ namespace zentevio
                                     {
                                   MakePara2("@_p" + u , "%" +   sc.val1 + "%")
                                     };
-                                    ds = DataProviderX.GetDataSet(string.Format("select top 1 * from CyvaVel_{0} where treeText like @_p{1}", sc.categoryId, u ), db_conn , parameters2.ToArray());
+                                    ds = DataProvider.GetDataSet(string.Format("select top 1 * from CyvaVel_{0} where treeText like @_p{1}", sc.categoryId, u ), db_conn , parameters2.ToArray());
 
 
                                 }

@@ -7,14 +7,14 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Data;
 using CyvaVel.WcfCommon;
-using CyvaVel.WcfCommon.Service;
+using MIDALOR.COM.SQLWrap;
 namespace zentevio
 {
     /// <summary>
     /// Helpers that load records of dynamically defined CyvaVel_ tables and map their "c" columns
     /// to typed field values.
     /// </summary>
-    public class GETDATA : ZENTEVIOBase
+    public partial class GETDATA : ZENTEVIOBase
     {
         public DataTable mergeColumn(GETDATA gd, DataTable sourceDt, int? extCategoryId, List<SearchCondition> lsc, int? extColumn, int? identityColumn)
         {
@@ -61,7 +61,7 @@ namespace zentevio
             if (item.categoryId != categoryId) return;
             // The query is built by string formatting from the ids passed in, and uses the
             // absolute item id so negative ids find the same parent row.
-            var dt = DataProviderX.GetDataTable(string.Format(@"
+            var dt = DataProvider.GetDataTable(string.Format(@"
 		select  aa.ID ,aa.server_identity, aa.status as astatus, bb.status as bstatus from CyvaVel_{0}  aa
 								left join CyvaVel_{1}  bb on aa.c{2} = bb.server_identity
 								where bb.ID = {3}   	", subCategoryId, categoryId, baseId, Math.Abs(item.itemId)), getConfig("db_conn"));
@@ -168,7 +168,7 @@ namespace zentevio
             if (!categoryId.HasValue || !itemId.HasValue) return listMeta;
             listMeta.categoryId = categoryId.Value;
             listMeta.itemId = itemId.Value;
-            var dt = DataProviderX.GetDataTable(string.Format("select * from CyvaVel_{0} where ID = {1}", categoryId, itemId), getConfig("db_conn"));
+            var dt = DataProvider.GetDataTable(string.Format("select * from CyvaVel_{0} where ID = {1}", categoryId, itemId), getConfig("db_conn"));
             if (dt.Rows.Count > 0)
             {
                 var item = pats.Where(x => x.categoryId == categoryId).ToList();

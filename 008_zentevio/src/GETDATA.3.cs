@@ -4,30 +4,19 @@ using System.Linq;
 using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
 using System.Data;
-using Excel;
 using System.Data.Common;
 using Newtonsoft.Json;
 using DocumentFormat.OpenXml.Packaging;
 using System.Security.Cryptography;
 using DocumentFormat.OpenXml.Spreadsheet;
-using CyvaVel.Core.API;
 using System.Security.Cryptography.X509Certificates;
 using ICSharpCode.SharpZipLib.Zip;
-using Aliyun.Acs.Core;
-using Aliyun.Acs.Core.Exceptions;
-using Aliyun.Acs.Core.Http;
-using Aliyun.Acs.Core.Profile;
-using Aliyun.Acs.Dysmsapi.Model.V20170525;
 using System.Net.Http;
 using System.Data.SqlClient;
-using printSample;
-using CyvaVel.WcfCommon.Tools;
 
 
 using System.Collections.Concurrent;
-using System.Messaging;
-using TOOL;  
-using NorleNor;    
+using MIDALOR.COM.SQLWrap;
 
 
 namespace zentevio
@@ -119,7 +108,7 @@ namespace zentevio
                                                 // Finds an existing target row that already points
                                                 // at this source record, joining the target link
                                                 // column to the source server_identity.
-                                                var indeData = DataProviderX.GetDataTable($@"
+                                                var indeData = DataProvider.GetDataTable($@"
 								select top 1 aa.ID ,aa.server_identity from CyvaVel_{m.target_category_id}  aa
 								left join CyvaVel_{m.source_category_id}  bb on aa.c{m.target_column_id} = bb.server_identity
 								where bb.ID = {Math.Abs(l.itemId)}				
@@ -147,7 +136,7 @@ namespace zentevio
                                                 }
                                                 else
                                                 {
-                                                    var uuidData = DataProviderX.GetDataTable($@"
+                                                    var uuidData = DataProvider.GetDataTable($@"
 										                select top 1 server_identity from CyvaVel_{m.source_category_id} where ID = {Math.Abs(l.itemId)}
 										                ", getConfig("db_conn"));
                                                     if (uuidData.Rows.Count > 0)
@@ -265,7 +254,7 @@ namespace zentevio
             if (id == null) return Guid.Empty;
             cons.Add(new SearchCondition(id.ID, indexId, 1, 16, null, cateId));
             var dr = GetRow(cateId.ToString(), cateId, cons);
-            var parentCol = pats.Where(x => x.category_id == cateId).ToList();
+            var parentCol = pats.Where(x => x.categoryId == cateId).ToList();
             if (dr != null)
             {
                 // Only the first type 18 column of the category is read as the parent link; a

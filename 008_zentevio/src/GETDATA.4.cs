@@ -3,19 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using MIDALOR.COM;
 using MIDALOR.COM.SQLWrap;
-using CyvaVel.Core.Common;
 using System.Data;
 using System.Data.SqlClient;
 using System.Web;
 using System.Dynamic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using MIDALOR.PLUGIN.Zip;
-using MIDALOR.PLUGIN.Zip.Checksums;
 using System.Text.RegularExpressions;
 using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
-using System.Messaging;
+using MIDALOR.COM.BIZHelper;
 namespace zentevio
 {
 	public partial class GETDATA : ZENTEVIOBase
@@ -28,7 +25,7 @@ namespace zentevio
 			{
                 if (inherit)
 				{
-					var cparent=pats.Find(r=>r.ID==cpat.parentId);
+					var cparent=pats.Find(r=>r.ID==cpat.parentPId);
 					if(cpat!=null)
 					{
                         list = dt.AsEnumerable().Select(r => dr2dataTableList3(r, cparent.displayItem3, cpat.displayItem3)).ToList();

@@ -8,11 +8,8 @@ using System.Data.SqlClient;
 
 using Newtonsoft.Json;
 using MIDALOR.COM.SQLWrap;
-using MIDALOR.COM.Helpers;
 using CyvaVel.WcfCommon.DTO;
-using CyvaVel.WcfCommon.LanguageHelper;
 
-using zentevio.ClassForQuery;
 
 namespace zentevio
 {

@@ -2,22 +2,18 @@ using System;
 using System.Collections.Generic;
 
 using CyvaVel.WcfCommon.DTO;
-using CyvaVel.Utils;
+using MIDALOR.COM.BIZHelper;
 using System.Web;
 using System.Text;
 using System.Linq;
 using Newtonsoft.Json;
 using System.Data.SqlClient;
 using System.Data;
-using CyvaVel.WcfCommon.Service;
 using Newtonsoft.Json.Linq;
-using CyvaVel.WcfCommon.DTO.FinancialDTO;
 
 using CyvaVel.WcfCommon;
-using System.Windows.Media.Animation;
 using System.Net.NetworkInformation;
 using System.Transactions;
-using CyvaVel.Utils.WeChat;
 using System.Runtime.InteropServices;
 
 using System.Data.OleDb;
@@ -26,7 +22,6 @@ using System.Dynamic;
 using System.Security.Cryptography;
 using System.Runtime.Caching;
 
-using CyvaVel.WcfCommon.DTO.RelationDTO;
 
 
 namespace zentevio

@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using System.Web.Mvc;
 using System.Text;
 using System.Data;
-using Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using CyvaVel.WcfCommon.DTO;
-using zentevio.Controllers;
 using System.Text.RegularExpressions;
 namespace zentevio {
     public partial class GETDATA : ZENTEVIOBase {
@@ -300,12 +297,12 @@ namespace zentevio {
         }
         /// <summary>
         /// Mutates and returns the given list: for each condition whose category has no field in it
-        /// yet, adds the pattern with the matching title. A missing match adds null.
+        /// yet, adds the pattern with the matching name. A missing match adds null.
         /// </summary>
         protected List<CooItemPatternDTO> newViewPats(List<CooItemPatternDTO> viewPats, List<SearchCondition> lsc) {
             foreach (var sc in lsc) {
                 if (viewPats.Any(x => x.categoryId == sc.categoryId) || !(sc.categoryId > 0)) continue;
-                var cp = pats.FirstOrDefault(x => x.categoryId == sc.categoryId && x.title == sc.title);
+                var cp = pats.FirstOrDefault(x => x.categoryId == sc.categoryId && x.pName == sc.pName);
                 viewPats.Add(cp);
             }
             return viewPats;

@@ -1,6 +1,5 @@
 using CyvaVel.Core;
 using CyvaVel.WcfCommon.DTO;
-using LINQPad;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -3,10 +3,8 @@ using Newtonsoft.Json.Serialization;
 using System.Linq;
 using CyvaVel.WcfCommon.DTO;
 using System.Web;
-using zentevio.Data.Model;
 using Newtonsoft.Json.Linq;
 using CyvaVel.WcfCommon;
-using static zentevio.CoolcodeExt;
 using Newtonsoft.Json.Converters;
 
 namespace zentevio

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CyvaVel.WcfCommon.DTO;
+using MIDALOR.COM.BIZHelper;
 using System.Data.SqlClient;
 using System.Data;
+using MIDALOR.COM.SQLWrap;
 
 namespace zentevio {
     public partial class GETDATA : ZENTEVIOBase {
@@ -16,7 +18,7 @@ namespace zentevio {
                 whereClause = whereClause.Replace("where", "");
                 sql += " where " + whereClause;
             }
-            var dt = DataProviderX.GetDataTable(sql, gd.getConfig("db_conn"));
+            var dt = DataProvider.GetDataTable(sql, gd.getConfig("db_conn"));
             rs = dataTable3List(dt, categoryId.Value, isCooItem);
             return rs;
         }

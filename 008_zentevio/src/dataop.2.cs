@@ -26,7 +26,7 @@ namespace zentevio
         /// </summary>
         public static List<ListItemValuePair> DataTable2ListItem(GETDATA gd,DataTable dt, int? mainCategoryId)
         {
-            List<CooItemPatternDTO> pats = gd.pats.Where(c => c.pCategoryId == mainCategoryId).ToList();
+            List<CooItemPatternDTO> pats = gd.pats.Where(c => c.categoryId == mainCategoryId).ToList();
             Dictionary<string, CooItemPatternDTO> column2IP = new Dictionary<string, CooItemPatternDTO>();
             foreach (DataColumn dc in dt.Columns)
             {
@@ -251,7 +251,7 @@ namespace zentevio
 
             if (co != null)
             {
-                table = DataProviderX.GetDataTable(sql, co.configuration_value);
+                table = DataProvider.GetDataTable(sql, co.configuration_value);
             }
 
             return table;
@@ -267,7 +267,7 @@ namespace zentevio
 
             if (co != null)
             {
-                table = DataProviderX.GetDataSet(sql, co.configuration_value);
+                table = DataProvider.GetDataSet(sql, co.configuration_value);
             }
 
             return table;
@@ -287,7 +287,7 @@ namespace zentevio
 
             if (co != null)
             {
-                table = DataProviderX.GetDataSet(sql, co.configuration_value, cmdParms);
+                table = DataProvider.GetDataSet(sql, co.configuration_value, cmdParms);
             }
 
             return table;
@@ -307,7 +307,7 @@ namespace zentevio
 
             if (co != null)
             {
-                table = DataProviderX.ExecuteSql(sql, co.configuration_value, cmdParms);
+                table = DataProvider.ExecuteSql(sql, co.configuration_value, cmdParms);
             }
 
             return table;

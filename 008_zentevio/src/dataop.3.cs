@@ -1,26 +1,19 @@
 using System;
 using System.IO;
 using System.Web;
-using CyvaVel.WcfCommon.EDM;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Excel;
 using System.Data;
-using CyvaVel.WcfCommon.Util;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfCommon;
-using CyvaVel.Core.Common.Contants;
 using System.Data.SqlClient;
 using CyvaVel.Core;
 using System.Security.Cryptography;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Runtime.Caching;
-using System.Messaging;
 using System.Runtime.Serialization.Json;
-using JPush;
-using CyvaVel.WcfCommon.GlobalSettings;
 
 namespace zentevio
 {

@@ -1,4 +1,3 @@
-using CyvaVel.Core.WcfProxy;
 using CyvaVel.WcfCommon.DTO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -10,13 +9,9 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Web.Configuration;
 using System.Web;
-using CyvaVel.WcfCommon.Enums;
 using System.IO.Compression;
 using ICSharpCode.SharpZipLib.Zip;
-using CyvaVel.Core.Tools;
 using System.Runtime.Caching;
-using ICSharpCode.SharpZipLib.Checksums;
-using CyvaVel.WcfCommon.DAO;
 
 namespace zentevio
 {

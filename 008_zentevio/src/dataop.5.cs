@@ -7,19 +7,11 @@ using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using System.Web;
 using Newtonsoft.Json.Linq;
-using CyvaVel.Core.File;
-using CyvaVel.Core.Text;
 using CyvaVel.WcfCommon.DTO;
-using CyvaVel.WcfCommon.NModel;
-using CyvaVel.WcfCommon.Define;
-using CyvaVel.WcfCommon.Service;
-using CyvaVel.WcfCommon.Model;
 using System.Data.OleDb;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Net.Http;
 using Newtonsoft.Json;
-using CyvaVel.Core.Protocol;
-using CyvaVel.Core.Image;
 using System.Dynamic;
 namespace zentevio
 {

@@ -10,10 +10,7 @@ using System.Security.Policy;
 using System.Net.Http;
 using System.IO;
 using System.Net.Http.Headers;
-using om.ch;
-using MIDALOR.BLL.BLL;
 using MIDALOR.COM;
-using Excel;
 using System.Data.SqlClient;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfCommon;
@@ -21,7 +18,7 @@ using System.Security.Cryptography;
 
 namespace zentevio
 {
-    public class dataop
+    public partial class dataop
     {
         #region 获取文件列表
         /// <summary>

@@ -7,30 +7,19 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Data.OleDb;
 using Microsoft.Win32;
-using System.Messaging;
-using Excel;  //操作零图Excel
 using System;
 using System.IO;
 
-using CyvaVel.Core.DataAnnotations;
-using CyvaVel.Core.Provider;
 using CyvaVel.WcfCommon.DTO;
-using CyvaVel.WcfCommon.Provider;
 using MIDALOR.COM;
-using CyvaVel.WcfCommon.Enum;
 
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web.Security;
 using MIDALOR.COM.SQLWrap;
 
-using JPush.Model;
 using System.Web;
 
-using Aliyun.Acs.Core;
-using Aliyun.Acs.Core.Exceptions;
-using Aliyun.Acs.Core.Profile;
-using Aliyun.Acs.Dysmsapi.Model.V20170525;
 using Newtonsoft.Json;
 namespace zentevio
 {
@@ -334,7 +323,7 @@ namespace zentevio
 
                     }
                 }
-                DataProviderX.ExecuteNonQuery(String.Format(@"
+                DataProvider.ExecuteNonQuery(String.Format(@"
 		update aspnet_Membership set Comment='{1}' where UserId = '{0}'
 		", userId, origComment.Replace("'", "''")), db_conn);
             }

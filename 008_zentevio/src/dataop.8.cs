@@ -21,13 +21,11 @@ using Newtonsoft.Json;
 using System.Net.Http;
 using System.Net.Http.Headers;
 
-using Jiguang.JPush.Model;
-using Jiguang.JPush;
 using System.Runtime.Caching;
 
 namespace zentevio
 {
-    public class dataop
+    public partial class dataop
     {
         public static DataTable MobileAlert(string appId, string appSecret, string appName, string db_conn, List<ListItemValuePair> list, int? companyId)
         {

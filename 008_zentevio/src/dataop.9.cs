@@ -1,13 +1,7 @@
 using CyvaVel.WcfCommon.DTO;
-using CyvaVel.WcfCommon.Impm;
 using System.Data;
 using System.Collections.Generic;
-using selnotec.SAAS.BIZ.Utility;
-using System.Data.Entity;
-using System.Data.Entity.Validation;
 using System.Transactions;
-using selnotec.CyvaVel.DataAccess;
-using Com.Alipay;
 using Newtonsoft.Json;
 
 namespace zentevio

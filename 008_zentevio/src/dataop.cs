@@ -8,7 +8,6 @@ using System.Web;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
-using LINQPad;
 
 
 namespace zentevio
@@ -185,7 +184,6 @@ namespace zentevio
 
                     }
                     
-                    columns2.Dump();
                  
 
                     // CustomHeight must be set, or the height of 50 is not applied to the row.

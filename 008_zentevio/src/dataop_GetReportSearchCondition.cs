@@ -8,16 +8,11 @@ using System.Text.RegularExpressions;
 using ICSharpCode.SharpZipLib.Zip;
 using CyvaVel.Core;
 using CyvaVel.WcfCommon.DTO;
-using CyvaVel.WcfCommon.BLL;
-using CyvaVel.WcfCommon.CommonData;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
 using System.Runtime.InteropServices;
-using CyvaVel.Core.Entity;
 using Newtonsoft.Json;
-using System.Data.Entity;
-using Excel;
 using zentevio;
 
 namespace zentevio
@@ -32,14 +27,14 @@ namespace zentevio
         public static List<SearchCondition> GetReportSearchCondition(string searchStr, List<CooPageDTO> pages, List<CooItemPatternDTO> patterns, List<CooPageElementDTO> elements, out List<GroupCondition> lgc)
         {
             int? maxCount = 0;
-            int? pageId = pages.FirstOrDefault(m => m.Url.ToLower().Contains("cooindex")).ID;
+            int? pageId = pages.FirstOrDefault(m => m.uri.ToLower().Contains("cooindex")).ID;
             if (maxCount > 1000 || maxCount < 10)
                 maxCount = 100;
 
             lgc = new List<GroupCondition>();
-            // Only elements of type 2 or 0 that belong to a top-level page (no ParentID) whose ID
+            // Only elements of type 2 or 0 that belong to a top-level page (no parentId) whose ID
             // matches the "cooindex" page are used as search sources.
-            List<CooPageElementDTO> pePageElements = pages.Where(m => !m.ParentID.HasValue).SelectMany(m => elements, (m, e) => new { m, e }).Where(m => m.m.ID == pageId && (m.e.pTypeId == 2 || m.e.pTypeId == 0)).Select(m => m.e).ToList();
+            List<CooPageElementDTO> pePageElements = pages.Where(m => !m.parentId.HasValue).SelectMany(m => elements, (m, e) => new { m, e }).Where(m => m.m.ID == pageId && (m.e.pTypeId == 2 || m.e.pTypeId == 0)).Select(m => m.e).ToList();
             List<ComboBoxPairs> lcbp = JsonConvert.DeserializeObject<List<ComboBoxPairs>>(searchStr);
 
             // Pairs each of those elements with its child patterns (pattern.ParentID ==
@@ -47,11 +42,11 @@ namespace zentevio
             var l0 = pePageElements.SelectMany(m => patterns, (m, e) => new { m, e }).Where(m => m.m.ID == m.e.ParentID).Select(m => new { d = m.e }).OrderBy(m => m.d.Xindex).ToList();
 
             List<SearchCondition> scl = new List<SearchCondition>();
-            // Entries whose Name starts with "__Format" carry the chosen output columns as
+            // Entries whose _Key starts with "__Format" carry the chosen output columns as
             // comma-separated pattern IDs, e.g. "12,7,30".
-            List<ComboBoxPairs> lcbpformat = lcbp.Where(m => m.Name.StartsWith("__Format")).ToList();
-            ComboBoxPairs comboBoxPairs = lcbpformat.Find(m => m.Name == "__Format_Type");
-            ComboBoxPairs comboBoxPairsversion = lcbpformat.Find(m => m.Name == "__Version_Type");
+            List<ComboBoxPairs> lcbpformat = lcbp.Where(m => m._Key.StartsWith("__Format")).ToList();
+            ComboBoxPairs comboBoxPairs = lcbpformat.Find(m => m._Key == "__Format_Type");
+            ComboBoxPairs comboBoxPairsversion = lcbpformat.Find(m => m._Key == "__Version_Type");
             if (lcbpformat.Count > 0)
             {
                 List<string> formatValues = new List<string>();
@@ -141,7 +136,7 @@ namespace zentevio
                         case 1:
                             // Field values are looked up by IdList "<patternId>_val1" or "_val2" /
                             // "_val3". Only the first match is used.
-                            List<ComboBoxPairs> lcbpcheck = lcbp.Where(m => m.IdList == p.d.ID.ToString() + "_" + "val1").ToList();
+                            List<ComboBoxPairs> lcbpcheck = lcbp.Where(m => m._Key == p.d.ID.ToString() + "_" + "val1").ToList();
                             // Checkbox filters apply only when checked ("true" or "1"). An
                             // unchecked box adds no condition.
                             if (lcbpcheck.Count > 0 && (lcbpcheck[0]._Value.ToLower() == "true" || lcbpcheck[0]._Value.ToLower() == "1"))
@@ -155,7 +150,7 @@ namespace zentevio
                             break;
                         case 5:
                         case 7:
-                            List<ComboBoxPairs> lcbpinput = lcbp.Where(m => m.IdList == p.d.ID.ToString() + "_" + "val1").ToList();
+                            List<ComboBoxPairs> lcbpinput = lcbp.Where(m => m._Key == p.d.ID.ToString() + "_" + "val1").ToList();
                             if (lcbpinput.Count > 0 && !string.IsNullOrWhiteSpace(lcbpinput[0]._Value))
                             {
                                 sc.val1 = lcbpinput[0]._Value;
@@ -171,8 +166,8 @@ namespace zentevio
                             // Range types: val1 gives a lower-bound condition (operation 7) and
                             // val2 an upper-bound condition (operation 8). Either bound can be
                             // given alone, producing one condition.
-                            List<ComboBoxPairs> lVal1 = lcbp.Where(m => m.IdList == p.d.ID.ToString() + "_" + "val1").ToList();
-                            List<ComboBoxPairs> lVal2 = lcbp.Where(m => m.IdList == p.d.ID.ToString() + "_" + "val2").ToList();
+                            List<ComboBoxPairs> lVal1 = lcbp.Where(m => m._Key == p.d.ID.ToString() + "_" + "val1").ToList();
+                            List<ComboBoxPairs> lVal2 = lcbp.Where(m => m._Key == p.d.ID.ToString() + "_" + "val2").ToList();
                             if (lVal1.Count > 0 && !string.IsNullOrWhiteSpace(lVal1[0]._Value))
                             {
                                 sc.val1= lVal1[0]._Value;
@@ -195,7 +190,7 @@ namespace zentevio
                             break;
                         case 2:
                         case 13:
-                            List<ComboBoxPairs> loption = lcbp.Where(m => m.IdList == p.d.ID.ToString() + "_" + "val1").ToList();
+                            List<ComboBoxPairs> loption = lcbp.Where(m => m._Key == p.d.ID.ToString() + "_" + "val1").ToList();
                             // "0" means nothing was chosen in the list, so no filter is added.
                             if (loption.Count > 0 && !string.IsNullOrWhiteSpace(loption[0]._Value) && loption[0]._Value != "0")
                             {
@@ -207,7 +202,7 @@ namespace zentevio
                             }
                             break;
                         case 12:
-                            List<ComboBoxPairs> lcbtreeopt = lcbp.Where(m => m.IdList == p.d.ID.ToString() + "_" + "val1").ToList();
+                            List<ComboBoxPairs> lcbtreeopt = lcbp.Where(m => m._Key == p.d.ID.ToString() + "_" + "val1").ToList();
                             if (lcbtreeopt.Count > 0 && !string.IsNullOrWhiteSpace(lcbtreeopt[0]._Value)
                                 && lcbtreeopt[0]._Value != Guid.Empty.ToString())
                             {
@@ -219,14 +214,14 @@ namespace zentevio
                             }
                             break;
                         case 16:
-                            List<ComboBoxPairs> listNumberboxVal1 = lcbp.Where(m => m.IdList == p.d.ID.ToString() + "_" + "val1").ToList();
+                            List<ComboBoxPairs> listNumberboxVal1 = lcbp.Where(m => m._Key == p.d.ID.ToString() + "_" + "val1").ToList();
                             if (listNumberboxVal1.Count > 0 && !string.IsNullOrWhiteSpace(listNumberboxVal1[0]._Value))
                             {
                                 sc.val1 = listNumberboxVal1[0]._Value;
                                 sc.patternId = p.d.ID;
                                 sc.operation = 5;
                                 sc.pTypeId = p.d.pTypeId.Value;
-                                List<ComboBoxPairs> listNumberboxVal2 = lcbp.Where(m => m.IdList == p.d.ID.ToString() + "_" + "val2").ToList();
+                                List<ComboBoxPairs> listNumberboxVal2 = lcbp.Where(m => m._Key == p.d.ID.ToString() + "_" + "val2").ToList();
                                 // A val2 entry overrides the default operation 5 with its integer
                                 // value. It is converted without an IsInt check, so it must be
                                 // numeric.
@@ -236,7 +231,7 @@ namespace zentevio
                             }
                             break;
                         case 18:
-                            List<ComboBoxPairs> lcbrect = lcbp.Where(m => m.IdList == p.d.ID.ToString() + "_" + "val1").ToList();
+                            List<ComboBoxPairs> lcbrect = lcbp.Where(m => m._Key == p.d.ID.ToString() + "_" + "val1").ToList();
                             // For type 18, val1 is a switch, and val2/val3 are combined into
                             // sc.val2 as "a,b". A non-integer first value becomes "0". For
                             // example, val2 "5" and val3 "9" give "5,9", while a missing val2 with
@@ -247,8 +242,8 @@ namespace zentevio
                                 sc.patternId = p.d.ID;
                                 sc.operation = 1;
                                 sc.pTypeId = p.d.pTypeId.Value;
-                                List<ComboBoxPairs> lch1 = lcbp.Where(m => m.IdList == p.d.ID.ToString() + "_" + "val2").ToList();
-                                List<ComboBoxPairs> lch2 = lcbp.Where(m => m.IdList == p.d.ID.ToString() + "_" + "val3").ToList();
+                                List<ComboBoxPairs> lch1 = lcbp.Where(m => m._Key == p.d.ID.ToString() + "_" + "val2").ToList();
+                                List<ComboBoxPairs> lch2 = lcbp.Where(m => m._Key == p.d.ID.ToString() + "_" + "val3").ToList();
                                 if (lch1.Count > 0 && lch1[0]._Value.IsInt())
                                 {
                                     sc.val2 = lch1[0]._Value + ",";
@@ -263,7 +258,7 @@ namespace zentevio
                             break;
                         case 19:
                         case 20:
-                            List<ComboBoxPairs> lcbradio = lcbp.Where(m => m.IdList == p.d.ID.ToString() + "_" + "val1").ToList();
+                            List<ComboBoxPairs> lcbradio = lcbp.Where(m => m._Key == p.d.ID.ToString() + "_" + "val1").ToList();
                             if (lcbradio.Count > 0 && !string.IsNullOrWhiteSpace(lcbradio[0]._Value) && lcbradio[0]._Value != "0"
                                 && lcbradio[0]._Value != Guid.Empty.ToString())
                             {
@@ -275,7 +270,7 @@ namespace zentevio
                             }
                             break;
                         case 23:
-                            List<ComboBoxPairs> lcbuid = lcbp.Where(m => m.IdList == p.d.ID.ToString() + "_" + "val1").ToList();
+                            List<ComboBoxPairs> lcbuid = lcbp.Where(m => m._Key == p.d.ID.ToString() + "_" + "val1").ToList();
                             // Only a well-formed GUID is accepted as a user filter.
                             if (lcbuid.Count > 0 && lcbuid[0]._Value.IsGuid())
                             {
@@ -291,7 +286,7 @@ namespace zentevio
             }
             
             // A page size of "0" or a non-integer value leaves maxCount unchanged.
-            List<ComboBoxPairs> lcbpps = lcbp.Where(m => m.Name == "__PageSize_Hid").ToList();
+            List<ComboBoxPairs> lcbpps = lcbp.Where(m => m._Key == "__PageSize_Hid").ToList();
             if (lcbpps.Count > 0 && lcbpps[0]._Value != null && lcbpps[0]._Value != "0")
             {
                 string v1 = lcbpps[0]._Value;
@@ -302,7 +297,7 @@ namespace zentevio
             }
             // __OrderBy_Hid is either a bare findex or "<x>_<findex>". For example, "4_3" marks
             // the group with findex 3. Only one group is flagged.
-            List<ComboBoxPairs> lcbOrderBy = lcbp.Where(m => m.Name == "__OrderBy_Hid").ToList();
+            List<ComboBoxPairs> lcbOrderBy = lcbp.Where(m => m._Key == "__OrderBy_Hid").ToList();
             if (lcbOrderBy.Count > 0 && lcbOrderBy[0]._Value != null && lcbOrderBy[0]._Value != "0")
             {
                 string v1 = lcbOrderBy[0]._Value;

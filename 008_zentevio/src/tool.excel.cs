@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WebSideDev.CustomException;
-using WebSideDev.RestFulWebServices;
 using System.Xml.Linq;
 using CyvaVel.WcfCommon.DTO;
 using System.Text.RegularExpressions;
@@ -16,7 +14,6 @@ using SheetDataTool = System.Collections.Generic.KeyValuePair<DocumentFormat.Ope
 using System.Drawing;
 using Drawing = DocumentFormat.OpenXml.Drawing;
 using Xdr = DocumentFormat.OpenXml.Drawing.Spreadsheet;
-using Excel;
 using System.Data.OleDb;
 using System.Data.SqlClient;
 

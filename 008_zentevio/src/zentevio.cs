@@ -4,32 +4,18 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Xml.Serialization;
 
-using CyvaVel.Multimedia.Messaging;
 using CyvaVel.WcfCommon;
-using System.ServiceModel;
-using CyvaVel.Json;
 using CyvaVel.WcfCommon.DTO;
 using MIDALOR.COM;
 using MIDALOR.COM.SQLWrap;
 
 
 
-using JPush;
-using CyvaVel.Common;
 
 //AliDayu短信平台
-using Top.Api;
-using Top.Api.Request;
-using Top.Api.Response;
-using Top.Api.Util;
 
 
 //AliYun短信平台SDK
-using Aliyun.Acs.Dysmsapi.Model.V20170525;
-using Aliyun.Acs.Core.Exceptions;
-using Aliyun.Acs.Dysmsapi;
-using Aliyun.Acs.Core;
-using Aliyun.Acs.Core.Profile;
 
 namespace zentevio
 {

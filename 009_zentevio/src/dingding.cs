@@ -1,6 +1,5 @@
 using System;
 using Newtonsoft.Json;
-using MIDALOR.COM.wxWorkJsonModel;
 using Alachisoft.NCache.Web.Caching;
 using Alachisoft.NCache.Runtime;
 

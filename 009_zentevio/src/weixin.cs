@@ -3,7 +3,6 @@ using System.Text;
 using System.Net;
 using System.IO;
 using Newtonsoft.Json;
-using MIDALOR.COM.wxWorkJsonModel;
 using Alachisoft.NCache.Web.Caching;
 using Alachisoft.NCache.Runtime;
 

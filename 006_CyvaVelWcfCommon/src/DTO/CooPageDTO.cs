@@ -28,5 +28,8 @@ namespace CyvaVel.WcfCommon.DTO
         public Nullable<int> dif { get; set; }
         public string template { get; set; }
         public Nullable<System.DateTime> t { get; set; }
+        public string uri { get; set; }
+        public Nullable<int> mainId { get; set; }
+        public Nullable<int> assemble { get; set; }
     }
 }

@@ -20,5 +20,9 @@ namespace CyvaVel.WcfCommon.DTO
         /// Null, false and true are three distinct states to the receiver.
         /// </summary>
         public Nullable<bool> isRelated { get; set; }
+        /// <summary>
+        /// Kind of element (the search form reads types 0 and 2).
+        /// </summary>
+        public Nullable<int> pTypeId { get; set; }
     }
 }

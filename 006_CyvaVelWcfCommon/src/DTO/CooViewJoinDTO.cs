@@ -21,5 +21,19 @@ namespace CyvaVel.WcfCommon.DTO
         /// Nullable; its values are not defined by this type.
         /// </summary>
         public Nullable<int> nRelation { get; set; }
+        /// <summary>The two joined sides: category and field type of each.</summary>
+        public Nullable<int> categoryId1 { get; set; }
+        public Nullable<int> categoryId2 { get; set; }
+        public Nullable<int> pTypeId1 { get; set; }
+        public Nullable<int> pTypeId2 { get; set; }
+        public Nullable<bool> isOneToOne { get; set; }
+        public Nullable<bool> compoundJoin { get; set; }
+        public Nullable<int> viewId { get; set; }
+        public Nullable<int> productId { get; set; }
+        public Nullable<int> v_categoryId { get; set; }
+        public Nullable<int> linkId { get; set; }
+        public Nullable<int> viewMainId { get; set; }
+        public Nullable<int> mainCateId { get; set; }
+        public Nullable<int> childCateId { get; set; }
     }
 }

@@ -144,6 +144,17 @@ namespace CyvaVel.WcfCommon.DTO
         public DateTime? t { get; set; }
         public string property { get; set; }
         public int parentPId { get; set; }
+        /// <summary>Column the pattern is read as in a view ("alias [..]"); cptColName "ID" marks a category's key.</summary>
+        public string alias { get; set; }
+        public string cptColName { get; set; }
+        public string displayItem3 { get; set; }
+        public string t_rootCol { get; set; }
+        public string showInAdd { get; set; }
+        public bool parentblook { get; set; }
+        public bool? category_sortBack { get; set; }
+        public int? Xindex { get; set; }
+        /// <summary>The page element the pattern belongs to on a search form.</summary>
+        public int? ParentID { get; set; }
     }
 
 

@@ -1,0 +1,48 @@
+/*
+ * Extension methods the zentevio code calls: PUSH/GETVAL on an item's value list, and a
+ * DataTable's rows as dynamic objects.
+ */
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Dynamic;
+using System.Linq;
+using CyvaVel.WcfCommon.DTO;
+
+namespace zentevio
+{
+    public static class ListItemValuePairExt
+    {
+        /// <summary>Adds one value to the item's list (creating the list when there is none).</summary>
+        public static ListItemValuePair PUSH(this ListItemValuePair item, int patternId, int ptyeId, object value)
+        {
+            if (item.list == null) item.list = new List<ItemValuePair>();
+            item.list.Add(new ItemValuePair(patternId, ptyeId, value));
+            return item;
+        }
+
+        /// <summary>The value of the first entry for patternId, or null.</summary>
+        public static object GETVAL(this ListItemValuePair item, int patternId)
+        {
+            var p = item.list == null ? null : item.list.FirstOrDefault(x => x.patternId == patternId);
+            return p == null ? null : p.value;
+        }
+    }
+
+    public static class DataTableExt
+    {
+        /// <summary>Each row as an object whose members are the columns (DBNull as null).</summary>
+        public static IEnumerable<dynamic> AsDynamicEnumerable(this DataTable table)
+        {
+            foreach (DataRow row in table.Rows)
+            {
+                IDictionary<string, object> o = new ExpandoObject();
+                foreach (DataColumn c in table.Columns)
+                {
+                    o[c.ColumnName] = row[c] == DBNull.Value ? null : row[c];
+                }
+                yield return o;
+            }
+        }
+    }
+}
