@@ -11,6 +11,7 @@ using System.IdentityModel.Policy;
 using System.Reflection;
 using System.Security.Authentication;
 using System.Security.Principal;
+using System.Threading;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Configuration;
@@ -98,11 +99,17 @@ namespace WcfIdentity
             IPrincipal currentUser = new ChallengePrincipal(new ChallengeIdentity(credentials.UserName));
             request.Properties["Principal"] = currentUser;
             OperationContext.Current.Extensions.Add(new CallerExtension(currentUser));
-            return null;
+            // As principalPermissionMode="Custom" with ChallengeAuthorizationPolicy: the call runs
+            // as the caller (Roles.GetRolesForUser() and IsInRole read it).
+            IPrincipal previous = Thread.CurrentPrincipal;
+            Thread.CurrentPrincipal = currentUser;
+            return new Tuple<IPrincipal>(previous);
         }
 
         public void BeforeSendReply(ref Message reply, object correlationState)
         {
+            var previous = correlationState as Tuple<IPrincipal>;
+            if (previous != null) Thread.CurrentPrincipal = previous.Item1;
         }
     }
 
@@ -154,6 +161,20 @@ namespace WcfIdentity
                 var ctx = new ServiceSecurityContext(new ReadOnlyCollection<IAuthorizationPolicy>(new IAuthorizationPolicy[0]));
                 identity.SetValue(ctx, new CallerIdentity());
                 current.SetValue(null, ctx);
+            }
+            // CooMembershipProvider and CooRoleProvider pick their database from the caller when
+            // they are first initialised; on .NET the field they set exists, on Mono it does not,
+            // so they are initialised here, outside any call, and keep the configured database.
+            try
+            {
+                var membership = System.Web.Security.Membership.Provider;
+                var roles = System.Web.Security.Roles.Enabled ? System.Web.Security.Roles.Provider : null;
+            }
+            catch (ConfigurationErrorsException)
+            {
+            }
+            catch (System.Configuration.Provider.ProviderException)
+            {
             }
         }
     }
