@@ -112,5 +112,59 @@ namespace Backend.Tests
             var status = DataProvider.GetDataTable("select ID, [status] from CyvaVel_" + cat + " order by ID", Conn).Rows.Cast<DataRow>().Select(r => r["status"]).ToArray();
             Assert.Equal(new object[] { 0, 0, 1 }, status);
         }
+        [Fact]
+        public void GetTable2PagesTheFilteredRowsByIdDescending()
+        {
+            int cat = NewCategory();
+            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity, c2) values (1, newid(), 1), (1, newid(), 2), (1, newid(), 3), (1, newid(), 9)", Conn);
+            var gd = ZentevioTests.Gd(Conn, 1, false);
+            gd.pats = new List<CooItemPatternDTO>();
+
+            var t = gd.GetTable2(cat.ToString(), cat, new List<SearchCondition> { new SearchCondition(2, "5", 2, 2, null, cat) }, 2, 2);
+
+            Assert.Equal(new[] { 1 }, t.dt.Rows.Cast<DataRow>().Select(r => (int)r["c2"]));
+            Assert.Equal(1, (int)((dynamic)t.list.Single()).c2);
+        }
+
+        [Fact]
+        public void AnalyticGroupCountsRowsPerValueOfTheChosenColumn()
+        {
+            int cat = NewCategory();
+            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity, c2) values (1, newid(), 3), (1, newid(), 3), (1, newid(), 4), (0, newid(), 4)", Conn);
+            var args = new object[9];
+            args[1] = "[{\"_Key\":\"__Format_Type\",\"_Value\":\"2\"}]";
+            args[2] = new List<CooPageDTO> { new CooPageDTO { ID = 1, uri = "/cooindex" } };
+            args[3] = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 2, categoryId = cat, pTypeId = 2 } };
+            args[4] = new List<CooPageElementDTO>();
+            args[5] = new List<CooViewJoinDTO>();
+            args[6] = ZentevioTests.Gd(Conn, 1, false).configurations;
+
+            var dt = dataop.AnalyticGroup(args);
+
+            Assert.Equal(new[] { "3:2", "4:1" }, dt.Rows.Cast<DataRow>().Select(r => r["c2"] + ":" + r["count"]));
+        }
+
+        [Fact]
+        public void ListEventOfPage12TurnsTheNameSearchIntoAnIdCondition()
+        {
+            foreach (var create in new[] { "create table CyvaVel_3 (ID int identity(1,1) primary key, [status] int, server_identity uniqueidentifier, c31 uniqueidentifier, c32 uniqueidentifier)",
+                "create table CyvaVel_4 (ID int identity(1,1) primary key, [status] int, server_identity uniqueidentifier, c41 nvarchar(max))" })
+            {
+                try { DataProvider.ExecuteSql(create, Conn); } catch (SqlException) { }
+            }
+            Guid company = Guid.NewGuid(), person = Guid.NewGuid();
+            string name = "acme" + Rnd.Next();
+            DataProvider.ExecuteSql("insert into CyvaVel_4 ([status], server_identity, c41) values (1, @c, @n)", Conn, new SqlParameter("@c", company), new SqlParameter("@n", name + " ltd"));
+            DataProvider.ExecuteSql("insert into CyvaVel_3 ([status], server_identity, c31, c32) values (1, newid(), @p, @c)", Conn, new SqlParameter("@p", person), new SqlParameter("@c", company));
+            var gd = ZentevioTests.Gd(Conn, 1, false);
+            gd.lsc = new List<SearchCondition> { new SearchCondition(41, name, 6, 5, null, 4), new SearchCondition(7, "x", 1, 5, null, 3) };
+
+            var ret = listProc.listEvent(gd, 12);
+
+            var lsc = (List<SearchCondition>)ret.data;
+            Assert.Equal(new[] { 7, 20 }, lsc.Select(x => x.patternId));
+            Assert.Equal(person.ToString(), lsc[1].val1);
+            Assert.Equal(16, lsc[1].pTypeId);
+        }
     }
 }
