@@ -166,5 +166,41 @@ namespace Backend.Tests
             Assert.Equal(person.ToString(), lsc[1].val1);
             Assert.Equal(16, lsc[1].pTypeId);
         }
+        [Fact]
+        public void GetCooDataTableListLabelsRowsByTheCategorysDisplayColumn()
+        {
+            int cat = NewCategory();
+            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity, c1, c2) values (1, newid(), 'north', 1), (0, newid(), 'gone', 2)", Conn);
+            var gd = ZentevioTests.Gd(Conn, 1, false);
+            gd.pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = cat, parentPId = 2, displayItem3 = "c1" },
+                new CooItemPatternDTO { ID = 2, categoryId = cat + 1, displayItem3 = "c2" } };
+
+            var list = gd.GetCooDataTableList(cat, "where status > 0", gd);
+
+            var one = list.Single();
+            Assert.Equal("north", one.Label);
+            Assert.Equal("1", one.Notes);
+            Assert.Equal(1, one.status);
+            Assert.NotNull(one.server_identity);
+        }
+
+        [Fact]
+        public void CreateUserAddsTheMemberToTheCompanyAndItsRoles()
+        {
+            int company = Rnd.Next(100000, 999999);
+            string login = "bob" + Rnd.Next();
+            DataProvider.ProcedureScalar("aspnet_Roles_CreateRole", Conn, new SqlParameter("@ApplicationName", "CyvaVel"), new SqlParameter("@RoleName", company + ":clerk"));
+            var configs = ZentevioTests.Gd(Conn, company, false).configurations;
+
+            var id = dataop.createUser(company, "Bob", login, "pw", "clerk", "app-7", configs);
+
+            var ds = DataProvider.GetDataSet(@"select xingming, companyId from aspnet_Users where UserId = @u
+select r.RoleName from aspnet_UsersInRoles ur inner join aspnet_Roles r on r.RoleId = ur.RoleId where ur.UserId = @u
+select comment from aspnet_Membership where UserId = @u", Conn, new SqlParameter("@u", id));
+            Assert.Equal("Bob", ds.Tables[0].Rows[0]["xingming"]);
+            Assert.Equal(company, ds.Tables[0].Rows[0]["companyId"]);
+            Assert.Equal(company + ":clerk", ds.Tables[1].Rows[0]["RoleName"]);
+            Assert.EndsWith(",,app-7", (string)ds.Tables[2].Rows[0]["comment"]);
+        }
     }
 }
