@@ -202,5 +202,65 @@ select comment from aspnet_Membership where UserId = @u", Conn, new SqlParameter
             Assert.Equal(company + ":clerk", ds.Tables[1].Rows[0]["RoleName"]);
             Assert.EndsWith(",,app-7", (string)ds.Tables[2].Rows[0]["comment"]);
         }
+        [Fact]
+        public void UpdateCooItemWritesTheFieldsShownInTheForm()
+        {
+            int cat = NewCategory();
+            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity, c1, c2) values (0, newid(), 'old', 1)", Conn);
+            var gd = ZentevioTests.Gd(Conn, 1, false);
+            gd.pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = cat, pTypeId = 5, showInAdd = "1" },
+                new CooItemPatternDTO { ID = 2, categoryId = cat, pTypeId = 2 } };
+            gd.viewJoins = new List<CooViewJoinDTO>();
+            var item = new ListItemValuePair { categoryId = cat, itemId = 1 }.PUSH(1, 5, "new").PUSH(2, 2, 7);
+
+            gd.UpdateCooItem(item, gd);
+
+            var row = DataProvider.GetDataTable("select * from CyvaVel_" + cat, Conn).Rows[0];
+            Assert.Equal("new", row["c1"]);
+            Assert.Equal(1, row["c2"]);
+            Assert.Equal(1, row["status"]);
+        }
+
+        [Fact]
+        public void Row2ItemReadsTheRowAsTypedValues()
+        {
+            int cat = NewCategory();
+            var sid = Guid.NewGuid();
+            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity, c1, c2) values (1, @s, 'kiwi', 4)", Conn, new SqlParameter("@s", sid));
+            var gd = ZentevioTests.Gd(Conn, 1, false);
+            gd.pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = cat, pTypeId = 5 }, new CooItemPatternDTO { ID = 2, categoryId = cat, pTypeId = 2 } };
+
+            var item = gd.Row2Item(cat, -1);
+
+            Assert.Equal(sid, item.server_identity);
+            Assert.Equal("kiwi", item.GETVAL(1));
+            Assert.Equal(4, item.GETVAL(2));
+        }
+
+        [Fact]
+        public void UpdateUserPropertyRewritesTheOldCommentAsKeys()
+        {
+            int company = Rnd.Next(100000, 999999);
+            DataProvider.ProcedureScalar("aspnet_Roles_CreateRole", Conn, new SqlParameter("@ApplicationName", "CyvaVel"), new SqlParameter("@RoleName", company + ":clerk"));
+            var id = dataop.createUser(company, "Ann", "ann" + Rnd.Next(), "pw", "clerk", "app-1", ZentevioTests.Gd(Conn, company, false).configurations);
+
+            dataop.UpdateUserProperty(id, new KeyValuePair<string, string>("mobile", "555"), Conn);
+
+            var comment = DataProvider.GetDataTable("select comment from aspnet_Membership where UserId = @u", Conn, new SqlParameter("@u", id)).Rows[0][0];
+            Assert.Equal("url:https://center.example/NodeWeb/images/avatar/default.jpg;mobile:555;weappid:app-1", comment);
+        }
+
+        [Fact]
+        public void PrivateIndexWrapFindsTheUsersItem()
+        {
+            int cat = Rnd.Next(100000, 999999);
+            var user = Guid.NewGuid();
+            DataProvider.ExecuteSql("create table CyvaVel_" + cat + " (ID int identity(1,1) primary key, [status] int, server_identity uniqueidentifier, c9 uniqueidentifier)", Conn);
+            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], c9) values (1, newid()), (1, @u)", Conn, new SqlParameter("@u", user));
+
+            var wrap = dataop.PrivateIndexWrap(cat, 9, user, Conn);
+
+            Assert.Equal(2, ((DataTable)wrap.data).Rows[0]["itemId"]);
+        }
     }
 }
