@@ -26,6 +26,8 @@ class Translator
         var sig = Enumerable.Range(0, t.Count).Where(i => t[i].K != 0).ToList();
         if (sig.Count >= 3 && t[sig[0]].L == "create" && t[sig[1]].L == "table") return CreateTable(sig[2]);
         if (sig.Count >= 3 && t[sig[0]].L == "alter" && t[sig[1]].L == "table") return AlterTable(sig);
+        if (sig.Count >= 2 && t[sig[0]].L == "insert" && t[sig[1]].L != "into") t[sig[0]].T = "insert into";
+        if (sig.Count >= 2 && t[sig[0]].L == "delete" && t[sig[1]].L != "from") t[sig[0]].T = "delete from";
         return Emit(0, t.Count);
     }
 
@@ -245,6 +247,7 @@ class Translator
                 string r = null;
                 switch (l)
                 {
+                    case "count" when !Is(Next(c, t.Count), t.Count, "over"): r = "cast(count(" + Emit(n + 1, c).Trim() + ") as int)"; break;
                     case "isnull": r = "coalesce(" + A(0) + ", " + A(1) + ")"; break;
                     case "getdate": case "sysdatetime": case "current_timestamp": r = "localtimestamp"; break;
                     case "getutcdate": case "sysutcdatetime": r = "(now() at time zone 'utc')"; break;
