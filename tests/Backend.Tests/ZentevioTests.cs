@@ -38,6 +38,34 @@ namespace Backend.Tests
             Assert.Equal("%ab%", ps.Single().Value);
             Assert.Equal("CyvaVel_3.ID desc", order);
         }
+        [Fact]
+        public void SqlReplace3PutsAGuidListInPlaceOfItsPlaceholder()
+        {
+            var gd = Gd("", 1, false);
+            var ps = new List<SqlParameter>();
+            int u = 0;
+            Guid a = Guid.NewGuid(), b = Guid.NewGuid();
+
+            var where = gd.sqlReplace3(" where ( 3 = 3 ) ", new SearchCondition(4, a + "," + b, null, 3, 5, 12, null, 8), ref ps, ref u);
+
+            Assert.Equal(" where ( CyvaVel_8.c4  in ( @_p0, @_p1)) ", where);
+            Assert.Equal(new object[] { a, b }, ps.Select(x => x.Value));
+            Assert.Equal(2, u);
+        }
+
+        [Fact]
+        public void SelectBuildingJoinsThroughTheChainOfViewJoins()
+        {
+            var gd = Gd("", 1, false);
+            gd.pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 51, categoryId = 5, pTypeId = 3 },
+                new CooItemPatternDTO { ID = 92, categoryId = 9, pTypeId = 3 }, new CooItemPatternDTO { ID = 93, categoryId = 9, pTypeId = 5 } };
+            gd.viewJoins = new List<CooViewJoinDTO> { new CooViewJoinDTO { categoryId = 3, joinCategoryId = 5, baseId = 31, joinPatternId = 51 },
+                new CooViewJoinDTO { categoryId = 5, joinCategoryId = 9, baseId = 52, joinPatternId = 92 } };
+
+            var sql = gd.selectBuilding("3,9");
+
+            Assert.Equal("select  CyvaVel_3.*  ,c92  ,c93  from CyvaVel_3 left join CyvaVel_5 on c31 = c51  left join CyvaVel_9 on c52 = c92 ", sql);
+        }
     }
 
     // Rows as a host hands them over: public types whose keys are properties.
