@@ -22,8 +22,8 @@ namespace zentevio
         }
 
         /// <summary>
-        /// Reads the search form xkey (as GetReportSearchCondition), filters the main category's
-        /// rows by it and counts them per value of the group columns, the largest groups first,
+        /// Reads the search form xkey (as GetReportSearchCondition; a condition takes its field's
+        /// category), filters the main category's rows by it and counts them per value of the group columns, the largest groups first,
         /// at most top groups.
         /// </summary>
         public static DataTable ListCooItemGroup(string xkey, List<CooItemPatternDTO> items, List<CooPageDTO> views, List<CooPageElementDTO> pages, List<CooViewJoinDTO> joins, List<CooConfigurationDTO> cfgs, cUser cur, int top)
@@ -33,6 +33,10 @@ namespace zentevio
             var gd = new GETDATA(new object[] { new Dictionary<string, object> { { "configurations", cfgs }, { "zentevioCrossProcessInit", false }, { "user", cur } } });
             gd.pats = items;
             gd.viewJoins = joins;
+            foreach (var sc in lsc.Where(x => !x.categoryId.HasValue))
+            {
+                sc.categoryId = items.Where(p => p.ID == sc.patternId).Select(p => p.categoryId).FirstOrDefault();
+            }
             var groupPats = lgc.Select(g => items.FirstOrDefault(p => p.ID == g.patternId)).Where(p => p != null).ToList();
             int? mainCategoryId = lsc.Select(x => x.categoryId).FirstOrDefault(x => x > 0) ?? groupPats.Select(p => p.categoryId).FirstOrDefault();
             var parameters = new List<SqlParameter>();

@@ -134,7 +134,7 @@ namespace zentevio
                     switch (p.d.pTypeId)
                     {
                         case 1:
-                            // Field values are looked up by IdList "<patternId>_val1" or "_val2" /
+                            // Field values are looked up by _Key "<patternId>_val1" or "_val2" /
                             // "_val3". Only the first match is used.
                             List<ComboBoxPairs> lcbpcheck = lcbp.Where(m => m._Key == p.d.ID.ToString() + "_" + "val1").ToList();
                             // Checkbox filters apply only when checked ("true" or "1"). An

@@ -155,15 +155,16 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void AnalyticGroupCountsRowsPerValueOfTheChosenColumn()
+        public void AnalyticGroupCountsTheSearchedRowsPerValueOfTheChosenColumn()
         {
             int cat = NewCategory();
-            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity, c2) values (1, newid(), 3), (1, newid(), 3), (1, newid(), 4), (0, newid(), 4)", Conn);
+            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity, c1, c2) values (1, newid(), 'x1', 3), (1, newid(), 'x2', 3), (1, newid(), 'x3', 4), (1, newid(), 'y', 4), (0, newid(), 'x4', 4)", Conn);
             var args = new object[9];
-            args[1] = "[{\"_Key\":\"__Format_Type\",\"_Value\":\"2\"}]";
+            args[1] = "[{\"_Key\":\"__Format_Type\",\"_Value\":\"2\"},{\"_Key\":\"1_val1\",\"_Value\":\"x\"}]";
             args[2] = new List<CooPageDTO> { new CooPageDTO { ID = 1, uri = "/cooindex" } };
-            args[3] = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 2, categoryId = cat, pTypeId = 2 } };
-            args[4] = new List<CooPageElementDTO>();
+            args[3] = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = cat, pTypeId = 5, ParentID = 10 },
+                new CooItemPatternDTO { ID = 2, categoryId = cat, pTypeId = 2 } };
+            args[4] = new List<CooPageElementDTO> { new CooPageElementDTO { ID = 10, pTypeId = 2 } };
             args[5] = new List<CooViewJoinDTO>();
             args[6] = ZentevioTests.Gd(Conn, 1, false).configurations;
 
