@@ -234,6 +234,16 @@ namespace CyvaVel.WcfServer.ServerCore
             cache.Remove("tagNormal:" + companyId);
         }
 
+        /// <summary>
+        /// Drops the company's cached lists (patterns, permissions, pages, events, tags, view
+        /// joins), so the next read loads them again.
+        /// </summary>
+        public static void updateCompanyLists(int companyId)
+        {
+            foreach (var k in new[] { "patterns:", "itemAuth:", "columnAuth:", "pageAuth:", "pageEvent:", "page:", "tagNormal:", "viewJoin:" })
+                cache.Remove(k + companyId);
+        }
+
         public static List<CooViewJoinDTO> ListViewJoins(int companyId)
         {
             return Get("viewJoin:" + companyId, () => Tenant<CooViewJoinDTO>(companyId, "CooViewJoin"));
