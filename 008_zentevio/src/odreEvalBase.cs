@@ -1,7 +1,9 @@
 /*
- * Evaluates the JavaScript expressions of page formulas (GETDATA.getCalFormula) with Jint.
+ * Evaluates the JavaScript expressions of page formulas (GETDATA.getCalFormula) with Jint; the
+ * result is the value's JavaScript text (as String(value) gives it).
  */
 using Jint;
+using Jint.Runtime;
 
 namespace zentevio
 {
@@ -9,7 +11,7 @@ namespace zentevio
     {
         public static object jsEval(string expression)
         {
-            return new Engine().Execute(expression).GetCompletionValue().ToObject();
+            return TypeConverter.ToString(new Engine().Execute(expression).GetCompletionValue());
         }
     }
 }

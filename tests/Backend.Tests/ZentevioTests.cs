@@ -292,14 +292,16 @@ select comment from aspnet_Membership where UserId = @u", Conn, new SqlParameter
             Assert.Equal(2, ((DataTable)wrap.data).Rows[0]["itemId"]);
         }
         [Fact]
-        public void GetTablePagesThePageFieldsWithTheirCount()
+        public void GetTablePagesThePageFieldsWithTheirCountAndStatistics()
         {
             int cat = NewCategory();
             DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity, c1, c2) values (1, newid(), 'a', 1), (1, newid(), 'b', 2), (1, newid(), 'c', 3), (0, newid(), 'd', 4)", Conn);
-            var pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = cat, pTypeId = 5 }, new CooItemPatternDTO { ID = 2, categoryId = cat, pTypeId = 3 } };
+            var pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = cat, pTypeId = 5, t_rootCol = "sum(CyvaVel_" + cat + ".c2)" },
+                new CooItemPatternDTO { ID = 2, categoryId = cat, pTypeId = 3 } };
             var configs = ZentevioTests.Gd(Conn, 1, false).configurations;
             var gd = new GETDATA(new object[] { new Dictionary<string, object> { { "configurations", configs }, { "zentevioCrossProcessInit", false },
-                { "pages", new List<CooPageDTO> { new CooPageDTO { ID = 1, categoryId = cat, assemble = 0, uri = "/NewRecordFrom" } } },
+                { "pages", new List<CooPageDTO> { new CooPageDTO { ID = 1, categoryId = cat, assemble = 0, uri = "/NewRecordFrom" }, new CooPageDTO { ID = 2, pageType = 13, assemble = 1 } } },
+                { "events", new List<CooPageEventDTO> { new CooPageEventDTO { pageId = 2, eventSource = "Total: @([1])" } } },
                 { "elements", new List<CooPageElementDTO> { new CooPageElementDTO { pageId = 1, patternId = 1 }, new CooPageElementDTO { pageId = 1, patternId = 2 } } },
                 { "patterns", pats }, { "pageId", 1 }, { "pageIndex", 1 }, { "pageSize", 2 }, { "lsc", new List<SearchCondition>() } } });
             gd.pats = pats;
@@ -308,6 +310,7 @@ select comment from aspnet_Membership where UserId = @u", Conn, new SqlParameter
             var page = gd.GetTable();
 
             Assert.Equal(3, page.itemCount);
+            Assert.Equal("Total: 6", page.StatisticsSTR);
             Assert.Equal(new[] { "c:3", "b:2" }, page.listItems.Rows.Cast<DataRow>().Select(r => r["__c1"] + ":" + r["__c2"]));
         }
     }
