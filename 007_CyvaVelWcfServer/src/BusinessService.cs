@@ -176,13 +176,17 @@ namespace CyvaVel.WcfServer
         #endregion
 
         #region 改密码服务
-        /// <summary>Changes the caller's own password through the membership provider.</summary>
+        /// <summary>Sets the caller's own password in aspnet_Membership (stored in clear, as CreateUser writes it).</summary>
         public void ChangePassword(string newPassword)
         {
-            this.AspNet_changeDb();
-            var me = SCS.ListCompanyUsers(companyId).First(x => string.Equals(x.UserName, currentUserName, StringComparison.OrdinalIgnoreCase));
-            Membership.Provider.ChangePassword(me.UserName, me.PassWord, newPassword);
+            SetPassword(Guser, newPassword);
             SCS.updateCompanyUsers(companyId);
+        }
+
+        private void SetPassword(Guid userId, string password)
+        {
+            DataProvider.ExecuteSql("update [dbo].[aspnet_Membership] set Password=@Password where UserId=@UserId", dbstring,
+                new SqlParameter("@Password", password), new SqlParameter("@UserId", userId));
         }
         #endregion
 
@@ -221,21 +225,20 @@ namespace CyvaVel.WcfServer
             this.AspNet_changeDb();
             foreach (var u in insertList ?? new List<UserViewDTO>())
             {
-                MembershipCreateStatus status;
-                var m = Membership.Provider.CreateUser(companyId + ":" + u.UserName, u.Password, null, null, null, u.IsApproved, null, out status);
-                if (m == null) throw new InvalidOperationException(status.ToString());
-                u.UserId = (Guid)m.ProviderUserKey;
+                SqlParameter id = new SqlParameter("@UserId", SqlDbType.UniqueIdentifier) { Direction = ParameterDirection.Output };
+                DataProvider.ProcedureScalar("[dbo].[aspnet_Membership_CreateUser]", dbstring, new SqlParameter("@ApplicationName", "CyvaVel"),
+                    new SqlParameter("@UserName", companyId + ":" + u.UserName), new SqlParameter("@Password", u.Password), new SqlParameter("@PasswordSalt", string.Empty),
+                    new SqlParameter("@Email", string.Empty), new SqlParameter("@PasswordQuestion", string.Empty), new SqlParameter("@PasswordAnswer", string.Empty),
+                    new SqlParameter("@IsApproved", u.IsApproved), new SqlParameter("@CurrentTimeUtc", DateTime.Now), new SqlParameter("@CreateDate", DateTime.Now),
+                    new SqlParameter("@UniqueEmail", SqlDbType.BigInt), new SqlParameter("@PasswordFormat", SqlDbType.BigInt), id);
+                u.UserId = new Guid(id.Value.ToString());
                 UserDetails(u);
             }
             foreach (var u in updateList ?? new List<UserViewDTO>())
             {
                 var c = SCS.ListCompanyUsers(companyId).FirstOrDefault(x => x.UserId == u.UserId);
                 if (c == null) continue;
-                var m = Membership.GetUser(c.UserName);
-                m.IsApproved = u.IsApproved;
-                Membership.UpdateUser(m);
-                if (!string.IsNullOrEmpty(u.Password) && u.Password != c.PassWord)
-                    Membership.Provider.ChangePassword(c.UserName, c.PassWord, u.Password);
+                if (!string.IsNullOrEmpty(u.Password)) SetPassword(u.UserId, u.Password);
                 var old = Roles.GetRolesForUser(c.UserName);
                 if (old.Length > 0) Roles.RemoveUserFromRoles(c.UserName, old);
                 UserDetails(u);
@@ -248,12 +251,12 @@ namespace CyvaVel.WcfServer
             Touch("Users");
         }
 
-        /// <summary>Writes the company, name and department of a user and puts it in its roles.</summary>
+        /// <summary>Writes the company, name, department and approval of a user and puts it in its roles.</summary>
         private void UserDetails(UserViewDTO u)
         {
             DataProvider.ExecuteSql(@"update [dbo].[aspnet_Users] set companyId=@companyId, xingming=@xingming, departmentId=@departmentId where UserId=@UserId
-                update [dbo].[aspnet_Membership] set companyId=@companyId where UserId=@UserId", dbstring,
-                new SqlParameter("@companyId", companyId), new SqlParameter("@xingming", (object)u.xingming ?? DBNull.Value),
+                update [dbo].[aspnet_Membership] set companyId=@companyId, IsApproved=@IsApproved where UserId=@UserId", dbstring,
+                new SqlParameter("@companyId", companyId), new SqlParameter("@IsApproved", u.IsApproved), new SqlParameter("@xingming", (object)u.xingming ?? DBNull.Value),
                 new SqlParameter("@departmentId", (object)u.departmentId ?? DBNull.Value), new SqlParameter("@UserId", u.UserId));
             var ids = (u.roles ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(Guid.Parse).ToList();
             var names = db.aspnet_Roles.Where(r => ids.Contains(r.RoleId) && r.companyId == companyId).Select(r => r.RoleName).ToArray();

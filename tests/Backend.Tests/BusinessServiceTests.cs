@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SqlClient;
 using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Description;
@@ -8,7 +7,7 @@ using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfServer;
 using CyvaVel.WcfServer.ServerCore;
-using MIDALOR.COM.SQLWrap;
+using CyvaVel.Data.Mapping;
 using WcfIdentity;
 using Xunit;
 
@@ -89,6 +88,12 @@ namespace Backend.Tests
         private void Do(Action<IBusinessService> call) { f.Call(f.A, s => { call(s); return 0; }); }
         private static string N() { return "n" + Guid.NewGuid().ToString("N").Substring(0, 8); }
         private static List<T> L<T>(params T[] x) { return x.ToList(); }
+
+        /// <summary>Adds a row that no operation of the service writes (tags, template files).</summary>
+        private static void Seed<E>(E row) where E : class
+        {
+            using (var db = new CyvaVelEntities()) { db.Set<E>().Add(row); db.SaveChanges(); }
+        }
 
         [Fact]
         public void CompanyIsTheCallers()
@@ -294,14 +299,14 @@ namespace Backend.Tests
             var role = Guid.NewGuid();
             Do(s => s.BulkAdapterTagAuthUserRoles(L(new CooTagAuthUserRoleView { tagAuthId = t.ID, categoryId = 507, authStr = role.ToString(), isRole = true }), null, null));
             Assert.Equal(role, Call(s => s.listTagAuthUserRole("tagAuthId == " + t.ID)).Single().roleId);
-            DataProvider.ExecuteSql("insert into [dbo].[CooTagNormal](tagName, companyId, categoryId) values('hot', @c, 507)", SCS.databaseString(f.A), new SqlParameter("@c", f.A));
+            Seed(new CooTagNormal { tagName = "hot", companyId = f.A, categoryId = 507 });
             Assert.Equal("hot", Call(s => s.listTags("categoryId == 507")).Single().tagName);
         }
 
         [Fact]
         public void TemplatesAreListed()
         {
-            DataProvider.ExecuteSql("insert into [dbo].[CooTemplateFile](filename, companyId) values('bill.xlsx', @c)", SCS.databaseString(f.A), new SqlParameter("@c", f.A));
+            Seed(new CooTemplateFile { filename = "bill.xlsx", companyId = f.A });
             Assert.Equal("bill.xlsx", Call(s => s.listTemplates("filename.EndsWith(\".xlsx\")")).Single().filename);
         }
 
