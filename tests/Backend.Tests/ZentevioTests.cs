@@ -313,5 +313,25 @@ select comment from aspnet_Membership where UserId = @u", Conn, new SqlParameter
             Assert.Equal("Total: 6", page.StatisticsSTR);
             Assert.Equal(new[] { "c:3", "b:2" }, page.listItems.Rows.Cast<DataRow>().Select(r => r["__c1"] + ":" + r["__c2"]));
         }
+        [Fact]
+        public void MergeColumnCopiesTheExtensionColumnOfTheSameIdentity()
+        {
+            int ext = Rnd.Next(100000, 999999);
+            Guid a = Guid.NewGuid(), b = Guid.NewGuid();
+            DataProvider.ExecuteSql("create table CyvaVel_" + ext + " (ID int identity(1,1) primary key, [status] int, server_identity nvarchar(36), c1 uniqueidentifier, c2 nvarchar(max))", Conn);
+            DataProvider.ExecuteSql("insert into CyvaVel_" + ext + " ([status], server_identity, c1, c2) values (1, @a, @ga, 'blue'), (1, @x, @gx, 'red')", Conn,
+                new SqlParameter("@a", a.ToString()), new SqlParameter("@ga", a), new SqlParameter("@x", Guid.NewGuid().ToString()), new SqlParameter("@gx", Guid.NewGuid()));
+            var source = new DataTable();
+            source.Columns.Add("server_identity", typeof(string));
+            source.Rows.Add(a.ToString());
+            source.Rows.Add(b.ToString());
+            var gd = ZentevioTests.Gd(Conn, 1, false);
+            gd.pats = new List<CooItemPatternDTO>();
+            gd.viewJoins = new List<CooViewJoinDTO>();
+
+            var merged = gd.mergeColumn(gd, source, ext, new List<SearchCondition>(), 2, 1);
+
+            Assert.Equal(new[] { "blue", "" }, merged.Rows.Cast<DataRow>().Select(r => r["__c2"] as string ?? ""));
+        }
     }
 }
