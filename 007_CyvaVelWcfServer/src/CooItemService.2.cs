@@ -6,23 +6,76 @@ using CyvaVel.Data.Mapping;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfCommon;
 using CyvaVel.Data;
+using CyvaVel.Core;
 
 namespace CyvaVel.WcfServer
 {
     public partial class CooItemService : BaseService, ICooItemService
     {
         /// <summary>
-        /// Always returns a new empty list; clist, cateId and companyId are not read.
+        /// Builds unsaved items of category cateId: each value goes to its pattern's fixed column
+        /// (the caller's IndexColumnMapping) or as a &lt;patternId:value/&gt; tag into the SET column
+        /// of its field type.
         /// </summary>
         public List<CooItem> MakeListFromItem(List<ListItemValuePair> clist, int cateId, int companyId)
         {
             List<CooItem> itemList = new List<CooItem>();
+            var columns = this.companyId > 0 ? SCS.IndexColumnMapping(this.companyId, cateId) : new Dictionary<int, string>();
+            foreach (var lvp in clist)
+            {
+                var ci = new CooItem { categoryId = cateId, companyId = companyId, status = 1, depth = 0, t = DateTime.Now, stringSET = "", intSET = "", floatSET = "", datetimeSET = "", userSET = "", boolSET = "", wikiSET = "", attachmentSET = "", tagSET = "", userGroupSET = "", statGroupSET = "" };
+                foreach (var v in lvp.list ?? new List<ItemValuePair>())
+                {
+                    if (v.value == null) continue;
+                    string s = v.value.ToString();
+                    string col;
+                    if (columns.TryGetValue(v.patternId, out col))
+                    {
+                        var p = typeof(CooItem).GetProperty(col);
+                        var t = Nullable.GetUnderlyingType(p.PropertyType);
+                        p.SetValue(ci, t == typeof(Guid) ? (object)new Guid(s) : Convert.ChangeType(s, t), null);
+                        continue;
+                    }
+                    string tag = "<" + v.patternId + ":" + s.ProtectSpecChar() + "/>";
+                    switch (v.ptyeId)
+                    {
+                        case 1: ci.boolSET += tag; break;
+                        case 2: case 3: ci.intSET += tag; break;
+                        case 4: ci.floatSET += tag; break;
+                        case 6: ci.datetimeSET += tag; break;
+                        case 7: ci.wikiSET += tag; break;
+                        case 10: case 11: ci.attachmentSET += tag; break;
+                        case 12: ci.userSET += tag; break;
+                        case 13: ci.workflowId = Convert.ToInt32(s); break;
+                        case 15: ci.status = Convert.ToInt32(s); break;
+                        case 16: ci.indexId = Convert.ToInt32(s); break;
+                        case 17: ci.tagSET += tag; break;
+                        case 18: ci.parentId = MappingId(Convert.ToInt32(s), cateId); break;
+                        case 19: ci.userGroupSET += tag; break;
+                        case 20: ci.statGroupSET += tag; break;
+                        case 21: ci.isPublic = Convert.ToBoolean(s); break;
+                        default: ci.stringSET += tag; break;
+                    }
+                }
+                itemList.Add(ci);
+            }
             return itemList;
         }
 
+        /// <summary>
+        /// Saves a new item of the caller's company; returns its indexId (the next one of the
+        /// category unless the values give one).
+        /// </summary>
         public int createItem(ListItemValuePair item)
         {
-            return 0;
+            var ci = MakeListFromItem(new List<ListItemValuePair> { item }, item.categoryId, companyId)[0];
+            if (ci.indexId == null)
+            {
+                ci.indexId = (ctx.CooItems.Where(x => x.companyId == companyId && x.categoryId == item.categoryId).Max(x => x.indexId) ?? 0) + 1;
+            }
+            ctx.CooItems.Add(ci);
+            ctx.SaveChanges();
+            return ci.indexId.Value;
         }
         private bool CheckPageAuth(int pageId)
         {
@@ -32,11 +85,20 @@ namespace CyvaVel.WcfServer
             return SCS.ListCompanyPageAuth(companyId).Any(x => x.pageId == pageId && Grole.ToLower().Contains(x.roleId.ToString().ToLower()));
         }
         /// <summary>
-        /// Always returns string.Empty; callers cannot tell success from an error here.
+        /// Creates the items in category cateId; returns string.Empty, or why nothing was created.
         /// </summary>
         public string bulkCreateItem(List<ListItemValuePair> clist, int cateId, int pageId)
         {
             string errorStr = string.Empty;
+            if (!CheckPageAuth(pageId))
+            {
+                return "no page auth";
+            }
+            foreach (var item in clist)
+            {
+                item.categoryId = cateId;
+                createItem(item);
+            }
             return errorStr;
             
         }
