@@ -102,22 +102,28 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void UpdateCreateItemInsertsANewItem()
+        public void UpdateCreateItemInsertsANewItemWithItsRelatedListAndRemovesTheMarkedOnes()
         {
-            int cat = NewCategory();
+            int cat = NewCategory(), child = Rnd.Next(100000, 999999);
+            DataProvider.ExecuteSql("create table CyvaVel_" + child + " (ID int identity(1,1) primary key, [status] int, server_identity uniqueidentifier, c5 nvarchar(max), c6 uniqueidentifier)", Conn);
+            DataProvider.ExecuteSql("insert into CyvaVel_" + child + " ([status], server_identity, c5) values (1, newid(), 'old leaf')", Conn);
             var gd = ZentevioTests.Gd(Conn, 1, false);
             gd.pats = new List<CooItemPatternDTO>();
-            gd.viewJoins = new List<CooViewJoinDTO>();
-            var item = new ListItemValuePair { categoryId = cat, list = new List<ItemValuePair>() };
-            item.PUSH(1, 5, "plum").PUSH(2, 2, 9);
+            gd.viewJoins = new List<CooViewJoinDTO> { new CooViewJoinDTO { viewId = child, baseId = 6 } };
+            var item = new ListItemValuePair { categoryId = cat }.PUSH(1, 5, "plum").PUSH(2, 2, 9);
+            item.relatedList = new List<ListItemValuePair> { new ListItemValuePair { categoryId = child }.PUSH(5, 5, "new leaf"),
+                new ListItemValuePair { categoryId = child, itemId = -1, list = new List<ItemValuePair>() } };
 
             int id = gd.updateCreateItem(new List<ListItemValuePair> { item }, gd);
 
-            var dt = DataProvider.GetDataTable("select * from CyvaVel_" + cat + " where ID = " + id, Conn);
-            Assert.Equal("plum", dt.Rows[0]["c1"]);
-            Assert.Equal(9, dt.Rows[0]["c2"]);
-            Assert.Equal(1, dt.Rows[0]["status"]);
-            Assert.NotEqual(DBNull.Value, dt.Rows[0]["server_identity"]);
+            var row = DataProvider.GetDataTable("select * from CyvaVel_" + cat + " where ID = " + id, Conn).Rows[0];
+            Assert.Equal("plum", row["c1"]);
+            Assert.Equal(9, row["c2"]);
+            Assert.Equal(1, row["status"]);
+            var kids = DataProvider.GetDataTable("select * from CyvaVel_" + child + " order by ID", Conn).Rows.Cast<DataRow>().ToList();
+            Assert.Equal(new object[] { 0, 1 }, kids.Select(r => r["status"]));
+            Assert.Equal("new leaf", kids[1]["c5"]);
+            Assert.Equal(row["server_identity"], kids[1]["c6"]);
         }
 
         [Fact]
