@@ -339,5 +339,21 @@ select comment from aspnet_Membership where UserId = @u", Conn, new SqlParameter
 
             Assert.Equal(new[] { "blue", "" }, merged.Rows.Cast<DataRow>().Select(r => r["__c2"] as string ?? ""));
         }
+        [Fact]
+        public void EntireSubListAddsTheLiveChildrenOfTheItem()
+        {
+            int cat = NewCategory(), child = Rnd.Next(100000, 999999);
+            Guid parent = Guid.NewGuid();
+            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity) values (1, @p)", Conn, new SqlParameter("@p", parent));
+            DataProvider.ExecuteSql("create table CyvaVel_" + child + " (ID int identity(1,1) primary key, [status] int, server_identity uniqueidentifier, c6 uniqueidentifier)", Conn);
+            DataProvider.ExecuteSql("insert into CyvaVel_" + child + " ([status], server_identity, c6) values (1, newid(), @p), (0, newid(), @p), (1, newid(), newid())", Conn, new SqlParameter("@p", parent));
+            var gd = ZentevioTests.Gd(Conn, 1, false);
+            var item = new ListItemValuePair { categoryId = cat, itemId = 1, relatedList = new List<ListItemValuePair>() };
+
+            gd.EntireSubList(cat, child, 6, ref item);
+
+            Assert.Equal(new[] { 1 }, item.relatedList.Select(x => x.itemId));
+            Assert.Equal(child, item.relatedList[0].categoryId);
+        }
     }
 }
