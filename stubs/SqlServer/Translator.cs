@@ -26,9 +26,38 @@ class Translator
         var sig = Enumerable.Range(0, t.Count).Where(i => t[i].K != 0).ToList();
         if (sig.Count >= 3 && t[sig[0]].L == "create" && t[sig[1]].L == "table") return CreateTable(sig[2]);
         if (sig.Count >= 3 && t[sig[0]].L == "alter" && t[sig[1]].L == "table") return AlterTable(sig);
+        AliasEquals();
         if (sig.Count >= 2 && t[sig[0]].L == "insert" && t[sig[1]].L != "into") t[sig[0]].T = "insert into";
         if (sig.Count >= 2 && t[sig[0]].L == "delete" && t[sig[1]].L != "from") t[sig[0]].T = "delete from";
         return Emit(0, t.Count);
+    }
+
+    // select name = expr  ->  select expr as name
+    void AliasEquals()
+    {
+        for (int s = 0; s < t.Count; s++)
+        {
+            if (t[s].K != 1 || t[s].L != "select") continue;
+            int i = Next(s, t.Count);
+            if (Is(i, t.Count, "distinct")) i = Next(i, t.Count);
+            if (Is(i, t.Count, "top")) { i = Next(i, t.Count); if (i < t.Count && t[i].T == "(") i = Close(i); i = Next(i, t.Count); }
+            int st = i;
+            for (; i <= t.Count; i++)
+            {
+                if (i < t.Count && t[i].T == "(") { i = Close(i); continue; }
+                bool end = i >= t.Count || (t[i].K == 1 && t[i].L is "from" or "into" or "where" or "group" or "order" or "union" or "having") || (t[i].K == 4 && t[i].T == ")");
+                if (!end && !(t[i].K == 4 && t[i].T == ",")) continue;
+                int a = st; while (a < i && t[a].K == 0) a++;
+                int b = Next(a, i);
+                if (a < i && (t[a].K == 1 || t[a].K == 5) && b < i && t[b].T == "=")
+                {
+                    var name = t[a].T; t[a].T = ""; t[b].T = "";
+                    t.Insert(i, new Tok { T = " as " + name + " ", K = 4 }); i++;
+                }
+                if (end) break;
+                st = i + 1;
+            }
+        }
     }
 
     // ---------- lexer ----------

@@ -5,7 +5,8 @@
 set check_function_bodies = off;
 create schema if not exists dbo;
 create table if not exists dbo._colcase(lname text primary key, name text);
-create table if not exists dbo._tsql_proc(name text primary key, src text);
+create table if not exists dbo._tsql_proc(name text primary key, src text, oname text);
+create table if not exists dbo._tsql_param(proc text, name text, parameter_id int, type text);
 
 create or replace function dbo.tsql_concat(text, text) returns text language sql immutable as $$ select $1 || $2 $$;
 create operator dbo.+ (leftarg = text, rightarg = text, function = dbo.tsql_concat);
@@ -32,3 +33,21 @@ create or replace function dbo.ufn_regexmatchnumberic(input text, pattern text) 
 language sql immutable as $$ select cast(nullif(regexp_replace(regexp_substr(input, pattern), '^\+', ''), '') as numeric) $$;
 create or replace function dbo.ufn_regexmatchdatetime(input text, pattern text) returns timestamp
 language sql immutable as $$ select cast(nullif(regexp_substr(input, pattern), '') as timestamp) $$;
+
+-- catalog views for the lookups of procedures (T-SQL procedures are kept in dbo._tsql_proc by the stand-in)
+create schema if not exists sys;
+create or replace view sys.types as select * from (values (56, 'int'), (231, 'nvarchar'), (231, 'sysname'), (36, 'uniqueidentifier'),
+  (61, 'datetime'), (104, 'bit'), (106, 'decimal'), (108, 'numeric'), (62, 'float'), (127, 'bigint'), (167, 'varchar'), (99, 'ntext'),
+  (35, 'text'), (52, 'smallint'), (48, 'tinyint'), (59, 'real'), (42, 'datetime2'), (40, 'date'), (165, 'varbinary'), (175, 'char'),
+  (239, 'nchar'), (60, 'money'), (241, 'xml')) t(system_type_id, name);
+create or replace view sys.procedures as select abs(hashtext(p.name)) as object_id, p.oname as name, 'P'::text as type from dbo._tsql_proc p;
+create or replace view sys.objects as
+  select object_id, name, type from sys.procedures
+  union all select c.oid::int, c.relname::text, 'U' from pg_class c join pg_namespace n on n.oid = c.relnamespace where n.nspname = 'dbo' and c.relkind = 'r';
+create or replace view sys.tables as select object_id, name from sys.objects where type = 'U';
+create or replace view sys.parameters as
+  select abs(hashtext(p.proc)) as object_id, p.name, p.parameter_id, t.system_type_id from dbo._tsql_param p
+  left join (select distinct on (name) name, system_type_id from sys.types) t on t.name = p.type;
+create or replace function dbo.object_id(n text) returns int language sql stable as $$
+  select o.object_id from sys.objects o
+  where lower(o.name) = lower(btrim(regexp_replace(n, '^\s*\[?(dbo|public)\]?\.', '', 'i'), '[]"')) limit 1 $$;
