@@ -355,5 +355,20 @@ select comment from aspnet_Membership where UserId = @u", Conn, new SqlParameter
             Assert.Equal(new[] { 1 }, item.relatedList.Select(x => x.itemId));
             Assert.Equal(child, item.relatedList[0].categoryId);
         }
+        [Fact]
+        public void GetTable3ReadsTheViewColumnsOfTheFilteredPage()
+        {
+            int cat = NewCategory();
+            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity, c1, c2) values (1, newid(), 'a', 1), (1, newid(), 'b', 2), (1, newid(), 'c', 3)", Conn);
+            var gd = new GETDATA(new object[] { new Dictionary<string, object> { { "configurations", ZentevioTests.Gd(Conn, 1, false).configurations },
+                { "zentevioCrossProcessInit", false }, { "pages", new List<CooPageDTO> { new CooPageDTO { ID = 1 } } }, { "pageId", 1 }, { "elements", new List<CooPageElementDTO>() } } });
+            gd.pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = cat, pTypeId = 5 }, new CooItemPatternDTO { ID = 2, categoryId = cat, pTypeId = 3 } };
+            gd.viewJoins = new List<CooViewJoinDTO>();
+
+            var t = gd.GetTable3(cat, new List<SearchCondition> { new SearchCondition(2, "1", 3, 3, null, cat) }, 1, 10, "{ \"" + cat + "\": [1] }");
+
+            Assert.Equal(new[] { "c", "b" }, t.dt.Rows.Cast<DataRow>().Select(r => (string)r["c1"]));
+            Assert.False(t.dt.Columns.Contains("c2"));
+        }
     }
 }
