@@ -66,6 +66,24 @@ namespace Backend.Tests
 
             Assert.Equal("select  CyvaVel_3.*  ,c92  ,c93  from CyvaVel_3 left join CyvaVel_5 on c31 = c51  left join CyvaVel_9 on c52 = c92 ", sql);
         }
+        [Fact]
+        public void ColumnSyncMapsANewRecordOntoTheTargetCategory()
+        {
+            var maps = new List<CooTransformColumnDTO> { new CooTransformColumnDTO { source_column_id = 1, target_column_id = 11, source_category_id = 4, target_category_id = 6 },
+                new CooTransformColumnDTO { source_column_id = 3, target_column_id = 12, source_category_id = 4, target_category_id = 6 } };
+            var gd = new GETDATA(new object[] { new Dictionary<string, object> { { "configurations", Gd("", 1, false).configurations },
+                { "zentevioCrossProcessInit", false }, { "transformColumns", maps } } });
+            gd.pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = 4, pTypeId = 5 }, new CooItemPatternDTO { ID = 3, categoryId = 4, pTypeId = 16 } };
+            var source = new ListItemValuePair { categoryId = 4 }.PUSH(1, 5, "fig");
+
+            var records = gd.columnSync(9, new List<ListItemValuePair> { source });
+
+            var r = records.Single();
+            Assert.Equal(6, r.categoryId);
+            Assert.Equal("fig", r.GETVAL(11));
+            Assert.Equal(source.server_identity, r.GETVAL(12));
+            Assert.NotEqual(Guid.Empty, source.server_identity);
+        }
     }
 
     // Rows as a host hands them over: public types whose keys are properties.
