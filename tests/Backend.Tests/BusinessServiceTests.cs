@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Description;
+using System.Threading;
 using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfServer;
 using CyvaVel.WcfServer.ServerCore;
-using CyvaVel.Data.Mapping;
+using System.Data.SqlClient;
+using MIDALOR.COM.SQLWrap;
 using WcfIdentity;
 using Xunit;
 
@@ -27,7 +29,11 @@ namespace Backend.Tests
         {
             Open(typeof(AccountService), typeof(IAccountService), false);
             Open(typeof(BusinessService), typeof(IBusinessService), true).Description.Behaviors.Add(new MessageBehaviourExtension());
-            foreach (var h in hosts) h.Open();
+            // On Mono, opening the hosts leaves an ambient transaction on the opening thread, which
+            // the test's own connections would then enlist in; a thread of their own keeps it away.
+            var opener = new Thread(() => { foreach (var h in hosts) h.Open(); });
+            opener.Start();
+            opener.Join();
             A = Register("boss", "pw1");
             B = Register("boss", "pw1");
         }
@@ -90,9 +96,9 @@ namespace Backend.Tests
         private static List<T> L<T>(params T[] x) { return x.ToList(); }
 
         /// <summary>Adds a row that no operation of the service writes (tags, template files).</summary>
-        private static void Seed<E>(E row) where E : class
+        private void Seed(string insert)
         {
-            using (var db = new CyvaVelEntities()) { db.Set<E>().Add(row); db.SaveChanges(); }
+            DataProvider.ExecuteSql(insert, SCS.databaseString(f.A), new SqlParameter("@c", f.A));
         }
 
         [Fact]
@@ -299,14 +305,14 @@ namespace Backend.Tests
             var role = Guid.NewGuid();
             Do(s => s.BulkAdapterTagAuthUserRoles(L(new CooTagAuthUserRoleView { tagAuthId = t.ID, categoryId = 507, authStr = role.ToString(), isRole = true }), null, null));
             Assert.Equal(role, Call(s => s.listTagAuthUserRole("tagAuthId == " + t.ID)).Single().roleId);
-            Seed(new CooTagNormal { tagName = "hot", companyId = f.A, categoryId = 507 });
+            Seed("insert into [dbo].[CooTagNormal](tagName, companyId, categoryId) values('hot', @c, 507)");
             Assert.Equal("hot", Call(s => s.listTags("categoryId == 507")).Single().tagName);
         }
 
         [Fact]
         public void TemplatesAreListed()
         {
-            Seed(new CooTemplateFile { filename = "bill.xlsx", companyId = f.A });
+            Seed("insert into [dbo].[CooTemplateFile](filename, companyId) values('bill.xlsx', @c)");
             Assert.Equal("bill.xlsx", Call(s => s.listTemplates("filename.EndsWith(\".xlsx\")")).Single().filename);
         }
 
