@@ -51,3 +51,10 @@ create or replace view sys.parameters as
 create or replace function dbo.object_id(n text) returns int language sql stable as $$
   select o.object_id from sys.objects o
   where lower(o.name) = lower(btrim(regexp_replace(n, '^\s*\[?(dbo|public)\]?\.', '', 'i'), '[]"')) limit 1 $$;
+
+-- SqlBulkCopy asks for the collations of the target table's columns (one row per column, in order)
+create or replace function dbo.sp_tablecollations_100(object text)
+returns table(colid int, name text, tds_collation bytea, collation_name text) language sql stable as $$
+  select a.attnum::int, a.attname::text, null::bytea, null::text from pg_attribute a
+  where a.attrelid = to_regclass('dbo.' || lower(btrim(regexp_replace(object, '^.*\.', ''), '[]"'))) and a.attnum > 0 and not a.attisdropped
+  order by a.attnum $$;
