@@ -217,7 +217,8 @@ namespace Backend.Tests
             var names = Call(s => s.listRolesDTO(null)).Select(x => x.RoleName).ToList();
             Assert.Contains(f.A + ":temp", names);
             Assert.DoesNotContain(f.A + ":clerk2", names);
-            Assert.True(Call(s => s.delRoles(Call(x => x.listRolesDTO("RoleName == \"" + f.A + ":temp\"")).Single().RoleId.ToString())));
+            var temp = Call(s => s.listRolesDTO("RoleName == \"" + f.A + ":temp\"")).Single().RoleId.ToString();
+            Assert.True(Call(s => s.delRoles(temp)));
         }
 
         [Fact]
