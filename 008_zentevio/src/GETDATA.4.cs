@@ -370,7 +370,7 @@ public string replace_s2(string b)
 
 
     var presite = fileServer;
-    b = Regex.Replace(b, "FilePath\":\"([^\"]+)\"", m =>
+    b = Regex.Replace(b, "\"FilePath\":\"([^\"]+)\"", m =>
     {
         return "\"FilePath\":\"" + presite + "/" + m.Groups[1].Value + "\"";
     });

@@ -84,6 +84,22 @@ namespace Backend.Tests
             Assert.Equal(source.server_identity, r.GETVAL(12));
             Assert.NotEqual(Guid.Empty, source.server_identity);
         }
+        [Fact]
+        public void ReplaceDatatableTurnsReferenceCellsIntoObjects()
+        {
+            var configs = Gd("", 1, false).configurations;
+            configs.Add(new CooConfigurationDTO { configuration_key = "fileServer", configuration_value = "http://files" });
+            var gd = new GETDATA(new object[] { new Dictionary<string, object> { { "configurations", configs }, { "zentevioCrossProcessInit", false } } });
+            var dt = new DataTable();
+            dt.Columns.Add("c1");
+            dt.Columns.Add("__c3");
+            dt.Rows.Add("x", "{ \"att_identity\":\"a1\",\"FilePath\":\"5/a.png\" }");
+
+            var row = (Newtonsoft.Json.Linq.JObject)gd.replace_datatable(dt).Single();
+
+            Assert.Equal("x", (string)row["c1"]);
+            Assert.Equal("http://files/5/a.png", (string)row["__c3"]["FilePath"]);
+        }
     }
 
     // Rows as a host hands them over: public types whose keys are properties.
