@@ -58,3 +58,8 @@ returns table(colid int, name text, tds_collation bytea, collation_name text) la
   select a.attnum::int, a.attname::text, null::bytea, null::text from pg_attribute a
   where a.attrelid = to_regclass('dbo.' || lower(btrim(regexp_replace(object, '^.*\.', ''), '[]"'))) and a.attnum > 0 and not a.attisdropped
   order by a.attnum $$;
+
+-- ISNULL: COALESCE, and a bit column with an integer default (isnull(flag, 0))
+create or replace function dbo.isnull(anycompatible, anycompatible) returns anycompatible language sql immutable as $$ select coalesce($1, $2) $$;
+create or replace function dbo.isnull(boolean, integer) returns boolean language sql immutable as $$ select coalesce($1, $2 <> 0) $$;
+create or replace function dbo.isnull(text, text) returns text language sql immutable as $$ select coalesce($1, $2) $$;
