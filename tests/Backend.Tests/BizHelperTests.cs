@@ -272,5 +272,57 @@ namespace Backend.Tests
             Assert.Equal("done", (string)JObject.Parse((string)row["__c4"])["statusName"]);
             Assert.Equal("b.png", (string)JArray.Parse((string)row["__c5"]).Single()["Filename"]);
         }
+
+        [Fact]
+        public void ImportZipImagesStoresImagesThumbnailsAndRows()
+        {
+            var work = Path.Combine(Path.GetTempPath(), "biz_zip_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(work, "src", "A1"));
+            using (var bmp = new System.Drawing.Bitmap(300, 100))
+                bmp.Save(Path.Combine(work, "src", "A1", "x.png"), System.Drawing.Imaging.ImageFormat.Png);
+            new ICSharpCode.SharpZipLib.Zip.FastZip().CreateZip(Path.Combine(work, "in.zip"), Path.Combine(work, "src"), true, null);
+            var kv = new Dictionary<string, string> { { "db_conn", Conn }, { "temp_folder", Path.Combine(work, "temp") }, { "att_folder", Path.Combine(work, "att") },
+                { "debug_log", Path.Combine(work, "log") }, { "companyid", "5" } };
+            var args = new object[9];
+            args[5] = new cUser { UserId = Guid.NewGuid() };
+            args[7] = kv.Select(x => new CooConfigurationDTO { configuration_key = x.Key, configuration_value = x.Value }).ToList();
+            args[8] = Path.Combine(work, "in.zip");
+
+            long ms;
+            var rows = AttachmentImporter.Import_Zip_Images(args, out ms);
+
+            var r = rows.Rows.Cast<DataRow>().Single();
+            Assert.Equal("A1", r["sku"]);
+            var file = Path.Combine(work, "att", ((string)r["FilePath"]).Replace('\\', Path.DirectorySeparatorChar));
+            Assert.True(File.Exists(file));
+            Assert.True(Directory.GetFiles(Path.GetDirectoryName(file), "*.png", SearchOption.AllDirectories).Length == 2);
+            Assert.Equal(1, Convert.ToInt32(DataProvider.ExecuteScalar("select count(*) from Attachment where att_identity = @a", Conn, new SqlParameter("@a", r["att_identity"]))));
+            Assert.False(Directory.Exists(Path.Combine(work, "temp")));
+        }
+
+        [Fact]
+        public void ImportBulkCopiesAcceptedRowsAndRecordsTheRejected()
+        {
+            int cat = NewCategory(", c5 nvarchar(max)");
+            var fileServer = Path.Combine(Path.GetTempPath(), "biz_import_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            var dt = new DataTable();
+            dt.Columns.Add("Qty");
+            dt.Rows.Add("5");
+            dt.Rows.Add("x");
+            var args = new List<object> { null, new List<CooStatusDTO>(), new List<cUser>(), new List<CooStatusMapDTO>(),
+                new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 5, categoryId = cat, pName = "Qty", pTypeId = 5, validator = @"^\d+$" } }, null, null,
+                new List<CooConfigurationDTO> { new CooConfigurationDTO { configuration_key = "fileServer", configuration_value = fileServer },
+                    new CooConfigurationDTO { configuration_key = "companyId", configuration_value = "5" } } };
+
+            int ok, failed;
+            long ms;
+            var errors = AttachmentImporter.Import(args, dt, Conn, out ok, out failed, out ms);
+
+            Assert.Equal(1, ok);
+            Assert.Equal(1, failed);
+            Assert.True(errors.ID > 0);
+            Assert.True(File.Exists(Path.Combine(fileServer, errors.FilePath.Replace('\\', Path.DirectorySeparatorChar))));
+            Assert.Equal("5", DataProvider.ExecuteScalar("select c5 from CyvaVel_" + cat, Conn));
+        }
     }
 }
