@@ -1,6 +1,6 @@
 /*
  * zentevio's own helpers: a log, the reply wrapper of the site-designer jobs, and the mobile push
- * MobileAlert sends through (a JPush-style push request; its stand-in comes with issue 13).
+ * MobileAlert sends through (a JPush push request; its stand-in is stubs/ApiServers).
  */
 using System;
 using System.Collections.Generic;
@@ -34,7 +34,7 @@ namespace zentevio
             return new ReturnWrap { message = message, returnCode = returnCode };
         }
 
-        /// <summary>Push address; the JPush push API unless set (a stand-in sets it).</summary>
+        /// <summary>Push address: the JPush push API.</summary>
         public static string pushUrl = "https://api.jpush.cn/v3/push";
 
         /// <summary>

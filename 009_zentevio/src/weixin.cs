@@ -66,16 +66,17 @@ namespace zentevio
            string repeat_day_of_month,
            int? timezone)
         {
-            // Each time value becomes whole seconds, counted as DateTime.UtcNow minus the given
-            // value; a null input stays null in the JSON.
-            var newStart_time = start_time.HasValue ? (long?)DateTime.UtcNow.Subtract((DateTime)start_time).TotalSeconds : null;
-            var newEnd_time = end_time.HasValue ? (long?)DateTime.UtcNow.Subtract((DateTime)end_time).TotalSeconds : null;
-            var newRepeat_until = repeat_until.HasValue ? (long?)DateTime.UtcNow.Subtract((DateTime)repeat_until).TotalSeconds : null;
+            // Each time value becomes whole Unix seconds (UTC); a null input stays null in the JSON.
+            var newStart_time = start_time.HasValue ? (long?)((DateTime)start_time).ToUniversalTime().Subtract(new DateTime(1970, 1, 1)).TotalSeconds : null;
+            var newEnd_time = end_time.HasValue ? (long?)((DateTime)end_time).ToUniversalTime().Subtract(new DateTime(1970, 1, 1)).TotalSeconds : null;
+            var newRepeat_until = repeat_until.HasValue ? (long?)((DateTime)repeat_until).ToUniversalTime().Subtract(new DateTime(1970, 1, 1)).TotalSeconds : null;
             // The placeholder lets attendees go into the JSON as raw text instead of as a quoted
             // string. The caller must pass a valid JSON array, such as "[]".
             var newAttendees = "<<attendees>>";
             var newa = new
             {
+                schedule = new
+                {
                 schedule_id,
                 organizer,
                 start_time = newStart_time,
@@ -94,6 +95,7 @@ namespace zentevio
                 repeat_day_of_week = "<<repeat_day_of_week>>",
                 repeat_day_of_month = "<<repeat_day_of_month>>",
                 timezone
+                }
             };
             // The placeholders are replaced only after serializing. Each one matches only with its
             // surrounding quotes, so the quotes must stay in the search text.
@@ -162,13 +164,12 @@ namespace zentevio
             string repeat_day_of_month,
             int? timezone)
         {
-            // Uses the same seconds conversion as scheduleupdate: UtcNow minus each time, so
-            // values in the future come out negative.
-            var newStart_time = start_time.HasValue ? (long?)DateTime.UtcNow.Subtract((DateTime)start_time).TotalSeconds : null;
-            var newEnd_time = end_time.HasValue ? (long?)DateTime.UtcNow.Subtract((DateTime)end_time).TotalSeconds : null;
-            var newRepeat_until = repeat_until.HasValue ? (long?)DateTime.UtcNow.Subtract((DateTime)repeat_until).TotalSeconds : null;
+            // Uses the same Unix seconds conversion as scheduleupdate.
+            var newStart_time = start_time.HasValue ? (long?)((DateTime)start_time).ToUniversalTime().Subtract(new DateTime(1970, 1, 1)).TotalSeconds : null;
+            var newEnd_time = end_time.HasValue ? (long?)((DateTime)end_time).ToUniversalTime().Subtract(new DateTime(1970, 1, 1)).TotalSeconds : null;
+            var newRepeat_until = repeat_until.HasValue ? (long?)((DateTime)repeat_until).ToUniversalTime().Subtract(new DateTime(1970, 1, 1)).TotalSeconds : null;
             var newAttendees = "<<attendees>>";
-            // Unlike update, add nests every field under a "schedule" object.
+            // Like update, add nests every field under a "schedule" object.
             var newa = new
             {
                 schedule = new
@@ -230,7 +231,7 @@ namespace zentevio
         {
             // A C# member cannot be named readonly, so the code serializes read_only and renames
             // it afterwards.
-            var a = new { cal_id, read_only, summary, color, description, shares = "<<shares>>" };
+            var a = new { calendar = new { cal_id, read_only, summary, color, description, shares = "<<shares>>" } };
             string reqStr = Newtonsoft.Json.JsonConvert.SerializeObject(a);
             // The shares text goes in as raw JSON, so it must be an array, such as "[]".
             reqStr = reqStr.Replace("\"<<shares>>\"", shares);
@@ -251,7 +252,7 @@ namespace zentevio
             int? set_as_default,
             string color)
         {
-            // For add, the fields are nested under "calendar", which update does not do.
+            // As for update, the fields are nested under "calendar".
             var a = new
             {
                 calendar = new
@@ -363,9 +364,9 @@ namespace zentevio
 
 
             int pos = path.LastIndexOf("\\");
-            // The form field name "file" and the given fileName are what the server sees. The name
+            // The form field name "media" and the given fileName are what the server sees. The name
             // is not taken from path.
-            StringBuilder sbHeader = new StringBuilder(string.Format("Content-Disposition:form-data;name=\"file\";filename=\"{0}\"\r\nContent-Type:application/octet-stream\r\n\r\n", fileName));
+            StringBuilder sbHeader = new StringBuilder(string.Format("Content-Disposition:form-data;name=\"media\";filename=\"{0}\"\r\nContent-Type:application/octet-stream\r\n\r\n", fileName));
             byte[] postHeaderBytes = Encoding.UTF8.GetBytes(sbHeader.ToString());
 
             FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);

@@ -144,7 +144,7 @@ app.MapPost("/cgi-bin/media/upload", async (HttpContext c) =>
     string type = c.Request.Query["type"];
     if (!new[] { "image", "voice", "video", "file" }.Contains(type)) return Results.Json(new { errcode = 40004, errmsg = "invalid media type" });
     if (!c.Request.HasFormContentType) return Results.Json(new { errcode = 41005, errmsg = "media data missing" });
-    var file = (await c.Request.ReadFormAsync()).Files.GetFile("media") ?? (await c.Request.ReadFormAsync()).Files.GetFile("file");
+    var file = (await c.Request.ReadFormAsync()).Files.GetFile("media");
     if (file == null || file.Length < 5) return Results.Json(new { errcode = 40005, errmsg = "invalid file size" });
     using var ms = new MemoryStream();
     await file.CopyToAsync(ms);
