@@ -145,7 +145,8 @@ app.MapPost("/cgi-bin/media/upload", async (HttpContext c) =>
     if (!new[] { "image", "voice", "video", "file" }.Contains(type)) return Results.Json(new { errcode = 40004, errmsg = "invalid media type" });
     if (!c.Request.HasFormContentType) return Results.Json(new { errcode = 41005, errmsg = "media data missing" });
     var file = (await c.Request.ReadFormAsync()).Files.GetFile("media");
-    if (file == null || file.Length < 5) return Results.Json(new { errcode = 40005, errmsg = "invalid file size" });
+    if (file == null) return Results.Json(new { errcode = 41005, errmsg = "media data missing" });
+    if (file.Length < 5) return Results.Json(new { errcode = 40005, errmsg = "invalid file size" });
     using var ms = new MemoryStream();
     await file.CopyToAsync(ms);
     return Results.Json(new { errcode = 0, errmsg = "", type, media_id = "3" + Convert.ToHexString(SHA256.HashData(ms.ToArray())).ToLowerInvariant()[..40], created_at = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString() });
