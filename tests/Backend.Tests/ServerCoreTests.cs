@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SqlClient;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 using CyvaVel.WcfCommon;
+using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfServer;
-using MIDALOR.COM.SQLWrap;
 using WcfIdentity;
 using Xunit;
 
@@ -169,17 +168,18 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void SignedInCallSeesTheCallersCompany()
+        public void SignedInCallsWorkInTheCallersCompany()
         {
-            DataProvider.ExecuteSql("insert into [dbo].[CooItem](companyId, categoryId, status) values(@c, 9, 1)",
-                CyvaVel.WcfServer.ServerCore.SCS.databaseString(f.CompanyId), new SqlParameter("@c", f.CompanyId));
-            Assert.Equal(1, f.SignedIn<ICooItemService, int>(Caller, f.Password, c => c.ListCount(9)));
+            Assert.True(f.SignedIn<ICooItemService, bool>(Caller, f.Password, c => c.CreateMSG(new CooMessageRWDTO { mContent = "hello" }, null)));
+            var list = f.SignedIn<ICooItemService, CooMessageRWListDTO>(Caller, f.Password, c => c.ListCooMessage(null, 0, 1, 10));
+            Assert.Equal(1, list.itemCount);
+            Assert.Equal(f.CompanyId, list.listItems[0].companyId);
         }
 
         [Fact]
         public void SignInHeaderWithBadCredentialsIsRefused()
         {
-            var e = Assert.Throws<FaultException>(() => f.SignedIn<ICooItemService, int>(Caller, "wrong", c => c.ListCount(9)));
+            var e = Assert.Throws<FaultException>(() => f.SignedIn<ICooItemService, int>(Caller, "wrong", c => c.ListCount(1)));
             Assert.Contains("Incorrect credentials!", e.Message);
         }
     }
