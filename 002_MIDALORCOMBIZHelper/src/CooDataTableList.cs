@@ -40,6 +40,10 @@ namespace MIDALOR.COM.BIZHelper
         public string Notes { get; set; }
         public string Description { get; set; }
         public string Code { get; set; }
+        /// <summary> 关联字段类型（pTypeId） </summary>
+        public int? pTypeId { get; set; }
+        /// <summary> 关联所用的属性名，如 server_identity、nCategoryId </summary>
+        public string property { get; set; }
         #endregion 03 - Properties
     }
 }
