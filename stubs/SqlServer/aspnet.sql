@@ -2,6 +2,7 @@
 -- PostgreSQL, over the aspnet_* tables of the tenant schema (with their extra companyId/xingming columns).
 -- A procedure is a function in dbo; "returnvalue" in its result is the procedure's return status, its
 -- other columns named like OUTPUT parameters fill them; a function returning rows gives a result set.
+-- (In language sql bodies a column of the same name hides a parameter: those refer to parameters as $n.)
 set check_function_bodies = off;
 
 create or replace function dbo.aspnet_app_id(appname text) returns uuid language plpgsql as $$
@@ -63,7 +64,7 @@ end $$;
 create or replace function dbo.aspnet_roles_roleexists(applicationname text, rolename text, out returnvalue int)
 language sql as $$
   select case when exists (select 1 from dbo.aspnet_roles r join dbo.aspnet_applications a on a.applicationid = r.applicationid
-    where a.loweredapplicationname = lower(applicationname) and r.loweredrolename = lower(rolename)) then 1 else 0 end $$;
+    where a.loweredapplicationname = lower($1) and r.loweredrolename = lower($2)) then 1 else 0 end $$;
 
 create or replace function dbo.aspnet_roles_deleterole(applicationname text, rolename text, deleteonlyifroleisempty boolean default false, out returnvalue int)
 language plpgsql as $$
@@ -82,7 +83,7 @@ end $$;
 create or replace function dbo.aspnet_roles_getallroles(applicationname text) returns table(rolename text)
 language sql as $$
   select r.rolename from dbo.aspnet_roles r join dbo.aspnet_applications a on a.applicationid = r.applicationid
-  where a.loweredapplicationname = lower(applicationname) order by r.rolename $$;
+  where a.loweredapplicationname = lower($1) order by r.rolename $$;
 
 create or replace function dbo.aspnet_usersinroles_addusertoroles_one(app uuid, uname text, rname text, now timestamp) returns void
 language plpgsql as $$
@@ -128,19 +129,19 @@ end $$;
 create or replace function dbo.aspnet_usersinroles_getrolesforuser(applicationname text, username text) returns table(rolename text)
 language sql as $$
   select r.rolename from dbo.aspnet_usersinroles ur join dbo.aspnet_roles r on r.roleid = ur.roleid
-  where ur.userid = dbo.aspnet_user_id(applicationname, username) order by r.rolename $$;
+  where ur.userid = dbo.aspnet_user_id($1, $2) order by r.rolename $$;
 
 create or replace function dbo.aspnet_usersinroles_getusersinroles(applicationname text, rolename text) returns table(username text)
 language sql as $$
   select u.username from dbo.aspnet_usersinroles ur join dbo.aspnet_roles r on r.roleid = ur.roleid join dbo.aspnet_users u on u.userid = ur.userid
   join dbo.aspnet_applications a on a.applicationid = r.applicationid
-  where a.loweredapplicationname = lower(applicationname) and r.loweredrolename = lower(rolename) order by u.username $$;
+  where a.loweredapplicationname = lower($1) and r.loweredrolename = lower($2) order by u.username $$;
 
 create or replace function dbo.aspnet_usersinroles_isuserinrole(applicationname text, username text, rolename text, out returnvalue int)
 language sql as $$
-  select case when dbo.aspnet_user_id(applicationname, username) is null then 2
+  select case when dbo.aspnet_user_id($1, $2) is null then 2
     when exists (select 1 from dbo.aspnet_usersinroles ur join dbo.aspnet_roles r on r.roleid = ur.roleid
-      where ur.userid = dbo.aspnet_user_id(applicationname, username) and r.loweredrolename = lower(rolename)) then 1 else 0 end $$;
+      where ur.userid = dbo.aspnet_user_id($1, $2) and r.loweredrolename = lower($3)) then 1 else 0 end $$;
 
 create or replace function dbo.aspnet_membership_getuserbyname(applicationname text, username text, currenttimeutc timestamp default null,
   updatelastactivity boolean default false)
@@ -176,13 +177,13 @@ language sql as $$
   select m.password::text, m.passwordformat, m.passwordsalt::text, m.failedpasswordattemptcount, m.failedpasswordanswerattemptcount,
     m.isapproved, m.lastlogindate, u.lastactivitydate
   from dbo.aspnet_users u join dbo.aspnet_membership m on m.userid = u.userid
-  where u.userid = dbo.aspnet_user_id(applicationname, username) and not m.islockedout $$;
+  where u.userid = dbo.aspnet_user_id($1, $2) and not m.islockedout $$;
 
 create or replace function dbo.aspnet_membership_getpassword(applicationname text, username text, maxinvalidpasswordattempts int default 0,
   passwordattemptwindow int default 0, currenttimeutc timestamp default null, passwordanswer text default null)
 returns table(password text, passwordformat int)
 language sql as $$
-  select m.password::text, m.passwordformat from dbo.aspnet_membership m where m.userid = dbo.aspnet_user_id(applicationname, username) $$;
+  select m.password::text, m.passwordformat from dbo.aspnet_membership m where m.userid = dbo.aspnet_user_id($1, $2) $$;
 
 create or replace function dbo.aspnet_membership_updateuserinfo(applicationname text, username text, ispasswordcorrect boolean,
   updatelastloginactivitydate boolean default false, maxinvalidpasswordattempts int default 5, passwordattemptwindow int default 10,
