@@ -15,11 +15,12 @@ namespace CyvaVel.Core
 
         /// <summary>
         /// Writes a thumbnail of the image at path, its longer side at most size pixels, into the
-        /// folder named size beside it (a\b.png gives a\200\b.png).
+        /// thumbnail folder "100" beside it (a\b.png gives a\100\b.png), where attachment URLs
+        /// point for thumbnails.
         /// </summary>
         public static void MakeThumbImg(string path, int size)
         {
-            var folder = Path.Combine(Path.GetDirectoryName(path), size.ToString());
+            var folder = Path.Combine(Path.GetDirectoryName(path), "100");
             Directory.CreateDirectory(folder);
             using (var img = Image.FromFile(path))
             {
