@@ -34,14 +34,13 @@ namespace CyvaVel.WcfServer
             // itemId is the item's row ID; its joins and the joined items (per category) come with it.
             var ci = ctx.CooItems.First(x => x.ID == itemId && x.companyId == companyId);
             var joins = ctx.CooItemJoins.Where(x => x.baseId == ci.ID && x.companyId == companyId).ToList()
-                .Select(x => { var d = new CooItemJoinDTO(); CompareDiff.CopyClassToDTO(x, d); return d; }).ToList();
+                .Select(ToDto<CooItemJoinDTO>).ToList();
             var joinIds = joins.Select(x => x.joinId).ToList();
             var others = ctx.CooItems.Where(x => joinIds.Contains(x.ID) && x.companyId == companyId && x.status > 0).ToList()
-                .Select(x => { var d = new CooItemDTO(); CompareDiff.CopyClassToDTO(x, d); return d; }).ToList();
+                .Select(ToDto<CooItemDTO>).ToList();
             var atts = ctx.Attachments.Where(x => x.itemId == ci.ID && x.companyId == companyId).ToList()
-                .Select(x => { var d = new AttachmentDTO(); CompareDiff.CopyClassToDTO(x, d); return d; }).ToList();
-            var main = new CooItemDTO();
-            CompareDiff.CopyClassToDTO(ci, main);
+                .Select(ToDto<AttachmentDTO>).ToList();
+            var main = ToDto<CooItemDTO>(ci);
             outJoins = joins;
             subRelated = new Dictionary<int, List<string>>();
             foreach (var g in others.GroupBy(x => x.categoryId ?? 0))
@@ -118,7 +117,7 @@ namespace CyvaVel.WcfServer
                 itemCount = all.Count,
                 unreadCount = all.Count(x => !ops.Any(o => o.messageId == x.ID && o.isRead == true)),
                 feedbackCount = all.Count(x => x.needFeedBack > 0 && !ops.Any(o => o.messageId == x.ID && o.isReply == true)),
-                listItems = all.Skip((pageIndex - 1) * pageSize).Take(pageSize).Select(x => { var d = new CooMessageRWDTO(); CompareDiff.CopyClassToDTO(x, d); return d; }).ToList()
+                listItems = all.Skip((pageIndex - 1) * pageSize).Take(pageSize).Select(ToDto<CooMessageRWDTO>).ToList()
             };
         }
 
@@ -155,7 +154,7 @@ namespace CyvaVel.WcfServer
                 }
                 ctx.SaveChanges();
             }
-            return list.Select(x => { var d = new CooMessageRWDTO(); CompareDiff.CopyClassToDTO(x, d); return d; }).ToList();
+            return list.Select(ToDto<CooMessageRWDTO>).ToList();
         }
 
         public void Fileback(int messageId)
@@ -177,14 +176,14 @@ namespace CyvaVel.WcfServer
         {
             int id = MappingId(itemId, cateId);
             return ctx.CooLogs.Where(x => x.itemId == id && x.companyId == companyId).OrderBy(x => x.ID).ToList()
-                .Select(x => { var d = new CooLogDTO(); CompareDiff.CopyClassToDTO(x, d); return d; }).ToList();
+                .Select(ToDto<CooLogDTO>).ToList();
         }
 
         public List<CyvaVelFlowLogDTO> GetWorkFlowLogByItemId(int itemId, int cateId)
         {
             int id = MappingId(itemId, cateId);
             return ctx.CyvaVelFlowLogs.Where(x => x.itemId == id && x.companyId == companyId).OrderBy(x => x.ID).ToList()
-                .Select(x => { var d = new CyvaVelFlowLogDTO(); CompareDiff.CopyClassToDTO(x, d); return d; }).ToList();
+                .Select(ToDto<CyvaVelFlowLogDTO>).ToList();
         }
 
         public int checkData(int cateId, int patternID, String data, List<CooItemPatternDTO> listcip)

@@ -76,6 +76,16 @@ namespace CyvaVel.WcfServer
         }
 
         /// <summary>
+        /// A DTO holding the entity's values (members of the same name).
+        /// </summary>
+        private static T ToDto<T>(object entity) where T : new()
+        {
+            var d = new T();
+            CompareDiff.CopyClassToDTO(entity, d);
+            return d;
+        }
+
+        /// <summary>
         /// Drops the properties whose value is null from a JSON object.
         /// </summary>
         protected string FilterNull(string json)
