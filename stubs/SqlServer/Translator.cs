@@ -74,7 +74,9 @@ class Translator
             {
                 if (c != '\'') { i++; st = i; }
                 i++; while (i < s.Length) { if (s[i] == '\'') { if (i + 1 < s.Length && s[i + 1] == '\'') i += 2; else break; } else i++; }
-                i++; r.Add(new Tok { T = s[st..Math.Min(i, s.Length)], K = 2 });
+                i++; var lit = s[st..Math.Min(i, s.Length)];
+                if (GuidPadded.IsMatch(lit)) lit = "'" + lit.Trim('\'').Trim() + "'"; // SQL Server reads a GUID with spaces around it
+                r.Add(new Tok { T = lit, K = 2 });
             }
             else if (c == '[' || c == '"')
             {
@@ -114,6 +116,7 @@ class Translator
         return r;
     }
 
+    public static readonly System.Text.RegularExpressions.Regex GuidPadded = new(@"^'?\s*[0-9a-fA-F]{8}-[0-9a-fA-F]{4}-[0-9a-fA-F]{4}-[0-9a-fA-F]{4}-[0-9a-fA-F]{12}\s*'?$");
     static string Q(string name) => "\"" + name.ToLowerInvariant().Replace("\"", "\"\"") + "\"";
 
     // ---------- helpers ----------
