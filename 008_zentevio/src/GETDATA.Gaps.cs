@@ -72,10 +72,59 @@ select ID, server_identity from [dbo].[CyvaVel_{0}] where ID = SCOPE_IDENTITY()"
             return mappingResource(viewPats, sourceTable, ref attDic, ref userDic, ref statusDic, ref departmentDic);
         }
 
-        /// <summary>The record and its sub-lists as the Excel template needs them: issue 12.</summary>
+        /// <summary>
+        /// The record itemId of the page's category (or categoryId) in "__c&lt;patternId&gt;" columns as
+        /// GetTable maps them (statuses, users, attachments as JSON), its CooItemJoin rows, and per
+        /// child page the live rows of the child category linked to it (the view join's baseId
+        /// column holds the record's server_identity), mapped the same way.
+        /// </summary>
         public DataTable DetailCooItemFull(List<SearchCondition> lsc, int itemId, int? categoryId, int pageId, out List<CooItemJoinDTO> joinList, out Dictionary<int, DataTable> subFullDic)
         {
-            throw new NotImplementedException("GETDATA.DetailCooItemFull (issue 12)");
+            var pages = argsDic["pages"] as List<CooPageDTO>;
+            int? mainCategoryId = categoryId ?? pages.First(x => x.ID == pageId).categoryId;
+            var parameters = new List<SqlParameter>();
+            int u = 0;
+            string orderby = string.Empty;
+            var filter = lsc.Count > 0 ? filterBuilding(lsc, mainCategoryId, ref parameters, ref u, ref orderby) + " and " : " where ";
+            parameters.Add(new SqlParameter("@_itemId", itemId));
+            var atts = new List<string>();
+            var users = new List<string>();
+            var statuses = new List<int?>();
+            var mainPats = pats.Where(x => x.categoryId == mainCategoryId).ToList();
+            var src = DataProvider.GetDataTable(string.Format("select * from CyvaVel_{0} {1} CyvaVel_{0}.ID = @_itemId", mainCategoryId, filter), db_conn, parameters.ToArray());
+            var main = makeIntelligenceFullThin(mainCategoryId, mainPats, src, ref atts, ref users, ref statuses);
+            var identity = main.Rows.Count > 0 ? main.Rows[0]["server_identity"] : DBNull.Value;
+
+            var joins = DataProvider.GetDataTable("select * from CooItemJoin where baseId = @id and companyId = @c", db_conn,
+                new[] { new SqlParameter("@id", itemId), new SqlParameter("@c", (object)companyId ?? DBNull.Value) });
+            joinList = joins.AsEnumerable().Select(r => new CooItemJoinDTO { ID = r.Field<int>("ID"), baseId = r.Field<int?>("baseId"), joinId = r.Field<int?>("joinId"),
+                companyId = r.Field<int?>("companyId"), joinCategoryId = r.Field<int?>("joinCategoryId"), baseCategoryId = r.Field<int?>("baseCategoryId") }).ToList();
+
+            var subs = new Dictionary<int, KeyValuePair<List<CooItemPatternDTO>, DataTable>>();
+            foreach (var sp in pages.Where(x => x.parentId == pageId && x.categoryId.HasValue))
+            {
+                var vj = (viewJoins ?? new List<CooViewJoinDTO>()).FirstOrDefault(t => t.v_categoryId == sp.categoryId);
+                if (vj == null || identity == DBNull.Value) continue;
+                var subPats = pats.Where(x => x.categoryId == sp.categoryId).ToList();
+                var rows = DataProvider.GetDataTable(string.Format("select * from CyvaVel_{0} where status > 0 and c{1} = @sid order by ID", sp.categoryId, vj.baseId), db_conn,
+                    new[] { new SqlParameter("@sid", identity) });
+                subs[sp.ID] = new KeyValuePair<List<CooItemPatternDTO>, DataTable>(subPats, makeIntelligenceFullThin(sp.categoryId, subPats, rows, ref atts, ref users, ref statuses));
+            }
+
+            users = users.Where(x => !string.IsNullOrWhiteSpace(x)).ToList();
+            atts = atts.Where(x => !string.IsNullOrWhiteSpace(x)).ToList();
+            if (users.Count == 0) users.Add(Guid.Empty.ToString());
+            if (atts.Count == 0) atts.Add(Guid.Empty.ToString());
+            if (statuses.Count == 0) statuses.Add(0);
+            var ds = DataProvider.GetDataSet(string.Format(@"select * from attachment where att_identity in ('{0}')
+select * from aspnet_users where UserId in ('{1}')
+select * from cooStatus where ID in ({2})", string.Join("','", safeGuids(atts)), string.Join("','", safeGuids(users)), string.Join(",", statuses.Where(x => x.HasValue))), db_conn);
+            var attDic = ds.Tables[0].AsEnumerable().GroupBy(c => c.Field<Guid?>("att_identity").ToString().ToLower()).ToDictionary(g => g.Key, g => g.First().Field<string>("FilePath"));
+            var userDic = ds.Tables[1].AsEnumerable().GroupBy(c => c.Field<Guid?>("UserId").ToString().ToLower()).ToDictionary(g => g.Key, g => g.First().Field<string>("XingMing"));
+            var statusDic = ds.Tables[2].AsEnumerable().GroupBy(c => c.Field<int>("ID")).ToDictionary(g => g.Key, g => g.First().Field<string>("statusName"));
+
+            subFullDic = subs.ToDictionary(x => x.Key, x => mappingResource(x.Value.Key, x.Value.Value, ref attDic, ref userDic, ref statusDic));
+            return mappingResource(mainPats, main, ref attDic, ref userDic, ref statusDic);
         }
     }
 }

@@ -1,8 +1,10 @@
 /*
- * Writes new values into cells of an .xlsx template: a JSON list of {ColName, RowIndex, NewValue}
- * (the first worksheet; the cell is made when missing). The template fill around it is issue 12.
+ * Writes new values into cells of an .xlsx template: a JSON list of {ColName, RowIndex, NewValue,
+ * TypeId} (the first worksheet; the cell is made when missing, its style kept, a formula in it dropped).
+ * Values of number fields (TypeId 3 and 4) go in as numbers, the rest as text.
  */
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
@@ -17,6 +19,7 @@ namespace zentevio
             public string ColName;
             public uint RowIndex;
             public string NewValue;
+            public int TypeId;
         }
 
         public static void ExcelTemplateReplace(string filePath, string json)
@@ -44,9 +47,17 @@ namespace zentevio
                         cell = new Cell { CellReference = reference };
                         row.Append(cell);
                     }
-                    cell.DataType = CellValues.InlineString;
+                    cell.CellFormula = null;
                     cell.CellValue = null;
                     cell.RemoveAllChildren<InlineString>();
+                    decimal number;
+                    if ((it.TypeId == 3 || it.TypeId == 4) && decimal.TryParse(it.NewValue, NumberStyles.Number, CultureInfo.InvariantCulture, out number))
+                    {
+                        cell.DataType = CellValues.Number;
+                        cell.CellValue = new CellValue(number.ToString(CultureInfo.InvariantCulture));
+                        continue;
+                    }
+                    cell.DataType = CellValues.InlineString;
                     cell.Append(new InlineString(new Text(it.NewValue ?? string.Empty)));
                 }
                 ws.Save();
