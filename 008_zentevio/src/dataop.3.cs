@@ -133,8 +133,8 @@ namespace zentevio
 
                         DateTime? mtime = (DateTime?)item.mtime;
                         // Only files that resolve inside nodeBase are read from disk.
-                        if (IsWithinNodeBase(nodeBase, fn) && File.Exists(fn)) {
-                            DateTime mtime2 = File.GetLastWriteTime(fn);
+                        if (IsWithinNodeBase(nodeBase, fn) && File.Exists(osPath(fn))) {
+                            DateTime mtime2 = File.GetLastWriteTime(osPath(fn));
                             item.mtime2 = mtime2;
 
                                 //当前文件时间与最后更新时间是否大约一秒
@@ -163,8 +163,8 @@ namespace zentevio
                 // prefix match cannot hit a sibling folder whose name merely starts the same way.
                 string root = baseDir.Length == 0
                     ? Directory.GetCurrentDirectory().TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar
-                    : Path.GetFullPath(baseDir);
-                string target = Path.GetFullPath(fileName);
+                    : Path.GetFullPath(osPath(baseDir));
+                string target = Path.GetFullPath(osPath(fileName));
                 return target.StartsWith(root, StringComparison.OrdinalIgnoreCase);
             }
             catch (Exception)

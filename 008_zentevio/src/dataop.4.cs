@@ -26,15 +26,15 @@ namespace zentevio
             var text = "";
             var webDirectory = "";
 
-            using (StreamReader sr = new StreamReader(p0 + "config.txt", Encoding.UTF8)) {
+            using (StreamReader sr = new StreamReader(osPath(p0 + "config.txt"), Encoding.UTF8)) {
                 text = sr.ReadToEnd();
             }
 
             dynamic o = JsonConvert.DeserializeObject(text);
             webDirectory = (string)o.webDirectory;
             var td = webDirectory + p1 + @"\web\design\" + gd.companyId + @"\";
-            string[] filenames = Directory.GetFiles(td, "*.*", SearchOption.AllDirectories);
-            string[] pathnames = Directory.GetDirectories(td, "*.*", SearchOption.AllDirectories);
+            string[] filenames = Directory.GetFiles(osPath(td), "*.*", SearchOption.AllDirectories).Select(winPath).ToArray();
+            string[] pathnames = Directory.GetDirectories(osPath(td), "*.*", SearchOption.AllDirectories).Select(winPath).ToArray();
 
             List<string> fs = filenames.ToList();
             fs.Add(webDirectory + p1 + @"\index.html");
@@ -43,7 +43,7 @@ namespace zentevio
                 if (!filename.Contains(@"\tpl\") && filename.ToLower().EndsWith(".html")) {
                     // master page
                     string masterPage = string.Empty;
-                    using (StreamReader sr = new StreamReader(filename, Encoding.UTF8)) {
+                    using (StreamReader sr = new StreamReader(osPath(filename), Encoding.UTF8)) {
                         masterPage = sr.ReadToEnd();
                     }
 
@@ -62,7 +62,7 @@ namespace zentevio
 
                     foreach (var t in templateRelativePath) {
                         var templateContent = string.Empty;
-                        using (StreamReader sr = new StreamReader(td + t, Encoding.UTF8)) {
+                        using (StreamReader sr = new StreamReader(osPath(td + t), Encoding.UTF8)) {
                             templateContent = sr.ReadToEnd();
                         }
 
@@ -70,7 +70,7 @@ namespace zentevio
                         masterPage = Regex.Replace(masterPage, @"<!--\s*?" + t + @"\s*?-->[\s\S]*?<!--\s*?" + t + @"\s*?-->", new MatchEvaluator(m => "<!-- " + t + " -->" + templateContent + "<!-- " + t + " -->"));
                     }
 
-                    using (StreamWriter sw = new StreamWriter(filename, false, Encoding.UTF8)) {
+                    using (StreamWriter sw = new StreamWriter(osPath(filename), false, Encoding.UTF8)) {
                         sw.Write(masterPage);
                     }
                 }
@@ -91,7 +91,7 @@ namespace zentevio
             var text = "";
             var webDirectory = "";
 
-            using (StreamReader sr = new StreamReader(p0 + "config.txt", Encoding.UTF8)) {
+            using (StreamReader sr = new StreamReader(osPath(p0 + "config.txt"), Encoding.UTF8)) {
                 text = sr.ReadToEnd();
             }
 
@@ -136,8 +136,8 @@ namespace zentevio
                 // 创建文件
                 if (fileName.Contains(".")) {
                     string fn = pathName + "\\" + fileName;
-                    if (!File.Exists(fn)) {
-                        File.Create(fn).Dispose();
+                    if (!File.Exists(osPath(fn))) {
+                        File.Create(osPath(fn)).Dispose();
                     } else {
                         returnStr = tool.retWrap("已存在", "000003");
                     }
@@ -145,8 +145,8 @@ namespace zentevio
                 // 创建目录
                 else {
                     string fp = pathName + "\\" + fileName;
-                    if (!Directory.Exists(fp)) {
-                        Directory.CreateDirectory(fp);
+                    if (!Directory.Exists(osPath(fp))) {
+                        Directory.CreateDirectory(osPath(fp));
                     } else {
                         returnStr = tool.retWrap("已存在", "000003");
                     }
@@ -160,8 +160,8 @@ namespace zentevio
 
         private static bool isUnderDirectory(string baseDir, string target)
         {
-            var root = Path.GetFullPath(baseDir).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
-            var full = Path.GetFullPath(target).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+            var root = Path.GetFullPath(osPath(baseDir)).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+            var full = Path.GetFullPath(osPath(target)).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
             return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
 
@@ -172,7 +172,7 @@ namespace zentevio
             var serverPath = gd.getConfig("serverPath");
             var fpath = serverPath + @"web\cooConfig.js";
             var fileContent = string.Empty;
-            using (StreamReader sr = new StreamReader(fpath)) {
+            using (StreamReader sr = new StreamReader(osPath(fpath))) {
                 fileContent = sr.ReadToEnd();
             }
 
@@ -232,18 +232,18 @@ namespace zentevio
             var serverIndexPath = serverPath + @"\web\index.html";
             if (modifyIndex) {
                 var serverIndexContent = string.Empty;
-                using (StreamReader sr = new StreamReader(serverIndexPath, Encoding.UTF8)) {
+                using (StreamReader sr = new StreamReader(osPath(serverIndexPath), Encoding.UTF8)) {
                     serverIndexContent = sr.ReadToEnd();
                 }
                 serverIndexContent = Regex.Replace(serverIndexContent, @"\?\d+", @"?" + version);
-                using (StreamWriter sw = new StreamWriter(serverIndexPath, false, Encoding.UTF8)) {
+                using (StreamWriter sw = new StreamWriter(osPath(serverIndexPath), false, Encoding.UTF8)) {
                     sw.Write(serverIndexContent);
                 }
             }
 
             fileContent = Regex.Replace(fileContent, @"(?<=configObj""\s*?:\s*?)\{(?>[^\{\}]+|\{(?<Open>)|\}(?<-Open>))*(?(Open)(?!))\}", new MatchEvaluator(m => configObj.ToString()));
 
-            using (StreamWriter sw = new StreamWriter(fpath, false, Encoding.UTF8)) {
+            using (StreamWriter sw = new StreamWriter(osPath(fpath), false, Encoding.UTF8)) {
                 sw.Write(fileContent);
             }
 

@@ -32,7 +32,7 @@ namespace zentevio
             var middlePath= Regex.Match(webpath, @"^.+\\(?=[^\\]+\\$)").Value;
 
             var mvcConfigInfo = string.Empty;
-            using (var reader = new StreamReader(middlePath + "config.txt", Encoding.UTF8))
+            using (var reader = new StreamReader(osPath(middlePath + "config.txt"), Encoding.UTF8))
                 mvcConfigInfo = reader.ReadToEnd();
             dynamic jsonMvcConfig = JsonConvert.DeserializeObject(mvcConfigInfo);
             // middlePath is read first only to locate config.txt, then replaced by its
@@ -98,7 +98,7 @@ namespace zentevio
             {
 
 
-                using (var writer = new StreamWriter(fullPath, false, Encoding.UTF8))
+                using (var writer = new StreamWriter(osPath(fullPath), false, Encoding.UTF8))
                 {
                     writer.Write(content);
                 }
@@ -110,10 +110,10 @@ namespace zentevio
                     var coCfgVersion = Regex.Match(content, @"version['""\s]{0,10}:['""\s]{0,10}(\d+)").Groups[1].Value;
                     string webIndexPath = middlePath + folder + @"\web\index.html";
                     string cooCfgIndexContent = string.Empty;
-                    using (StreamReader reader = new StreamReader(webIndexPath, Encoding.UTF8))
+                    using (StreamReader reader = new StreamReader(osPath(webIndexPath), Encoding.UTF8))
                         cooCfgIndexContent = reader.ReadToEnd();
                     cooCfgIndexContent = Regex.Replace(cooCfgIndexContent, @"\?\d+", "?" + coCfgVersion);
-                    using (var writer = new StreamWriter(webIndexPath, false, Encoding.UTF8))
+                    using (var writer = new StreamWriter(osPath(webIndexPath), false, Encoding.UTF8))
                     {
                         writer.Write(cooCfgIndexContent);
                     }
@@ -140,7 +140,7 @@ namespace zentevio
             var middlePath= Regex.Match(webpath, @"^.+\\(?=[^\\]+\\$)").Value;
 
              var mvcConfigInfo = string.Empty;
-            using (var reader = new StreamReader(middlePath + "config.txt", Encoding.UTF8))
+            using (var reader = new StreamReader(osPath(middlePath + "config.txt"), Encoding.UTF8))
                 mvcConfigInfo = reader.ReadToEnd();
             dynamic jsonMvcConfig = JsonConvert.DeserializeObject(mvcConfigInfo);
             middlePath= (string)jsonMvcConfig.webDirectory;
@@ -206,7 +206,7 @@ namespace zentevio
                  || fullPath.EndsWith(".json"))
             {
  
-                using (var reader = new StreamReader(fullPath, Encoding.UTF8))
+                using (var reader = new StreamReader(osPath(fullPath), Encoding.UTF8))
                     content = reader.ReadToEnd();
             }
 
@@ -218,10 +218,10 @@ namespace zentevio
         private static bool IsUnderFolder(string baseDir, string path)
         {
             // An empty base resolves against the process working directory rather than throwing.
-            var baseFull = Path.GetFullPath(string.IsNullOrEmpty(baseDir) ? "." : baseDir);
+            var baseFull = Path.GetFullPath(osPath(string.IsNullOrEmpty(baseDir) ? "." : baseDir));
             if (!baseFull.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 baseFull += Path.DirectorySeparatorChar;
-            var target = Path.GetFullPath(path);
+            var target = Path.GetFullPath(osPath(path));
             // The trailing separator added above keeps a sibling such as "C:\site2\" from matching
             // a base of "C:\site"; case is ignored to match Windows paths.
             return target.StartsWith(baseFull, StringComparison.OrdinalIgnoreCase);

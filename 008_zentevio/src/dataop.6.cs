@@ -59,7 +59,7 @@ namespace zentevio
             // config.txt sits in the folder above the configured path and must hold JSON with a
             // webDirectory field. That value is joined to the root name without a separator, so it
             // needs its own trailing backslash.
-            using (StreamReader sr = new StreamReader(configFilePath + "config.txt", Encoding.UTF8))
+            using (StreamReader sr = new StreamReader(osPath(configFilePath + "config.txt"), Encoding.UTF8))
             {
                 configJson = sr.ReadToEnd();
             }
@@ -71,9 +71,9 @@ namespace zentevio
             string path2 = configuration_value + rootName + "\\web\\design\\" + gd.companyId + "\\";
 
             // 获取目录下的所有文件（递归查找所有文件）
-            string[] fileNames = System.IO.Directory.GetFiles(path2, "*.*", System.IO.SearchOption.AllDirectories);
+            string[] fileNames = System.IO.Directory.GetFiles(osPath(path2), "*.*", System.IO.SearchOption.AllDirectories).Select(winPath).ToArray();
             // 获取目录下的所有子目录（递归查找所有目录）
-            string[] directoryNames = Directory.GetDirectories(path2, "*.*", System.IO.SearchOption.AllDirectories);
+            string[] directoryNames = Directory.GetDirectories(osPath(path2), "*.*", System.IO.SearchOption.AllDirectories).Select(winPath).ToArray();
 
 
             // 创建模板（path=文件路径，key2=.格式的路径，name=文件名/目录名，key4=类型，key5=修改时间）
@@ -96,7 +96,7 @@ namespace zentevio
             });
             foreach (var item in fileNames)
             {
-                DateTime modifyTime = System.IO.File.GetLastWriteTime(item);
+                DateTime modifyTime = System.IO.File.GetLastWriteTime(osPath(item));
 
                 // Everything up to and including the first "\companyId\" segment is rewritten to
                 // "site\", so "...\design\42\css\a.css" becomes "site\css\a.css". The lazy match
@@ -125,7 +125,7 @@ namespace zentevio
             {
                 // Directory times are read with File.GetLastWriteTime, which also returns the last
                 // write time for directories.
-                DateTime modifyTime = System.IO.File.GetLastWriteTime(item);
+                DateTime modifyTime = System.IO.File.GetLastWriteTime(osPath(item));
 
                 var path3 = System.Text.RegularExpressions.Regex.Replace(item, @"^.*?\\" + gd.companyId + @"\\", @"site\");
                 // Directories keep their last segment here, so the key2 of "site\css" is
@@ -179,11 +179,11 @@ namespace zentevio
                 );
 
             string path4 = configuration_value + rootName + "\\web\\icons\\";
-            string[] fileNames2 = System.IO.Directory.GetFiles(path4, "*.*", System.IO.SearchOption.AllDirectories);
+            string[] fileNames2 = System.IO.Directory.GetFiles(osPath(path4), "*.*", System.IO.SearchOption.AllDirectories).Select(winPath).ToArray();
 
             foreach (var item in fileNames2)
             {
-                DateTime modifyTime = System.IO.File.GetLastWriteTime(item);
+                DateTime modifyTime = System.IO.File.GetLastWriteTime(osPath(item));
 
                 // Icon paths are re-rooted under "webDirectory\web\icons\" so they sit beneath the
                 // fixed entries added just above. The first "\web\icons\" in the full path marks
@@ -284,9 +284,9 @@ namespace zentevio
             if (nodePathQuery != null)
             {
                 nodePath = nodePathQuery.configuration_value;
-                string[] nodeFileNames = System.IO.Directory.GetFiles(nodePath, "*.*", System.IO.SearchOption.AllDirectories);
+                string[] nodeFileNames = System.IO.Directory.GetFiles(osPath(nodePath), "*.*", System.IO.SearchOption.AllDirectories).Select(winPath).ToArray();
                 // 获取目录下的所有子目录（递归查找所有目录）
-                string[] nodeDirectoryNames = Directory.GetDirectories(nodePath, "*.*", System.IO.SearchOption.AllDirectories);
+                string[] nodeDirectoryNames = Directory.GetDirectories(osPath(nodePath), "*.*", System.IO.SearchOption.AllDirectories).Select(winPath).ToArray();
 
                 // Only node files or folders whose path has a config, images or pages segment, or
                 // contains "config.json", are listed. Matching ignores case and looks at the whole
@@ -297,7 +297,7 @@ namespace zentevio
                 {
                     if (regex.IsMatch(item))
                     {
-                        DateTime modifyTime = System.IO.File.GetLastWriteTime(item);
+                        DateTime modifyTime = System.IO.File.GetLastWriteTime(osPath(item));
 
                         // Paths are cut at the first "\src\" in the absolute path. A nodePath that
                         // itself contains an earlier "\src\" would cut at that point instead.
@@ -320,7 +320,7 @@ namespace zentevio
                 {
                     if (regex.IsMatch(item))
                     {
-                        DateTime modifyTime = System.IO.File.GetLastWriteTime(item);
+                        DateTime modifyTime = System.IO.File.GetLastWriteTime(osPath(item));
 
                         var path3 = System.Text.RegularExpressions.Regex.Replace(item, @"^.*?\\src\\", @"nodeDirectory\src\");
                         var formatPath = path3.Replace(@"\", ".");

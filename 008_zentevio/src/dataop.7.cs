@@ -41,7 +41,7 @@ namespace zentevio
             string baseParentDirectory = Regex.Match(vdPath, @"^.+\\(?=[^\\]+\\$)").Value;//c:/inetpub/wwwroot
             string rootDirectory = String.Empty;//设计模式上传目录的绝对路径
             string fileServer = gd.configurations.FirstOrDefault(x => x.configuration_key == "fileServer").configuration_value;//ftp路径
-            using (StreamReader sr = new StreamReader(baseParentDirectory + @"config.txt", Encoding.UTF8))
+            using (StreamReader sr = new StreamReader(osPath(baseParentDirectory + @"config.txt"), Encoding.UTF8))
             {
                 rootDirectory = sr.ReadToEnd();
             }
@@ -83,12 +83,12 @@ namespace zentevio
                         string source = fileServer + gd.companyId + @"\" + Regex.Replace(item.FilePath, @"^.+\/" + gd.companyId + @"\/", "").Replace("/", @"\");
                         if (!IsWithinDirectory(filesDir, localFile) || !IsWithinDirectory(fileServer + gd.companyId + @"\", source))
                             break;
-                        if (System.IO.File.Exists(localFile))
+                        if (System.IO.File.Exists(osPath(localFile)))
                         {
-                            System.IO.File.Delete(localFile);
+                            System.IO.File.Delete(osPath(localFile));
                         }
 
-                        System.IO.File.Move(@source, localFile);
+                        System.IO.File.Move(osPath(source), osPath(localFile));
                         break;
                     //如果是传到应用程序目录
                     case 2:
@@ -99,12 +99,12 @@ namespace zentevio
                         source = fileServer + gd.companyId + @"\" + Regex.Replace(item.FilePath, @"^.+\/" + gd.companyId + @"\/", "").Replace("/", @"\");
                         if (!IsWithinDirectory(rootDirectory + appName + @"\", localFile) || !IsWithinDirectory(fileServer + gd.companyId + @"\", source))
                             break;
-                        if (System.IO.File.Exists(localFile))
+                        if (System.IO.File.Exists(osPath(localFile)))
                         {
-                            System.IO.File.Delete(localFile);
+                            System.IO.File.Delete(osPath(localFile));
                         }
 
-                        System.IO.File.Move(@source, localFile);
+                        System.IO.File.Move(osPath(source), osPath(localFile));
                         break;
                     //如果是传到节点目录
                     case 3:
@@ -117,11 +117,11 @@ namespace zentevio
                             source = fileServer + gd.companyId + @"\" + Regex.Replace(item.FilePath, @"^.+\/" + gd.companyId + @"\/", "").Replace("/", @"\");
                             if (!IsWithinDirectory(nodeDir.Replace(@"src\", ""), localFile) || !IsWithinDirectory(fileServer + gd.companyId + @"\", source))
                                 break;
-                            if (System.IO.File.Exists(localFile))
+                            if (System.IO.File.Exists(osPath(localFile)))
                             {
-                                System.IO.File.Delete(localFile);
+                                System.IO.File.Delete(osPath(localFile));
                             }
-                            System.IO.File.Move(@source, localFile);
+                            System.IO.File.Move(osPath(source), osPath(localFile));
                         }
                         break;
                 }
@@ -135,11 +135,23 @@ namespace zentevio
 
         private static bool IsWithinDirectory(string baseDir, string path)
         {
-            string root = Path.GetFullPath(string.IsNullOrEmpty(baseDir) ? "." : baseDir);
-            if (!root.EndsWith(@"\"))
-                root = root + @"\";
-            string full = Path.GetFullPath(path);
+            string root = Path.GetFullPath(osPath(string.IsNullOrEmpty(baseDir) ? "." : baseDir));
+            if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                root = root + Path.DirectorySeparatorChar;
+            string full = Path.GetFullPath(osPath(path));
             return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>A path the site-designer jobs build with "\" as the file system spells it (on Mono under Linux with "/").</summary>
+        private static string osPath(string p)
+        {
+            return p.Replace('\\', Path.DirectorySeparatorChar);
+        }
+
+        /// <summary>A path the file system lists, with "\" as the site-designer jobs' patterns read it.</summary>
+        private static string winPath(string p)
+        {
+            return p.Replace(Path.DirectorySeparatorChar, '\\');
         }
 
 
