@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using CyvaVel.WcfCommon.DTO;
+using Newtonsoft.Json;
+using Xunit;
+using zentevio;
+
+namespace Backend.Tests
+{
+    /// <summary>
+    /// zentevio's site-designer jobs on folders the test makes: path = &lt;root&gt;\www\CooApp\ (config.txt in
+    /// &lt;root&gt;\www\ names webDirectory &lt;root&gt;\web\), the company's design folder
+    /// &lt;root&gt;\web\CooApp\web\design\1\, nodePath &lt;root&gt;\node\src\, serverPath &lt;root&gt;\server\, fileServer &lt;root&gt;\files\.
+    /// </summary>
+    public class ZentevioFilesTests
+    {
+        readonly string root = Path.Combine(Path.GetTempPath(), "zf" + Guid.NewGuid().ToString("N"));
+
+        // The jobs build Windows paths; the test gives its folders in that form.
+        string W(string rel) { return (root + "\\" + rel).Replace('/', '\\'); }
+        string F(string rel) { return Path.Combine(root, rel.Replace('\\', Path.DirectorySeparatorChar)); }
+        void Put(string rel, string text) { Directory.CreateDirectory(Path.GetDirectoryName(F(rel))); File.WriteAllText(F(rel), text); }
+
+        GETDATA Gd(object queryString)
+        {
+            Put(@"www\config.txt", JsonConvert.SerializeObject(new { webDirectory = W(@"web\") }));
+            Directory.CreateDirectory(F(@"web\CooApp\web\design\1"));
+            Directory.CreateDirectory(F(@"web\CooApp\web\icons"));
+            Directory.CreateDirectory(F(@"node\src"));
+            var configs = new List<CooConfigurationDTO> {
+                new CooConfigurationDTO { configuration_key = "companyId", configuration_value = "1" },
+                new CooConfigurationDTO { configuration_key = "path", configuration_value = W(@"www\CooApp\") },
+                new CooConfigurationDTO { configuration_key = "nodePath", configuration_value = W(@"node\src\") },
+                new CooConfigurationDTO { configuration_key = "serverPath", configuration_value = W(@"server\") },
+                new CooConfigurationDTO { configuration_key = "fileServer", configuration_value = W(@"files\") } };
+            var args = new Dictionary<string, object> { { "configurations", configs }, { "zentevioCrossProcessInit", false } };
+            if (queryString != null) args["queryString"] = queryString as string ?? JsonConvert.SerializeObject(queryString);
+            return new GETDATA(new object[] { args });
+        }
+
+        [Fact]
+        public void SavefileWritesInTheSiteBumpsTheIndexVersionAndRefusesAPathOutside()
+        {
+            Put(@"web\CooApp\web\index.html", "<script src=\"a.js?3\"></script>");
+
+            var ok = dataop.savefile(Gd(new { path = @"site\cooconfig.js", pathType = 1, data = "var c = { version: 8 };" }));
+            var outside = dataop.savefile(Gd(new { path = "site/../../../../evil.js", pathType = 1, data = "x" }));
+
+            Assert.Contains("000000", (string)ok.data);
+            Assert.Equal("var c = { version: 8 };", File.ReadAllText(F(@"web\CooApp\web\design\1\cooconfig.js")));
+            Assert.Equal("<script src=\"a.js?8\"></script>", File.ReadAllText(F(@"web\CooApp\web\index.html")));
+            Assert.Null(outside.data);
+            Assert.False(File.Exists(F(@"web\evil.js")));
+        }
+
+        [Fact]
+        public void FileinfoReadsANodeFileAndNothingOutsideItsFolder()
+        {
+            Put(@"node\src\app.js", "run()");
+            Put(@"secret.txt", "key");
+
+            var ok = dataop.fileinfo(Gd(new { path = @"nodeDirectory\src\app.js", pathType = 3 }));
+            var outside = dataop.fileinfo(Gd(new { path = @"nodeDirectory\src\../../secret.txt", pathType = 3 }));
+
+            Assert.Equal("{\"filecontent\":\"run()\"}", ok.data);
+            Assert.Equal("{\"filecontent\":\"\"}", outside.data);
+        }
+
+        [Fact]
+        public void CreatefileMakesAFileAndAFolderAndRefusesOneOutside()
+        {
+            var file = dataop.createfile(Gd(new { path = "site", pathType = 1, name = "new.html" }));
+            var again = dataop.createfile(Gd(new { path = "site", pathType = 1, name = "new.html" }));
+            var folder = dataop.createfile(Gd(new { path = "site", pathType = 1, name = "css" }));
+            var outside = dataop.createfile(Gd(new { path = "site", pathType = 1, name = "../../../../out" }));
+
+            Assert.True(File.Exists(F(@"web\CooApp\web\design\1\new.html")));
+            Assert.True(Directory.Exists(F(@"web\CooApp\web\design\1\css")));
+            Assert.Contains("000000", (string)file.data);
+            Assert.Contains("000003", (string)again.data);
+            Assert.Contains("000000", (string)folder.data);
+            Assert.Null(outside.data);
+            Assert.False(Directory.Exists(F(@"web\out")));
+        }
+
+        [Fact]
+        public void MyfilesListsTheSiteIconsAndNodeFiles()
+        {
+            Put(@"web\CooApp\web\design\1\css\a.css", "");
+            Put(@"web\CooApp\web\icons\i.png", "");
+            Put(@"node\src\pages\p.js", "");
+
+            var list = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>((string)dataop.myfiles(Gd(new { pageIndex = 1, pageSize = 100, pathType = 0 })).data);
+
+            var a = list.Single(x => (string)x["name"] == "a.css");
+            Assert.Equal(@"site\css\a.css", a["path"]);
+            Assert.Equal("site.css", a["key2"]);
+            Assert.Contains(list, x => (string)x["path"] == @"site\css" && (string)x["key2"] == "site.css");
+            Assert.Contains(list, x => (string)x["path"] == @"webDirectory\web\icons\i.png");
+            Assert.Contains(list, x => ((string)x["path"]).EndsWith(@"src\pages\p.js"));
+        }
+
+        [Fact]
+        public void ParseTemplatePutsTheTemplateIntoItsMarkedPlaceInEveryPage()
+        {
+            Put(@"web\CooApp\web\design\1\head.html", "<b>hi</b>");
+            Put(@"web\CooApp\web\design\1\page.html", "<!--head.html-->old<!--head.html--><p/>");
+            Put(@"web\CooApp\index.html", "<!--head.html--><!--head.html-->");
+
+            var rw = dataop.parseTemplate(Gd(null));
+
+            Assert.Equal("000000", rw.returnCode);
+            Assert.Equal("<!-- head.html --><b>hi</b><!-- head.html --><p/>", File.ReadAllText(F(@"web\CooApp\web\design\1\page.html")));
+            Assert.Equal("<!-- head.html --><b>hi</b><!-- head.html -->", File.ReadAllText(F(@"web\CooApp\index.html")));
+        }
+
+        [Fact]
+        public void SaveConfigSetsTheConfigObjectAndTheIndexVersion()
+        {
+            Put(@"server\web\cooConfig.js", "var cfg = { \"configObj\": { \"title\": \"a\", \"version\": \"1\", \"ui\": { \"dark\": false } } };");
+            Put(@"server\web\index.html", "<link href=\"s.css?1\">");
+
+            dataop.saveConfig(Gd(new { title = "shop", version = "5", dark = "true" }));
+
+            var js = File.ReadAllText(F(@"server\web\cooConfig.js"));
+            var cfg = JsonConvert.DeserializeObject<dynamic>(js.Substring(js.IndexOf("\"configObj\": ") + 13).TrimEnd(';', ' ', '}') + "}");
+            Assert.Equal("shop", (string)cfg.title);
+            Assert.Equal("5", (string)cfg.version);
+            Assert.True((bool)cfg.ui.dark);
+            Assert.Equal("<link href=\"s.css?5\">", File.ReadAllText(F(@"server\web\index.html")));
+        }
+
+        [Fact]
+        public void FilesMtimeComparesNodeFilesAndSkipsOnesOutside()
+        {
+            Put(@"node\src\a.js", "");
+            Put(@"secret.txt", "");
+            var t = File.GetLastWriteTime(F(@"node\src\a.js"));
+            var q = new[] { new { id = @"x\nodeDirectory\src\a.js", isDirectory = false, mtime = t.AddSeconds(30) },
+                new { id = @"x\nodeDirectory\src/../../secret.txt", isDirectory = false, mtime = t } };
+
+            var list = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>((string)dataop.filesMtime(Gd(q)).data);
+
+            Assert.Equal(30L, list[0]["ts"]);
+            Assert.False(list[1].ContainsKey("ts"));
+        }
+
+        [Fact]
+        public void AfterFileUploadMovesTheUploadIntoTheWebFolderButNotOutside()
+        {
+            Put(@"files\1\up\a.png", "png");
+            Put(@"files\1\up\b.png", "png");
+            var q = new { pathType = 2, relativePath = @"webDirectory\web",
+                attachmentList = new[] { new AttachmentDTO { Filename = "a.png", FilePath = "http://files/1/up/a.png" },
+                    new AttachmentDTO { Filename = "../../../../b.png", FilePath = "http://files/1/up/b.png" } } };
+
+            var rw = dataop.afterFileUpload(Gd(q));
+
+            Assert.Equal("000000", rw.returnCode);
+            Assert.Equal("png", File.ReadAllText(F(@"web\CooApp\web\a.png")));
+            Assert.False(File.Exists(F(@"files\1\up\a.png")));
+            Assert.True(File.Exists(F(@"files\1\up\b.png")));
+        }
+    }
+}
