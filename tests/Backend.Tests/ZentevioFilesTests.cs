@@ -166,3 +166,76 @@ namespace Backend.Tests
         }
     }
 }
+
+namespace Backend.Tests
+{
+    /// <summary>zentevio's Excel jobs: workbooks the test writes, names resolved against the SQL Server stand-in.</summary>
+    public class ZentevioExcelTests
+    {
+        const string Conn = "Data Source=127.0.0.1,14330;Initial Catalog=CyvaVel;User ID=sa;Password=sa";
+        readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "zx" + Guid.NewGuid().ToString("N"))).FullName;
+
+        [Fact]
+        public void ExportDataSet2IsReadBackByDataSetFromExcelWithOrWithoutAHeader()
+        {
+            var t = new DataTable("list");
+            t.Columns.Add("name");
+            t.Columns.Add("qty");
+            t.Rows.Add("fig", "3");
+            var ds = new DataSet();
+            ds.Tables.Add(t);
+            var file = Path.Combine(dir, "out.xlsx");
+
+            dataop.ExportDataSet2(ds, file, new List<string> { "FFEEEEEE" }, new List<CooItemPatternDTO> { new CooItemPatternDTO { alias = "qty [pcs]", pTypeId = 4 } });
+
+            var withHeader = dataop.dataSetFromExcel(file).Tables[0];
+            var plain = dataop.dataSetFromExcel(file, false).Tables[0];
+            Assert.Equal(new[] { "name", "qty" }, withHeader.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal("fig", withHeader.Rows[0]["name"]);
+            Assert.Equal(3.0, Convert.ToDouble(withHeader.Rows[0]["qty"]));
+            Assert.Equal(2, plain.Rows.Count);
+            Assert.Equal("name", plain.Rows[0][0]);
+        }
+
+        [Fact]
+        public void ClearEmptyDataTableRowDropsRowsWithOnlyBlanks()
+        {
+            var t = new DataTable();
+            t.Columns.Add("a");
+            t.Columns.Add("b");
+            t.Rows.Add("x", null);
+            t.Rows.Add(" ", "");
+            t.Rows.Add(null, "y");
+
+            dataop.ClearEmptyDataTableRow(t);
+
+            Assert.Equal(new[] { "x", "" }, t.Rows.Cast<DataRow>().Select(r => r["a"].ToString()));
+        }
+
+        [Fact]
+        public void DataTable2ListItemTurnsUserAndStatusNamesIntoIds()
+        {
+            Guid user = Guid.NewGuid();
+            string name = "ann" + Guid.NewGuid().ToString("N").Substring(0, 8), status = "st" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("insert into aspnet_Users (ApplicationId, UserId, UserName, LoweredUserName, IsAnonymous, LastActivityDate, XingMing) values (@a, @u, @n, @n, 0, getdate(), @n)", Conn,
+                new System.Data.SqlClient.SqlParameter("@a", Guid.NewGuid()), new System.Data.SqlClient.SqlParameter("@u", user), new System.Data.SqlClient.SqlParameter("@n", name));
+            int statusId = Convert.ToInt32(MIDALOR.COM.SQLWrap.DataProvider.GetDataTable("insert into CooStatus (statusName, companyId) values (@s, 1) select SCOPE_IDENTITY() as id", Conn,
+                new System.Data.SqlClient.SqlParameter("@s", status)).Rows[0][0]);
+            var gd = ZentevioTests.Gd(Conn, 1, false);
+            gd.pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = 7, pName = "who", pTypeId = 12 },
+                new CooItemPatternDTO { ID = 2, categoryId = 7, pName = "state", pTypeId = 13 }, new CooItemPatternDTO { ID = 3, categoryId = 7, pName = "note", pTypeId = 5 } };
+            var t = new DataTable();
+            t.Columns.Add("Who");
+            t.Columns.Add("state");
+            t.Columns.Add("note");
+            t.Rows.Add(name, status, "hello");
+
+            var item = dataop.DataTable2ListItem(gd, t, 7).Single();
+
+            Assert.Equal(7, item.categoryId);
+            Assert.Equal(user.ToString(), item.GETVAL(1).ToString());
+            Assert.Equal(statusId, Convert.ToInt32(item.GETVAL(2)));
+            Assert.Equal("hello", item.GETVAL(3));
+        }
+    }
+}
