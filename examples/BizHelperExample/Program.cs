@@ -94,6 +94,7 @@ class Program
         {
             Console.WriteLine("database part failed: " + e.Message);
         }
+        ZentevioFilesExample.Run(dbConn);
     }
 
     static void Print(string job, object result)
