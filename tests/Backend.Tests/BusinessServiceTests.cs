@@ -29,11 +29,10 @@ namespace Backend.Tests
         {
             Open(typeof(AccountService), typeof(IAccountService), false);
             Open(typeof(BusinessService), typeof(IBusinessService), true).Description.Behaviors.Add(new MessageBehaviourExtension());
-            // On Mono, opening the hosts leaves an ambient transaction on the opening thread, which
-            // the test's own connections would then enlist in; a thread of their own keeps it away.
-            var opener = new Thread(() => { foreach (var h in hosts) h.Open(); });
-            opener.Start();
-            opener.Join();
+            // On Mono, ServiceHost.Open leaves an ambient TransactionScope on the opening thread (and
+            // Close completes it): connections later opened on that thread enlist in it and never
+            // commit. Hosts are opened and closed on threads of their own to keep it away.
+            OnOwnThread(() => { foreach (var h in hosts) h.Open(); });
             A = Register("boss", "pw1");
             B = Register("boss", "pw1");
         }
@@ -75,9 +74,16 @@ namespace Backend.Tests
             }
         }
 
+        private static void OnOwnThread(ThreadStart run)
+        {
+            var t = new Thread(run);
+            t.Start();
+            t.Join();
+        }
+
         public void Dispose()
         {
-            foreach (var h in hosts) h.Close();
+            OnOwnThread(() => { foreach (var h in hosts) h.Close(); });
         }
     }
 
