@@ -74,7 +74,8 @@ namespace Backend.Tests
             }
         }
 
-        private static void OnOwnThread(ThreadStart run)
+        /// <summary>Mono's ServiceHost.Open/Close leave an ambient transaction on the calling thread.</summary>
+        internal static void OnOwnThread(ThreadStart run)
         {
             var t = new Thread(run);
             t.Start();

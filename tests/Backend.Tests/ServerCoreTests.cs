@@ -31,7 +31,7 @@ namespace Backend.Tests
             Open(typeof(ServerInfoService), typeof(IServerInfoService), false);
             Open(typeof(ExampleService), typeof(IExampleService), false);
             Open(typeof(CooItemService), typeof(ICooItemService), true).Description.Behaviors.Add(new MessageBehaviourExtension());
-            foreach (var h in hosts) h.Open();
+            BusinessFixture.OnOwnThread(() => { foreach (var h in hosts) h.Open(); });
             try
             {
                 Created = Client<IAccountService>().CreateUser(User, Password, "boss@example.com", out Msg, Company);
@@ -72,7 +72,7 @@ namespace Backend.Tests
 
         public void Dispose()
         {
-            foreach (var h in hosts) h.Close();
+            BusinessFixture.OnOwnThread(() => { foreach (var h in hosts) h.Close(); });
         }
     }
 
