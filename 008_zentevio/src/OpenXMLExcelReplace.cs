@@ -25,7 +25,7 @@ namespace zentevio
         public static void ExcelTemplateReplace(string filePath, string json)
         {
             var items = JsonConvert.DeserializeObject<List<CellReplace>>(json);
-            using (var doc = SpreadsheetDocument.Open(filePath, true))
+            using (var doc = SpreadsheetDocument.Open(dataop.osPath(filePath), true))
             {
                 var wbPart = doc.WorkbookPart;
                 var sheet = wbPart.Workbook.Descendants<Sheet>().First();

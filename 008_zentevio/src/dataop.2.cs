@@ -318,7 +318,7 @@ namespace zentevio
             DataSet source;
             try
             {
-                FileStream stream = File.Open(excelPath, FileMode.Open, FileAccess.Read);
+                FileStream stream = File.Open(osPath(excelPath), FileMode.Open, FileAccess.Read);
                 IExcelDataReader iexcelDataReader;
                 // The extension check is case-sensitive, so ".XLS" files go to the OpenXml reader.
                 if (excelPath.EndsWith(".xls"))

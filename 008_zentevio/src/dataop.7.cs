@@ -143,7 +143,7 @@ namespace zentevio
         }
 
         /// <summary>A path the site-designer jobs build with "\" as the file system spells it (on Mono under Linux with "/").</summary>
-        private static string osPath(string p)
+        internal static string osPath(string p)
         {
             return p.Replace('\\', Path.DirectorySeparatorChar);
         }

@@ -41,7 +41,7 @@ namespace zentevio
             // it are kept for the detail rows and the rest are removed. For example, with start 5,
             // end 24 and 3 detail rows, rows 8 to 24 go (17 rows) and everything below moves up by
             // 17.
-            using (var document = SpreadsheetDocument.Open(filePath, true))
+            using (var document = SpreadsheetDocument.Open(dataop.osPath(filePath), true))
             {
                 var workbookPart = document.WorkbookPart;
                 var worksheetPart = workbookPart.WorksheetParts.First();
@@ -118,7 +118,7 @@ namespace zentevio
         public static void ReplaceExcelTxtAndFormula(string filePath, List<string> mergeCols, Dictionary<string, string> txtDic, Dictionary<string, string> formulaDic)
         {
 
-            using (var document = SpreadsheetDocument.Open(filePath, true))
+            using (var document = SpreadsheetDocument.Open(dataop.osPath(filePath), true))
             {
                 //取出第一页的sheetdata
                 var workbookPart = document.WorkbookPart;
@@ -524,10 +524,10 @@ namespace zentevio
         /// </summary>
         private static bool IsInsideFolder(string baseFolder, string path)
         {
-            string root = Path.GetFullPath(string.IsNullOrEmpty(baseFolder) ? "." : baseFolder);
+            string root = Path.GetFullPath(dataop.osPath(string.IsNullOrEmpty(baseFolder) ? "." : baseFolder));
             if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 root += Path.DirectorySeparatorChar;
-            return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
+            return Path.GetFullPath(dataop.osPath(path)).StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
@@ -587,12 +587,12 @@ namespace zentevio
             }
 
 
-            if (File.Exists(newFilePath))
-                File.Delete(newFilePath);
+            if (File.Exists(dataop.osPath(newFilePath)))
+                File.Delete(dataop.osPath(newFilePath));
 
 
             // All later steps edit the copy. The template itself is only read.
-            File.Copy(filePath, newFilePath);
+            File.Copy(dataop.osPath(filePath), dataop.osPath(newFilePath));
 
             #endregion
 
@@ -894,7 +894,7 @@ namespace zentevio
         /// </summary>
         public static void InsertImage2Excel(string excelName, string sImagePath, uint id, int c1, int r1, int c2, int r2)
         {
-            using (SpreadsheetDocument document = SpreadsheetDocument.Open(excelName, true))
+            using (SpreadsheetDocument document = SpreadsheetDocument.Open(dataop.osPath(excelName), true))
             {
                 var workbookPart = document.WorkbookPart;
                 var worksheetPart = workbookPart.WorksheetParts.First();
@@ -944,7 +944,7 @@ namespace zentevio
 
                 // The image is copied into the package. The source file is only opened for reading
                 // the bytes.
-                using (FileStream stream = new FileStream(sImagePath, FileMode.Open))
+                using (FileStream stream = new FileStream(dataop.osPath(sImagePath), FileMode.Open))
                 {
                     imagePart.FeedData(stream);
                 }

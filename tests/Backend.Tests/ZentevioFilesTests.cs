@@ -237,5 +237,61 @@ namespace Backend.Tests
             Assert.Equal(statusId, Convert.ToInt32(item.GETVAL(2)));
             Assert.Equal("hello", item.GETVAL(3));
         }
+
+        static void Template(string file, params string[][] rows)
+        {
+            using (var doc = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Create(file, DocumentFormat.OpenXml.SpreadsheetDocumentType.Workbook))
+            {
+                var wb = doc.AddWorkbookPart();
+                wb.Workbook = new DocumentFormat.OpenXml.Spreadsheet.Workbook();
+                var ws = wb.AddNewPart<DocumentFormat.OpenXml.Packaging.WorksheetPart>();
+                var data = new DocumentFormat.OpenXml.Spreadsheet.SheetData();
+                for (int i = 0; i < rows.Length; i++)
+                {
+                    var row = new DocumentFormat.OpenXml.Spreadsheet.Row { RowIndex = (uint)i + 1 };
+                    for (int j = 0; j < rows[i].Length; j++)
+                        row.Append(new DocumentFormat.OpenXml.Spreadsheet.Cell { CellReference = "ABC"[j] + (i + 1).ToString(), DataType = DocumentFormat.OpenXml.Spreadsheet.CellValues.InlineString,
+                            InlineString = new DocumentFormat.OpenXml.Spreadsheet.InlineString(new DocumentFormat.OpenXml.Spreadsheet.Text(rows[i][j])) });
+                    data.Append(row);
+                }
+                ws.Worksheet = new DocumentFormat.OpenXml.Spreadsheet.Worksheet(data);
+                wb.Workbook.AppendChild(new DocumentFormat.OpenXml.Spreadsheet.Sheets(new DocumentFormat.OpenXml.Spreadsheet.Sheet { Id = wb.GetIdOfPart(ws), SheetId = 1, Name = "s" }));
+            }
+        }
+
+        [Fact]
+        public void ExcelReplaceWrapFillsTheTemplateForOneRecordAndItsList()
+        {
+            var rnd = new Random();
+            int main = rnd.Next(100000, 999999), child = main + 1;
+            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("create table CyvaVel_" + main + " (ID int identity(1,1) primary key, [status] int, server_identity uniqueidentifier, c1 nvarchar(max))", Conn);
+            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("create table CyvaVel_" + child + " (ID int identity(1,1) primary key, [status] int, server_identity uniqueidentifier, c11 nvarchar(max), c12 decimal(18,2), c13 uniqueidentifier)", Conn);
+            Guid rec = Guid.NewGuid();
+            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("insert into CyvaVel_" + main + " ([status], server_identity, c1) values (1, @r, 'A12')", Conn, new System.Data.SqlClient.SqlParameter("@r", rec));
+            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("insert into CyvaVel_" + child + " ([status], server_identity, c11, c12, c13) values (1, newid(), 'fig', 3, @r), (1, newid(), 'plum', 4.5, @r), (0, newid(), 'gone', 1, @r)", Conn,
+                new System.Data.SqlClient.SqlParameter("@r", rec));
+            string fs = dir + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(Path.Combine(dir, "1", "temp"));
+            Template(fs + "tpl.xlsx", new[] { "Order {code}", "", "" }, new[] { "{item}", "{qty}", "" }, new[] { "", "", "" }, new[] { "", "", "" }, new[] { "total", "", "" });
+            var configs = ZentevioTests.Gd(Conn, 1, false).configurations;
+            configs.Add(new CooConfigurationDTO { configuration_key = "fileServer", configuration_value = fs });
+            var gd = new GETDATA(new object[] { new Dictionary<string, object> { { "configurations", configs }, { "zentevioCrossProcessInit", false }, { "pageId", (int?)50 },
+                { "pages", new List<CooPageDTO> { new CooPageDTO { ID = 50, categoryId = main }, new CooPageDTO { ID = 51, parentId = 50, categoryId = child, pageType = 1 } } },
+                { "elements", new List<CooPageElementDTO> { new CooPageElementDTO { pageId = 50, patternId = 1 }, new CooPageElementDTO { pageId = 51, patternId = 11 }, new CooPageElementDTO { pageId = 51, patternId = 12 } } } } });
+            gd.pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = main, pName = "code", pTypeId = 5 },
+                new CooItemPatternDTO { ID = 11, categoryId = child, pName = "item", pTypeId = 5 }, new CooItemPatternDTO { ID = 12, categoryId = child, pName = "qty", pTypeId = 4 } };
+            gd.viewJoins = new List<CooViewJoinDTO> { new CooViewJoinDTO { v_categoryId = child, baseId = 13 } };
+            string message = null;
+            var tpl = Newtonsoft.Json.Linq.JObject.FromObject(new { startRowIndex = 2, endRowIndex = 4, referPatId = 0, mergeTxtColumnMap = "", baseFormula = "B{0}*2", baseSum = "C{0}", fileId = 1, mergeImageColumnMap = "" });
+
+            var mainDt = excel.ExcelReplaceWrap(gd, Newtonsoft.Json.Linq.JObject.FromObject(new { FilePath = "tpl.xlsx" }), tpl, 1, ref message);
+
+            Assert.Equal("A12", mainDt.Rows[0]["__c1"]);
+            Assert.Equal("1/temp/A12.xlsx", message);
+            var sheet = dataop.dataSetFromExcel(fs + "1\\temp\\A12.xlsx", false).Tables[0];
+            Assert.Equal(new[] { "Order A12", "fig|3", "plum|4.5", "total" }, sheet.Rows.Cast<DataRow>().Select(r => r[1] is DBNull || r[1].ToString() == "" ? r[0].ToString() : r[0] + "|" + r[1]));
+            using (var doc = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open(Path.Combine(dir, "1", "temp", "A12.xlsx"), false))
+                Assert.Equal(new[] { "B2*2", "B3*2", "SUM(C2:C3)" }, doc.WorkbookPart.WorksheetParts.First().Worksheet.Descendants<DocumentFormat.OpenXml.Spreadsheet.CellFormula>().Select(f => f.Text));
+        }
     }
 }
