@@ -968,7 +968,7 @@ namespace zentevio
                 offset.X = 0;
                 offset.Y = 0;
                 transform2D.Offset = offset;
-                Bitmap img = new System.Drawing.Bitmap(sImagePath);
+                Bitmap img = new System.Drawing.Bitmap(dataop.osPath(sImagePath));
                 var extents = new Drawing.Extents();
                 // Sizes are in EMU, 914400 per inch. The per-pixel factor is truncated to a whole
                 // number. At 96 dpi that is 9525, so a 200-pixel-wide image gives 1,905,000.

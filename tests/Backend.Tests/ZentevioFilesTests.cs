@@ -254,7 +254,7 @@ namespace Backend.Tests
                             InlineString = new DocumentFormat.OpenXml.Spreadsheet.InlineString(new DocumentFormat.OpenXml.Spreadsheet.Text(rows[i][j])) });
                     data.Append(row);
                 }
-                ws.Worksheet = new DocumentFormat.OpenXml.Spreadsheet.Worksheet(data);
+                ws.Worksheet = new DocumentFormat.OpenXml.Spreadsheet.Worksheet(new DocumentFormat.OpenXml.Spreadsheet.Columns(dataop.CreateColumnData(1, 4, 12)), data);
                 wb.Workbook.AppendChild(new DocumentFormat.OpenXml.Spreadsheet.Sheets(new DocumentFormat.OpenXml.Spreadsheet.Sheet { Id = wb.GetIdOfPart(ws), SheetId = 1, Name = "s" }));
             }
         }
@@ -265,13 +265,17 @@ namespace Backend.Tests
             var rnd = new Random();
             int main = rnd.Next(100000, 999999), child = main + 1;
             MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("create table CyvaVel_" + main + " (ID int identity(1,1) primary key, [status] int, server_identity uniqueidentifier, c1 nvarchar(max))", Conn);
-            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("create table CyvaVel_" + child + " (ID int identity(1,1) primary key, [status] int, server_identity uniqueidentifier, c11 nvarchar(max), c12 decimal(18,2), c13 uniqueidentifier)", Conn);
-            Guid rec = Guid.NewGuid();
+            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("create table CyvaVel_" + child + " (ID int identity(1,1) primary key, [status] int, server_identity uniqueidentifier, c11 nvarchar(max), c12 decimal(18,2), c13 uniqueidentifier, c14 uniqueidentifier)", Conn);
+            Guid rec = Guid.NewGuid(), att = Guid.NewGuid();
             MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("insert into CyvaVel_" + main + " ([status], server_identity, c1) values (1, @r, 'A12')", Conn, new System.Data.SqlClient.SqlParameter("@r", rec));
-            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("insert into CyvaVel_" + child + " ([status], server_identity, c11, c12, c13) values (1, newid(), 'fig', 3, @r), (1, newid(), 'plum', 4.5, @r), (0, newid(), 'gone', 1, @r)", Conn,
-                new System.Data.SqlClient.SqlParameter("@r", rec));
+            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("insert into CyvaVel_" + child + " ([status], server_identity, c11, c12, c13, c14) values (1, newid(), 'fig', 3, @r, @a), (1, newid(), 'plum', 4.5, @r, null), (0, newid(), 'gone', 1, @r, null)", Conn,
+                new System.Data.SqlClient.SqlParameter("@r", rec), new System.Data.SqlClient.SqlParameter("@a", att));
+            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("insert into Attachment (Filename, FilePath, companyId, att_identity) values ('a.png', '1/img/a.png', 1, @a)", Conn, new System.Data.SqlClient.SqlParameter("@a", att));
             string fs = dir + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(Path.Combine(dir, "1", "temp"));
+            Directory.CreateDirectory(Path.Combine(dir, "1", "img"));
+            using (var bmp = new System.Drawing.Bitmap(4, 3))
+                bmp.Save(Path.Combine(dir, "1", "img", "a.png"), System.Drawing.Imaging.ImageFormat.Png);
             Template(fs + "tpl.xlsx", new[] { "Order {code}", "", "" }, new[] { "{item}", "{qty}", "" }, new[] { "", "", "" }, new[] { "", "", "" }, new[] { "total", "", "" });
             var configs = ZentevioTests.Gd(Conn, 1, false).configurations;
             configs.Add(new CooConfigurationDTO { configuration_key = "fileServer", configuration_value = fs });
@@ -279,10 +283,11 @@ namespace Backend.Tests
                 { "pages", new List<CooPageDTO> { new CooPageDTO { ID = 50, categoryId = main }, new CooPageDTO { ID = 51, parentId = 50, categoryId = child, pageType = 1 } } },
                 { "elements", new List<CooPageElementDTO> { new CooPageElementDTO { pageId = 50, patternId = 1 }, new CooPageElementDTO { pageId = 51, patternId = 11 }, new CooPageElementDTO { pageId = 51, patternId = 12 } } } } });
             gd.pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = main, pName = "code", pTypeId = 5 },
-                new CooItemPatternDTO { ID = 11, categoryId = child, pName = "item", pTypeId = 5 }, new CooItemPatternDTO { ID = 12, categoryId = child, pName = "qty", pTypeId = 4 } };
+                new CooItemPatternDTO { ID = 11, categoryId = child, pName = "item", pTypeId = 5 }, new CooItemPatternDTO { ID = 12, categoryId = child, pName = "qty", pTypeId = 4 },
+                new CooItemPatternDTO { ID = 13, categoryId = child, pTypeId = 23 }, new CooItemPatternDTO { ID = 14, categoryId = child, pTypeId = 11 } };
             gd.viewJoins = new List<CooViewJoinDTO> { new CooViewJoinDTO { v_categoryId = child, baseId = 13 } };
             string message = null;
-            var tpl = Newtonsoft.Json.Linq.JObject.FromObject(new { startRowIndex = 2, endRowIndex = 4, referPatId = 0, mergeTxtColumnMap = "", baseFormula = "B{0}*2", baseSum = "C{0}", fileId = 1, mergeImageColumnMap = "" });
+            var tpl = Newtonsoft.Json.Linq.JObject.FromObject(new { startRowIndex = 2, endRowIndex = 4, referPatId = 13, mergeTxtColumnMap = "0:11", baseFormula = "B{0}*2", baseSum = "C{0}", fileId = 1, mergeImageColumnMap = "3:14" });
 
             var mainDt = excel.ExcelReplaceWrap(gd, Newtonsoft.Json.Linq.JObject.FromObject(new { FilePath = "tpl.xlsx" }), tpl, 1, ref message);
 
@@ -291,7 +296,12 @@ namespace Backend.Tests
             var sheet = dataop.dataSetFromExcel(fs + "1\\temp\\A12.xlsx", false).Tables[0];
             Assert.Equal(new[] { "Order A12", "fig|3", "plum|4.5", "total" }, sheet.Rows.Cast<DataRow>().Select(r => r[1] is DBNull || r[1].ToString() == "" ? r[0].ToString() : r[0] + "|" + r[1]));
             using (var doc = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open(Path.Combine(dir, "1", "temp", "A12.xlsx"), false))
-                Assert.Equal(new[] { "B2*2", "B3*2", "SUM(C2:C3)" }, doc.WorkbookPart.WorksheetParts.First().Worksheet.Descendants<DocumentFormat.OpenXml.Spreadsheet.CellFormula>().Select(f => f.Text));
+            {
+                var ws = doc.WorkbookPart.WorksheetParts.First();
+                Assert.Equal(new[] { "B2*2", "B3*2", "SUM(C2:C3)" }, ws.Worksheet.Descendants<DocumentFormat.OpenXml.Spreadsheet.CellFormula>().Select(f => f.Text));
+                Assert.Equal(new[] { "D2:D3", "A2:A3" }, ws.Worksheet.Descendants<DocumentFormat.OpenXml.Spreadsheet.MergeCell>().Select(m => m.Reference.Value));
+                Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "1", "img", "a.png")), new BinaryReader(ws.DrawingsPart.ImageParts.Single().GetStream()).ReadBytes(100000));
+            }
         }
     }
 }
