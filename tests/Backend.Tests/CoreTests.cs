@@ -8,6 +8,9 @@ using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
 using Xunit;
 
+// The WCF fixtures share one database stand-in and Mono's hosting: test classes run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Backend.Tests
 {
     public class CompareDiffTests
