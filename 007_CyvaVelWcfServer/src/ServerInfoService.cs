@@ -20,7 +20,10 @@ namespace CyvaVel.WcfServer
         public string ChangePassword(string UserName, string OldPassword, string NewPassword)
         {
             this.AspNet_changeDb();
-            return Membership.Provider.ChangePassword(UserName, OldPassword, NewPassword) ? "statusggok" : "statusggerror";
+            if (!Membership.Provider.ChangePassword(UserName, OldPassword, NewPassword)) return "statusggerror";
+            // Sign-in checks the company's cached users: drop them so the new password counts.
+            ServerCore.SCS.updateCompanyUsers(Convert.ToInt32(UserName.Split(':')[0]));
+            return "statusggok";
         }
     }
 
