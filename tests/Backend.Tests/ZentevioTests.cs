@@ -100,6 +100,24 @@ namespace Backend.Tests
             Assert.Equal("x", (string)row["c1"]);
             Assert.Equal("http://files/5/a.png", (string)row["__c3"]["FilePath"]);
         }
+        [Fact]
+        public void Table2ItemReadsTheFirstRowAsTypedValues()
+        {
+            var gd = Gd("", 1, false);
+            gd.pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = 4, pTypeId = 5 }, new CooItemPatternDTO { ID = 2, categoryId = 4, pTypeId = 2 } };
+            var dt = new DataTable();
+            dt.Columns.Add("c1", typeof(string));
+            dt.Columns.Add("c2", typeof(int));
+            dt.Columns.Add("server_identity", typeof(Guid));
+            var sid = Guid.NewGuid();
+            dt.Rows.Add("fig", 3, sid);
+
+            var item = gd.Table2Item(dt, 4, 7);
+
+            Assert.Equal(sid, item.server_identity);
+            Assert.Equal("fig", item.GETVAL(1));
+            Assert.Equal(3, item.GETVAL(2));
+        }
     }
 
     // Rows as a host hands them over: public types whose keys are properties.
@@ -403,6 +421,46 @@ select comment from aspnet_Membership where UserId = @u", Conn, new SqlParameter
 
             Assert.Equal(new[] { "c", "b" }, t.dt.Rows.Cast<DataRow>().Select(r => (string)r["c1"]));
             Assert.False(t.dt.Columns.Contains("c2"));
+        }
+        [Fact]
+        public void GetRow3ReadsTheFirstFilteredRowWithTheViewColumns()
+        {
+            int cat = NewCategory();
+            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity, c1, c2) values (1, newid(), 'a', 1), (1, newid(), 'b', 5)", Conn);
+            var gd = new GETDATA(new object[] { new Dictionary<string, object> { { "configurations", ZentevioTests.Gd(Conn, 1, false).configurations },
+                { "zentevioCrossProcessInit", false }, { "pages", new List<CooPageDTO> { new CooPageDTO { ID = 1 } } }, { "pageId", 1 }, { "elements", new List<CooPageElementDTO>() } } });
+            gd.pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = cat, pTypeId = 5 }, new CooItemPatternDTO { ID = 2, categoryId = cat, pTypeId = 3 } };
+            gd.viewJoins = new List<CooViewJoinDTO>();
+
+            var r = gd.GetRow3(cat, new List<SearchCondition> { new SearchCondition(2, "3", 3, 3, null, cat) }, "{ \"" + cat + "\": [1] }");
+
+            Assert.Equal("b", r.dr["c1"]);
+            Assert.Equal(cat, r.mainCategoryId);
+        }
+
+        [Fact]
+        public void ListEventOfPages43And279TurnTheNameSearchIntoAnIdCondition()
+        {
+            foreach (var create in new[] { "create table CyvaVel_7 (ID int identity(1,1) primary key, [status] int, server_identity uniqueidentifier, c74 uniqueidentifier, c75 uniqueidentifier)",
+                "create table CyvaVel_4 (ID int identity(1,1) primary key, [status] int, server_identity uniqueidentifier, c41 nvarchar(max))" })
+            {
+                try { DataProvider.ExecuteSql(create, Conn); } catch (SqlException) { }
+            }
+            Guid company = Guid.NewGuid(), person = Guid.NewGuid();
+            string name = "acme" + Rnd.Next();
+            DataProvider.ExecuteSql("insert into CyvaVel_4 ([status], server_identity, c41) values (1, @c, @n)", Conn, new SqlParameter("@c", company), new SqlParameter("@n", name + " ltd"));
+            DataProvider.ExecuteSql("insert into CyvaVel_7 ([status], server_identity, c74, c75) values (1, newid(), @p, @c)", Conn, new SqlParameter("@p", person), new SqlParameter("@c", company));
+
+            foreach (var page in new[] { 43, 279 })
+            {
+                var gd = ZentevioTests.Gd(Conn, 1, false);
+                gd.lsc = new List<SearchCondition> { new SearchCondition(41, name, 6, 5, null, 4) };
+
+                var lsc = (List<SearchCondition>)listProc.listEvent(gd, page).data;
+
+                Assert.Equal(57, lsc.Single().patternId);
+                Assert.Equal(person.ToString(), lsc[0].val1);
+            }
         }
     }
 }
