@@ -307,7 +307,7 @@ namespace zentevio
 						for(int i =0; i < sub_viewPats.Count; i ++)
 						{
 							var colss = subDs2.Tables[i].AsEnumerable();
-							var bbn = colss.Where( a=>a.Field<Guid?>(string.Format("at_{0}",subDs3[i].childCateId)) ==dr.Field<Guid?>("server_identity")).ToList();
+							var bbn = colss.Where( a=>a.Field<Guid?>(string.Format("c{0}rowid",mainCategoryId)) ==dr.Field<Guid?>("server_identity")).ToList();
 							if( bbn.Count >0 ) dtTemp = bbn.CopyToDataTable();
 							dsTemp.Add(string.Format("{0}_{1}",parseMainCategoryId(sub_viewPats[i]) ,dr["server_identity"].ToString().ToLower()), dtTemp);
 						}
@@ -334,7 +334,7 @@ namespace zentevio
 						for(int i =0; i < sub_viewPats.Count; i ++)
 						{
 							var colss = subDs2.Tables[i].AsEnumerable();
-							var bbn = colss.Where( a=>a.Field<Guid?>(string.Format("at_{0}",subDs3[i].childCateId)) ==dr.Field<Guid?>("server_identity")).ToList();
+							var bbn = colss.Where( a=>a.Field<Guid?>(string.Format("c{0}rowid",mainCategoryId)) ==dr.Field<Guid?>("server_identity")).ToList();
 							if( bbn.Count >0 ) dtTemp = bbn.CopyToDataTable();
 							dsTemp.Add(string.Format("{0}_{1}",parseMainCategoryId(sub_viewPats[i]) ,dr["server_identity"].ToString().ToLower()), dtTemp);
 						}

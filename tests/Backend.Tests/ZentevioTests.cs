@@ -462,5 +462,29 @@ select comment from aspnet_Membership where UserId = @u", Conn, new SqlParameter
                 Assert.Equal(person.ToString(), lsc[0].val1);
             }
         }
+        [Fact]
+        public void GetTableWithASubViewListsTheChildRowsOfEachRecord()
+        {
+            int cat = NewCategory(), sub = Rnd.Next(100000, 999999);
+            Guid key = Guid.NewGuid();
+            DataProvider.ExecuteSql("alter table CyvaVel_" + cat + " add c4 uniqueidentifier", Conn);
+            DataProvider.ExecuteSql("create table CyvaVel_" + sub + " (ID int identity(1,1) primary key, [status] int, server_identity uniqueidentifier, c5 nvarchar(max), c6 uniqueidentifier)", Conn);
+            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity, c1, c2, c4) values (1, newid(), 'a', 1, @k), (1, newid(), 'b', 2, newid())", Conn, new SqlParameter("@k", key));
+            DataProvider.ExecuteSql("insert into CyvaVel_" + sub + " ([status], server_identity, c5, c6) values (1, newid(), 'leaf', @k), (0, newid(), 'gone', @k)", Conn, new SqlParameter("@k", key));
+            var gd = new GETDATA(new object[] { new Dictionary<string, object> { { "configurations", ZentevioTests.Gd(Conn, 1, false).configurations },
+                { "zentevioCrossProcessInit", false }, { "pages", new List<CooPageDTO> { new CooPageDTO { ID = 1, categoryId = cat } } }, { "pageId", 1 }, { "elements", new List<CooPageElementDTO>() } } });
+            gd.pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = cat, pTypeId = 5 }, new CooItemPatternDTO { ID = 2, categoryId = cat, pTypeId = 2 },
+                new CooItemPatternDTO { ID = 3, categoryId = cat, pTypeId = 16, cptColName = "ID" }, new CooItemPatternDTO { ID = 4, categoryId = cat, pTypeId = 23 },
+                new CooItemPatternDTO { ID = 5, categoryId = sub, pTypeId = 5 } };
+            gd.viewJoins = new List<CooViewJoinDTO> { new CooViewJoinDTO { categoryId = cat, joinCategoryId = sub, baseId = 4, joinPatternId = 6, viewMainId = cat, mainCateId = sub } };
+
+            var page = gd.GetTable(new Dictionary<string, object> { { "GETTABLETYPE", 0 }, { "mainCategoryId", cat }, { "viewCols", "{ " + cat + ":[1,2] }" },
+                { "pageInfo", "{ pageIndex:1,pageSize:10,pageExpression:\"\" }" }, { "lsc", new List<SearchCondition>() }, { "subViewCols", "[{ " + sub + ":[5] }]" } });
+
+            Assert.Equal(2, page.itemCount);
+            var a = page.listItems.Rows.Cast<DataRow>().Single(r => (string)r["__c1"] == "a");
+            var kids = page.outlist[sub + "_" + a["server_identity"].ToString().ToLower()];
+            Assert.Equal(new[] { "leaf" }, kids.Rows.Cast<DataRow>().Select(r => (string)r["__c5"]));
+        }
     }
 }
