@@ -95,6 +95,7 @@ class Program
             Console.WriteLine("database part failed: " + e.Message);
         }
         ZentevioFilesExample.Run(dbConn);
+        ZentevioServicesExample.Run(dbConn);
     }
 
     static void Print(string job, object result)
