@@ -307,7 +307,7 @@ var elements=new List<CooPageElementDTO>();
 			{
                 foreach (var ele in eles)
 				{
-					var patterns3=pages.SelectMany(c=>elements,(c,d)=>new {c,d}).SelectMany(a=>patterns,(a,e)=>new {a,e}).Where(a=>a.a.c.mainId==ele.ID&&a.a.d.patternId==a.e.ID).GroupBy(a=>a.e.categoryId.Value,a=>a.e).Select(g=>g);
+					var patterns3=pages.SelectMany(c=>elements,(c,d)=>new {c,d}).SelectMany(a=>patterns,(a,e)=>new {a,e}).Where(a=>a.a.c.mainId==ele.ID&&a.a.d.pageId==a.a.c.ID&&a.a.d.patternId==a.e.ID).GroupBy(a=>a.e.categoryId.Value,a=>a.e).Select(g=>g);
                     List<string> catejsonobj = new List<string>();
                     foreach (var g in patterns3)
                     {
