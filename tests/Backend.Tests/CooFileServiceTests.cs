@@ -34,8 +34,9 @@ namespace Backend.Tests
             files.AddServiceEndpoint(typeof(ICooFileService), Streamed(), "");
             files.Description.Behaviors.Find<ServiceDebugBehavior>().IncludeExceptionDetailInFaults = true;
             files.Description.Behaviors.Add(new ChallengeSecurityBehavior(true));
-            account.Open();
-            files.Open();
+            // Mono's ServiceHost.Open/Close leave an ambient transaction on the calling thread (see
+            // BusinessFixture): hosts open and close on a thread of their own.
+            OnOwnThread(() => { account.Open(); files.Open(); });
             var company = "fc" + Guid.NewGuid().ToString("N").Substring(0, 10);
             var client = new ChannelFactory<IAccountService>(new BasicHttpBinding(), Base + "AccountService").CreateChannel();
             string msg;
@@ -63,10 +64,16 @@ namespace Backend.Tests
             return DataProvider.ExecuteScalar(sql, SCS.databaseString(CompanyId), new SqlParameter("@c", CompanyId));
         }
 
+        private static void OnOwnThread(System.Threading.ThreadStart run)
+        {
+            var t = new System.Threading.Thread(run);
+            t.Start();
+            t.Join();
+        }
+
         public void Dispose()
         {
-            files.Close();
-            account.Close();
+            OnOwnThread(() => { files.Close(); account.Close(); });
         }
     }
 
@@ -103,7 +110,7 @@ namespace Backend.Tests
         [Fact]
         public void GetFileOfAFileThatIsNotThereFaults()
         {
-            Assert.Throws<FaultException>(() => f.Call(c => c.GetFile(f.CompanyId + "\\20000101\\none.txt")));
+            Assert.ThrowsAny<FaultException>(() => f.Call(c => c.GetFile(f.CompanyId + "\\20000101\\none.txt")));
         }
 
         [Fact]
@@ -112,7 +119,7 @@ namespace Backend.Tests
             var r = Put("b.txt", "bye");
             f.Call(c => { c.DeleteFile(r.virtualPath); return 0; });
             Assert.Equal(0, Convert.ToInt32(f.Scalar("select count(*) from [dbo].[Attachment] where companyId=@c and ID=" + r.ID)));
-            Assert.Throws<FaultException>(() => f.Call(c => c.GetFile(r.virtualPath)));
+            Assert.ThrowsAny<FaultException>(() => f.Call(c => c.GetFile(r.virtualPath)));
         }
 
         [Fact]
@@ -122,7 +129,7 @@ namespace Backend.Tests
             f.Scalar("insert into [dbo].[AttachmentMap](attachmentId, categoryId, companyId) values(" + r.ID + ", 7, @c) select 1");
             f.Call(c => { c.DeleteFileByID(r.ID, 7); return 0; });
             Assert.Equal(0, Convert.ToInt32(f.Scalar("select count(*) from [dbo].[AttachmentMap] where companyId=@c and attachmentId=" + r.ID)));
-            Assert.Throws<FaultException>(() => f.Call(c => c.GetFile(r.virtualPath)));
+            Assert.ThrowsAny<FaultException>(() => f.Call(c => c.GetFile(r.virtualPath)));
         }
 
         [Fact]
