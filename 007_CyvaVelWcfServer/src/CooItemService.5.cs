@@ -816,7 +816,10 @@ namespace CyvaVel.WcfServer
 	                        [g1] [uniqueidentifier] ,
 	                        [g2] [uniqueidentifier] ,
 	                        [g3] [uniqueidentifier] ,
-	                        [g4] [uniqueidentifier]                           
+	                        [g4] [uniqueidentifier] ,
+	                        [isPublic] [bit] ,
+	                        [groupId] [uniqueidentifier] ,
+	                        [family] [uniqueidentifier]
                         )  
                         insert into @tempItem
                         " + strSql;

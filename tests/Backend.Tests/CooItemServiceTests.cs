@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Linq;
+using System.ServiceModel;
+using System.ServiceModel.Description;
+using CyvaVel.WcfCommon;
+using CyvaVel.WcfCommon.DTO;
+using CyvaVel.WcfServer;
+using CyvaVel.WcfServer.ServerCore;
+using WcfIdentity;
+using Xunit;
+
+namespace Backend.Tests
+{
+    /// <summary>
+    /// Hosts CooItemService on loopback against the SQL Server stand-in for a new company whose
+    /// category 1 has a string field and an int field kept in column i0, and page 1 open to its roles, who may read every row.
+    /// </summary>
+    public class CooItemFixture : IDisposable
+    {
+        public const string Base = "http://127.0.0.1:18762/";
+        private readonly List<ServiceHost> hosts = new List<ServiceHost>();
+        public readonly string Company = "ci" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        public int CompanyId, Str, Num;
+        public string Caller { get { return CompanyId + ":boss"; } }
+
+        public CooItemFixture()
+        {
+            foreach (var t in new[] { typeof(AccountService), typeof(CooItemService), typeof(CooWebService) })
+            {
+                var contract = t.GetInterfaces().First(i => i.Name == "I" + t.Name);
+                var host = new ServiceHost(t, new Uri(Base + t.Name));
+                host.AddServiceEndpoint(contract, new BasicHttpBinding { MaxReceivedMessageSize = 1 << 24 }, "");
+                host.Description.Behaviors.Find<ServiceDebugBehavior>().IncludeExceptionDetailInFaults = true;
+                host.Description.Behaviors.Add(new ChallengeSecurityBehavior(t == typeof(CooItemService)));
+                if (t == typeof(CooItemService)) host.Description.Behaviors.Add(new MessageBehaviourExtension());
+                host.Open();
+                hosts.Add(host);
+            }
+            string msg;
+            Client<IAccountService>().CreateUser("boss", "pw", "b@example.com", out msg, Company);
+            Client<IAccountService>().Login("boss", "pw", Company, out CompanyId);
+            var role = SCS.ListCompanyUsers(CompanyId).First(x => x.UserName == Caller).RoleIds.Split(',')[0];
+            using (var c = new SqlConnection(SCS.databaseString(CompanyId) + ";Enlist=false"))
+            {
+                c.Open();
+                Func<string, int> scalar = sql => Convert.ToInt32(new SqlCommand(sql, c).ExecuteScalar());
+                Str = scalar("insert into [dbo].[CooItemPattern] (companyId, categoryId, pName, pTypeId, isSortStatistic, isUnique) values (" + CompanyId + ", 1, 'name', 5, -1, 1) select SCOPE_IDENTITY()");
+                Num = scalar("insert into [dbo].[CooItemPattern] (companyId, categoryId, pName, pTypeId, isSortStatistic) values (" + CompanyId + ", 1, 'qty', 2, 0) select SCOPE_IDENTITY()");
+                scalar("insert into [dbo].[CooPageAuth] (pageId, roleId, companyId, categoryId) values (1, '" + role + "', " + CompanyId + ", 1) select 0");
+                scalar("insert into [dbo].[CooItemAuth] (companyId, categoryId, RoleId, isReadable) values (" + CompanyId + ", 1, '" + role + "', 1) select 0");
+                foreach (var p in new[] { Str, Num }) scalar("insert into [dbo].[CooItemColumnAuth] (patternId, isReadable, isEditable, companyId, categoryId, roleId) values (" + p + ", 1, 1, " + CompanyId + ", 1, '" + role + "') select 0");
+            }
+        }
+
+        public T Client<T>()
+        {
+            return new ChannelFactory<T>(new BasicHttpBinding { MaxReceivedMessageSize = 1 << 24 }, Base + typeof(T).Name.Substring(1)).CreateChannel();
+        }
+
+        public R Call<R>(Func<ICooItemService, R> call)
+        {
+            var client = Client<ICooItemService>();
+            using (new OperationContextScope((IContextChannel)client))
+            {
+                OperationContext.Current.OutgoingMessageHeaders.Add(new Credentials { UserName = Caller, Password = "pw" }.ToMessageHeader());
+                try { return call(client); }
+                catch (FaultException<ExceptionDetail> e) { throw new Exception(e.Detail.ToString()); }
+            }
+        }
+
+        public void Dispose()
+        {
+            foreach (var h in hosts) h.Close();
+        }
+    }
+
+    public class CooItemServiceTests : IClassFixture<CooItemFixture>
+    {
+        private readonly CooItemFixture f;
+
+        public CooItemServiceTests(CooItemFixture f)
+        {
+            this.f = f;
+        }
+
+        private ListItemValuePair Item(string name, int qty)
+        {
+            return new ListItemValuePair { categoryId = 1, list = new List<ItemValuePair> { new ItemValuePair(f.Str, 5, name), new ItemValuePair(f.Num, 2, qty) } };
+        }
+
+        private void Create(string name, int qty)
+        {
+            Assert.Equal("", f.Call(c => c.bulkCreateItem(new List<ListItemValuePair> { Item(name, qty) }, 1, 1)));
+        }
+
+        private DynamicPage List(params SearchCondition[] sc)
+        {
+            Dictionary<string, string> outlist;
+            return f.Call(c => c.ListCooItem(sc.ToList(), 1, 1, 50, SCS.ListCompanyCategoryPatterns(f.CompanyId, 1), new List<CooViewJoinDTO>(), out outlist, 1, 0));
+        }
+
+        private string Find(string name)
+        {
+            var page = List(new SearchCondition { patternId = f.Str, pTypeId = 5, operation = 1, val1 = name, findex = 0 });
+            Assert.Equal(1, page.itemCount);
+            return page.listItems[0];
+        }
+
+        [Fact]
+        public void CreateThenSearchAndCount()
+        {
+            Create("apple", 3);
+            Assert.Contains(@"""v0"":""apple"",""v1"":3", Find("apple"));
+            Assert.True(f.Call(c => c.ListCount(1)) >= 1);
+        }
+
+        [Fact]
+        public void CreateIsRefusedWithoutPageAuth()
+        {
+            Assert.Equal("no page auth", f.Call(c => c.bulkCreateItem(new List<ListItemValuePair> { Item("x", 1) }, 1, 99)));
+        }
+
+        [Fact]
+        public void CheckUniqueFindsATakenValue()
+        {
+            Create("kiwi", 1);
+            var p = new CooItemPatternDTO { ID = f.Str, pTypeId = 5, categoryId = 1, isUnique = true };
+            Assert.False(f.Call(c => c.CheckUnique("kiwi", p, 0)));
+            Assert.Equal(2, f.Call(c => c.checkData(1, f.Str, "kiwi", null)));
+        }
+
+        [Fact]
+        public void MessagesCreateReplyReadAndFileBack()
+        {
+            Assert.True(f.Call(c => c.CreateMSG(new CooMessageRWDTO { mContent = "hi" }, null)));
+            var root = f.Call(c => c.ListCooMessage(null, 0, 1, 10)).listItems[0];
+            Assert.True(f.Call(c => c.ReplyMessage(new CooMessageRWDTO { mContent = "re", parentId = root.ID })));
+            Assert.Equal(2, f.Call(c => c.SingleMessage(root.ID, true)).Count);
+            f.Call(c => { c.Fileback(root.ID); return 0; });
+        }
+
+        private class ReplyHeaders : IEndpointBehavior, System.ServiceModel.Dispatcher.IClientMessageInspector
+        {
+            public System.ServiceModel.Channels.MessageHeaders Last;
+            public void AddBindingParameters(ServiceEndpoint e, System.ServiceModel.Channels.BindingParameterCollection b) { }
+            public void ApplyClientBehavior(ServiceEndpoint e, System.ServiceModel.Dispatcher.ClientRuntime r) { r.MessageInspectors.Add(this); }
+            public void ApplyDispatchBehavior(ServiceEndpoint e, System.ServiceModel.Dispatcher.EndpointDispatcher d) { }
+            public void Validate(ServiceEndpoint e) { }
+            public object BeforeSendRequest(ref System.ServiceModel.Channels.Message m, IClientChannel c) { return null; }
+            public void AfterReceiveReply(ref System.ServiceModel.Channels.Message m, object s) { Last = m.Headers; }
+        }
+
+        [Fact]
+        public void StartCacheRepliesWithTheCacheTimeHeader()
+        {
+            var headers = new ReplyHeaders();
+            var factory = new ChannelFactory<ICooItemService>(new BasicHttpBinding(), CooItemFixture.Base + "CooItemService");
+            factory.Endpoint.Behaviors.Add(headers);
+            var client = factory.CreateChannel();
+            using (new OperationContextScope((IContextChannel)client))
+            {
+                OperationContext.Current.OutgoingMessageHeaders.Add(new Credentials { UserName = f.Caller, Password = "pw" }.ToMessageHeader());
+                client.startCache();
+            }
+            Assert.True(headers.Last.FindHeader("cacheTime", "http://localhost") >= 0);
+        }
+    }
+}
