@@ -123,6 +123,18 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void WebServiceImportsAListAndRefusesWrongCompanyUserOrEmptyList()
+        {
+            var web = f.Client<ICooWebService>();
+            Func<string, string, List<ListItemValuePair>, string> import = (co, pw, l) => web.testData(new WSDLMessage { companyName = co, username = "boss", password = pw, mdata = l }).msg;
+            Assert.Equal("公司名称不符", import("nope" + f.Company, "pw", null));
+            Assert.Equal("用户未通过验证", import(f.Company, "bad", null));
+            Assert.Equal("条数为0", import(f.Company, "pw", new List<ListItemValuePair>()));
+            Assert.Equal("已导入", import(f.Company, "pw", new List<ListItemValuePair> { Item("melon", 7) }));
+            Assert.Contains(@"""v0"":""melon""", Find("melon"));
+        }
+
+        [Fact]
         public void CheckUniqueFindsATakenValue()
         {
             Create("kiwi", 1);
