@@ -42,6 +42,10 @@ namespace Backend.Tests
             string msg;
             client.CreateUser(User, Password, "f@example.com", out msg, company);
             client.Login(User, Password, company, out CompanyId);
+            // Company ids come again after the SQL stand-in restarts: drop files left by an earlier run
+            // (App.config FileFolder "files").
+            var dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "files", CompanyId.ToString());
+            if (Directory.Exists(dir)) Directory.Delete(dir, true);
         }
 
         private static BasicHttpBinding Streamed()
