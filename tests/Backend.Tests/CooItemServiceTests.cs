@@ -35,9 +35,9 @@ namespace Backend.Tests
                 host.Description.Behaviors.Find<ServiceDebugBehavior>().IncludeExceptionDetailInFaults = true;
                 host.Description.Behaviors.Add(new ChallengeSecurityBehavior(t == typeof(CooItemService)));
                 if (t == typeof(CooItemService)) host.Description.Behaviors.Add(new MessageBehaviourExtension());
-                host.Open();
                 hosts.Add(host);
             }
+            BusinessFixture.OnOwnThread(() => { foreach (var h in hosts) h.Open(); });
             string msg;
             Client<IAccountService>().CreateUser("boss", "pw", "b@example.com", out msg, Company);
             Client<IAccountService>().Login("boss", "pw", Company, out CompanyId);
@@ -72,7 +72,7 @@ namespace Backend.Tests
 
         public void Dispose()
         {
-            foreach (var h in hosts) h.Close();
+            BusinessFixture.OnOwnThread(() => { foreach (var h in hosts) h.Close(); });
         }
     }
 
