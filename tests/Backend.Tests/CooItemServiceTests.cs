@@ -108,6 +108,65 @@ namespace Backend.Tests
             return page.listItems[0];
         }
 
+        private object Db(string sql, string name)
+        {
+            using (var c = new SqlConnection(SCS.databaseString(f.CompanyId) + ";Enlist=false"))
+            {
+                c.Open();
+                var cmd = new SqlCommand(sql, c);
+                cmd.Parameters.AddWithValue("@co", f.CompanyId);
+                cmd.Parameters.AddWithValue("@tag", "%<" + f.Str + ":" + name + "/>%");
+                cmd.Parameters.AddWithValue("@name", name);
+                return cmd.ExecuteScalar();
+            }
+        }
+
+        private int IndexId(string name)
+        {
+            return Convert.ToInt32(Db("select indexId from [dbo].[CooItem] where companyId=@co and stringSET like @tag", name));
+        }
+
+        [Fact]
+        public void UpdateThenDetailShowsItAndTheLogListsIt()
+        {
+            Create("pear", 1);
+            var idx = IndexId("pear");
+            var id = Convert.ToInt32(Db("select ID from [dbo].[CooItem] where companyId=@co and stringSET like @tag", "pear"));
+            Assert.True(f.Call(c => c.UpdateCooItem(new ListItemValuePair { categoryId = 1, itemId = idx, list = new List<ItemValuePair> { new ItemValuePair(f.Str, 5, "pear2") } }, 1)));
+            List<CooItemJoinDTO> joins;
+            Dictionary<int, List<string>> sub;
+            Assert.Contains(@"""v0"":""pear2""", f.Call(c => c.DetailCooItem(id, 1, out joins, out sub)));
+            Assert.NotEmpty(f.Call(c => c.GetLogByItemId(idx, 1)));
+        }
+
+        [Fact]
+        public void FakeDeleteFindBackAndDelete()
+        {
+            var role = (string)Db("select RoleName from [dbo].[aspnet_Roles] where RoleId=(select RoleId from [dbo].[CooItemAuth] where companyId=@co)", "");
+            Db("update [dbo].[CooItemAuth] set cRole=@name where companyId=@co", role);
+            Create("plum", 1);
+            Create("fig", 1);
+            int plum = IndexId("plum"), fig = IndexId("fig");
+            Func<string, object> status = n => Db("select status from [dbo].[CooItem] where companyId=@co and stringSET like @tag", n);
+            f.Call(c => { c.FakeDeleteItemByID(new List<int> { plum }, 1); return 0; });
+            Assert.Equal(0, Convert.ToInt32(status("plum")));
+            f.Call(c => { c.FindBack(new List<int> { plum }, 1); return 0; });
+            Assert.Equal(1, Convert.ToInt32(status("plum")));
+            f.Call(c => { c.DeleteItemByID(fig, 1); return 0; });
+            Assert.Null(status("fig"));
+        }
+
+        [Fact]
+        public void BulkUpdateSetsASharedValue()
+        {
+            Create("lime", 1);
+            Create("lemon", 2);
+            var change = new List<ItemValuePair> { new ItemValuePair(f.Num, 2, 9) };
+            f.Call(c => c.bulkUpdateItem(new Dictionary<int, List<ItemValuePair>> { { IndexId("lime"), change }, { IndexId("lemon"), change } }, 1, new List<ListItemValuePair>(), 1));
+            Assert.Contains(@"""v1"":9", Find("lime"));
+            Assert.Contains(@"""v1"":9", Find("lemon"));
+        }
+
         [Fact]
         public void CreateThenSearchAndCount()
         {
