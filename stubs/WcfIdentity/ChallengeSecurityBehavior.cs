@@ -1,7 +1,7 @@
 // Stand-in for the part of .NET Framework's WCF security that Mono 6.8 lacks: the
 // serviceAuthenticationManager (ChallengeAuthenticationManager), the authorization policy
 // (ChallengeAuthorizationPolicy) and ServiceSecurityContext.Current with the caller's identity.
-// A service behaviour: with requireCaller, every request must carry the Credentials header and is
+// A service behaviour: with requireCaller, every request to the service's own contracts (not ?wsdl) must carry the Credentials header and is
 // checked as ChallengeAuthenticationManager does; ServiceSecurityContext.Current.PrimaryIdentity.Name
 // then gives "companyId:user" during that call, and an empty name elsewhere.
 using System;
@@ -41,6 +41,8 @@ namespace WcfIdentity
             {
                 foreach (EndpointDispatcher ed in cd.Endpoints)
                 {
+                    // Only the service's own contracts: the help page / ?wsdl endpoint is not signed in.
+                    if (serviceDescription.Endpoints.Find(new System.Xml.XmlQualifiedName(ed.ContractName, ed.ContractNamespace)) == null) continue;
                     ed.DispatchRuntime.MessageInspectors.Insert(0, new ChallengeInspector(RequireCaller));
                 }
             }
