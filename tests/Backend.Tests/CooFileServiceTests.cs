@@ -36,7 +36,7 @@ namespace Backend.Tests
             files.Description.Behaviors.Add(new ChallengeSecurityBehavior(true));
             // Mono's ServiceHost.Open/Close leave an ambient transaction on the calling thread (see
             // BusinessFixture): hosts open and close on a thread of their own.
-            OnOwnThread(() => { account.Open(); files.Open(); });
+            BusinessFixture.OnOwnThread(() => { account.Open(); files.Open(); });
             var company = "fc" + Guid.NewGuid().ToString("N").Substring(0, 10);
             var client = new ChannelFactory<IAccountService>(new BasicHttpBinding(), Base + "AccountService").CreateChannel();
             string msg;
@@ -68,16 +68,10 @@ namespace Backend.Tests
             return DataProvider.ExecuteScalar(sql, SCS.databaseString(CompanyId), new SqlParameter("@c", CompanyId));
         }
 
-        private static void OnOwnThread(System.Threading.ThreadStart run)
-        {
-            var t = new System.Threading.Thread(run);
-            t.Start();
-            t.Join();
-        }
 
         public void Dispose()
         {
-            OnOwnThread(() => { files.Close(); account.Close(); });
+            BusinessFixture.OnOwnThread(() => { files.Close(); account.Close(); });
         }
     }
 
