@@ -48,7 +48,8 @@ namespace Backend.Tests
                 Func<string, int> scalar = sql => Convert.ToInt32(new SqlCommand(sql, c).ExecuteScalar());
                 Str = scalar("insert into [dbo].[CooItemPattern] (companyId, categoryId, pName, pTypeId, isSortStatistic, isUnique) values (" + CompanyId + ", 1, 'name', 5, -1, 1) select SCOPE_IDENTITY()");
                 Num = scalar("insert into [dbo].[CooItemPattern] (companyId, categoryId, pName, pTypeId, isSortStatistic) values (" + CompanyId + ", 1, 'qty', 2, 0) select SCOPE_IDENTITY()");
-                scalar("insert into [dbo].[CooPageAuth] (pageId, roleId, companyId, categoryId) values (1, '" + role + "', " + CompanyId + ", 1) select 0");
+                foreach (var page in new[] { 1, 2 }) scalar("insert into [dbo].[CooPageAuth] (pageId, roleId, companyId, categoryId) values (" + page + ", '" + role + "', " + CompanyId + ", 1) select 0");
+                scalar("insert into [dbo].[CooPageEvent] (companyId, pageId, eventSource) values (" + CompanyId + ", 2, '__server.stamp();') select 0");
                 scalar("insert into [dbo].[CooItemAuth] (companyId, categoryId, RoleId, isReadable) values (" + CompanyId + ", 1, '" + role + "', 1) select 0");
                 foreach (var p in new[] { Str, Num }) scalar("insert into [dbo].[CooItemColumnAuth] (patternId, isReadable, isEditable, companyId, categoryId, roleId) values (" + p + ", 1, 1, " + CompanyId + ", 1, '" + role + "') select 0");
             }
@@ -154,6 +155,67 @@ namespace Backend.Tests
             Assert.Equal(1, Convert.ToInt32(status("plum")));
             f.Call(c => { c.DeleteItemByID(fig, 1); return 0; });
             Assert.Null(status("fig"));
+        }
+
+        [Fact]
+        public void UpdateCreateJoinsNewRelatedItemsAndDetailShowsThem()
+        {
+            var pine = Item("pine", 1);
+            pine.relatedList = new List<ListItemValuePair> { Item("cone", 2) };
+            Assert.True(f.Call(c => c.updateCreateItem(new List<ListItemValuePair> { pine }, 1)));
+            var id = Convert.ToInt32(Db("select ID from [dbo].[CooItem] where companyId=@co and stringSET like @tag", "pine"));
+            List<CooItemJoinDTO> joins = null;
+            Dictionary<int, List<string>> sub = null;
+            f.Call(c => c.DetailCooItem(id, 1, out joins, out sub));
+            Assert.Single(joins);
+            Assert.Contains(@"""v0"":""cone""", sub[1].Single());
+        }
+
+        [Fact]
+        public void UpdateCreateExtensionRunsTheCompanysProcedureOfThePageEvent()
+        {
+            Db("create procedure [dbo].[" + f.CompanyId + "_stamp] @tag nvarchar(100) as update [dbo].[CooItem] set status = 7 where stringSET like @tag", "");
+            var tag = new ItemValuePair(1, 5, "%<" + f.Str + ":cedar/>%");
+            f.Call(c => { c.updateCreateItemExtension(new List<ListItemValuePair> { Item("cedar", 1) }, 2, new List<ItemValuePair> { tag }); return 0; });
+            Assert.Equal(7, Convert.ToInt32(Db("select status from [dbo].[CooItem] where companyId=@co and stringSET like @tag", "cedar")));
+        }
+
+        [Fact]
+        public void UpdateComplexUpdatesCreatesAndDeletes()
+        {
+            var role = (string)Db("select RoleName from [dbo].[aspnet_Roles] where RoleId=(select RoleId from [dbo].[CooItemAuth] where companyId=@co)", "");
+            Db("update [dbo].[CooItemAuth] set cRole=@name where companyId=@co", role);
+            Create("oak", 1);
+            Create("elm", 1);
+            var oak = new ListItemValuePair { categoryId = 1, itemId = IndexId("oak"), list = new List<ItemValuePair> { new ItemValuePair(f.Num, 2, 5) }, relatedList = new List<ListItemValuePair> { Item("ash", 1) } };
+            f.Call(c => { c.UpdateComplexItem(1, oak, new Dictionary<int, int> { { IndexId("elm"), 1 } }); return 0; });
+            Assert.Contains(@"""v1"":5", Find("oak"));
+            Find("ash");
+            Assert.Equal(0, List(new SearchCondition { patternId = f.Str, pTypeId = 5, operation = 1, val1 = "elm", findex = 0 }).itemCount);
+        }
+
+        [Fact]
+        public void ChoosingAWorkflowIsLogged()
+        {
+            Create("yew", 1);
+            var idx = IndexId("yew");
+            Assert.True(f.Call(c => c.UpdateCooItem(new ListItemValuePair { categoryId = 1, itemId = idx, list = new List<ItemValuePair> { new ItemValuePair(f.Str, 13, 4) } }, 1)));
+            Assert.Equal(4, f.Call(c => c.GetWorkFlowLogByItemId(idx, 1)).Single().tagId1);
+        }
+
+        [Fact]
+        public void List2GroupAndTestSearch()
+        {
+            Create("grape", 1);
+            Create("grape", 2);
+            var byName = new List<SearchCondition> { new SearchCondition { patternId = f.Str, pTypeId = 5, operation = 1, val1 = "grape", findex = 0 } };
+            Dictionary<string, List<string>> ret2;
+            Assert.Equal(2, f.Call(c => c.ListCooItem2(byName, 1, 1, 10, out ret2, 1, new Dictionary<int, List<SearchCondition>>())).itemCount);
+            var groups = f.Call(c => c.ListCooItemGroup(byName, 1, new List<CooViewJoinDTO>(), 1, 0, 100, new List<GroupCondition> { new GroupCondition { patternId = f.Str, pTypeId = 5 }, new GroupCondition { pTypeId = 0, orderType = 1 } }));
+            Assert.Equal(@"{""v0"":""grape"",""v1"":2}", groups.Single());
+            var patterns = SCS.ListCompanyCategoryPatterns(f.CompanyId, 1);
+            Assert.True(f.Call(c => c.TestListCooItem(byName, 1, patterns, new List<CooViewJoinDTO>(), 1, "")));
+            Assert.False(f.Call(c => c.TestSearch(byName, 1, 1, 10, patterns, new List<CooViewJoinDTO>(), 1, "drop table x")));
         }
 
         [Fact]
