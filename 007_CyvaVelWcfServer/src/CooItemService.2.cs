@@ -63,8 +63,8 @@ namespace CyvaVel.WcfServer
         }
 
         /// <summary>
-        /// Saves a new item of the caller's company; returns its indexId (the next one of the
-        /// category unless the values give one).
+        /// Saves a new item of the caller's company (indexId: the next one of the category unless
+        /// the values give one); returns its row ID, which item joins hold.
         /// </summary>
         public int createItem(ListItemValuePair item)
         {
@@ -75,7 +75,7 @@ namespace CyvaVel.WcfServer
             }
             ctx.CooItems.Add(ci);
             ctx.SaveChanges();
-            return ci.indexId.Value;
+            return ci.ID;
         }
         private bool CheckPageAuth(int pageId)
         {

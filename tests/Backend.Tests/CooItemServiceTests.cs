@@ -161,14 +161,16 @@ namespace Backend.Tests
         public void UpdateCreateJoinsNewRelatedItemsAndDetailShowsThem()
         {
             var pine = Item("pine", 1);
-            pine.relatedList = new List<ListItemValuePair> { Item("cone", 2) };
+            var cone = Item("cone", 2);
+            cone.categoryId = 2;
+            pine.relatedList = new List<ListItemValuePair> { cone };
             Assert.True(f.Call(c => c.updateCreateItem(new List<ListItemValuePair> { pine }, 1)));
-            var id = Convert.ToInt32(Db("select ID from [dbo].[CooItem] where companyId=@co and stringSET like @tag", "pine"));
+            Func<string, int> id = n => Convert.ToInt32(Db("select ID from [dbo].[CooItem] where companyId=@co and stringSET like @tag", n));
             List<CooItemJoinDTO> joins = null;
             Dictionary<int, List<string>> sub = null;
-            f.Call(c => c.DetailCooItem(id, 1, out joins, out sub));
-            Assert.Single(joins);
-            Assert.Contains(@"""v0"":""cone""", sub[1].Single());
+            f.Call(c => c.DetailCooItem(id("pine"), 1, out joins, out sub));
+            Assert.Equal(id("cone"), joins.Single().joinId);
+            Assert.Single(sub[2]);
         }
 
         [Fact]
