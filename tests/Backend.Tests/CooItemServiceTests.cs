@@ -15,25 +15,28 @@ namespace Backend.Tests
 {
     /// <summary>
     /// Hosts CooItemService on loopback against the SQL Server stand-in for a new company whose
-    /// category 1 has a string field and an int field kept in column i0, and page 1 open to its roles, who may read every row.
+    /// category 1 has a string field, an int field kept in column i0, float, date, bool and user fields kept in tags
+    /// and a text field no role may read; pages 1 and 2 are open to boss's role, which may read every row, while
+    /// ann's role reads the rows whose user field holds her.
     /// </summary>
     public class CooItemFixture : IDisposable
     {
         public const string Base = "http://127.0.0.1:18762/";
         private readonly List<ServiceHost> hosts = new List<ServiceHost>();
         public readonly string Company = "ci" + Guid.NewGuid().ToString("N").Substring(0, 10);
-        public int CompanyId, Str, Num;
+        public int CompanyId, Str, Num, Price, Day, Flag, Owner, Secret;
+        public Guid Ann;
         public string Caller { get { return CompanyId + ":boss"; } }
 
         public CooItemFixture()
         {
-            foreach (var t in new[] { typeof(AccountService), typeof(CooItemService), typeof(CooWebService) })
+            foreach (var t in new[] { typeof(AccountService), typeof(BusinessService), typeof(CooItemService), typeof(CooWebService) })
             {
                 var contract = t.GetInterfaces().First(i => i.Name == "I" + t.Name);
                 var host = new ServiceHost(t, new Uri(Base + t.Name));
                 host.AddServiceEndpoint(contract, new BasicHttpBinding { MaxReceivedMessageSize = 1 << 24 }, "");
                 host.Description.Behaviors.Find<ServiceDebugBehavior>().IncludeExceptionDetailInFaults = true;
-                host.Description.Behaviors.Add(new ChallengeSecurityBehavior(t == typeof(CooItemService)));
+                host.Description.Behaviors.Add(new ChallengeSecurityBehavior(t != typeof(AccountService) && t != typeof(CooWebService)));
                 if (t == typeof(CooItemService)) host.Description.Behaviors.Add(new MessageBehaviourExtension());
                 hosts.Add(host);
             }
@@ -42,16 +45,27 @@ namespace Backend.Tests
             Client<IAccountService>().CreateUser("boss", "pw", "b@example.com", out msg, Company);
             Client<IAccountService>().Login("boss", "pw", Company, out CompanyId);
             var role = SCS.ListCompanyUsers(CompanyId).First(x => x.UserName == Caller).RoleIds.Split(',')[0];
+            var reader = Call<IBusinessService, string>(s => s.CreateRoles("reader", "Reader"));
+            Call<IBusinessService, int>(s => { s.BulkAdapterUsers(new List<UserViewDTO> { new UserViewDTO { UserName = "ann", Password = "pw", xingming = "Ann", IsApproved = true, roles = reader } }, null, null); return 0; });
+            Ann = SCS.ListCompanyUsers(CompanyId).First(x => x.UserName == CompanyId + ":ann").UserId.Value;
             using (var c = new SqlConnection(SCS.databaseString(CompanyId) + ";Enlist=false"))
             {
                 c.Open();
                 Func<string, int> scalar = sql => Convert.ToInt32(new SqlCommand(sql, c).ExecuteScalar());
                 Str = scalar("insert into [dbo].[CooItemPattern] (companyId, categoryId, pName, pTypeId, isSortStatistic, isUnique) values (" + CompanyId + ", 1, 'name', 5, -1, 1) select SCOPE_IDENTITY()");
                 Num = scalar("insert into [dbo].[CooItemPattern] (companyId, categoryId, pName, pTypeId, isSortStatistic) values (" + CompanyId + ", 1, 'qty', 2, 0) select SCOPE_IDENTITY()");
+                Func<int, int> tagged = type => scalar("insert into [dbo].[CooItemPattern] (companyId, categoryId, pTypeId, isSortStatistic) values (" + CompanyId + ", 1, " + type + ", -1) select SCOPE_IDENTITY()");
+                Price = tagged(4);
+                Day = tagged(6);
+                Flag = tagged(1);
+                Owner = tagged(12);
+                Secret = tagged(5);
+                scalar("insert into [dbo].[CooItemAuth] (companyId, categoryId, RoleId, userPatternId, isReadable) values (" + CompanyId + ", 1, '" + reader + "', " + Owner + ", 1) select 0");
+                scalar("insert into [dbo].[CooItemColumnAuth] (patternId, isReadable, companyId, categoryId, roleId) values (" + Str + ", 1, " + CompanyId + ", 1, '" + reader + "') select 0");
                 foreach (var page in new[] { 1, 2 }) scalar("insert into [dbo].[CooPageAuth] (pageId, roleId, companyId, categoryId) values (" + page + ", '" + role + "', " + CompanyId + ", 1) select 0");
                 scalar("insert into [dbo].[CooPageEvent] (companyId, pageId, eventSource) values (" + CompanyId + ", 2, '__server.stamp();') select 0");
                 scalar("insert into [dbo].[CooItemAuth] (companyId, categoryId, RoleId, isReadable) values (" + CompanyId + ", 1, '" + role + "', 1) select 0");
-                foreach (var p in new[] { Str, Num }) scalar("insert into [dbo].[CooItemColumnAuth] (patternId, isReadable, isEditable, companyId, categoryId, roleId) values (" + p + ", 1, 1, " + CompanyId + ", 1, '" + role + "') select 0");
+                foreach (var p in new[] { Str, Num, Price, Day, Flag, Owner }) scalar("insert into [dbo].[CooItemColumnAuth] (patternId, isReadable, isEditable, companyId, categoryId, roleId) values (" + p + ", 1, 1, " + CompanyId + ", 1, '" + role + "') select 0");
             }
         }
 
@@ -60,12 +74,17 @@ namespace Backend.Tests
             return new ChannelFactory<T>(new BasicHttpBinding { MaxReceivedMessageSize = 1 << 24 }, Base + typeof(T).Name.Substring(1)).CreateChannel();
         }
 
-        public R Call<R>(Func<ICooItemService, R> call)
+        public R Call<R>(Func<ICooItemService, R> call, string user = "boss")
         {
-            var client = Client<ICooItemService>();
+            return Call<ICooItemService, R>(call, user);
+        }
+
+        public R Call<T, R>(Func<T, R> call, string user = "boss")
+        {
+            var client = Client<T>();
             using (new OperationContextScope((IContextChannel)client))
             {
-                OperationContext.Current.OutgoingMessageHeaders.Add(new Credentials { UserName = Caller, Password = "pw" }.ToMessageHeader());
+                OperationContext.Current.OutgoingMessageHeaders.Add(new Credentials { UserName = CompanyId + ":" + user, Password = "pw" }.ToMessageHeader());
                 try { return call(client); }
                 catch (FaultException<ExceptionDetail> e) { throw new Exception(e.Detail.ToString()); }
             }
@@ -127,6 +146,73 @@ namespace Backend.Tests
             return Convert.ToInt32(Db("select indexId from [dbo].[CooItem] where companyId=@co and stringSET like @tag", name));
         }
 
+        private void AllowDelete()
+        {
+            // Deleting needs a CooItemAuth row of the category whose cRole names one of the caller's roles.
+            Db("update [dbo].[CooItemAuth] set cRole=@name where companyId=@co", (string)Db("select RoleName from [dbo].[aspnet_Roles] where RoleId=(select RoleId from [dbo].[CooItemAuth] where companyId=@co and userPatternId is null)", ""));
+        }
+
+        private static SearchCondition Sc(int patternId, int pTypeId, int operation, object val1)
+        {
+            return new SearchCondition { patternId = patternId, pTypeId = pTypeId, operation = operation, val1 = val1 };
+        }
+
+        /// <summary>The names of the items that start with prefix and meet the conditions, as user lists them.</summary>
+        private string Names(string prefix, string user, params SearchCondition[] sc)
+        {
+            Dictionary<string, string> outlist;
+            var all = sc.Concat(new[] { Sc(f.Str, 5, 6, prefix) }).ToList();
+            var page = f.Call(c => c.ListCooItem(all, 1, 1, 50, SCS.ListCompanyCategoryPatterns(f.CompanyId, 1), new List<CooViewJoinDTO>(), out outlist, 1, 0), user);
+            return string.Join(",", page.listItems.Select(x => System.Text.RegularExpressions.Regex.Match(x, @"""v0"":""([^""]*)""").Groups[1].Value).OrderBy(x => x));
+        }
+
+        private void Create(ListItemValuePair item, params ItemValuePair[] more)
+        {
+            item.list.AddRange(more);
+            Assert.Equal("", f.Call(c => c.bulkCreateItem(new List<ListItemValuePair> { item }, 1, 1)));
+        }
+
+        [Fact]
+        public void SearchConditionsOfEachFieldType()
+        {
+            Create(Item("ft-birch", 4), new ItemValuePair(f.Price, 4, "2.5"), new ItemValuePair(f.Day, 6, "2026-01-05"), new ItemValuePair(f.Flag, 1, "True"));
+            Create(Item("ft-cherry", 8), new ItemValuePair(f.Price, 4, "9.75"), new ItemValuePair(f.Day, 6, "2026-03-01"), new ItemValuePair(f.Flag, 1, "False"));
+            Assert.Equal("ft-birch,ft-cherry", Names("ft-", "boss"));
+            Assert.Equal("ft-cherry", Names("ft-", "boss", Sc(f.Num, 2, 3, "5")));
+            Assert.Equal("ft-birch", Names("ft-", "boss", Sc(f.Num, 2, 5, "4,7")));
+            Assert.Equal("ft-birch", Names("ft-", "boss", Sc(f.Price, 4, 2, "5")));
+            Assert.Equal("ft-cherry", Names("ft-", "boss", Sc(f.Day, 6, 3, "2026-02-01")));
+            Assert.Equal("ft-birch", Names("ft-", "boss", Sc(f.Flag, 1, 1, "True")));
+            Assert.Equal("ft-cherry", Names("ft-", "boss", Sc(0, 16, 1, IndexId("ft-cherry").ToString())));
+        }
+
+        [Fact]
+        public void RowsAndColumnsFollowThePermissions()
+        {
+            Create(Item("pm-mine", 1), new ItemValuePair(f.Owner, 12, f.Ann.ToString()), new ItemValuePair(f.Secret, 5, "hidden"));
+            Create(Item("pm-other", 1));
+            Assert.Equal("pm-mine,pm-other", Names("pm-", "boss"));
+            Assert.Equal("pm-mine", Names("pm-", "ann"));
+            Assert.Contains("hidden", (string)Db("select stringSET from [dbo].[CooItem] where companyId=@co and stringSET like @tag", "pm-mine"));
+            Assert.DoesNotContain("hidden", Find("pm-mine"));
+        }
+
+        [Fact]
+        public void TreeFieldsMoveAnItemUnderAParentAndBack()
+        {
+            Create("tr-trunk", 1);
+            Create("tr-twig", 1);
+            int trunk = IndexId("tr-trunk"), twig = IndexId("tr-twig");
+            Func<int, bool> move = parent => f.Call(c => c.UpdateCooItem(new ListItemValuePair { categoryId = 1, itemId = twig, list = new List<ItemValuePair> { new ItemValuePair(0, 18, parent) } }, 1));
+            Assert.True(move(trunk));
+            Assert.Equal("tr-twig", Names("tr-", "boss", Sc(0, 18, 1, trunk.ToString())));
+            var rootOnly = Sc(0, 18, 1, null);
+            rootOnly.val2 = trunk + ",0";
+            Assert.Equal("tr-trunk", Names("tr-", "boss", rootOnly));
+            Assert.True(move(0));
+            Assert.Equal("", Names("tr-", "boss", Sc(0, 18, 1, trunk.ToString())));
+        }
+
         [Fact]
         public void UpdateThenDetailShowsItAndTheLogListsIt()
         {
@@ -143,8 +229,7 @@ namespace Backend.Tests
         [Fact]
         public void FakeDeleteFindBackAndDelete()
         {
-            var role = (string)Db("select RoleName from [dbo].[aspnet_Roles] where RoleId=(select RoleId from [dbo].[CooItemAuth] where companyId=@co)", "");
-            Db("update [dbo].[CooItemAuth] set cRole=@name where companyId=@co", role);
+            AllowDelete();
             Create("plum", 1);
             Create("fig", 1);
             int plum = IndexId("plum"), fig = IndexId("fig");
@@ -185,8 +270,7 @@ namespace Backend.Tests
         [Fact]
         public void UpdateComplexUpdatesCreatesAndDeletes()
         {
-            var role = (string)Db("select RoleName from [dbo].[aspnet_Roles] where RoleId=(select RoleId from [dbo].[CooItemAuth] where companyId=@co)", "");
-            Db("update [dbo].[CooItemAuth] set cRole=@name where companyId=@co", role);
+            AllowDelete();
             Create("oak", 1);
             Create("elm", 1);
             var oak = new ListItemValuePair { categoryId = 1, itemId = IndexId("oak"), list = new List<ItemValuePair> { new ItemValuePair(f.Num, 2, 5) }, relatedList = new List<ListItemValuePair> { Item("ash", 1) } };
