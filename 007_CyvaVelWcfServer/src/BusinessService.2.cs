@@ -101,19 +101,13 @@ namespace CyvaVel.WcfServer
             if (!init) return;
             foreach (var p in added.Where(x => x.isSortStatistic >= 0))
             {
-                var kind = IndexKind(p.pTypeId);
+                var kind = SCS.IndexKind(p.pTypeId);
                 var used = db.CooItemPatterns.Where(x => x.companyId == companyId && x.categoryId == p.categoryId && x.ID != p.ID && x.isSortStatistic >= 0).ToList()
-                    .Where(x => IndexKind(x.pTypeId) == kind).Select(x => x.isSortStatistic.Value).ToList();
+                    .Where(x => SCS.IndexKind(x.pTypeId) == kind).Select(x => x.isSortStatistic.Value).ToList();
                 p.isSortStatistic = kind == null ? -1 : Enumerable.Range(0, kind == "g" ? 5 : 10).Where(i => !used.Contains(i)).DefaultIfEmpty(-1).First();
             }
             db.SaveChanges();
             Touch("pattern");
-        }
-
-        /// <summary>The CooItem index column family of a field type (see SCS.IndexColumnMapping).</summary>
-        private static string IndexKind(int? pTypeId)
-        {
-            return pTypeId == 2 || pTypeId == 3 ? "i" : pTypeId == 4 ? "f" : pTypeId == 6 ? "d" : pTypeId == 12 ? "g" : null;
         }
 
         public CooItemPatternDTO updatePattern(CooItemPatternDTO cip)

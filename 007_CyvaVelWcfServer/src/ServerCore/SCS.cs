@@ -163,10 +163,16 @@ namespace CyvaVel.WcfServer.ServerCore
             var map = new Dictionary<int, string>();
             foreach (var p in ListCompanyPatterns(companyId).Where(x => x.isSortStatistic >= 0))
             {
-                string prefix = p.pTypeId == 2 || p.pTypeId == 3 ? "i" : p.pTypeId == 4 ? "f" : p.pTypeId == 6 ? "d" : p.pTypeId == 12 ? "g" : null;
+                string prefix = IndexKind(p.pTypeId);
                 if (prefix != null) map[p.ID] = prefix + p.isSortStatistic;
             }
             return map;
+        }
+
+        /// <summary>The CooItem index column family of a field type: i, f, d or g; null when it has none.</summary>
+        public static string IndexKind(int? pTypeId)
+        {
+            return pTypeId == 2 || pTypeId == 3 ? "i" : pTypeId == 4 ? "f" : pTypeId == 6 ? "d" : pTypeId == 12 ? "g" : null;
         }
 
         public static Dictionary<int, string> IndexColumnMapping(int companyId, int? categoryId)
