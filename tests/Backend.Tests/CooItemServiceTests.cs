@@ -112,18 +112,24 @@ namespace Backend.Tests
 
         private void Create(string name, int qty)
         {
-            Assert.Equal("", f.Call(c => c.bulkCreateItem(new List<ListItemValuePair> { Item(name, qty) }, 1, 1)));
+            Create(Item(name, qty));
         }
 
-        private DynamicPage List(params SearchCondition[] sc)
+        private void Create(ListItemValuePair item, params ItemValuePair[] more)
+        {
+            item.list.AddRange(more);
+            Assert.Equal("", f.Call(c => c.bulkCreateItem(new List<ListItemValuePair> { item }, 1, 1)));
+        }
+
+        private DynamicPage List(string user, params SearchCondition[] sc)
         {
             Dictionary<string, string> outlist;
-            return f.Call(c => c.ListCooItem(sc.ToList(), 1, 1, 50, SCS.ListCompanyCategoryPatterns(f.CompanyId, 1), new List<CooViewJoinDTO>(), out outlist, 1, 0));
+            return f.Call(c => c.ListCooItem(sc.ToList(), 1, 1, 50, SCS.ListCompanyCategoryPatterns(f.CompanyId, 1), new List<CooViewJoinDTO>(), out outlist, 1, 0), user);
         }
 
         private string Find(string name)
         {
-            var page = List(new SearchCondition { patternId = f.Str, pTypeId = 5, operation = 1, val1 = name, findex = 0 });
+            var page = List("boss", Sc(f.Str, 5, 1, name));
             Assert.Equal(1, page.itemCount);
             return page.listItems[0];
         }
@@ -160,16 +166,8 @@ namespace Backend.Tests
         /// <summary>The names of the items that start with prefix and meet the conditions, as user lists them.</summary>
         private string Names(string prefix, string user, params SearchCondition[] sc)
         {
-            Dictionary<string, string> outlist;
-            var all = sc.Concat(new[] { Sc(f.Str, 5, 6, prefix) }).ToList();
-            var page = f.Call(c => c.ListCooItem(all, 1, 1, 50, SCS.ListCompanyCategoryPatterns(f.CompanyId, 1), new List<CooViewJoinDTO>(), out outlist, 1, 0), user);
+            var page = List(user, sc.Concat(new[] { Sc(f.Str, 5, 6, prefix) }).ToArray());
             return string.Join(",", page.listItems.Select(x => System.Text.RegularExpressions.Regex.Match(x, @"""v0"":""([^""]*)""").Groups[1].Value).OrderBy(x => x));
-        }
-
-        private void Create(ListItemValuePair item, params ItemValuePair[] more)
-        {
-            item.list.AddRange(more);
-            Assert.Equal("", f.Call(c => c.bulkCreateItem(new List<ListItemValuePair> { item }, 1, 1)));
         }
 
         [Fact]
@@ -277,7 +275,7 @@ namespace Backend.Tests
             f.Call(c => { c.UpdateComplexItem(1, oak, new Dictionary<int, int> { { IndexId("elm"), 1 } }); return 0; });
             Assert.Contains(@"""v1"":5", Find("oak"));
             Find("ash");
-            Assert.Equal(0, List(new SearchCondition { patternId = f.Str, pTypeId = 5, operation = 1, val1 = "elm", findex = 0 }).itemCount);
+            Assert.Equal(0, List("boss", Sc(f.Str, 5, 1, "elm")).itemCount);
         }
 
         [Fact]
