@@ -119,6 +119,11 @@ namespace CyvaVel.WcfServer
             }
             ctx.CooItems.AddRange(items);
             ctx.SaveChanges();
+            foreach (var item in items)
+            {
+                PlaceInTree(item);
+            }
+            ctx.SaveChanges();
         }
 
         /// <summary>

@@ -75,14 +75,21 @@ namespace CyvaVel.WcfServer
             }
             ctx.CooItems.Add(ci);
             ctx.SaveChanges();
-            // A new item is the root of a tree of its own (index 1), or goes below the parent it
-            // was given, as UpdateCooItem places a child with no siblings.
+            PlaceInTree(ci);
+            ctx.SaveChanges();
+            return ci.ID;
+        }
+
+        /// <summary>
+        /// A newly saved item is the root of a tree of its own (index 1), or goes below the parent
+        /// it was given, as UpdateCooItem places a child with no siblings.
+        /// </summary>
+        private void PlaceInTree(CooItem ci)
+        {
             var parent = ci.parentId == null ? null : ctx.CooItems.Find(ci.parentId);
             ci.rootId = parent == null ? ci.ID : parent.rootId;
             ci.treeIndex = parent == null ? 1 : parent.treeIndex / 2;
             if (parent != null) ci.depth = (parent.depth ?? 0) + 1;
-            ctx.SaveChanges();
-            return ci.ID;
         }
         private bool CheckPageAuth(int pageId)
         {
