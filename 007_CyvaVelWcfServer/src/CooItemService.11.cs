@@ -148,7 +148,9 @@ namespace CyvaVel.WcfServer
             if (setRead)
             {
                 var user = Guser;
-                foreach (var m in list.Where(x => !ctx.CooMessageOps.Any(o => o.messageId == x.ID && o.mUser == user)).ToList())
+                var ids = list.Select(x => (int?)x.ID).ToList();
+                var seen = ctx.CooMessageOps.Where(o => o.mUser == user && ids.Contains(o.messageId)).Select(o => o.messageId).ToList();
+                foreach (var m in list.Where(x => !seen.Contains(x.ID)))
                 {
                     ctx.CooMessageOps.Add(new CooMessageOp { messageId = m.ID, mUser = user, isRead = true, isReply = false, companyId = companyId });
                 }
