@@ -1,6 +1,6 @@
 /*
- * The codes zentevio switches on. Values are the field-type codes (pTypeId) and search operations
- * the rest of the product uses (shared/GAPS.md §2); sqlReplace3 (GETDATA.15.cs) reads them.
+ * The codes zentevio switches on: the field types that CooItemPatternDTO.pTypeId carries and the
+ * search operations of SearchCondition.operation; sqlReplace3 (GETDATA.15.cs) reads them.
  */
 namespace zentevio
 {

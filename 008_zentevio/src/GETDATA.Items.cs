@@ -1,6 +1,6 @@
 /*
- * Members of GETDATA its other parts call: text protection, list rows, item creation, and the
- * mappingResource form without departments.
+ * GETDATA's item members: square brackets protected in text, a list row from a data row, an item
+ * row inserted into its category's table, the mappingResource form without departments, and DetailCooItemFull.
  */
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 /*
- * Members of dataop its other parts call: role names, the grouped statistics of AnalyticGroup,
- * and an Excel column width.
+ * dataop's role name of a company ("companyId:role"), the grouped statistics of AnalyticGroup
+ * (ListCooItemGroup), and an Excel column of a given width.
  */
 using System;
 using System.Collections.Generic;
