@@ -9,6 +9,7 @@ namespace CyvaVel.WcfServer
         static AppServer()
         {
             host = new ServiceHost(typeof(ServerInfoService));
+            host.Description.Behaviors.Find<ServiceBehaviorAttribute>().InstanceContextMode = InstanceContextMode.PerCall;
         }
 
         public static void Start()

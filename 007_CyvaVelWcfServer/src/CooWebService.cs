@@ -19,8 +19,8 @@ using System.Data.Entity;
 namespace CyvaVel.WcfServer
 {
     /// <summary>
-    /// A single shared instance serves every call, so the method keeps no per-request state in
-    /// fields.
+    /// The server's host (ServiceManager) gives each call an instance of its own; the method keeps
+    /// no per-request state in fields.
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, IncludeExceptionDetailInFaults = true)]
     public class CooWebService : ICooWebService

@@ -48,6 +48,7 @@ namespace CyvaVel.WcfServer
         {
             var serviceType = typeof(T);
             var serviceHost = new ServiceHost(serviceType);
+            serviceHost.Description.Behaviors.Find<ServiceBehaviorAttribute>().InstanceContextMode = InstanceContextMode.PerCall;
 
             // Only CooItemService gets the message behaviour, so only its replies go through the
             // extra inspector.

@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.ServiceModel;
 using CyvaVel.WcfCommon;
+using CyvaVel.WcfCommon.DTO;
+using CyvaVel.WcfServer;
 using Xunit;
 
 namespace Backend.Tests
@@ -11,10 +14,10 @@ namespace Backend.Tests
     {
         /// <summary>
         /// Starts the server as README does (stubs/start-server.sh; the SQL Server stand-in is
-        /// already up), calls it on its configured addresses, then stops it by closing its input.
+        /// already up), runs the calls against its configured addresses, then stops it by closing
+        /// its input.
         /// </summary>
-        [Fact]
-        public void StartCommandServesSumAndServerInfo()
+        private static void WithServer(Action calls)
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
             string root = Path.GetFullPath(Path.Combine(bin, "../../../../.."));
@@ -26,14 +29,63 @@ namespace Backend.Tests
             try
             {
                 Assert.Contains("started", server.StandardOutput.ReadLine());
-                var binding = new BasicHttpBinding();
-                Assert.Equal(5, new ChannelFactory<IExampleService>(binding, "http://127.0.0.1:8730/ExampleService").CreateChannel().Sum(2, 3));
-                Assert.Contains("<Modulus>", new ChannelFactory<IServerInfoService>(binding, "http://127.0.0.1:8730/ServerInfoService").CreateChannel().GetServerInfo().XmlKey);
+                calls();
             }
             finally
             {
                 server.StandardInput.Close();
                 Assert.True(server.WaitForExit(30000));
+            }
+        }
+
+        private static T Client<T>()
+        {
+            return new ChannelFactory<T>(new BasicHttpBinding(), "http://127.0.0.1:8730/" + typeof(T).Name.Substring(1)).CreateChannel();
+        }
+
+        [Fact]
+        public void StartCommandServesSumAndServerInfo()
+        {
+            WithServer(() =>
+            {
+                Assert.Equal(5, Client<IExampleService>().Sum(2, 3));
+                Assert.Contains("<Modulus>", Client<IServerInfoService>().GetServerInfo().XmlKey);
+            });
+        }
+
+        /// <summary>A write the database refuses is not left behind for the next caller.</summary>
+        [Fact]
+        public void EachCallGetsItsOwnServiceInstance()
+        {
+            WithServer(() =>
+            {
+                int a = Register(), b = Register();
+                var group = new List<CooCategoryGroupDTO> { new CooCategoryGroupDTO { groupId = Guid.NewGuid(), groupName = "g" } };
+                Business(a, s => s.BulkAdapterGroups(group, null, null));
+                Assert.ThrowsAny<FaultException>(() => Business(a, s => s.BulkAdapterGroups(group, null, null)));
+                Business(b, s => s.BulkAdapterApps(new List<CooAppDTO> { new CooAppDTO { pName = "app", status = true } }, null, null));
+                Business(b, s => Assert.Single(s.listApps("pName == \"app\"")));
+            });
+        }
+
+        private static int Register()
+        {
+            string msg;
+            int cid;
+            var company = "co" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            Assert.True(Client<IAccountService>().CreateUser("boss", "pw1", "x@example.com", out msg, company), msg);
+            Client<IAccountService>().Login("boss", "pw1", company, out cid);
+            return cid;
+        }
+
+        /// <summary>Calls BusinessService as "cid:boss" with the Credentials header.</summary>
+        private static void Business(int cid, Action<IBusinessService> call)
+        {
+            var client = Client<IBusinessService>();
+            using (new OperationContextScope((IContextChannel)client))
+            {
+                OperationContext.Current.OutgoingMessageHeaders.Add(new Credentials { UserName = cid + ":boss", Password = "pw1" }.ToMessageHeader());
+                call(client);
             }
         }
     }
