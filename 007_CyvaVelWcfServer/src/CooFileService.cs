@@ -24,14 +24,27 @@ namespace CyvaVel.WcfServer
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, root, virtualPath.Replace('\\', Path.DirectorySeparatorChar));
         }
 
+        /// <summary>
+        /// Writes the body beside the stored file first, so a failed upload leaves that file as it was.
+        /// </summary>
         private static int save(Stream body, string virtualPath)
         {
-            string path = fsPath(virtualPath);
+            string path = fsPath(virtualPath), part = path + ".part";
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            using (var fs = File.Create(path))
+            try
             {
-                body.CopyTo(fs);
-                return (int)fs.Length;
+                int size;
+                using (var fs = File.Create(part))
+                {
+                    body.CopyTo(fs);
+                    size = (int)fs.Length;
+                }
+                if (File.Exists(path)) File.Replace(part, path, null); else File.Move(part, path);
+                return size;
+            }
+            finally
+            {
+                File.Delete(part);
             }
         }
 
@@ -44,7 +57,8 @@ namespace CyvaVel.WcfServer
         private static Stream open(string virtualPath)
         {
             if (virtualPath == null || !File.Exists(fsPath(virtualPath))) throw new FaultException("文件不存在");
-            return File.OpenRead(fsPath(virtualPath));
+            // Read whole: Mono does not dispose a returned stream after the reply, which would keep the file open.
+            return new MemoryStream(File.ReadAllBytes(fsPath(virtualPath)));
         }
 
         public Stream GetFile(string virtualPath)

@@ -149,6 +149,16 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void ATemplateThatWasReadCanBeReplaced()
+        {
+            Func<string, FileUploadMessageReturn> put = text => f.Call(c => c.PutTemplateFile(new FileUploadTemplateMessage { fileName = "replace.frx", checkSum = text, fileStream = new MemoryStream(Encoding.UTF8.GetBytes(text)) }));
+            var r = put("first");
+            Assert.Equal("first", f.Call(c => Read(c.GetTemplateFile(r.virtualPath))));
+            put("second content");
+            Assert.Equal("second content", f.Call(c => Read(c.GetTemplateFile(r.virtualPath))));
+        }
+
+        [Fact]
         public void UpdateTemplateCacheTimeBumpsTheTemplateTime()
         {
             f.Scalar("update [dbo].[CooCacheTime] set cacheTime='2000-01-01' where companyId=@c and cacheName='Template' select 1");
