@@ -40,7 +40,7 @@ namespace CyvaVel.WcfServer
         public CooCategoryDTO updateCategory(CooCategoryDTO cc)
         {
             Bulk(db.CooCategories, null, new List<CooCategoryDTO> { cc }, null, x => x.ID, "category");
-            return Dto<CooCategoryDTO>(db.CooCategories.Find(cc.ID));
+            return Dto<CooCategoryDTO>(Own(db.CooCategories.Find(cc.ID)));
         }
 
         public void BulkAdapterCategory(List<CooCategoryDTO> insertList, List<CooCategoryDTO> updateList, List<int> delIds)
@@ -113,7 +113,7 @@ namespace CyvaVel.WcfServer
         public CooItemPatternDTO updatePattern(CooItemPatternDTO cip)
         {
             Bulk(db.CooItemPatterns, null, new List<CooItemPatternDTO> { cip }, null, x => x.ID, "pattern");
-            return Dto<CooItemPatternDTO>(db.CooItemPatterns.Find(cip.ID));
+            return Dto<CooItemPatternDTO>(Own(db.CooItemPatterns.Find(cip.ID)));
         }
 
         public bool delPattern(int patternId)

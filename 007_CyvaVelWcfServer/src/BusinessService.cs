@@ -41,6 +41,7 @@ namespace CyvaVel.WcfServer
 
         private static D Dto<D>(object x) where D : new()
         {
+            if (x == null) return default(D);
             var d = new D();
             CompareDiff.CopyClassToDTO(x, d);
             return d;

@@ -339,6 +339,10 @@ namespace Backend.Tests
             var theirs = f.Call(f.B, s => s.listCategory(null));
             Assert.DoesNotContain(theirs, x => x.ID == mine.ID);
             Assert.False(f.Call(f.B, s => s.delCategory(mine.ID)));
+            Assert.Null(f.Call(f.B, s => s.updateCategory(mine)));
+            Assert.Null(f.Call(f.B, s => s.updateCategory(new CooCategoryDTO { ID = -1 })));
+            var pattern = Call(s => s.CreatePattern(new CooItemPatternDTO { categoryId = mine.ID, pName = "secret", pTypeId = 5 }));
+            Assert.Null(f.Call(f.B, s => s.updatePattern(pattern)));
             Assert.Single(Call(s => s.listCategory("ID == " + mine.ID)));
         }
     }
