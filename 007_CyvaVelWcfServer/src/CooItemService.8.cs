@@ -55,11 +55,10 @@ namespace CyvaVel.WcfServer
             maxSize = (maxSize > 1000) ? 1000 : maxSize;
             maxSize = (maxSize < 10) ? 10 : maxSize;
 
-            // Patterns with ShowType 3, 17, 18 or 12 have their own index column, looked up in
-            // indexMap, and are read directly. Every other pattern's value is cut out of a packed
-            // text column such as intSET with a regex. Only patterns in this list can be bucketed
-            // by date.
-            List<int> daterPatIds = app.Where(p => (p.pTypeId == 3 || p.pTypeId == 17 || p.pTypeId == 18 || p.pTypeId == 12)).Select(p => p.ID).ToList();
+            // Patterns with their own index column, looked up in indexMap, are read directly. Every
+            // other pattern's value is cut out of a packed text column such as intSET with a regex.
+            // Only patterns in this list can be bucketed by date.
+            List<int> daterPatIds = ServerCore.SCS.IndexColumnMapping(companyId).Keys.ToList();
           
             // Maps a pattern id to its index column name. Every grouped pattern in daterPatIds
             // must be present here, or the indexer throws KeyNotFoundException.
@@ -539,10 +538,10 @@ namespace CyvaVel.WcfServer
                 // Each joined category is handled once, however many conditions point to it.
                 foreach (var jpatId in joinSCs.Where(p => p.joinId.HasValue).Select(p => p.joinId.Value).Distinct().ToList())
                 {
-                    // Uses the same ShowType filter as daterPatIds and the same kind of index map,
+                    // Takes the patterns with an index column, as daterPatIds does, and their map,
                     // but for the joined category, so sqlReplace2 gets that category's index
                     // columns.
-                    var joinPats = ServerCore.SCS.ListCompanyCategoryPatterns(companyId, jpatId).Where(p => (p.pTypeId == 3 || p.pTypeId == 17 || p.pTypeId == 18 || p.pTypeId == 12)).Select(p => p.ID).ToList();
+                    var joinPats = ServerCore.SCS.IndexColumnMapping(companyId, jpatId).Keys.ToList();
                     var joinpatIndex = ServerCore.SCS.IndexColumnMapping(companyId, jpatId);
 
                     // The link table CooItemJoin is joined once as jjj, mapping a base item
