@@ -57,9 +57,8 @@ namespace CyvaVel.WcfServer
                     );
                 for (int i = 0; i < tab.Tables[0].Rows.Count; i++)
                 {
-                    // The request list is compared against the child's ID column, while the parent
-                    // lookup above matches requested ids on indexId.
-                    if (!itemId.Contains(Convert.ToInt32(tab.Tables[0].Rows[i]["ID"])))
+                    // The request list holds indexIds, as the parent lookup above matches them.
+                    if (!itemId.Contains(Convert.ToInt32(tab.Tables[0].Rows[i]["indexId"])))
                     {
                         return;
                     }
