@@ -109,7 +109,8 @@ namespace CyvaVel.WcfServer
         }
 
         /// <summary>
-        /// Saves the items as the company's; their IDs are filled in on return.
+        /// Saves the items as the company's, numbered as createItem numbers them; their IDs are
+        /// filled in on return.
         /// </summary>
         public void BulkInsertCooItems(CooItem[] items, bool keepIdentity, int cid)
         {
@@ -117,6 +118,7 @@ namespace CyvaVel.WcfServer
             {
                 item.companyId = cid;
             }
+            Number(items);
             ctx.CooItems.AddRange(items);
             ctx.SaveChanges();
             foreach (var item in items)

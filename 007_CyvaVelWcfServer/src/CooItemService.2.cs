@@ -14,13 +14,13 @@ namespace CyvaVel.WcfServer
     {
         /// <summary>
         /// Builds unsaved items of category cateId: each value goes to its pattern's fixed column
-        /// (the caller's IndexColumnMapping) or as a &lt;patternId:value/&gt; tag into the SET column
+        /// (the company's IndexColumnMapping) or as a &lt;patternId:value/&gt; tag into the SET column
         /// of its field type.
         /// </summary>
         public List<CooItem> MakeListFromItem(List<ListItemValuePair> clist, int cateId, int companyId)
         {
             List<CooItem> itemList = new List<CooItem>();
-            var columns = this.companyId > 0 ? SCS.IndexColumnMapping(this.companyId, cateId) : new Dictionary<int, string>();
+            var columns = companyId > 0 ? SCS.IndexColumnMapping(companyId, cateId) : new Dictionary<int, string>();
             foreach (var lvp in clist)
             {
                 var ci = new CooItem { categoryId = cateId, companyId = companyId, status = 1, depth = 0, t = DateTime.Now, stringSET = "", intSET = "", floatSET = "", datetimeSET = "", userSET = "", boolSET = "", wikiSET = "", attachmentSET = "", tagSET = "", userGroupSET = "", statGroupSET = "" };
@@ -69,15 +69,24 @@ namespace CyvaVel.WcfServer
         public int createItem(ListItemValuePair item)
         {
             var ci = MakeListFromItem(new List<ListItemValuePair> { item }, item.categoryId, companyId)[0];
-            if (ci.indexId == null)
-            {
-                ci.indexId = (ctx.CooItems.Where(x => x.companyId == companyId && x.categoryId == item.categoryId).Max(x => x.indexId) ?? 0) + 1;
-            }
+            Number(new[] { ci });
             ctx.CooItems.Add(ci);
             ctx.SaveChanges();
             PlaceInTree(ci);
             ctx.SaveChanges();
             return ci.ID;
+        }
+
+        /// <summary>
+        /// Gives the items without an indexId the next ones of their company's category.
+        /// </summary>
+        private void Number(IEnumerable<CooItem> items)
+        {
+            foreach (var g in items.Where(x => x.indexId == null).GroupBy(x => new { x.companyId, x.categoryId }))
+            {
+                var last = ctx.CooItems.Where(x => x.companyId == g.Key.companyId && x.categoryId == g.Key.categoryId).Max(x => x.indexId) ?? 0;
+                foreach (var ci in g) ci.indexId = ++last;
+            }
         }
 
         /// <summary>

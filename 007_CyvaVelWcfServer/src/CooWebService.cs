@@ -52,7 +52,7 @@ namespace CyvaVel.WcfServer
             int cid = rs[0].ID;
             CooItemService cs = new CooItemService();
             // The first item's category is used for the whole list.
-            var main = cs.MakeListFromItem(wmsg.mdata, wmsg.mdata[0].categoryId, 5);
+            var main = cs.MakeListFromItem(wmsg.mdata, wmsg.mdata[0].categoryId, cid);
             if (main.Count == 0)
             {
                 return rmsg;
@@ -71,7 +71,7 @@ namespace CyvaVel.WcfServer
                         CooItemCross csub = new CooItemCross();
                         csub.mainId = sub.mainId;
                         csub.relatedId = sub.relatedId;
-                        csub.list = cs.MakeListFromItem(sub.clist, sub.clist[0].categoryId, 5);
+                        csub.list = cs.MakeListFromItem(sub.clist, sub.clist[0].categoryId, cid);
                         raw.Add(csub);
                         cs.BulkInsertCooItems(csub.list.ToArray(), false, cid);
                     }
