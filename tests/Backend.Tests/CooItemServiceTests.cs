@@ -15,8 +15,8 @@ namespace Backend.Tests
 {
     /// <summary>
     /// Hosts CooItemService on loopback against the SQL Server stand-in for a new company whose
-    /// category 1 has a string field, an int field kept in column i0, float, date, bool and user fields kept in tags
-    /// and a text field no role may read; pages 1 and 2 are open to boss's role, which may read every row, while
+    /// category 1 has a string field, an int field kept in column i0, float, date, bool and user fields kept in tags,
+    /// a text field no role may read, an int field kept in a tag and a date field kept in column d0; pages 1 and 2 are open to boss's role, which may read every row, while
     /// ann's role reads the rows whose user field holds her.
     /// </summary>
     public class CooItemFixture : IDisposable
@@ -24,7 +24,7 @@ namespace Backend.Tests
         public const string Base = "http://127.0.0.1:18762/";
         private readonly List<ServiceHost> hosts = new List<ServiceHost>();
         public readonly string Company = "ci" + Guid.NewGuid().ToString("N").Substring(0, 10);
-        public int CompanyId, Str, Num, Price, Day, Flag, Owner, Secret;
+        public int CompanyId, Str, Num, Price, Day, Flag, Owner, Secret, Loose, When;
         public Guid Ann;
         public string Caller { get { return CompanyId + ":boss"; } }
 
@@ -60,12 +60,14 @@ namespace Backend.Tests
                 Flag = tagged(1);
                 Owner = tagged(12);
                 Secret = tagged(5);
+                Loose = tagged(2);
+                When = scalar("insert into [dbo].[CooItemPattern] (companyId, categoryId, pTypeId, isSortStatistic) values (" + CompanyId + ", 1, 6, 0) select SCOPE_IDENTITY()");
                 scalar("insert into [dbo].[CooItemAuth] (companyId, categoryId, RoleId, userPatternId, isReadable) values (" + CompanyId + ", 1, '" + reader + "', " + Owner + ", 1) select 0");
                 scalar("insert into [dbo].[CooItemColumnAuth] (patternId, isReadable, companyId, categoryId, roleId) values (" + Str + ", 1, " + CompanyId + ", 1, '" + reader + "') select 0");
                 foreach (var page in new[] { 1, 2 }) scalar("insert into [dbo].[CooPageAuth] (pageId, roleId, companyId, categoryId) values (" + page + ", '" + role + "', " + CompanyId + ", 1) select 0");
                 scalar("insert into [dbo].[CooPageEvent] (companyId, pageId, eventSource) values (" + CompanyId + ", 2, '__server.stamp();') select 0");
                 scalar("insert into [dbo].[CooItemAuth] (companyId, categoryId, RoleId, isReadable) values (" + CompanyId + ", 1, '" + role + "', 1) select 0");
-                foreach (var p in new[] { Str, Num, Price, Day, Flag, Owner }) scalar("insert into [dbo].[CooItemColumnAuth] (patternId, isReadable, isEditable, companyId, categoryId, roleId) values (" + p + ", 1, 1, " + CompanyId + ", 1, '" + role + "') select 0");
+                foreach (var p in new[] { Str, Num, Price, Day, Flag, Owner, Loose, When }) scalar("insert into [dbo].[CooItemColumnAuth] (patternId, isReadable, isEditable, companyId, categoryId, roleId) values (" + p + ", 1, 1, " + CompanyId + ", 1, '" + role + "') select 0");
             }
         }
 
@@ -303,6 +305,44 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void AnIntFieldWithoutIndexColumnIsListedAndSearchedFromItsTag()
+        {
+            Create(Item("lo-six", 1), new ItemValuePair(f.Loose, 2, 6));
+            Create(Item("lo-two", 1), new ItemValuePair(f.Loose, 2, 2));
+            var overFive = Sc(f.Loose, 2, 3, "5");
+            Assert.Equal("lo-six", Names("lo-", "boss", overFive));
+            Assert.Contains(":6,", Find("lo-six"));
+            Assert.True(f.Call(c => c.TestSearch(new List<SearchCondition> { overFive }, 1, 1, 10, SCS.ListCompanyCategoryPatterns(f.CompanyId, 1), new List<CooViewJoinDTO>(), 1, "")));
+        }
+
+        [Fact]
+        public void GroupSumsAnIndexedIntAndBucketsADateByMonth()
+        {
+            Create(Item("gs-grape", 1), new ItemValuePair(f.When, 6, "2026-04-03"));
+            Create(Item("gs-grape", 2), new ItemValuePair(f.When, 6, "2026-04-20"));
+            Create(Item("gs-kiwi", 3), new ItemValuePair(f.When, 6, "2026-05-01"));
+            var groups = f.Call(c => c.ListCooItemGroup(new List<SearchCondition> { Sc(f.Str, 5, 6, "gs-") }, 1, new List<CooViewJoinDTO>(), 1, 0, 100, new List<GroupCondition>
+            {
+                new GroupCondition { patternId = f.Str, pTypeId = 5, orderType = 1 },
+                new GroupCondition { patternId = f.When, pTypeId = 6, Format = 3, orderType = 2 },
+                new GroupCondition { patternId = f.Num, pTypeId = 3, orderType = 3 }
+            }));
+            Assert.Equal(new[] { @"{""v0"":""gs-grape"",""v1"":""2026-04-01T00:00:00"",""v2"":3}", @"{""v0"":""gs-kiwi"",""v1"":""2026-05-01T00:00:00"",""v2"":3}" }, groups.OrderBy(x => x));
+        }
+
+        [Fact]
+        public void FakeDeleteOfAParentWithItsChild()
+        {
+            AllowDelete();
+            Create("fd-trunk", 1);
+            Create("fd-twig", 1);
+            int trunk = IndexId("fd-trunk"), twig = IndexId("fd-twig");
+            Assert.True(f.Call(c => c.UpdateCooItem(new ListItemValuePair { categoryId = 1, itemId = twig, list = new List<ItemValuePair> { new ItemValuePair(0, 18, trunk) } }, 1)));
+            f.Call(c => { c.FakeDeleteItemByID(new List<int> { trunk, twig }, 1); return 0; });
+            Assert.Equal("", Names("fd-", "boss"));
+        }
+
+        [Fact]
         public void BulkUpdateSetsASharedValue()
         {
             Create("lime", 1);
@@ -336,7 +376,8 @@ namespace Backend.Tests
             Assert.Equal("用户未通过验证", import(f.Company, "bad", null));
             Assert.Equal("条数为0", import(f.Company, "pw", new List<ListItemValuePair>()));
             Assert.Equal("已导入", import(f.Company, "pw", new List<ListItemValuePair> { Item("melon", 7) }));
-            Assert.Contains(@"""v0"":""melon""", Find("melon"));
+            Assert.Contains(@"""v0"":""melon"",""v1"":7", Find("melon"));
+            Assert.True(IndexId("melon") > 0);
         }
 
         [Fact]
