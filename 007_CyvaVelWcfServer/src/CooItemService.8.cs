@@ -55,14 +55,14 @@ namespace CyvaVel.WcfServer
             maxSize = (maxSize > 1000) ? 1000 : maxSize;
             maxSize = (maxSize < 10) ? 10 : maxSize;
 
-            // Patterns with their own index column, looked up in indexMap, are read directly. Every
-            // other pattern's value is cut out of a packed text column such as intSET with a regex.
-            // Only patterns in this list can be bucketed by date.
-            List<int> daterPatIds = ServerCore.SCS.IndexColumnMapping(companyId).Keys.ToList();
-          
             // Maps a pattern id to its index column name. Every grouped pattern in daterPatIds
             // must be present here, or the indexer throws KeyNotFoundException.
             var indexMap = ServerCore.SCS.IndexColumnMapping(companyId);
+
+            // Patterns with their own index column, looked up in indexMap, are read directly. Every
+            // other pattern's value is cut out of a packed text column such as intSET with a regex.
+            // Only patterns in this list can be bucketed by date.
+            List<int> daterPatIds = indexMap.Keys.ToList();
             List<SqlParameter> parameters = new List<SqlParameter>();
 
             // Pairs every search condition with its pattern and keeps those whose pattern belongs
@@ -541,8 +541,8 @@ namespace CyvaVel.WcfServer
                     // Takes the patterns with an index column, as daterPatIds does, and their map,
                     // but for the joined category, so sqlReplace2 gets that category's index
                     // columns.
-                    var joinPats = ServerCore.SCS.IndexColumnMapping(companyId, jpatId).Keys.ToList();
                     var joinpatIndex = ServerCore.SCS.IndexColumnMapping(companyId, jpatId);
+                    var joinPats = joinpatIndex.Keys.ToList();
 
                     // The link table CooItemJoin is joined once as jjj, mapping a base item
                     // (baseId) to a joined item (joinId). The Contains test stops a second copy
