@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.Threading;
 using CyvaVel.WcfCommon;
@@ -60,7 +61,19 @@ namespace Backend.Tests
 
         public T Client<T>()
         {
-            return new ChannelFactory<T>(new BasicHttpBinding { MaxReceivedMessageSize = 1 << 24 }, Base + typeof(T).Name.Substring(1)).CreateChannel();
+            return new ChannelFactory<T>(ClientBinding(), Base + typeof(T).Name.Substring(1)).CreateChannel();
+        }
+
+        /// <summary>
+        /// The tests' client binding: basicHttpBinding that keeps no connection alive. Mono's
+        /// HttpListener may close a connection just after its reply, and the next call sent on it
+        /// fails with "Connection reset by peer".
+        /// </summary>
+        internal static Binding ClientBinding(TransferMode mode = TransferMode.Buffered)
+        {
+            var binding = new CustomBinding(new BasicHttpBinding { TransferMode = mode, MaxReceivedMessageSize = 1 << 24 });
+            binding.Elements.Find<HttpTransportBindingElement>().KeepAliveEnabled = false;
+            return binding;
         }
 
         /// <summary>Calls BusinessService as "cid:user" with the Credentials header.</summary>

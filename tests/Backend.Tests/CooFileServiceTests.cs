@@ -31,14 +31,14 @@ namespace Backend.Tests
             account.Description.Behaviors.Find<ServiceDebugBehavior>().IncludeExceptionDetailInFaults = true;
             account.Description.Behaviors.Add(new ChallengeSecurityBehavior(false));
             files = new ServiceHost(typeof(CooFileService), new Uri(Base + "CooFileService"));
-            files.AddServiceEndpoint(typeof(ICooFileService), Streamed(), "");
+            files.AddServiceEndpoint(typeof(ICooFileService), new BasicHttpBinding { TransferMode = TransferMode.Streamed, MaxReceivedMessageSize = 1 << 24 }, "");
             files.Description.Behaviors.Find<ServiceDebugBehavior>().IncludeExceptionDetailInFaults = true;
             files.Description.Behaviors.Add(new ChallengeSecurityBehavior(true));
             // Mono's ServiceHost.Open/Close leave an ambient transaction on the calling thread (see
             // BusinessFixture): hosts open and close on a thread of their own.
             BusinessFixture.OnOwnThread(() => { account.Open(); files.Open(); });
             var company = "fc" + Guid.NewGuid().ToString("N").Substring(0, 10);
-            var client = new ChannelFactory<IAccountService>(new BasicHttpBinding(), Base + "AccountService").CreateChannel();
+            var client = new ChannelFactory<IAccountService>(BusinessFixture.ClientBinding(), Base + "AccountService").CreateChannel();
             string msg;
             client.CreateUser(User, Password, "f@example.com", out msg, company);
             client.Login(User, Password, company, out CompanyId);
@@ -48,14 +48,9 @@ namespace Backend.Tests
             if (Directory.Exists(dir)) Directory.Delete(dir, true);
         }
 
-        private static BasicHttpBinding Streamed()
-        {
-            return new BasicHttpBinding { TransferMode = TransferMode.Streamed, MaxReceivedMessageSize = 1 << 24 };
-        }
-
         public R Call<R>(Func<ICooFileService, R> call)
         {
-            var client = new ChannelFactory<ICooFileService>(Streamed(), Base + "CooFileService").CreateChannel();
+            var client = new ChannelFactory<ICooFileService>(BusinessFixture.ClientBinding(TransferMode.Streamed), Base + "CooFileService").CreateChannel();
             using (new OperationContextScope((IContextChannel)client))
             {
                 OperationContext.Current.OutgoingMessageHeaders.Add(new Credentials { UserName = CompanyId + ":" + User, Password = Password }.ToMessageHeader());

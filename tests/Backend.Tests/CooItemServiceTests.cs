@@ -73,7 +73,7 @@ namespace Backend.Tests
 
         public T Client<T>()
         {
-            return new ChannelFactory<T>(new BasicHttpBinding { MaxReceivedMessageSize = 1 << 24 }, Base + typeof(T).Name.Substring(1)).CreateChannel();
+            return new ChannelFactory<T>(BusinessFixture.ClientBinding(), Base + typeof(T).Name.Substring(1)).CreateChannel();
         }
 
         public R Call<R>(Func<ICooItemService, R> call, string user = "boss")
@@ -414,7 +414,7 @@ namespace Backend.Tests
         public void StartCacheRepliesWithTheCacheTimeHeader()
         {
             var headers = new ReplyHeaders();
-            var factory = new ChannelFactory<ICooItemService>(new BasicHttpBinding(), CooItemFixture.Base + "CooItemService");
+            var factory = new ChannelFactory<ICooItemService>(BusinessFixture.ClientBinding(), CooItemFixture.Base + "CooItemService");
             factory.Endpoint.Behaviors.Add(headers);
             var client = factory.CreateChannel();
             using (new OperationContextScope((IContextChannel)client))

@@ -56,7 +56,7 @@ namespace Backend.Tests
         public T Client<T>()
         {
             var name = typeof(T).Name.Substring(1);
-            return new ChannelFactory<T>(new BasicHttpBinding { MaxReceivedMessageSize = 1 << 24 }, Base + name).CreateChannel();
+            return new ChannelFactory<T>(BusinessFixture.ClientBinding(), Base + name).CreateChannel();
         }
 
         /// <summary>Calls a signed-in operation with the Credentials header.</summary>

@@ -40,7 +40,7 @@ namespace Backend.Tests
 
         private static T Client<T>()
         {
-            return new ChannelFactory<T>(new BasicHttpBinding(), "http://127.0.0.1:8730/" + typeof(T).Name.Substring(1)).CreateChannel();
+            return new ChannelFactory<T>(BusinessFixture.ClientBinding(), "http://127.0.0.1:8730/" + typeof(T).Name.Substring(1)).CreateChannel();
         }
 
         [Fact]
