@@ -46,11 +46,11 @@ namespace CyvaVel.WcfServer
             foreach (var g in others.GroupBy(x => x.categoryId ?? 0))
             {
                 var subPatterns = SCS.ListCompanyCategoryPatterns(companyId, g.Key);
-                subRelated[g.Key] = makeStupid(subPatterns, g.ToList(), new List<CooItemDTO>(), atts, joins, subPatterns.Where(x => (x.pTypeId == 2 || x.pTypeId == 3) && x.isSortStatistic >= 0).Select(x => x.ID).ToList(), SCS.IndexColumnMapping(companyId, g.Key))
+                subRelated[g.Key] = makeStupid(subPatterns, g.ToList(), new List<CooItemDTO>(), atts, joins, subPatterns.Where(x => SCS.IndexKind(x.pTypeId) != null && x.isSortStatistic >= 0).Select(x => x.ID).ToList(), SCS.IndexColumnMapping(companyId, g.Key))
                     .Select(x => FilterNull(JsonConvert.SerializeObject((object)x))).ToList();
             }
             var patterns = SCS.ListCompanyCategoryPatterns(companyId, ci.categoryId);
-            var item = makeStupid(patterns, new List<CooItemDTO> { main }, others, atts, joins, patterns.Where(x => (x.pTypeId == 2 || x.pTypeId == 3) && x.isSortStatistic >= 0).Select(x => x.ID).ToList(), SCS.IndexColumnMapping(companyId, ci.categoryId));
+            var item = makeStupid(patterns, new List<CooItemDTO> { main }, others, atts, joins, patterns.Where(x => SCS.IndexKind(x.pTypeId) != null && x.isSortStatistic >= 0).Select(x => x.ID).ToList(), SCS.IndexColumnMapping(companyId, ci.categoryId));
             return FilterNull(JsonConvert.SerializeObject((object)item[0]));
         }
 

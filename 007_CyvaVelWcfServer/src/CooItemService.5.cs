@@ -40,7 +40,7 @@ namespace CyvaVel.WcfServer
 
             var allPatterns = SCS.ListCompanyCategoryPatterns(companyId, categoryId);
             //指数列
-            var indexColumn = allPatterns.Where(an => (an.pTypeId == 2 || an.pTypeId == 3) && an.isSortStatistic >= 0).Select(an => an.ID).ToList();
+            var indexColumn = allPatterns.Where(an => SCS.IndexKind(an.pTypeId) != null && an.isSortStatistic >= 0).Select(an => an.ID).ToList();
             //自身映射组列
             var mapedColumn = SCS.IndexColumnMapping(companyId, categoryId);
             // T 搜索参数
@@ -589,7 +589,7 @@ namespace CyvaVel.WcfServer
 
                 foreach (var j in jids)
                 {
-                    var otherIndexColumn = SCS.ListCompanyCategoryPatterns(companyId,j).Where(an => (an.pTypeId == 2 || an.pTypeId == 3) && an.isSortStatistic >= 0).Select(an => an.ID).ToList();
+                    var otherIndexColumn = SCS.ListCompanyCategoryPatterns(companyId,j).Where(an => SCS.IndexKind(an.pTypeId) != null && an.isSortStatistic >= 0).Select(an => an.ID).ToList();
                     var otherMapedColumn = SCS.IndexColumnMapping(companyId,j);
 
                     if (!strOther3.Contains("jjj")) strOther3 += " inner join  [dbo].[CooItemJoin] jjj on aa.ID= jjj.baseId ";
@@ -895,7 +895,7 @@ namespace CyvaVel.WcfServer
                     subPatterns = listPatterns;
                 }
 
-                var subIndexColumn = SCS.ListCompanyCategoryPatterns(companyId, jid).Where(an => (an.pTypeId == 2 || an.pTypeId == 3) && an.isSortStatistic >= 0).Select(an => an.ID).ToList();
+                var subIndexColumn = SCS.ListCompanyCategoryPatterns(companyId, jid).Where(an => SCS.IndexKind(an.pTypeId) != null && an.isSortStatistic >= 0).Select(an => an.ID).ToList();
                 var subMapedColumn = SCS.IndexColumnMapping(companyId, jid);
                 var subCooItemRet = elX.Where(an => an.categoryId == jid).ToList();
                 var subItems = makeStupid(subPatterns, subCooItemRet, new List<CooItemDTO>(), elAtta, elJoins, subIndexColumn, subMapedColumn);
