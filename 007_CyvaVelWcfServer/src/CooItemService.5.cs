@@ -597,11 +597,11 @@ namespace CyvaVel.WcfServer
                
 
 
-                    var sc2222 = otherCategoryPatterns.Where(an => an.otherCategoryId == j).Select(an => new SearchCondition() { pTypeId = an.sc.pTypeId, patternId = an.sc.patternId,val1 = an.sc.val1 }).ToList();
+                    var sc2222 = otherCategoryPatterns.Where(an => an.otherCategoryId == j).Select(an => new SearchCondition() { pTypeId = an.sc.pTypeId, patternId = an.sc.patternId,val1 = an.sc.val1, val2 = an.sc.val2, operation = an.sc.operation }).ToList();
 
 
 
-                    strOther3 = strOther3  + "inner join   [dbo].[CooItem] aj" + j.ToString() + " on jjj.joinId =  aj" + j.ToString() + ".ID ";
+                    strOther3 = strOther3  + "inner join   [dbo].[CooItem] a" + j.ToString() + " on jjj.joinId =  a" + j.ToString() + ".ID ";
 
                     foreach (var sc in sc2222)
                     {
