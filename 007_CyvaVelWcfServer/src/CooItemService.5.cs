@@ -208,6 +208,7 @@ namespace CyvaVel.WcfServer
                                 SearchCondition sc = new SearchCondition();
                                 sc.patternId = a.ID;
                                 sc.pTypeId = (int)a.pTypeId;
+                                sc.pName = a.eName;
                                 listSC.Add(sc);
                             }
                         }
