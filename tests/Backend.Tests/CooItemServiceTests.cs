@@ -16,7 +16,8 @@ namespace Backend.Tests
     /// <summary>
     /// Hosts CooItemService on loopback against the SQL Server stand-in for a new company whose
     /// category 1 has a string field, an int field kept in column i0, float, date, bool and user fields kept in tags,
-    /// a text field no role may read, an int field kept in a tag and a date field kept in column d0; pages 1 and 2 are open to boss's role, which may read every row, while
+    /// a text field no role may read, an int field kept in a tag and a date field kept in column d0; category 2 has a label field;
+    /// pages 1, 2 and 3 (whose event sums [qty]) are open to boss's role, which may read every row, while
     /// ann's role reads the rows whose user field holds her.
     /// </summary>
     public class CooItemFixture : IDisposable
@@ -24,7 +25,7 @@ namespace Backend.Tests
         public const string Base = "http://127.0.0.1:18762/";
         private readonly List<ServiceHost> hosts = new List<ServiceHost>();
         public readonly string Company = "ci" + Guid.NewGuid().ToString("N").Substring(0, 10);
-        public int CompanyId, Str, Num, Price, Day, Flag, Owner, Secret, Loose, When;
+        public int CompanyId, Str, Num, Price, Day, Flag, Owner, Secret, Loose, When, Label;
         public Guid Ann;
         public string Caller { get { return CompanyId + ":boss"; } }
 
@@ -53,7 +54,7 @@ namespace Backend.Tests
                 c.Open();
                 Func<string, int> scalar = sql => Convert.ToInt32(new SqlCommand(sql, c).ExecuteScalar());
                 Str = scalar("insert into [dbo].[CooItemPattern] (companyId, categoryId, pName, pTypeId, isSortStatistic, isUnique) values (" + CompanyId + ", 1, 'name', 5, -1, 1) select SCOPE_IDENTITY()");
-                Num = scalar("insert into [dbo].[CooItemPattern] (companyId, categoryId, pName, pTypeId, isSortStatistic) values (" + CompanyId + ", 1, 'qty', 2, 0) select SCOPE_IDENTITY()");
+                Num = scalar("insert into [dbo].[CooItemPattern] (companyId, categoryId, pName, eName, pTypeId, isSortStatistic) values (" + CompanyId + ", 1, 'qty', 'qty', 2, 0) select SCOPE_IDENTITY()");
                 Func<int, int> tagged = type => scalar("insert into [dbo].[CooItemPattern] (companyId, categoryId, pTypeId, isSortStatistic) values (" + CompanyId + ", 1, " + type + ", -1) select SCOPE_IDENTITY()");
                 Price = tagged(4);
                 Day = tagged(6);
@@ -62,10 +63,13 @@ namespace Backend.Tests
                 Secret = tagged(5);
                 Loose = tagged(2);
                 When = scalar("insert into [dbo].[CooItemPattern] (companyId, categoryId, pTypeId, isSortStatistic) values (" + CompanyId + ", 1, 6, 0) select SCOPE_IDENTITY()");
+                Label = scalar("insert into [dbo].[CooItemPattern] (companyId, categoryId, pTypeId, isSortStatistic) values (" + CompanyId + ", 2, 5, -1) select SCOPE_IDENTITY()");
                 scalar("insert into [dbo].[CooItemAuth] (companyId, categoryId, RoleId, userPatternId, isReadable) values (" + CompanyId + ", 1, '" + reader + "', " + Owner + ", 1) select 0");
                 scalar("insert into [dbo].[CooItemColumnAuth] (patternId, isReadable, companyId, categoryId, roleId) values (" + Str + ", 1, " + CompanyId + ", 1, '" + reader + "') select 0");
-                foreach (var page in new[] { 1, 2 }) scalar("insert into [dbo].[CooPageAuth] (pageId, roleId, companyId, categoryId) values (" + page + ", '" + role + "', " + CompanyId + ", 1) select 0");
+                foreach (var page in new[] { 1, 2, 3 }) scalar("insert into [dbo].[CooPageAuth] (pageId, roleId, companyId, categoryId) values (" + page + ", '" + role + "', " + CompanyId + ", 1) select 0");
                 scalar("insert into [dbo].[CooPageEvent] (companyId, pageId, eventSource) values (" + CompanyId + ", 2, '__server.stamp();') select 0");
+                scalar("insert into [dbo].[CooPageEvent] (companyId, pageId, eventSource) values (" + CompanyId + ", 3, 'sum([qty]) as total') select 0");
+                scalar("insert into [dbo].[CooPage] (companyId, categoryId) values (" + CompanyId + ", 1) select 0");
                 scalar("insert into [dbo].[CooItemAuth] (companyId, categoryId, RoleId, isReadable) values (" + CompanyId + ", 1, '" + role + "', 1) select 0");
                 foreach (var p in new[] { Str, Num, Price, Day, Flag, Owner, Loose, When }) scalar("insert into [dbo].[CooItemColumnAuth] (patternId, isReadable, isEditable, companyId, categoryId, roleId) values (" + p + ", 1, 1, " + CompanyId + ", 1, '" + role + "') select 0");
             }
@@ -328,6 +332,41 @@ namespace Backend.Tests
                 new GroupCondition { patternId = f.Num, pTypeId = 3, orderType = 3 }
             }));
             Assert.Equal(new[] { @"{""v0"":""gs-grape"",""v1"":""2026-04-01T00:00:00"",""v2"":3}", @"{""v0"":""gs-kiwi"",""v1"":""2026-05-01T00:00:00"",""v2"":3}" }, groups.OrderBy(x => x));
+        }
+
+        [Fact]
+        public void ADateFieldWithAnIndexColumnIsListedSearchedAndDetailed()
+        {
+            Create(Item("dx-birch", 1), new ItemValuePair(f.When, 6, "2026-01-05"));
+            Create(Item("dx-cherry", 1), new ItemValuePair(f.When, 6, "2026-02-20"));
+            Assert.Equal("dx-cherry", Names("dx-", "boss", Sc(f.When, 6, 3, "2026-02-01")));
+            Assert.Contains("2026-02-20", Find("dx-cherry"));
+            var id = Convert.ToInt32(Db("select ID from [dbo].[CooItem] where companyId=@co and stringSET like @tag", "dx-cherry"));
+            List<CooItemJoinDTO> joins;
+            Dictionary<int, List<string>> sub;
+            Assert.Contains("2026-02-20", f.Call(c => c.DetailCooItem(id, 1, out joins, out sub)));
+        }
+
+        [Fact]
+        public void AConditionOnAJoinedCategorysFieldNarrowsTheList()
+        {
+            var pine = Item("uc-pine", 1);
+            pine.relatedList = new[] { "cone", "bark", "seed" }.Select(x => new ListItemValuePair { categoryId = 2, list = new List<ItemValuePair> { new ItemValuePair(f.Label, 5, x) } }).ToList();
+            Assert.True(f.Call(c => c.updateCreateItem(new List<ListItemValuePair> { pine }, 1)));
+            var label = new SearchCondition { patternId = f.Label, pTypeId = 5, operation = 1, val1 = "cone", otherCategoryId = 2 };
+            Dictionary<string, string> ret2;
+            var page = f.Call(c => c.ListCooItem(new List<SearchCondition> { Sc(f.Str, 5, 1, "uc-pine"), label }, 1, 1, 50, SCS.ListCompanyCategoryPatterns(f.CompanyId, 1), new List<CooViewJoinDTO> { new CooViewJoinDTO { categoryId = 1, joinCategoryId = 2 } }, out ret2, 1, 0));
+            Assert.Equal(1, page.itemCount);
+        }
+
+        [Fact]
+        public void APageEventSumsAFieldThatNoConditionNames()
+        {
+            Create("rd-birch", 4);
+            Create("rd-cherry", 8);
+            Dictionary<string, string> ret2;
+            var page = f.Call(c => c.ListCooItem(new List<SearchCondition> { Sc(f.Str, 5, 6, "rd-") }, 1, 1, 50, SCS.ListCompanyCategoryPatterns(f.CompanyId, 1), new List<CooViewJoinDTO>(), out ret2, 3, 0));
+            Assert.Equal("12", page.StatisticsSTR);
         }
 
         [Fact]
