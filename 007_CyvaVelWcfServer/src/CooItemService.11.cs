@@ -46,11 +46,13 @@ namespace CyvaVel.WcfServer
             foreach (var g in others.GroupBy(x => x.categoryId ?? 0))
             {
                 var subPatterns = SCS.ListCompanyCategoryPatterns(companyId, g.Key);
-                subRelated[g.Key] = makeStupid(subPatterns, g.ToList(), new List<CooItemDTO>(), atts, joins, subPatterns.Where(x => SCS.IndexKind(x.pTypeId) != null && x.isSortStatistic >= 0).Select(x => x.ID).ToList(), SCS.IndexColumnMapping(companyId, g.Key))
+                var subMap = SCS.IndexColumnMapping(companyId, g.Key);
+                subRelated[g.Key] = makeStupid(subPatterns, g.ToList(), new List<CooItemDTO>(), atts, joins, subMap.Keys.ToList(), subMap)
                     .Select(x => FilterNull(JsonConvert.SerializeObject((object)x))).ToList();
             }
             var patterns = SCS.ListCompanyCategoryPatterns(companyId, ci.categoryId);
-            var item = makeStupid(patterns, new List<CooItemDTO> { main }, others, atts, joins, patterns.Where(x => SCS.IndexKind(x.pTypeId) != null && x.isSortStatistic >= 0).Select(x => x.ID).ToList(), SCS.IndexColumnMapping(companyId, ci.categoryId));
+            var map = SCS.IndexColumnMapping(companyId, ci.categoryId);
+            var item = makeStupid(patterns, new List<CooItemDTO> { main }, others, atts, joins, map.Keys.ToList(), map);
             return FilterNull(JsonConvert.SerializeObject((object)item[0]));
         }
 

@@ -39,10 +39,10 @@ namespace CyvaVel.WcfServer
         {
 
             var allPatterns = SCS.ListCompanyCategoryPatterns(companyId, categoryId);
-            //指数列
-            var indexColumn = allPatterns.Where(an => SCS.IndexKind(an.pTypeId) != null && an.isSortStatistic >= 0).Select(an => an.ID).ToList();
             //自身映射组列
             var mapedColumn = SCS.IndexColumnMapping(companyId, categoryId);
+            //指数列
+            var indexColumn = mapedColumn.Keys.ToList();
             // T 搜索参数
             var sqlPara = new List<SqlParameter>();
             var otherCategoryPatterns = listSC.SelectMany(an => listviewjoins, (n, m) => new { sc = n, jid = m }).Where(z => z.sc.otherCategoryId != null).Select(an => new { otherCategoryId = an.sc.otherCategoryId, sc = an.sc }).ToList();
@@ -590,8 +590,8 @@ namespace CyvaVel.WcfServer
 
                 foreach (var j in jids)
                 {
-                    var otherIndexColumn = SCS.ListCompanyCategoryPatterns(companyId,j).Where(an => SCS.IndexKind(an.pTypeId) != null && an.isSortStatistic >= 0).Select(an => an.ID).ToList();
                     var otherMapedColumn = SCS.IndexColumnMapping(companyId,j);
+                    var otherIndexColumn = otherMapedColumn.Keys.ToList();
 
                     if (!strOther3.Contains("jjj")) strOther3 += " inner join  [dbo].[CooItemJoin] jjj on aa.ID= jjj.baseId ";
 
@@ -896,8 +896,8 @@ namespace CyvaVel.WcfServer
                     subPatterns = listPatterns;
                 }
 
-                var subIndexColumn = SCS.ListCompanyCategoryPatterns(companyId, jid).Where(an => SCS.IndexKind(an.pTypeId) != null && an.isSortStatistic >= 0).Select(an => an.ID).ToList();
                 var subMapedColumn = SCS.IndexColumnMapping(companyId, jid);
+                var subIndexColumn = subMapedColumn.Keys.ToList();
                 var subCooItemRet = elX.Where(an => an.categoryId == jid).ToList();
                 var subItems = makeStupid(subPatterns, subCooItemRet, new List<CooItemDTO>(), elAtta, elJoins, subIndexColumn, subMapedColumn);
 
