@@ -677,7 +677,7 @@ namespace CyvaVel.WcfServer
                                 // 日期
                                 if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()) && CyvaVel.Core.StringExtensions.IsDateTIme(sc.val1.ToString()))
                                 {
-                                    rrrr = ServerCore.Service.common.sqlReplace(otherIndexColumn, otherMapedColumn, rrrr, sc, j, formatQuery , ref sqlPara, ref dc);
+                                    rrrr = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, rrrr, sc, j, formatQuery , ref sqlPara, ref dc);
                                 }
 
                                 break;

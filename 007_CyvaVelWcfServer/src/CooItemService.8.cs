@@ -146,10 +146,10 @@ namespace CyvaVel.WcfServer
             var asTableDict = lgc.SelectMany(p => app, (p, d) => new { Group = p, Pattern = d }).Where(x => x.Pattern.ID == x.Group.patternId).Select(x => new KeyValuePair<int, string>(x.Group.patternId, x.Pattern.ID.ToString())).ToList().ToDictionary(k => k.Key, e => e.Value);
             
             // For each grouped pattern, builds the tail of its table alias: "a" for the base
-            // category, giving table alias aa, or "j" plus the category id for another one, giving
-            // aj7 for category 7. Combined with asTableDict, pattern 42 becomes column alias aa_42
-            // or aj7_42.
-            var cdic = allPats.SelectMany(p => lgc, (p, d) => new { Pattern = p, Group = d }).Where(x => x.Group.patternId == x.Pattern.ID).Select(x => new { col1 = x.Group.patternId, col2 = x.Pattern.categoryId, col3 = x.Pattern.categoryId == categoryId ? "a" : "j" + x.Pattern.categoryId }).ToList();
+            // category, giving table alias aa, or the category id for another one, giving
+            // a7 for category 7. Combined with asTableDict, pattern 42 becomes column alias aa_42
+            // or a7_42.
+            var cdic = allPats.SelectMany(p => lgc, (p, d) => new { Pattern = p, Group = d }).Where(x => x.Group.patternId == x.Pattern.ID).Select(x => new { col1 = x.Group.patternId, col2 = x.Pattern.categoryId, col3 = x.Pattern.categoryId == categoryId ? "a" : x.Pattern.categoryId.ToString() }).ToList();
             var pdic = cdic.ToDictionary(k => k.col1, e => e.col3);
             if (cdic.Any(s => s.col2 != categoryId)) //判断所有指标 是否和item在同一 分类
             {
@@ -552,9 +552,9 @@ namespace CyvaVel.WcfServer
 
                     var otherSCs = joinSCs.Where(p => p.joinId == jpatId).Select(p => p.sc).ToList();
 
-                    // The joined item gets alias aj plus its category id, such as aj7. This
+                    // The joined item gets alias a plus its category id, such as a7. This
                     // matches the "a" plus pdic prefix used for its columns in the select.
-                    partjoin = partjoin + "inner join   [dbo].[CooItem] aj" + jpatId.ToString() + " on jjj.joinId =  aj" + jpatId.ToString() + ".ID ";
+                    partjoin = partjoin + "inner join   [dbo].[CooItem] a" + jpatId.ToString() + " on jjj.joinId =  a" + jpatId.ToString() + ".ID ";
 
                     // Handles the conditions for this category only. cc keeps rising, so their
                     // parameter names follow the base-table ones.
@@ -636,7 +636,7 @@ namespace CyvaVel.WcfServer
                                 {
                                     if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsDateTIme())
                                     {
-                                        showPats = Service.common.sqlReplace(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref cc);
+                                        showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref cc);
                                     }
 
                                     break;
