@@ -16,7 +16,8 @@ namespace Backend.Tests
     /// <summary>
     /// Hosts CooItemService on loopback against the SQL Server stand-in for a new company whose
     /// category 1 has a string field, an int field kept in column i0, float, date, bool and user fields kept in tags,
-    /// a text field no role may read, an int field kept in a tag and a date field kept in column d0; category 2 has a label field;
+    /// a text field no role may read, an int field kept in a tag and a date field kept in column d0; category 2 has a label field
+    /// and a date field kept in its column d0;
     /// pages 1, 2 and 3 (whose event sums [qty]) are open to boss's role, which may read every row, while
     /// ann's role reads the rows whose user field holds her.
     /// </summary>
@@ -25,7 +26,7 @@ namespace Backend.Tests
         public const string Base = "http://127.0.0.1:18762/";
         private readonly List<ServiceHost> hosts = new List<ServiceHost>();
         public readonly string Company = "ci" + Guid.NewGuid().ToString("N").Substring(0, 10);
-        public int CompanyId, Str, Num, Price, Day, Flag, Owner, Secret, Loose, When, Label;
+        public int CompanyId, Str, Num, Price, Day, Flag, Owner, Secret, Loose, When, Label, Made;
         public Guid Ann;
         public string Caller { get { return CompanyId + ":boss"; } }
 
@@ -64,6 +65,7 @@ namespace Backend.Tests
                 Loose = tagged(2);
                 When = scalar("insert into [dbo].[CooItemPattern] (companyId, categoryId, pTypeId, isSortStatistic) values (" + CompanyId + ", 1, 6, 0) select SCOPE_IDENTITY()");
                 Label = scalar("insert into [dbo].[CooItemPattern] (companyId, categoryId, pTypeId, isSortStatistic) values (" + CompanyId + ", 2, 5, -1) select SCOPE_IDENTITY()");
+                Made = scalar("insert into [dbo].[CooItemPattern] (companyId, categoryId, pTypeId, isSortStatistic) values (" + CompanyId + ", 2, 6, 0) select SCOPE_IDENTITY()");
                 scalar("insert into [dbo].[CooItemAuth] (companyId, categoryId, RoleId, userPatternId, isReadable) values (" + CompanyId + ", 1, '" + reader + "', " + Owner + ", 1) select 0");
                 scalar("insert into [dbo].[CooItemColumnAuth] (patternId, isReadable, companyId, categoryId, roleId) values (" + Str + ", 1, " + CompanyId + ", 1, '" + reader + "') select 0");
                 foreach (var page in new[] { 1, 2, 3 }) scalar("insert into [dbo].[CooPageAuth] (pageId, roleId, companyId, categoryId) values (" + page + ", '" + role + "', " + CompanyId + ", 1) select 0");
@@ -347,16 +349,36 @@ namespace Backend.Tests
             Assert.Contains("2026-02-20", f.Call(c => c.DetailCooItem(id, 1, out joins, out sub)));
         }
 
+        /// <summary>Creates name joined to items cone (made 2026-04-01), bark (2026-01-10) and seed of category 2, and gives the conditions label = cone and made after 2026-03-01.</summary>
+        private SearchCondition[] Pine(string name)
+        {
+            var pine = Item(name, 1);
+            pine.relatedList = new[] { "cone", "bark", "seed" }.Select(x => new ListItemValuePair { categoryId = 2, list = new List<ItemValuePair> { new ItemValuePair(f.Label, 5, x) } }).ToList();
+            pine.relatedList[0].list.Add(new ItemValuePair(f.Made, 6, "2026-04-01"));
+            pine.relatedList[1].list.Add(new ItemValuePair(f.Made, 6, "2026-01-10"));
+            Assert.True(f.Call(c => c.updateCreateItem(new List<ListItemValuePair> { pine }, 1)));
+            return new[] { new SearchCondition { patternId = f.Label, pTypeId = 5, operation = 1, val1 = "cone", otherCategoryId = 2 }, new SearchCondition { patternId = f.Made, pTypeId = 6, operation = 3, val1 = "2026-03-01", otherCategoryId = 2 } };
+        }
+
         [Fact]
         public void AConditionOnAJoinedCategorysFieldNarrowsTheList()
         {
-            var pine = Item("uc-pine", 1);
-            pine.relatedList = new[] { "cone", "bark", "seed" }.Select(x => new ListItemValuePair { categoryId = 2, list = new List<ItemValuePair> { new ItemValuePair(f.Label, 5, x) } }).ToList();
-            Assert.True(f.Call(c => c.updateCreateItem(new List<ListItemValuePair> { pine }, 1)));
-            var label = new SearchCondition { patternId = f.Label, pTypeId = 5, operation = 1, val1 = "cone", otherCategoryId = 2 };
-            Dictionary<string, string> ret2;
-            var page = f.Call(c => c.ListCooItem(new List<SearchCondition> { Sc(f.Str, 5, 1, "uc-pine"), label }, 1, 1, 50, SCS.ListCompanyCategoryPatterns(f.CompanyId, 1), new List<CooViewJoinDTO> { new CooViewJoinDTO { categoryId = 1, joinCategoryId = 2 } }, out ret2, 1, 0));
-            Assert.Equal(1, page.itemCount);
+            foreach (var joined in Pine("uc-pine"))
+            {
+                Dictionary<string, string> ret2;
+                var page = f.Call(c => c.ListCooItem(new List<SearchCondition> { Sc(f.Str, 5, 1, "uc-pine"), joined }, 1, 1, 50, SCS.ListCompanyCategoryPatterns(f.CompanyId, 1), new List<CooViewJoinDTO> { new CooViewJoinDTO { categoryId = 1, joinCategoryId = 2 } }, out ret2, 1, 0));
+                Assert.Equal(1, page.itemCount);
+            }
+        }
+
+        [Fact]
+        public void GroupingByAJoinedCategorysFieldTakesAConditionOnIt()
+        {
+            foreach (var joined in Pine("ug-pine"))
+            {
+                var groups = f.Call(c => c.ListCooItemGroup(new List<SearchCondition> { Sc(f.Str, 5, 1, "ug-pine"), joined }, 1, new List<CooViewJoinDTO>(), 1, 0, 100, new List<GroupCondition> { new GroupCondition { patternId = f.Label, pTypeId = 5 }, new GroupCondition { pTypeId = 0, orderType = 1 } }));
+                Assert.Equal(@"{""v0"":""cone"",""v1"":1}", groups.Single());
+            }
         }
 
         [Fact]
