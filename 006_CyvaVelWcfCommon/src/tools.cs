@@ -2,7 +2,7 @@
  * Turns a list of SearchCondition items into a filter expression string and its parameter values.
  * BUILDFILTER walks the list by index and drops each condition whose val1 fails the check for its
  * pTypeId. It hands each surviving condition to buildCondition, which appends an && or || clause
- * against column S{categoryId}.C{patternId} and records a value keyed by that index. Clauses are
+ * against column S{categoryId}.C{patternId} and records a value keyed by its @ number. Clauses are
  * concatenated in list order with no brackets around them. After the loop, the recorded values are
  * appended to the caller's parameters list.
  */
@@ -28,12 +28,14 @@ namespace CyvaVel.WcfCommon
             // This seed is always true, so every appended clause can start with its own && or ||
             // joiner. With no accepted conditions, the result is just this seed.
             var whereSTR = " 1==1 ";
-            // Values are keyed by the condition's index u in lsc, which is also the number written
-            // into each @u placeholder. Skipped conditions leave gaps in the keys.
+            // Values are keyed by u, the number written into each @u placeholder: the position the
+            // value takes in the caller's list, after the entries it already holds and the values
+            // of the conditions before it.
             Dictionary<int, object> paras = new Dictionary<int, object>();
-            for (int u = 0; u < lsc.Count; u++)
+            for (int i = 0; i < lsc.Count; i++)
             {
-                var item = lsc[u];
+                var item = lsc[i];
+                int u = parameters.Count + paras.Count;
                 // Each pTypeId has its own check on val1. A condition that fails its check is
                 // skipped with continue, and a pTypeId with no case here is ignored entirely.
                 switch (item.pTypeId)
@@ -160,10 +162,8 @@ namespace CyvaVel.WcfCommon
             switch (sc.pTypeId)
             {
                 case 1://bit
-                    // For a string, Convert.ToBoolean accepts only "True" or "False" in any case
-                    // and throws FormatException otherwise. A val1 of "1" therefore fails here,
-                    // even though BUILDFILTER only required non-blank text.
-                    parameters.Add(u, Convert.ToBoolean(sc.val1));
+                    // "True" or "False" in any case, or an int (1 or 0) as text.
+                    parameters.Add(u, Convert.ToBoolean(sc.val1.ToString().IsInt() ? (object)Convert.ToInt32(sc.val1) : sc.val1));
                     // Only 4 (&& !=) and 14 (|| !=) are distinct here; every other operation, 11
                     // included, gives && ==.
                     switch (sc.operation)
@@ -190,7 +190,7 @@ namespace CyvaVel.WcfCommon
                         case 0:
                             // This clause uses no placeholder, though a value is still stored for
                             // u below.
-                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  IS null ";
+                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  == null ";
                             break;
                         case 1:
                             whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  == @" + u + " ";
@@ -274,7 +274,7 @@ namespace CyvaVel.WcfCommon
                     switch (sc.operation)
                     {
                         case 0:
-                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  IS null ";
+                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  == null ";
                             break;
                         case 1:
                             whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  == @" + u + " ";
@@ -475,13 +475,13 @@ namespace CyvaVel.WcfCommon
                     else if (sc.val1.ToString().IsSplitInt())
                     {
                         // The list form ignores operation, always joins with &&, inlines each item
-                        // and builds the column as C{patternId}. For val1 "4,9" the clause is,
+                        // and compares the same column as above. For val1 "4,9" the clause is,
                         // spacing aside, && ( 2=1 || S7.C3 == 4 || S7.C3 == 9 ).
                         string[] aasass = sc.val1.ToString().Split(',');
                         whereSTR += " &&  ( 2=1 ";
                         foreach (var item in aasass)
                         {
-                            whereSTR += "  ||  S" + CategoryCode + ".C" + sc.patternId + " == " + item + " ";
+                            whereSTR += "  ||  S" + CategoryCode + "." + cname + " == " + item + " ";
                         }
                         whereSTR += " )";
                     }

@@ -90,13 +90,34 @@ namespace Backend.Tests
             };
             var ps = new List<object> { "first" };
             var filter = tools.BUILDFILTER(lsc, ref ps);
-            Assert.Contains("S7.C3  == @0", filter);
+            // each @n names the value at place n of the caller's list, after what it held and the skipped ones
+            Assert.Contains("S7.C3  == @1", filter);
             Assert.DoesNotContain("C4", filter);
             Assert.DoesNotContain("C6", filter);
-            Assert.Contains("S7.C5", filter);
+            Assert.Contains("S7.C5.Contains(@2)", filter);
             Assert.Equal(3, ps.Count);
             Assert.Equal("first", ps[0]);
             Assert.Equal(12, ps[1]);
+            Assert.Equal("abc", ps[2]);
+        }
+
+        [Fact]
+        public void BitAsDigitSysuserListAndNullTests()
+        {
+            var lsc = new List<SearchCondition>
+            {
+                new SearchCondition(2, "1", 1, 1, null, 7),      // bit given as 1
+                new SearchCondition(3, "4,9", 5, 16, null, 7),   // users by their ID
+                new SearchCondition(5, "1", 0, 2, null, 7),      // int is null
+                new SearchCondition(6, "1.5", 0, 4, null, 7),    // decimal is null
+            };
+            var ps = new List<object>();
+            var filter = tools.BUILDFILTER(lsc, ref ps);
+            Assert.Equal(true, ps[0]);
+            Assert.Contains("S7.ID == 4", filter);
+            Assert.DoesNotContain("C3", filter);
+            Assert.Contains("S7.C5  == null", filter);
+            Assert.Contains("S7.C6  == null", filter);
         }
 
         [Fact]
@@ -112,6 +133,26 @@ namespace Backend.Tests
             Assert.Contains("S7.C3 == 3", filter);
             Assert.Contains("S7.C3 == 5", filter);
             Assert.Contains("|| S7.C8  == @1", filter);
+        }
+    }
+
+    public class UserRecordTests
+    {
+        class Screen { public void Changed(object sender, System.ComponentModel.PropertyChangedEventArgs e) { } }
+
+        [Fact]
+        public void RecordWithASubscriberSerializesWithoutIt()
+        {
+            var user = new UserViewDTO2 { UserName = "ann" };
+            user.PropertyChanged += new Screen().Changed;
+            var copy = (UserViewDTO2)Clone(user);
+            Assert.Equal("ann", copy.UserName);
+        }
+
+        static object Clone(object o)
+        {
+            var f = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            using (var m = new System.IO.MemoryStream()) { f.Serialize(m, o); m.Position = 0; return f.Deserialize(m); }
         }
     }
 

@@ -26,7 +26,8 @@ namespace CyvaVel.WcfCommon.DTO
         public string roleNames { get { return rolenames; } set { SetField(ref rolenames, value, "roleNames"); } }
 
         public int? departmentId { get; set; }
-        // Implement INotifyPropertyChanged interface
+        // Implement INotifyPropertyChanged interface; subscribers are not part of the record
+         [field: NonSerialized]
          public event PropertyChangedEventHandler PropertyChanged;
          // Create the OnPropertyChanged method to raise the event
          protected virtual void OnPropertyChanged(string propertyName)
