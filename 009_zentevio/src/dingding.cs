@@ -81,6 +81,8 @@ namespace zentevio {
                 string url = string.Format("https://oapi.dingtalk.com/gettoken?appkey={0}&appsecret={1}", sAppKey, sAppSecret);
                 string response = MIDALOR.COM.HTTPHelper.M.Get(url);
                 dynamic ret = JsonConvert.DeserializeObject(response);
+                // An error reply (errcode, errmsg, no token) goes back to the caller as it came, uncached.
+                if (ret.access_token == null) return response;
                 rValue = (string)ret.access_token;
                 expires_in = (int)ret.expires_in;
                 // The cache entry expires at the returned expires_in, counted from local time now.

@@ -330,6 +330,8 @@ namespace zentevio
                 string url = string.Format("https://qyapi.weixin.qq.com/cgi-bin/gettoken?corpid={0}&corpsecret={1}", sCorpid,  sCorpSecret);
                 string response = MIDALOR.COM.HTTPHelper.M.Get(url);
                 dynamic ret = JsonConvert.DeserializeObject(response);
+                // An error reply (errcode, errmsg, no token) goes back to the caller as it came, uncached.
+                if (ret.access_token == null) return response;
                 rValue = (string)ret.access_token;
                 // The cache entry expires exactly at the platform's expires_in, counted from local
                 // time now.

@@ -119,6 +119,17 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void GettokenHandsBackAnErrorReplyUncached()
+        {
+            var dd = JObject.Parse(dingding.gettoken("ddbad" + Run, "key" + Run, "", "app1"));
+            var wx = JObject.Parse(weixin.gettoken("wxbad" + Run, "corp" + Run, "", "app1"));
+
+            Assert.Equal(40089, (int)dd["errcode"]);
+            Assert.Equal(41004, (int)wx["errcode"]);
+            Assert.Null(NCache.InitializeCache("ddbad" + Run).Get("app1_dingding_access_token"));
+        }
+
+        [Fact]
         public void DingdingProcessTemplateIsFoundByNameAndListsInstancesFromANumericStartTime()
         {
             var t = DdToken();
