@@ -30,13 +30,12 @@ namespace zentevio
             Dictionary<string, CooItemPatternDTO> column2IP = new Dictionary<string, CooItemPatternDTO>();
             foreach (DataColumn dc in dt.Columns)
             {
-                // Column names are trimmed and lower-cased, but pName is compared as stored, so
-                // only lower-case pattern names can match.
-                CooItemPatternDTO ppptt = pats.FirstOrDefault(c => c.pName == dc.ColumnName.Trim().ToLower());
+                // Column names are trimmed and compared with pName without regard to case.
+                CooItemPatternDTO ppptt = pats.FirstOrDefault(c => string.Equals(c.pName, dc.ColumnName.Trim(), StringComparison.OrdinalIgnoreCase));
                 if (ppptt != null)
                 {
-                    // Two columns that normalize to the same name make Add throw.
-                    column2IP.Add(dc.ColumnName.Trim().ToLower(), ppptt);
+                    // Keyed by the column's own name, so its cells are read as the sheet names them.
+                    column2IP.Add(dc.ColumnName, ppptt);
                 }
             }
             List<string> lstLoginName = new List<string>();
@@ -85,13 +84,12 @@ namespace zentevio
 					select *  from cooStatus where statusName in ('{1}')
 					", string.Join("','", lststatusName.Select(x => x.Replace("'", "''"))), string.Join("','", lstLoginName.Select(x => x.Replace("'", "''")))), appSql);
 
-            // Distinct compares the anonymous pairs by value, so only exact duplicate rows
-            // collapse. One XingMing with two different UserIds makes ToDictionary throw. Keys
-            // match case-sensitively against the cell text.
-            userDic = ds.Tables[0].AsEnumerable().Select(c => new  { UserId = c.Field<Guid?>("UserId").ToString().ToLower(), XingMing = c.Field<string>("XingMing") }).ToList().Distinct().ToDictionary((x=>x.XingMing),(x=>x.UserId));
-            // A null ID makes .Value throw, and one statusName with two IDs makes ToDictionary
-            // throw.
-            statusDic = ds.Tables[1].AsEnumerable().Select(c =>  new  { ID = c.Field<int?>("ID").Value, statusName =c.Field<string>("statusName") }).ToList().Distinct().ToDictionary((x => x.statusName), (x => x.ID));
+            // One XingMing with several UserIds takes the first of them. Keys match
+            // case-sensitively against the cell text.
+            userDic = ds.Tables[0].AsEnumerable().Select(c => new  { UserId = c.Field<Guid?>("UserId").ToString().ToLower(), XingMing = c.Field<string>("XingMing") }).ToList().GroupBy(x => x.XingMing).ToDictionary((x=>x.Key),(x=>x.First().UserId));
+            // A null ID makes .Value throw. One statusName with several IDs takes the first of
+            // them.
+            statusDic = ds.Tables[1].AsEnumerable().Select(c =>  new  { ID = c.Field<int?>("ID").Value, statusName =c.Field<string>("statusName") }).ToList().GroupBy(x => x.statusName).ToDictionary((x => x.Key), (x => x.First().ID));
 
             foreach (DataRow row in dt.Rows)
             {
@@ -119,14 +117,11 @@ namespace zentevio
                             }
                             break;
                         case (int)CyvaVel.EnumComponentType.AccountLogin:
-                        case (int)CyvaVel.EnumComponentType.cMultiAccountsLogin:
                            
                             
                             if (!string.IsNullOrWhiteSpace(row[p.Key].ToString()))
                             {
-                                // The whole cell text is the lookup key here, without splitting,
-                                // so a cell holding several comma-separated names matches only if
-                                // that exact string is a statusName.
+                                // The whole cell text is the lookup key here, without splitting.
                                 if (statusDic.ContainsKey(row[p.Key].ToString()))
                                 {
                                     LIVP.PUSH(p.Value.ID, (int)p.Value.pTypeId, statusDic[row[p.Key].ToString()]);
@@ -168,6 +163,7 @@ namespace zentevio
                             }
                             
                             break;
+                        case (int)CyvaVel.EnumComponentType.cMultiAccountsLogin:
                         case (int)CyvaVel.EnumComponentType.cMultiEpicPhaseStatus:
                             if (!string.IsNullOrWhiteSpace(row[p.Key].ToString()))
                             {

@@ -238,6 +238,32 @@ namespace Backend.Tests
             Assert.Equal("hello", item.GETVAL(3));
         }
 
+        [Fact]
+        public void DataTable2ListItemTakesPaddedHeadersAnyCaseNamesRepeatedNamesAndSeveralStatuses()
+        {
+            string name = "dup" + Guid.NewGuid().ToString("N").Substring(0, 8), s1 = "s1" + Guid.NewGuid().ToString("N").Substring(0, 8), s2 = "s2" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var users = new[] { Guid.NewGuid(), Guid.NewGuid() };
+            foreach (var u in users)
+                MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("insert into aspnet_Users (ApplicationId, UserId, UserName, LoweredUserName, IsAnonymous, LastActivityDate, XingMing) values (@a, @u, @l, @l, 0, getdate(), @n)", Conn,
+                    new System.Data.SqlClient.SqlParameter("@a", Guid.NewGuid()), new System.Data.SqlClient.SqlParameter("@u", u), new System.Data.SqlClient.SqlParameter("@l", u.ToString()), new System.Data.SqlClient.SqlParameter("@n", name));
+            var ids = new[] { s1, s1, s2 }.Select(st => Convert.ToInt32(MIDALOR.COM.SQLWrap.DataProvider.GetDataTable("insert into CooStatus (statusName, companyId) values (@s, 1) select SCOPE_IDENTITY() as id", Conn,
+                new System.Data.SqlClient.SqlParameter("@s", st)).Rows[0][0])).ToList();
+            var gd = ZentevioTests.Gd(Conn, 1, false);
+            gd.pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = 7, pName = "Who", pTypeId = 12 },
+                new CooItemPatternDTO { ID = 2, categoryId = 7, pName = "state", pTypeId = 13 }, new CooItemPatternDTO { ID = 4, categoryId = 7, pName = "states", pTypeId = 15 } };
+            var t = new DataTable();
+            t.Columns.Add("who");
+            t.Columns.Add(" state ");
+            t.Columns.Add("states");
+            t.Rows.Add(name, s2, s2 + "," + s1);
+
+            var item = dataop.DataTable2ListItem(gd, t, 7).Single();
+
+            Assert.Contains(item.GETVAL(1).ToString(), users.Select(u => u.ToString()));
+            Assert.Equal(ids[2], Convert.ToInt32(item.GETVAL(2)));
+            Assert.True(item.GETVAL(4).ToString() == ids[2] + "," + ids[0] || item.GETVAL(4).ToString() == ids[2] + "," + ids[1]);
+        }
+
         static void Template(string file, params string[][] rows)
         {
             using (var doc = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Create(file, DocumentFormat.OpenXml.SpreadsheetDocumentType.Workbook))
