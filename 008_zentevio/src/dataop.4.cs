@@ -197,14 +197,14 @@ namespace zentevio
                     if (pairList.Any(x => x._Key == kv.Name)) {
                         var vp = pairList.FirstOrDefault(x => x._Key == kv.Name);
                         // bool类型
-                        if (Regex.IsMatch(vp._Value.ToLower(), "true|false")) {
+                        if (Regex.IsMatch(vp._Value.ToLower(), "^(true|false)$")) {
                             kv.Value = Convert.ToBoolean(vp._Value);
                         } else if (vp._Key == "version") {
                             modifyIndex = true;
                             version = vp._Value;
                             kv.Value = vp._Value;
-                        } else if (Regex.IsMatch(vp._Value, @"^\d+$")) {
-                            kv.Value = Convert.ToInt32(vp._Value);
+                        } else if (Regex.IsMatch(vp._Value, @"^\d{1,18}$")) {
+                            kv.Value = Convert.ToInt64(vp._Value);
                         } else {
                             kv.Value = vp._Value;
                         }
@@ -217,10 +217,10 @@ namespace zentevio
                         if (pairList.Any(x => x._Key == kv2.Name)) {
                             var vp = pairList.FirstOrDefault(x => x._Key == kv2.Name);
                             // bool类型
-                            if (Regex.IsMatch(vp._Value.ToLower(), "true|false")) {
+                            if (Regex.IsMatch(vp._Value.ToLower(), "^(true|false)$")) {
                                 kv2.Value = Convert.ToBoolean(vp._Value);
-                            } else if (Regex.IsMatch(vp._Value, @"^\d+$")) {
-                                kv2.Value = Convert.ToInt32(vp._Value);
+                            } else if (Regex.IsMatch(vp._Value, @"^\d{1,18}$")) {
+                                kv2.Value = Convert.ToInt64(vp._Value);
                             } else {
                                 kv2.Value = vp._Value;
                             }

@@ -134,6 +134,21 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void SaveConfigKeepsTextHoldingTrueOrFalseAndTakesLongNumbers()
+        {
+            Put(@"server\web\cooConfig.js", "var cfg = { \"configObj\": { \"title\": \"a\", \"size\": 1, \"ui\": { \"hint\": \"b\", \"limit\": 2 } } };");
+
+            dataop.saveConfig(Gd(new { title = "it is true", size = "12345678901", hint = "a false alarm", limit = "98765432100" }));
+
+            var js = File.ReadAllText(F(@"server\web\cooConfig.js"));
+            var cfg = JsonConvert.DeserializeObject<dynamic>(js.Substring(js.IndexOf("\"configObj\": ") + 13).TrimEnd(';', ' ', '}') + "}");
+            Assert.Equal("it is true", (string)cfg.title);
+            Assert.Equal(12345678901L, (long)cfg.size);
+            Assert.Equal("a false alarm", (string)cfg.ui.hint);
+            Assert.Equal(98765432100L, (long)cfg.ui.limit);
+        }
+
+        [Fact]
         public void FilesMtimeComparesNodeFilesAndSkipsOnesOutside()
         {
             Put(@"node\src\a.js", "");
