@@ -147,8 +147,9 @@ namespace zentevio
                         }
                         if (formulaDic.ContainsKey(c.CellReference.InnerText))
                         {
+                            // Set through the property, so the formula goes before any value the cell holds.
                             var cFormula = new CellFormula(formulaDic[c.CellReference.InnerText]);
-                            c.Append(cFormula);
+                            c.CellFormula = cFormula;
                         }
                     }
 
@@ -424,8 +425,10 @@ namespace zentevio
                             mergeCols.Add(mergeCol);
                             // The image path is the FilePath value found in the cell's JSON text.
                             // It is keyed by the merge range so the image can span the merged
-                            // cells.
-                            imgDic.Add(mergeCol, Regex.Match(dr["__c" + col.Split(':')[1]].ToString(), "FilePath\"\\s*?:\\s*?\"([^\"]+)").Groups[1].Value);
+                            // cells. A cell without one adds no image.
+                            var imgMatch = Regex.Match(dr["__c" + col.Split(':')[1]].ToString(), "FilePath\"\\s*?:\\s*?\"([^\"]+)");
+                            if (imgMatch.Success)
+                                imgDic.Add(mergeCol, imgMatch.Groups[1].Value);
                         }
                     }
                     #endregion
@@ -755,7 +758,7 @@ namespace zentevio
                     if (fDic.ContainsKey(c.CellReference.InnerText))
                     {
                         var cFormula = new CellFormula(fDic[c.CellReference.InnerText]);
-                        c.Append(cFormula);
+                        c.CellFormula = cFormula;
                     }
                 }
 
@@ -772,18 +775,23 @@ namespace zentevio
         /// <param name="ws"></param>
         public static void ExcelMoveUpMergeCells(int endRowIndex, int removeRowCount, Worksheet ws)
         {
-            // Only merged ranges whose first row is at or after endRowIndex are shifted, and both
-            // ends move by the same count.
+            // Merged ranges whose first row is in the removed rows are dropped. Those whose first
+            // row is after endRowIndex are shifted, and both ends move by the same count.
             if (ws.Descendants<MergeCells>().Count() > 0)
             {
                 MergeCells mergeCells = ws.Elements<MergeCells>().First();
 
-                foreach (MergeCell mCell in mergeCells)
+                foreach (MergeCell mCell in mergeCells.Elements<MergeCell>().ToList())
                 {
                     string strCellReference = mCell.Reference.InnerText;
                     var rArr = Regex.Replace(strCellReference, "[a-zA-Z]", "").Split(':');
+                    if (Convert.ToInt32(rArr[0]) > endRowIndex - removeRowCount && Convert.ToInt32(rArr[0]) <= endRowIndex)
+                    {
+                        mCell.Remove();
+                        continue;
+                    }
                     //如果合并单元格全在移除区域后
-                    if (Convert.ToInt32(rArr[0]) < endRowIndex)
+                    if (Convert.ToInt32(rArr[0]) <= endRowIndex)
                         continue;
                     // The first regex changes the number before the colon and the second the
                     // number at the end. Single-cell references without a colon are not handled.
@@ -793,6 +801,9 @@ namespace zentevio
                     mCell.Reference = new StringValue(newcellReference);
 
                 }
+                // A mergeCells element may not be left empty.
+                if (!mergeCells.HasChildren)
+                    mergeCells.Remove();
             }
         }
 
@@ -1009,7 +1020,7 @@ namespace zentevio
 
                 // The width of column c1 is looked up by its one-based Min. The width stays 1 if
                 // no Column element starts there.
-                var colNode = ws.GetFirstChild<Columns>();
+                var colNode = ws.GetFirstChild<Columns>() ?? new Columns();
 
                 int columnIndex = 0;
 

@@ -344,5 +344,62 @@ namespace Backend.Tests
                 Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "1", "img", "a.png")), new BinaryReader(ws.DrawingsPart.ImageParts.Single().GetStream()).ReadBytes(100000));
             }
         }
+
+        [Fact]
+        public void ExcelReplaceWrapDropsMergesOfRemovedRowsAndTakesAValuedFormulaCellNoWidthsAndAGroupWithoutImage()
+        {
+            var rnd = new Random();
+            int main = rnd.Next(100000, 999999), child = main + 1;
+            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("create table CyvaVel_" + main + " (ID int identity(1,1) primary key, [status] int, server_identity uniqueidentifier, c1 nvarchar(max))", Conn);
+            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("create table CyvaVel_" + child + " (ID int identity(1,1) primary key, [status] int, server_identity uniqueidentifier, c11 nvarchar(max), c12 decimal(18,2), c13 uniqueidentifier, c14 uniqueidentifier)", Conn);
+            Guid rec = Guid.NewGuid(), att = Guid.NewGuid();
+            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("insert into CyvaVel_" + main + " ([status], server_identity, c1) values (1, @r, 'B7')", Conn, new System.Data.SqlClient.SqlParameter("@r", rec));
+            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("insert into CyvaVel_" + child + " ([status], server_identity, c11, c12, c13, c14) values (1, newid(), 'fig', 3, @r, @a), (1, newid(), 'plum', 4.5, @r, null)", Conn,
+                new System.Data.SqlClient.SqlParameter("@r", rec), new System.Data.SqlClient.SqlParameter("@a", att));
+            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("insert into Attachment (Filename, FilePath, companyId, att_identity) values ('b.png', '1/img/b.png', 1, @a)", Conn, new System.Data.SqlClient.SqlParameter("@a", att));
+            string fs = dir + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(Path.Combine(dir, "1", "temp"));
+            Directory.CreateDirectory(Path.Combine(dir, "1", "img"));
+            using (var bmp = new System.Drawing.Bitmap(4, 3))
+                bmp.Save(Path.Combine(dir, "1", "img", "b.png"), System.Drawing.Imaging.ImageFormat.Png);
+            Template(fs + "tpl.xlsx", new[] { "Order {code}", "", "" }, new[] { "{item}", "{qty}", "" }, new[] { "", "", "" }, new[] { "", "", "" }, new[] { "", "", "" }, new[] { "total", "", "" });
+            // No column widths, merges inside the removed rows 4 to 5 and below them, and a value in the formula cell C2.
+            using (var doc = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open(fs + "tpl.xlsx", true))
+            {
+                var ws = doc.WorkbookPart.WorksheetParts.First().Worksheet;
+                ws.RemoveAllChildren<DocumentFormat.OpenXml.Spreadsheet.Columns>();
+                ws.InsertAfter(new DocumentFormat.OpenXml.Spreadsheet.MergeCells(new DocumentFormat.OpenXml.Spreadsheet.MergeCell { Reference = "B4:C4" },
+                    new DocumentFormat.OpenXml.Spreadsheet.MergeCell { Reference = "B5:C5" }, new DocumentFormat.OpenXml.Spreadsheet.MergeCell { Reference = "A6:C6" }), ws.GetFirstChild<DocumentFormat.OpenXml.Spreadsheet.SheetData>());
+                var c2 = ws.Descendants<DocumentFormat.OpenXml.Spreadsheet.Cell>().First(c => c.CellReference == "C2");
+                c2.RemoveAllChildren();
+                c2.DataType = null;
+                c2.CellValue = new DocumentFormat.OpenXml.Spreadsheet.CellValue("0");
+                ws.Save();
+            }
+            var configs = ZentevioTests.Gd(Conn, 1, false).configurations;
+            configs.Add(new CooConfigurationDTO { configuration_key = "fileServer", configuration_value = fs });
+            var gd = new GETDATA(new object[] { new Dictionary<string, object> { { "configurations", configs }, { "zentevioCrossProcessInit", false }, { "pageId", (int?)50 },
+                { "pages", new List<CooPageDTO> { new CooPageDTO { ID = 50, categoryId = main }, new CooPageDTO { ID = 51, parentId = 50, categoryId = child, pageType = 1 } } },
+                { "elements", new List<CooPageElementDTO> { new CooPageElementDTO { pageId = 50, patternId = 1 }, new CooPageElementDTO { pageId = 51, patternId = 11 }, new CooPageElementDTO { pageId = 51, patternId = 12 } } } } });
+            gd.pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = main, pName = "code", pTypeId = 5 },
+                new CooItemPatternDTO { ID = 11, categoryId = child, pName = "item", pTypeId = 5 }, new CooItemPatternDTO { ID = 12, categoryId = child, pName = "qty", pTypeId = 4 },
+                new CooItemPatternDTO { ID = 13, categoryId = child, pTypeId = 23 }, new CooItemPatternDTO { ID = 14, categoryId = child, pTypeId = 11 } };
+            gd.viewJoins = new List<CooViewJoinDTO> { new CooViewJoinDTO { v_categoryId = child, baseId = 13 } };
+            string message = null;
+            var tpl = Newtonsoft.Json.Linq.JObject.FromObject(new { startRowIndex = 2, endRowIndex = 5, referPatId = 0, mergeTxtColumnMap = "0:11", baseFormula = "B{0}*2", baseSum = "C{0}", fileId = 1, mergeImageColumnMap = "3:14" });
+
+            excel.ExcelReplaceWrap(gd, Newtonsoft.Json.Linq.JObject.FromObject(new { FilePath = "tpl.xlsx" }), tpl, 1, ref message);
+
+            var sheet = dataop.dataSetFromExcel(fs + "1\\temp\\B7.xlsx", false).Tables[0];
+            Assert.Equal(new[] { "Order B7", "fig|3", "plum|4.5", "total" }, sheet.Rows.Cast<DataRow>().Select(r => r[1] is DBNull || r[1].ToString() == "" ? r[0].ToString() : r[0] + "|" + r[1]));
+            using (var doc = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open(Path.Combine(dir, "1", "temp", "B7.xlsx"), false))
+            {
+                var ws = doc.WorkbookPart.WorksheetParts.First();
+                Assert.Equal(new[] { "B2*2", "B3*2", "SUM(C2:C3)" }, ws.Worksheet.Descendants<DocumentFormat.OpenXml.Spreadsheet.CellFormula>().Select(f => f.Text));
+                Assert.IsType<DocumentFormat.OpenXml.Spreadsheet.CellFormula>(ws.Worksheet.Descendants<DocumentFormat.OpenXml.Spreadsheet.Cell>().First(c => c.CellReference == "C2").FirstChild);
+                Assert.Equal(new[] { "A2:A2", "A3:A3", "A4:C4", "D2:D2", "D3:D3" }, ws.Worksheet.Descendants<DocumentFormat.OpenXml.Spreadsheet.MergeCell>().Select(m => m.Reference.Value).OrderBy(m => m));
+                Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "1", "img", "b.png")), new BinaryReader(ws.DrawingsPart.ImageParts.Single().GetStream()).ReadBytes(100000));
+            }
+        }
     }
 }
