@@ -55,9 +55,9 @@ namespace zentevio
                     if (!string.IsNullOrWhiteSpace(item._Value))
                         formatValues.AddRange(item._Value.Split(','));
                 }
-                // Every split piece is passed to Convert.ToInt32, so each one must be a plain
-                // integer.
-                List<int> ids = formatValues.Select(m => Convert.ToInt32(m)).ToList();
+                // A piece is a pattern ID, or "<pattern ID>_<format>" for a date column; the ID
+                // is the part before the underscore.
+                List<int> ids = formatValues.Select(m => Convert.ToInt32(m.Split('_')[0])).ToList();
                 var lp5 = patterns.Where(m => ids.Contains(m.ID)).OrderBy(m => m.Xindex).ToList();
                 List<CooItemPatternDTO> lpst = new List<CooItemPatternDTO>();
                 List<int> listIds = new List<int>();
@@ -107,9 +107,9 @@ namespace zentevio
                             gc.pTypeId = item.pTypeId.Value;
                             // 3 is the default format when no format value mentions this pattern.
                             gc.Format = 3;
-                            // Matches any format value containing "_" plus the ID. The first such
+                            // Matches a format value starting with the ID plus "_". The first such
                             // value supplies the digits after its first underscore as the format.
-                            List<string> l1 = formatValues.Where(m => m.Contains("_" + item.ID)).ToList();
+                            List<string> l1 = formatValues.Where(m => m.StartsWith(item.ID + "_")).ToList();
                             if (l1.Count > 0)
                                 gc.Format = Convert.ToInt32(Regex.Match(l1[0], "_(\\d+)").Groups[1].Value);
                             lgc.Add(gc);
@@ -301,7 +301,7 @@ namespace zentevio
             if (lcbOrderBy.Count > 0 && lcbOrderBy[0]._Value != null && lcbOrderBy[0]._Value != "0")
             {
                 string v1 = lcbOrderBy[0]._Value;
-                if (lgc.Any(m => m.findex == Convert.ToInt32(v1)))
+                if (v1.IsInt() && lgc.Any(m => m.findex == Convert.ToInt32(v1)))
                 {
                     lgc.Find(m => m.findex == Convert.ToInt32(v1)).orderBy = true;
                 }

@@ -39,6 +39,18 @@ namespace Backend.Tests
             Assert.Equal("CyvaVel_3.ID desc", order);
         }
         [Fact]
+        public void GetReportSearchConditionReadsADateColumnsFormatAndAnUnderscoreOrderBy()
+        {
+            var pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 7, pTypeId = 2 }, new CooItemPatternDTO { ID = 12, pTypeId = 6 } };
+            List<GroupCondition> lgc;
+
+            var scl = dataop.GetReportSearchCondition("[{\"_Key\":\"__Format_Col\",\"_Value\":\"7,12_2\"},{\"_Key\":\"__OrderBy_Hid\",\"_Value\":\"4_2\"}]",
+                new List<CooPageDTO> { new CooPageDTO { ID = 1, uri = "/cooindex" } }, pats, new List<CooPageElementDTO>(), out lgc);
+
+            Assert.Empty(scl);
+            Assert.Equal(new[] { "1:12:2:", "2:7:0:True", "0:0:0:" }, lgc.Select(g => g.findex + ":" + g.patternId + ":" + g.Format + ":" + g.orderBy));
+        }
+        [Fact]
         public void SqlReplace3PutsAGuidListInPlaceOfItsPlaceholder()
         {
             var gd = Gd("", 1, false);
