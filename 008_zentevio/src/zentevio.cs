@@ -41,10 +41,11 @@ namespace zentevio
 
             foreach (var item in list)
             {
-                if (IsPropertyExist(item, "ID"))
+                // A key whose value is null (an unsaved record) is skipped.
+                if (IsPropertyExist(item, "ID") && item.ID != null)
                     ids.Add((int?)item.ID);
 
-                if (IsPropertyExist(item, "server_identity"))
+                if (IsPropertyExist(item, "server_identity") && item.server_identity != null)
                     sids.Add((Guid?)item.server_identity);
             }
 
@@ -65,8 +66,7 @@ namespace zentevio
             string condition = string.Empty;
             if (ids.Count > 0)
             {
-                // Joining nullable ints writes a null as an empty entry, so the list can contain
-                // ",,". The leading 0 keeps the IN list from starting with a comma.
+                // The leading 0 keeps the IN list from starting with a comma.
                 condition = string.Format(" and ID in (0,{0})", string.Join(",", ids));
             }
             else if (sids.Count > 0)

@@ -211,6 +211,23 @@ namespace Backend.Tests
             Assert.Equal(new object[] { 0, 0, 1 }, status);
         }
         [Fact]
+        public void MoveTableToRecycleBinSkipsKeysThatAreNull()
+        {
+            int cat = NewCategory();
+            Guid b = Guid.NewGuid();
+            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity) values (1, newid()), (1, @b), (1, newid())", Conn, new SqlParameter("@b", b));
+            var configs = ZentevioTests.Gd(Conn, 1, false).configurations;
+            var pd = new PUSHDATA(new object[] { new Dictionary<string, object> { { "configurations", configs }, { "zentevioCrossProcessInit", false } } });
+
+            var byId = pd.MoveTableToRecycleBin(new ZENTEVIOTable { mainCategoryId = cat, list = new List<object> { new RowKey { ID = 1 }, new RowKey { ID = null } } });
+            var byIdentity = pd.MoveTableToRecycleBin(new ZENTEVIOTable { mainCategoryId = cat, list = new List<object> { new RowIdentity { server_identity = null }, new RowIdentity { server_identity = b } } });
+
+            Assert.Equal("000000", byId.returnCode);
+            Assert.Equal("000000", byIdentity.returnCode);
+            var status = DataProvider.GetDataTable("select ID, [status] from CyvaVel_" + cat + " order by ID", Conn).Rows.Cast<DataRow>().Select(r => r["status"]).ToArray();
+            Assert.Equal(new object[] { 0, 0, 1 }, status);
+        }
+        [Fact]
         public void GetTable2PagesTheFilteredRowsByIdDescending()
         {
             int cat = NewCategory();
