@@ -188,7 +188,12 @@ namespace zentevio
             sqlParams.Add(new SqlParameter("@UniqueEmail", SqlDbType.BigInt));
             sqlParams.Add(new SqlParameter("@PasswordFormat", SqlDbType.BigInt));
             sqlParams.Add(userIdParam);
+            var returnParam = new SqlParameter("@ReturnValue", SqlDbType.Int) { Direction = ParameterDirection.ReturnValue };
+            sqlParams.Add(returnParam);
             DataSet ds = DataProvider.ProcedureDataSet("aspnet_Membership_CreateUser", sqlParams.ToArray(), "result", conn);
+            // A name already in use (or any other failure) creates no user.
+            if (Convert.ToInt32(returnParam.Value) != 0)
+                return null;
 
             string[] roleArr = commaRoles.Split(',');
 

@@ -319,6 +319,25 @@ select comment from aspnet_Membership where UserId = @u", Conn, new SqlParameter
             Assert.EndsWith(",,app-7", (string)ds.Tables[2].Rows[0]["comment"]);
         }
         [Fact]
+        public void CreateUserGivesNullForANameAlreadyInTheCompany()
+        {
+            int company = Rnd.Next(100000, 999999);
+            string login = "bob" + Rnd.Next();
+            DataProvider.ProcedureScalar("aspnet_Roles_CreateRole", Conn, new SqlParameter("@ApplicationName", "CyvaVel"), new SqlParameter("@RoleName", company + ":clerk"));
+            DataProvider.ProcedureScalar("aspnet_Roles_CreateRole", Conn, new SqlParameter("@ApplicationName", "CyvaVel"), new SqlParameter("@RoleName", company + ":boss"));
+            var configs = ZentevioTests.Gd(Conn, company, false).configurations;
+            var id = dataop.createUser(company, "Bob", login, "pw", "clerk", "app-7", configs);
+
+            var again = dataop.createUser(company, "Rob", login, "pw", "boss", "app-8", configs);
+
+            Assert.Null(again);
+            var ds = DataProvider.GetDataSet(@"select xingming from aspnet_Users where UserId = @u
+select r.RoleName from aspnet_UsersInRoles ur inner join aspnet_Roles r on r.RoleId = ur.RoleId where ur.UserId = @u", Conn, new SqlParameter("@u", id));
+            Assert.Equal("Bob", ds.Tables[0].Rows[0]["xingming"]);
+            Assert.Equal(new[] { company + ":clerk" }, ds.Tables[1].Rows.Cast<DataRow>().Select(r => (string)r["RoleName"]));
+        }
+
+        [Fact]
         public void UpdateCooItemWritesTheFieldsShownInTheForm()
         {
             int cat = NewCategory();
