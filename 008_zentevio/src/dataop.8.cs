@@ -61,13 +61,13 @@ namespace zentevio
                                                                                            WHERE b.UserId= a.UserId 
                                                                                           FOR XML PATH('')), 1, 1, '')
                                                                                 FROM  [dbo].[aspnet_UsersInRoles] a
-                                                                                GROUP BY UserId  )   cc on cc.UserId = aa.UserId  where  aa.companyId ={2}	  
+                                                                                GROUP BY UserId  )   cc on cc.UserId = aa.UserId  where  aa.companyId =@companyId	  
                                             
                                             
                                                         select * from CooCategory where ID = {0}			
                                                         select * from CooStatus where ID = {1}	
                                                          select * from CyvaVelflow where tagId2={1} and categoryId={0} and ( ccUsers is not null or ccUserPats is not null ) and isnull(notifyFlag,0)=0
-                                                        ", item.categoryId, statusId, companyId);
+                                                        ", item.categoryId, statusId);
                     int id = 0;
                     Guid gid = Guid.Empty;
                     // The record row becomes result set 5 only for saved records. Every read of
@@ -88,7 +88,7 @@ namespace zentevio
                         gid = Guid.NewGuid();
                         item.server_identity = gid;
                     }
-                    DataSet ds = DataProvider.GetDataSet(sql, db_conn);
+                    DataSet ds = DataProvider.GetDataSet(sql, db_conn, new SqlParameter("@companyId", (object)companyId ?? DBNull.Value));
                     string beizhu = string.Empty;
                     string xingming = string.Empty;
                     string name = string.Empty;

@@ -193,5 +193,25 @@ namespace Backend.Tests
             var answers = File.ReadAllLines(log).Skip(logged).Where(l => l.Contains("\"msg_id\"")).ToList();
             Assert.Equal(2, answers.Count);
         }
+
+        [Fact]
+        public void MobileAlertWithoutACompanyStillAlertsTheNamedUsers()
+        {
+            const string Conn = "Data Source=127.0.0.1,14330;Initial Catalog=CyvaVel;User ID=sa;Password=sa";
+            int company = new Random().Next(100000, 999999);
+            var cat = Convert.ToInt32(DataProvider.ExecuteScalar("insert into CooCategory (companyId, categoryName) values (@c, 'Order') select SCOPE_IDENTITY()", Conn, new SqlParameter("@c", company)));
+            var status = Convert.ToInt32(DataProvider.ExecuteScalar("insert into CooStatus (companyId, statusName) values (@c, 'sent') select SCOPE_IDENTITY()", Conn, new SqlParameter("@c", company)));
+            Guid approver = Guid.NewGuid(), copied = Guid.NewGuid();
+            DataProvider.ExecuteSql("insert into CyvaVelflow (companyId, categoryId, tagId1, userId, contentPats) values (@c, @cat, @s, @u, '5')", Conn,
+                new SqlParameter("@c", company), new SqlParameter("@cat", cat), new SqlParameter("@s", status), new SqlParameter("@u", approver));
+            DataProvider.ExecuteSql("insert into CyvaVelflow (companyId, categoryId, tagId2, ccUsers, contentPats) values (@c, @cat, @s, @u, '5')", Conn,
+                new SqlParameter("@c", company), new SqlParameter("@cat", cat), new SqlParameter("@s", status), new SqlParameter("@u", copied.ToString()));
+            var item = new ListItemValuePair { categoryId = cat, list = new List<ItemValuePair>() }.PUSH(9, 13, status).PUSH(5, 5, "PO-8");
+
+            var dt = dataop.MobileAlert("appkey" + Run, "master", "Shop", Conn, new List<ListItemValuePair> { item }, null);
+
+            Assert.Equal(new[] { "[抄送] PO-8  Order|" + copied, "PO-8  Order |" + approver },
+                dt.Rows.Cast<DataRow>().Select(r => r["title"] + "|" + r["users"]));
+        }
     }
 }
