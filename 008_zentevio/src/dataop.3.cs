@@ -100,14 +100,18 @@ namespace zentevio
 
                                 //当前文件时间与最后更新时间是否大约一秒
                                 TimeSpan? ts = mtime - edata.t;
-                                // Ticks divided by 10,000,000 gives whole seconds, truncated
-                                // toward zero: 2.9 s gives 2 and -1.5 s gives -1. Positive means
-                                // the client file is newer than the event.
-                                long ts2 = ts.Value.Ticks / 10000000L;
-                                // A gap of one second or less either way counts as in sync and is
-                                // reported as 0.
-                                if (Math.Abs(ts2) <= 1) ts2 = 0;
-                                item.ts = ts2;
+                                // Without both times there is no ts.
+                                if (ts.HasValue)
+                                {
+                                    // Ticks divided by 10,000,000 gives whole seconds, truncated
+                                    // toward zero: 2.9 s gives 2 and -1.5 s gives -1. Positive means
+                                    // the client file is newer than the event.
+                                    long ts2 = ts.Value.Ticks / 10000000L;
+                                    // A gap of one second or less either way counts as in sync and is
+                                    // reported as 0.
+                                    if (Math.Abs(ts2) <= 1) ts2 = 0;
+                                    item.ts = ts2;
+                                }
                             }
 
                         }
@@ -126,9 +130,9 @@ namespace zentevio
                         string fn = (string)item.id;
 
                         // Drops everything up to and including "nodeDirectory\". The remaining
-                        // relative path is joined to nodePath with "src\" removed.
+                        // relative path is joined to nodePath with its last "src\" removed.
                         fn = Regex.Replace(fn, "^.+nodeDirectory\\\\", "");
-                        string nodeBase = path2demo.Replace("src\\", "");
+                        string nodeBase = Regex.Replace(path2demo, @"(?<=\\)src\\$", "");
                         fn = nodeBase + fn;
 
                         DateTime? mtime = (DateTime?)item.mtime;

@@ -74,8 +74,8 @@ namespace zentevio
                     fullPath = Regex.Replace(fullPath, @"^nodeDirectory[\\]*", "");
                     // Writes go to the folder above src, while reads (line 178) go into nodePath
                     // itself after removing a leading "nodeDirectory\src".
-                    baseDir = nodePath.Replace(@"src\","");
-                    fullPath = nodePath.Replace(@"src\","")  + fullPath;
+                    baseDir = Regex.Replace(nodePath, @"(?<=\\)src\\$", "");
+                    fullPath = Regex.Replace(nodePath, @"(?<=\\)src\\$", "")  + fullPath;
                 }
             }
             // Drops the path unless it resolves inside the chosen base folder, so "..\" segments
