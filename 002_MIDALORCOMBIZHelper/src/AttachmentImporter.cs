@@ -579,7 +579,7 @@ namespace MIDALOR.COM.BIZHelper
                                 // user_list stops a column that appears under more than one
                                 // pattern from being mapped twice in the same row. It is reset for
                                 // every row.
-                                if (!name_col_exist || dr[pat.pName] == DBNull.Value || user_list.Contains(pat.pName))
+                                if (!dt.Columns.Contains(pat.pName + "_1") || dr[pat.pName] == DBNull.Value || user_list.Contains(pat.pName))
                                 {
                                     continue;
                                 }
@@ -603,7 +603,7 @@ namespace MIDALOR.COM.BIZHelper
                             }
                         case 12:
                             {
-                                if (!sub_map_col_exist || dr[pat.pName] == DBNull.Value || user_list.Contains(pat.pName))
+                                if (!dt.Columns.Contains(pat.pName + "_1") || dr[pat.pName] == DBNull.Value || user_list.Contains(pat.pName))
                                 {
                                     continue;
                                 }
@@ -681,7 +681,7 @@ namespace MIDALOR.COM.BIZHelper
             {
                 foreach (CooItemPatternDTO pat in pats)
                 {
-                    if (!colList.Contains(pat.pName))
+                    if (!colList.Contains(pat.pName) || !dt.Columns.Contains(pat.pName + "_1"))
                     {
                         continue;
                     }
@@ -705,7 +705,7 @@ namespace MIDALOR.COM.BIZHelper
             {
                 foreach (CooItemPatternDTO pat in pats)
                 {
-                    if (!colList.Contains(pat.pName))
+                    if (!colList.Contains(pat.pName) || !dt.Columns.Contains(pat.pName + "_1"))
                     {
                         continue;
                     }

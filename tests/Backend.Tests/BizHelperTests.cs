@@ -192,6 +192,35 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void CheckDataMapsOnlyTheColumnsThatHoldText()
+        {
+            var dt = new DataTable();
+            dt.Columns.Add("State");
+            dt.Columns.Add("Stage");
+            dt.Columns.Add("Owner");
+            dt.Columns.Add("Helper");
+            dt.Rows.Add("open", "11", "Alice", DBNull.Value);
+            dt.Rows.Add("open", "11", "Alice", Alice.ToString());
+            var pats = new List<CooItemPatternDTO> {
+                new CooItemPatternDTO { ID = 4, categoryId = 8, pName = "State", pTypeId = 13 },
+                new CooItemPatternDTO { ID = 6, categoryId = 8, pName = "Stage", pTypeId = 13 },
+                new CooItemPatternDTO { ID = 3, categoryId = 8, pName = "Owner", pTypeId = 12 },
+                new CooItemPatternDTO { ID = 7, categoryId = 8, pName = "Helper", pTypeId = 12 } };
+            var statuses = new List<CooStatusDTO> { new CooStatusDTO { ID = 11, statusName = "open", groupId = 1 } };
+            var maps = new List<CooStatusMapDTO> { new CooStatusMapDTO { patternId = 4, groupId = 1 }, new CooStatusMapDTO { patternId = 6, groupId = 1 } };
+            var users = new List<cUser> { new cUser { UserId = Alice, XingMing = "Alice" } };
+
+            var rejected = AttachmentImporter.checkData(statuses, users, maps, ref dt, pats);
+
+            Assert.Equal(0, rejected.Rows.Count);
+            Assert.Equal(2, dt.Rows.Count);
+            Assert.Equal(11, dt.Rows[0]["State"]);
+            Assert.Equal("11", dt.Rows[0]["Stage"]);
+            Assert.Equal(Alice, dt.Rows[1]["Owner"]);
+            Assert.Equal(Alice.ToString(), dt.Rows[1]["Helper"]);
+        }
+
+        [Fact]
         public void ExportedWorkbookReadsBack()
         {
             var dt = new DataTable("Sheet1");
