@@ -102,10 +102,9 @@ namespace MIDALOR.COM.BIZHelper
                     {
                         if (dr["c" + multi.Key] != DBNull.Value)
                         {
-                            // Attachment lists are split on commas without trimming, so a leading
-                            // or trailing comma gives an empty piece and new Guid throws, which
-                            // ends the whole call in the catch block.
-                            string[] ids = dr["c" + multi.Key].ToString().Split(new char[] { ',' });
+                            // Surrounding commas are trimmed as in the second pass, so ",a,b,"
+                            // gives the same two ids there and here.
+                            string[] ids = dr["c" + multi.Key].ToString().Trim(new char[] { ',' }).Split(new char[] { ',' });
                             foreach (string id in ids)
                             {
                                 attids.Add(new Guid(id));
@@ -179,8 +178,8 @@ namespace MIDALOR.COM.BIZHelper
                         new_dr["__c" + multi.Key] = "[]";
                         if (dr["c" + multi.Key] != DBNull.Value)
                         {
-                            // Unlike the first pass, surrounding commas are trimmed here, e.g.
-                            // ",a,b," gives two ids.
+                            // As in the first pass, surrounding commas are trimmed, e.g. ",a,b,"
+                            // gives two ids.
                             string[] strids = dr["c" + multi.Key].ToString().Trim(new char[] { ',' }).Split(new char[] { ',' });
                             var ids = new List<Guid>() { };
                             foreach (string strid in strids)
@@ -188,7 +187,7 @@ namespace MIDALOR.COM.BIZHelper
                                 ids.Add(new Guid(strid));
                             }
 
-                            var atts = listAtts.Where(x => ids.Contains(x.att_identity.GetValueOrDefault())).ToList();
+                            var atts = listAtts.Where(x => ids.Contains(x.att_identity.GetValueOrDefault())).Select(x => common.DeepClone(x)).ToList();
                             foreach (var att in atts)
                             {
                                 // Paths already starting with http are kept as given. Otherwise
@@ -197,9 +196,9 @@ namespace MIDALOR.COM.BIZHelper
                                 // becomes fileserver + "a/100/b.png".
                                 if (!att.FilePath.ToLower().StartsWith("http"))
                                 {
-                                    // FilePath is changed on the object held in listAtts, and the
-                                    // http test above keeps a second row that refers to the same
-                                    // attachment from having the rewrite applied again.
+                                    // FilePath is changed on a copy of the object held in
+                                    // listAtts, so a second row that refers to the same
+                                    // attachment starts again from the stored path.
                                     att.FilePath = System.Text.RegularExpressions.Regex.Replace(att.FilePath, @"\\+", "/");
                                     att.FilePath = fileserver + System.Text.RegularExpressions.Regex.Replace(att.FilePath, @"(\/|\\)+(?=[^\/\\]+$)", "/100/");
                                 }
@@ -215,7 +214,7 @@ namespace MIDALOR.COM.BIZHelper
                         new_dr["__c" + sign.Key] = "{}";
                         if (dr["c" + sign.Key] != DBNull.Value)
                         {
-                            var att = listAtts.FirstOrDefault(x => x.att_identity.ToString() == dr["c" + sign.Key].ToString());
+                            var att = listAtts.Where(x => x.att_identity.ToString() == dr["c" + sign.Key].ToString()).Select(x => common.DeepClone(x)).FirstOrDefault();
 
                             if (att != null && !att.FilePath.ToLower().StartsWith("http"))
                             {
@@ -301,12 +300,16 @@ namespace MIDALOR.COM.BIZHelper
             catch (Exception e)
             {
                 // Reads args[5] again because configs from the try block is out of scope here; the
-                // debug_log setting must exist or FirstOrDefault yields null and this line throws.
+                // key is matched lower-cased as above, and without a debug_log setting nothing is
+                // logged.
                 var configs = args[5] as List<CooConfigurationDTO>;
-                var debug_log = configs.FirstOrDefault(x => x.configuration_key == "debug_log").configuration_value;
-                util.LOG(e, debug_log);
+                var debug_log = configs.Where(x => x.configuration_key.ToLower() == "debug_log").Select(x => x.configuration_value).FirstOrDefault();
+                if (debug_log != null)
+                {
+                    util.LOG(e, debug_log);
+                }
             }
-            // Reached only after a logged exception; callers get an empty table with no columns.
+            // Reached only after an exception; callers get an empty table with no columns.
             return new DataTable();
         }
     }

@@ -54,8 +54,7 @@ namespace MIDALOR.COM.BIZHelper
             // Throws if companyid is not an integer. This is outside the try block, so the
             // exception reaches the caller.
             int companyId = Convert.ToInt32(companyids[0].configuration_value);
-            // This may be empty. The catch block reads debug_log[0] anyway, so a failure with no
-            // debug_log entry throws from the handler itself.
+            // This may be empty; the catch block then logs nothing.
             List<CooConfigurationDTO> debug_log = dbs.Where(x => x.configuration_key.ToLower() == "debug_log").ToList();
 
             List<string> users_str_list = new List<string>();
@@ -77,7 +76,7 @@ namespace MIDALOR.COM.BIZHelper
                 List<AttachmentDTO> atts_list = get_atts(connstr, companyId, atts_guid_list);
 
                 // The returned tables are new objects. Callers get net_ds, not ds, whenever
-                // configuration is complete, even if a table failed partway through.
+                // configuration is complete and every table converts.
                 foreach (DataTable dt in ds.Tables)
                 {
                     DataTable net_dt = new DataTable();
@@ -148,13 +147,12 @@ namespace MIDALOR.COM.BIZHelper
                                 {
                                     guids.Add(new Guid(guid_str));
                                 }
-                                List<AttachmentDTO> atts = atts_list.Where(x => guids.Contains(x.att_identity.GetValueOrDefault())).ToList();
+                                List<AttachmentDTO> atts = atts_list.Where(x => guids.Contains(x.att_identity.GetValueOrDefault())).Select(x => common.DeepClone(x)).ToList();
                                 foreach (AttachmentDTO att in atts)
                                 {
-                                    // This rewrite changes the shared DTO in atts_list. Because
-                                    // the result starts with the file server URL, later rows see
-                                    // it as already rewritten only if fileserver begins with
-                                    // "http". Otherwise the prefix is applied again.
+                                    // This rewrite changes a copy of the DTO in atts_list, so a
+                                    // later row or column that refers to the same attachment
+                                    // starts again from the stored path.
                                     if (!att.FilePath.ToLower().StartsWith("http"))
                                     {
                                         att.FilePath = Regex.Replace(att.FilePath, @"\\+", "/");
@@ -177,7 +175,7 @@ namespace MIDALOR.COM.BIZHelper
                                 // The match is on the cell's string form against the Guid's
                                 // ToString, which is lower-case and hyphenated. A cell stored in
                                 // another GUID format will not match.
-                                AttachmentDTO att = atts_list.FirstOrDefault(a => item["c" + single_att_kvp.Key].ToString() == a.att_identity.ToString());
+                                AttachmentDTO att = atts_list.Where(a => item["c" + single_att_kvp.Key].ToString() == a.att_identity.ToString()).Select(a => common.DeepClone(a)).FirstOrDefault();
                                 if (att != null && !att.FilePath.ToLower().StartsWith("http"))
                                 {
                                     att.FilePath = Regex.Replace(att.FilePath, @"\\+", "/");
@@ -266,10 +264,11 @@ namespace MIDALOR.COM.BIZHelper
             }
             catch (Exception ex)
             {
-                // On failure, the partly filled net_ds is returned: only tables finished before
-                // the error are present.
-                util.LOG(ex, debug_log[0].configuration_value);
-                return net_ds;
+                // On failure, the error is logged when a debug_log entry exists and passed on to
+                // the caller, rather than returning a partly filled net_ds.
+                if (debug_log.Count > 0)
+                    util.LOG(ex, debug_log[0].configuration_value);
+                throw;
             }
         }
         public static DataSet coo_object(object[] args, DataSet ds, string pats_str)
@@ -337,9 +336,8 @@ namespace MIDALOR.COM.BIZHelper
                 {
                     if (item["c" + multiatt_kvp.Key] != DBNull.Value)
                     {
-                        // Unlike the output pass, there is no Trim(','). Leading or trailing
-                        // commas give empty parts that throw here.
-                        foreach (string guid in item["c" + multiatt_kvp.Key].ToString().Split(','))
+                        // As in the output pass, Trim(',') drops leading and trailing commas.
+                        foreach (string guid in item["c" + multiatt_kvp.Key].ToString().Trim(',').Split(','))
                         {
                             atts_guid_list.Add(new Guid(guid));
                         }

@@ -221,6 +221,38 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void CooObjectDataTableFormWithoutDebugLogGivesAnEmptyTableOnABadCell()
+        {
+            var dt = new DataTable();
+            dt.Columns.Add("c7", typeof(string));
+            dt.Rows.Add("x");
+            var args = new object[6];
+            args[5] = Configs().Where(x => x.configuration_key != "debug_log").ToList();
+
+            var outDt = CacheStatusLookup.coo_object(args, dt, new List<KeyValuePair<int, int>> { new KeyValuePair<int, int>(7, 13) });
+
+            Assert.Equal(0, outDt.Columns.Count);
+        }
+
+        [Fact]
+        public void CooObjectDataSetFormPassesABadCellsErrorOn()
+        {
+            foreach (var configs in new[] { Configs(), Configs().Where(x => x.configuration_key != "debug_log").ToList() })
+            {
+                var ds = new DataSet();
+                ds.Tables.Add(Items());
+                var bad = new DataTable("bad");
+                bad.Columns.Add("c7", typeof(string));
+                bad.Rows.Add("x");
+                ds.Tables.Add(bad);
+                var args = new object[6];
+                args[5] = configs;
+
+                Assert.Throws<FormatException>(() => CacheStatusLookup.coo_object(args, ds, "3:12;7:13"));
+            }
+        }
+
+        [Fact]
         public void ExportedWorkbookReadsBack()
         {
             var dt = new DataTable("Sheet1");
@@ -300,6 +332,25 @@ namespace Backend.Tests
             Assert.Equal("alice", (string)JObject.Parse((string)row["__c3"])["UserName"]);
             Assert.Equal("done", (string)JObject.Parse((string)row["__c4"])["statusName"]);
             Assert.Equal("b.png", (string)JArray.Parse((string)row["__c5"]).Single()["Filename"]);
+        }
+
+        [Fact]
+        public void CooObjectReadsAttachmentListsWithSurroundingCommas()
+        {
+            var att = NewAttachment("c.png");
+            var dt = new DataTable("items");
+            dt.Columns.Add("c5", typeof(string));
+            dt.Rows.Add("," + att + ",");
+            var ds = new DataSet();
+            ds.Tables.Add(dt.Copy());
+            var args = new object[6];
+            args[5] = BizHelperTests.Configs(Conn);
+
+            var fromSet = CacheStatusLookup.coo_object(args, ds, "5:10").Tables[0].Rows[0];
+            var fromTable = CacheStatusLookup.coo_object(args, dt, new List<KeyValuePair<int, int>> { new KeyValuePair<int, int>(5, 10) }).Rows[0];
+
+            Assert.Equal("c.png", (string)JArray.Parse((string)fromSet["__c5"]).Single()["Filename"]);
+            Assert.Equal("c.png", (string)JArray.Parse((string)fromTable["__c5"]).Single()["Filename"]);
         }
 
         [Fact]
