@@ -71,10 +71,15 @@ namespace MIDALOR.COM.BIZHelper
             var pat_1 = typeVal[0];
 
             // Guarantees that a "where 1 = 1" exists, so the regex below has a placeholder to
-            // replace with the search conditions.
+            // replace with the search conditions. A where clause without it gets it in front,
+            // with the clause's own condition kept in parentheses after it.
             if (!partial_sql.ToLower().Contains("where"))
             {
                 partial_sql += " where 1 = 1 ";
+            }
+            else if (!Regex.IsMatch(partial_sql, @"where\s*?1\s*?=\s*?1", RegexOptions.IgnoreCase))
+            {
+                partial_sql = new Regex(@"\bwhere\b", RegexOptions.IgnoreCase).Replace(partial_sql, "where 1 = 1 and (", 1) + ")";
             }
 
             
@@ -175,10 +180,10 @@ namespace MIDALOR.COM.BIZHelper
             if (search_condition_list.Count>0)
             {
                 query = "( 1=1 " + query + ")  ";
-                // The lookbehind only matches "1=1" after a lowercase "where", with any spacing.
+                // The lookbehind matches "1=1" after "where" in any letter case, with any spacing.
                 // It is replaced by "( 1=1 <conditions> )", so each condition fragment must start
                 // with its own connective.
-                partial_sql = Regex.Replace(partial_sql, @"(?<=where\s*?)1\s*?=\s*?1", query);
+                partial_sql = Regex.Replace(partial_sql, @"(?<=where\s*?)1\s*?=\s*?1", query, RegexOptions.IgnoreCase);
             }
 
             string tabName = "CyvaVel_" + pat_1.categoryId;

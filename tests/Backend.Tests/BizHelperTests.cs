@@ -354,6 +354,29 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void WrapListAppliesTheConditionsToAnUppercaseOrOwnWhereClause()
+        {
+            int cat = NewCategory(", c4 int");
+            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity, c4) values (1, @i, 2)", Conn, new SqlParameter("@i", Guid.NewGuid()));
+            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity, c4) values (1, @i, 1)", Conn, new SqlParameter("@i", Guid.NewGuid()));
+            foreach (var where in new[] { " WHERE 1=1", " where [status] = 1" })
+            {
+                var args = new object[10];
+                args[1] = new List<SearchCondition> { new SearchCondition { patternId = 4, pTypeId = 13, operation = 1, val1 = "2", categoryId = cat } };
+                args[3] = (int?)5;
+                args[4] = BizHelperTests.Configs(Conn);
+                args[5] = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 4, categoryId = cat, pTypeId = 13 } };
+                args[6] = (int?)1;
+                args[7] = (int?)10;
+                args[9] = new List<CooViewJoinDTO>();
+
+                var page = CacheStatusLookup.wrap_list(args, "select * from CyvaVel_" + cat + where);
+
+                Assert.Equal(1, page.itemCount);
+            }
+        }
+
+        [Fact]
         public void ImportZipImagesStoresImagesThumbnailsAndRows()
         {
             var work = Path.Combine(Path.GetTempPath(), "biz_zip_" + Guid.NewGuid().ToString("N"));
