@@ -22,12 +22,12 @@ namespace MIDALOR.COM.BIZHelper
         {
             var vjj1 =
                       (from x in lvjs
-                       where x.joinCategoryId == categoryId
+                       where x.categoryId == categoryId
                        select x).ToList();
 
             var vjj2 =
                    (from x in lvjs
-                    where x.joinCategoryId == joinCategoryId
+                    where x.categoryId == joinCategoryId
                     select x).ToList();
 
             var tmpMiddle = (from x in lvjs
@@ -37,8 +37,8 @@ namespace MIDALOR.COM.BIZHelper
 
             var middleId = (from j1 in vjj1
                             from j2 in vjj2
-                            where j1.categoryId == j2.categoryId
-                            select j1.categoryId).ToList();
+                            where j1.joinCategoryId == j2.joinCategoryId
+                            select j1.joinCategoryId).ToList();
 
             // A direct join in either direction takes precedence, so no bridge is reported then.
             // When several bridges exist, the first one in list order wins.
@@ -113,10 +113,9 @@ namespace MIDALOR.COM.BIZHelper
             return tempIds;
         }
 
-        protected static string rowRuleExtractionGroup(string rowRule)
+        protected static string rowRuleExtractionGroup(string rowRule, List<CooItemPatternDTO> allPats)
         {
             string outputStr = string.Empty;
-            List<CooItemPatternDTO> allPats = new List<CooItemPatternDTO>();
             
             // Each currentGroup=token is replaced either by an outer apply onto CooUsersAutoGroup
             // or by an empty string. The apply keeps the single row whose categoryId matches the
@@ -187,18 +186,18 @@ namespace MIDALOR.COM.BIZHelper
             outputStr = Regex.Replace(outputStr, @"currentUser\s*?=\s*?([a-z0-9A-Z_]+)", m =>
                                       {
                                           string str = m.Groups[1].Value.ToLower();
-                                          // A token starting with "c" is treated as a column
-                                          // holding a user id and compared with the current user.
-                                          // A literal GUID is decided immediately. Anything else
-                                          // becomes false.
-                                          if (str.StartsWith("c"))
+                                          // A token starting with "c" that is not a GUID is
+                                          // treated as a column holding a user id and compared
+                                          // with the current user. A literal GUID is decided
+                                          // immediately. Anything else becomes false.
+                                          if (str.StartsWith("c") && !StringExtensions.IsGuid(str))
                                           {
                                               return str + " = '" + CurrentUser.UserId.ToString().ToLower() + "' ";
                                           }
 
                                           if (StringExtensions.IsGuid(str))
                                           {
-                                              if (CurrentUser.UserId.ToString().ToLower() == str.ToLower())
+                                              if (CurrentUser.UserId == new Guid(str))
                                                   return " 1=1 ";
                                           }
                                           return " 2=1 ";
@@ -274,6 +273,9 @@ namespace MIDALOR.COM.BIZHelper
             List<string> treelist = new List<string>();
             var asls = expandGroup(ggIds.ToList(), groupSets, treelist);
 
+            // treelist holds every subgroup reached, including those between the first and
+            // the last level.
+            asls.AddRange(treelist);
             asls.AddRange(ggIds);
             return String.Join(",", asls.Distinct().ToArray());
         }
@@ -291,10 +293,10 @@ namespace MIDALOR.COM.BIZHelper
                                  from d in treelist
                                  where c.subGroup.ToString().ToLower() == d.ToLower()
                                  select c).ToList();
-            // Recursion stops as soon as any set row has a subgroup already recorded in treelist.
-            // After the first round, the subgroups just added are in treelist, so this check ends
-            // the recursion on the next call. It also stops when there is nothing left to expand.
-            if (includeGroups.Count > 0)
+            // Recursion stops when every row to expand leads to a subgroup already recorded in
+            // treelist, so a cycle among the sets ends it. It also stops when there is nothing
+            // left to expand.
+            if (mainGroups.All(x => includeGroups.Contains(x)))
             {
                 return groupIds;
             }

@@ -253,6 +253,54 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void ExpandGroupIdsAddsNestedSubGroups()
+        {
+            Guid a = Guid.NewGuid(), b = Guid.NewGuid(), c = Guid.NewGuid(), d = Guid.NewGuid();
+            var sets = new List<CooGroupSetDTO> { new CooGroupSetDTO { mainGroup = a, subGroup = b }, new CooGroupSetDTO { mainGroup = b, subGroup = c },
+                new CooGroupSetDTO { mainGroup = c, subGroup = d }, new CooGroupSetDTO { mainGroup = d, subGroup = a } };
+
+            var ids = CacheStatusLookup.expandGroupIds(a.ToString(), sets).Split(',');
+
+            Assert.Equal(new[] { a, b, c, d }.Select(x => x.ToString()).OrderBy(x => x), ids.OrderBy(x => x));
+        }
+
+        class Rules : CacheStatusLookup
+        {
+            public static int Join3(int categoryId, int joinCategoryId, List<CooViewJoinDTO> joins) { return get3join(categoryId, joinCategoryId, joins); }
+            public static string Group(string rule, List<CooItemPatternDTO> pats) { return rowRuleExtractionGroup(rule, pats); }
+            public static string Row(string rule, cUser user)
+            {
+                return rowRuleExtraction(rule, new List<CooItemRoleDTO>(), user, new List<CooCategoryGroupDTO>(), new List<CooItemPatternDTO>(), CompanyId, new List<CooGroupSetDTO>());
+            }
+        }
+
+        [Fact]
+        public void Get3joinFindsTheCategoryBothJoinTo()
+        {
+            var joins = new List<CooViewJoinDTO> { new CooViewJoinDTO { categoryId = 5, joinCategoryId = 9 }, new CooViewJoinDTO { categoryId = 7, joinCategoryId = 9 } };
+
+            Assert.Equal(9, Rules.Join3(5, 7, joins));
+        }
+
+        [Fact]
+        public void RowRuleExtractionGroupAppliesTheAutoGroupOfAPatternColumn()
+        {
+            var sql = Rules.Group("currentGroup=c3", new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 3, categoryId = 8 } });
+
+            Assert.Contains("outer apply", sql);
+            Assert.Contains("CyvaVel_8.c3 =autogroup.userId", sql);
+        }
+
+        [Fact]
+        public void RowRuleExtractionDecidesAHyphenFreeGuidStartingWithC()
+        {
+            var id = new Guid("c0ffee00000000000000000000000001");
+
+            Assert.Equal("1=1", Rules.Row("currentUser=" + id.ToString("N"), new cUser { UserId = id }).Trim());
+            Assert.Equal("2=1", Rules.Row("currentUser=" + id.ToString("N"), new cUser { UserId = Alice }).Trim());
+        }
+
+        [Fact]
         public void ExportedWorkbookReadsBack()
         {
             var dt = new DataTable("Sheet1");
