@@ -542,10 +542,14 @@ namespace MIDALOR.COM.BIZHelper
                     }
                     switch (sc.operation)
                     {
-                        // Operation 0 appends a null test with " and " in both modes and returns
-                        // without replacing any placeholder.
+                        // Operation 0 is a null test: appended with " and " in append mode, put in
+                        // place of the placeholder in replace mode.
                         case 0:
-                            return whereSTR + " and CyvaVel_" + catId + ".c" + sc.patternId + "  is null ";
+                            if (!formatEnable)
+                            {
+                                return whereSTR + " and CyvaVel_" + catId + ".c" + sc.patternId + "  is null ";
+                            }
+                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  is null "); break;
                         case 1:
                             if (!formatEnable)
                             {
@@ -687,9 +691,12 @@ namespace MIDALOR.COM.BIZHelper
                     switch (sc.operation)
                     {   
                         case 0:
-                            // Operation 0 returns an appended null test in both modes, like the
-                            // category branch.
-                            return whereSTR + " and CyvaVel_" + catId + ".c" + sc.patternId + "  is null ";
+                            // Operation 0 is a null test in both modes, like the category branch.
+                            if (!formatEnable)
+                            {
+                                return whereSTR + " and CyvaVel_" + catId + ".c" + sc.patternId + "  is null ";
+                            }
+                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  is null "); break;
                         case 1:
                             if (!formatEnable)
                             {
@@ -774,9 +781,10 @@ namespace MIDALOR.COM.BIZHelper
                 //用户搜索
                 case 12://搜索条件本身放到用户guid中，然后右连接该用户表，比对guid就OK了
                     // User fields bind val1 as a Guid only when it passes IsGuid and the operation
-                    // is not 5. new Guid throws FormatException on text it cannot parse, and this
+                    // is not a list form (5 or 15), whose branches name their own parameters from
+                    // the same u. new Guid throws FormatException on text it cannot parse, and this
                     // applies to every item in the list branches below.
-                    if (sc.val1.ToString().IsGuid() && sc.operation != 5)
+                    if (sc.val1.ToString().IsGuid() && sc.operation != 5 && sc.operation != 15)
                     {
                         parameters.Add(common.MakeParaGuid("@_p" + u, new Guid(sc.val1.ToString())));
                     }
@@ -1566,6 +1574,8 @@ namespace MIDALOR.COM.BIZHelper
                         {
                             case 1:
                                 parameters.RemoveAll(x => x.ParameterName == "@_p" + runIndex);
+                                // patternId 5 and val1 42 give "%<5:42/>%", the whole entry.
+                                sqlB.AppendFormat("<{0}:{1}/>", sc.patternId, sc.val1);
                                 parameters.Add(common.MakePara2("@_p" + u, "%" + sqlB.ToString() + "%"));
 
                                 if (!formatEnable)
@@ -1884,7 +1894,7 @@ namespace MIDALOR.COM.BIZHelper
                             }
                             s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName3 + " like @_p" + u + " "); break;
                         case 6:
-                            sqlB.AppendFormat("'%<{0}:%{1}%/>%'", sc.patternId, sc.val1);
+                            sqlB.AppendFormat("%<{0}:%{1}%/>%", sc.patternId, sc.val1);
                             parameters.Add(common.MakePara2("@_p" + u, sqlB.ToString()));
                             if (!formatEnable)
                             {
@@ -1989,7 +1999,9 @@ namespace MIDALOR.COM.BIZHelper
                 //MultiUser
                 case 19:
                     sqlB = new StringBuilder();
-                    sqlB.AppendFormat("<{0}:.*{1}.*/>", sc.patternId, sc.val1);
+                    // [^/]* keeps the match inside the one entry, so val1 found in another
+                    // attribute's entry later in userGroupSET does not count.
+                    sqlB.AppendFormat("<{0}:[^/]*{1}[^/]*/>", sc.patternId, sc.val1);
                     parameters.Add(common.MakePara2("@_p" + u, sqlB.ToString()));
                     if (!formatEnable)
                     {

@@ -301,6 +301,42 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void SqlReplace3ListsOfUsersAndNullTestsNameEachParameterOnce()
+        {
+            var ps = new List<SqlParameter>();
+            int u = 1;
+            var one = new SearchCondition { patternId = 3, pTypeId = 12, operation = 15, val1 = Alice.ToString(), findex = 1 };
+
+            Assert.Equal(" or  CyvaVel_8.c3  in  ( @_p1)", "".sqlReplace3(one, new CooItemPatternDTO { ID = 3, categoryId = 8 }, 0, false, ref ps, ref u));
+            Assert.Equal(ps.Count, ps.Select(p => p.ParameterName).Distinct().Count());
+
+            foreach (var type in new[] { 2, 4, 6 })
+            {
+                var sc = new SearchCondition { patternId = 3, pTypeId = type, operation = 0, val1 = "1", findex = 1 };
+                Assert.Equal("[1] {2} and  CyvaVel_8.c3  is null ", "[1] {2} and [2] {1}".sqlReplace3(sc, new CooItemPatternDTO { ID = 3, categoryId = 8 }, 0, true, ref ps, ref u));
+            }
+        }
+
+        [Fact]
+        public void SqlReplace2MatchesWholeEntriesOfTaggedSetColumns()
+        {
+            var c = new common();
+            var ps = new List<SqlParameter>();
+            int u = 1;
+
+            c.sqlReplace2(new List<int>(), new Dictionary<int, string>(), "", new SearchCondition { patternId = 12, pTypeId = 2, operation = 1, val1 = "7", findex = 1 }, 2, false, ref ps, ref u);
+            Assert.Equal("%<12:7/>%", ps.Last().Value);
+
+            c.sqlReplace2(new List<int>(), new Dictionary<int, string>(), "", new SearchCondition { patternId = 3, pTypeId = 5, operation = 6, val1 = "ab", findex = 1 }, 2, false, ref ps, ref u);
+            Assert.Equal("%<3:%ab%/>%", ps.Last().Value);
+
+            c.sqlReplace2(new List<int>(), new Dictionary<int, string>(), "", new SearchCondition { patternId = 4, pTypeId = 19, operation = 1, val1 = Alice.ToString(), findex = 1 }, 2, false, ref ps, ref u);
+            var pattern = (string)ps.Last().Value;
+            Assert.Matches(pattern, "<4:" + Guid.NewGuid() + "," + Alice + "/><5:x/>");
+            Assert.DoesNotMatch(pattern, "<4:" + Guid.NewGuid() + "/><5:" + Alice + "/>");
+        }
+
+        [Fact]
         public void ExportedWorkbookReadsBack()
         {
             var dt = new DataTable("Sheet1");
