@@ -509,7 +509,7 @@ namespace MIDALOR.COM.BIZHelper
                         Guid? serverIdentity = a.f.server_identity;
                         Guid? server_identity = currentCi.server_identity;
                         return serverIdentity.HasValue == server_identity.HasValue && (!serverIdentity.HasValue || serverIdentity.GetValueOrDefault() == server_identity.GetValueOrDefault()) &&
-                            attids.Contains(a.h.att_identity.Value);
+                            att_identity.HasValue && attids.Contains(att_identity.Value);
                     }
                 }
                 return false;
