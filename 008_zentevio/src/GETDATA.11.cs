@@ -164,8 +164,8 @@ namespace zentevio  {
                     if (pt51 == null) {
                         pt51 = g.FirstOrDefault(x => x.pTypeId == 5);
                     }
-                    if (pt51 != null && a.list.Any(x => x.ptyeId == 18)) {
-                        var v51 = a.list.Find(x => x.ptyeId == 18);
+                    if (pt51 != null && a.list.Any(x => x.ptyeId == 18) && a.list.Any(x => x.patternId == pt51.ID)) {
+                        var v51 = a.list.Find(x => x.patternId == pt51.ID);
                         var ds = GetCooDataTableList(a.categoryId, " ID = " + a.itemId, gd);
 
                         var treePath = ds[0].row["treeNode"].ToString() + "." + ds[0].ID;
@@ -261,7 +261,7 @@ namespace zentevio  {
 
                     // attachments that are already mapped
 
-                    var dt_nInA = DataProvider.GetDataTable(@"select aa.id from Attachment  aa inner join AttachmentMap bb on aa.att_identity = bb.att_identity
+                    var dt_nInA = attachmentIds.Count == 0 ? new DataTable() : DataProvider.GetDataTable(@"select aa.id from Attachment  aa inner join AttachmentMap bb on aa.att_identity = bb.att_identity
 
 where aa.ID   in (" + string.Join(",", attachmentIds) + ")", gd.getConfig("db_conn"));
 
@@ -291,7 +291,7 @@ where aa.ID   in (" + string.Join(",", attachmentIds) + ")", gd.getConfig("db_co
 
 
                             string sql_InserUserToCateAttachment = string.Format(@"
-						insert into AttachementMap(itemId,categoryId,companyId,att_identity,server_identity)
+						insert into AttachmentMap(itemId,categoryId,companyId,att_identity,server_identity)
 						values({0},{1},{2},'{3}','{4}')						
 						", a.itemId, a.categoryId, gd.companyId, dt_AHave.Rows[0]["att_identity"].ToString(), att_identity);
 

@@ -70,7 +70,7 @@ namespace zentevio
 
                     if (it.relatedList != null)
                     {
-                        var reData1 = string.Empty;
+                        var reData1 = new List<KeyValuePair<int, int>>();
                         foreach (var it2 in it.relatedList)
                         {
 
@@ -112,16 +112,17 @@ namespace zentevio
                             else if (it2.itemId > 0) UpdateCooItem(it2, gd);
                             else
                             {
-                                reData1 += "," + Regex.Replace(it2.itemId.ToString(), @"\D", "");
+                                reData1.Add(new KeyValuePair<int, int>(it2.categoryId, Math.Abs(it2.itemId)));
                             }
                         }
-                        if (!string.IsNullOrWhiteSpace(reData1))
+                        if (reData1.Count > 0)
                         {
-                            // All grandchildren are assumed to share the first grandchild's
-                            // category, so every id in reData1 is updated in that one table.
-                            DataProvider.ExecuteSql(@"update  [dbo].[CyvaVel_" + it.relatedList[0].categoryId + @"]  set [status]=0   where ID in (" + reData1.Trim(',') + ") ", gd.getConfig("db_conn"));
+                            // Grandchildren may belong to different categories, so the ids are
+                            // updated in the table of each one's own category.
+                            foreach (var g in reData1.GroupBy(t => t.Key))
+                                DataProvider.ExecuteSql(@"update  [dbo].[CyvaVel_" + g.Key + @"]  set [status]=0   where ID in (" + string.Join(",", g.Select(t => t.Value)) + ") ", gd.getConfig("db_conn"));
                             var vals2 = new List<KeyValuePair<int, int>>();
-                            vals2 = reData1.Trim(',').Split(',').Select(t => new KeyValuePair<int, int>(it.relatedList[0].categoryId, Convert.ToInt32(t))).ToList();
+                            vals2 = reData1.Select(t => new KeyValuePair<int, int>(t.Key, t.Value)).ToList();
                         }
                     }
 

@@ -86,7 +86,7 @@ namespace zentevio
             }
             foreach (var mx in list)
             {
-                if (!item.relatedList.Any(x => x.itemId == mx.ID))
+                if (!item.relatedList.Any(x => Math.Abs(x.itemId) == mx.ID))
                 {
                     var meta = new ListItemValuePair();
                     meta.categoryId = subCategoryId.Value;
@@ -102,7 +102,7 @@ namespace zentevio
                 {
                     // A child already present keeps its other fields and only has its
                     // server_identity refreshed.
-                    var meta = item.relatedList.FirstOrDefault(x => x.itemId == mx.ID);
+                    var meta = item.relatedList.FirstOrDefault(x => Math.Abs(x.itemId) == mx.ID);
                     meta.server_identity = mx.server_identity;
                 }
             }

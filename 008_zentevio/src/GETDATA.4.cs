@@ -25,14 +25,14 @@ namespace zentevio
 			{
                 if (inherit)
 				{
-					var cparent=pats.Find(r=>r.ID==cpat.parentPId);
+					var cparent=pats.Find(r=>cpat!=null&&r.ID==cpat.parentPId);
 					if(cpat!=null)
 					{
-                        list = dt.AsEnumerable().Select(r => dr2dataTableList3(r, cparent.displayItem3, cpat.displayItem3)).ToList();
+                        list = dt.AsEnumerable().Select(r => dr2dataTableList3(r, cparent?.displayItem3, cpat.displayItem3)).ToList();
 					}
 					else
 					{
-                        list = dt.AsEnumerable().Select(r => dr2dataTableList3(r, null, cpat.displayItem3)).ToList();
+                        list = dt.AsEnumerable().Select(r => dr2dataTableList3(r, null, null)).ToList();
 					}
 				}
 				else

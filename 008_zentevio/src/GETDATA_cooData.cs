@@ -15,7 +15,7 @@ namespace zentevio {
             var rs = new List<CooDataTableList>();
             var sql = $"select *,CAST(CAST(0 as BINARY) AS UNIQUEIDENTIFIER) as joinId from  [dbo].[CyvaVel_{categoryId}] ";
             if (!string.IsNullOrWhiteSpace(whereClause)) {
-                whereClause = whereClause.Replace("where", "");
+                whereClause = System.Text.RegularExpressions.Regex.Replace(whereClause, @"^\s*where\b", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 sql += " where " + whereClause;
             }
             var dt = DataProvider.GetDataTable(sql, gd.getConfig("db_conn"));
