@@ -24,7 +24,9 @@ namespace zentevio
             // and_or is true exactly when findex is non-zero. Throughout the method, "!and_or"
             // therefore means "append" and the else branches mean "swap the placeholder".
             var and_or = sc.findex == 0 ? false : true;//判断and 或者 or  
-            var replaceWhere = "";
+            // A path that swaps nothing returns the filter it was given, so the caller keeps the
+            // conditions already in it.
+            var replaceWhere = whereSTR;
             switch (sc.pTypeId)
             {
                 case 1://BooleanConditionCell
@@ -917,7 +919,7 @@ namespace zentevio
                                          " CyvaVel_" + categoryId + ".server_identity = " + paraName);
                                 }
                                 break;
-                            // Other operations leave replaceWhere unchanged, and the Guid
+                            // Other operations leave the filter unchanged, and the Guid
                             // parameter added above is left in the list unused.
                             default:
                                 break;
@@ -981,7 +983,7 @@ namespace zentevio
                     break;
                 case 18://MultipleTenantUsers员工组选人
                     // Operations not listed here add nothing. For them the method returns
-                    // replaceWhere without swapping any placeholder.
+                    // the filter without swapping any placeholder.
                     switch (sc.operation)
                     {
                         case (int)OperationType.空白:
@@ -1031,7 +1033,7 @@ namespace zentevio
                     }
                     break;
 
-                // Field types not handled here return replaceWhere without touching whereSTR.
+                // Field types not handled here return whereSTR untouched.
                 default:
                     break;
             }

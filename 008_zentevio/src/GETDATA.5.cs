@@ -118,7 +118,7 @@ namespace zentevio
 
             //构造计算器
             List<string> calList = new List<string>();
-            for (int i = 1; i < dt.Columns.Count; i++)
+            for (int i = 1; dt.Rows.Count > 0 && i < dt.Columns.Count; i++)
             {
                 calList.Add(dt.Rows[0][i].ToString());
             }
@@ -133,7 +133,7 @@ namespace zentevio
                         (m2) =>
                         {
                             int trow = Convert.ToInt32(m2.Value) - 1;
-                            if (calList.Count > trow) // 判断现在数据源数量是否存在对应的列 如果有则返回该列否则返回原值
+                            if (trow >= 0 && calList.Count > trow) // 判断现在数据源数量是否存在对应的列 如果有则返回该列否则返回原值
                             {
                                 return calList[trow];
                             }

@@ -174,6 +174,7 @@ namespace zentevio
 					if( !list.Any(y => y.cptColName == "ID" ) ) { list.Add(mainPat); }
 
 					var chainCategories = new List<int>();
+					var subCount = subDs.Tables.Count;
 					var tc2 = chainJoins(parseMainCategoryId(sub_viewPat), mainCategoryId, viewJoins, ref chainCategories);
 
 					if( tc2 ) {
@@ -195,6 +196,9 @@ namespace zentevio
 						}
 
 					}
+					// A sub-view that gets no table keeps its place with an empty one, so the
+					// i-th table below stays the i-th sub-view's.
+					if (subDs.Tables.Count == subCount) subDs.Tables.Add(new DataTable());
 
 				}
 
@@ -308,7 +312,7 @@ namespace zentevio
 						{
 							var colss = subDs2.Tables[i].AsEnumerable();
 							var bbn = colss.Where( a=>a.Field<Guid?>(string.Format("c{0}rowid",mainCategoryId)) ==dr.Field<Guid?>("server_identity")).ToList();
-							if( bbn.Count >0 ) dtTemp = bbn.CopyToDataTable();
+							dtTemp = bbn.Count >0 ? bbn.CopyToDataTable() : new DataTable();
 							dsTemp.Add(string.Format("{0}_{1}",parseMainCategoryId(sub_viewPats[i]) ,dr["server_identity"].ToString().ToLower()), dtTemp);
 						}
 					}

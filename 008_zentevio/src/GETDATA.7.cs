@@ -147,8 +147,7 @@ namespace zentevio
 
                                 break;
                             }
-                        // Types with no column here (for example 15) must not write a cell below,
-                        // or the indexer throws for an unknown column.
+                        // Types with no column here (for example 15) write no cell below.
                         default:
                             {
                                 break;
@@ -310,11 +309,11 @@ namespace zentevio
                                     r[colName] = cooip.row["c" + p.ID];
                                     break;
                                 }
-                            // Types 10, 20 and 19 do not check cooip or bPattern, so a
-                            // cross-category pattern with no linked record throws
-                            // NullReferenceException here. The catch then ends the whole build.
+                            // Types 10, 20 and 19 do not check bPattern; a cross-category
+                            // pattern with no linked record leaves the cell empty.
                             case 10://关联主名
                                 {
+                                    if (cooip == null) continue;
                                     // A null list is shown as "[]". Otherwise the raw comma list
                                     // is kept, and each part is recorded as an attachment
                                     // reference.
@@ -331,6 +330,7 @@ namespace zentevio
                                 }
                             case 11://附件
                                 {
+                                    if (cooip == null) continue;
                                     r[colName] = cooip.row["c" + p.ID];
                                     if (cooip.row["c" + p.ID] != DBNull.Value)
                                     {
@@ -357,6 +357,7 @@ namespace zentevio
                                 }
                             case 20:
                                 {
+                                    if (cooip == null) continue;
                                     r[colName] = cooip.row["c" + p.ID] == DBNull.Value ? "[]" : cooip.row["c" + p.ID];
 
                                     if (cooip.row["c" + p.ID] != DBNull.Value)
@@ -370,6 +371,7 @@ namespace zentevio
                                 }
                             case 19: //多人主名
                                 {
+                                    if (cooip == null) continue;
                                     r[colName] = cooip.row["c" + p.ID] == DBNull.Value ? "[]" : cooip.row["c" + p.ID];
 
                                     if (cooip.row["c" + p.ID] != DBNull.Value)
@@ -380,6 +382,7 @@ namespace zentevio
                                 }
                             case 13://状态
                                 {
+                                    if (cooip == null) continue;
                                     r[colName] = cooip.row["c" + p.ID];
 
                                     if (cooip.row["c" + p.ID] != DBNull.Value)
@@ -392,11 +395,13 @@ namespace zentevio
                                 }
                             case 26://下拉
                                 {
+                                    if (cooip == null) continue;
                                     r[colName] = cooip.row["c" + p.ID];
                                     break;
                                 }
                             case 2: //选项
                                 {
+                                    if (cooip == null) continue;
                                     r[colName] = cooip.row["c" + p.ID];
 
                                     if (cooip.row["c" + p.ID] != DBNull.Value)
@@ -456,8 +461,8 @@ namespace zentevio
 
                                     string txt = string.Empty;
                                     // The address, city and coordinates are joined into JSON by
-                                    // hand, with no escaping. A quote in txt or city would break
-                                    // the JSON. Null coordinates become empty strings, for example
+                                    // hand; address and city are written as escaped JSON strings.
+                                    // Null coordinates become empty strings, for example
                                     // "longitude":"".
                                     txt = cooip.row["c" + p.ID] != DBNull.Value ? cooip.row["c" + p.ID].ToString() : string.Empty;
 
@@ -465,7 +470,7 @@ namespace zentevio
                                     decimal? longitude = cooip.longitude;
                                     decimal? latitude = cooip.latitude;
 
-                                    string jsonForLocationMap = "{\"address\":\"" + txt + "\",\"city\":\"" + city + "\",\"longitude\":\"" + longitude + "\",\"latitude\":\"" + latitude + "\"}";
+                                    string jsonForLocationMap = "{\"address\":" + JsonConvert.ToString(txt) + ",\"city\":" + JsonConvert.ToString(city ?? string.Empty) + ",\"longitude\":\"" + longitude + "\",\"latitude\":\"" + latitude + "\"}";
 
                                     r[colName] = jsonForLocationMap; 
 
@@ -507,15 +512,15 @@ namespace zentevio
 
                                             // For nRelation 2 or 3 the linked record is looked up
                                             // in ci's own category; for nRelation 1, in p's
-                                            // category. Only the first match is used, and it is
-                                            // not filtered by the current row.
+                                            // category. Only the first match for the current row
+                                            // is used.
                                             if (myvj.nRelation == 2 || myvj.nRelation == 3)
                                             {
                                                 var p3 =
 
                                                     (from o2 in listCooItemOther
                                                      join o1 in listCooItemRet on o2.server_identity equals (myvj.isOneToOne == true ? o1.server_identity : null)
-                                                     where o2.pTypeId == 3 && o2.property == "server_identity" && o2.categoryId == ci.categoryId
+                                                     where o2.pTypeId == 3 && o2.property == "server_identity" && o2.categoryId == ci.categoryId && o1.server_identity == ci.server_identity
                                                      select o2).ToList();
 
                                                 if (p3.Count() > 0)
@@ -537,7 +542,7 @@ namespace zentevio
 
                                                     (from o2 in listCooItemOther
                                                      join o1 in listCooItemRet on o2.server_identity equals (myvj.isOneToOne == true ? o1.server_identity : null)
-                                                     where o2.pTypeId == 3 && o2.property == "server_identity" && o2.categoryId == p.categoryId
+                                                     where o2.pTypeId == 3 && o2.property == "server_identity" && o2.categoryId == p.categoryId && o1.server_identity == ci.server_identity
                                                      select o2).ToList();
 
                                                 if (p3.Count() > 0)
@@ -656,10 +661,10 @@ namespace zentevio
                                 }
                             default:
                                 {
-                                    // Unknown types with no pattern or no linked record are
-                                    // skipped. Here break and continue act the same, since nothing
-                                    // follows the switch in the loop.
-                                    if (!bPattern || cooip == null)
+                                    // Unknown types with no pattern, no linked record or no
+                                    // column are skipped. Here break and continue act the same,
+                                    // since nothing follows the switch in the loop.
+                                    if (!bPattern || cooip == null || !ret.Columns.Contains(colName))
                                     {
                                         break;
                                     }

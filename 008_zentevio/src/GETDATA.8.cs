@@ -181,11 +181,14 @@ namespace zentevio {
                 }
                 foreach (DataColumn col in sourceTable.Columns) {
                     // Unlike the column setup, tree columns are not excluded here, so a
-                    // pass-through value would overwrite the values set in the type 18 case.
+                    // pass-through value would overwrite the values set in the type 18 case;
+                    // a column the table did not get (tree columns with no type 18 pattern) is
+                    // skipped.
                     if (!Regex.IsMatch(col.ColumnName, "^c\\d+$")
                       && !Regex.IsMatch(col.ColumnName, "^c\\d+rowid$")
                       && col.ColumnName != "ID"
                       && col.ColumnName != "server_identity"
+                      && tab.Columns.Contains(col.ColumnName)
                   )
                         nr[col.ColumnName] = row[col.ColumnName];
                 }
@@ -248,16 +251,18 @@ namespace zentevio {
                     // from viewJoins.
                     chainJoins(mainCategoryId, categoryId, viewJoins, ref   chainJs);
                 }
-                // Joining starts at index 2, so a chain of main and one target category, e.g. [1,
-                // 5], adds no left join here; each later pair (i-1, i) adds one.
+                // A chain starts with a 0 placeholder, so joining starts at index 2: a direct join,
+                // e.g. [0, 1, 5], adds one left join, and each later pair (i-1, i) adds one.
                 if (chainJs.Count > 2) {
                     for (int i = 2; i < chainJs.Count; i++) {
-                        var cvj = viewJoins.FirstOrDefault(x => x.categoryId == chainJs[i - 1] && x.joinCategoryId == chainJs[i]);
+                        // chainJoins follows links in either direction, so a link stored either way
+                        // between the pair counts.
+                        var cvj = viewJoins.FirstOrDefault(x => (x.categoryId == chainJs[i - 1] && x.joinCategoryId == chainJs[i]) || (x.joinCategoryId == chainJs[i - 1] && x.categoryId == chainJs[i]));
                         // If no viewJoin matches the pair, cvj is null and this line throws.
                         var cp = pats.FirstOrDefault(x => x.ID == cvj.joinPatternId);
                         if (cp != null) {
-                            // cvj was selected by categoryId == chainJs[i - 1], so this is always
-                            // true and the else branch is never taken.
+                            // A link stored from the previous category joins its joinCategoryId;
+                            // one stored the other way joins its categoryId.
                             if (chainJs[i - 1] == cvj.categoryId) {
                                 if (cp.pTypeId == 16) {
                                     sb.Append(string.Format(" left join CyvaVel_{0} on c{1} = {2} ", cvj.joinCategoryId, cvj.baseId, "CyvaVel_" + cvj.joinCategoryId + ".server_identity"));

@@ -92,7 +92,10 @@ namespace zentevio
             {
                 foreach (var x in xx)
                 {
-                    if (x.categoryId != mainCategoryId)
+                    // Only the category that the level join below adds for this level is selected.
+                    if (x.categoryId != mainCategoryId && xx.Any(b => b.level == x.level && b.categoryId == mainCategoryId)
+                        && xx.First(b => b.level == x.level && b.categoryId != mainCategoryId).categoryId == x.categoryId
+                        && viewJoins.Any(v => v.categoryId == x.categoryId && v.joinCategoryId == mainCategoryId))
                         sb2.Append(string.Format(",CyvaVel_{0}_{1}.c{2} as c{2}_{1}", x.categoryId, x.level, x.patternId));
                 }
 
@@ -154,10 +157,10 @@ namespace zentevio
                     {
                         for (int i = 2; i < innerJoins.Count; i++)
                         {
-                            // Only links running from the previous category to the next one count;
-                            // with several, the lowest baseId is used, or the highest when sub is
-                            // true.
-                            var cvj = viewJoins.Where(x => x.joinCategoryId == innerJoins[i - 1] && x.categoryId == innerJoins[i]).OrderByDescending(x => x.baseId).ToList();
+                            // chainJoins follows links in either direction, so a link stored either
+                            // way between the previous category and the next one counts; with
+                            // several, the lowest baseId is used, or the highest when sub is true.
+                            var cvj = viewJoins.Where(x => (x.joinCategoryId == innerJoins[i - 1] && x.categoryId == innerJoins[i]) || (x.categoryId == innerJoins[i - 1] && x.joinCategoryId == innerJoins[i])).OrderByDescending(x => x.baseId).ToList();
                             if (!sub)
                             {
                                 cvj = cvj.OrderBy(x => x.baseId).ToList();

@@ -98,7 +98,7 @@ namespace zentevio
                                 // is written back as "AbC".
                                 if (attDic.ContainsKey(dataIdentity.ToLower()))
                                 {
-                                    row[field] = string.Format("{{ \"att_identity\":\"{0}\",\"FilePath\":\"{1}\" }}", dataIdentity, attDic[dataIdentity.ToLower()]);
+                                    row[field] = string.Format("{{ \"att_identity\":\"{0}\",\"FilePath\":{1} }}", dataIdentity, Newtonsoft.Json.JsonConvert.ToString(attDic[dataIdentity.ToLower()]));
                                 }
                                 else
                                 {
@@ -147,7 +147,7 @@ namespace zentevio
                                     var tmpIdentity = item;
                                     if (attDic.ContainsKey(tmpIdentity.ToLower()))
                                     {
-                                        resultAtt.AppendFormat("{{ \"att_identity\":\"{0}\",\"FilePath\":\"{1}\" }},", tmpIdentity, attDic[tmpIdentity.ToLower()]);
+                                        resultAtt.AppendFormat("{{ \"att_identity\":\"{0}\",\"FilePath\":{1} }},", tmpIdentity, Newtonsoft.Json.JsonConvert.ToString(attDic[tmpIdentity.ToLower()]));
                                     }
                                 }
                                 // Each matched item adds a trailing comma, and Trim removes the
@@ -189,10 +189,9 @@ namespace zentevio
                                 foreach (var item in identityAry)
                                 {
                                     var tmpIdentity = item;
-                                    // Every item must parse as an integer, including the empty
-                                    // item from a trailing comma. Otherwise Convert.ToInt32
-                                    // throws.
-                                    if (statusDic.ContainsKey(Convert.ToInt32(tmpIdentity)))
+                                    // Every item must parse as an integer, or Convert.ToInt32
+                                    // throws; an empty item, as from a trailing comma, is skipped.
+                                    if (!string.IsNullOrWhiteSpace(tmpIdentity) && statusDic.ContainsKey(Convert.ToInt32(tmpIdentity)))
                                     {
                                         resultAtt.AppendFormat("{{ \"ID\":{0},\"statusName\":\"{1}\" }},", Convert.ToInt32(tmpIdentity), statusDic[Convert.ToInt32(tmpIdentity)]);
                                     }
