@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using CyvaVel.WcfCommon.DTO;
+using MIDALOR.COM.BIZHelper;
 using MIDALOR.COM.SQLWrap;
 using Xunit;
 using zentevio;
@@ -129,6 +130,180 @@ namespace Backend.Tests
             Assert.Equal(sid, item.server_identity);
             Assert.Equal("fig", item.GETVAL(1));
             Assert.Equal(3, item.GETVAL(2));
+        }
+
+        [Fact]
+        public void SqlReplace3KeepsTheFilterForAGuidOfAGuidFlagField()
+        {
+            var gd = Gd("", 1, false);
+            var ps = new List<SqlParameter>();
+            int u = 0;
+
+            var where = gd.sqlReplace3(" where ( 3 = 3 ) and CyvaVel_8.status > 0 ", new SearchCondition(4, Guid.NewGuid().ToString(), null, 3, 1, 13, null, 8), ref ps, ref u);
+
+            Assert.Equal(" where ( 3 = 3 ) and CyvaVel_8.status > 0 ", where);
+        }
+        [Fact]
+        public void MakeIntelligenceFullThinSkipsTreeColumnsOfASourceWithNoTreeField()
+        {
+            var gd = Gd("", 1, false);
+            var src = new DataTable();
+            src.Columns.Add("c1");
+            src.Columns.Add("ID", typeof(int));
+            src.Columns.Add("server_identity", typeof(Guid));
+            src.Columns.Add("treeNode");
+            src.Columns.Add("treeText");
+            src.Rows.Add("fig", 1, Guid.NewGuid(), "1", "root");
+            List<string> atts = new List<string>(), users = new List<string>();
+            var statuses = new List<int?>();
+
+            var t = gd.makeIntelligenceFullThin(5, new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = 5, pTypeId = 5 } }, src, ref atts, ref users, ref statuses);
+
+            Assert.Equal("fig", t.Rows.Cast<DataRow>().Single()["__c1"]);
+        }
+        static GETDATA PageGd()
+        {
+            return new GETDATA(new object[] { new Dictionary<string, object> { { "configurations", Gd("", 1, false).configurations }, { "zentevioCrossProcessInit", false },
+                { "pages", new List<CooPageDTO> { new CooPageDTO { ID = 1 } } }, { "pageId", 1 }, { "elements", new List<CooPageElementDTO>() } } });
+        }
+        [Fact]
+        public void SelectBuildingOfViewColumnsJoinsALinkStoredFromTheMainCategory()
+        {
+            var gd = PageGd();
+            gd.pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 31, categoryId = 3, pTypeId = 3 }, new CooItemPatternDTO { ID = 52, categoryId = 5, pTypeId = 5 } };
+            gd.viewJoins = new List<CooViewJoinDTO> { new CooViewJoinDTO { categoryId = 3, joinCategoryId = 5, baseId = 31, joinPatternId = 51 } };
+
+            var sql = gd.selectBuilding(gd.pats, 3, false);
+
+            Assert.EndsWith(" from CyvaVel_3 left join CyvaVel_5 on c31 = c51 ", sql);
+        }
+        [Fact]
+        public void SelectBuildingJoinsALinkStoredTowardsTheMainCategory()
+        {
+            var gd = Gd("", 1, false);
+            gd.pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 31, categoryId = 3, pTypeId = 3 }, new CooItemPatternDTO { ID = 52, categoryId = 5, pTypeId = 5 } };
+            gd.viewJoins = new List<CooViewJoinDTO> { new CooViewJoinDTO { categoryId = 5, joinCategoryId = 3, baseId = 52, joinPatternId = 31 } };
+
+            var sql = gd.selectBuilding("3,5");
+
+            Assert.Equal("select  CyvaVel_3.*  ,c52  from CyvaVel_3 left join CyvaVel_5 on c31 = c52 ", sql);
+        }
+        [Fact]
+        public void SelectBuildingSelectsNoLevelOfACategoryThatIsNotJoinedAtIt()
+        {
+            var gd = new GETDATA(new object[] { new Dictionary<string, object> { { "configurations", Gd("", 1, false).configurations }, { "zentevioCrossProcessInit", false },
+                { "pages", new List<CooPageDTO> { new CooPageDTO { ID = 1 } } }, { "pageId", 1 },
+                { "elements", new List<CooPageElementDTO> { new CooPageElementDTO { pageId = 1, patternId = 52, property = "{ \"level\": 2 }" } } } } });
+            gd.pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 31, categoryId = 3, pTypeId = 5 }, new CooItemPatternDTO { ID = 52, categoryId = 5, pTypeId = 5 } };
+            gd.viewJoins = new List<CooViewJoinDTO>();
+
+            var sql = gd.selectBuilding(new List<CooItemPatternDTO> { gd.pats[0] }, 3, false);
+
+            Assert.Equal("select  1 as tempxxx,c31 from CyvaVel_3", sql);
+        }
+        [Fact]
+        public void MappingResourceWritesAnAttachmentPathAsAJsonString()
+        {
+            var gd = Gd("", 1, false);
+            var att = Guid.NewGuid().ToString();
+            var dt = new DataTable();
+            dt.Columns.Add("__c3");
+            dt.Rows.Add(att);
+            var attDic = new Dictionary<string, string> { { att, @"C:\files\a ""b"".png" } };
+            var userDic = new Dictionary<string, string>();
+            var statusDic = new Dictionary<int, string>();
+
+            gd.mappingResource(new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 3, pTypeId = 11 } }, dt, ref attDic, ref userDic, ref statusDic);
+
+            Assert.Equal(@"C:\files\a ""b"".png", (string)Newtonsoft.Json.Linq.JObject.Parse((string)dt.Rows[0]["__c3"])["FilePath"]);
+        }
+        [Fact]
+        public void MappingResourceSkipsTheEmptyItemOfABatchStatus()
+        {
+            var gd = Gd("", 1, false);
+            var dt = new DataTable();
+            dt.Columns.Add("__c3");
+            dt.Rows.Add("3,");
+            var attDic = new Dictionary<string, string>();
+            var userDic = new Dictionary<string, string>();
+            var statusDic = new Dictionary<int, string> { { 3, "open" } };
+
+            gd.mappingResource(new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 3, pTypeId = 20 } }, dt, ref attDic, ref userDic, ref statusDic);
+
+            Assert.Equal("[{ \"ID\":3,\"statusName\":\"open\" }]", dt.Rows[0]["__c3"]);
+        }
+
+        // Opens the older table build to the tests.
+        class ThinOld : GETDATA
+        {
+            public ThinOld(List<CooItemPatternDTO> pats, List<CooViewJoinDTO> viewJoins)
+                : base(new object[] { new Dictionary<string, object> { { "configurations", Gd("", 1, false).configurations }, { "zentevioCrossProcessInit", false }, { "user", new cUser() } } })
+            {
+                this.pats = pats;
+                this.viewJoins = viewJoins;
+            }
+            public DataTable Build(List<CooDataTableList> rows, List<CooDataTableList> others)
+            {
+                List<string> atts = new List<string>(), users = new List<string>();
+                var statuses = new List<int?>();
+                return makeIntelligenceFullThinOld(pats, rows, others, ref atts, ref users, ref statuses);
+            }
+        }
+        static CooDataTableList Rec(int categoryId, Guid identity, string column, object value)
+        {
+            var dt = new DataTable();
+            dt.Columns.Add(column);
+            return new CooDataTableList { categoryId = categoryId, server_identity = identity, row = dt.Rows.Add(value) };
+        }
+        [Fact]
+        public void MakeIntelligenceFullThinOldLeavesAnUnlinkedAttachmentOfAnotherCategoryEmpty()
+        {
+            var gd = new ThinOld(new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = 4, pTypeId = 5 }, new CooItemPatternDTO { ID = 2, categoryId = 9, pTypeId = 11 } },
+                new List<CooViewJoinDTO>());
+
+            var t = gd.Build(new List<CooDataTableList> { Rec(4, Guid.NewGuid(), "c1", "fig") }, new List<CooDataTableList>());
+
+            var r = t.Rows.Cast<DataRow>().Single();
+            Assert.Equal("fig", r["__c1"]);
+            Assert.Equal(DBNull.Value, r["__c2"]);
+        }
+        [Fact]
+        public void MakeIntelligenceFullThinOldSkipsAFieldTypeWithNoColumn()
+        {
+            var gd = new ThinOld(new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = 4, pTypeId = 5 }, new CooItemPatternDTO { ID = 2, categoryId = 4, pTypeId = 8 } },
+                new List<CooViewJoinDTO>());
+            var rec = Rec(4, Guid.NewGuid(), "c1", "fig");
+            rec.row.Table.Columns.Add("c2");
+
+            var t = gd.Build(new List<CooDataTableList> { rec }, new List<CooDataTableList>());
+
+            Assert.Equal("fig", t.Rows.Cast<DataRow>().Single()["__c1"]);
+        }
+        [Fact]
+        public void MakeIntelligenceFullThinOldWritesTheAddressAsJsonStrings()
+        {
+            var gd = new ThinOld(new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = 4, pTypeId = 24 } }, new List<CooViewJoinDTO>());
+            var rec = Rec(4, Guid.NewGuid(), "c1", "12 \"North\" Rd");
+            rec.city = @"Old\Town";
+
+            var t = gd.Build(new List<CooDataTableList> { rec }, new List<CooDataTableList>());
+
+            var map = Newtonsoft.Json.Linq.JObject.Parse((string)t.Rows[0]["__c1"]);
+            Assert.Equal("12 \"North\" Rd", (string)map["address"]);
+            Assert.Equal(@"Old\Town", (string)map["city"]);
+        }
+        [Fact]
+        public void MakeIntelligenceFullThinOldTakesEachRowsOwnValueThroughAOneToOneJoin()
+        {
+            var gd = new ThinOld(new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = 4, pTypeId = 5 }, new CooItemPatternDTO { ID = 7, categoryId = 9, pTypeId = 5 } },
+                new List<CooViewJoinDTO> { new CooViewJoinDTO { categoryId2 = 9, pTypeId1 = 3, pTypeId2 = 5, isOneToOne = true, nRelation = 1 } });
+            Guid a = Guid.NewGuid(), b = Guid.NewGuid();
+            var others = new List<CooDataTableList> { Rec(9, a, "c7", "for a"), Rec(9, b, "c7", "for b") };
+            others.ForEach(o => { o.pTypeId = 3; o.property = "server_identity"; });
+
+            var t = gd.Build(new List<CooDataTableList> { Rec(4, a, "c1", "x"), Rec(4, b, "c1", "y") }, others);
+
+            Assert.Equal(new[] { "for a", "for b" }, t.Rows.Cast<DataRow>().Select(r => (string)r["__c7"]));
         }
     }
 
@@ -533,6 +708,174 @@ select r.RoleName from aspnet_UsersInRoles ur inner join aspnet_Roles r on r.Rol
             var a = page.listItems.Rows.Cast<DataRow>().Single(r => (string)r["__c1"] == "a");
             var kids = page.outlist[sub + "_" + a["server_identity"].ToString().ToLower()];
             Assert.Equal(new[] { "leaf" }, kids.Rows.Cast<DataRow>().Select(r => (string)r["__c5"]));
+        }
+
+        [Fact]
+        public void UpdateCreateItemRemovesMarkedGrandchildrenInTheirOwnCategories()
+        {
+            int cat = NewCategory(), child = NewCategory(), g1 = NewCategory(), g2 = NewCategory();
+            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity, c1) values (1, newid(), 'top')", Conn);
+            foreach (var g in new[] { g1, g2 })
+                DataProvider.ExecuteSql("insert into CyvaVel_" + g + " ([status], server_identity) values (1, newid()), (1, newid())", Conn);
+            var gd = ZentevioTests.Gd(Conn, 1, false);
+            gd.pats = new List<CooItemPatternDTO>();
+            gd.viewJoins = new List<CooViewJoinDTO>();
+            var kid = new ListItemValuePair { categoryId = child }.PUSH(1, 5, "kid");
+            kid.relatedList = new List<ListItemValuePair> { new ListItemValuePair { categoryId = g1, itemId = -1, list = new List<ItemValuePair>() },
+                new ListItemValuePair { categoryId = g2, itemId = -2, list = new List<ItemValuePair>() } };
+            var item = new ListItemValuePair { categoryId = cat, itemId = -1, list = new List<ItemValuePair>(), relatedList = new List<ListItemValuePair> { kid } };
+
+            gd.updateCreateItem(new List<ListItemValuePair> { item }, gd);
+
+            Func<int, object[]> status = c => DataProvider.GetDataTable("select [status] from CyvaVel_" + c + " order by ID", Conn).Rows.Cast<DataRow>().Select(r => r[0]).ToArray();
+            Assert.Equal(new object[] { 0, 1 }, status(g1));
+            Assert.Equal(new object[] { 1, 0 }, status(g2));
+        }
+        [Fact]
+        public void EntireSubListCalledTwiceForARemovedItemAddsEachChildOnce()
+        {
+            int cat = NewCategory(), child = Rnd.Next(100000, 999999);
+            Guid parent = Guid.NewGuid();
+            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity) values (1, @p)", Conn, new SqlParameter("@p", parent));
+            DataProvider.ExecuteSql("create table CyvaVel_" + child + " (ID int identity(1,1) primary key, [status] int, server_identity uniqueidentifier, c6 uniqueidentifier)", Conn);
+            DataProvider.ExecuteSql("insert into CyvaVel_" + child + " ([status], server_identity, c6) values (1, newid(), @p)", Conn, new SqlParameter("@p", parent));
+            var gd = ZentevioTests.Gd(Conn, 1, false);
+            var item = new ListItemValuePair { categoryId = cat, itemId = -1, relatedList = new List<ListItemValuePair>() };
+
+            gd.EntireSubList(cat, child, 6, ref item);
+            gd.EntireSubList(cat, child, 6, ref item);
+
+            Assert.Equal(new[] { -1 }, item.relatedList.Select(x => x.itemId));
+        }
+        [Fact]
+        public void GetCooDataTableListOfAnInheritingCategoryWithNoParentPattern()
+        {
+            int cat = NewCategory();
+            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity, c1, c2) values (1, newid(), 'north', 1)", Conn);
+            var gd = ZentevioTests.Gd(Conn, 1, false);
+            gd.pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = cat, parentPId = 99, displayItem3 = "c1" } };
+
+            var one = gd.GetCooDataTableList(cat, "where status > 0", gd).Single();
+
+            Assert.Equal("north", one.Label);
+            Assert.Equal("", one.Notes);
+        }
+        [Fact]
+        public void UpdateCooItemMapsANewlyAttachedFileToTheItem()
+        {
+            int cat = NewCategory();
+            Guid att = Guid.NewGuid();
+            DataProvider.ExecuteSql("alter table CyvaVel_" + cat + " add c3 nvarchar(max)", Conn);
+            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity, c1) values (1, newid(), 'old')", Conn);
+            var attId = DataProvider.GetDataTable("insert into Attachment (Filename, FilePath, companyId, att_identity) values ('a.png', '1/a.png', 1, @a) select ID from Attachment where att_identity = @a", Conn,
+                new SqlParameter("@a", att)).Rows[0][0];
+            var gd = ZentevioTests.Gd(Conn, 1, false);
+            gd.pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = cat, pTypeId = 5, showInAdd = "1" },
+                new CooItemPatternDTO { ID = 3, categoryId = cat, pTypeId = 11, showInAdd = "1" } };
+            gd.viewJoins = new List<CooViewJoinDTO>();
+
+            gd.UpdateCooItem(new ListItemValuePair { categoryId = cat, itemId = 1 }.PUSH(1, 5, "new").PUSH(3, 11, attId.ToString()), gd);
+
+            var map = DataProvider.GetDataTable("select itemId from AttachmentMap where att_identity = @a and categoryId = @c", Conn, new SqlParameter("@a", att), new SqlParameter("@c", cat));
+            Assert.Equal(new object[] { 1 }, map.Rows.Cast<DataRow>().Select(r => r[0]));
+        }
+        [Fact]
+        public void UpdateCooItemWithAnEmptyAttachmentFieldWritesTheItem()
+        {
+            int cat = NewCategory();
+            DataProvider.ExecuteSql("alter table CyvaVel_" + cat + " add c3 nvarchar(max)", Conn);
+            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity, c1) values (1, newid(), 'old')", Conn);
+            var gd = ZentevioTests.Gd(Conn, 1, false);
+            gd.pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = cat, pTypeId = 5, showInAdd = "1" },
+                new CooItemPatternDTO { ID = 3, categoryId = cat, pTypeId = 11, showInAdd = "1" } };
+            gd.viewJoins = new List<CooViewJoinDTO>();
+
+            Assert.True(gd.UpdateCooItem(new ListItemValuePair { categoryId = cat, itemId = 1 }.PUSH(1, 5, "new").PUSH(3, 11, null), gd));
+
+            Assert.Equal("new", DataProvider.GetDataTable("select c1 from CyvaVel_" + cat, Conn).Rows[0][0]);
+        }
+        [Fact]
+        public void UpdateCooItemGivesTheChildrenOfATreeItemItsText()
+        {
+            int cat = NewCategory();
+            Guid parent = Guid.NewGuid();
+            foreach (var column in new[] { "c3 uniqueidentifier", "treeNode nvarchar(max)", "treeText nvarchar(max)", "depth int" })
+                DataProvider.ExecuteSql("alter table CyvaVel_" + cat + " add " + column, Conn);
+            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity, c1, treeNode) values (1, @p, 'root', ''), (1, newid(), 'old', '1'), (1, newid(), 'leaf', '1.2')", Conn,
+                new SqlParameter("@p", parent));
+            var gd = ZentevioTests.Gd(Conn, 1, false);
+            gd.pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = cat, pTypeId = 5, showInAdd = "1" },
+                new CooItemPatternDTO { ID = 3, categoryId = cat, pTypeId = 18, showInAdd = "1" } };
+            gd.viewJoins = new List<CooViewJoinDTO>();
+            var item = new ListItemValuePair { categoryId = cat, itemId = 2 }.PUSH(1, 5, "new name").PUSH(3, 18, parent);
+
+            gd.UpdateCooItem(item, gd);
+
+            var leaf = DataProvider.GetDataTable("select treeText from CyvaVel_" + cat + " where ID = 3", Conn).Rows[0];
+            Assert.Equal("new name", leaf["treeText"]);
+        }
+        [Fact]
+        public void GetTableEvaluatesAFormulaWithAZero()
+        {
+            int cat = NewCategory();
+            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity, c1, c2) values (1, newid(), 'a', 1), (1, newid(), 'b', 2), (1, newid(), 'c', 3)", Conn);
+            var pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = cat, pTypeId = 5, t_rootCol = "sum(CyvaVel_" + cat + ".c2)" },
+                new CooItemPatternDTO { ID = 2, categoryId = cat, pTypeId = 3 } };
+            var gd = new GETDATA(new object[] { new Dictionary<string, object> { { "configurations", ZentevioTests.Gd(Conn, 1, false).configurations }, { "zentevioCrossProcessInit", false },
+                { "pages", new List<CooPageDTO> { new CooPageDTO { ID = 1, categoryId = cat, assemble = 0, uri = "/NewRecordFrom" }, new CooPageDTO { ID = 2, pageType = 13, assemble = 1 } } },
+                { "events", new List<CooPageEventDTO> { new CooPageEventDTO { pageId = 2, eventSource = "Total: @([1]) / @(0)" } } },
+                { "elements", new List<CooPageElementDTO> { new CooPageElementDTO { pageId = 1, patternId = 1 }, new CooPageElementDTO { pageId = 1, patternId = 2 } } },
+                { "patterns", pats }, { "pageId", 1 }, { "pageIndex", 1 }, { "pageSize", 2 }, { "lsc", new List<SearchCondition>() } } });
+            gd.pats = pats;
+            gd.viewJoins = new List<CooViewJoinDTO>();
+
+            var page = gd.GetTable();
+
+            Assert.Equal("Total: 6 / 0", page.StatisticsSTR);
+        }
+        // A record "a" with one child in sub1 and none in sub2, and the GetTable of it with the
+        // given sub-views.
+        static Dictionary<string, DataTable> SubViewsOfARecord(Func<int, int, int, string> subViewCols, out string a)
+        {
+            int cat = NewCategory(), sub1 = Rnd.Next(100000, 999999), sub2 = Rnd.Next(100000, 999999), sub3 = Rnd.Next(100000, 999999);
+            Guid key = Guid.NewGuid();
+            DataProvider.ExecuteSql("alter table CyvaVel_" + cat + " add c4 uniqueidentifier", Conn);
+            DataProvider.ExecuteSql("create table CyvaVel_" + sub1 + " (ID int identity(1,1) primary key, [status] int, server_identity uniqueidentifier, c5 nvarchar(max), c6 uniqueidentifier)", Conn);
+            DataProvider.ExecuteSql("create table CyvaVel_" + sub2 + " (ID int identity(1,1) primary key, [status] int, server_identity uniqueidentifier, c7 nvarchar(max), c8 uniqueidentifier)", Conn);
+            DataProvider.ExecuteSql("insert into CyvaVel_" + cat + " ([status], server_identity, c1, c2, c4) values (1, newid(), 'a', 1, @k)", Conn, new SqlParameter("@k", key));
+            DataProvider.ExecuteSql("insert into CyvaVel_" + sub1 + " ([status], server_identity, c5, c6) values (1, newid(), 'leaf', @k)", Conn, new SqlParameter("@k", key));
+            var gd = new GETDATA(new object[] { new Dictionary<string, object> { { "configurations", ZentevioTests.Gd(Conn, 1, false).configurations },
+                { "zentevioCrossProcessInit", false }, { "pages", new List<CooPageDTO> { new CooPageDTO { ID = 1, categoryId = cat } } }, { "pageId", 1 }, { "elements", new List<CooPageElementDTO>() } } });
+            gd.pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = cat, pTypeId = 5 }, new CooItemPatternDTO { ID = 2, categoryId = cat, pTypeId = 2 },
+                new CooItemPatternDTO { ID = 3, categoryId = cat, pTypeId = 16, cptColName = "ID" }, new CooItemPatternDTO { ID = 4, categoryId = cat, pTypeId = 23 },
+                new CooItemPatternDTO { ID = 5, categoryId = sub1, pTypeId = 5 }, new CooItemPatternDTO { ID = 7, categoryId = sub2, pTypeId = 5 }, new CooItemPatternDTO { ID = 9, categoryId = sub3, pTypeId = 5 } };
+            gd.viewJoins = new List<CooViewJoinDTO> { new CooViewJoinDTO { categoryId = cat, joinCategoryId = sub1, baseId = 4, joinPatternId = 6, viewMainId = cat, mainCateId = sub1 },
+                new CooViewJoinDTO { categoryId = cat, joinCategoryId = sub2, baseId = 4, joinPatternId = 8, viewMainId = cat, mainCateId = sub2 } };
+
+            var page = gd.GetTable(new Dictionary<string, object> { { "GETTABLETYPE", 0 }, { "mainCategoryId", cat }, { "viewCols", "{ " + cat + ":[1,2] }" },
+                { "pageInfo", "{ pageIndex:1,pageSize:10,pageExpression:\"\" }" }, { "lsc", new List<SearchCondition>() }, { "subViewCols", subViewCols(sub1, sub2, sub3) } });
+
+            a = page.listItems.Rows.Cast<DataRow>().Single()["server_identity"].ToString().ToLower();
+            return page.outlist;
+        }
+        [Fact]
+        public void GetTableGivesASubViewWithNoChildRowsNoneOfAnotherSubView()
+        {
+            string a;
+            int s1 = 0, s2 = 0;
+            var outlist = SubViewsOfARecord((sub1, sub2, sub3) => { s1 = sub1; s2 = sub2; return "[{ " + sub1 + ":[5] },{ " + sub2 + ":[7] }]"; }, out a);
+
+            Assert.Equal(new[] { "leaf" }, outlist[s1 + "_" + a].Rows.Cast<DataRow>().Select(r => (string)r["__c5"]));
+            Assert.Equal(0, outlist[s2 + "_" + a].Rows.Count);
+        }
+        [Fact]
+        public void GetTableMapsASubViewAfterOneThatHasNoJoin()
+        {
+            string a;
+            int s1 = 0;
+            var outlist = SubViewsOfARecord((sub1, sub2, sub3) => { s1 = sub1; return "[{ " + sub3 + ":[9] },{ " + sub1 + ":[5] }]"; }, out a);
+
+            Assert.Equal(new[] { "leaf" }, outlist[s1 + "_" + a].Rows.Cast<DataRow>().Select(r => (string)r["__c5"]));
         }
     }
 }
