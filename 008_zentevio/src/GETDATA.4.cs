@@ -359,7 +359,8 @@ public string replace_s2(string b)
         var mstr = match.Value;
         mstr = Regex.Replace(mstr, "(\"<<<|>>>\")", "");
 
-        mstr = Regex.Replace(mstr, "\\\\\"", "\"");
+        // Serializing the table escaped the cell's text once; this undoes it.
+        mstr = Regex.Replace(mstr, "\\\\([\"\\\\])", "$1");
         return mstr;
     });
 

@@ -7,13 +7,14 @@ namespace zentevio
     using System.Web.UI.HtmlControls;
     using System.Data;
     using System.Text;
+    using Newtonsoft.Json;
 
     public partial class GETDATA :ZENTEVIOBase
     {
         /// <summary>
         /// Rewrites sourceTable in place and returns the same instance. Every pattern's column
         /// "__c" + ID must exist in the table. Dictionary lookups only read; nothing is added to
-        /// them.
+        /// them. Names and file paths are written as escaped JSON strings.
         /// </summary>
         public DataTable mappingResource(List<CyvaVel.WcfCommon.DTO.CooItemPatternDTO> viewPats, DataTable sourceTable, ref Dictionary<string, string> attDic, ref Dictionary<string, string> userDic, ref Dictionary<int, string> statusDic, ref Dictionary<int, string> departmentDic)
         {
@@ -57,8 +58,8 @@ namespace zentevio
                                 if (statusDic.ContainsKey(Convert.ToInt32(dataId)))
                                 {
                                     // The ID is written unquoted as a number. The name comes from
-                                    // statusDic as it is stored.
-                                    row[field] = string.Format("{{\"ID\":{0},\"statusName\":\"{1}\"}}", Convert.ToInt32(dataId), statusDic[Convert.ToInt32(dataId)]);
+                                    // statusDic.
+                                    row[field] = string.Format("{{\"ID\":{0},\"statusName\":{1}}}", Convert.ToInt32(dataId), JsonConvert.ToString(statusDic[Convert.ToInt32(dataId)] ?? ""));
                                 }
                                 else
                                 {
@@ -77,7 +78,7 @@ namespace zentevio
                                 string dataId = row[field].ToString();
                                 if (departmentDic.ContainsKey(Convert.ToInt32(dataId)))
                                 {
-                                    row[field] = string.Format("{{\"ID\":{0},\"departmentName\":\"{1}\"}}", Convert.ToInt32(dataId), departmentDic[Convert.ToInt32(dataId)]);
+                                    row[field] = string.Format("{{\"ID\":{0},\"departmentName\":{1}}}", Convert.ToInt32(dataId), JsonConvert.ToString(departmentDic[Convert.ToInt32(dataId)] ?? ""));
                                 }
                                 else
                                 {
@@ -98,7 +99,7 @@ namespace zentevio
                                 // is written back as "AbC".
                                 if (attDic.ContainsKey(dataIdentity.ToLower()))
                                 {
-                                    row[field] = string.Format("{{ \"att_identity\":\"{0}\",\"FilePath\":{1} }}", dataIdentity, Newtonsoft.Json.JsonConvert.ToString(attDic[dataIdentity.ToLower()]));
+                                    row[field] = string.Format("{{ \"att_identity\":\"{0}\",\"FilePath\":{1} }}", dataIdentity, JsonConvert.ToString(attDic[dataIdentity.ToLower()] ?? ""));
                                 }
                                 else
                                 {
@@ -119,7 +120,7 @@ namespace zentevio
                                 // identifier.
                                 if (userDic.ContainsKey(dataIdentity.ToLower()))
                                 {
-                                    row[field] = string.Format("{{ \"UserId\":\"{0}\",\"XingMing\":\"{1}\" }}", dataIdentity, userDic[dataIdentity.ToLower()]);
+                                    row[field] = string.Format("{{ \"UserId\":\"{0}\",\"XingMing\":{1} }}", dataIdentity, JsonConvert.ToString(userDic[dataIdentity.ToLower()] ?? ""));
                                 }
                                 else
                                 {
@@ -147,7 +148,7 @@ namespace zentevio
                                     var tmpIdentity = item;
                                     if (attDic.ContainsKey(tmpIdentity.ToLower()))
                                     {
-                                        resultAtt.AppendFormat("{{ \"att_identity\":\"{0}\",\"FilePath\":{1} }},", tmpIdentity, Newtonsoft.Json.JsonConvert.ToString(attDic[tmpIdentity.ToLower()]));
+                                        resultAtt.AppendFormat("{{ \"att_identity\":\"{0}\",\"FilePath\":{1} }},", tmpIdentity, JsonConvert.ToString(attDic[tmpIdentity.ToLower()] ?? ""));
                                     }
                                 }
                                 // Each matched item adds a trailing comma, and Trim removes the
@@ -170,7 +171,7 @@ namespace zentevio
                                     var tmpIdentity = item;
                                     if (userDic.ContainsKey(tmpIdentity.ToLower()))
                                     {
-                                        resultAtt.AppendFormat("{{ \"UserId\":\"{0}\",\"XingMing\":\"{1}\" }},", tmpIdentity, userDic[tmpIdentity.ToLower()]);
+                                        resultAtt.AppendFormat("{{ \"UserId\":\"{0}\",\"XingMing\":{1} }},", tmpIdentity, JsonConvert.ToString(userDic[tmpIdentity.ToLower()] ?? ""));
                                     }
                                 }
                                 row[field] = "[" + resultAtt.ToString().Trim(',') + "]";
@@ -193,7 +194,7 @@ namespace zentevio
                                     // throws; an empty item, as from a trailing comma, is skipped.
                                     if (!string.IsNullOrWhiteSpace(tmpIdentity) && statusDic.ContainsKey(Convert.ToInt32(tmpIdentity)))
                                     {
-                                        resultAtt.AppendFormat("{{ \"ID\":{0},\"statusName\":\"{1}\" }},", Convert.ToInt32(tmpIdentity), statusDic[Convert.ToInt32(tmpIdentity)]);
+                                        resultAtt.AppendFormat("{{ \"ID\":{0},\"statusName\":{1} }},", Convert.ToInt32(tmpIdentity), JsonConvert.ToString(statusDic[Convert.ToInt32(tmpIdentity)] ?? ""));
                                     }
                                 }
                                 row[field] = "[" + resultAtt.ToString().Trim(',') + "]";

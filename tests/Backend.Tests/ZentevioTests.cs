@@ -218,6 +218,25 @@ namespace Backend.Tests
             Assert.Equal(@"C:\files\a ""b"".png", (string)Newtonsoft.Json.Linq.JObject.Parse((string)dt.Rows[0]["__c3"])["FilePath"]);
         }
         [Fact]
+        public void ReplaceDatatableReadsAMappedAttachmentPathWithBackslashesAndQuotes()
+        {
+            var configs = Gd("", 1, false).configurations;
+            configs.Add(new CooConfigurationDTO { configuration_key = "fileServer", configuration_value = "http://files" });
+            var gd = new GETDATA(new object[] { new Dictionary<string, object> { { "configurations", configs }, { "zentevioCrossProcessInit", false } } });
+            var att = Guid.NewGuid().ToString();
+            var dt = new DataTable();
+            dt.Columns.Add("__c3");
+            dt.Rows.Add(att);
+            var attDic = new Dictionary<string, string> { { att, @"C:\files\a ""b"".png" } };
+            var userDic = new Dictionary<string, string>();
+            var statusDic = new Dictionary<int, string>();
+            gd.mappingResource(new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 3, pTypeId = 11 } }, dt, ref attDic, ref userDic, ref statusDic);
+
+            var row = (Newtonsoft.Json.Linq.JObject)gd.replace_datatable(dt).Single();
+
+            Assert.Equal(@"http://files/C:\files\a ""b"".png", (string)row["__c3"]["FilePath"]);
+        }
+        [Fact]
         public void MappingResourceSkipsTheEmptyItemOfABatchStatus()
         {
             var gd = Gd("", 1, false);
