@@ -22,7 +22,7 @@ namespace CyvaVel.WcfServer
     /// The server's host (ServiceManager) gives each call an instance of its own; the method keeps
     /// no per-request state in fields.
     /// </summary>
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, IncludeExceptionDetailInFaults = true)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, IncludeExceptionDetailInFaults = false)]
     public class CooWebService : ICooWebService
     {
 

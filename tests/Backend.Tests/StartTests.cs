@@ -68,6 +68,21 @@ namespace Backend.Tests
             });
         }
 
+        /// <summary>A failed import answers with a plain fault, without the exception's details.</summary>
+        [Fact]
+        public void WebServiceFaultHidesTheExceptionDetails()
+        {
+            WithServer(() =>
+            {
+                var company = "co" + Guid.NewGuid().ToString("N").Substring(0, 10);
+                string msg;
+                Assert.True(Client<IAccountService>().CreateUser("boss", "pw1", "x@example.com", out msg, company), msg);
+                var e = Assert.ThrowsAny<FaultException>(() => Client<ICooWebService>().testData(new WSDLMessage { companyName = company, username = "boss", password = "pw1" }));
+                Assert.IsNotType<FaultException<ExceptionDetail>>(e);
+                Assert.DoesNotContain("NullReference", e.Message);
+            });
+        }
+
         private static int Register()
         {
             string msg;
