@@ -28,9 +28,8 @@ namespace CyvaVel.WcfServer.ServerCore.Service
         /// <returns>参数对象</returns>
         public static   SqlParameter MakePara2(string name, object val)
         {
-           // Size 255 applies to an input NVarChar, so longer values are cut to 255 characters
-           // when sent. Every LIKE and regex pattern built below passes through here.
-           return  new   SqlParameter(name,  SqlDbType.NVarChar,255,ParameterDirection.Input, true,  0,0 ,  string.Empty, DataRowVersion.Current , val);
+           // Size -1 sends an NVarChar(max), so no LIKE or regex pattern built below is cut short.
+           return  new   SqlParameter(name,  SqlDbType.NVarChar,-1,ParameterDirection.Input, true,  0,0 ,  string.Empty, DataRowVersion.Current , val);
         }
         /// <summary>
         /// 创建int参数
@@ -255,16 +254,15 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                      return whereSTR + " and " + rep + " >   " + SqlValue(sc.val1.ToString());
                                  b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " > " + SqlValue(sc.val1.ToString()));
                                  break;
-                             // In this method operation 7 emits <= and operation 8 emits >=.
-                             case 7://<=
-                                 if (!formatEnable)
-                                     return whereSTR + " and " + rep + " <=   " + SqlValue(sc.val1.ToString());
-                                 b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " <= " + SqlValue(sc.val1.ToString()));
-                                 break;
-                            case 8://>=
+                             case 7://>=
                                  if (!formatEnable)
                                      return whereSTR + " and " + rep + " >=   " + SqlValue(sc.val1.ToString());
                                  b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " >= " + SqlValue(sc.val1.ToString()));
+                                 break;
+                            case 8://<=
+                                 if (!formatEnable)
+                                     return whereSTR + " and " + rep + " <=   " + SqlValue(sc.val1.ToString());
+                                 b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " <= " + SqlValue(sc.val1.ToString()));
                                  break;
                              case 5://in
                                  if (!formatEnable)
@@ -1927,9 +1925,7 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                         string s2 = string.Empty;
                                         foreach (string s in ss)
                                         {
-                                            // The raw string item is passed to MakeParaGuid
-                                            // without being converted to a Guid.
-                                            parameters.Add(MakeParaGuid("@_p"+u, s));
+                                            parameters.Add(MakeParaGuid("@_p"+u, new Guid(s)));
                                             s2 = s2 + " @_p"+u+",";
                                             u = u + 1;
                                         }
