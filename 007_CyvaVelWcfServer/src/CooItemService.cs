@@ -79,12 +79,12 @@ namespace CyvaVel.WcfServer
 
                 // newlist keeps only the entries whose (patternId, value) pair appears in uplist,
                 // so each uplist row maps back to the record keys that asked for that exact value.
-                var newlist = list.SelectMany(c => uplist, (c, d) => new { c, d }).Where(a => a.c.patId == a.d.key && a.c.value.Equals(a.d.value)).Select(a => a.c).ToList();
+                var newlist = list.SelectMany(c => uplist, (c, d) => new { c, d }).Where(a => a.c.patId == a.d.key && Equals(a.c.value, a.d.value)).Select(a => a.c).ToList();
 
                 var pats = SCS.ListCompanyCategoryPatterns(companyId, cateId);
                 foreach (var kv in uplist)
                 {
-                    var updateStr = newlist.Where(c => c.patId == kv.key).Select(x => x.key).ToList();
+                    var updateStr = newlist.Where(c => c.patId == kv.key && Equals(c.value, kv.value)).Select(x => x.key).ToList();
                     // "up" is built from the mapped database IDs, not the caller's keys. A key
                     // missing from idDic is silently dropped, and if none match, "up" may be empty
                     // and the IN clause would have nothing to select.
@@ -362,11 +362,9 @@ namespace CyvaVel.WcfServer
                             {
                                 if (ints.Contains(q.patternId))
                                 {
-                                    // The property is named by sortDic, and the raw value is
-                                    // assigned by reflection; SetValue throws if its runtime type
-                                    // does not match the property type, even though IsInt passed
-                                    // on the string form.
-                                    t.GetType().GetProperty(sortDic[q.patternId]).SetValue(t, q.value, null);
+                                    // The property is named by sortDic, and the value, which IsInt
+                                    // passed on its string form, is assigned as an int by reflection.
+                                    t.GetType().GetProperty(sortDic[q.patternId]).SetValue(t, Convert.ToInt32(q.value), null);
                                 }
                                 else
                                 {
