@@ -131,8 +131,11 @@ namespace CyvaVel.WcfServer
             {
                 return;
             }
-            // The save result is kept so the stored procedure runs only after a successful save.
+            // The save result is kept so the stored procedure runs only after a successful save; a
+            // failed save is reported to the caller as a fault.
             var res= updateCreateItem(list, pageId);
+            if (!res)
+                throw new System.ServiceModel.FaultException("保存失败");
 
             var lstPageEvent = CyvaVel.WcfServer.ServerCore.SCS.ListCompanyPageEvent(companyId).Where(x => x.pageId == pageId).ToList();
             if (lstPageEvent.Count == 0)
@@ -380,10 +383,11 @@ namespace CyvaVel.WcfServer
                 }
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Any exception is swallowed and reported only as false. Items and joins already
-                // saved in earlier iterations are not rolled back.
+                // Any exception is logged and reported as false. Items and joins already saved in
+                // earlier iterations are not rolled back.
+                SysLog.LogTxt(ex.ToString());
                 return false;
             }
         }

@@ -498,7 +498,7 @@ namespace CyvaVel.WcfServer
             cljList = cljList.OrderBy(x => x.joinId).ToList();
             foreach (CooItemJoinMultiDTO cj in cljList)
             {
-                cj.joinId = cj.joinId.Trim('"');
+                cj.joinId = cj.joinId?.Trim('"');
                 // A joinId of zero or below removes every link between this item and the join
                 // category in both directions, whether this item is the base or the join side.
                 if (!string.IsNullOrEmpty(cj.joinId) && cj.joinId.IsInt() && Convert.ToInt32(cj.joinId) <= 0)
