@@ -415,6 +415,56 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void BulkUpdateGivesEachGroupItsOwnValue()
+        {
+            foreach (var n in new[] { "bg-a", "bg-b", "bg-c", "bg-d", "bg-e" }) Create(n, 1);
+            Func<object, List<ItemValuePair>> qty = v => new List<ItemValuePair> { new ItemValuePair(f.Num, 2, v) };
+            var groups = new Dictionary<int, List<ItemValuePair>> { { IndexId("bg-a"), qty(3) }, { IndexId("bg-b"), qty(3) }, { IndexId("bg-c"), qty(4) }, { IndexId("bg-d"), qty(4) }, { IndexId("bg-e"), qty(null) } };
+            var single = new ListItemValuePair { categoryId = 1, itemId = IndexId("bg-e"), list = qty("6") };
+            f.Call(c => c.bulkUpdateItem(groups, 1, new List<ListItemValuePair> { single }, 1));
+            Assert.Contains(@"""v1"":3", Find("bg-a"));
+            Assert.Contains(@"""v1"":3", Find("bg-b"));
+            Assert.Contains(@"""v1"":4", Find("bg-c"));
+            Assert.Contains(@"""v1"":4", Find("bg-d"));
+            Assert.Contains(@"""v1"":6", Find("bg-e"));
+        }
+
+        [Fact]
+        public void UpdateCreateExtensionTellsAFailedSave()
+        {
+            var bad = new ListItemValuePair { categoryId = 1, list = new List<ItemValuePair> { new ItemValuePair(f.Str, 5, "ux-bad"), new ItemValuePair(f.Num, 2, "many") } };
+            var e = Assert.ThrowsAny<Exception>(() => f.Call(c => { c.updateCreateItemExtension(new List<ListItemValuePair> { bad }, 2, new List<ItemValuePair>()); return 0; }));
+            Assert.Contains("保存失败", e.Message);
+        }
+
+        [Fact]
+        public void SearchFindsALongName()
+        {
+            var name = "ln-" + new string('x', 300);
+            Create(name, 1);
+            Assert.Contains(name, Find(name));
+        }
+
+        [Fact]
+        public void ConditionOperationsSevenAndEightAreAtLeastAndAtMost()
+        {
+            Func<int, string> where = op => CyvaVel.WcfServer.ServerCore.Service.common.sqlReplace("[1] {0}", new SearchCondition { pTypeId = 4, operation = op, val1 = "5" }, "x", true);
+            Assert.Contains("x >= ", where(7));
+            Assert.Contains("x <= ", where(8));
+        }
+
+        [Fact]
+        public void UserInConditionOnAJoinedIndexColumnBindsGuids()
+        {
+            var parameters = new List<SqlParameter>();
+            int u = 0;
+            var sc = new SearchCondition { patternId = 9, pTypeId = 12, operation = 5, val1 = Guid.NewGuid() + "," + Guid.NewGuid() };
+            CyvaVel.WcfServer.ServerCore.Service.common.sqlReplace2(new List<int> { 9 }, new Dictionary<int, string> { { 9, "g0" } }, "[1] {0}", sc, 2, true, ref parameters, ref u);
+            Assert.Equal(2, parameters.Count);
+            Assert.All(parameters, p => Assert.IsType<Guid>(p.Value));
+        }
+
+        [Fact]
         public void CreateThenSearchAndCount()
         {
             Create("apple", 3);
