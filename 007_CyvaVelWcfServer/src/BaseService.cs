@@ -36,7 +36,9 @@ namespace CyvaVel.WcfServer
 
         public void AspNet_changeDb()
         {
-            string con = dbString();
+            // The providers are set up once; each use points them at the signed-in caller's
+            // company database (the configured one when no caller is signed in).
+            string con = companyId > 0 ? SCS.databaseString(companyId) : dbString();
             FieldInfo dbefi = Membership.Provider.GetType().BaseType.GetField(
                "_sqlConnectionString", BindingFlags.NonPublic | BindingFlags.Instance);
             if (dbefi != null)

@@ -12,8 +12,9 @@ namespace CyvaVel.WcfServer.ServerCore
         public override void Initialize(string name, NameValueCollection config)
         {
             base.Initialize(name, config);
-            // Replaces the private connection string of SqlMembershipProvider by reflection, so
-            // each user check runs against the caller's own company database.
+            // Replaces the private connection string of SqlMembershipProvider by reflection with the
+            // database of the caller that sets the provider up; as that happens once, each later
+            // use is pointed at its own caller's company database by BaseService.AspNet_changeDb.
             FieldInfo fi = this.GetType().BaseType.GetField("_sqlConnectionString", BindingFlags.NonPublic | BindingFlags.Instance);
             string confi = ServiceSecurityContext.Current.PrimaryIdentity.Name;
             if (!String.IsNullOrWhiteSpace(confi))

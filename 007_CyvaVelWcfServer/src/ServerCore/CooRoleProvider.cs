@@ -25,7 +25,8 @@ namespace CyvaVel.WcfServer.ServerCore
             // 设置_sqlConnectionString的新值
             string confi = ServiceSecurityContext.Current.PrimaryIdentity.Name;
             // With no identity name, the connection string from configuration stays in use;
-            // otherwise the company id before the colon selects the database.
+            // otherwise the company id before the colon selects the database. This runs once;
+            // BaseService.AspNet_changeDb points each later role lookup at its caller's database.
             if (!String.IsNullOrWhiteSpace(confi))
             {
                 fi.SetValue(this, SCS.databaseString(Convert.ToInt32(confi.Substring(0, confi.IndexOf(':')))));
