@@ -37,13 +37,13 @@ namespace CyvaVel.WcfServer
                 return false;
             }
 
-            DataTable preDt = TmpDataProvider.GetDataTable(@"select top 1 * from [dbo].[Company] where cname like '%__pre%' order by cname");
+            DataTable preDt = TmpDataProvider.GetDataTable(@"select top 1 * from [dbo].[Company] where cname like '%\_\_pre%' escape '\' order by cname");
             if (preDt.Rows.Count > 0)
             {
                 ///sql   for company
                 string preDbString = ServerCore.SCS.databaseString(Convert.ToInt32(preDt.Rows[0]["ID"]));
 
-                DataTable dt = DataProvider.GetDataTable(@"select top 1 * from [dbo].[Company] where cname like '%__pre%' order by cname", preDbString);
+                DataTable dt = DataProvider.GetDataTable(@"select top 1 * from [dbo].[Company] where cname like '%\_\_pre%' escape '\' order by cname", preDbString);
                 if (dt.Rows.Count > 0)
                 {
                     List<SqlParameter> plist = new List<SqlParameter>();

@@ -109,6 +109,18 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void CreateUserLeavesACompanyWithPreInItsName()
+        {
+            var real = "xypre" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var account = f.Client<IAccountService>();
+            string msg;
+            int cid;
+            Assert.True(account.CreateUser("alice", "pa", "a@example.com", out msg, real), msg);
+            Assert.True(account.CreateUser("bob", "pb", "b@example.com", out msg, "co" + Guid.NewGuid().ToString("N").Substring(0, 10)), msg);
+            Assert.True(account.Login("alice", "pa", real, out cid));
+        }
+
+        [Fact]
         public void LoginRefusesAWrongPassword()
         {
             int cid;
