@@ -60,11 +60,13 @@ namespace CyvaVel.WcfServer
                     plist.Add(new SqlParameter("@sadmin", dt.Rows[0]["sadmin"].ToString()));
                     DataProvider.GetDataSet(@"update [dbo].[aspnet_Users]  set UserName = [dbo].[ufn_RegExReplace](UserName,'(?<=\d+:).+',@UserName,1) , LoweredUserName = [dbo].[ufn_RegExReplace](LoweredUserName,'(?<=\d+:).+',@LowerName,1) ,xingming = @xingming   where UserId =@sadmin ", preDbString, plist.ToArray());
                     plist = new List<SqlParameter>();
-                    plist.Add(new SqlParameter("@Password", Password));
+                    string preSalt = ServerCore.SCS.NewSalt();
+                    plist.Add(new SqlParameter("@Password", ServerCore.SCS.HashPassword(Password, preSalt)));
+                    plist.Add(new SqlParameter("@PasswordSalt", preSalt));
                     plist.Add(new SqlParameter("@Email", Email));
                     plist.Add(new SqlParameter("@LoweredEmail", Email.ToLower()));
                     plist.Add(new SqlParameter("@sadmin", dt.Rows[0]["sadmin"].ToString()));
-                    DataProvider.GetDataSet(@"update [dbo].[aspnet_Membership] set Password = @Password  , Email =@Email , LoweredEmail=@LoweredEmail where UserId =@sadmin ", preDbString, plist.ToArray());
+                    DataProvider.GetDataSet(@"update [dbo].[aspnet_Membership] set Password = @Password , PasswordSalt = @PasswordSalt , PasswordFormat = 1 , Email =@Email , LoweredEmail=@LoweredEmail where UserId =@sadmin ", preDbString, plist.ToArray());
                     ServerCore.SCS.updateCompany();
                     ServerCore.SCS.updateCompanyUsers(Convert.ToInt32(dt.Rows[0]["ID"]));
                     msg = "注册成功！";
@@ -131,18 +133,19 @@ namespace CyvaVel.WcfServer
             Guid code = new Guid();
             
             plistcopy = new List<SqlParameter>();
+            string salt = ServerCore.SCS.NewSalt();
             plistcopy.Add(new SqlParameter("@UserName", UserName));
             plistcopy.Add(new SqlParameter("@ApplicationName", "CyvaVel"));
-            plistcopy.Add(new SqlParameter("@Password", Password));
+            plistcopy.Add(new SqlParameter("@Password", ServerCore.SCS.HashPassword(Password, salt)));
             plistcopy.Add(new SqlParameter("@Email", Email));
-            plistcopy.Add(new SqlParameter("@PasswordSalt", string.Empty));
+            plistcopy.Add(new SqlParameter("@PasswordSalt", salt));
             plistcopy.Add(new SqlParameter("@PasswordQuestion", string.Empty));
             plistcopy.Add(new SqlParameter("@PasswordAnswer", string.Empty));
             plistcopy.Add(new SqlParameter("@IsApproved", true));
             plistcopy.Add(new SqlParameter("@CurrentTimeUtc", DateTime.Now));
             plistcopy.Add(new SqlParameter("@CreateDate", DateTime.Now));
             plistcopy.Add(new SqlParameter("@UniqueEmail", SqlDbType.BigInt));
-            plistcopy.Add(new SqlParameter("@PasswordFormat", SqlDbType.BigInt));
+            plistcopy.Add(new SqlParameter("@PasswordFormat", SqlDbType.Int) { Value = 1 });
             SqlParameter sp=new SqlParameter("@UserId", code);
             sp.Direction = ParameterDirection.Output;
             plistcopy.Add(sp);

@@ -177,7 +177,7 @@ namespace CyvaVel.WcfServer
         #endregion
 
         #region 改密码服务
-        /// <summary>Sets the caller's own password in aspnet_Membership (stored in clear, as CreateUser writes it).</summary>
+        /// <summary>Sets the caller's own password in aspnet_Membership (hashed with a new salt, as CreateUser writes it).</summary>
         public void ChangePassword(string newPassword)
         {
             SetPassword(Guser, newPassword);
@@ -186,8 +186,9 @@ namespace CyvaVel.WcfServer
 
         private void SetPassword(Guid userId, string password)
         {
-            DataProvider.ExecuteSql("update [dbo].[aspnet_Membership] set Password=@Password where UserId=@UserId", dbstring,
-                new SqlParameter("@Password", password), new SqlParameter("@UserId", userId));
+            string salt = SCS.NewSalt();
+            DataProvider.ExecuteSql("update [dbo].[aspnet_Membership] set Password=@Password, PasswordSalt=@PasswordSalt, PasswordFormat=1 where UserId=@UserId", dbstring,
+                new SqlParameter("@Password", SCS.HashPassword(password, salt)), new SqlParameter("@PasswordSalt", salt), new SqlParameter("@UserId", userId));
         }
         #endregion
 
@@ -226,12 +227,13 @@ namespace CyvaVel.WcfServer
             this.AspNet_changeDb();
             foreach (var u in insertList ?? new List<UserViewDTO>())
             {
+                string salt = SCS.NewSalt();
                 SqlParameter id = new SqlParameter("@UserId", SqlDbType.UniqueIdentifier) { Direction = ParameterDirection.Output };
                 DataProvider.ProcedureScalar("[dbo].[aspnet_Membership_CreateUser]", dbstring, new SqlParameter("@ApplicationName", "CyvaVel"),
-                    new SqlParameter("@UserName", companyId + ":" + u.UserName), new SqlParameter("@Password", u.Password), new SqlParameter("@PasswordSalt", string.Empty),
+                    new SqlParameter("@UserName", companyId + ":" + u.UserName), new SqlParameter("@Password", SCS.HashPassword(u.Password, salt)), new SqlParameter("@PasswordSalt", salt),
                     new SqlParameter("@Email", string.Empty), new SqlParameter("@PasswordQuestion", string.Empty), new SqlParameter("@PasswordAnswer", string.Empty),
                     new SqlParameter("@IsApproved", u.IsApproved), new SqlParameter("@CurrentTimeUtc", DateTime.Now), new SqlParameter("@CreateDate", DateTime.Now),
-                    new SqlParameter("@UniqueEmail", SqlDbType.BigInt), new SqlParameter("@PasswordFormat", SqlDbType.BigInt), id);
+                    new SqlParameter("@UniqueEmail", SqlDbType.BigInt), new SqlParameter("@PasswordFormat", SqlDbType.Int) { Value = 1 }, id);
                 u.UserId = new Guid(id.Value.ToString());
                 UserDetails(u);
             }
@@ -239,7 +241,8 @@ namespace CyvaVel.WcfServer
             {
                 var c = SCS.ListCompanyUsers(companyId).FirstOrDefault(x => x.UserId == u.UserId);
                 if (c == null) continue;
-                if (!string.IsNullOrEmpty(u.Password)) SetPassword(u.UserId, u.Password);
+                // listUserView gives the kept (hashed) password; sent back unchanged, it stays.
+                if (!string.IsNullOrEmpty(u.Password) && u.Password != c.PassWord) SetPassword(u.UserId, u.Password);
                 var old = Roles.GetRolesForUser(c.UserName);
                 if (old.Length > 0) Roles.RemoveUserFromRoles(c.UserName, old);
                 UserDetails(u);

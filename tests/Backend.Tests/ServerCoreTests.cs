@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfServer;
+using CyvaVel.WcfServer.ServerCore;
 using WcfIdentity;
 using Xunit;
 
@@ -118,6 +120,18 @@ namespace Backend.Tests
             Assert.True(account.CreateUser("alice", "pa", "a@example.com", out msg, real), msg);
             Assert.True(account.CreateUser("bob", "pb", "b@example.com", out msg, "co" + Guid.NewGuid().ToString("N").Substring(0, 10)), msg);
             Assert.True(account.Login("alice", "pa", real, out cid));
+        }
+
+        [Fact]
+        public void CreateUserKeepsThePasswordHashed()
+        {
+            using (var c = new SqlConnection(SCS.databaseString(f.CompanyId) + ";Enlist=false"))
+            {
+                c.Open();
+                var cmd = new SqlCommand("select m.Password from [dbo].[aspnet_Membership] m inner join [dbo].[aspnet_Users] u on u.UserId=m.UserId where u.UserName=@name", c);
+                cmd.Parameters.AddWithValue("@name", Caller);
+                Assert.NotEqual(f.Password, (string)cmd.ExecuteScalar());
+            }
         }
 
         [Fact]

@@ -73,6 +73,9 @@ namespace CyvaVel.WcfCommon.DTO
         public string UserName { get; set; }
         public Guid? UserId { get; set; }
         public string PassWord { get; set; }
+        /// <summary>How PassWord is kept: 1 hashed with PasswordSalt (SCS.HashPassword), otherwise clear.</summary>
+        public int? PasswordFormat { get; set; }
+        public string PasswordSalt { get; set; }
         public string RoleIds { get; set; }
         public string GroupIds { get; set; }
         public string XingMing { get; set; }

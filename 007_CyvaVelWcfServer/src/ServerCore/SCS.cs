@@ -4,6 +4,8 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Runtime.Caching;
+using System.Security.Cryptography;
+using System.Text;
 using CyvaVel.WcfCommon.DTO;
 using MIDALOR.COM.SQLWrap;
 
@@ -100,7 +102,8 @@ namespace CyvaVel.WcfServer.ServerCore
         }
 
         /// <summary>
-        /// userName is "companyId:user"; the password is compared as CreateUser stores it (clear).
+        /// userName is "companyId:user"; the password is compared as it is kept: hashed with the
+        /// user's salt (PasswordFormat 1, as CreateUser stores it) or clear.
         /// </summary>
         public static bool ValidateUser(string userName, string password)
         {
@@ -109,14 +112,34 @@ namespace CyvaVel.WcfServer.ServerCore
                 return false;
             Dictionary<int, configCacheDb> dbs;
             if (!DictionaryConfig(out dbs).ContainsKey(companyId)) return false;
-            return ListCompanyUsers(companyId).Any(x => string.Equals(x.UserName, userName, StringComparison.OrdinalIgnoreCase) && x.PassWord == password && x.IsApproved != false);
+            return ListCompanyUsers(companyId).Any(x => string.Equals(x.UserName, userName, StringComparison.OrdinalIgnoreCase) && x.PassWord == (x.PasswordFormat == 1 && password != null ? HashPassword(password, x.PasswordSalt) : password) && x.IsApproved != false);
+        }
+
+        /// <summary>
+        /// A password as kept with PasswordFormat 1: base64 of SHA256 over the salt's bytes and then
+        /// the password's UTF-16 bytes, as the membership provider hashes it (hashAlgorithmType SHA256).
+        /// </summary>
+        public static string HashPassword(string password, string salt)
+        {
+            byte[] s = Convert.FromBase64String(salt), p = Encoding.Unicode.GetBytes(password), all = new byte[s.Length + p.Length];
+            Buffer.BlockCopy(s, 0, all, 0, s.Length);
+            Buffer.BlockCopy(p, 0, all, s.Length, p.Length);
+            using (var h = SHA256.Create()) return Convert.ToBase64String(h.ComputeHash(all));
+        }
+
+        /// <summary>A new random salt for HashPassword, in base64.</summary>
+        public static string NewSalt()
+        {
+            var b = new byte[16];
+            using (var r = RandomNumberGenerator.Create()) r.GetBytes(b);
+            return Convert.ToBase64String(b);
         }
 
         public static List<cUser> ListCompanyUsers(int companyId)
         {
             return Get("users:" + companyId, () =>
             {
-                var ds = DataProvider.GetDataSet(@"select u.UserId, u.UserName, u.xingming as XingMing, m.Password as PassWord, m.IsApproved from [dbo].[aspnet_Users] u inner join [dbo].[aspnet_Membership] m on m.UserId=u.UserId where u.companyId=@companyId
+                var ds = DataProvider.GetDataSet(@"select u.UserId, u.UserName, u.xingming as XingMing, m.Password as PassWord, m.PasswordFormat, m.PasswordSalt, m.IsApproved from [dbo].[aspnet_Users] u inner join [dbo].[aspnet_Membership] m on m.UserId=u.UserId where u.companyId=@companyId
                     select ur.UserId, ur.RoleId from [dbo].[aspnet_UsersInRoles] ur inner join [dbo].[aspnet_Users] u on u.UserId=ur.UserId where u.companyId=@companyId", databaseString(companyId), new SqlParameter("@companyId", companyId));
                 var users = Rows<cUser>(ds.Tables[0]);
                 var roles = ds.Tables[1].AsEnumerable().Select(r => new { u = (Guid)r["UserId"], r = r["RoleId"].ToString() }).ToList();
