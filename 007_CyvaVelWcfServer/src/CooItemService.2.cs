@@ -102,10 +102,9 @@ namespace CyvaVel.WcfServer
         }
         private bool CheckPageAuth(int pageId)
         {
-            // Role match is a case-insensitive substring test of roleId within Grole, so roleId 1
-            // also matches a Grole containing "12"; returns false when no auth row has this
-            // pageId.
-            return SCS.ListCompanyPageAuth(companyId).Any(x => x.pageId == pageId && Grole.ToLower().Contains(x.roleId.ToString().ToLower()));
+            // Role match is a case-insensitive comparison of roleId with each of the ids in Grole;
+            // returns false when no auth row has this pageId.
+            return SCS.ListCompanyPageAuth(companyId).Any(x => x.pageId == pageId && Grole.ToLower().Split(',').Contains(x.roleId.ToString().ToLower()));
         }
         /// <summary>
         /// Creates the items in category cateId; returns string.Empty, or why nothing was created.

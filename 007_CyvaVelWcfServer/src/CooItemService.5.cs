@@ -85,7 +85,7 @@ namespace CyvaVel.WcfServer
             foreach (var s in cat.Where(an => an.itemSpecial == true).Select(an=>an.entityId).ToList())
             {
                 var rr = Grole.ToLower();
-                if (s != null && rr.Contains(s.ToString().ToLower()))
+                if (s != null && rr.Split(',').Contains(s.ToString().ToLower()))
                 {
                     hasBaseItemSrole = true;
                     break;

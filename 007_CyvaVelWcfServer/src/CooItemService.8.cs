@@ -83,13 +83,12 @@ namespace CyvaVel.WcfServer
             bool hasAuth = false;
 
             var auths = ServerCore.SCS.ListCompanyItemAuth(companyId, categoryId);
-            // Looks for a non-local auth entry whose groupId text occurs, case-insensitively,
-            // inside Grole. For example, groupId 35 grants access when Grole contains 35. The
-            // first hit stops the loop.
+            // Looks for a non-local auth entry whose groupId is, case-insensitively, one of the
+            // ids in Grole. The first hit stops the loop.
             foreach (var grole in auths.Where(p => p.isLocal == false && p.groupId != null).Select(p => p.groupId).ToList())
             {
                 var userGrole = Grole.ToLower();
-                if (grole.HasValue && userGrole.Contains(grole.ToString().ToLower()))
+                if (grole.HasValue && userGrole.Split(',').Contains(grole.ToString().ToLower()))
                 {
                     hasAuth = true;
                     break;
