@@ -244,11 +244,11 @@ namespace CyvaVel.WcfServer
                 var tempDc = new   Dictionary<int, int>();
                 for (int i2 = 0; i2 < clear0.Count; i2++)
                 {
-                    tempDc.Add(Convert.ToInt32(clear0[i2].Groups[3].Value) , Convert.ToInt32(clear0[i2].Groups[1].Value));
+                    tempDc[Convert.ToInt32(clear0[i2].Groups[3].Value)] = Convert.ToInt32(clear0[i2].Groups[1].Value);
                 }
 
 
-                var removeIndexDupe = tempDc.Where(an => !fids.Contains(an.Key)).Select(an=>an.Key).ToList();
+                var removeIndexDupe = tempDc.Where(an => !fids.Contains(an.Value)).Select(an=>an.Key).ToList();
                 foreach (var a in removeIndexDupe)
                 {
                    rretPattern2 = System.Text.RegularExpressions.Regex.Replace(rretPattern2, @"\[\d+\]\s+\{" + a + @"\}", "1=1");

@@ -354,16 +354,16 @@ namespace CyvaVel.WcfServer
                 for (int j = 0; j < mats.Count; j++)
                 {
 
-                    // Keyed by placeholder number, with the pattern id as value. Placeholder
-                    // numbers must be unique in the template, since Add throws on a repeated key.
-                    matSC.Add(Convert.ToInt32(mats[j].Groups[3].Value), Convert.ToInt32(mats[j].Groups[1].Value));
+                    // Keyed by placeholder number, with the pattern id as value. A placeholder
+                    // number used again in the template keeps one entry.
+                    matSC[Convert.ToInt32(mats[j].Groups[3].Value)] = Convert.ToInt32(mats[j].Groups[1].Value);
 
                 }
                 var fids = listSC.Select(p => p.patternId).Distinct().ToList();
 
-                // For every template pattern that no search condition uses, a piece of the form
-                // "[digits] {id}" is replaced with 1=1, so that clause always holds.
-                foreach (var itemId in matSC.Where(f => !fids.Contains(f.Value)).Select(k => k.Value).ToList())
+                // For every template pattern that no search condition uses, its piece of the form
+                // "[digits] {placeholder}" is replaced with 1=1, so that clause always holds.
+                foreach (var itemId in matSC.Where(f => !fids.Contains(f.Value)).Select(k => k.Key).ToList())
                 {
                     jsql = Regex.Replace(jsql, "\\[\\d+\\]\\s+\\{" + itemId + "\\}", "1=1");
                 }
