@@ -644,7 +644,7 @@ namespace CyvaVel.WcfServer
                                 break;
                             case 15:
 
-                                    rrrr += " a" + j + ".status >0 ";
+                                    rrrr += " and a" + j + ".status >0 ";
                                 
 
                                 break;

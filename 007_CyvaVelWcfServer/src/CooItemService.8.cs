@@ -588,7 +588,7 @@ namespace CyvaVel.WcfServer
                             case 15:
                                 // For joined items, the status check is appended as plain text
                                 // without a parameter.
-                                showPats = showPats + " a" + jpatId + ".status >0 ";
+                                showPats = showPats + " and a" + jpatId + ".status >0 ";
                                 break;
                             case 5:
                             case 7:
