@@ -724,7 +724,7 @@ namespace CyvaVel.WcfServer
                     strAuth += string.IsNullOrWhiteSpace(strAuth) ? " aa.userGroupSET like '%<" + gid + ":%' + @_p" + dc + " + '%' " : " or   aa.userGroupSET like '%<" + gid + ":%' + @_p" + dc + " + '%' ";
                 }
 
-                strSql = strSql + strAuth + " )";
+                strSql = strSql + (string.IsNullOrWhiteSpace(strAuth) ? " 1=2 " : strAuth) + " )";
             }
 
             if (!CyvaVel.Core.cs.IllegalExpression(strOther) && !otherQuery)

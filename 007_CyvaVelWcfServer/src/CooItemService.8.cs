@@ -675,13 +675,13 @@ namespace CyvaVel.WcfServer
                     {
                         cc++;
                         parameters.Add(Service.common.MakeParaGuid("@_p" + cc, Guser));
-                        sqlupdate = string.IsNullOrWhiteSpace(sqlupdate) ? " aa." + indexMap[gd] + " = @_p" + cc : " or  aa." + indexMap[gd] + " = @_p" + cc;
+                        sqlupdate += string.IsNullOrWhiteSpace(sqlupdate) ? " aa." + indexMap[gd] + " = @_p" + cc : " or  aa." + indexMap[gd] + " = @_p" + cc;
                     }
                     else
                     {
                         cc++;
                         parameters.Add(Service.common.MakePara2("@_p" + cc, Guser.ToString()));
-                        sqlupdate = string.IsNullOrWhiteSpace(sqlupdate) ? " aa.userSET like '%<" + gd + ":@_p" + cc + "%' " : " or   aa.userSET like '%<" + gd + ":@_p" + cc + "%' ";
+                        sqlupdate += string.IsNullOrWhiteSpace(sqlupdate) ? " aa.userSET like '%<" + gd + ":' + @_p" + cc + " + '%' " : " or   aa.userSET like '%<" + gd + ":' + @_p" + cc + " + '%' ";
                     }
                 }
 
@@ -691,12 +691,13 @@ namespace CyvaVel.WcfServer
                 {
                     cc++;
                     parameters.Add(Service.common.MakePara2("@_p" + cc, Guser.ToString()));
-                    sqlupdate = string.IsNullOrWhiteSpace(sqlupdate) ? " aa.userGroupSET like '%<" + gd+":%@_p" + cc + "%' " : " or   aa.userSET like '%<" + gd + ":%@_p" + cc + "%' ";
+                    sqlupdate += string.IsNullOrWhiteSpace(sqlupdate) ? " aa.userGroupSET like '%<" + gd+":%' + @_p" + cc + " + '%' " : " or   aa.userGroupSET like '%<" + gd + ":%' + @_p" + cc + " + '%' ";
                 
                 }
 
-                // Closes the block opened with 2=2.
-                sqlStr = sqlStr + sqlupdate + " )";
+                // Closes the block opened with 2=2; the entries, when there are any, are joined
+                // to it as one or-group.
+                sqlStr = sqlStr + (string.IsNullOrWhiteSpace(sqlupdate) ? "" : " and (" + sqlupdate + " )") + " )";
             }
 
 
