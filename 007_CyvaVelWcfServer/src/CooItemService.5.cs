@@ -880,7 +880,7 @@ namespace CyvaVel.WcfServer
 
             // 关联分类元素
             var columnAuths = SCS.ListColumnAuth(companyId);
-            var roleIds = Grole.Split(',').Select(an => Guid.Parse(an)).ToList();
+            var roleIds = Grole.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(an => Guid.Parse(an)).ToList();
             columnAuths = columnAuths.Where(an => roleIds.Any(r => r == an.roleId)).ToList();
 
             foreach (var jid in listviewjoins.Select(an => an.joinCategoryId).Distinct().ToList())
@@ -912,7 +912,7 @@ namespace CyvaVel.WcfServer
                         }
                         else
                         {
-                            join.baseId = el00.Where(an => an.ID == subCooItemRet[f].rootId).ToList()[0].indexId;
+                            join.baseId = el00.Where(an => an.ID == subCooItemRet[f].rootId).Select(an => an.indexId).FirstOrDefault();
                         }
                         join.joinCategoryId = subCooItemRet[f].categoryId;
                         join.joinId = subCooItemRet[f].indexId;
