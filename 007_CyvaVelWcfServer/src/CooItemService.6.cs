@@ -197,10 +197,10 @@ namespace CyvaVel.WcfServer
                                         attids.Add(Convert.ToInt32(matches[i].Groups[1].Value));
                                     }
                                     var rets = new List<AttachmentDTO>();
-                                    // Keeps this item's attachments whose IDs are not among those
+                                    // Keeps this item's attachments whose IDs are among those
                                     // listed for this pattern. The slot is set only if at least
                                     // one remains.
-                                    rets = listAttachments.Where(x => x.itemId == currentCi.ID && !attids.Contains(x.ID)).ToList();
+                                    rets = listAttachments.Where(x => x.itemId == currentCi.ID && attids.Contains(x.ID)).ToList();
 
                                     if (rets.Count > 0)
                                     {
