@@ -18,15 +18,18 @@ namespace Backend.Tests
     /// category 1 has a string field, an int field kept in column i0, float, date, bool and user fields kept in tags,
     /// a text field no role may read, an int field kept in a tag and a date field kept in column d0; category 2 has a label field
     /// and a date field kept in its column d0;
-    /// pages 1, 2 and 3 (whose event sums [qty]) are open to boss's role, which may read every row, while
-    /// ann's role reads the rows whose user field holds her.
+    /// pages 1, 2 and 3 (whose event sums [qty]) are open to boss's role, which may read and group every row (its item
+    /// auth row names it as role and group), while
+    /// ann's role reads the rows whose user field holds her; cal has no role. Category 1 also has an attachments
+    /// field and a second user field; page 6 has an auth row without a role; the page events of pages 4 and 5
+    /// (ids Unused and Twice) are WHERE templates.
     /// </summary>
     public class CooItemFixture : IDisposable
     {
         public const string Base = "http://127.0.0.1:18762/";
         private readonly List<ServiceHost> hosts = new List<ServiceHost>();
         public readonly string Company = "ci" + Guid.NewGuid().ToString("N").Substring(0, 10);
-        public int CompanyId, Str, Num, Price, Day, Flag, Owner, Secret, Loose, When, Label, Made;
+        public int CompanyId, Str, Num, Price, Day, Flag, Owner, Secret, Loose, When, Label, Made, Files, Helper, Unused, Twice;
         public Guid Ann;
         public string Caller { get { return CompanyId + ":boss"; } }
 
@@ -50,6 +53,7 @@ namespace Backend.Tests
             var reader = Call<IBusinessService, string>(s => s.CreateRoles("reader", "Reader"));
             Call<IBusinessService, int>(s => { s.BulkAdapterUsers(new List<UserViewDTO> { new UserViewDTO { UserName = "ann", Password = "pw", xingming = "Ann", IsApproved = true, roles = reader } }, null, null); return 0; });
             Ann = SCS.ListCompanyUsers(CompanyId).First(x => x.UserName == CompanyId + ":ann").UserId.Value;
+            Call<IBusinessService, int>(s => { s.BulkAdapterUsers(new List<UserViewDTO> { new UserViewDTO { UserName = "cal", Password = "pw", xingming = "Cal", IsApproved = true } }, null, null); return 0; });
             using (var c = new SqlConnection(SCS.databaseString(CompanyId) + ";Enlist=false"))
             {
                 c.Open();
@@ -66,14 +70,19 @@ namespace Backend.Tests
                 When = scalar("insert into [dbo].[CooItemPattern] (companyId, categoryId, pTypeId, isSortStatistic) values (" + CompanyId + ", 1, 6, 0) select SCOPE_IDENTITY()");
                 Label = scalar("insert into [dbo].[CooItemPattern] (companyId, categoryId, pTypeId, isSortStatistic) values (" + CompanyId + ", 2, 5, -1) select SCOPE_IDENTITY()");
                 Made = scalar("insert into [dbo].[CooItemPattern] (companyId, categoryId, pTypeId, isSortStatistic) values (" + CompanyId + ", 2, 6, 0) select SCOPE_IDENTITY()");
+                Files = tagged(10);
+                Helper = tagged(12);
+                Unused = scalar("insert into [dbo].[CooPageEvent] (companyId, pageId, eventSource) values (" + CompanyId + ", 4, 'and ([" + Str + "] {1} and [" + Num + "] {2})') select SCOPE_IDENTITY()");
+                Twice = scalar("insert into [dbo].[CooPageEvent] (companyId, pageId, eventSource) values (" + CompanyId + ", 5, 'and ([" + Str + "] {1} or [" + Str + "] {1})') select SCOPE_IDENTITY()");
+                scalar("insert into [dbo].[CooPageAuth] (pageId, companyId, categoryId) values (6, " + CompanyId + ", 1) select 0");
                 scalar("insert into [dbo].[CooItemAuth] (companyId, categoryId, RoleId, userPatternId, isReadable) values (" + CompanyId + ", 1, '" + reader + "', " + Owner + ", 1) select 0");
                 scalar("insert into [dbo].[CooItemColumnAuth] (patternId, isReadable, companyId, categoryId, roleId) values (" + Str + ", 1, " + CompanyId + ", 1, '" + reader + "') select 0");
                 foreach (var page in new[] { 1, 2, 3 }) scalar("insert into [dbo].[CooPageAuth] (pageId, roleId, companyId, categoryId) values (" + page + ", '" + role + "', " + CompanyId + ", 1) select 0");
                 scalar("insert into [dbo].[CooPageEvent] (companyId, pageId, eventSource) values (" + CompanyId + ", 2, '__server.stamp();') select 0");
                 scalar("insert into [dbo].[CooPageEvent] (companyId, pageId, eventSource) values (" + CompanyId + ", 3, 'sum([qty]) as total') select 0");
                 scalar("insert into [dbo].[CooPage] (companyId, categoryId) values (" + CompanyId + ", 1) select 0");
-                scalar("insert into [dbo].[CooItemAuth] (companyId, categoryId, RoleId, isReadable) values (" + CompanyId + ", 1, '" + role + "', 1) select 0");
-                foreach (var p in new[] { Str, Num, Price, Day, Flag, Owner, Loose, When }) scalar("insert into [dbo].[CooItemColumnAuth] (patternId, isReadable, isEditable, companyId, categoryId, roleId) values (" + p + ", 1, 1, " + CompanyId + ", 1, '" + role + "') select 0");
+                scalar("insert into [dbo].[CooItemAuth] (companyId, categoryId, RoleId, groupId, isReadable) values (" + CompanyId + ", 1, '" + role + "', '" + role + "', 1) select 0");
+                foreach (var p in new[] { Str, Num, Price, Day, Flag, Owner, Loose, When, Files }) scalar("insert into [dbo].[CooItemColumnAuth] (patternId, isReadable, isEditable, companyId, categoryId, roleId) values (" + p + ", 1, 1, " + CompanyId + ", 1, '" + role + "') select 0");
             }
         }
 
@@ -379,6 +388,91 @@ namespace Backend.Tests
                 var groups = f.Call(c => c.ListCooItemGroup(new List<SearchCondition> { Sc(f.Str, 5, 1, "ug-pine"), joined }, 1, new List<CooViewJoinDTO>(), 1, 0, 100, new List<GroupCondition> { new GroupCondition { patternId = f.Label, pTypeId = 5 }, new GroupCondition { pTypeId = 0, orderType = 1 } }));
                 Assert.Equal(@"{""v0"":""cone"",""v1"":1}", groups.Single());
             }
+        }
+
+        [Fact]
+        public void AStatusConditionOnAJoinedCategoryIsAddedToTheOtherConditions()
+        {
+            var joined = Pine("us-pine").Concat(new[] { new SearchCondition { patternId = f.Label, pTypeId = 15, otherCategoryId = 2 } }).Where(x => x.pTypeId != 6);
+            Dictionary<string, string> ret2;
+            var page = f.Call(c => c.ListCooItem(new[] { Sc(f.Str, 5, 1, "us-pine") }.Concat(joined).ToList(), 1, 1, 50, SCS.ListCompanyCategoryPatterns(f.CompanyId, 1), new List<CooViewJoinDTO> { new CooViewJoinDTO { categoryId = 1, joinCategoryId = 2 } }, out ret2, 1, 0));
+            Assert.Equal(1, page.itemCount);
+            var groups = f.Call(c => c.ListCooItemGroup(new[] { Sc(f.Str, 5, 1, "us-pine") }.Concat(joined).ToList(), 1, new List<CooViewJoinDTO>(), 1, 0, 100, new List<GroupCondition> { new GroupCondition { patternId = f.Label, pTypeId = 5 }, new GroupCondition { pTypeId = 0, orderType = 1 } }));
+            Assert.Equal(@"{""v0"":""cone"",""v1"":1}", groups.Single());
+        }
+
+        [Fact]
+        public void AUserWithoutGroupAccessGroupsOnlyTheRowsWhoseUserFieldHoldsHim()
+        {
+            var boss = SCS.ListCompanyUsers(f.CompanyId).First(x => x.UserName == f.Caller).UserId.Value;
+            Create(Item("ga-mine", 1), new ItemValuePair(f.Owner, 12, f.Ann.ToString()));
+            Create(Item("ga-other", 1));
+            Create(Item("ga-help", 1), new ItemValuePair(f.Owner, 12, boss.ToString()), new ItemValuePair(f.Helper, 12, f.Ann.ToString()));
+            Func<string, string> groups = user => string.Join(" ", f.Call(c => c.ListCooItemGroup(new List<SearchCondition> { Sc(f.Str, 5, 6, "ga-") }, 1, new List<CooViewJoinDTO>(), 1, 0, 100, new List<GroupCondition> { new GroupCondition { patternId = f.Str, pTypeId = 5, orderType = 1 }, new GroupCondition { pTypeId = 0, orderType = 2 } }), user).OrderBy(x => x));
+            Assert.Equal(@"{""v0"":""ga-mine"",""v1"":1}", groups("ann"));
+            Assert.Equal(@"{""v0"":""ga-help"",""v1"":1} {""v0"":""ga-mine"",""v1"":1} {""v0"":""ga-other"",""v1"":1}", groups("boss"));
+        }
+
+        [Fact]
+        public void ACategoryWithoutItemAuthListsNothingToAUserWithoutItsRole()
+        {
+            Dictionary<string, string> ret2;
+            Assert.Equal(0, f.Call(c => c.ListCooItem(new List<SearchCondition>(), 2, 1, 50, SCS.ListCompanyCategoryPatterns(f.CompanyId, 2), new List<CooViewJoinDTO>(), out ret2, 1, 0)).itemCount);
+        }
+
+        [Fact]
+        public void AUserWithoutRolesListsTheRowsWhoseUserFieldHoldsHim()
+        {
+            Create("nr-none", 1);
+            Assert.Equal("", Names("nr-", "cal"));
+        }
+
+        [Fact]
+        public void AListWithTheTreeOfItsCategoryTakesAnItemWhoseParentIsOffThePage()
+        {
+            Create("rt-trunk", 1);
+            Create("rt-twig", 1);
+            int trunk = IndexId("rt-trunk"), twig = IndexId("rt-twig");
+            Assert.True(f.Call(c => c.UpdateCooItem(new ListItemValuePair { categoryId = 1, itemId = twig, list = new List<ItemValuePair> { new ItemValuePair(0, 18, trunk) } }, 1)));
+            Dictionary<string, string> ret2;
+            var page = f.Call(c => c.ListCooItem(new List<SearchCondition> { Sc(f.Str, 5, 1, "rt-twig") }, 1, 1, 50, SCS.ListCompanyCategoryPatterns(f.CompanyId, 1), new List<CooViewJoinDTO> { new CooViewJoinDTO { categoryId = 1, joinCategoryId = 1, nRelation = 1 } }, out ret2, 1, 0));
+            Assert.Equal(1, page.itemCount);
+        }
+
+        [Fact]
+        public void APageTemplateKeepsItsConditionsAndDropsTheClausesNoConditionNames()
+        {
+            Create("tp-fig", 1);
+            Create("tp-yew", 2);
+            var byName = Sc(f.Str, 5, 1, "tp-fig");
+            byName.findex = 1;
+            Dictionary<string, string> ret2;
+            foreach (var template in new[] { 4, 5 })
+                Assert.Equal(1, f.Call(c => c.ListCooItem(new List<SearchCondition> { byName }, 1, 1, 50, SCS.ListCompanyCategoryPatterns(f.CompanyId, 1), new List<CooViewJoinDTO>(), out ret2, 1, template)).itemCount);
+            foreach (var template in new[] { f.Unused, f.Twice })
+                Assert.Equal(@"{""v0"":""tp-fig"",""v1"":1}", f.Call(c => c.ListCooItemGroup(new List<SearchCondition> { byName }, 1, new List<CooViewJoinDTO>(), 1, template, 100, new List<GroupCondition> { new GroupCondition { patternId = f.Str, pTypeId = 5 }, new GroupCondition { pTypeId = 0, orderType = 1 } })).Single());
+        }
+
+        [Fact]
+        public void AnAttachmentsFieldShowsTheAttachmentsItLists()
+        {
+            Func<string, int> attach = name => Convert.ToInt32(Db("insert into [dbo].[Attachment] (companyId, Filename) values (@co, @name) select SCOPE_IDENTITY()", name));
+            var listed = attach("listed.txt");
+            var other = attach("other.txt");
+            Create(Item("at-box", 1), new ItemValuePair(f.Files, 10, listed));
+            var id = Convert.ToInt32(Db("select ID from [dbo].[CooItem] where companyId=@co and stringSET like @tag", "at-box"));
+            Db("update [dbo].[Attachment] set itemId=" + id + " where ID in (" + listed + ", " + other + ")", "");
+            List<CooItemJoinDTO> joins;
+            Dictionary<int, List<string>> sub;
+            var detail = f.Call(c => c.DetailCooItem(id, 1, out joins, out sub));
+            Assert.Contains("listed.txt", detail);
+            Assert.DoesNotContain("other.txt", detail);
+        }
+
+        [Fact]
+        public void APageAuthRowWithoutARoleOpensThePageToNoRole()
+        {
+            Assert.Equal("no page auth", f.Call(c => c.bulkCreateItem(new List<ListItemValuePair> { Item("x", 1) }, 1, 6)));
         }
 
         [Fact]
