@@ -300,26 +300,25 @@ namespace Backend.Tests
             }
         }
 
-        [Fact]
-        public void ExcelReplaceWrapFillsTheTemplateForOneRecordAndItsList()
+        // A record <code> of a new category with two items (fig with the image <img>, plum) in a child
+        // category, and the GETDATA of its page 50 with the list on page 51; files go under dir.
+        GETDATA Order(string code, string img, string moreItems = "")
         {
             var rnd = new Random();
             int main = rnd.Next(100000, 999999), child = main + 1;
             MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("create table CyvaVel_" + main + " (ID int identity(1,1) primary key, [status] int, server_identity uniqueidentifier, c1 nvarchar(max))", Conn);
             MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("create table CyvaVel_" + child + " (ID int identity(1,1) primary key, [status] int, server_identity uniqueidentifier, c11 nvarchar(max), c12 decimal(18,2), c13 uniqueidentifier, c14 uniqueidentifier)", Conn);
             Guid rec = Guid.NewGuid(), att = Guid.NewGuid();
-            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("insert into CyvaVel_" + main + " ([status], server_identity, c1) values (1, @r, 'A12')", Conn, new System.Data.SqlClient.SqlParameter("@r", rec));
-            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("insert into CyvaVel_" + child + " ([status], server_identity, c11, c12, c13, c14) values (1, newid(), 'fig', 3, @r, @a), (1, newid(), 'plum', 4.5, @r, null), (0, newid(), 'gone', 1, @r, null)", Conn,
+            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("insert into CyvaVel_" + main + " ([status], server_identity, c1) values (1, @r, @c)", Conn, new System.Data.SqlClient.SqlParameter("@r", rec), new System.Data.SqlClient.SqlParameter("@c", code));
+            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("insert into CyvaVel_" + child + " ([status], server_identity, c11, c12, c13, c14) values (1, newid(), 'fig', 3, @r, @a), (1, newid(), 'plum', 4.5, @r, null)" + moreItems, Conn,
                 new System.Data.SqlClient.SqlParameter("@r", rec), new System.Data.SqlClient.SqlParameter("@a", att));
-            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("insert into Attachment (Filename, FilePath, companyId, att_identity) values ('a.png', '1/img/a.png', 1, @a)", Conn, new System.Data.SqlClient.SqlParameter("@a", att));
-            string fs = dir + Path.DirectorySeparatorChar;
+            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("insert into Attachment (Filename, FilePath, companyId, att_identity) values (@f, '1/img/' + @f, 1, @a)", Conn, new System.Data.SqlClient.SqlParameter("@a", att), new System.Data.SqlClient.SqlParameter("@f", img));
             Directory.CreateDirectory(Path.Combine(dir, "1", "temp"));
             Directory.CreateDirectory(Path.Combine(dir, "1", "img"));
             using (var bmp = new System.Drawing.Bitmap(4, 3))
-                bmp.Save(Path.Combine(dir, "1", "img", "a.png"), System.Drawing.Imaging.ImageFormat.Png);
-            Template(fs + "tpl.xlsx", new[] { "Order {code}", "", "" }, new[] { "{item}", "{qty}", "" }, new[] { "", "", "" }, new[] { "", "", "" }, new[] { "total", "", "" });
+                bmp.Save(Path.Combine(dir, "1", "img", img), System.Drawing.Imaging.ImageFormat.Png);
             var configs = ZentevioTests.Gd(Conn, 1, false).configurations;
-            configs.Add(new CooConfigurationDTO { configuration_key = "fileServer", configuration_value = fs });
+            configs.Add(new CooConfigurationDTO { configuration_key = "fileServer", configuration_value = dir + Path.DirectorySeparatorChar });
             var gd = new GETDATA(new object[] { new Dictionary<string, object> { { "configurations", configs }, { "zentevioCrossProcessInit", false }, { "pageId", (int?)50 },
                 { "pages", new List<CooPageDTO> { new CooPageDTO { ID = 50, categoryId = main }, new CooPageDTO { ID = 51, parentId = 50, categoryId = child, pageType = 1 } } },
                 { "elements", new List<CooPageElementDTO> { new CooPageElementDTO { pageId = 50, patternId = 1 }, new CooPageElementDTO { pageId = 51, patternId = 11 }, new CooPageElementDTO { pageId = 51, patternId = 12 } } } } });
@@ -327,6 +326,15 @@ namespace Backend.Tests
                 new CooItemPatternDTO { ID = 11, categoryId = child, pName = "item", pTypeId = 5 }, new CooItemPatternDTO { ID = 12, categoryId = child, pName = "qty", pTypeId = 4 },
                 new CooItemPatternDTO { ID = 13, categoryId = child, pTypeId = 23 }, new CooItemPatternDTO { ID = 14, categoryId = child, pTypeId = 11 } };
             gd.viewJoins = new List<CooViewJoinDTO> { new CooViewJoinDTO { v_categoryId = child, baseId = 13 } };
+            return gd;
+        }
+
+        [Fact]
+        public void ExcelReplaceWrapFillsTheTemplateForOneRecordAndItsList()
+        {
+            string fs = dir + Path.DirectorySeparatorChar;
+            var gd = Order("A12", "a.png", ", (0, newid(), 'gone', 1, @r, null)");
+            Template(fs + "tpl.xlsx", new[] { "Order {code}", "", "" }, new[] { "{item}", "{qty}", "" }, new[] { "", "", "" }, new[] { "", "", "" }, new[] { "total", "", "" });
             string message = null;
             var tpl = Newtonsoft.Json.Linq.JObject.FromObject(new { startRowIndex = 2, endRowIndex = 4, referPatId = 13, mergeTxtColumnMap = "0:11", baseFormula = "B{0}*2", baseSum = "C{0}", fileId = 1, mergeImageColumnMap = "3:14" });
 
@@ -348,20 +356,8 @@ namespace Backend.Tests
         [Fact]
         public void ExcelReplaceWrapDropsMergesOfRemovedRowsAndTakesAValuedFormulaCellNoWidthsAndAGroupWithoutImage()
         {
-            var rnd = new Random();
-            int main = rnd.Next(100000, 999999), child = main + 1;
-            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("create table CyvaVel_" + main + " (ID int identity(1,1) primary key, [status] int, server_identity uniqueidentifier, c1 nvarchar(max))", Conn);
-            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("create table CyvaVel_" + child + " (ID int identity(1,1) primary key, [status] int, server_identity uniqueidentifier, c11 nvarchar(max), c12 decimal(18,2), c13 uniqueidentifier, c14 uniqueidentifier)", Conn);
-            Guid rec = Guid.NewGuid(), att = Guid.NewGuid();
-            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("insert into CyvaVel_" + main + " ([status], server_identity, c1) values (1, @r, 'B7')", Conn, new System.Data.SqlClient.SqlParameter("@r", rec));
-            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("insert into CyvaVel_" + child + " ([status], server_identity, c11, c12, c13, c14) values (1, newid(), 'fig', 3, @r, @a), (1, newid(), 'plum', 4.5, @r, null)", Conn,
-                new System.Data.SqlClient.SqlParameter("@r", rec), new System.Data.SqlClient.SqlParameter("@a", att));
-            MIDALOR.COM.SQLWrap.DataProvider.ExecuteSql("insert into Attachment (Filename, FilePath, companyId, att_identity) values ('b.png', '1/img/b.png', 1, @a)", Conn, new System.Data.SqlClient.SqlParameter("@a", att));
             string fs = dir + Path.DirectorySeparatorChar;
-            Directory.CreateDirectory(Path.Combine(dir, "1", "temp"));
-            Directory.CreateDirectory(Path.Combine(dir, "1", "img"));
-            using (var bmp = new System.Drawing.Bitmap(4, 3))
-                bmp.Save(Path.Combine(dir, "1", "img", "b.png"), System.Drawing.Imaging.ImageFormat.Png);
+            var gd = Order("B7", "b.png");
             Template(fs + "tpl.xlsx", new[] { "Order {code}", "", "" }, new[] { "{item}", "{qty}", "" }, new[] { "", "", "" }, new[] { "", "", "" }, new[] { "", "", "" }, new[] { "total", "", "" });
             // No column widths, merges inside the removed rows 4 to 5 and below them, and a value in the formula cell C2.
             using (var doc = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open(fs + "tpl.xlsx", true))
@@ -376,15 +372,6 @@ namespace Backend.Tests
                 c2.CellValue = new DocumentFormat.OpenXml.Spreadsheet.CellValue("0");
                 ws.Save();
             }
-            var configs = ZentevioTests.Gd(Conn, 1, false).configurations;
-            configs.Add(new CooConfigurationDTO { configuration_key = "fileServer", configuration_value = fs });
-            var gd = new GETDATA(new object[] { new Dictionary<string, object> { { "configurations", configs }, { "zentevioCrossProcessInit", false }, { "pageId", (int?)50 },
-                { "pages", new List<CooPageDTO> { new CooPageDTO { ID = 50, categoryId = main }, new CooPageDTO { ID = 51, parentId = 50, categoryId = child, pageType = 1 } } },
-                { "elements", new List<CooPageElementDTO> { new CooPageElementDTO { pageId = 50, patternId = 1 }, new CooPageElementDTO { pageId = 51, patternId = 11 }, new CooPageElementDTO { pageId = 51, patternId = 12 } } } } });
-            gd.pats = new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 1, categoryId = main, pName = "code", pTypeId = 5 },
-                new CooItemPatternDTO { ID = 11, categoryId = child, pName = "item", pTypeId = 5 }, new CooItemPatternDTO { ID = 12, categoryId = child, pName = "qty", pTypeId = 4 },
-                new CooItemPatternDTO { ID = 13, categoryId = child, pTypeId = 23 }, new CooItemPatternDTO { ID = 14, categoryId = child, pTypeId = 11 } };
-            gd.viewJoins = new List<CooViewJoinDTO> { new CooViewJoinDTO { v_categoryId = child, baseId = 13 } };
             string message = null;
             var tpl = Newtonsoft.Json.Linq.JObject.FromObject(new { startRowIndex = 2, endRowIndex = 5, referPatId = 0, mergeTxtColumnMap = "0:11", baseFormula = "B{0}*2", baseSum = "C{0}", fileId = 1, mergeImageColumnMap = "3:14" });
 
