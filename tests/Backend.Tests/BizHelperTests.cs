@@ -231,7 +231,7 @@ namespace Backend.Tests
 
             var outDt = CacheStatusLookup.coo_object(args, dt, new List<KeyValuePair<int, int>> { new KeyValuePair<int, int>(7, 13) });
 
-            Assert.Equal(0, outDt.Columns.Count);
+            Assert.Empty(outDt.Columns);
         }
 
         [Fact]
