@@ -201,10 +201,10 @@ namespace Backend.Tests
 
             Assert.Equal("select  1 as tempxxx,c31 from CyvaVel_3", sql);
         }
-        [Fact]
-        public void MappingResourceWritesAnAttachmentPathAsAJsonString()
+        // A table whose attachment field __c3 holds one attachment at a path with backslashes and
+        // quotes, after mappingResource.
+        static DataTable MappedAttachment(GETDATA gd)
         {
-            var gd = Gd("", 1, false);
             var att = Guid.NewGuid().ToString();
             var dt = new DataTable();
             dt.Columns.Add("__c3");
@@ -212,8 +212,13 @@ namespace Backend.Tests
             var attDic = new Dictionary<string, string> { { att, @"C:\files\a ""b"".png" } };
             var userDic = new Dictionary<string, string>();
             var statusDic = new Dictionary<int, string>();
-
             gd.mappingResource(new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 3, pTypeId = 11 } }, dt, ref attDic, ref userDic, ref statusDic);
+            return dt;
+        }
+        [Fact]
+        public void MappingResourceWritesAnAttachmentPathAsAJsonString()
+        {
+            var dt = MappedAttachment(Gd("", 1, false));
 
             Assert.Equal(@"C:\files\a ""b"".png", (string)Newtonsoft.Json.Linq.JObject.Parse((string)dt.Rows[0]["__c3"])["FilePath"]);
         }
@@ -223,14 +228,7 @@ namespace Backend.Tests
             var configs = Gd("", 1, false).configurations;
             configs.Add(new CooConfigurationDTO { configuration_key = "fileServer", configuration_value = "http://files" });
             var gd = new GETDATA(new object[] { new Dictionary<string, object> { { "configurations", configs }, { "zentevioCrossProcessInit", false } } });
-            var att = Guid.NewGuid().ToString();
-            var dt = new DataTable();
-            dt.Columns.Add("__c3");
-            dt.Rows.Add(att);
-            var attDic = new Dictionary<string, string> { { att, @"C:\files\a ""b"".png" } };
-            var userDic = new Dictionary<string, string>();
-            var statusDic = new Dictionary<int, string>();
-            gd.mappingResource(new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 3, pTypeId = 11 } }, dt, ref attDic, ref userDic, ref statusDic);
+            var dt = MappedAttachment(gd);
 
             var row = (Newtonsoft.Json.Linq.JObject)gd.replace_datatable(dt).Single();
 
