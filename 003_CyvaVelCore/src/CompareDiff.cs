@@ -47,12 +47,11 @@ namespace CyvaVel.Core
             IEnumerable<PropertyInfo> sourceProperties = source.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => !p.GetIndexParameters().Any()).Where(p => p.CanRead && p.CanWrite).Where(p => !p.GetGetMethod().IsVirtual);
             foreach (PropertyInfo property in sourceProperties)
             {
-                string propertyName = property.Name;
                 object oSource = property.GetValue(source, null);
-                PropertyInfo property2 = target.GetType().GetProperty(property.Name, BindingFlags.Public | BindingFlags.Instance);
+                PropertyInfo targetProperty = target.GetType().GetProperty(property.Name, BindingFlags.Public | BindingFlags.Instance);
                 // The lookup is by name on the target's type; since the types match or the target
                 // derives from the source, the property is expected to exist.
-                object oTarget = property2.GetValue(target, null);
+                object oTarget = targetProperty.GetValue(target, null);
                 if (oSource == null && oTarget != null)
                 {
                     return false;
@@ -79,7 +78,6 @@ namespace CyvaVel.Core
 
             foreach (PropertyInfo property in sourceProperties)
             {
-                string propertyName = property.Name;
                 object oValue = property.GetValue(source, null);
                 string targetName = string.Empty;
                 // A property with no underscore, or with one only at index 0, falls through to a
@@ -93,80 +91,80 @@ namespace CyvaVel.Core
                     switch (property.Name.Substring(pos))
                     {
                         case "_G":
-                            PropertyInfo property2G = target.GetType().GetProperty(targetName, BindingFlags.Public | BindingFlags.Instance);
-                            if (null != property2G && property2G.CanWrite)
+                            PropertyInfo targetPropertyG = target.GetType().GetProperty(targetName, BindingFlags.Public | BindingFlags.Instance);
+                            if (null != targetPropertyG && targetPropertyG.CanWrite)
                             {
                                 object oNew = property.GetValue(source, null);
                                 Guid newG = Guid.Empty;
                                 if (null != oNew)
                                     newG = new Guid(oNew.ToString());
-                                property2G.SetValue(target, newG, null);
+                                targetPropertyG.SetValue(target, newG, null);
                             }
                             break;
                         case "_NG":
-                            PropertyInfo property2NG = target.GetType().GetProperty(targetName, BindingFlags.Public | BindingFlags.Instance);
-                            if (null != property2NG && property2NG.CanWrite)
+                            PropertyInfo targetPropertyNG = target.GetType().GetProperty(targetName, BindingFlags.Public | BindingFlags.Instance);
+                            if (null != targetPropertyNG && targetPropertyNG.CanWrite)
                             {
                                 object oNew = property.GetValue(source, null);
                                 Guid? newNG = null;
                                 if (null != oNew)
                                     newNG = new Guid(oNew.ToString());
-                                property2NG.SetValue(target, newNG, null);
+                                targetPropertyNG.SetValue(target, newNG, null);
                             }
                             break;
                         case "_NB":
-                            PropertyInfo property2NB = target.GetType().GetProperty(targetName, BindingFlags.Public | BindingFlags.Instance);
-                            if (null != property2NB && property2NB.CanWrite)
+                            PropertyInfo targetPropertyNB = target.GetType().GetProperty(targetName, BindingFlags.Public | BindingFlags.Instance);
+                            if (null != targetPropertyNB && targetPropertyNB.CanWrite)
                             {
                                 object oNew = property.GetValue(source, null);
                                 bool? newNB = null;
                                 if (null != oNew)
                                     newNB = Convert.ToBoolean(oNew);
-                                property2NB.SetValue(target, newNB, null);
+                                targetPropertyNB.SetValue(target, newNB, null);
                             }
                             break;
                         case "_NI":
-                            PropertyInfo property2NI = target.GetType().GetProperty(targetName, BindingFlags.Public | BindingFlags.Instance);
-                            if (null != property2NI && property2NI.CanWrite)
+                            PropertyInfo targetPropertyNI = target.GetType().GetProperty(targetName, BindingFlags.Public | BindingFlags.Instance);
+                            if (null != targetPropertyNI && targetPropertyNI.CanWrite)
                             {
                                 object oNew = property.GetValue(source, null);
                                 int? newNI = null;
                                 if (null != oNew)
                                     newNI = Convert.ToInt32(oNew);
-                                property2NI.SetValue(target, newNI, null);
+                                targetPropertyNI.SetValue(target, newNI, null);
                             }
                             break;
                         case "_NS":
-                            PropertyInfo property2NS = target.GetType().GetProperty(targetName, BindingFlags.Public | BindingFlags.Instance);
-                            if (null != property2NS && property2NS.CanWrite)
+                            PropertyInfo targetPropertyNS = target.GetType().GetProperty(targetName, BindingFlags.Public | BindingFlags.Instance);
+                            if (null != targetPropertyNS && targetPropertyNS.CanWrite)
                             {
                                 object oNew = property.GetValue(source, null);
                                 short? newNS = null;
                                 if (null != oNew)
                                     newNS = (short)Convert.ToInt32(oNew);
-                                property2NS.SetValue(target, newNS, null);
+                                targetPropertyNS.SetValue(target, newNS, null);
                             }
                             break;
                         case "_NDT":
-                            PropertyInfo property2NDT = target.GetType().GetProperty(targetName, BindingFlags.Public | BindingFlags.Instance);
-                            if (null != property2NDT && property2NDT.CanWrite)
+                            PropertyInfo targetPropertyNDT = target.GetType().GetProperty(targetName, BindingFlags.Public | BindingFlags.Instance);
+                            if (null != targetPropertyNDT && targetPropertyNDT.CanWrite)
                             {
                                 object oNew = property.GetValue(source, null);
                                 DateTime? newNDT = null;
                                 if (null != oNew)
                                     newNDT = Convert.ToDateTime(oNew);
-                                property2NDT.SetValue(target, newNDT, null);
+                                targetPropertyNDT.SetValue(target, newNDT, null);
                             }
                             break;
                         case "_NDC":
-                            PropertyInfo property2NDC = target.GetType().GetProperty(targetName, BindingFlags.Public | BindingFlags.Instance);
-                            if (null != property2NDC && property2NDC.CanWrite)
+                            PropertyInfo targetPropertyNDC = target.GetType().GetProperty(targetName, BindingFlags.Public | BindingFlags.Instance);
+                            if (null != targetPropertyNDC && targetPropertyNDC.CanWrite)
                             {
                                 object oNew = property.GetValue(source, null);
                                 decimal? newNDC = null;
                                 if (null != oNew)
                                     newNDC = Convert.ToDecimal(oNew);
-                                property2NDC.SetValue(target, newNDC, null);
+                                targetPropertyNDC.SetValue(target, newNDC, null);
                             }
                             break;
 
@@ -175,12 +173,11 @@ namespace CyvaVel.Core
                 }
                 else
                 {
-                    PropertyInfo property2 = target.GetType().GetProperty(property.Name, BindingFlags.Public | BindingFlags.Instance);
+                    PropertyInfo targetProperty = target.GetType().GetProperty(property.Name, BindingFlags.Public | BindingFlags.Instance);
 
-                    if (null != property2 && property2.CanWrite)
+                    if (null != targetProperty && targetProperty.CanWrite)
                     {
-                        object oValue2 = property.GetValue(source, null);
-                        property2.SetValue(target, oValue2, null);
+                        targetProperty.SetValue(target, property.GetValue(source, null), null);
                     }
                 }
 
@@ -194,7 +191,6 @@ namespace CyvaVel.Core
             IEnumerable<PropertyInfo> targetProperties = target.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => !p.GetIndexParameters().Any()).Where(p => p.CanRead && p.CanWrite).Where(p => !p.GetGetMethod().IsVirtual);
             foreach (PropertyInfo property in targetProperties)
             {
-                string targetName = property.Name;
                 string sourceName = string.Empty;
                 int pos = property.Name.LastIndexOf('_');
                 if (pos > 0)
@@ -280,13 +276,12 @@ namespace CyvaVel.Core
             IEnumerable<PropertyInfo> sourceProperties = source.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => !p.GetIndexParameters().Any()).Where(p => p.CanRead && p.CanWrite).Where(p => !p.GetGetMethod().IsVirtual);
             foreach (PropertyInfo property in sourceProperties)
             {
-                string propertyName = property.Name;
                 object oValue = property.GetValue(source, null);
-                PropertyInfo property2 = target.GetType().GetProperty(property.Name, BindingFlags.Public | BindingFlags.Instance);
+                PropertyInfo targetProperty = target.GetType().GetProperty(property.Name, BindingFlags.Public | BindingFlags.Instance);
 
                 // A source property that the target lacks, or cannot write, is skipped silently.
-                if (null != property2 && property2.CanWrite)
-                    property2.SetValue(target, oValue, null);
+                if (null != targetProperty && targetProperty.CanWrite)
+                    targetProperty.SetValue(target, oValue, null);
 
             }
         }
@@ -296,19 +291,19 @@ namespace CyvaVel.Core
         /// </summary>
         public static void CopyDataTableToDTO(DataTable source, object target, int i)
         {
-            foreach (DataColumn coloum in source.Columns)
+            foreach (DataColumn column in source.Columns)
             {
                 // Columns are matched to properties by exact column name; a column with no
                 // matching property is ignored.
-                PropertyInfo property2 = target.GetType().GetProperty(coloum.ColumnName, BindingFlags.Public | BindingFlags.Instance);
+                PropertyInfo targetProperty = target.GetType().GetProperty(column.ColumnName, BindingFlags.Public | BindingFlags.Instance);
 
-                if (null != property2 && property2.CanWrite)
+                if (null != targetProperty && targetProperty.CanWrite)
                 {
-                    object val = source.Rows[i][coloum.ColumnName];
+                    object val = source.Rows[i][column.ColumnName];
                     // DBNull becomes null, so nullable or reference target properties get null; a
                     // non-nullable value-type property gets its default value.
                     if (val == DBNull.Value) val = null;
-                    property2.SetValue(target, val, null);
+                    targetProperty.SetValue(target, val, null);
 
                 }
 
