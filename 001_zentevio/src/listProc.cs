@@ -50,15 +50,15 @@ namespace zentevio
 			if (search_db != null)
 			{
 				List<Guid?> ids = new List<Guid?>();
-				List<SqlParameter> parameter = new List<SqlParameter>();
+				List<SqlParameter> parameters = new List<SqlParameter>();
 				// The search text is wrapped in % for a substring LIKE match and passed as a
 				// parameter, not spliced into the SQL; % or _ typed by the user still act as
 				// wildcards.
-				parameter.Add(new SqlParameter("@key", "%" + search_db.val1 + "%"));
+				parameters.Add(new SqlParameter("@key", "%" + search_db.val1 + "%"));
 				DataSet ds = DataProvider.GetDataSet(
 				@"
 		select aa.c31 from CyvaVel_3 aa left join CyvaVel_4 bb on aa.c32 = bb.server_identity		
-		where  bb.c41 like @key and aa.status>0", gd.getConfig("db_conn"), parameter.ToArray());
+		where  bb.c41 like @key and aa.status>0", gd.getConfig("db_conn"), parameters.ToArray());
 				// An empty match list still yields one ID (Guid.Empty), so the replacement filter
 				// matches nothing instead of being dropped or matching everything.
 				if (ds.Tables[0].Rows.Count == 0)
@@ -93,12 +93,12 @@ namespace zentevio
 			if (search_db != null)
 			{
 				List<Guid?> ids = new List<Guid?>();
-				List<SqlParameter> parameter = new List<SqlParameter>();
-				parameter.Add(new SqlParameter("@key", "%" + search_db.val1 + "%"));
+				List<SqlParameter> parameters = new List<SqlParameter>();
+				parameters.Add(new SqlParameter("@key", "%" + search_db.val1 + "%"));
 				DataSet ds = DataProvider.GetDataSet(
 				@"
 		select aa.c74 from CyvaVel_7 aa left join CyvaVel_4 bb on aa.c75 = bb.server_identity		
-		where  bb.c41 like @key and aa.status>0", gd.getConfig("db_conn"), parameter.ToArray());
+		where  bb.c41 like @key and aa.status>0", gd.getConfig("db_conn"), parameters.ToArray());
 				if (ds.Tables[0].Rows.Count == 0)
 				{
 					ids.Add(Guid.Empty);
@@ -130,12 +130,12 @@ namespace zentevio
 			if (search_db != null)
 			{
 				List<Guid?> ids = new List<Guid?>();
-				List<SqlParameter> parameter = new List<SqlParameter>();
-				parameter.Add(new SqlParameter("@key", "%" + search_db.val1 + "%"));
+				List<SqlParameter> parameters = new List<SqlParameter>();
+				parameters.Add(new SqlParameter("@key", "%" + search_db.val1 + "%"));
 				DataSet ds = DataProvider.GetDataSet(
 				@"
 		select aa.c74 from CyvaVel_7 aa left join CyvaVel_4 bb on aa.c75 = bb.server_identity		
-		where  bb.c41 like @key and aa.status>0", gd.getConfig("db_conn"), parameter.ToArray());
+		where  bb.c41 like @key and aa.status>0", gd.getConfig("db_conn"), parameters.ToArray());
 				if (ds.Tables[0].Rows.Count == 0)
 				{
 					ids.Add(Guid.Empty);
