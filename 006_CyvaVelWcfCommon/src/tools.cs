@@ -8,11 +8,8 @@
  */
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.Core;
-using System.Data.SqlClient;
-using System.Web.Security;
 
 namespace CyvaVel.WcfCommon
 {
@@ -113,8 +110,8 @@ namespace CyvaVel.WcfCommon
                         // skipped.
                         if (!item.val1.ToString().IsDateTIme())//只是为了验证输入是否正确
                         {
-                            DateTime typeres;
-                            if (!DateTime.TryParse(item.val1.ToString(), out typeres))
+                            DateTime parsedDate;
+                            if (!DateTime.TryParse(item.val1.ToString(), out parsedDate))
                             {
                                 continue;
                             }
@@ -163,7 +160,7 @@ namespace CyvaVel.WcfCommon
             {
                 case 1://bit
                     // "True" or "False" in any case, or an int (1 or 0) as text.
-                    parameters.Add(u, Convert.ToBoolean(sc.val1.ToString().IsInt() ? (object)Convert.ToInt32(sc.val1) : sc.val1));
+                    parameters.Add(u, Convert.ToBoolean(sc.val1.ToString().IsInt() ? Convert.ToInt32(sc.val1) : sc.val1));
                     // Only 4 (&& !=) and 14 (|| !=) are distinct here; every other operation, 11
                     // included, gives && ==.
                     switch (sc.operation)
@@ -215,9 +212,9 @@ namespace CyvaVel.WcfCommon
                             // parameter, and 2=1 is a false seed for the OR chain. For val1 "3,5"
                             // the clause is, spacing aside, && ( 2=1 || S7.C3 == 3 || S7.C3 == 5
                             // ).
-                            string[] adf = sc.val1.ToString().Split(',');
+                            string[] andItems = sc.val1.ToString().Split(',');
                             whereSTR += " &&  ( 2=1 ";
-                            foreach (var item in adf)
+                            foreach (var item in andItems)
                             {
                                 whereSTR += "  ||  S" + CategoryCode + ".C" + sc.patternId + " == " + item;
                             }
@@ -242,11 +239,11 @@ namespace CyvaVel.WcfCommon
                             whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + " <=  @" + u + " ";
                             break;
                         case 15:
-                            string[] adff = sc.val1.ToString().Split(',');
+                            string[] orItems = sc.val1.ToString().Split(',');
                             whereSTR += " ||  ( 2=1 ";
-                            foreach (var item in adff)
+                            foreach (var item in orItems)
                             {
-                                whereSTR += "  ||  S" + CategoryCode + ".C" + sc.patternId + " == " + item + "";
+                                whereSTR += "  ||  S" + CategoryCode + ".C" + sc.patternId + " == " + item;
                             }
                             whereSTR += " )";
                             break;
@@ -316,9 +313,9 @@ namespace CyvaVel.WcfCommon
                     break;
 
                 case 12://Guid
-                    // A list val1 leaves gv as Guid.Empty; only the single-value operations use
+                    // A list val1 leaves guidValue as Guid.Empty; only the single-value operations use
                     // @u.
-                    dynamic gv = sc.val1.ToString().IsGuid() ? new Guid(sc.val1.ToString()) : Guid.Empty;
+                    dynamic guidValue = sc.val1.ToString().IsGuid() ? new Guid(sc.val1.ToString()) : Guid.Empty;
                     switch (sc.operation)
                     {
                         case 1:
@@ -330,9 +327,9 @@ namespace CyvaVel.WcfCommon
                         case 5:
                             // Each item becomes a double-quoted literal in the text rather than a
                             // Guid parameter.
-                            string[] als = sc.val1.ToString().Split(',');
+                            string[] andGuids = sc.val1.ToString().Split(',');
                             whereSTR += " &&  ( 2=1 ";
-                            foreach (var item in als)
+                            foreach (var item in andGuids)
                             {
                                 whereSTR += "  ||  S" + CategoryCode + ".C" + sc.patternId + " == \"" + item + "\" ";
                             }
@@ -345,9 +342,9 @@ namespace CyvaVel.WcfCommon
                             whereSTR += "  || S" + CategoryCode + ".C" + sc.patternId + "  !=  @" + u + " ";
                             break;
                         case 15:
-                            string[] alalas = sc.val1.ToString().Split(',');
+                            string[] orGuids = sc.val1.ToString().Split(',');
                             whereSTR += " ||  ( 2=1 ";
-                            foreach (var item in alalas)
+                            foreach (var item in orGuids)
                             {
                                 whereSTR += "  ||  S" + CategoryCode + ".C" + sc.patternId + " == \"" + item + "\" ";
                             }
@@ -359,7 +356,7 @@ namespace CyvaVel.WcfCommon
                         case 12: break;
                         case 13: break;
                     }
-                    parameters.Add(u, gv);
+                    parameters.Add(u, guidValue);
 
                     break;
                 case 5://string
@@ -373,9 +370,9 @@ namespace CyvaVel.WcfCommon
                             whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  == @" + u + " ";
                             break;
                         case 5:
-                            string[] ass = sc.val1.ToString().Split(',');
+                            string[] andTexts = sc.val1.ToString().Split(',');
                             whereSTR += " &&  ( 2=1 ";
-                            foreach (var item in ass)
+                            foreach (var item in andTexts)
                             {
                                 // Embedded quotes are doubled before quoting: val1 a"b,c gives
                                 // S7.C3 == "a""b" and S7.C3 == "c". A comma inside a wanted value
@@ -477,9 +474,9 @@ namespace CyvaVel.WcfCommon
                         // The list form ignores operation, always joins with &&, inlines each item
                         // and compares the same column as above. For val1 "4,9" the clause is,
                         // spacing aside, && ( 2=1 || S7.C3 == 4 || S7.C3 == 9 ).
-                        string[] aasass = sc.val1.ToString().Split(',');
+                        string[] ints = sc.val1.ToString().Split(',');
                         whereSTR += " &&  ( 2=1 ";
-                        foreach (var item in aasass)
+                        foreach (var item in ints)
                         {
                             whereSTR += "  ||  S" + CategoryCode + "." + cname + " == " + item + " ";
                         }
@@ -494,12 +491,12 @@ namespace CyvaVel.WcfCommon
                     // Both sides are wrapped in commas, so for column "12,5" the test
                     // ",12,5,".Contains(",5,") is true, while item 1 gives ",1," and is false.
                     // Items are inlined inside the quotes.
-                    string[] asd = sc.val1.ToString().Split(',');
+                    string[] guids = sc.val1.ToString().Split(',');
                     whereSTR += " &&  ( 2=1 ";
-                    foreach (var item in asd)
+                    foreach (var item in guids)
                     {
-                        string ka = "\"," + item + ",\"";
-                        whereSTR += "  ||  (\",\"+S" + CategoryCode + ".C" + sc.patternId + " +\",\").Contains( " + ka + " )";
+                        string wrappedItem = "\"," + item + ",\"";
+                        whereSTR += "  ||  (\",\"+S" + CategoryCode + ".C" + sc.patternId + " +\",\").Contains( " + wrappedItem + " )";
                     }
                     whereSTR += " )";
                     // The whole val1 string is stored under u, though the clause never names @u.
@@ -508,12 +505,12 @@ namespace CyvaVel.WcfCommon
                     break;
                 case 20:
                     // pTypeId 20 builds the same any-element test as 19.
-                    string[] asdb = sc.val1.ToString().Split(',');
+                    string[] ids = sc.val1.ToString().Split(',');
                     whereSTR += " &&  ( 2=1 ";
-                    foreach (var item in asdb)
+                    foreach (var item in ids)
                     {
-                        string ka = "\"," + item + ",\"";
-                        whereSTR += "  ||  (\",\"+S" + CategoryCode + ".C" + sc.patternId + " +\",\").Contains( " + ka + " )";
+                        string wrappedItem = "\"," + item + ",\"";
+                        whereSTR += "  ||  (\",\"+S" + CategoryCode + ".C" + sc.patternId + " +\",\").Contains( " + wrappedItem + " )";
                     }
                     whereSTR += " )";
                     parameters.Add(u, Convert.ToString(sc.val1));
@@ -531,15 +528,15 @@ namespace CyvaVel.WcfCommon
                         // val2 is read as "root,depth": "4,2" gives && S7.rootId == 4 && S7.depth
                         // <= 2, both inlined after Convert.ToInt32. A root of 0 or less adds no
                         // root test, and a missing or non-int second part adds no depth limit.
-                        string[] vk = sc.val2.ToString().Split(',');
-                        if (vk.Length >= 1 && vk[0].IsInt() && Convert.ToInt32(vk[0]) > 0)
+                        string[] rootAndDepth = sc.val2.ToString().Split(',');
+                        if (rootAndDepth.Length >= 1 && rootAndDepth[0].IsInt() && Convert.ToInt32(rootAndDepth[0]) > 0)
                         {
-                            whereSTR += " && S" + CategoryCode + ".rootId  == " + Convert.ToInt32(vk[0]) + " ";
+                            whereSTR += " && S" + CategoryCode + ".rootId  == " + Convert.ToInt32(rootAndDepth[0]) + " ";
                         }
                         //深度限定
-                        if (vk.Length > 1 && vk[1].IsInt())
+                        if (rootAndDepth.Length > 1 && rootAndDepth[1].IsInt())
                         {
-                            whereSTR += " && S" + CategoryCode + ".depth  <=  " + Convert.ToInt32(vk[1]) + " ";
+                            whereSTR += " && S" + CategoryCode + ".depth  <=  " + Convert.ToInt32(rootAndDepth[1]) + " ";
                         }
                         // Stores val1 as text even though neither clause uses @u. When val1 is set
                         // but not an int and val2 is null, neither a clause nor a value is added.
