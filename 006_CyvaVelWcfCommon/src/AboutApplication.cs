@@ -4,8 +4,6 @@ using System.ServiceModel;
 using System.Data;
 using System.IO;
 using CyvaVel.WcfCommon.DTO;
-using System.Web.Security;
-using System.Collections.Concurrent;
 
 namespace CyvaVel.WcfCommon
 {

@@ -2,8 +2,6 @@
  * checkItem returns true for every cid, null included, and never writes msg, so callers always see
  * the item as valid.
  */
-using CyvaVel.Core;
-using System.Data.SqlClient;
 namespace CyvaVel.WcfCommon
 {
   public   static  class CheckData

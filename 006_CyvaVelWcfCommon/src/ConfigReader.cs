@@ -1,5 +1,3 @@
-using CyvaVel.WcfCommon;
-
 namespace CyvaVel.WcfCommon
 {
     /// <summary>

@@ -1,8 +1,3 @@
-using System.ServiceModel;
-using System.ServiceModel.Description;
-using System.ServiceModel.Dispatcher;
-using System.ServiceModel.Channels;
-using System.Web.Security;
 namespace CyvaVel.WcfCommon
 {
     /// <summary>
