@@ -72,8 +72,7 @@ namespace zentevio
             var newRepeat_until = repeat_until.HasValue ? (long?)((DateTime)repeat_until).ToUniversalTime().Subtract(new DateTime(1970, 1, 1)).TotalSeconds : null;
             // The placeholder lets attendees go into the JSON as raw text instead of as a quoted
             // string. The caller must pass a valid JSON array, such as "[]".
-            var newAttendees = "<<attendees>>";
-            var newa = new
+            var request = new
             {
                 schedule = new
                 {
@@ -81,7 +80,7 @@ namespace zentevio
                 organizer,
                 start_time = newStart_time,
                 end_time = newEnd_time,
-                attendees = newAttendees,
+                attendees = "<<attendees>>",
                 summary,
                 description,
                 location,
@@ -99,14 +98,13 @@ namespace zentevio
             };
             // The placeholders are replaced only after serializing. Each one matches only with its
             // surrounding quotes, so the quotes must stay in the search text.
-            string reqStr = Newtonsoft.Json.JsonConvert.SerializeObject(newa);
+            string reqStr = Newtonsoft.Json.JsonConvert.SerializeObject(request);
             // A null or empty attendees value removes the whole value and leaves the JSON invalid.
             reqStr=reqStr.Replace("\"<<attendees>>\"", attendees);
             reqStr = reqStr.Replace("\"<<repeat_day_of_week>>\"", repeat_day_of_week);
             reqStr = reqStr.Replace("\"<<repeat_day_of_month>>\"", repeat_day_of_month);
             string url = string.Format("https://qyapi.weixin.qq.com/cgi-bin/oa/schedule/update?access_token={0}", access_token);
-            var rsp = MIDALOR.COM.HTTPHelper.M.PostJSON(url, reqStr);
-            return rsp;
+            return MIDALOR.COM.HTTPHelper.M.PostJSON(url, reqStr);
         }
         /// <summary>
         /// Shorter overload: uses the same defaults as the short scheduleupdate, plus the given
@@ -168,9 +166,8 @@ namespace zentevio
             var newStart_time = start_time.HasValue ? (long?)((DateTime)start_time).ToUniversalTime().Subtract(new DateTime(1970, 1, 1)).TotalSeconds : null;
             var newEnd_time = end_time.HasValue ? (long?)((DateTime)end_time).ToUniversalTime().Subtract(new DateTime(1970, 1, 1)).TotalSeconds : null;
             var newRepeat_until = repeat_until.HasValue ? (long?)((DateTime)repeat_until).ToUniversalTime().Subtract(new DateTime(1970, 1, 1)).TotalSeconds : null;
-            var newAttendees = "<<attendees>>";
             // Like update, add nests every field under a "schedule" object.
-            var newa = new
+            var request = new
             {
                 schedule = new
                 {
@@ -178,7 +175,7 @@ namespace zentevio
                     organizer,
                     start_time = newStart_time,
                     end_time = newEnd_time,
-                    attendees = newAttendees,
+                    attendees = "<<attendees>>",
                     summary,
                     description,
                     location,
@@ -196,13 +193,12 @@ namespace zentevio
             };
             // Each placeholder is swapped for the caller's raw JSON text. The arrays must already
             // be valid JSON.
-            string reqStr = Newtonsoft.Json.JsonConvert.SerializeObject(newa);
+            string reqStr = Newtonsoft.Json.JsonConvert.SerializeObject(request);
             reqStr=reqStr.Replace("\"<<attendees>>\"", attendees);
             reqStr = reqStr.Replace("\"<<repeat_day_of_week>>\"", repeat_day_of_week);
             reqStr = reqStr.Replace("\"<<repeat_day_of_month>>\"", repeat_day_of_month);
             string url = string.Format("https://qyapi.weixin.qq.com/cgi-bin/oa/schedule/add?access_token={0}", access_token);
-            var rsp = MIDALOR.COM.HTTPHelper.M.PostJSON(url, reqStr);
-            return rsp;
+            return MIDALOR.COM.HTTPHelper.M.PostJSON(url, reqStr);
         }
         /// <summary>
         /// Shorter overload: the calendar is not read-only and uses color #FF3030.
@@ -231,8 +227,8 @@ namespace zentevio
         {
             // A C# member cannot be named readonly, so the code serializes read_only and renames
             // it afterwards.
-            var a = new { calendar = new { cal_id, read_only, summary, color, description, shares = "<<shares>>" } };
-            string reqStr = Newtonsoft.Json.JsonConvert.SerializeObject(a);
+            var request = new { calendar = new { cal_id, read_only, summary, color, description, shares = "<<shares>>" } };
+            string reqStr = Newtonsoft.Json.JsonConvert.SerializeObject(request);
             // The shares text goes in as raw JSON, so it must be an array, such as "[]".
             reqStr = reqStr.Replace("\"<<shares>>\"", shares);
             // This replaces every "read_only" in the text, including any inside summary,
@@ -240,8 +236,7 @@ namespace zentevio
             reqStr = reqStr.Replace("read_only", "readonly");
             //9、更新日历
             string url = string.Format("https://qyapi.weixin.qq.com/cgi-bin/oa/calendar/update?access_token={0}", access_token);
-            var rsp = MIDALOR.COM.HTTPHelper.M.PostJSON(url, reqStr);
-            return rsp;
+            return MIDALOR.COM.HTTPHelper.M.PostJSON(url, reqStr);
         }
         public static string calendaradd(string access_token,
                                          string summary, 
@@ -253,7 +248,7 @@ namespace zentevio
             string color)
         {
             // As for update, the fields are nested under "calendar".
-            var a = new
+            var request = new
             {
                 calendar = new
                 {
@@ -266,14 +261,13 @@ namespace zentevio
                     shares = "<<shares>>"
                 }
             };
-            string reqStr = Newtonsoft.Json.JsonConvert.SerializeObject(a);
+            string reqStr = Newtonsoft.Json.JsonConvert.SerializeObject(request);
             reqStr = reqStr.Replace("\"<<shares>>\"", shares);
             // The rename runs after the shares splice, so text inside shares is renamed too.
             reqStr=reqStr.Replace("read_only", "readonly");
             //8、新建日历
             string url = string.Format("https://qyapi.weixin.qq.com/cgi-bin/oa/calendar/add?access_token={0}", access_token);
-            var rsp = MIDALOR.COM.HTTPHelper.M.PostJSON(url, reqStr);
-            return rsp;
+            return MIDALOR.COM.HTTPHelper.M.PostJSON(url, reqStr);
         }
         /// <summary>
         /// Shorter overload: not read-only, not set as default, color #FF3030.
@@ -293,10 +287,9 @@ namespace zentevio
         {
             // Only the text message body is built here. Whatever msgtype says, content always goes
             // under "text".
-            var a = new { touser, toparty, totag, msgtype, agentid, text = new { content }, safe, enable_id_trans, enable_duplicate_check, duplicate_check_interval };
+            var request = new { touser, toparty, totag, msgtype, agentid, text = new { content }, safe, enable_id_trans, enable_duplicate_check, duplicate_check_interval };
             string strURL = string.Format("https://qyapi.weixin.qq.com/cgi-bin/message/send?access_token={0}", access_token);
-            string result = MIDALOR.COM.HTTPHelper.M.PostJSON(strURL, Newtonsoft.Json.JsonConvert.SerializeObject(a));
-            return result;
+            return MIDALOR.COM.HTTPHelper.M.PostJSON(strURL, Newtonsoft.Json.JsonConvert.SerializeObject(request));
         }
         public static string messagesend(string access_token, string touser, int agentid, string content)
         {
@@ -311,8 +304,7 @@ namespace zentevio
             string url = string.Format("https://qyapi.weixin.qq.com/cgi-bin/user/simplelist?access_token={0}&department_id={1}&fetch_child={2}", access_token, department_id, fetch_child);
 
             //2、使用Get的方式提交请求   
-            string rsp = MIDALOR.COM.HTTPHelper.M.Get(url);
-            return rsp;
+            return MIDALOR.COM.HTTPHelper.M.Get(url);
         }
         /// <summary>
         /// The token is cached per corp and apiId, so different apps under the same corp keep
@@ -321,25 +313,25 @@ namespace zentevio
         public static string gettoken(string CacheName, string sCorpid,string sCorpSecret,string apiId)
         {         
             Cache cache = NCache.InitializeCache(CacheName);
-            string rValue = (string)cache.Get(sCorpid+"_"+apiId+"_access_token");
+            string accessToken = (string)cache.Get(sCorpid+"_"+apiId+"_access_token");
             // This 3600 is overwritten whenever a token is fetched. It is only the fallback value.
             int expires_in = 3600;//默认1hr后失效
             // A null, empty or blank cached value starts a new fetch.
-            if (string.IsNullOrWhiteSpace(rValue))
+            if (string.IsNullOrWhiteSpace(accessToken))
             {
                 string url = string.Format("https://qyapi.weixin.qq.com/cgi-bin/gettoken?corpid={0}&corpsecret={1}", sCorpid,  sCorpSecret);
                 string response = MIDALOR.COM.HTTPHelper.M.Get(url);
                 dynamic ret = JsonConvert.DeserializeObject(response);
                 // An error reply (errcode, errmsg, no token) goes back to the caller as it came, uncached.
                 if (ret.access_token == null) return response;
-                rValue = (string)ret.access_token;
+                accessToken = (string)ret.access_token;
                 // The cache entry expires exactly at the platform's expires_in, counted from local
                 // time now.
                 expires_in = (int)ret.expires_in;
-                cache.Insert(sCorpid+"_"+apiId+"_access_token",rValue, DateTime.Now.AddSeconds(expires_in), Cache.NoSlidingExpiration, CacheItemPriority.BelowNormal);
+                cache.Insert(sCorpid+"_"+apiId+"_access_token",accessToken, DateTime.Now.AddSeconds(expires_in), Cache.NoSlidingExpiration, CacheItemPriority.BelowNormal);
             }
 
-            return rValue;
+            return accessToken;
         }
 
         /// <summary>
@@ -351,8 +343,7 @@ namespace zentevio
         public static string WXHttpUploadFile(string url, string path, string fileName)
         {
             HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
-            CookieContainer cookie = new CookieContainer();
-            request.CookieContainer = cookie;
+            request.CookieContainer = new CookieContainer();
             request.AllowAutoRedirect = true;
             request.Method = "POST";
             // The boundary is the current tick count in hex, so two uploads in the same tick share
@@ -393,8 +384,7 @@ namespace zentevio
             //创建读取流
             StreamReader reader = new StreamReader(stream, Encoding.UTF8);
             //读取数据
-            String html = reader.ReadToEnd();
-            return html;
+            return reader.ReadToEnd();
 
         }       
 
