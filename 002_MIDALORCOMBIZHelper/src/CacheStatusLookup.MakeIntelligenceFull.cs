@@ -10,7 +10,7 @@ namespace MIDALOR.COM.BIZHelper
 {
     public partial class CacheStatusLookup
     {
-        private sealed partial class RowIdSetHolder
+        private sealed partial class CellStatusIdFilter
         {
             public List<int> tids;
         }
@@ -28,7 +28,7 @@ namespace MIDALOR.COM.BIZHelper
             var outTable = new DataTable();
             if (listCooItemRet.Count == 0)
                 return outTable;
-            var ItemSource = new CooItemListSource { listCooItemRet = listCooItemRet, listCooItemOther = listCooItemOther, listAttMaps = listAttMaps };
+            var itemSource = new CooItemListSource { listCooItemRet = listCooItemRet, listCooItemOther = listCooItemOther, listAttMaps = listAttMaps };
             var jsonTypes = new List<int?> { 10, 11, 12, 13, 19, 20 };
             var own = pats.Where(x => x.categoryId == listCooItemRet[0].categoryId && jsonTypes.Contains(x.pTypeId)).ToList();
 
@@ -62,7 +62,7 @@ namespace MIDALOR.COM.BIZHelper
 
             foreach (var ci in listCooItemRet)
             {
-                var JoinSelector = new JoinCategorySelector { ItemSource = ItemSource, CurrentItem = ci };
+                var joinSelector = new JoinCategorySelector { ItemSource = itemSource, CurrentItem = ci };
                 var dr = outTable.NewRow();
                 foreach (DataColumn dc in ci.row.Table.Columns)
                 {
@@ -72,25 +72,25 @@ namespace MIDALOR.COM.BIZHelper
 
                 foreach (var p in pats.Where(x => ci.row.Table.Columns.Contains("c" + x.ID)))
                 {
-                    var PatternFilter = new PatternJoinFilter { JoinSelector = JoinSelector, ItemSource = ItemSource, Pattern = p };
-                    var CurrentFilter = new CurrentItemAttachmentFilter { PatternFilter = PatternFilter, JoinSelector = JoinSelector, ItemSource = ItemSource, currentCi = ci };
+                    var patternFilter = new PatternJoinFilter { JoinSelector = joinSelector, ItemSource = itemSource, Pattern = p };
+                    var currentFilter = new CurrentItemAttachmentFilter { PatternFilter = patternFilter, JoinSelector = joinSelector, ItemSource = itemSource, currentCi = ci };
                     string col = "c" + p.ID;
                     string outCol = "__c" + p.ID;
 
                     if (p.categoryId != ci.categoryId)
                     {
-                        var vj = lvjs.FirstOrDefault(PatternFilter.IsPatternJoinMatch);
+                        var vj = lvjs.FirstOrDefault(patternFilter.IsPatternJoinMatch);
                         if (vj == null)
                             continue;
                         CooDataTableList joined;
-                        if (PatternFilter.MatchesPatternJoinCategory(vj))
+                        if (patternFilter.MatchesPatternJoinCategory(vj))
                         {
-                            var BaseIdFilter = new BaseIdCategoryMatcher { CurrentFilter = CurrentFilter, PatternFilter = PatternFilter, JoinSelector = JoinSelector, ItemSource = ItemSource, ViewJoin = vj };
-                            joined = ItemSource.listCooItemOther.FirstOrDefault(BaseIdFilter.MatchesBaseIdCategory);
+                            var baseIdFilter = new BaseIdCategoryMatcher { CurrentFilter = currentFilter, PatternFilter = patternFilter, JoinSelector = joinSelector, ItemSource = itemSource, ViewJoin = vj };
+                            joined = itemSource.listCooItemOther.FirstOrDefault(baseIdFilter.MatchesBaseIdCategory);
                         }
                         else
                         {
-                            joined = ItemSource.listCooItemOther.FirstOrDefault(PatternFilter.MatchesItemCategory);
+                            joined = itemSource.listCooItemOther.FirstOrDefault(patternFilter.MatchesItemCategory);
                         }
                         if (joined != null && joined.row.Table.Columns.Contains(col))
                             dr[outCol] = joined.row[col];
@@ -101,17 +101,17 @@ namespace MIDALOR.COM.BIZHelper
                         continue;
                     object cellValue = ci.row[col];
                     string cell = cellValue == DBNull.Value ? null : cellValue.ToString();
-                    var UserGuidFilter = new UserGuidEqualityFilter { CurrentFilter = CurrentFilter, PatternFilter = PatternFilter, JoinSelector = JoinSelector, ItemSource = ItemSource };
+                    var userGuidFilter = new UserGuidEqualityFilter { CurrentFilter = currentFilter, PatternFilter = patternFilter, JoinSelector = joinSelector, ItemSource = itemSource };
                     switch (p.pTypeId)
                     {
                         case 10:
                             dr[outCol] = "[]";
                             if (cell != null)
                             {
-                                var AttFilter = new AttachmentCategoryFilter { UserGuidFilter = UserGuidFilter, CurrentFilter = CurrentFilter, PatternFilter = PatternFilter, JoinSelector = JoinSelector, ItemSource = ItemSource,
+                                var attFilter = new AttachmentCategoryFilter { UserGuidFilter = userGuidFilter, CurrentFilter = currentFilter, PatternFilter = patternFilter, JoinSelector = joinSelector, ItemSource = itemSource,
                                     attids = cell.Trim(',').Split(',').Select(a => new Guid(a)).ToList() };
-                                var atts = listAtt.SelectMany(ItemSource.AttachmentMapsFor, (h, f) => new AttachmentJoin<AttachmentDTO, AttachmentMapDTO> { h = h, f = f })
-                                    .Where(AttFilter.MatchesAttachmentCategory).Select(a => a.h).Distinct().ToList();
+                                var atts = listAtt.SelectMany(itemSource.AttachmentMapsFor, (h, f) => new AttachmentJoin<AttachmentDTO, AttachmentMapDTO> { h = h, f = f })
+                                    .Where(attFilter.MatchesAttachmentCategory).Select(a => a.h).Distinct().ToList();
                                 dr[outCol] = JsonConvert.SerializeObject(atts);
                             }
                             break;
@@ -119,7 +119,7 @@ namespace MIDALOR.COM.BIZHelper
                             dr[outCol] = "{}";
                             if (cell != null)
                             {
-                                var att = listAtt.FirstOrDefault(CurrentFilter.MatchesAttachmentForCurrent);
+                                var att = listAtt.FirstOrDefault(currentFilter.MatchesAttachmentForCurrent);
                                 if (att != null)
                                     dr[outCol] = JsonConvert.SerializeObject(att);
                             }
@@ -128,8 +128,8 @@ namespace MIDALOR.COM.BIZHelper
                             dr[outCol] = "{}";
                             if (cell != null)
                             {
-                                UserGuidFilter.UserGuid = new Guid(cell);
-                                var user = users.FirstOrDefault(UserGuidFilter.MatchesUserGuidEquality);
+                                userGuidFilter.UserGuid = new Guid(cell);
+                                var user = users.FirstOrDefault(userGuidFilter.MatchesUserGuidEquality);
                                 if (user != null)
                                     dr[outCol] = JsonConvert.SerializeObject(user);
                             }
@@ -138,9 +138,9 @@ namespace MIDALOR.COM.BIZHelper
                             dr[outCol] = "[]";
                             if (cell != null)
                             {
-                                var UserListFilter = new UserIdListMatcher { UserGuidFilter = UserGuidFilter, CurrentFilter = CurrentFilter, PatternFilter = PatternFilter, JoinSelector = JoinSelector, ItemSource = ItemSource,
+                                var userListFilter = new UserIdListMatcher { UserGuidFilter = userGuidFilter, CurrentFilter = currentFilter, PatternFilter = patternFilter, JoinSelector = joinSelector, ItemSource = itemSource,
                                     tids = cell.Split(',').Select(a => new Guid(a)).ToList() };
-                                dr[outCol] = JsonConvert.SerializeObject(users.Where(UserListFilter.MatchesUserIdInList2).ToList());
+                                dr[outCol] = JsonConvert.SerializeObject(users.Where(userListFilter.MatchesUserIdInList).ToList());
                             }
                             break;
                         case 13:
@@ -148,8 +148,8 @@ namespace MIDALOR.COM.BIZHelper
                             dr[outCol] = p.pTypeId == 13 ? "{}" : "[]";
                             if (cell != null)
                             {
-                                var StatusFilter = new RowIdSetHolder { tids = cell.Split(',').Select(a => Convert.ToInt32(a)).ToList() };
-                                var found = stats.Where(StatusFilter.MatchesStatusId).ToList();
+                                var statusFilter = new CellStatusIdFilter { tids = cell.Split(',').Select(a => Convert.ToInt32(a)).ToList() };
+                                var found = stats.Where(statusFilter.MatchesStatusId).ToList();
                                 if (p.pTypeId == 20)
                                     dr[outCol] = JsonConvert.SerializeObject(found);
                                 else if (found.Count > 0)

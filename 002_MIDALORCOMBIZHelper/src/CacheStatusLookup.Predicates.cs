@@ -8,7 +8,7 @@ namespace MIDALOR.COM.BIZHelper
 {
     public partial class CacheStatusLookup
     {
-        private sealed partial class RowIdSetHolder
+        private sealed partial class CellStatusIdFilter
         {
             /// <summary>
             /// The lookup against tids uses List.Contains, which takes linear time per call.
@@ -100,11 +100,9 @@ namespace MIDALOR.COM.BIZHelper
             public bool MatchesAttachmentRow(AttachmentDTO x)
             {
                 Guid? att_identity = x.att_identity;
-                DataRow row = RowSource.Row;
-                KeyValuePair<int, int> keyValuePair = ColumnPair;
                 // The cell in column "c" + key, e.g. "c7" for key 7, must hold GUID text,
                 // otherwise the Guid constructor throws FormatException.
-                Guid cellId = new Guid(row["c" + keyValuePair.Key].ToString());
+                Guid cellId = new Guid(RowSource.Row["c" + ColumnPair.Key].ToString());
                 return att_identity.HasValue && att_identity.GetValueOrDefault() == cellId;
             }
         }
@@ -118,11 +116,9 @@ namespace MIDALOR.COM.BIZHelper
             public bool MatchesUserRow(cUser x)
             {
                 Guid? userId = x.UserId;
-                DataRow row = RowSource.Row;
-                KeyValuePair<int, int> keyValuePair = ColumnPair;
                 // Same rule as for attachments: the referenced cell must parse as a GUID, or
                 // FormatException is thrown.
-                Guid cellId = new Guid(row["c" + keyValuePair.Key].ToString());
+                Guid cellId = new Guid(RowSource.Row["c" + ColumnPair.Key].ToString());
                 return userId.HasValue && userId.GetValueOrDefault() == cellId;
             }
         }
@@ -151,11 +147,9 @@ namespace MIDALOR.COM.BIZHelper
             public bool MatchesStatusRow(CooStatusDTO x)
             {
                 int id = x.ID;
-                DataRow row = RowSource.Row;
-                KeyValuePair<int, int> keyValuePair = ColumnPair;
                 // Convert.ToInt32 throws InvalidCastException for a DBNull cell, so the column
                 // must hold a value.
-                return id == Convert.ToInt32(row["c" + keyValuePair.Key]);
+                return id == Convert.ToInt32(RowSource.Row["c" + ColumnPair.Key]);
             }
         }
 
@@ -284,16 +278,12 @@ namespace MIDALOR.COM.BIZHelper
             /// </summary>
             public bool IsNotInCategoryGroup(CooItemPatternDTO x)
             {
-                KeyValuePair<int, List<CooItemPatternDTO>> keyValuePair = CategoryGroup;
-                int key = keyValuePair.Key;
-                return x.categoryId != key;
+                return x.categoryId != CategoryGroup.Key;
             }
 
             public bool IsNotInCategoryGroupKey(CooItemPatternDTO x)
             {
-                KeyValuePair<int, List<CooItemPatternDTO>> keyValuePair = CategoryGroup;
-                int key = keyValuePair.Key;
-                return x.categoryId != key;
+                return x.categoryId != CategoryGroup.Key;
             }
         }
 
@@ -309,19 +299,14 @@ namespace MIDALOR.COM.BIZHelper
             /// </summary>
             public bool MatchesJoinCategoryPair(CooViewJoinDTO x)
             {
-                KeyValuePair<int, List<CooItemPatternDTO>> keyValuePair = GroupFilter.CategoryGroup;
-                int key = keyValuePair.Key;
-
-                if (x.categoryId == key && x.joinCategoryId == PatternItem.categoryId)
+                if (x.categoryId == GroupFilter.CategoryGroup.Key && x.joinCategoryId == PatternItem.categoryId)
                 {
                     return true;
                 }
 
                 if (x.categoryId == PatternItem.categoryId)
                 {
-                    KeyValuePair<int, List<CooItemPatternDTO>> keyValuePair2 = GroupFilter.CategoryGroup;
-                    int key2 = keyValuePair2.Key;
-                    return x.joinCategoryId == key2;
+                    return x.joinCategoryId == GroupFilter.CategoryGroup.Key;
                 }
                 return false;
             }
@@ -399,12 +384,12 @@ namespace MIDALOR.COM.BIZHelper
         private sealed class DataTableCategoryFilter
         {
             public CacheStatusLookup.CategorySearchContext CategoryIdFilter;
-            public int jids;
+            public int CategoryId;
 
             public bool MatchesCategoryId(CooDataTableList x)
             {
                 return x.categoryId ==
-                    jids;
+                    CategoryId;
             }
         }
 
@@ -453,8 +438,8 @@ namespace MIDALOR.COM.BIZHelper
                 Guid? att_identity = x.att_identity;
                 // The cell is read as text and parsed as a GUID. Text that is not a GUID,
                 // including a DBNull cell, makes the Guid constructor throw FormatException.
-                Guid d9 = new Guid(currentCi.row["c" + PatternHolder.Pattern.ID].ToString());
-                return att_identity.HasValue && att_identity.GetValueOrDefault() == d9;
+                Guid cellId = new Guid(currentCi.row["c" + PatternHolder.Pattern.ID].ToString());
+                return att_identity.HasValue && att_identity.GetValueOrDefault() == cellId;
             }
 
             public bool MatchesStatusForItem(CooStatusDTO x)
@@ -695,8 +680,8 @@ namespace MIDALOR.COM.BIZHelper
             public bool MatchesAttachmentForCurrent(AttachmentDTO x)
             {
                 Guid? att_identity = x.att_identity;
-                var d9 = new Guid(currentCi.row["c" + this.PatternFilter.Pattern.ID].ToString());
-                return att_identity.HasValue && att_identity.GetValueOrDefault() == d9;
+                var cellId = new Guid(currentCi.row["c" + this.PatternFilter.Pattern.ID].ToString());
+                return att_identity.HasValue && att_identity.GetValueOrDefault() == cellId;
             }
         }
 
@@ -712,13 +697,13 @@ namespace MIDALOR.COM.BIZHelper
             {
                 // A DBNull cell is skipped here because it can never equal an item ID, so such
                 // rows never match.
-                if (JoinSelector.CurrentItem.row["c" + this.ViewJoin.baseId] != (object)DBNull.Value)
+                if (JoinSelector.CurrentItem.row["c" + this.ViewJoin.baseId] != DBNull.Value)
                 {
                     // Both sides are lower-cased so GUID text differing only in letter case still
                     // matches, e.g. "AB12…" against "ab12…".
-                    string ss = JoinSelector.CurrentItem.row["c" + this.ViewJoin.baseId].ToString().ToLower();
-                    string cid = x.ID.ToString().ToLower();
-                    if (ss == cid)
+                    string cellText = JoinSelector.CurrentItem.row["c" + this.ViewJoin.baseId].ToString().ToLower();
+                    string idText = x.ID.ToString().ToLower();
+                    if (cellText == idText)
                     {
                         // The ID match alone is not enough. The item must also belong to the
                         // pattern's category.
@@ -782,7 +767,7 @@ namespace MIDALOR.COM.BIZHelper
             public CacheStatusLookup.CooItemListSource ItemSource;
             public List<Guid> tids;
 
-            public bool MatchesUserIdInList2(cUser x)
+            public bool MatchesUserIdInList(cUser x)
             {
                 Guid? userId = x.UserId;
                 return userId.HasValue && tids.Contains(x.UserId.Value);
@@ -821,10 +806,10 @@ namespace MIDALOR.COM.BIZHelper
                 int categoryId = x.categoryId;
                 // The first entry alone decides the category, and an empty JoinCategoryIds throws
                 // ArgumentOutOfRangeException.
-                int? num = JoinCategoryIds[0];
+                int? firstJoinCategoryId = JoinCategoryIds[0];
                 // A null first entry never matches, even when GetValueOrDefault gives 0 and
                 // categoryId is 0.
-                return (categoryId == (num.GetValueOrDefault())) && (num != null);
+                return (categoryId == (firstJoinCategoryId.GetValueOrDefault())) && (firstJoinCategoryId != null);
             }
         }
     }
