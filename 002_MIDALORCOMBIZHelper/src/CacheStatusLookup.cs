@@ -104,9 +104,9 @@ namespace MIDALOR.COM.BIZHelper
                             net_dt.Columns.Add(tmpname, dc.DataType);
                     }
 
-                    List<KeyValuePair<int, int>> timeIndexes = pats.Where(x => (x.Value == 2 || x.Value == 13) && columns_name.Contains("c" + x.Key)).ToList();
+                    List<KeyValuePair<int, int>> statusIndexes = pats.Where(x => (x.Value == 2 || x.Value == 13) && columns_name.Contains("c" + x.Key)).ToList();
                     List<KeyValuePair<int, int>> userIndexes = pats.Where(x => x.Value == 12 && columns_name.Contains("c" + x.Key)).ToList();
-                    List<KeyValuePair<int, int>> userIndexes1 = pats.Where(x => x.Value == 19 && columns_name.Contains("c" + x.Key)).ToList();
+                    List<KeyValuePair<int, int>> multiuserIndexes = pats.Where(x => x.Value == 19 && columns_name.Contains("c" + x.Key)).ToList();
                     List<KeyValuePair<int, int>> multistateIndex = pats.Where(x => x.Value == 20 && columns_name.Contains("c" + x.Key)).ToList();
                     List<KeyValuePair<int, int>> multiattIndex = pats.Where(x => x.Value == 10 && columns_name.Contains("c" + x.Key)).ToList();
                     List<KeyValuePair<int, int>> attIndex = pats.Where(x => x.Value == 11 && columns_name.Contains("c" + x.Key)).ToList();
@@ -132,18 +132,18 @@ namespace MIDALOR.COM.BIZHelper
                                 dr[kvp.Key] = item[kvp.Value];
                         }
 
-                        foreach (var single_multiatt_kvp in multiattIndex)
+                        foreach (var multiatt_kvp in multiattIndex)
                         {
                             // The default is "[]" when the cell is null. It stays "[]" when no
                             // stored attachment matches.
-                            dr["__c" + single_multiatt_kvp.Key] = "[]";
-                            if (item["c" + single_multiatt_kvp.Key] != DBNull.Value)
+                            dr["__c" + multiatt_kvp.Key] = "[]";
+                            if (item["c" + multiatt_kvp.Key] != DBNull.Value)
                             {
                                 List<Guid> guids = new List<Guid>();
                                 // Trim(',') drops leading and trailing commas, so ",a,b," parses
                                 // as two GUIDs. Any blank or non-GUID part throws and ends the
                                 // whole conversion.
-                                foreach (string guid_str in item["c" + single_multiatt_kvp.Key].ToString().Trim(',').Split(','))
+                                foreach (string guid_str in item["c" + multiatt_kvp.Key].ToString().Trim(',').Split(','))
                                 {
                                     guids.Add(new Guid(guid_str));
                                 }
@@ -163,38 +163,38 @@ namespace MIDALOR.COM.BIZHelper
                                         att.FilePath = fileserver + Regex.Replace(att.FilePath, @"(\/|\\)+(?=[^\/\\]+$)", @"/100/");
                                     }
                                 }
-                                dr["__c" + single_multiatt_kvp.Key] = JsonConvert.SerializeObject(atts);
+                                dr["__c" + multiatt_kvp.Key] = JsonConvert.SerializeObject(atts);
                             }
                         }
 
-                        foreach (var single_att_kvp in attIndex)
+                        foreach (var att_kvp in attIndex)
                         {
-                            dr["__c" + single_att_kvp.Key] = "{}";
-                            if (item["c" + single_att_kvp.Key] != DBNull.Value)
+                            dr["__c" + att_kvp.Key] = "{}";
+                            if (item["c" + att_kvp.Key] != DBNull.Value)
                             {
                                 // The match is on the cell's string form against the Guid's
                                 // ToString, which is lower-case and hyphenated. A cell stored in
                                 // another GUID format will not match.
-                                AttachmentDTO att = atts_list.Where(a => item["c" + single_att_kvp.Key].ToString() == a.att_identity.ToString()).Select(a => common.DeepClone(a)).FirstOrDefault();
+                                AttachmentDTO att = atts_list.Where(a => item["c" + att_kvp.Key].ToString() == a.att_identity.ToString()).Select(a => common.DeepClone(a)).FirstOrDefault();
                                 if (att != null && !att.FilePath.ToLower().StartsWith("http"))
                                 {
                                     att.FilePath = Regex.Replace(att.FilePath, @"\\+", "/");
                                     att.FilePath = fileserver + Regex.Replace(att.FilePath, @"(\/|\\)+(?=[^\/\\]+$)", @"/100/");
                                 }
                                 if (att != null)
-                                    dr["__c" + single_att_kvp.Key] = JsonConvert.SerializeObject(att);
+                                    dr["__c" + att_kvp.Key] = JsonConvert.SerializeObject(att);
                             }
                         }
 
-                        foreach (var att_kvp in userIndexes)
+                        foreach (var user_kvp in userIndexes)
                         {
                             // A null cell, or an id with no match, yields a serialized empty
                             // cUser. A missing match sets user to null, which serializes as
                             // "null".
                             cUser user = new cUser();
-                            if (item["c" + att_kvp.Key] != DBNull.Value)
+                            if (item["c" + user_kvp.Key] != DBNull.Value)
                             {
-                                user = users_list.FirstOrDefault(u => item["c" + att_kvp.Key].ToString() == u.UserId.ToString());
+                                user = users_list.FirstOrDefault(u => item["c" + user_kvp.Key].ToString() == u.UserId.ToString());
                                 if (user != null)
                                 {
                                     // The password is blanked on a deep copy, so the cached user
@@ -205,17 +205,17 @@ namespace MIDALOR.COM.BIZHelper
                                     user = net_user;
                                 }
                             }
-                            dr["__c" + att_kvp.Key] = JsonConvert.SerializeObject(user);
+                            dr["__c" + user_kvp.Key] = JsonConvert.SerializeObject(user);
                         }
 
-                        foreach (var multiatt_kvp in userIndexes1)
+                        foreach (var multiuser_kvp in multiuserIndexes)
                         {
-                            dr["__c" + multiatt_kvp.Key] = "[]";
-                            if (item["c" + multiatt_kvp.Key] != DBNull.Value)
+                            dr["__c" + multiuser_kvp.Key] = "[]";
+                            if (item["c" + multiuser_kvp.Key] != DBNull.Value)
                             {
                                 // Unlike the attachment list, this does not trim commas. A
                                 // trailing comma gives an empty part, and new Guid throws on it.
-                                List<Guid> tids = item["c" + multiatt_kvp.Key].ToString().Split(',').AsEnumerable().Select(a => new Guid(a)).ToList();
+                                List<Guid> tids = item["c" + multiuser_kvp.Key].ToString().Split(',').AsEnumerable().Select(a => new Guid(a)).ToList();
 
                                 List<cUser> users = users_list.Where(u => tids.Contains(u.UserId.GetValueOrDefault())).Select(u =>
                                 {
@@ -224,20 +224,20 @@ namespace MIDALOR.COM.BIZHelper
                                     return net_user;
                                 }).ToList();
 
-                                dr["__c" + multiatt_kvp.Key] = JsonConvert.SerializeObject(users);
+                                dr["__c" + multiuser_kvp.Key] = JsonConvert.SerializeObject(users);
                             }
                         }
 
-                        foreach (var att_kvp in timeIndexes)
+                        foreach (var status_kvp in statusIndexes)
                         {
-                            dr["__c" + att_kvp.Key] = "{}";
-                            if (item["c" + att_kvp.Key] != DBNull.Value)
+                            dr["__c" + status_kvp.Key] = "{}";
+                            if (item["c" + status_kvp.Key] != DBNull.Value)
                             {
                                 // Convert.ToInt32 throws for a non-numeric cell, and that aborts
                                 // the whole conversion.
-                                CooStatusDTO stat = stats_list.FirstOrDefault(u => u.ID == Convert.ToInt32(item["c" + att_kvp.Key]));
+                                CooStatusDTO stat = stats_list.FirstOrDefault(u => u.ID == Convert.ToInt32(item["c" + status_kvp.Key]));
                                 if (stat != null)
-                                    dr["__c" + att_kvp.Key] = JsonConvert.SerializeObject(stat);
+                                    dr["__c" + status_kvp.Key] = JsonConvert.SerializeObject(stat);
                             }
                         }
 
@@ -322,9 +322,9 @@ namespace MIDALOR.COM.BIZHelper
                 dt_cols.Add(dc.ColumnName);
             }
 
-            List<KeyValuePair<int, int>> timeIndexes = pats.Where(x => (x.Value == 2 || x.Value == 13) && dt_cols.Contains("c" + x.Key)).ToList();
+            List<KeyValuePair<int, int>> statusIndexes = pats.Where(x => (x.Value == 2 || x.Value == 13) && dt_cols.Contains("c" + x.Key)).ToList();
             List<KeyValuePair<int, int>> userIndexes = pats.Where(x => x.Value == 12 && dt_cols.Contains("c" + x.Key)).ToList();
-            List<KeyValuePair<int, int>> userIndexes1 = pats.Where(x => x.Value == 19 && dt_cols.Contains("c" + x.Key)).ToList();
+            List<KeyValuePair<int, int>> multiuserIndexes = pats.Where(x => x.Value == 19 && dt_cols.Contains("c" + x.Key)).ToList();
             List<KeyValuePair<int, int>> multistateIndex = pats.Where(x => x.Value == 20 && dt_cols.Contains("c" + x.Key)).ToList();
             List<KeyValuePair<int, int>> multiattIndex = pats.Where(x => x.Value == 10 && dt_cols.Contains("c" + x.Key)).ToList();
             List<KeyValuePair<int, int>> attIndex = pats.Where(x => x.Value == 11 && dt_cols.Contains("c" + x.Key)).ToList();
@@ -360,14 +360,14 @@ namespace MIDALOR.COM.BIZHelper
                         users_str_list.Add(item["c" + kvp.Key].ToString());
                     }
                 }
-                foreach (var kvp in userIndexes1)
+                foreach (var kvp in multiuserIndexes)
                 {
                     if (item["c" + kvp.Key] != DBNull.Value)
                     {
                         users_str_list.AddRange(item["c" + kvp.Key].ToString().Split(','));
                     }
                 }
-                foreach (var kvp in timeIndexes)
+                foreach (var kvp in statusIndexes)
                 {
                     if (item["c" + kvp.Key] != DBNull.Value)
                     {
