@@ -22,35 +22,35 @@ namespace MIDALOR.COM.BIZHelper
             System.Collections.Hashtable result;
                 
             result = new System.Collections.Hashtable();
-            System.Collections.IDictionary empNCache;
+            System.Collections.IDictionary entries;
 
             string sql = "SELECT CyvaVel.Distributed.CacheDTO.StatusCacheDTO WHERE  (this.companyId_NI= " + companyId + ")  ";
 
             // Each ID adds " or this.ID = n". The regex strips the leading "or", so IDs 3 and 7
             // give "(this.ID = 3 or this.ID = 7 )".
-            string d_sql = string.Empty;
+            string idConditions = string.Empty;
             foreach (int item in stats_int_list)
             {
-                d_sql += " or this.ID = " + item;
+                idConditions += " or this.ID = " + item;
 
             }
-            sql = sql + " and (" + System.Text.RegularExpressions.Regex.Replace(d_sql, @"^\s*?or", "") + " )";
+            sql = sql + " and (" + System.Text.RegularExpressions.Regex.Replace(idConditions, @"^\s*?or", "") + " )";
 
             //search in NCache    
 
             if (stats_int_list.Count > 0) {
-               empNCache = nCache.SearchEntries(sql, result);
+               entries = nCache.SearchEntries(sql, result);
 
-                if (empNCache.Count > 0)
+                if (entries.Count > 0)
                 {
-                    IDictionaryEnumerator enumerator = empNCache.GetEnumerator();
+                    IDictionaryEnumerator enumerator = entries.GetEnumerator();
                     while (enumerator.MoveNext())
                     {
                         // The cast assumes every matched entry is a StatusCacheDTO, which the
                         // query's type filter selects.
-                        CyvaVel.Distributed.CacheDTO.StatusCacheDTO employee = (CyvaVel.Distributed.CacheDTO.StatusCacheDTO)enumerator.Value;
+                        CyvaVel.Distributed.CacheDTO.StatusCacheDTO cachedStatus = (CyvaVel.Distributed.CacheDTO.StatusCacheDTO)enumerator.Value;
                         CyvaVel.WcfCommon.DTO.CooStatusDTO status = new CyvaVel.WcfCommon.DTO.CooStatusDTO();
-                        CyvaVel.Core.CompareDiff.CopyCacheDTOToClass(employee, status);
+                        CyvaVel.Core.CompareDiff.CopyCacheDTOToClass(cachedStatus, status);
                         status.data1 = "";
 
                         status_list.Add(status);
@@ -73,8 +73,7 @@ namespace MIDALOR.COM.BIZHelper
 
             nCache = Alachisoft.NCache.Web.Caching.NCache.InitializeCache(cache_name);
             var obj = nCache.Get(key);
-            var result = Newtonsoft.Json.JsonConvert.SerializeObject(obj);
-            return result;
+            return Newtonsoft.Json.JsonConvert.SerializeObject(obj);
               
         }
 
