@@ -20,31 +20,31 @@ namespace MIDALOR.COM.BIZHelper
         /// </summary>
         protected static int get3join(int categoryId, int joinCategoryId, List<CyvaVel.WcfCommon.DTO.CooViewJoinDTO> lvjs)
         {
-            var vjj1 =
+            var categoryJoins =
                       (from x in lvjs
                        where x.categoryId == categoryId
                        select x).ToList();
 
-            var vjj2 =
+            var joinCategoryJoins =
                    (from x in lvjs
                     where x.categoryId == joinCategoryId
                     select x).ToList();
 
-            var tmpMiddle = (from x in lvjs
+            var directJoins = (from x in lvjs
                              where (x.categoryId == categoryId && x.joinCategoryId == joinCategoryId)
                              || (x.categoryId == joinCategoryId && x.joinCategoryId == categoryId)
                              select x).ToList();
 
-            var middleId = (from j1 in vjj1
-                            from j2 in vjj2
+            var bridgeIds = (from j1 in categoryJoins
+                            from j2 in joinCategoryJoins
                             where j1.joinCategoryId == j2.joinCategoryId
                             select j1.joinCategoryId).ToList();
 
             // A direct join in either direction takes precedence, so no bridge is reported then.
             // When several bridges exist, the first one in list order wins.
-            if (middleId.Count > 0 && tmpMiddle.Count == 0)
+            if (bridgeIds.Count > 0 && directJoins.Count == 0)
             {
-                return middleId[0].Value;
+                return bridgeIds[0].Value;
             }
             return 0;
         }
@@ -70,23 +70,23 @@ namespace MIDALOR.COM.BIZHelper
             // Every pattern category other than the join category is reached through the join
             // category. Each one gets its own select/insert pair, chained onto @tempItem through
             // joinCategoryId.
-            var lpfj = (from x in listPatterns
+            var otherPatterns = (from x in listPatterns
                         where x.categoryId != joinCategoryId
                         select x).ToList();
 
-            lpfj
+            otherPatterns
                 .ForEach(x =>
                 {
-                    int pid = x.categoryId.Value;
-                    strWheres += " select  CyvaVel_" + pid + ".* ,bb.server_identity as joinId from CyvaVel_" + pid + " CyvaVel_" + pid +
+                    int patCategoryId = x.categoryId.Value;
+                    strWheres += " select  CyvaVel_" + patCategoryId + ".* ,bb.server_identity as joinId from CyvaVel_" + patCategoryId + " CyvaVel_" + patCategoryId +
                         " inner join   CyvaVel_" + joinCategoryId + "   CyvaVel_" + joinCategoryId + " " +
-                          " \r\n\r\n                 on " + BuildJoinCondition(allViewJoins, joinCategoryId.Value, pid) +
+                          " \r\n\r\n                 on " + BuildJoinCondition(allViewJoins, joinCategoryId.Value, patCategoryId) +
                           "  inner join   @tempItem bb on " + BuildJoinConditionWithAlias(allViewJoins, categoryId, joinCategoryId.Value, "bb");
 
                     strWheres +=
-                       " insert into @ids(zid,categoryId) select CyvaVel_" + pid + ".server_identity, " + pid + " from CyvaVel_" + pid + " CyvaVel_" + pid +
+                       " insert into @ids(zid,categoryId) select CyvaVel_" + patCategoryId + ".server_identity, " + patCategoryId + " from CyvaVel_" + patCategoryId + " CyvaVel_" + patCategoryId +
                         " inner join   CyvaVel_" + joinCategoryId + "   CyvaVel_" + joinCategoryId + " " +
-                          " \r\n\r\n                 on " + BuildJoinCondition(allViewJoins, joinCategoryId.Value, pid) +
+                          " \r\n\r\n                 on " + BuildJoinCondition(allViewJoins, joinCategoryId.Value, patCategoryId) +
                           "  inner join   @tempItem bb on " + BuildJoinConditionWithAlias(allViewJoins, categoryId, joinCategoryId.Value, "bb");
 
                 });
@@ -162,7 +162,6 @@ namespace MIDALOR.COM.BIZHelper
             string outputStr = string.Empty;
                     
             //rowRule匹配所有currentRole=xxx格式角色解析
-            Regex Reg = new Regex(@"currentRole\s*?=\s*?([a-z0-9A-Z_]+)");
             outputStr = Regex.Replace(rowRule, @"currentRole\s*?=\s*?([a-z0-9A-Z_]+)", m =>
             {
                 string RoleName = m.Groups[1].Value.ToLower();
@@ -269,14 +268,14 @@ namespace MIDALOR.COM.BIZHelper
         {
             if (string.IsNullOrWhiteSpace(groupIds) || !(groupIds.IsSplitGuid()))
                 return System.Guid.Empty.ToString();
-            var ggIds = groupIds.Split(',');
+            var ids = groupIds.Split(',');
             List<string> treelist = new List<string>();
-            var asls = expandGroup(ggIds.ToList(), groupSets, treelist);
+            var asls = expandGroup(ids.ToList(), groupSets, treelist);
 
             // treelist holds every subgroup reached, including those between the first and
             // the last level.
             asls.AddRange(treelist);
-            asls.AddRange(ggIds);
+            asls.AddRange(ids);
             return String.Join(",", asls.Distinct().ToArray());
         }
 
