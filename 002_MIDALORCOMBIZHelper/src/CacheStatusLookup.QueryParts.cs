@@ -22,11 +22,11 @@ namespace MIDALOR.COM.BIZHelper
     {
         protected static List<CooDataTableList> dataTable3List(DataTable dt, int categoryId, bool inherit, List<CooItemPatternDTO> cPats)
         {
-            List<CooDataTableList> llist = new List<CooDataTableList>();
+            List<CooDataTableList> items = new List<CooDataTableList>();
             // A pattern of type 24 in this category decides whether city, latitude and longitude
             // columns are read; without one those columns may be absent, and reading them would
             // throw.
-            CooItemPatternDTO cparent = cPats.Find(x => x.pTypeId == 24 && x.categoryId == categoryId);
+            CooItemPatternDTO locationPat = cPats.Find(x => x.pTypeId == 24 && x.categoryId == categoryId);
             // An empty table returns an empty list, never null.
             if (dt.Rows.Count > 0)
             {
@@ -35,16 +35,16 @@ namespace MIDALOR.COM.BIZHelper
                     // The type 18 pattern names the parent column "c" + ID; both inherit branches
                     // dereference it, so a category read with inherit must define one or a
                     // NullReferenceException follows.
-                    CooItemPatternDTO cparent2 = cPats.Find(x => x.pTypeId == 18 && x.categoryId == categoryId);
-                    if (cparent != null)
+                    CooItemPatternDTO parentPat = cPats.Find(x => x.pTypeId == 18 && x.categoryId == categoryId);
+                    if (locationPat != null)
                     {
-                        llist = dt.AsEnumerable().Select(p => new CooDataTableList()
+                        items = dt.AsEnumerable().Select(p => new CooDataTableList()
                         {
                             ID = p.Field<int>("ID"),
                             categoryId = categoryId,
                             status = p.Field<int?>("status"),
                             joinId = p.Field<Guid?>("joinId"),
-                            parentId = p.Field<Guid?>("c" + cparent2.ID),
+                            parentId = p.Field<Guid?>("c" + parentPat.ID),
                             city = p.Field<string>("city"),
                             latitude = p.Field<decimal?>("latitude"),
                             longitude = p.Field<decimal?>("longitude"),
@@ -57,13 +57,13 @@ namespace MIDALOR.COM.BIZHelper
                     }
                     else
                     {
-                        llist = dt.AsEnumerable().Select(p => new CooDataTableList()
+                        items = dt.AsEnumerable().Select(p => new CooDataTableList()
                         {
                             ID = p.Field<int>("ID"),
                             categoryId = categoryId,
                             status = p.Field<int?>("status"),
                             joinId = p.Field<Guid?>("joinId"),
-                            parentId = p.Field<Guid?>("c" + cparent2.ID),
+                            parentId = p.Field<Guid?>("c" + parentPat.ID),
                             treeIndex = p.Field<double?>("treeIndex"),
                             rootId = p.Field<Guid?>("rootId"),
                             depth = p.Field<int?>("depth"),
@@ -74,9 +74,9 @@ namespace MIDALOR.COM.BIZHelper
                 }
                 else
                 {
-                    if (cparent != null)
+                    if (locationPat != null)
                     {
-                        llist = dt.AsEnumerable().Select(p => new CooDataTableList()
+                        items = dt.AsEnumerable().Select(p => new CooDataTableList()
                         {
                             ID = p.Field<int>("ID"),
                             categoryId = categoryId,
@@ -93,7 +93,7 @@ namespace MIDALOR.COM.BIZHelper
                     {
                         // Only this branch allows a null ID, mapping it to 0; the other branches
                         // throw on a null ID.
-                        llist = dt.AsEnumerable().Select(p => new CooDataTableList()
+                        items = dt.AsEnumerable().Select(p => new CooDataTableList()
                         {
                             ID = p.Field<int?>("ID") == null ? 0 : p.Field<int?>("ID").Value,
                             categoryId = categoryId,
@@ -106,7 +106,7 @@ namespace MIDALOR.COM.BIZHelper
                 }
 
             }
-            return llist;
+            return items;
         }
         /// <summary>
         /// Returns the SQL column type for a field type id; an unknown or null id gives an empty
@@ -181,13 +181,13 @@ namespace MIDALOR.COM.BIZHelper
             // Balanced-group pattern: matches "@(" up to its matching ")", counting nested
             // parentheses, so "@((a+b)*c)" is taken whole rather than cut at the first ")".
             Regex r = new Regex(@"@\((?>\((?<Open>)|\)(?<-Open>)|(?:(?![\(\)]).)*)*(?(Open)(?!))\)", RegexOptions.IgnoreCase);
-            MatchCollection ms1 = r.Matches(eventString);
+            MatchCollection matches = r.Matches(eventString);
             string caculateStr = string.Empty;
-            for (int i = 0; i < ms1.Count; i++)
+            for (int i = 0; i < matches.Count; i++)
             {
                 // Drops only the leading "@", keeping the outer parentheses, so each expression
                 // stays grouped when joined with others.
-                string exeString = ms1[i].Value.Substring(1);
+                string exeString = matches[i].Value.Substring(1);
                 // Each "[id]" becomes a null-safe column reference, for example "[57]" on a
                 // pattern of category 3 gives "isnull(CyvaVel_3.c57,0)"; an id with no matching
                 // pattern is replaced by nothing.
@@ -325,14 +325,13 @@ namespace MIDALOR.COM.BIZHelper
             }
             // A positive result names a third category that connects the two; rows of both the
             // joined category and that third category are then selected and recorded in @ids.
-            int getjoin3Id = get3join(categoryId, joinCategoryId.Value, lvjs);
-            if (getjoin3Id > 0)
+            int bridgeId = get3join(categoryId, joinCategoryId.Value, lvjs);
+            if (bridgeId > 0)
             {
-                int j3 = getjoin3Id;
-                innerJoinGet3 += " select  CyvaVel_" + joinCategoryId + ".* ,CyvaVel_" + j3 + ".server_identity as joinId" + " from " + "CyvaVel_" + j3 + " CyvaVel_" + j3 + " inner join " + "  CyvaVel_" + joinCategoryId + "   CyvaVel_" + joinCategoryId + " \r\n\r\n                 on " + BuildJoinCondition(lvjs, joinCategoryId.Value, j3) + "  inner join   @tempItem bb on " + BuildJoinConditionWithAlias(lvjs, categoryId, j3, "bb");
-                innerJoinGet3 += " insert into @ids(zid,categoryId) select CyvaVel_" + joinCategoryId + ".server_identity, " + joinCategoryId + " from " + "CyvaVel_" + j3 + " CyvaVel_" + j3 + " inner join " + "  CyvaVel_" + joinCategoryId + "   CyvaVel_" + joinCategoryId + " \r\n\r\n                 on " + BuildJoinCondition(lvjs, joinCategoryId.Value, j3) + "  inner join   @tempItem bb on " + BuildJoinConditionWithAlias(lvjs, categoryId, j3, "bb");
-                innerJoinGet3 += " select  CyvaVel_" + j3 + ".* ,bb.server_identity as joinId" + " from " + "CyvaVel_" + j3 + " CyvaVel_" + j3 + " inner join " + "  CyvaVel_" + joinCategoryId + "   CyvaVel_" + joinCategoryId + " \r\n\r\n                 on " + BuildJoinCondition(lvjs, joinCategoryId.Value, j3) + "  inner join   @tempItem bb on " + BuildJoinConditionWithAlias(lvjs, categoryId, j3, "bb");
-                innerJoinGet3 += " insert into @ids(zid,categoryId) select CyvaVel_" + j3 + ".server_identity, " + j3 + " from " + "CyvaVel_" + j3 + " CyvaVel_" + j3 + " inner join " + "  CyvaVel_" + joinCategoryId + "   CyvaVel_" + joinCategoryId + " \r\n\r\n                 on " + BuildJoinCondition(lvjs, joinCategoryId.Value, j3) + "  inner join   @tempItem bb on " + BuildJoinConditionWithAlias(lvjs, categoryId, j3, "bb");
+                innerJoinGet3 += " select  CyvaVel_" + joinCategoryId + ".* ,CyvaVel_" + bridgeId + ".server_identity as joinId" + " from " + "CyvaVel_" + bridgeId + " CyvaVel_" + bridgeId + " inner join " + "  CyvaVel_" + joinCategoryId + "   CyvaVel_" + joinCategoryId + " \r\n\r\n                 on " + BuildJoinCondition(lvjs, joinCategoryId.Value, bridgeId) + "  inner join   @tempItem bb on " + BuildJoinConditionWithAlias(lvjs, categoryId, bridgeId, "bb");
+                innerJoinGet3 += " insert into @ids(zid,categoryId) select CyvaVel_" + joinCategoryId + ".server_identity, " + joinCategoryId + " from " + "CyvaVel_" + bridgeId + " CyvaVel_" + bridgeId + " inner join " + "  CyvaVel_" + joinCategoryId + "   CyvaVel_" + joinCategoryId + " \r\n\r\n                 on " + BuildJoinCondition(lvjs, joinCategoryId.Value, bridgeId) + "  inner join   @tempItem bb on " + BuildJoinConditionWithAlias(lvjs, categoryId, bridgeId, "bb");
+                innerJoinGet3 += " select  CyvaVel_" + bridgeId + ".* ,bb.server_identity as joinId" + " from " + "CyvaVel_" + bridgeId + " CyvaVel_" + bridgeId + " inner join " + "  CyvaVel_" + joinCategoryId + "   CyvaVel_" + joinCategoryId + " \r\n\r\n                 on " + BuildJoinCondition(lvjs, joinCategoryId.Value, bridgeId) + "  inner join   @tempItem bb on " + BuildJoinConditionWithAlias(lvjs, categoryId, bridgeId, "bb");
+                innerJoinGet3 += " insert into @ids(zid,categoryId) select CyvaVel_" + bridgeId + ".server_identity, " + bridgeId + " from " + "CyvaVel_" + bridgeId + " CyvaVel_" + bridgeId + " inner join " + "  CyvaVel_" + joinCategoryId + "   CyvaVel_" + joinCategoryId + " \r\n\r\n                 on " + BuildJoinCondition(lvjs, joinCategoryId.Value, bridgeId) + "  inner join   @tempItem bb on " + BuildJoinConditionWithAlias(lvjs, categoryId, bridgeId, "bb");
             }
 
             // Direct-join statements come before the third-category ones; either part may be
