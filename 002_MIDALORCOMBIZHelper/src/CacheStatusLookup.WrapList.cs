@@ -31,20 +31,20 @@ namespace MIDALOR.COM.BIZHelper
             int? pageIndex = args[6] as int?;
             int? pageSize = args[7] as int?;
             List<CooViewJoinDTO> view_join_list = args[9] as List<CooViewJoinDTO>;
-            var cg_list_1 = cGlobalConfigurationDTO.Where(x => x.configuration_key.ToLower() == "db_conn").ToList();
-            if (cg_list_1.Count == 0)
+            var dbConnConfigs = cGlobalConfigurationDTO.Where(x => x.configuration_key.ToLower() == "db_conn").ToList();
+            if (dbConnConfigs.Count == 0)
             {
                 _out.StatisticsSTR = "数据库链接未初始化！";
                 return _out;
             }
-            var cg_list_2 = cGlobalConfigurationDTO.Where(x => x.configuration_key.ToLower() == "cache_name").ToList();
-            if (cg_list_2.Count == 0)
+            var cacheNameConfigs = cGlobalConfigurationDTO.Where(x => x.configuration_key.ToLower() == "cache_name").ToList();
+            if (cacheNameConfigs.Count == 0)
             {
                 _out.StatisticsSTR = "缓存未初始化!";
                 return _out;
             }
-            string db_conn = cg_list_1[0].configuration_value;
-            string cache_name = cg_list_2[0].configuration_value;
+            string db_conn = dbConnConfigs[0].configuration_value;
+            string cache_name = cacheNameConfigs[0].configuration_value;
             if (pageIndex < 1 || pageIndex == null)
             {
                 pageIndex = 1;
@@ -63,12 +63,12 @@ namespace MIDALOR.COM.BIZHelper
 
             // The category with the most pattern entries is taken as the main category, and its
             // table and columns drive the query. An empty itemPattern throws here, because
-            // categoryPats[0] is read.
-            var categoryPats = itemPattern.GroupBy(c => c.categoryId).Select(g => new { key = g.Key, count = g.Count() }).OrderByDescending(x => x.count).ToList();
+            // categoryPatCounts[0] is read.
+            var categoryPatCounts = itemPattern.GroupBy(c => c.categoryId).Select(g => new { key = g.Key, count = g.Count() }).OrderByDescending(x => x.count).ToList();
 
-            var typeVal = itemPattern.Where(x => x.categoryId == categoryPats[0].key).ToList();
+            var mainCategoryPats = itemPattern.Where(x => x.categoryId == categoryPatCounts[0].key).ToList();
 
-            var pat_1 = typeVal[0];
+            var mainPat = mainCategoryPats[0];
 
             // Guarantees that a "where 1 = 1" exists, so the regex below has a placeholder to
             // replace with the search conditions. A where clause without it gets it in front,
@@ -186,7 +186,7 @@ namespace MIDALOR.COM.BIZHelper
                 partial_sql = Regex.Replace(partial_sql, @"(?<=where\s*?)1\s*?=\s*?1", query, RegexOptions.IgnoreCase);
             }
 
-            string tabName = "CyvaVel_" + pat_1.categoryId;
+            string tabName = "CyvaVel_" + mainPat.categoryId;
             StringBuilder query_main = new StringBuilder();
             StringBuilder tempTable = new StringBuilder();
             StringBuilder tempTable_to_1 = new StringBuilder();
@@ -245,7 +245,7 @@ namespace MIDALOR.COM.BIZHelper
 
             // Only link-type patterns (10 and 11) that belong to other categories take part. Each
             // category is processed once.
-            var joinItem = itemPattern.Where(x => x.categoryId != pat_1.categoryId && (x.pTypeId == 10 || x.pTypeId == 11)).ToList();
+            var joinItem = itemPattern.Where(x => x.categoryId != mainPat.categoryId && (x.pTypeId == 10 || x.pTypeId == 11)).ToList();
 
             List<int?> joinCategory = new List<int?>();
 
@@ -259,17 +259,17 @@ namespace MIDALOR.COM.BIZHelper
                     // looked up in the other category's table through the @tempItem link column.
                     // When it is defined in the reverse direction, the link column's values are
                     // inserted directly as ids.
-                    if (view_join_list.Any(x => x.categoryId == pat_1.categoryId && x.joinCategoryId == joinOne.categoryId))
+                    if (view_join_list.Any(x => x.categoryId == mainPat.categoryId && x.joinCategoryId == joinOne.categoryId))
                     {
-                        var joinItemOut = view_join_list.Where(x => x.categoryId == pat_1.categoryId && x.joinCategoryId == joinOne.categoryId).ToList();
+                        var joinItemOut = view_join_list.Where(x => x.categoryId == mainPat.categoryId && x.joinCategoryId == joinOne.categoryId).ToList();
 
                         query_main.AppendFormat(@"insert into  @ids select  aa.server_identity as zid from  CyvaVel_{0} aa inner join @tempItem bb on aa.server_identity = bb.c{1} ", joinOne.categoryId, joinItemOut[0].baseId);
                     }
                     else
                     {
-                        if (view_join_list.Any(x => x.categoryId == joinOne.categoryId && x.joinCategoryId == pat_1.categoryId))
+                        if (view_join_list.Any(x => x.categoryId == joinOne.categoryId && x.joinCategoryId == mainPat.categoryId))
                         {
-                            var joinItemOut = view_join_list.Where(x => x.categoryId == joinOne.categoryId && x.joinCategoryId == pat_1.categoryId).ToList();
+                            var joinItemOut = view_join_list.Where(x => x.categoryId == joinOne.categoryId && x.joinCategoryId == mainPat.categoryId).ToList();
 
                             query_main.AppendFormat(@"insert into  @ids select  c{0}  from @tempItem  ", joinItemOut[0].baseId);
                         }
@@ -296,7 +296,7 @@ namespace MIDALOR.COM.BIZHelper
 
             if (ds_out.Tables[1].Rows.Count > 0)
             {
-                items = dataTable3List(ds_out.Tables[1],(int)pat_1.categoryId, false, itemPattern);
+                items = dataTable3List(ds_out.Tables[1],(int)mainPat.categoryId, false, itemPattern);
 
             }
 
@@ -352,31 +352,31 @@ namespace MIDALOR.COM.BIZHelper
             Hashtable attributeValues = new Hashtable();
 
             string query_user = string.Format(@"SELECT CyvaVel.Distributed.CacheDTO.UserCacheDTO WHERE (this.companyId= {0})    ", companyId);
-            string query_user_m = string.Empty;
+            string userConditions = string.Empty;
             ArrayList user_values = new ArrayList();
 
             // Adds one "or this.UserId_NG = ?" per user. All the values go into the single
             // ArrayList bound to "UserId_NG", in the same order as the placeholders.
             foreach (var user in users_str_list)
             {
-                query_user_m = query_user_m + @" or this.UserId_NG = ?";
+                userConditions = userConditions + @" or this.UserId_NG = ?";
                 user_values.Add(user);
             }
             attributeValues.Add("UserId_NG", user_values);
 
             // Removes the leading "or", so two users give "(this.UserId_NG = ? or this.UserId_NG =
             // ?)".
-            query_user += " and (" + Regex.Replace(query_user_m, @"^\s*?or", @"") + " )";
+            query_user += " and (" + Regex.Replace(userConditions, @"^\s*?or", @"") + " )";
             // With no users the condition would be an empty "( )", so the search is skipped.
             if (users_str_list.Count > 0)
             {
-                var rdic = cache.SearchEntries(query_user, attributeValues);
-                if (rdic.Count > 0)
+                var entries = cache.SearchEntries(query_user, attributeValues);
+                if (entries.Count > 0)
                 {
-                    var rit = rdic.GetEnumerator();
-                    while (rit.MoveNext())
+                    var enumerator = entries.GetEnumerator();
+                    while (enumerator.MoveNext())
                     {
-                        UserCacheDTO uc = (UserCacheDTO)rit.Value;
+                        UserCacheDTO uc = (UserCacheDTO)enumerator.Value;
                         cUser cu = new cUser();
                         CompareDiff.CopyCacheDTOToClass(uc, cu);
                         _out.Add(cu);
