@@ -24,7 +24,7 @@ namespace MIDALOR.COM.BIZHelper
         /// </summary>
         public static DataTable Get_table_from_exel(string excel_path)
         {
-            DataSet dt = new DataSet();
+            DataSet ds = new DataSet();
             try
             {
                 FileStream stream = File.Open(excel_path, FileMode.Open, FileAccess.Read);
@@ -38,17 +38,17 @@ namespace MIDALOR.COM.BIZHelper
                     excelReader = ExcelReaderFactory.CreateOpenXmlReader(stream);
                 }
                 excelReader.IsFirstRowAsColumnNames = true;
-                dt = excelReader.AsDataSet();
+                ds = excelReader.AsDataSet();
                 excelReader.Close();
             }
             catch (Exception)
             {
             }
-            if (dt.Tables.Count == 0)
+            if (ds.Tables.Count == 0)
             {
                 return new DataTable();
             }
-            return dt.Tables[0];
+            return ds.Tables[0];
         }
 
         /// <summary>
@@ -235,12 +235,12 @@ namespace MIDALOR.COM.BIZHelper
             success_count = 0;
             fail_count = 0;
             execute_time = 0;
-            var alls = args[1] as List<CooStatusDTO>;
+            var allstatus = args[1] as List<CooStatusDTO>;
             var allusers = args[2] as List<cUser>;
             var allmaps = args[3] as List<CooStatusMapDTO>;
             var pats = args[4] as List<CooItemPatternDTO>;
             var configuration = args[7] as List<CooConfigurationDTO>;
-            var error_table = AttachmentImporter.checkData(alls, allusers, allmaps, ref dt, pats);
+            var error_table = AttachmentImporter.checkData(allstatus, allusers, allmaps, ref dt, pats);
             success_count = dt.Rows.Count;
             fail_count = error_table.Rows.Count;
             // Unlike in Import_Zip_Images, these keys are matched exactly and case-sensitively. A
@@ -291,7 +291,7 @@ namespace MIDALOR.COM.BIZHelper
             {
                 destinationConnection.Open();
                 var sw = new Stopwatch();
-                string url = string.Empty;
+                string mapped_names = string.Empty;
                 sw.Start();
 
                 using (var bulkCopy = new SqlBulkCopy(destinationConnection))
@@ -310,7 +310,7 @@ namespace MIDALOR.COM.BIZHelper
                         {
                             var pat = pats.SingleOrDefault(x => x.pName.ToLower() == name.ToLower());
                             bulkCopy.ColumnMappings.Add(pat.pName, "c" + pat.ID);
-                            url += "\r\n                                    " + pat.pName;
+                            mapped_names += "\r\n                                    " + pat.pName;
                         }
                         else if (name != "status" && name != "server_identity")
                         {
@@ -401,7 +401,7 @@ namespace MIDALOR.COM.BIZHelper
         public static DataTable checkData(List<CooStatusDTO> allstatus, List<cUser> alluser, List<CooStatusMapDTO> allstatusmap, ref DataTable dt, List<CooItemPatternDTO> pats)
         {
             var log = new List<string>();
-            var succ_table = new DataTable();
+            var rejected_table = new DataTable();
             var colList = new List<string>();
             foreach (DataColumn dc in dt.Columns)
             {
@@ -430,8 +430,8 @@ namespace MIDALOR.COM.BIZHelper
             // mapping. If that row already holds an int (for status) or a Guid (for a user), the
             // column is assumed to hold ids and gets no "_1" column.
             var row_sample = dt.Rows[0];
-            bool name_col_exist = false;
-            bool sub_map_col_exist = false;
+            bool status_map_col_exist = false;
+            bool user_map_col_exist = false;
             foreach (CooItemPatternDTO pat in pats)
             {
                 if (colList.Contains(pat.pName))
@@ -449,7 +449,7 @@ namespace MIDALOR.COM.BIZHelper
                                 {
                                     continue;
                                 }
-                                name_col_exist = true;
+                                status_map_col_exist = true;
                                 dt.Columns.Add(pat.pName + "_1", System.Type.GetType("System.Int32"));
                                 break;
                             }
@@ -463,7 +463,7 @@ namespace MIDALOR.COM.BIZHelper
                                 {
                                     continue;
                                 }
-                                sub_map_col_exist = true;
+                                user_map_col_exist = true;
                                 dt.Columns.Add(pat.pName + "_1", System.Type.GetType("System.Guid"));
                                 break;
                             }
@@ -473,8 +473,8 @@ namespace MIDALOR.COM.BIZHelper
             dt.Columns.Add("status", typeof(int));
             dt.Columns.Add("server_identity", typeof(Guid));
             var allstatusdic = new Dictionary<string, int>();
-            var allsubmapdic = new Dictionary<string, Guid>();
-            if (name_col_exist || sub_map_col_exist)
+            var alluserdic = new Dictionary<string, Guid>();
+            if (status_map_col_exist || user_map_col_exist)
             {
                 foreach (CyvaVel.WcfCommon.DTO.cUser u in alluser)
                 {
@@ -482,13 +482,13 @@ namespace MIDALOR.COM.BIZHelper
                     {
                         continue;
                     }
-                    if (allsubmapdic.ContainsKey(u.XingMing))
+                    if (alluserdic.ContainsKey(u.XingMing))
                     {
                         continue;
                     }
                     // User display names are the lookup keys. When two users share a name, the
                     // first one in the list wins. Users with blank names can never be matched.
-                    allsubmapdic.Add(u.XingMing, u.UserId.Value);
+                    alluserdic.Add(u.XingMing, u.UserId.Value);
                 }
                 foreach (CyvaVel.WcfCommon.DTO.CooItemPatternDTO pat in pats)
                 {
@@ -502,8 +502,8 @@ namespace MIDALOR.COM.BIZHelper
                                 {
                                     continue;
                                 }
-                                List<CooStatusDTO> temp = (from x in allstatus where x.groupId.GetValueOrDefault() == patstatus.groupId.GetValueOrDefault() && x.groupId.HasValue == patstatus.groupId.HasValue select x).ToList();
-                                foreach (CooStatusDTO s in temp)
+                                List<CooStatusDTO> group_statuses = (from x in allstatus where x.groupId.GetValueOrDefault() == patstatus.groupId.GetValueOrDefault() && x.groupId.HasValue == patstatus.groupId.HasValue select x).ToList();
+                                foreach (CooStatusDTO s in group_statuses)
                                 {
                                     if (allstatusdic.ContainsKey(pat.ID + s.statusName))
                                     {
@@ -522,7 +522,7 @@ namespace MIDALOR.COM.BIZHelper
                 }
             }
 
-            List<string> user_list = new List<string>();
+            List<string> mapped_cols = new List<string>();
             foreach (DataRow dr in dt.Rows)
             {
                 foreach (var pat in pats)
@@ -560,14 +560,14 @@ namespace MIDALOR.COM.BIZHelper
                     }
                 }
                 bool delete = false;
-                user_list = new List<string>();
+                mapped_cols = new List<string>();
                 foreach (var pat in pats)
                 {
                     if (!colList.Contains(pat.pName))
                     {
                         continue;
                     }
-                    if (!name_col_exist && !sub_map_col_exist)
+                    if (!status_map_col_exist && !user_map_col_exist)
                     {
                         continue;
                     }
@@ -576,18 +576,18 @@ namespace MIDALOR.COM.BIZHelper
                         case 13:
                         case 2:
                             {
-                                // user_list stops a column that appears under more than one
+                                // mapped_cols stops a column that appears under more than one
                                 // pattern from being mapped twice in the same row. It is reset for
                                 // every row.
-                                if (!dt.Columns.Contains(pat.pName + "_1") || dr[pat.pName] == DBNull.Value || user_list.Contains(pat.pName))
+                                if (!dt.Columns.Contains(pat.pName + "_1") || dr[pat.pName] == DBNull.Value || mapped_cols.Contains(pat.pName))
                                 {
                                     continue;
                                 }
-                                user_list.Add(pat.pName);
-                                var temp_ind = pat.ID + dr[pat.pName].ToString();
-                                if (allstatusdic.ContainsKey(temp_ind))
+                                mapped_cols.Add(pat.pName);
+                                var status_key = pat.ID + dr[pat.pName].ToString();
+                                if (allstatusdic.ContainsKey(status_key))
                                 {
-                                    dr[pat.pName + "_1"] = allstatusdic[temp_ind];
+                                    dr[pat.pName + "_1"] = allstatusdic[status_key];
                                 }
                                 else
                                 {
@@ -603,15 +603,15 @@ namespace MIDALOR.COM.BIZHelper
                             }
                         case 12:
                             {
-                                if (!dt.Columns.Contains(pat.pName + "_1") || dr[pat.pName] == DBNull.Value || user_list.Contains(pat.pName))
+                                if (!dt.Columns.Contains(pat.pName + "_1") || dr[pat.pName] == DBNull.Value || mapped_cols.Contains(pat.pName))
                                 {
                                     continue;
                                 }
-                                user_list.Add(pat.pName);
-                                var temp_user = dr[pat.pName].ToString();
-                                if (allsubmapdic.ContainsKey(temp_user))
+                                mapped_cols.Add(pat.pName);
+                                var user_name = dr[pat.pName].ToString();
+                                if (alluserdic.ContainsKey(user_name))
                                 {
-                                    dr[pat.pName + "_1"] = allsubmapdic[temp_user];
+                                    dr[pat.pName + "_1"] = alluserdic[user_name];
                                 }
                                 else
                                 {
@@ -661,7 +661,7 @@ namespace MIDALOR.COM.BIZHelper
             // rows.
             if (deleted_table.Count() > 0)
             {
-                succ_table = deleted_table.CopyToDataTable();
+                rejected_table = deleted_table.CopyToDataTable();
             }
 
             var true_table = from x in dt.AsEnumerable()
@@ -677,7 +677,7 @@ namespace MIDALOR.COM.BIZHelper
                 // columns, with no rows. The renames below still find their columns.
                 dt = dt.Clone();
             }
-            if (sub_map_col_exist)
+            if (user_map_col_exist)
             {
                 foreach (CooItemPatternDTO pat in pats)
                 {
@@ -701,7 +701,7 @@ namespace MIDALOR.COM.BIZHelper
                     }
                 }
             }
-            if (name_col_exist)
+            if (status_map_col_exist)
             {
                 foreach (CooItemPatternDTO pat in pats)
                 {
@@ -723,7 +723,7 @@ namespace MIDALOR.COM.BIZHelper
                     }
                 }
             }
-            return succ_table;
+            return rejected_table;
         }
 
 
