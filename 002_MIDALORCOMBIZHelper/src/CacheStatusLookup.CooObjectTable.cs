@@ -50,7 +50,7 @@ namespace MIDALOR.COM.BIZHelper
                 var cache_name = xml_cache_name[0].configuration_value;
                 var db_conn = xml_db_conn[0].configuration_value;
                 var companyid = Convert.ToInt32(xml_companyid[0].configuration_value);
-                var new_ds = new DataTable();
+                var new_dt = new DataTable();
                 var columns = new List<string>();
                 var normal = new Dictionary<string, string>();
 
@@ -70,20 +70,20 @@ namespace MIDALOR.COM.BIZHelper
                     var rx = Regex.Match(name, @"\d+").Value;
                     if (!string.IsNullOrWhiteSpace(rx) && pats.Any(x => x.Key == Convert.ToInt32(rx)))
                     {
-                        new_ds.Columns.Add(name, typeof(string));
+                        new_dt.Columns.Add(name, typeof(string));
                     }
                     else
                     {
-                        new_ds.Columns.Add(name, col.DataType);
+                        new_dt.Columns.Add(name, col.DataType);
                     }
                 }
 
-                var users = pats.Where(x => x.Value == 19).ToList();
-                var statussets = pats.Where(x => x.Value == 2 || x.Value == 13).ToList();
-                var signs = pats.Where(x => x.Value == 12).ToList();
+                var multiUsers = pats.Where(x => x.Value == 19).ToList();
+                var singleStatuses = pats.Where(x => x.Value == 2 || x.Value == 13).ToList();
+                var singleUsers = pats.Where(x => x.Value == 12).ToList();
                 var multiStatus = pats.Where(x => x.Value == 20).ToList();
                 var multiAtt = pats.Where(x => x.Value == 10).ToList();
-                var multiSign = pats.Where(x => x.Value == 11).ToList();
+                var singleAtts = pats.Where(x => x.Value == 11).ToList();
 
                 var columns_pattern = new List<string>();
                 foreach (var cp in pats)
@@ -111,21 +111,21 @@ namespace MIDALOR.COM.BIZHelper
                             }
                         }
                     }
-                    foreach (var sign in multiSign)
+                    foreach (var attPat in singleAtts)
                     {
-                        if (dr["c" + sign.Key] != DBNull.Value)
+                        if (dr["c" + attPat.Key] != DBNull.Value)
                         {
-                            attids.Add(new Guid(dr["c" + sign.Key].ToString()));
+                            attids.Add(new Guid(dr["c" + attPat.Key].ToString()));
                         }
                     }
-                    foreach (var user in signs)
+                    foreach (var user in singleUsers)
                     {
                         if (dr["c" + user.Key] != DBNull.Value)
                         {
                             userids.Add(dr["c" + user.Key].ToString());
                         }
                     }
-                    foreach (var user in users)
+                    foreach (var user in multiUsers)
                     {
                         if (dr["c" + user.Key] != DBNull.Value)
                         {
@@ -134,7 +134,7 @@ namespace MIDALOR.COM.BIZHelper
                             userids.AddRange(dr["c" + user.Key].ToString().Split(new char[] { ',' }));
                         }
                     }
-                    foreach (var status in statussets)
+                    foreach (var status in singleStatuses)
                     {
                         if (dr["c" + status.Key] != DBNull.Value)
                         {
@@ -163,7 +163,7 @@ namespace MIDALOR.COM.BIZHelper
                 // their "__c" column is filled below instead.
                 foreach (DataRow dr in ds.Rows)
                 {
-                    var new_dr = new_ds.NewRow();
+                    var new_dr = new_dt.NewRow();
                     foreach (var normalitem in normal)
                     {
                         if (!columns_pattern.Contains(normalitem.Value))
@@ -207,14 +207,14 @@ namespace MIDALOR.COM.BIZHelper
                             new_dr["__c" + multi.Key] = JsonConvert.SerializeObject(atts);
                         }
                     }
-                    foreach (var sign in multiSign)
+                    foreach (var attPat in singleAtts)
                     {
                         // A single attachment defaults to "{}" rather than "[]" since it
                         // serializes as one object.
-                        new_dr["__c" + sign.Key] = "{}";
-                        if (dr["c" + sign.Key] != DBNull.Value)
+                        new_dr["__c" + attPat.Key] = "{}";
+                        if (dr["c" + attPat.Key] != DBNull.Value)
                         {
-                            var att = listAtts.Where(x => x.att_identity.ToString() == dr["c" + sign.Key].ToString()).Select(x => common.DeepClone(x)).FirstOrDefault();
+                            var att = listAtts.Where(x => x.att_identity.ToString() == dr["c" + attPat.Key].ToString()).Select(x => common.DeepClone(x)).FirstOrDefault();
 
                             if (att != null && !att.FilePath.ToLower().StartsWith("http"))
                             {
@@ -223,11 +223,11 @@ namespace MIDALOR.COM.BIZHelper
                             }
                             if (att != null)
                             {
-                                new_dr["__c" + sign.Key] = JsonConvert.SerializeObject(att);
+                                new_dr["__c" + attPat.Key] = JsonConvert.SerializeObject(att);
                             }
                         }
                     }
-                    foreach (var user in signs)
+                    foreach (var user in singleUsers)
                     {
                         // With a null cell this serializes a new empty cUser; with an id that is
                         // not found, item becomes null and the JSON is "null".
@@ -246,7 +246,7 @@ namespace MIDALOR.COM.BIZHelper
                         }
                         new_dr["__c" + user.Key] = JsonConvert.SerializeObject(item);
                     }
-                    foreach (var user in users)
+                    foreach (var user in multiUsers)
                     {
                         new_dr["__c" + user.Key] = "[]";
                         if (dr["c" + user.Key] != DBNull.Value)
@@ -263,7 +263,7 @@ namespace MIDALOR.COM.BIZHelper
                             new_dr["__c" + user.Key] = JsonConvert.SerializeObject(item);
                         }
                     }
-                    foreach (var status in statussets)
+                    foreach (var status in singleStatuses)
                     {
                         new_dr["__c" + status.Key] = "{}";
                         if (dr["c" + status.Key] != DBNull.Value)
@@ -292,10 +292,10 @@ namespace MIDALOR.COM.BIZHelper
                             new_dr["__c" + status.Key] = JsonConvert.SerializeObject(items);
                         }
                     }
-                    new_ds.Rows.Add(new_dr);
+                    new_dt.Rows.Add(new_dr);
                 }
 
-                return new_ds;
+                return new_dt;
             }
             catch (Exception e)
             {
