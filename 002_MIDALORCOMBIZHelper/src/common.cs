@@ -466,7 +466,7 @@ namespace MIDALOR.COM.BIZHelper
             var catId = pat.categoryId.ToString();
             var s = string.Empty;
             StringBuilder sqlB = new StringBuilder();
-            var guids = string.Empty;
+            var paramNames = string.Empty;
             // A pTypeId with no case below leaves s empty, and the method returns an empty string.
             switch (sc.pTypeId)
             {
@@ -597,20 +597,20 @@ namespace MIDALOR.COM.BIZHelper
                             // builds " @_p4, @_p5,". The trailing comma is trimmed and u is left
                             // at 6, producing an in-list of both names.
                             var valArr = sc.val1.ToString().Split(',');
-                            guids = string.Empty;
+                            paramNames = string.Empty;
                             foreach (var item in valArr)
                             {
                                 parameters.Add(common.MakeParaInt("@_p" + u, item));
-                                guids += " @_p" + u + ",";
+                                paramNames += " @_p" + u + ",";
                                 u++;
                             }
                             if (!formatEnable)
                             {
                                 // Trim(',') removes only the trailing comma, because the built
                                 // string starts with a space.
-                                return whereSTR + " and  CyvaVel_" + catId + ".c" + sc.patternId + "  in  (" + guids.Trim(',') + ")";
+                                return whereSTR + " and  CyvaVel_" + catId + ".c" + sc.patternId + "  in  (" + paramNames.Trim(',') + ")";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  in (" + guids.Trim(',') + ")"); break;
+                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  in (" + paramNames.Trim(',') + ")"); break;
                         // Operations 11 to 18 repeat 1 to 8 with " or " as the append-mode
                         // connector.
                         case 11:
@@ -658,18 +658,18 @@ namespace MIDALOR.COM.BIZHelper
                             // Operation 15 builds the same numbered Int list as 5, joined with "
                             // or " in append mode.
                             var valArr3 = sc.val1.ToString().Split(',');
-                            guids = string.Empty;
+                            paramNames = string.Empty;
                             foreach (var item in valArr3)
                             {
                                 parameters.Add(common.MakeParaInt("@_p" + u, item));
-                                guids += " @_p" + u + ",";
+                                paramNames += " @_p" + u + ",";
                                 u++;
                             }
                             if (!formatEnable)
                             {
-                                return whereSTR + " or  CyvaVel_" + catId + ".c" + sc.patternId + "  in  (" + guids.Trim(',') + ")";
+                                return whereSTR + " or  CyvaVel_" + catId + ".c" + sc.patternId + "  in  (" + paramNames.Trim(',') + ")";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  in (" + guids.Trim(',') + ")"); break;
+                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  in (" + paramNames.Trim(',') + ")"); break;
                         // Codes without a branch, such as 6, turn the placeholder into 1=1.
                         default:
                             s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
@@ -807,18 +807,18 @@ namespace MIDALOR.COM.BIZHelper
                             // malformed item throws before any SQL is returned. Two good items
                             // give @_p<u> and @_p<u+1>, and u grows by 2.
                             var valArr = sc.val1.ToString().Split(',');
-                            guids = string.Empty;
+                            paramNames = string.Empty;
                             foreach (var item in valArr)
                             {
                                 parameters.Add(common.MakeParaGuid("@_p" + u, new Guid(item)));
-                                guids += " @_p" + u + ",";
+                                paramNames += " @_p" + u + ",";
                                 u++;
                             }
                             if (!formatEnable)
                             {
-                                return whereSTR + " and  CyvaVel_" + catId + ".c" + sc.patternId + "  in  (" + guids.Trim(',') + ")";
+                                return whereSTR + " and  CyvaVel_" + catId + ".c" + sc.patternId + "  in  (" + paramNames.Trim(',') + ")";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  in (" + guids.Trim(',') + ")"); break;
+                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  in (" + paramNames.Trim(',') + ")"); break;
                         case 11:
                             // 将等于 反应为or ={val}
                             if (!formatEnable)
@@ -838,18 +838,18 @@ namespace MIDALOR.COM.BIZHelper
                             // Operation 15 builds the same Guid list as 5, joined with " or " in
                             // append mode.
                             var valArr2 = sc.val1.ToString().Split(',');
-                            guids = string.Empty;
+                            paramNames = string.Empty;
                             foreach (var item in valArr2)
                             {
                                 parameters.Add(common.MakeParaGuid("@_p" + u, new Guid(item)));
-                                guids += " @_p" + u + ",";
+                                paramNames += " @_p" + u + ",";
                                 u++;
                             }
                             if (!formatEnable)
                             {
-                                return whereSTR + " or  CyvaVel_" + catId + ".c" + sc.patternId + "  in  (" + guids.Trim(',') + ")";
+                                return whereSTR + " or  CyvaVel_" + catId + ".c" + sc.patternId + "  in  (" + paramNames.Trim(',') + ")";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  in (" + guids.Trim(',') + ")"); break;
+                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  in (" + paramNames.Trim(',') + ")"); break;
                         default:
                             s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                     }
@@ -1014,20 +1014,20 @@ namespace MIDALOR.COM.BIZHelper
                         else
                         {
                             var valArr2 = sc.val1.ToString().Split(',');
-                            guids = string.Empty;
+                            paramNames = string.Empty;
                             foreach (var item in valArr2)
                             {
                                 // Each item becomes its own Int parameter and u advances once per
                                 // item, as in the category list branch.
                                 parameters.Add(common.MakeParaInt("@_p" + u, item));
-                                guids += " @_p" + u + ",";
+                                paramNames += " @_p" + u + ",";
                                 u++;
                             }
                             if (!formatEnable)
                             {
-                                return whereSTR + " and CyvaVel_" + catId + "." + columnStr + " in  (" + guids.Trim(',') + ")";
+                                return whereSTR + " and CyvaVel_" + catId + "." + columnStr + " in  (" + paramNames.Trim(',') + ")";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + " in (" + guids.Trim(',') + ")");
+                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + " in (" + paramNames.Trim(',') + ")");
                         }
                     }
 
@@ -1086,7 +1086,7 @@ namespace MIDALOR.COM.BIZHelper
             // item.
             var s = string.Empty;
             StringBuilder sqlB = new StringBuilder();
-            var guids = string.Empty;
+            var paramNames = string.Empty;
             string pname = "CyvaVel_" + cpat.categoryId + ".c" + cpat.ID;
             var paraName = string.Empty;
             var columnName = string.Empty;
@@ -1168,18 +1168,18 @@ namespace MIDALOR.COM.BIZHelper
                             // Splits val1 on commas into numbered Int parameters. For example,
                             // "3,7" with u 4 yields @_p4 and @_p5 and leaves u at 6.
                             var valArr = sc.val1.ToString().Split(',');
-                            guids = string.Empty;
+                            paramNames = string.Empty;
                             foreach (var item in valArr)
                             {
                                 parameters.Add(common.MakeParaInt("@_p" + u, item));
-                                guids += " @_p" + u + ",";
+                                paramNames += " @_p" + u + ",";
                                 u++;
                             }
                             if (!formatEnable)
                             {
-                                return whereSTR + " and  " + pname + "  in  (" + guids.Trim(',') + ")";
+                                return whereSTR + " and  " + pname + "  in  (" + paramNames.Trim(',') + ")";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + pname + "  in (" + guids.Trim(',') + ")"); break;
+                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + pname + "  in (" + paramNames.Trim(',') + ")"); break;
 
                         default:
                             s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
@@ -1267,18 +1267,18 @@ namespace MIDALOR.COM.BIZHelper
                             // Each item is parsed with new Guid, so one malformed item throws
                             // FormatException.
                             var valArr = sc.val1.ToString().Split(',');
-                            guids = string.Empty;
+                            paramNames = string.Empty;
                             foreach (var item in valArr)
                             {
                                 parameters.Add(common.MakeParaGuid("@_p" + u, new Guid(item)));
-                                guids += " @_p" + u + ",";
+                                paramNames += " @_p" + u + ",";
                                 u++;
                             }
                             if (!formatEnable)
                             {
-                                return whereSTR + " and  " + pname + "  in  (" + guids.Trim(',') + ")";
+                                return whereSTR + " and  " + pname + "  in  (" + paramNames.Trim(',') + ")";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + pname + "  in (" + guids.Trim(',') + ")"); break;
+                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + pname + "  in (" + paramNames.Trim(',') + ")"); break;
                         default:
                             s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                     }
@@ -1379,18 +1379,18 @@ namespace MIDALOR.COM.BIZHelper
                         else
                         {
                             var valArr2 = sc.val1.ToString().Split(',');
-                            guids = string.Empty;
+                            paramNames = string.Empty;
                             foreach (var item in valArr2)
                             {
                                 parameters.Add(common.MakeParaInt("@_p" + u, item));
-                                guids += " @_p" + u + ",";
+                                paramNames += " @_p" + u + ",";
                                 u++;
                             }
                             if (!formatEnable)
                             {
-                                return whereSTR + " and " + columnName + " in  (" + guids.Trim(',') + ")";
+                                return whereSTR + " and " + columnName + " in  (" + paramNames.Trim(',') + ")";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + " in (" + guids.Trim(',') + ")");
+                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + " in (" + paramNames.Trim(',') + ")");
                         }
                     }
                     break;
@@ -1450,7 +1450,7 @@ namespace MIDALOR.COM.BIZHelper
             // with database regex functions. Parameter naming and u follow the sqlReplace3 rules.
             var s = string.Empty;
             StringBuilder sqlB = new StringBuilder();
-            var guids = string.Empty;
+            var paramNames = string.Empty;
             var paraName = string.Empty;
             var columnName = string.Empty;
             // A pTypeId with no case below leaves s empty, and an empty string is returned.
@@ -1544,20 +1544,20 @@ namespace MIDALOR.COM.BIZHelper
                                 var k = u;
                                 parameters.RemoveAll(x => x.ParameterName == "@_p" + k);
                                 var valArr = sc.val1.ToString().Split(',');
-                                guids = string.Empty;
+                                paramNames = string.Empty;
                                 foreach (var item in valArr)
                                 {
                                     // Each list item becomes an Int parameter, and u ends one past
                                     // the last name. For example, "3,7" with u 4 leaves u at 6.
                                     parameters.Add(common.MakeParaInt("@_p" + u, item));
-                                    guids += " @_p" + u + ",";
+                                    paramNames += " @_p" + u + ",";
                                     u++;
                                 }
                                 if (!formatEnable)
                                 {
-                                    return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + guids.Trim(',') + ")";
+                                    return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + paramNames.Trim(',') + ")";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + guids.Trim(',') + ")"); break;
+                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + paramNames.Trim(',') + ")"); break;
 
                             default:
                                 s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
@@ -1807,20 +1807,20 @@ namespace MIDALOR.COM.BIZHelper
                                 var k = u;
                                 parameters.RemoveAll(x => x.ParameterName == "@_p" + k);
                                 var valArr = sc.val1.ToString().Split(',');
-                                guids = string.Empty;
+                                paramNames = string.Empty;
                                 foreach (var item in valArr)
                                 {
                                     // Here each list item is handed to MakeParaGuid as text, so
                                     // SqlClient converts it when the command runs.
                                     parameters.Add(common.MakeParaGuid("@_p" + u, item));
-                                    guids += " @_p" + u + ",";
+                                    paramNames += " @_p" + u + ",";
                                     u++;
                                 }
                                 if (!formatEnable)
                                 {
-                                    return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + guids.Trim(',') + ")";
+                                    return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + paramNames.Trim(',') + ")";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + guids.Trim(',') + ")"); break;
+                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + paramNames.Trim(',') + ")"); break;
                             default:
                                 s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                         }
@@ -1981,18 +1981,18 @@ namespace MIDALOR.COM.BIZHelper
                         else
                         {
                             var valArr2 = sc.val1.ToString().Split(',');
-                            guids = string.Empty;
+                            paramNames = string.Empty;
                             foreach (var item in valArr2)
                             {
                                 parameters.Add(common.MakeParaInt("@_p" + u, item));
-                                guids += " @_p" + u + ",";
+                                paramNames += " @_p" + u + ",";
                                 u++;
                             }
                             if (!formatEnable)
                             {
-                                return whereSTR + " and " + columnName + " in  (" + guids.Trim(',') + ")";
+                                return whereSTR + " and " + columnName + " in  (" + paramNames.Trim(',') + ")";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + " in (" + guids.Trim(',') + ")");
+                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + " in (" + paramNames.Trim(',') + ")");
                         }
                     }
                     break;
