@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CyvaVel.WcfCommon;
 using System.Data;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.Core;
-using System.Data.Common;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 

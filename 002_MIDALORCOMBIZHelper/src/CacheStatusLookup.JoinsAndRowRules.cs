@@ -2,11 +2,8 @@ using CyvaVel.WcfCommon.DTO;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Data;
 using System.Text.RegularExpressions;
-using Newtonsoft.Json;
 using CyvaVel.Core;
-using System.Drawing.Imaging;
 
 namespace MIDALOR.COM.BIZHelper
 {

@@ -3,17 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using System.Data.SqlClient;
-using CyvaVel.WcfCommon;
 using System.Text.RegularExpressions;
 using CyvaVel.Core;
 using CyvaVel.WcfCommon.DTO;
-using CyvaVel.Distributed.CacheDTO;
-using ICSharpCode.SharpZipLib.Zip;
-using Newtonsoft.Json;
-using System.Data.OleDb;
-using DocumentFormat.OpenXml;
-using DocumentFormat.OpenXml.Packaging;
-using DocumentFormat.OpenXml.Spreadsheet;
 
 
 namespace MIDALOR.COM.BIZHelper

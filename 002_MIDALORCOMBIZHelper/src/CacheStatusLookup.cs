@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
-using System.Data.Common;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
-using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.Core;
 
