@@ -167,7 +167,7 @@ namespace MIDALOR.COM.BIZHelper
 
         private sealed class CategorySearchContext
         {
-            public List<CooItemPatternDTO> pats11;
+            public List<CooItemPatternDTO> patterns;
             public int categoryId;
             public List<CooItemPatternDTO> searchElements;
             public List<int> searchRelatedCategories;
@@ -211,16 +211,16 @@ namespace MIDALOR.COM.BIZHelper
             }
 
             /// <summary>
-            /// Every condition maps to the whole pats11 list, because the argument is not used.
+            /// Every condition maps to the whole patterns list, because the argument is not used.
             /// </summary>
             public IEnumerable<CooItemPatternDTO> PatternsForCondition(SearchCondition c)
             {
-                return pats11;
+                return patterns;
             }
 
             public IEnumerable<CooItemPatternDTO> PatternsForQuery(SearchCondition c)
             {
-                return pats11;
+                return patterns;
             }
 
             /// <summary>
