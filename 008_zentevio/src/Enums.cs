@@ -1,6 +1,6 @@
 /*
  * The codes zentevio switches on: the field types that CooItemPatternDTO.pTypeId carries and the
- * search operations of SearchCondition.operation; sqlReplace3 (GETDATA.15.cs) reads them.
+ * search operations of SearchCondition.operation; sqlReplace3 (GETDATA.sqlReplace3.cs) reads them.
  */
 namespace zentevio
 {

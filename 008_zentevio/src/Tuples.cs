@@ -1,6 +1,6 @@
 /*
  * Small holders the zentevio code builds: en (a log entry of updateCreateItem), al (a child row of
- * EntireSubList), wTuple (parent, category, level of GETDATA.9's join walk), gq (a page of rows
+ * EntireSubList), wTuple (parent, category, level of chainJoins' join walk), gq (a page of rows
  * with its total count, as JSON).
  */
 namespace zentevio
