@@ -19,20 +19,19 @@ namespace zentevio
         public DataTable mergeColumn(GETDATA gd, DataTable sourceDt, int? extCategoryId, List<SearchCondition> lsc, int? extColumn, int? identityColumn)
         {
 
-            var idsa = new List<string>();
+            var identities = new List<string>();
             foreach (DataRow dr in sourceDt.Rows)
             {
-                idsa.Add(dr["server_identity"].ToString());
+                identities.Add(dr["server_identity"].ToString());
             }
             // Adds a NOT IN condition over the identities already loaded, applied to the related
             // category's identity column, before the related table is fetched.
-            lsc.Add(new SearchCondition(identityColumn.Value, string.Join(",", idsa), (int)CreateTableTypeEnum.CYVAVEL_TABLE_MAJOR,
+            lsc.Add(new SearchCondition(identityColumn.Value, string.Join(",", identities), (int)CreateTableTypeEnum.CYVAVEL_TABLE_MAJOR,
                     (int)WhereConditionTypeEnum.CYVAVEL_NOT_IN, null, extCategoryId));
             // The category list for the fetch is every distinct category named by a condition,
             // including the one just added.
             var subIds = string.Join(",", (from sc in lsc select sc.categoryId.Value).Distinct());
             var result = new ZENTEVIOTable();
-            bool getTableSuccess = false;
             // Fetches only the first page of up to 1000 rows, so related rows beyond that never
             // fill the copied column.
             result = gd.GetTable2(subIds, extCategoryId, lsc, 1, 1000);
@@ -46,10 +45,10 @@ namespace zentevio
                     // Matches on server_identity by direct string casts, so the column must hold
                     // strings in both tables; a null or differently typed value in either row
                     // throws here rather than being skipped.
-                    var itemSub = result.dt.AsEnumerable().FirstOrDefault(x => (string)dr["server_identity"] == (string)x["server_identity"]);
-                    if (itemSub != null)
+                    var match = result.dt.AsEnumerable().FirstOrDefault(x => (string)dr["server_identity"] == (string)x["server_identity"]);
+                    if (match != null)
                     {
-                        dr["__c" + extColumn] = itemSub["c" + extColumn].ToString();
+                        dr["__c" + extColumn] = match["c" + extColumn].ToString();
                     }
                 }
             }
@@ -84,9 +83,9 @@ namespace zentevio
                     }
                 }
             }
-            foreach (var mx in list)
+            foreach (var child in list)
             {
-                if (!item.relatedList.Any(x => Math.Abs(x.itemId) == mx.ID))
+                if (!item.relatedList.Any(x => Math.Abs(x.itemId) == child.ID))
                 {
                     var meta = new ListItemValuePair();
                     meta.categoryId = subCategoryId.Value;
@@ -94,16 +93,16 @@ namespace zentevio
                     // A negative parent itemId marks the whole branch as negative, so each child
                     // added here takes the parent's sign; Row2Item strips the sign again before
                     // querying.
-                    meta.itemId = item.itemId >= 0 ? mx.ID.Value : -mx.ID.Value;
-                    meta.server_identity = mx.server_identity;
+                    meta.itemId = item.itemId >= 0 ? child.ID.Value : -child.ID.Value;
+                    meta.server_identity = child.server_identity;
                     item.relatedList.Add(meta);
                 }
                 else
                 {
                     // A child already present keeps its other fields and only has its
                     // server_identity refreshed.
-                    var meta = item.relatedList.FirstOrDefault(x => Math.Abs(x.itemId) == mx.ID);
-                    meta.server_identity = mx.server_identity;
+                    var meta = item.relatedList.FirstOrDefault(x => Math.Abs(x.itemId) == child.ID);
+                    meta.server_identity = child.server_identity;
                 }
             }
 
@@ -120,9 +119,9 @@ namespace zentevio
             {
                 // Each field definition of the category picks the typed read of its "c" + ID
                 // column by pTypeId; type ids not listed leave the value null.
-                var item = pats.Where(x => x.categoryId == categoryId).ToList();
+                var categoryPats = pats.Where(x => x.categoryId == categoryId).ToList();
                 var row = dt.Rows[0];
-                foreach (var pat in item)
+                foreach (var pat in categoryPats)
                 {
                     dynamic v = null;
                     switch (pat.pTypeId)
@@ -171,9 +170,9 @@ namespace zentevio
             var dt = DataProvider.GetDataTable(string.Format("select * from CyvaVel_{0} where ID = {1}", categoryId, itemId), getConfig("db_conn"));
             if (dt.Rows.Count > 0)
             {
-                var item = pats.Where(x => x.categoryId == categoryId).ToList();
+                var categoryPats = pats.Where(x => x.categoryId == categoryId).ToList();
                 var row = dt.Rows[0];
-                foreach (var pat in item)
+                foreach (var pat in categoryPats)
                 {
                     dynamic v = null;
                     switch (pat.pTypeId)

@@ -20,15 +20,15 @@ namespace zentevio
 		protected List<CooDataTableList> dataTable3List(DataTable dt,int categoryId,bool inherit)
 		{
             var list = new List<CooDataTableList>();
-			var cpat=pats.Find(r=>r.categoryId==categoryId);
+			var categoryPat=pats.Find(r=>r.categoryId==categoryId);
 			if(dt.Rows.Count>0)
 			{
                 if (inherit)
 				{
-					var cparent=pats.Find(r=>cpat!=null&&r.ID==cpat.parentPId);
-					if(cpat!=null)
+					var parentPat=pats.Find(r=>categoryPat!=null&&r.ID==categoryPat.parentPId);
+					if(categoryPat!=null)
 					{
-                        list = dt.AsEnumerable().Select(r => dr2dataTableList3(r, cparent?.displayItem3, cpat.displayItem3)).ToList();
+                        list = dt.AsEnumerable().Select(r => dr2dataTableList3(r, parentPat?.displayItem3, categoryPat.displayItem3)).ToList();
 					}
 					else
 					{
@@ -37,9 +37,9 @@ namespace zentevio
 				}
 				else
 				{
-					if(cpat!=null)
+					if(categoryPat!=null)
 					{
-                        list = dt.AsEnumerable().Select(r => dr2dataTableList3(r, null, cpat.displayItem3)).ToList();
+                        list = dt.AsEnumerable().Select(r => dr2dataTableList3(r, null, categoryPat.displayItem3)).ToList();
 					}
 					else
 					{
@@ -56,14 +56,13 @@ namespace zentevio
         }
         public ZENTEVIOTable GetTable3(int? mainCategoryId,List<SearchCondition> lsc,int? pageIndex,int? pageSize,string viewCols)
         {
-            var tables = new DataTable();
             var result=new ZENTEVIOTable();
             result.mainCategoryId=mainCategoryId;
 
 
             var parameters = new List<SqlParameter>();
             var numberPara = 0;
-            var sb = string.Empty;
+            var batch = string.Empty;
             var orderby = string.Empty;
 
 
@@ -81,9 +80,9 @@ var sql=sSelect+filter;
                 sql = sql + string.Format(" ) zz where RowNum>{0} and RowNum<={1}  ",(pageIndex-1)*pageSize,pageIndex*pageSize);
 
 
-sb=sb+Environment.NewLine+Environment.NewLine+sql;
+batch=batch+Environment.NewLine+Environment.NewLine+sql;
 
-var ds = DataProvider.GetDataSet(sb, db_conn, parameters.ToArray());
+var ds = DataProvider.GetDataSet(batch, db_conn, parameters.ToArray());
 if(ds.Tables[0].Rows.Count==0)
 {
     result.list=new List<object>();
@@ -101,14 +100,13 @@ else
        }
         public ZENTEVIOTable GetTable2(string categoryIds,int? mainCategoryId,List<SearchCondition> lsc,int? pageIndex,int? pageSize)
 		{
-            var tables = new DataTable();
             var result=new ZENTEVIOTable();
             result.mainCategoryId=mainCategoryId;
 
 
             var parameters = new List<SqlParameter>();
             var numberPara = 0;
-            var sb = string.Empty;
+            var batch = string.Empty;
             var orderby = string.Empty;
 
 var cs=categoryIds.Split(',');
@@ -132,10 +130,10 @@ var sql=sSelect+filter;
                 sql = sql + string.Format(" ) zz where RowNum>{0} and RowNum<={1}  ", (pageIndex - 1) * pageSize, pageIndex * pageSize);
 
 
-sb=sb+Environment.NewLine+Environment.NewLine+sql;
+batch=batch+Environment.NewLine+Environment.NewLine+sql;
 
 
-var ds = DataProvider.GetDataSet(sb, db_conn, parameters.ToArray());
+var ds = DataProvider.GetDataSet(batch, db_conn, parameters.ToArray());
 if(ds.Tables[0].Rows.Count==0)
 {
     result.list=new List<object>();
@@ -150,14 +148,13 @@ else
         }
         public ZENTEVIORow GetRow(string categoryIds,int? mainCategoryId,List<SearchCondition> lsc)
 		{
-            var tables = new DataTable();
             var result=new ZENTEVIORow();
             result.mainCategoryId=mainCategoryId;
 
 
             var parameters = new List<SqlParameter>();
             var numberPara = 0;
-            var sb = string.Empty;
+            var batch = string.Empty;
             var orderby = string.Empty;
 
 var cs=categoryIds.Split(',');
@@ -177,11 +174,11 @@ sqlFind=Regex.Replace(sql,@"^select[\s\S]*?from", "select count(*) from ");
 sql=Regex.Replace(sql,"^select ", " select top 1 ",RegexOptions.IgnoreCase);
 
 
-sb=sb+Environment.NewLine+Environment.NewLine+sql;
+batch=batch+Environment.NewLine+Environment.NewLine+sql;
 
 
 
-var ds = DataProvider.GetDataSet(sb, db_conn, parameters.ToArray());
+var ds = DataProvider.GetDataSet(batch, db_conn, parameters.ToArray());
 
 
 if(ds.Tables[0].Rows.Count==0)
@@ -200,14 +197,13 @@ else
         }
         public ZENTEVIORow GetRow3(int? mainCategoryId,List<SearchCondition> lsc,string viewCols)
 		{
-            var tables = new DataTable();
             var result=new ZENTEVIORow();
             result.mainCategoryId=mainCategoryId;
 
 
             var parameters = new List<SqlParameter>();
             var numberPara = 0;
-            var sb = string.Empty;
+            var batch = string.Empty;
             var orderby = string.Empty;
 
 
@@ -223,11 +219,11 @@ sqlFind=Regex.Replace(sql,@"^select[\s\S]*?from", "select count(*) from ");
 sql=Regex.Replace(sql,"^select ", " select top 1 ",RegexOptions.IgnoreCase);
 
 
-sb=sb+Environment.NewLine+Environment.NewLine+sql;
+batch=batch+Environment.NewLine+Environment.NewLine+sql;
 
 
 
-var ds = DataProvider.GetDataSet(sb, db_conn, parameters.ToArray());
+var ds = DataProvider.GetDataSet(batch, db_conn, parameters.ToArray());
 
 
 if(ds.Tables[0].Rows.Count==0)
@@ -285,67 +281,67 @@ var elements=new List<CooPageElementDTO>();
 			iDebug("GetTableB");
 
             var subPage= pages.FirstOrDefault(r => r.uri == "/NewRecordFrom");
-            var eles = pages.Where(r => r.uri != "/NewRecordFrom").ToList();
+            var otherPages = pages.Where(r => r.uri != "/NewRecordFrom").ToList();
 
-            var ele1 = elements.Where(x => x.pageId == pageId).Select(x => x.patternId.Value).ToList();
+            var pagePatternIds = elements.Where(x => x.pageId == pageId).Select(x => x.patternId.Value).ToList();
 
 			
 			
 			
 			var patternGroup=
 				
-				patterns.Where(r=>ele1.Contains(r.ID))
+				patterns.Where(r=>pagePatternIds.Contains(r.ID))
 								.GroupBy(e=>e.categoryId.Value).Select(g=>g);
 			
 			
 			iDebug("GetTableC");
 			
-			var jsons2=new List<string>();
+			var subViewColList=new List<string>();
 			
-			var strs=string.Empty;
-            if(eles.Count()>0)
+			var subViewCols=string.Empty;
+            if(otherPages.Count()>0)
 			{
-                foreach (var ele in eles)
+                foreach (var ele in otherPages)
 				{
-					var patterns3=pages.SelectMany(c=>elements,(c,d)=>new {c,d}).SelectMany(a=>patterns,(a,e)=>new {a,e}).Where(a=>a.a.c.mainId==ele.ID&&a.a.d.pageId==a.a.c.ID&&a.a.d.patternId==a.e.ID).GroupBy(a=>a.e.categoryId.Value,a=>a.e).Select(g=>g);
-                    List<string> catejsonobj = new List<string>();
-                    foreach (var g in patterns3)
+					var subPatternGroups=pages.SelectMany(c=>elements,(c,d)=>new {c,d}).SelectMany(a=>patterns,(a,e)=>new {a,e}).Where(a=>a.a.c.mainId==ele.ID&&a.a.d.pageId==a.a.c.ID&&a.a.d.patternId==a.e.ID).GroupBy(a=>a.e.categoryId.Value,a=>a.e).Select(g=>g);
+                    List<string> categoryCols = new List<string>();
+                    foreach (var g in subPatternGroups)
                     {
-                        catejsonobj.Add(string.Format(" {0}:[{1}] ", g.Key,
+                        categoryCols.Add(string.Format(" {0}:[{1}] ", g.Key,
                                                       string.Join(",", g.Select(x => x.ID))));
                     }
 
-					var strs2=string.Format("{{ {0} }}",string.Join(",",catejsonobj));
+					var subViewCol=string.Format("{{ {0} }}",string.Join(",",categoryCols));
 					
-					jsons2.Add(strs2);
+					subViewColList.Add(subViewCol);
 				}
-                strs = string.Format("[{0}]", string.Join(",", jsons2));
+                subViewCols = string.Format("[{0}]", string.Join(",", subViewColList));
 			}
 
 
-            List<string> catejsonobj3 = new List<string>();
+            List<string> mainCategoryCols = new List<string>();
             foreach (var g in patternGroup)
             {
-                catejsonobj3.Add(string.Format(" {0}:[{1}] ", g.Key,
+                mainCategoryCols.Add(string.Format(" {0}:[{1}] ", g.Key,
                                               string.Join(",", g.Select(x => x.ID))));
             }
-            var strs3g = string.Format("{{ {0} }}", string.Join(",", catejsonobj3));
+            var viewCols = string.Format("{{ {0} }}", string.Join(",", mainCategoryCols));
 
 
-			var jsonview2=string.Format("{{ pageIndex:{0},pageSize:{1},pageExpression:\"\" }}" ,pageIndex,pageSize);
+			var pageInfo=string.Format("{{ pageIndex:{0},pageSize:{1},pageExpression:\"\" }}" ,pageIndex,pageSize);
 
-			var mainpage=pages.FirstOrDefault(r=>r.assemble==0);
-            var others = new Dictionary<string, object>();
-            others.Add("GETTABLETYPE", 0);
-            others.Add("mainCategoryId", mainpage.categoryId);
-            others.Add("viewCols", strs3g);
-            others.Add("pageInfo", jsonview2);
-            others.Add("lsc", lsc);
-            if (!string.IsNullOrWhiteSpace(strs)) { others.Add("subViewCols", strs); }
+			var mainPage=pages.FirstOrDefault(r=>r.assemble==0);
+            var tableArgs = new Dictionary<string, object>();
+            tableArgs.Add("GETTABLETYPE", 0);
+            tableArgs.Add("mainCategoryId", mainPage.categoryId);
+            tableArgs.Add("viewCols", viewCols);
+            tableArgs.Add("pageInfo", pageInfo);
+            tableArgs.Add("lsc", lsc);
+            if (!string.IsNullOrWhiteSpace(subViewCols)) { tableArgs.Add("subViewCols", subViewCols); }
 
 
-		    iDebug(strs3g);
-		    return GetTable(others);
+		    iDebug(viewCols);
+		    return GetTable(tableArgs);
 		}
 
 public string replace_s2(string b)
@@ -388,12 +384,12 @@ public List<object> replace_datatable(DataTable dt)
         {
             if (r[c.ColumnName] != DBNull.Value)
             {
-                var str = r[c.ColumnName].ToString();
-                if (str.Contains("\"att_identity\"") || str.Contains("\"departmentName\"")
-                  || str.Contains("\"tagName\"") || str.Contains("\"statusName\"") || str.Contains("\"UserId\"")  || str.Contains("[]")  || str.Contains("{}"))
+                var cell = r[c.ColumnName].ToString();
+                if (cell.Contains("\"att_identity\"") || cell.Contains("\"departmentName\"")
+                  || cell.Contains("\"tagName\"") || cell.Contains("\"statusName\"") || cell.Contains("\"UserId\"")  || cell.Contains("[]")  || cell.Contains("{}"))
                 {
-                    if (str.StartsWith("[") || str.StartsWith("{")) {
-                        r[c.ColumnName] = "<<<" + str + ">>>";
+                    if (cell.StartsWith("[") || cell.StartsWith("{")) {
+                        r[c.ColumnName] = "<<<" + cell + ">>>";
                     }
                     
                 }
@@ -405,17 +401,17 @@ public List<object> replace_datatable(DataTable dt)
 
 	const string pattern1="(?isx)\\{(?>\\{(?<Open>)|\\}(?<-Open>)|(?:(?![\\{\\}]).)*)*(?(Open)(?!))\\}";
 
-	MatchCollection mc=Regex.Matches(json, pattern1);
+	MatchCollection matches=Regex.Matches(json, pattern1);
 
-foreach (Match m in mc){
+foreach (Match m in matches){
     var b = m.Value;
     b = replace_s2(b);
 
-    dynamic cv=JsonConvert.DeserializeObject(b);
+    dynamic row=JsonConvert.DeserializeObject(b);
 
-    var list2=cv as object;
+    var rowObject=row as object;
 
-    list.Add(list2);
+    list.Add(rowObject);
 }
     return list;
 }

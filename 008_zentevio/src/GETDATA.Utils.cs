@@ -18,8 +18,8 @@ namespace zentevio
         private List<CooItemPatternDTO> typePats(string pTypeIdCols)
         {
             List<CooItemPatternDTO> result = new List<CooItemPatternDTO>();
-            JObject tdt = (JObject)JsonConvert.DeserializeObject(pTypeIdCols);
-            foreach (JProperty prop in tdt.Properties())
+            JObject json = (JObject)JsonConvert.DeserializeObject(pTypeIdCols);
+            foreach (JProperty prop in json.Properties())
             {
                 CooItemPatternDTO pat = new CooItemPatternDTO();
                 pat.ID = Convert.ToInt32(prop.Name);
@@ -32,9 +32,9 @@ namespace zentevio
         //get {} item list
         private List<string> matchListString(string s)
         {
-            Regex rs = new Regex(@"\{[^\{\}]+\}");
+            Regex braceRegex = new Regex(@"\{[^\{\}]+\}");
 
-            MatchCollection matches = rs.Matches(s);
+            MatchCollection matches = braceRegex.Matches(s);
             List<string> result = new List<string>();
             foreach (Match m in matches)
             {
@@ -57,12 +57,12 @@ namespace zentevio
         private List<CooItemPatternDTO> string2pats(string viewCols)
         {
             List<CooItemPatternDTO> result = new List<CooItemPatternDTO>();
-            JObject jv = (JObject)JsonConvert.DeserializeObject(viewCols);
-            foreach (JProperty prop in jv.Properties())
+            JObject json = (JObject)JsonConvert.DeserializeObject(viewCols);
+            foreach (JProperty prop in json.Properties())
             {
                 List<int> pids = JsonConvert.DeserializeObject<List<int>>(prop.Value.ToString());
-                var pats_temp = pids.SelectMany(c => pats, (c, d) => new { c, d }).Where(a => a.c == a.d.ID).Select(a => a.d).ToList();
-                result.AddRange(pats_temp);
+                var propPats = pids.SelectMany(c => pats, (c, d) => new { c, d }).Where(a => a.c == a.d.ID).Select(a => a.d).ToList();
+                result.AddRange(propPats);
             }
             return result;
         }
@@ -70,22 +70,22 @@ namespace zentevio
 
         private Dictionary<string, string> GetPageInfo2(string pageInfo)
         {
-            Dictionary<string, string> pageInfoT = new Dictionary<string, string>();
-            JObject tdt = (JObject)JsonConvert.DeserializeObject(pageInfo);
-            foreach (JProperty item in tdt.Properties())
+            Dictionary<string, string> result = new Dictionary<string, string>();
+            JObject json = (JObject)JsonConvert.DeserializeObject(pageInfo);
+            foreach (JProperty item in json.Properties())
             {
-                if (!pageInfoT.ContainsKey(item.Name))
+                if (!result.ContainsKey(item.Name))
                 {
-                    pageInfoT.Add(item.Name, item.Value.ToString());
+                    result.Add(item.Name, item.Value.ToString());
                 }
             }
-            return pageInfoT;
+            return result;
         }
 
         private void GetPageInfo(string pageInfo, ref int? pageIndex, ref int? pageSize, ref string pageExpression)
         {
-            JObject tdt = (JObject)JsonConvert.DeserializeObject(pageInfo);
-            foreach (JProperty item in tdt.Properties())
+            JObject json = (JObject)JsonConvert.DeserializeObject(pageInfo);
+            foreach (JProperty item in json.Properties())
             {
                 if (item.Name == "pageIndex")
                 {
@@ -127,15 +127,15 @@ namespace zentevio
             {
                 result = Regex.Replace(caculateSource, pattern, (m) =>
                 {
-                    char[] TrimChar = new char[] { '@', '(', ')' };
-                    string s = m.Value.Trim(TrimChar);
+                    char[] trimChars = new char[] { '@', '(', ')' };
+                    string s = m.Value.Trim(trimChars);
                     string toExeEventString = Regex.Replace(s, @"\d+",
                         (m2) =>
                         {
-                            int trow = Convert.ToInt32(m2.Value) - 1;
-                            if (trow >= 0 && calList.Count > trow) // 判断现在数据源数量是否存在对应的列 如果有则返回该列否则返回原值
+                            int columnIndex = Convert.ToInt32(m2.Value) - 1;
+                            if (columnIndex >= 0 && calList.Count > columnIndex) // 判断现在数据源数量是否存在对应的列 如果有则返回该列否则返回原值
                             {
-                                return calList[trow];
+                                return calList[columnIndex];
                             }
                             else
                             {
@@ -144,8 +144,7 @@ namespace zentevio
                         }
                         );
 
-                    string ss = odreEvalBase.jsEval(toExeEventString).ToString();  //调用js
-                    return ss;
+                    return odreEvalBase.jsEval(toExeEventString).ToString();  //调用js
 
 
                 }, RegexOptions.IgnoreCase);
@@ -157,17 +156,15 @@ namespace zentevio
         //解析计算公式的数值
         protected string makeCalFormula(string eventString, List<CooItemPatternDTO> pats)
         {
-            Regex divisionRegex1 = new Regex(@"@\((?>\((?<Open>)|\)(?<-Open>)|(?:(?![\(\)]).)*)*(?(Open)(?!))\)", RegexOptions.IgnoreCase);
+            Regex formulaRegex = new Regex(@"@\((?>\((?<Open>)|\)(?<-Open>)|(?:(?![\(\)]).)*)*(?(Open)(?!))\)", RegexOptions.IgnoreCase);
 
 
-            Regex reg = new Regex(@"\[(\d+)\]", RegexOptions.IgnoreCase);
-
-            MatchCollection divisionRegex1Mathches = divisionRegex1.Matches(eventString);
+            MatchCollection formulaMatches = formulaRegex.Matches(eventString);
 
             string result = string.Empty;
-            for (int i = 0; i < divisionRegex1Mathches.Count; i++)
+            for (int i = 0; i < formulaMatches.Count; i++)
             {
-                string s = divisionRegex1Mathches[i].Value.Substring(1);
+                string s = formulaMatches[i].Value.Substring(1);
                 s = Regex.Replace(s, @"\[(\d+)\]", (m2) =>
                 {
                     int patId = Convert.ToInt32(m2.Value.Trim(new char[] { '[', ']' }));

@@ -32,14 +32,14 @@ namespace zentevio
             // list.
             var columnSet = GetKey("transformColumns") as List<CooTransformColumnDTO>;
             if (list2 == null) list2 = new List<ListItemValuePair>();
-            List<ListItemValuePair> list12;
+            List<ListItemValuePair> result;
             if (columnSet == null)
             {
-                list12 = new List<ListItemValuePair>();
+                result = new List<ListItemValuePair>();
             }
             else
             {
-                if (list2.Count == 0) list12 = new List<ListItemValuePair>();
+                if (list2.Count == 0) result = new List<ListItemValuePair>();
                 else
                 {
                     // Keeps only mappings whose source or target column is a known field; both Any
@@ -52,23 +52,23 @@ namespace zentevio
                     var resultlist = new List<ListItemValuePair>();
                     foreach (var cate in cates)
                     {
-                        var temp = new List<ListItemValuePair>();
-                        var r1ColumnSet = columnSet.Where(x => x.target_category_id == cate).ToList();
+                        var categoryRecords = new List<ListItemValuePair>();
+                        var categoryColumnSet = columnSet.Where(x => x.target_category_id == cate).ToList();
 
                         // Pairs each mapping with the field definition of its source column to get
                         // the source type; a mapping whose source column has no definition drops
                         // out here.
-                        var mapArray = r1ColumnSet.SelectMany(d => pats, (d, f) => new { d, f }).Where(a => a.d.source_column_id == a.f.ID)
+                        var mapArray = categoryColumnSet.SelectMany(d => pats, (d, f) => new { d, f }).Where(a => a.d.source_column_id == a.f.ID)
                             .Select(a => new { a.d.source_column_id, a.f.pTypeId, a.d.target_column_id
                             , a.d.pk, a.d.target_category_id, a.d.source_category_id }).ToList();
                         iDebug(mapArray);
 
-                        foreach (var l in list)
+                        foreach (var source in list)
                         {
                             // A new record (itemId 0) gets a server_identity before mapping so
                             // every target row links back to the same uuid.
-                            if (l.itemId == 0 && (l.server_identity == null || l.server_identity == Guid.Empty))
-                                l.server_identity = Guid.NewGuid();
+                            if (source.itemId == 0 && (source.server_identity == null || source.server_identity == Guid.Empty))
+                                source.server_identity = Guid.NewGuid();
                             var record = new ListItemValuePair();
                             record.categoryId = cate.Value;
                             record.list = new List<ItemValuePair>();
@@ -76,8 +76,8 @@ namespace zentevio
                             foreach (var m in mapArray)
                             {
                                 var tpId = m.pTypeId.Value;
-                                iDebug(l);
-                                var sourceValue = l.GETVAL(m.source_column_id.Value);
+                                iDebug(source);
+                                var sourceValue = source.GETVAL(m.source_column_id.Value);
                                 iDebug(sourceValue);
                                 // Empty source values are skipped, except type 16, which is taken
                                 // from the record's identity rather than its value.
@@ -94,35 +94,35 @@ namespace zentevio
                                         // target column as a type 23 value, because the target
                                         // links by uuid, not by integer ID.
                                         case 16:
-                                            if (l.itemId == 0)
+                                            if (source.itemId == 0)
                                             {
                                                 //vvv缓存数据的id是uuid如果映射成id的话，缓存表中数据格式就不统一，查询就有时会为空或者出现重复数据,所以这里直接使用uuid
-                                                record.PUSH(m.target_column_id.Value, 23, l.server_identity);
+                                                record.PUSH(m.target_column_id.Value, 23, source.server_identity);
                                             }
-                                            else if (l.itemId != 0)
+                                            else if (source.itemId != 0)
                                             {
 
-                                                int loop2 = 0;
+                                                int targetId = 0;
                                                 var uuid = Guid.Empty;
 
                                                 // Finds an existing target row that already points
                                                 // at this source record, joining the target link
                                                 // column to the source server_identity.
-                                                var indeData = DataProvider.GetDataTable($@"
+                                                var existingTarget = DataProvider.GetDataTable($@"
 								select top 1 aa.ID ,aa.server_identity from CyvaVel_{m.target_category_id}  aa
 								left join CyvaVel_{m.source_category_id}  bb on aa.c{m.target_column_id} = bb.server_identity
-								where bb.ID = {Math.Abs(l.itemId)}				
+								where bb.ID = {Math.Abs(source.itemId)}				
 								", getConfig("db_conn"));
-                                                if (indeData.Rows.Count > 0)
+                                                if (existingTarget.Rows.Count > 0)
                                                 {
-                                                    loop2 = Convert.ToInt32(indeData.Rows[0][0]);
-                                                    uuid = new Guid(indeData.Rows[0][1].ToString());
+                                                    targetId = Convert.ToInt32(existingTarget.Rows[0][0]);
+                                                    uuid = new Guid(existingTarget.Rows[0][1].ToString());
                                                 }
 
                                                 // Keeps the sign of the source itemId, so a negative
                                                 // source id gives a negative target id; with no
                                                 // existing row it is 0.
-                                                record.itemId = l.itemId > 0 ? loop2 : -loop2;
+                                                record.itemId = source.itemId > 0 ? targetId : -targetId;
                                                 // Reuses the existing target row's uuid so a repeat
                                                 // mapping updates that row instead of adding a
                                                 // duplicate.
@@ -130,14 +130,14 @@ namespace zentevio
                                                 // Prefers the identity held on the record; only when
                                                 // it is missing is it read back from the source
                                                 // table.
-                                                if (l.server_identity != null && l.server_identity != Guid.Empty)
+                                                if (source.server_identity != null && source.server_identity != Guid.Empty)
                                                 {
-                                                    record.PUSH(m.target_column_id.Value, 23, l.server_identity);
+                                                    record.PUSH(m.target_column_id.Value, 23, source.server_identity);
                                                 }
                                                 else
                                                 {
                                                     var uuidData = DataProvider.GetDataTable($@"
-										                select top 1 server_identity from CyvaVel_{m.source_category_id} where ID = {Math.Abs(l.itemId)}
+										                select top 1 server_identity from CyvaVel_{m.source_category_id} where ID = {Math.Abs(source.itemId)}
 										                ", getConfig("db_conn"));
                                                     if (uuidData.Rows.Count > 0)
                                                     {
@@ -150,17 +150,17 @@ namespace zentevio
                                             // These casts throw if the stored value has a
                                             // different boxed type than the field type implies,
                                             // for example an int value under type 4.
-                                            record.PUSH(m.target_column_id.Value, tpId, (bool?)l.GETVAL(m.source_column_id.Value));
+                                            record.PUSH(m.target_column_id.Value, tpId, (bool?)source.GETVAL(m.source_column_id.Value));
                                             break;
                                         case 2:
                                         case 3:
                                         case 11:
                                         case 13:
                                         case 26:
-                                            record.PUSH(m.target_column_id.Value, tpId, (int?)l.GETVAL(m.source_column_id.Value));
+                                            record.PUSH(m.target_column_id.Value, tpId, (int?)source.GETVAL(m.source_column_id.Value));
                                             break;
                                         case 4:
-                                            record.PUSH(m.target_column_id.Value, tpId, (decimal?)l.GETVAL(m.source_column_id.Value));
+                                            record.PUSH(m.target_column_id.Value, tpId, (decimal?)source.GETVAL(m.source_column_id.Value));
                                             break;
                                         case 5:
                                         case 7:
@@ -170,51 +170,51 @@ namespace zentevio
                                         case 20:
                                         case 22:
                                         case 24:
-                                            record.PUSH(m.target_column_id.Value, tpId, (string)l.GETVAL(m.source_column_id.Value));
+                                            record.PUSH(m.target_column_id.Value, tpId, (string)source.GETVAL(m.source_column_id.Value));
                                             break;
                                         case 6:
-                                            record.PUSH(m.target_column_id.Value, tpId, (DateTime?)l.GETVAL(m.source_column_id.Value));
+                                            record.PUSH(m.target_column_id.Value, tpId, (DateTime?)source.GETVAL(m.source_column_id.Value));
                                             break;
                                         case 12:
                                         case 18:
                                         case 23:
-                                            record.PUSH(m.target_column_id.Value, tpId, (Guid?)l.GETVAL(m.source_column_id.Value));
+                                            record.PUSH(m.target_column_id.Value, tpId, (Guid?)source.GETVAL(m.source_column_id.Value));
                                             break;
                                     }
                                 }
                             }
                             // A record is added even when every mapped value was empty and
                             // skipped, so it can hold no values.
-                            temp.Add(record);
+                            categoryRecords.Add(record);
                         }
-                        resultlist.AddRange(temp);
+                        resultlist.AddRange(categoryRecords);
                     }
-                    list12 = resultlist;
+                    result = resultlist;
                 }
             }
-            return list12;
+            return result;
         }
         #endregion
         //查询外建父类ID
         protected int get3join2(int categoryId, int joinCategoryId)
         {
-            // Returns the category that joins back to joinCategoryId, or 0 when no reverse join
+            // Returns the category that joins back to joinCategoryId, or 0 when no reverse forwardJoin
             // exists. Example: with joins 5→7 and 7→5, get3join2(5, 7) returns 7.
             var joins = viewJoins;
-            var temp1 = joins.Where(x => x.categoryId == categoryId && x.joinCategoryId == joinCategoryId).ToList();
-            var categoryId2 = 0;
-            foreach (var xj in temp1)
+            var forwardJoins = joins.Where(x => x.categoryId == categoryId && x.joinCategoryId == joinCategoryId).ToList();
+            var backCategoryId = 0;
+            foreach (var forwardJoin in forwardJoins)
             {
-                // Looks for the reverse join (joinCategoryId back to categoryId); the first match
+                // Looks for the reverse forwardJoin (joinCategoryId back to categoryId); the first match
                 // wins.
-                var joinItem = joins.Where(x => x.categoryId == joinCategoryId && x.joinCategoryId == xj.categoryId).FirstOrDefault();
+                var joinItem = joins.Where(x => x.categoryId == joinCategoryId && x.joinCategoryId == forwardJoin.categoryId).FirstOrDefault();
                 if (joinItem != null)
                 {
-                    categoryId2 = joinItem.categoryId.Value;
+                    backCategoryId = joinItem.categoryId.Value;
                     break;
                 }
             }
-            return categoryId2;
+            return backCategoryId;
         }
         /// <summary>
         /// 返回是MVC的C+字段还是DAAS的c+字段
@@ -246,29 +246,29 @@ namespace zentevio
             // Both outputs start as Guid.Empty, which is what the caller gets when no row is
             // found.
             parentId = Guid.Empty;
-            var parentUuid = Guid.Empty;
-            var cons = new List<SearchCondition>();
+            var identity = Guid.Empty;
+            var conditions = new List<SearchCondition>();
             // Uses the first type 16 field of any category as the key column; without one the
             // lookup cannot run and Guid.Empty is returned.
-            var id = pats.FirstOrDefault(x => x.pTypeId == 16);
-            if (id == null) return Guid.Empty;
-            cons.Add(new SearchCondition(id.ID, indexId, 1, 16, null, cateId));
-            var dr = GetRow(cateId.ToString(), cateId, cons);
-            var parentCol = pats.Where(x => x.categoryId == cateId).ToList();
-            if (dr != null)
+            var idPat = pats.FirstOrDefault(x => x.pTypeId == 16);
+            if (idPat == null) return Guid.Empty;
+            conditions.Add(new SearchCondition(idPat.ID, indexId, 1, 16, null, cateId));
+            var row = GetRow(cateId.ToString(), cateId, conditions);
+            var categoryPats = pats.Where(x => x.categoryId == cateId).ToList();
+            if (row != null)
             {
                 // Only the first type 18 column of the category is read as the parent link; a
                 // DBNull value gives Guid.Empty.
-                if (parentCol.Any(x => x.pTypeId == 18))
+                if (categoryPats.Any(x => x.pTypeId == 18))
                 {
-                    var columnId = parentCol.FirstOrDefault(x => x.pTypeId == 18);
-                    parentId = dr.dr["c" + columnId.ID] == DBNull.Value ? Guid.Empty : new Guid(dr.dr["c" + columnId.ID].ToString());
+                    var parentPat = categoryPats.FirstOrDefault(x => x.pTypeId == 18);
+                    parentId = row.dr["c" + parentPat.ID] == DBNull.Value ? Guid.Empty : new Guid(row.dr["c" + parentPat.ID].ToString());
                 }
                 // The return value is the row's own server_identity, not the parent's; the parent
                 // comes back through parentId.
-                parentUuid = dr.dr["server_identity"] == DBNull.Value ? Guid.Empty : new Guid(dr.dr["server_identity"].ToString());
+                identity = row.dr["server_identity"] == DBNull.Value ? Guid.Empty : new Guid(row.dr["server_identity"].ToString());
             }
-            return parentUuid;
+            return identity;
         }
     }
 }
