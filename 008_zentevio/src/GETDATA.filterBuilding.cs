@@ -35,9 +35,9 @@ namespace zentevio
             List<SearchCondition> listSCList = listSC.Where(x => x.findex > 0).OrderBy(x => x.findex).ToList();
             if (listSCList.Count > 0)
             {
-                int m = listSC.Select(c => c.findex).Max();
-                int n = Convert.ToInt32(Math.Log((double)m, 100));
-                string sqlOrder = build_conditions("", listSCList, 0, 1, n);
+                int maxIndex = listSC.Select(c => c.findex).Max();
+                int maxLevel = Convert.ToInt32(Math.Log(maxIndex, 100));
+                string sqlOrder = build_conditions("", listSCList, 0, 1, maxLevel);
                 sqlWhere = string.Format(" where CyvaVel_{0}.status > 0 and (( {1} ) ", mainCategoryId,   sqlOrder);
             }
             iDebug(listSC);
@@ -53,30 +53,30 @@ namespace zentevio
                 if (sc.operation != 0 && sc.pTypeId != (int)PropertyType.Tree && (sc.val1 == null || string.IsNullOrWhiteSpace(sc.val1.ToString())))
                 {
                     sql = " and 42 = 42";
-                    string p = ".c" + sc.patternId;
+                    string column = ".c" + sc.patternId;
                     if (sc.pTypeId == (int)PropertyType.Id) // 当字段为ID字段
-                    { p = ".ID"; }
+                    { column = ".ID"; }
                     switch (sc.pTypeId) {
                         case (int)PropertyType.String:
 
                             if (sc.orderBy == (int)OrderType.asc)
                             {
-                                overColSTR = " CyvaVel_" + sc.categoryId + p + "  asc";
+                                overColSTR = " CyvaVel_" + sc.categoryId + column + "  asc";
                             }
                             if (sc.orderBy == (int)OrderType.desc)
                             {
-                                overColSTR = " CyvaVel_" + sc.categoryId + p + "  desc";
+                                overColSTR = " CyvaVel_" + sc.categoryId + column + "  desc";
                             }
                             break;
                         default:
 
                             if (sc.orderBy == (int)OrderType.asc)
                             {
-                                overColSTR = " CyvaVel_" + sc.categoryId + p + "  asc";
+                                overColSTR = " CyvaVel_" + sc.categoryId + column + "  asc";
                             }
                             if (sc.orderBy == (int)OrderType.desc)
                             {
-                                overColSTR = " CyvaVel_" + sc.categoryId + p + "  desc";
+                                overColSTR = " CyvaVel_" + sc.categoryId + column + "  desc";
                             }
                             break;
 
@@ -174,9 +174,9 @@ namespace zentevio
                         }
                         break;
                     case (int)PropertyType.Money:
-                        bool ps1 = sc.val1 == null || string.IsNullOrWhiteSpace(sc.val1.ToString()) || sc.val1.ToString().IsDouble();
+                        bool valueUsable = sc.val1 == null || string.IsNullOrWhiteSpace(sc.val1.ToString()) || sc.val1.ToString().IsDouble();
      
-                        if ( ps1  )
+                        if ( valueUsable  )
                         {
                             sqlWhere = sqlReplace3(sqlWhere, sc,    ref parameters, ref u);
                         }
@@ -190,8 +190,8 @@ namespace zentevio
                         }
                         break;
                     case (int)PropertyType.Date:
-                        DateTime d1;
-                        if (sc.val1 != null && !sc.val1.ToString().IsDateTIme() && !sc.val1.ToString().Contains(",") && !DateTime.TryParse(sc.val1.ToString(), out d1))
+                        DateTime parsedDate;
+                        if (sc.val1 != null && !sc.val1.ToString().IsDateTIme() && !sc.val1.ToString().Contains(",") && !DateTime.TryParse(sc.val1.ToString(), out parsedDate))
                         {
                             continue;
                         }
@@ -253,11 +253,11 @@ namespace zentevio
                                 }
                                 else
                                 {
-                                    List<SqlParameter> parameters2 = new List<SqlParameter>
+                                    List<SqlParameter> likeParameters = new List<SqlParameter>
                                     {
                                   MakePara2("@_p" + u , "%" +   sc.val1 + "%")
                                     };
-                                    ds = DataProvider.GetDataSet(string.Format("select top 1 * from CyvaVel_{0} where treeText like @_p{1}", sc.categoryId, u ), db_conn , parameters2.ToArray());
+                                    ds = DataProvider.GetDataSet(string.Format("select top 1 * from CyvaVel_{0} where treeText like @_p{1}", sc.categoryId, u ), db_conn , likeParameters.ToArray());
 
 
                                 }
@@ -268,37 +268,37 @@ namespace zentevio
 
                                 if (ds.Tables[0].Rows.Count > 0)
                                 {
-                                    string cNode = ds.Tables[0].Rows[0]["treeNode"].ToString();
-                                    var cId = System.Text.RegularExpressions.Regex.Match(cNode, @"\d+$").Value;
+                                    string treeNode = ds.Tables[0].Rows[0]["treeNode"].ToString();
+                                    var nodeId = System.Text.RegularExpressions.Regex.Match(treeNode, @"\d+$").Value;
                                     if (sc.val2 == null || string.IsNullOrWhiteSpace(sc.val2.ToString()))
                                     {
-                                        parameters.Add(MakePara2("@_p" + u , cNode));
-                                        sqlWhere = sqlWhere + string.Format(" and (treeNode = @_p{0} or CyvaVel_{2}.ID = {1}) ", u, cId , sc.categoryId);
+                                        parameters.Add(MakePara2("@_p" + u , treeNode));
+                                        sqlWhere = sqlWhere + string.Format(" and (treeNode = @_p{0} or CyvaVel_{2}.ID = {1}) ", u, nodeId , sc.categoryId);
                                     }
                                     else
                                     {
 
-                                        string[] arr = sc.val2.ToString().Split(',');
-                                        if (arr.Count() == 2)
+                                        string[] depthOptions = sc.val2.ToString().Split(',');
+                                        if (depthOptions.Count() == 2)
                                         {
-                                            if (arr[0] == "1") // 和字条件
+                                            if (depthOptions[0] == "1") // 和字条件
                                             {
-                                                parameters.Add(MakePara2("@_p" + u , cNode + ".%"));
-                                                sqlWhere = sqlWhere + string.Format(" and (treeNode+'.' like @_p{0} or CyvaVel_{2}.ID = {1} ) ", u , cId , sc.categoryId);
-                                                if (arr[1].IsInt())
+                                                parameters.Add(MakePara2("@_p" + u , treeNode + ".%"));
+                                                sqlWhere = sqlWhere + string.Format(" and (treeNode+'.' like @_p{0} or CyvaVel_{2}.ID = {1} ) ", u , nodeId , sc.categoryId);
+                                                if (depthOptions[1].IsInt())
                                                 {
-                                                    sqlWhere = sqlWhere + string.Format(" and isNull(depth,0)  <={0}  ", arr[1]);
+                                                    sqlWhere = sqlWhere + string.Format(" and isNull(depth,0)  <={0}  ", depthOptions[1]);
                                                 }
 
                                             }
                                             else
                                             {
-                                                parameters.Add(MakePara2("@_p" + u , cNode));
-                                                sqlWhere = sqlWhere + string.Format(" and (treeNode = @_p{0} or CyvaVel_{2}.ID = {1}) ", u, cId, sc.categoryId);
-                                                if (arr[1].IsInt())
+                                                parameters.Add(MakePara2("@_p" + u , treeNode));
+                                                sqlWhere = sqlWhere + string.Format(" and (treeNode = @_p{0} or CyvaVel_{2}.ID = {1}) ", u, nodeId, sc.categoryId);
+                                                if (depthOptions[1].IsInt())
                                                 {
 
-                                                    sqlWhere = sqlWhere + string.Format(" and isNull(depth,0)  <={0}  ", arr[1]);
+                                                    sqlWhere = sqlWhere + string.Format(" and isNull(depth,0)  <={0}  ", depthOptions[1]);
                                                 }
                                             }
                                         }
@@ -312,10 +312,10 @@ namespace zentevio
                             }
                             else if (sc.val2 != null)
                             {
-                                string[] arr = sc.val2.ToString().Split(',');
-                                if (arr.Count() == 2 && arr[1].IsInt())
+                                string[] depthOptions = sc.val2.ToString().Split(',');
+                                if (depthOptions.Count() == 2 && depthOptions[1].IsInt())
                                 {
-                                    sqlWhere = sqlWhere + string.Format(" and isNull(depth,0)  <={0}  ", arr[1]);
+                                    sqlWhere = sqlWhere + string.Format(" and isNull(depth,0)  <={0}  ", depthOptions[1]);
                                 }
                             }
                         }
@@ -361,9 +361,7 @@ namespace zentevio
 
             sqlWhere = sqlWhere.Replace("where", "where (") ; // 替换sql关键词
             sqlWhere = sqlWhere + " )  ";
-            string final = sqlWhere + sqlAnd + sql;
-
-            return final;
+            return sqlWhere + sqlAnd + sql;
 
 
         }

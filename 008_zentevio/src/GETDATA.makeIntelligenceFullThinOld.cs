@@ -39,7 +39,7 @@ namespace zentevio
         /// </summary>
         protected DataTable makeIntelligenceFullThinOld(List<CooItemPatternDTO> listPatterns, List<CooDataTableList> listCooItemRet, List<CooDataTableList> listCooItemOther, ref List<string> listAtt, ref List<string> listUsers, ref List<int?> listStatus)
         {
-            DataTable ret = new DataTable();
+            DataTable result = new DataTable();
 
             try
             {
@@ -54,7 +54,6 @@ namespace zentevio
                     tool.LOG(listCooItemOther);
                 }
 
-                DateTime now = DateTime.Now;
                 int nTraceLogId = companyId.Value;
                 Guid? userId = user.UserId;
 
@@ -62,16 +61,14 @@ namespace zentevio
                 // a table with no columns at all, not just an empty one.
                 if (listCooItemRet.Count == 0)
                 {
-                    return ret;
+                    return result;
                 }
 
                 CooItemPatternDTO patSortBack = listPatterns.FirstOrDefault(x => { return x.category_sortBack == true; });
 
                 List<CooItemPatternDTO> pats = this.pats;
                 List<CooViewJoinDTO> viewJoins = this.viewJoins;
-                List<CooItemPatternDTO> allPats = this.pats;
 
-                StringBuilder sb = new StringBuilder();
 
 
                 // Columns are added in ascending pattern ID order, and the row loop below walks
@@ -89,13 +86,13 @@ namespace zentevio
                         case 1:
                         case 21:
                              {
-                                ret.Columns.Add(colName, typeof(Boolean));
+                                result.Columns.Add(colName, typeof(Boolean));
                                 break;
                             }
                         case 3:
                         case 16:
                              {
-                                ret.Columns.Add(colName, typeof(Int32));
+                                result.Columns.Add(colName, typeof(Int32));
                                 break;
                             }
                         // A tree pattern also adds fixed-name columns rootId, treeIndex, depth,
@@ -104,28 +101,28 @@ namespace zentevio
                         // expected per call.
                         case 18:
                             {
-                                ret.Columns.Add(colName, typeof(string));
-                                ret.Columns.Add("rootId", typeof(Guid));
-                                ret.Columns.Add("treeIndex", typeof(float));
-                                ret.Columns.Add("depth", typeof(Int32));
-                                ret.Columns.Add("treeNode");
-                                ret.Columns.Add("treeText");
+                                result.Columns.Add(colName, typeof(string));
+                                result.Columns.Add("rootId", typeof(Guid));
+                                result.Columns.Add("treeIndex", typeof(float));
+                                result.Columns.Add("depth", typeof(Int32));
+                                result.Columns.Add("treeNode");
+                                result.Columns.Add("treeText");
                                 break;
                             }
                         case 4:
                             {
-                                ret.Columns.Add(colName, typeof(Decimal));
+                                result.Columns.Add(colName, typeof(Decimal));
                                 break;
                             }
                         case 22:
                         case 23:
                             {
-                                ret.Columns.Add(colName, typeof(Guid));
+                                result.Columns.Add(colName, typeof(Guid));
                                 break;
                             }
                         case 6:
                             {
-                                ret.Columns.Add(colName, typeof(DateTime));
+                                result.Columns.Add(colName, typeof(DateTime));
                                 break;
                             }
                         // Types 2, 13 and 20 hold integer status values in the source, but here
@@ -143,7 +140,7 @@ namespace zentevio
                         case 24:
                         case 26:
                             {
-                                ret.Columns.Add(colName, typeof(string));
+                                result.Columns.Add(colName, typeof(string));
 
                                 break;
                             }
@@ -157,33 +154,31 @@ namespace zentevio
 
                 // Added after the field columns so it is always the last column. Every row sets it
                 // from ci.server_identity.Value, which throws if that is null.
-                ret.Columns.Add("server_identity", typeof(Guid));
-
-                var level1Pats = listPatterns.Where(x => x.isSortStatistic == -1).Select(x => x.ID);
+                result.Columns.Add("server_identity", typeof(Guid));
 
                 foreach (var ci in listCooItemRet)
                 {
                     // The comment says "C column sequence"; i is not used further on.
                     int i = 0; //C列序列
-                    DataRow r = ret.NewRow();
+                    DataRow row = result.NewRow();
 
                     foreach (var p in listPatterns)
                     {
                         
                         string colName = "__c" + p.ID;
 
-                        bool bPattern = true;
+                        bool knownPattern = true;
 
 
                         // A pattern missing from this.pats is still given a column, but most types
                         // leave its cell empty.
                         if (!pats.Any(x => x.ID == p.ID))
-                            bPattern = false;
+                            knownPattern = false;
 
-                        CooDataTableList cooip = ci;
+                        CooDataTableList sourceRecord = ci;
 
                         // A pattern from another category takes its value from a linked record.
-                        // cooip is reset to null so that with no match the guarded types skip the
+                        // sourceRecord is reset to null so that with no match the guarded types skip the
                         // cell.
                         if (p.categoryId != ci.categoryId)
                         {
@@ -195,7 +190,7 @@ namespace zentevio
                                 tool.LOG("join Category pattern");
                             }
 
-                            cooip = null;
+                            sourceRecord = null;
 
                             // A one-to-one compound join (type 3 to type 2) into this category
                             // picks the linked record with the same server_identity as the current
@@ -204,22 +199,22 @@ namespace zentevio
                             {
 
 
-                                CooViewJoinDTO compundJoin = viewJoins.Find(x => x.categoryId2 == p.categoryId && x.pTypeId1 == 3 && x.pTypeId2 == 2 && x.isOneToOne == true && x.compoundJoin == true);
+                                CooViewJoinDTO compoundJoin = viewJoins.Find(x => x.categoryId2 == p.categoryId && x.pTypeId1 == 3 && x.pTypeId2 == 2 && x.isOneToOne == true && x.compoundJoin == true);
                                 // A non-compound one-to-one join, if there is one, takes the place
                                 // of the compound join. Only its categoryId2 is used, and that
                                 // equals p.categoryId either way.
-                                CooViewJoinDTO vj = viewJoins.Find(x => x.categoryId2 == p.categoryId   && (x.pTypeId1 == 3 || x.pTypeId1 == 17 || x.pTypeId1 == 2) && x.pTypeId2 == 2 && x.isOneToOne == true && x.compoundJoin != true);
+                                CooViewJoinDTO plainJoin = viewJoins.Find(x => x.categoryId2 == p.categoryId   && (x.pTypeId1 == 3 || x.pTypeId1 == 17 || x.pTypeId1 == 2) && x.pTypeId2 == 2 && x.isOneToOne == true && x.compoundJoin != true);
 
-                                if (vj != null)
+                                if (plainJoin != null)
                                 {
-                                    compundJoin = vj;
+                                    compoundJoin = plainJoin;
                                 }
 
-                                var tmp = listCooItemOther.Where(o2 => o2.categoryId == compundJoin.categoryId2 && o2.server_identity == ci.server_identity).ToList();
+                                var linked = listCooItemOther.Where(o2 => o2.categoryId == compoundJoin.categoryId2 && o2.server_identity == ci.server_identity).ToList();
 
-                                if (tmp.Count > 0)
+                                if (linked.Count > 0)
                                 {
-                                    cooip = tmp[0];
+                                    sourceRecord = linked[0];
                                 }
 
                             }
@@ -229,11 +224,11 @@ namespace zentevio
                                 // With no such join, the first record of that category in
                                 // listCooItemOther is used for every row alike, not one matched to
                                 // ci.
-                                var tmp = listCooItemOther.Where(o2 => o2.categoryId == p.categoryId).ToList();
+                                var linked = listCooItemOther.Where(o2 => o2.categoryId == p.categoryId).ToList();
 
-                                if (tmp.Count > 0)
+                                if (linked.Count > 0)
                                 {
-                                    cooip = tmp[0];
+                                    sourceRecord = linked[0];
                                 }
                             }
 
@@ -244,7 +239,7 @@ namespace zentevio
                         {
                             case 18://任务树
                                 {
-                                    if (cooip == null || !bPattern)
+                                    if (sourceRecord == null || !knownPattern)
                                     {
                                         // Inside the switch, continue moves on to the next pattern
                                         // of the inner loop, leaving this cell as DBNull. Break
@@ -253,74 +248,74 @@ namespace zentevio
                                     }
 
                                     // depth, rootId and treeIndex come from the current row ci,
-                                    // not from the linked record cooip.
+                                    // not from the linked record sourceRecord.
                                     if (ci.depth != null)
-                                        r["depth"] = ci.depth.Value;
-                                    else r["depth"] = DBNull.Value;
+                                        row["depth"] = ci.depth.Value;
+                                    else row["depth"] = DBNull.Value;
 
                                     if (ci.rootId != null)
                                     {
-                                        r["rootId"] = ci.rootId.Value;
+                                        row["rootId"] = ci.rootId.Value;
                                     }
                                     else
                                     {
-                                        r["rootId"] = DBNull.Value;
+                                        row["rootId"] = DBNull.Value;
                                     }
 
                                     if (ci.treeIndex != null)
-                                        r["treeIndex"] = ci.treeIndex.Value;
-                                    else r["treeIndex"] = DBNull.Value;
+                                        row["treeIndex"] = ci.treeIndex.Value;
+                                    else row["treeIndex"] = DBNull.Value;
 
                                     // ToString turns DBNull into an empty string, so these three
                                     // text cells are never null.
-                                    r[colName] = cooip.row["c" + p.ID].ToString();
-                                    r["treeNode"] = cooip.row["treeNode"].ToString();
-                                    r["treeText"] = cooip.row["treeText"].ToString();
+                                    row[colName] = sourceRecord.row["c" + p.ID].ToString();
+                                    row["treeNode"] = sourceRecord.row["treeNode"].ToString();
+                                    row["treeText"] = sourceRecord.row["treeText"].ToString();
 
                                     break;
                                 }
                             case 3:
                                 {
-                                    if (cooip == null || !bPattern)
+                                    if (sourceRecord == null || !knownPattern)
                                     {
                                         continue;
                                     }
-                                    r[colName] = cooip.row["c" + p.ID];
+                                    row[colName] = sourceRecord.row["c" + p.ID];
                                     break;
                                 }
                             case 16:
                                 {
-                                    if (cooip == null || !bPattern)
+                                    if (sourceRecord == null || !knownPattern)
                                     {
                                         continue;
                                     }
                                     // Type 16 stores the record's own ID, not a column value.
-                                    r[colName] = cooip.ID;//整数
+                                    row[colName] = sourceRecord.ID;//整数
                                     break;
                                 }
                             case 1://复选框
                             case 21:
                                  {
-                                    if (!bPattern || cooip == null)
+                                    if (!knownPattern || sourceRecord == null)
                                     {
                                         continue;
                                     }
 
-                                    r[colName] = cooip.row["c" + p.ID];
+                                    row[colName] = sourceRecord.row["c" + p.ID];
                                     break;
                                 }
-                            // Types 10, 20 and 19 do not check bPattern; a cross-category
+                            // Types 10, 20 and 19 do not check knownPattern; a cross-category
                             // pattern with no linked record leaves the cell empty.
                             case 10://关联主名
                                 {
-                                    if (cooip == null) continue;
+                                    if (sourceRecord == null) continue;
                                     // A null list is shown as "[]". Otherwise the raw comma list
                                     // is kept, and each part is recorded as an attachment
                                     // reference.
-                                    r[colName] = cooip.row["c" + p.ID] == DBNull.Value ? "[]" : cooip.row["c" + p.ID];
+                                    row[colName] = sourceRecord.row["c" + p.ID] == DBNull.Value ? "[]" : sourceRecord.row["c" + p.ID];
 
-                                    if (cooip.row["c" + p.ID] != DBNull.Value)
-                                        listAtt.AddRange(cooip.row["c" + p.ID].ToString().Split(','));
+                                    if (sourceRecord.row["c" + p.ID] != DBNull.Value)
+                                        listAtt.AddRange(sourceRecord.row["c" + p.ID].ToString().Split(','));
                                     break;
                                 }
                             // Archive attachments get no column and no value.
@@ -330,11 +325,11 @@ namespace zentevio
                                 }
                             case 11://附件
                                 {
-                                    if (cooip == null) continue;
-                                    r[colName] = cooip.row["c" + p.ID];
-                                    if (cooip.row["c" + p.ID] != DBNull.Value)
+                                    if (sourceRecord == null) continue;
+                                    row[colName] = sourceRecord.row["c" + p.ID];
+                                    if (sourceRecord.row["c" + p.ID] != DBNull.Value)
                                     {
-                                        listAtt.Add(cooip.row["c" + p.ID].ToString());
+                                        listAtt.Add(sourceRecord.row["c" + p.ID].ToString());
                                     }
                                     break;
                                 }
@@ -346,67 +341,67 @@ namespace zentevio
                             case 23:
                             case 22:
                                 {
-                                    if (!bPattern || cooip == null)
+                                    if (!knownPattern || sourceRecord == null)
                                     {
                                         continue;
                                     }
 
-                                    r[colName] = cooip.row["c" + p.ID];
+                                    row[colName] = sourceRecord.row["c" + p.ID];
 
                                     break;
                                 }
                             case 20:
                                 {
-                                    if (cooip == null) continue;
-                                    r[colName] = cooip.row["c" + p.ID] == DBNull.Value ? "[]" : cooip.row["c" + p.ID];
+                                    if (sourceRecord == null) continue;
+                                    row[colName] = sourceRecord.row["c" + p.ID] == DBNull.Value ? "[]" : sourceRecord.row["c" + p.ID];
 
-                                    if (cooip.row["c" + p.ID] != DBNull.Value)
+                                    if (sourceRecord.row["c" + p.ID] != DBNull.Value)
                                     {
                                         // Every comma-separated part must parse as Int32, or
                                         // Convert.ToInt32 throws and the build ends in the catch.
                                         // For example "3,7" adds 3 and 7.
-                                        listStatus.AddRange(cooip.row["c" + p.ID].ToString().Split(',').Select(c => (int?)Convert.ToInt32(c)).ToList());
+                                        listStatus.AddRange(sourceRecord.row["c" + p.ID].ToString().Split(',').Select(c => (int?)Convert.ToInt32(c)).ToList());
                                     }
                                     break;
                                 }
                             case 19: //多人主名
                                 {
-                                    if (cooip == null) continue;
-                                    r[colName] = cooip.row["c" + p.ID] == DBNull.Value ? "[]" : cooip.row["c" + p.ID];
+                                    if (sourceRecord == null) continue;
+                                    row[colName] = sourceRecord.row["c" + p.ID] == DBNull.Value ? "[]" : sourceRecord.row["c" + p.ID];
 
-                                    if (cooip.row["c" + p.ID] != DBNull.Value)
+                                    if (sourceRecord.row["c" + p.ID] != DBNull.Value)
                                     {
-                                        listUsers.AddRange(cooip.row["c" + p.ID].ToString().Split(','));
+                                        listUsers.AddRange(sourceRecord.row["c" + p.ID].ToString().Split(','));
                                     }
                                     break;
                                 }
                             case 13://状态
                                 {
-                                    if (cooip == null) continue;
-                                    r[colName] = cooip.row["c" + p.ID];
+                                    if (sourceRecord == null) continue;
+                                    row[colName] = sourceRecord.row["c" + p.ID];
 
-                                    if (cooip.row["c" + p.ID] != DBNull.Value)
+                                    if (sourceRecord.row["c" + p.ID] != DBNull.Value)
                                     {
                                         // A non-null status must convert to Int32; the value is
                                         // recorded for later lookup.
-                                        listStatus.Add(Convert.ToInt32(cooip.row["c" + p.ID]));
+                                        listStatus.Add(Convert.ToInt32(sourceRecord.row["c" + p.ID]));
                                     }
                                     break;
                                 }
                             case 26://下拉
                                 {
-                                    if (cooip == null) continue;
-                                    r[colName] = cooip.row["c" + p.ID];
+                                    if (sourceRecord == null) continue;
+                                    row[colName] = sourceRecord.row["c" + p.ID];
                                     break;
                                 }
                             case 2: //选项
                                 {
-                                    if (cooip == null) continue;
-                                    r[colName] = cooip.row["c" + p.ID];
+                                    if (sourceRecord == null) continue;
+                                    row[colName] = sourceRecord.row["c" + p.ID];
 
-                                    if (cooip.row["c" + p.ID] != DBNull.Value)
+                                    if (sourceRecord.row["c" + p.ID] != DBNull.Value)
                                     {
-                                        listStatus.Add(Convert.ToInt32(cooip.row["c" + p.ID]));
+                                        listStatus.Add(Convert.ToInt32(sourceRecord.row["c" + p.ID]));
                                     }
                                     break;
                                 }
@@ -415,46 +410,46 @@ namespace zentevio
                             case 12://人名
 
                                 {
-                                    if (!bPattern || cooip == null)
+                                    if (!knownPattern || sourceRecord == null)
                                     {
                                         continue;
                                     }
                                     // This local user shadows the class member and is not used.
                                     cUser user = new cUser();
 
-                                    Guid? userId2 = new Guid?(Guid.Empty);
+                                    Guid? cellUserId = new Guid?(Guid.Empty);
 
                                     // A null cell becomes Guid.Empty, so the column shows the
                                     // empty Guid string and that string is still added to
                                     // listUsers. A non-Guid text makes new Guid throw.
-                                    userId2 = new Guid?(cooip.row["c" + p.ID] != DBNull.Value ? new Guid(cooip.row["c" + p.ID].ToString()) : Guid.Empty);
-                                    r[colName] = userId2.ToString();
+                                    cellUserId = new Guid?(sourceRecord.row["c" + p.ID] != DBNull.Value ? new Guid(sourceRecord.row["c" + p.ID].ToString()) : Guid.Empty);
+                                    row[colName] = cellUserId.ToString();
 
-                                    listUsers.Add(userId2.ToString());
+                                    listUsers.Add(cellUserId.ToString());
                                     break;
                                 }
                             case 4: // 数字
                                 {
-                                    if (!bPattern || cooip == null)
+                                    if (!knownPattern || sourceRecord == null)
                                     {
                                         continue;
                                     }
-                                    r[colName] = cooip.row["c" + p.ID];
+                                    row[colName] = sourceRecord.row["c" + p.ID];
                                     break;
                                 }
                             case 7://文本
                                 {
-                                    if (!bPattern || cooip == null)
+                                    if (!knownPattern || sourceRecord == null)
                                     {
                                         continue;
                                     }
-                                    r[colName] = cooip.row["c" + p.ID] == DBNull.Value ? String.Empty : protect_square(cooip.row["c" + p.ID].ToString());
+                                    row[colName] = sourceRecord.row["c" + p.ID] == DBNull.Value ? String.Empty : protect_square(sourceRecord.row["c" + p.ID].ToString());
                                     break;
                                 }
 
                             case 24:
                                 {
-                                    if (!bPattern || cooip == null)
+                                    if (!knownPattern || sourceRecord == null)
                                     {
                                         continue;
                                     }
@@ -464,15 +459,15 @@ namespace zentevio
                                     // hand; address and city are written as escaped JSON strings.
                                     // Null coordinates become empty strings, for example
                                     // "longitude":"".
-                                    txt = cooip.row["c" + p.ID] != DBNull.Value ? cooip.row["c" + p.ID].ToString() : string.Empty;
+                                    txt = sourceRecord.row["c" + p.ID] != DBNull.Value ? sourceRecord.row["c" + p.ID].ToString() : string.Empty;
 
-                                    string city = cooip.city;
-                                    decimal? longitude = cooip.longitude;
-                                    decimal? latitude = cooip.latitude;
+                                    string city = sourceRecord.city;
+                                    decimal? longitude = sourceRecord.longitude;
+                                    decimal? latitude = sourceRecord.latitude;
 
                                     string jsonForLocationMap = "{\"address\":" + JsonConvert.ToString(txt) + ",\"city\":" + JsonConvert.ToString(city ?? string.Empty) + ",\"longitude\":\"" + longitude + "\",\"latitude\":\"" + latitude + "\"}";
 
-                                    r[colName] = jsonForLocationMap; 
+                                    row[colName] = jsonForLocationMap; 
 
                                     break;
                                 }
@@ -480,13 +475,13 @@ namespace zentevio
                                 {
 
 
-                                    if (!bPattern)
+                                    if (!knownPattern)
                                     {
                                         continue;
                                     }
 
                                     // Type 5 from another category finds its value through the
-                                    // join graph on its own, so a cooip of null is allowed here.
+                                    // join graph on its own, so a sourceRecord of null is allowed here.
                                     if (p.categoryId != ci.categoryId)
                                     {
                                         if (dev)
@@ -501,60 +496,60 @@ namespace zentevio
                                         // general case above.
                                         if (viewJoins.Any(x => x.categoryId2 == p.categoryId && x.pTypeId1 == 3 && x.pTypeId2 == 5 && x.isOneToOne == true))
                                         {
-                                            CooViewJoinDTO myvj = viewJoins.Find(x => x.categoryId2 == p.categoryId && x.pTypeId1 == 3 && x.pTypeId2 == 5 && x.isOneToOne == true);
+                                            CooViewJoinDTO oneToOneJoin = viewJoins.Find(x => x.categoryId2 == p.categoryId && x.pTypeId1 == 3 && x.pTypeId2 == 5 && x.isOneToOne == true);
 
-                                            var vj = viewJoins.Find(x => x.categoryId2 == p.categoryId && (x.pTypeId1 == 2 || x.pTypeId1 == 3 || x.pTypeId1 == 17) && x.pTypeId2 == 5 && x.isOneToOne == true && x.compoundJoin != true);
+                                            var plainJoin = viewJoins.Find(x => x.categoryId2 == p.categoryId && (x.pTypeId1 == 2 || x.pTypeId1 == 3 || x.pTypeId1 == 17) && x.pTypeId2 == 5 && x.isOneToOne == true && x.compoundJoin != true);
 
-                                            if (vj != null)
+                                            if (plainJoin != null)
                                             {
-                                                myvj = vj;
+                                                oneToOneJoin = plainJoin;
                                             }
 
                                             // For nRelation 2 or 3 the linked record is looked up
                                             // in ci's own category; for nRelation 1, in p's
                                             // category. Only the first match for the current row
                                             // is used.
-                                            if (myvj.nRelation == 2 || myvj.nRelation == 3)
+                                            if (oneToOneJoin.nRelation == 2 || oneToOneJoin.nRelation == 3)
                                             {
-                                                var p3 =
+                                                var linkedRecords =
 
                                                     (from o2 in listCooItemOther
-                                                     join o1 in listCooItemRet on o2.server_identity equals (myvj.isOneToOne == true ? o1.server_identity : null)
+                                                     join o1 in listCooItemRet on o2.server_identity equals (oneToOneJoin.isOneToOne == true ? o1.server_identity : null)
                                                      where o2.pTypeId == 3 && o2.property == "server_identity" && o2.categoryId == ci.categoryId && o1.server_identity == ci.server_identity
                                                      select o2).ToList();
 
-                                                if (p3.Count() > 0)
+                                                if (linkedRecords.Count() > 0)
                                                 {
                                                     string txt = string.Empty;
 
-                                                    if (p3.ToList()[0].row["c" + p.ID] != DBNull.Value)
+                                                    if (linkedRecords.ToList()[0].row["c" + p.ID] != DBNull.Value)
                                                     {
-                                                        txt = p3.ToList()[0].row["c" + p.ID].ToString();
+                                                        txt = linkedRecords.ToList()[0].row["c" + p.ID].ToString();
                                                     }
 
-                                                    r[colName] = txt;
+                                                    row[colName] = txt;
                                                 }
                                             }
 
-                                            else if (myvj.nRelation == 1)
+                                            else if (oneToOneJoin.nRelation == 1)
                                             {
-                                                var p3 =
+                                                var linkedRecords =
 
                                                     (from o2 in listCooItemOther
-                                                     join o1 in listCooItemRet on o2.server_identity equals (myvj.isOneToOne == true ? o1.server_identity : null)
+                                                     join o1 in listCooItemRet on o2.server_identity equals (oneToOneJoin.isOneToOne == true ? o1.server_identity : null)
                                                      where o2.pTypeId == 3 && o2.property == "server_identity" && o2.categoryId == p.categoryId && o1.server_identity == ci.server_identity
                                                      select o2).ToList();
 
-                                                if (p3.Count() > 0)
+                                                if (linkedRecords.Count() > 0)
                                                 {
                                                     string txt = string.Empty;
 
-                                                    if (p3.ToList()[0].row["c" + p.ID] != DBNull.Value)
+                                                    if (linkedRecords.ToList()[0].row["c" + p.ID] != DBNull.Value)
                                                     {
-                                                        txt = p3.ToList()[0].row["c" + p.ID].ToString();
+                                                        txt = linkedRecords.ToList()[0].row["c" + p.ID].ToString();
                                                     }
 
-                                                    r[colName] = txt;
+                                                    row[colName] = txt;
                                                 }
                                             }
 
@@ -566,35 +561,35 @@ namespace zentevio
                                             // and joins touching p's category are paired when they
                                             // share a categoryId, meaning both link through one
                                             // middle category.
-                                            var vjj1 = viewJoins.Where(v => v.categoryId1 == ci.categoryId || v.categoryId2 == ci.categoryId).ToList();
-                                            var vjj2 = viewJoins.Where(v => v.categoryId1 == p.categoryId || v.categoryId2 == p.categoryId).ToList();
+                                            var rowCategoryJoins = viewJoins.Where(v => v.categoryId1 == ci.categoryId || v.categoryId2 == ci.categoryId).ToList();
+                                            var patternCategoryJoins = viewJoins.Where(v => v.categoryId1 == p.categoryId || v.categoryId2 == p.categoryId).ToList();
 
-                                            var j3 = (from j1 in vjj1
-                                                      from j2 in vjj2
+                                            var sharedCategoryIds = (from j1 in rowCategoryJoins
+                                                      from j2 in patternCategoryJoins
                                                       where j1.categoryId == j2.categoryId
                                                       select j1.categoryId).ToList();
 
-                                            if (j3.Count > 0)
+                                            if (sharedCategoryIds.Count > 0)
                                             {
                                                 // Linked records of type 17 ("nCategoryId") that
                                                 // share the current row's server_identity and belong
                                                 // to a category joined to p's category.
-                                                var tmp = listCooItemOther.Where(o2 => o2.pTypeId == 17 && o2.property == "nCategoryId" && o2.server_identity == ci.server_identity
-                                                    && vjj2.Any(v => v.categoryId1 == o2.categoryId || v.categoryId2 == o2.categoryId)).ToList();
+                                                var linked = listCooItemOther.Where(o2 => o2.pTypeId == 17 && o2.property == "nCategoryId" && o2.server_identity == ci.server_identity
+                                                    && patternCategoryJoins.Any(v => v.categoryId1 == o2.categoryId || v.categoryId2 == o2.categoryId)).ToList();
 
-                                                var p3 =
-                                                    (from o1 in tmp
+                                                var linkedRecords =
+                                                    (from o1 in linked
                                                      from o2 in listCooItemOther
                                                      where o2.categoryId == p.categoryId && o2.server_identity == o1.server_identity
                                                      select o2).ToList();
 
-                                                if (p3.Count > 0)
+                                                if (linkedRecords.Count > 0)
                                                 {
                                                     string txt = string.Empty;
                                                     // Every non-null value found is joined with commas.
                                                     // For example "a" and "b" give "a,b", and the Trim
                                                     // drops the trailing comma.
-                                                    foreach (var q in p3)
+                                                    foreach (var q in linkedRecords)
                                                     {
                                                         if (q.row["c" + p.ID] != DBNull.Value)
                                                         {
@@ -603,35 +598,35 @@ namespace zentevio
                                                     }
                                                     txt = txt.Trim(',');
 
-                                                    r[colName] = txt;
+                                                    row[colName] = txt;
                                                 }
                                             }
                                             else
                                             {
                                                 string txt = string.Empty;
-                                                if (cooip != null)
-                                                    txt = cooip.row["c" + p.ID].ToString();
+                                                if (sourceRecord != null)
+                                                    txt = sourceRecord.row["c" + p.ID].ToString();
 
-                                                r[colName] = txt;
+                                                row[colName] = txt;
                                             }
                                         }
 
                                         // Applied to every cross-category result. When no branch
                                         // set the cell, DBNull.ToString gives "", so the cell
                                         // becomes protect_square("").
-                                        r[colName] = protect_square(r[colName].ToString());
+                                        row[colName] = protect_square(row[colName].ToString());
                                     }
 
                                     else
                                     {
                                         string txt = string.Empty;
-                                        if (cooip != null)
+                                        if (sourceRecord != null)
                                         {
-                                            // For the same category a null cooip leaves the cell
+                                            // For the same category a null sourceRecord leaves the cell
                                             // DBNull instead of an empty string.
-                                            txt = cooip.row["c" + p.ID] != DBNull.Value ? cooip.row["c" + p.ID].ToString() : string.Empty;
+                                            txt = sourceRecord.row["c" + p.ID] != DBNull.Value ? sourceRecord.row["c" + p.ID].ToString() : string.Empty;
 
-                                            r[colName] = protect_square(txt);
+                                            row[colName] = protect_square(txt);
                                         }
                                     }
                                     break;
@@ -639,23 +634,23 @@ namespace zentevio
 
                             case 6: //日期
                                 {
-                                    if (!bPattern || cooip == null)
+                                    if (!knownPattern || sourceRecord == null)
                                     {
                                         continue;
                                     }
-                                    r[colName] = cooip.row["c" + p.ID];
+                                    row[colName] = sourceRecord.row["c" + p.ID];
                                     // && binds tighter than ||, so the raw value is kept when
                                     // p.property contains "type" (and is not blank) or when the
                                     // cell is null. Otherwise it is formatted as "yyyy-MM-dd" in a
                                     // DateTime column, where DataTable parses it back to a date at
                                     // midnight.
-                                    if (!String.IsNullOrWhiteSpace(p.property) && p.property.IndexOf("type") >= 0 || cooip.row["c" + p.ID] == DBNull.Value)
+                                    if (!String.IsNullOrWhiteSpace(p.property) && p.property.IndexOf("type") >= 0 || sourceRecord.row["c" + p.ID] == DBNull.Value)
                                     {
-                                        r[colName] = cooip.row["c" + p.ID];
+                                        row[colName] = sourceRecord.row["c" + p.ID];
                                     }
                                     else
                                     {
-                                        r[colName] = Convert.ToDateTime(cooip.row["c" + p.ID]).ToString("yyyy-MM-dd");
+                                        row[colName] = Convert.ToDateTime(sourceRecord.row["c" + p.ID]).ToString("yyyy-MM-dd");
                                     }
                                     break;
                                 }
@@ -664,19 +659,19 @@ namespace zentevio
                                     // Unknown types with no pattern, no linked record or no
                                     // column are skipped. Here break and continue act the same,
                                     // since nothing follows the switch in the loop.
-                                    if (!bPattern || cooip == null || !ret.Columns.Contains(colName))
+                                    if (!knownPattern || sourceRecord == null || !result.Columns.Contains(colName))
                                     {
                                         break;
                                     }
-                                    r[colName] = cooip.row["c" + p.ID];
+                                    row[colName] = sourceRecord.row["c" + p.ID];
                                     break;
                                 }
                         }
                     }
 
 
-                    r["server_identity"] = ci.server_identity.Value;
-                    ret.Rows.Add(r);
+                    row["server_identity"] = ci.server_identity.Value;
+                    result.Rows.Add(row);
                 }
 
             }
@@ -685,7 +680,7 @@ namespace zentevio
                 tool.LOG(ex);
             }
 
-            return ret;
+            return result;
 
         }
     }
