@@ -74,15 +74,15 @@ namespace zentevio
                     }
                     break;
                 case 21://公开私有
-                    // IsPublic is 1 only when val1's text is "true" in any letter case; any other
+                    // isPublic is 1 only when val1's text is "true" in any letter case; any other
                     // value gives 0.
-                    int IsPublic = 0;
+                    int isPublic = 0;
                     //最初是根据 是否发布到应用来判断的，现在改成了是否公开groupp
                     if (sc.val1.ToString().ToLower() == "true")
                     {
-                        IsPublic = 1;//此时只看出来公开答案
+                        isPublic = 1;//此时只看出来公开答案
                     }
-                    // In the append form the compared value is the literal 1 and IsPublic is not
+                    // In the append form the compared value is the literal 1 and isPublic is not
                     // used. 等于 and unknown operations keep public rows. 不等于 keeps rows whose
                     // isPublic is null or not 1. No parameter is added for this field.
                     if (sc.findex == 0)
@@ -96,9 +96,9 @@ namespace zentevio
                                 return whereSTR + " and  isnull(CyvaVel_" + categoryId + ".isPublic,0) <> 1 ";
                         }
                     }
-                    // In the swap form IsPublic is written into the SQL as a literal 0 or 1, not
+                    // In the swap form isPublic is written into the SQL as a literal 0 or 1, not
                     // as a parameter. No trailing space follows it.
-                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + ".isPublic = " + IsPublic);
+                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + ".isPublic = " + isPublic);
                     break;
                 case 3://NumberConditionCell 
                 case 2://NumberConditionCell 两个case是一样的        
@@ -190,24 +190,24 @@ namespace zentevio
                             // adds @_p4, @_p5 and @_p6, builds " @_p4, @_p5, @_p6," and leaves u
                             // at 7. Trim(',') then removes the final comma so the IN list is well
                             // formed.
-                            var s5 = sc.val1.ToString();
-                            string[] dates5 = s5.Split(',');
-                            string paras5 = string.Empty;
-                            foreach (var item in dates5)
+                            var listText = sc.val1.ToString();
+                            string[] listValues = listText.Split(',');
+                            string listParams = string.Empty;
+                            foreach (var item in listValues)
                             {
                                 parameters.Add(MakeParaInt("@_p" + u, item));
-                                paras5 += " @_p" + u + ",";
+                                listParams += " @_p" + u + ",";
                                 u++;
                             }
                             if (!and_or)//and
                             {
                                 // Despite the operation name, the list is matched with IN, so only
                                 // the listed values qualify, not a range between them.
-                                return whereSTR + " and  CyvaVel_" + categoryId + ".c" + sc.patternId + "  in  (" + paras5.Trim(',') + ")";
+                                return whereSTR + " and  CyvaVel_" + categoryId + ".c" + sc.patternId + "  in  (" + listParams.Trim(',') + ")";
                             }
                             else//or
                             {
-                                replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + ".c" + sc.patternId + "  in (" + paras5.Trim(',') + ")");
+                                replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + ".c" + sc.patternId + "  in (" + listParams.Trim(',') + ")");
                             }
                             break;
                         // The 或者… operations differ from their plain counterparts only in the
@@ -274,22 +274,22 @@ namespace zentevio
                             }
                             break;
                         case (int)OperationType.或者介于:
-                            var s18 = sc.val1.ToString();
-                            string[] dates18 = s18.Split(',');
-                            string paras18 = string.Empty;
-                            foreach (var item in dates18)
+                            var orListText = sc.val1.ToString();
+                            string[] orListValues = orListText.Split(',');
+                            string orListParams = string.Empty;
+                            foreach (var item in orListValues)
                             {
                                 parameters.Add(MakeParaInt("@_p" + u, item));
-                                paras18 += " @_p" + u + ",";
+                                orListParams += " @_p" + u + ",";
                                 u++;
                             }
                             if (!and_or)//and
                             {
-                                return whereSTR + " or  CyvaVel_" + categoryId + ".c" + sc.patternId + "  in  (" + paras18.Trim(',') + ")";
+                                return whereSTR + " or  CyvaVel_" + categoryId + ".c" + sc.patternId + "  in  (" + orListParams.Trim(',') + ")";
                             }
                             else//or
                             {
-                                replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + ".c" + sc.patternId + "  in (" + paras18.Trim(',') + ")");
+                                replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + ".c" + sc.patternId + "  in (" + orListParams.Trim(',') + ")");
                             }
                             break;
                         default:
@@ -368,26 +368,26 @@ namespace zentevio
                             }
                             break;
                         case (int)OperationType.介于:
-                            var s5 = sc.val1.ToString();
-                            string[] dates5 = s5.Split(',');
-                            string paras5 = string.Empty;
-                            foreach (var item in dates5)
+                            var listText = sc.val1.ToString();
+                            string[] listValues = listText.Split(',');
+                            string listParams = string.Empty;
+                            foreach (var item in listValues)
                             {
                                 // Each list item is bound as decimal or DateTime, chosen by
                                 // pTypeId exactly as for the single value, so the column type
                                 // decides the parameter type.
                                 if (sc.pTypeId == 4) parameters.Add(MakeParaDecimal("@_p" + u, item));
                                 if (sc.pTypeId == 6) parameters.Add(MakeParaDateTime("@_p" + u, item));
-                                paras5 += " @_p" + u + ",";
+                                listParams += " @_p" + u + ",";
                                 u++;
                             }
                             if (!and_or)//and
                             {
-                                return whereSTR + " and  CyvaVel_" + categoryId + ".c" + sc.patternId + "  in  (" + paras5.Trim(',') + ")";
+                                return whereSTR + " and  CyvaVel_" + categoryId + ".c" + sc.patternId + "  in  (" + listParams.Trim(',') + ")";
                             }
                             else//or
                             {
-                                replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + ".c" + sc.patternId + "  in (" + paras5.Trim(',') + ")");
+                                replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + ".c" + sc.patternId + "  in (" + listParams.Trim(',') + ")");
                             }
                             break;
                         case (int)OperationType.大于等于:
@@ -529,25 +529,25 @@ namespace zentevio
                             }
                             break;
                         case (int)OperationType.介于:
-                            var s5 = sc.val1.ToString();
-                            string[] dates5 = s5.Split(',');
-                            string paras5 = string.Empty;
-                            foreach (var item in dates5)
+                            var listText = sc.val1.ToString();
+                            string[] listValues = listText.Split(',');
+                            string listParams = string.Empty;
+                            foreach (var item in listValues)
                             {
                                 // Every item must be a valid Guid. One bad item throws, and any
                                 // parameters already added by earlier items stay in the list.
                                 parameters.Add(MakeParaGuid("@_p" + u, new Guid(item)));
-                                paras5 += " @_p" + u + ",";
+                                listParams += " @_p" + u + ",";
                                 u++;
                             }
 
                             if (!and_or)//and
                             {
-                                return whereSTR + " and  CyvaVel_" + categoryId + ".c" + sc.patternId + "  in  (" + paras5.Trim(',') + ")";
+                                return whereSTR + " and  CyvaVel_" + categoryId + ".c" + sc.patternId + "  in  (" + listParams.Trim(',') + ")";
                             }
                             else//or
                             {
-                                replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + ".c" + sc.patternId + "  in (" + paras5.Trim(',') + ")");
+                                replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + ".c" + sc.patternId + "  in (" + listParams.Trim(',') + ")");
                             }
                             break;
                         case (int)OperationType.或者Is:
@@ -571,22 +571,22 @@ namespace zentevio
                             }
                             break;
                         case (int)OperationType.或者介于:
-                            var s9 = sc.val1.ToString();
-                            string[] dates9 = s9.Split(',');
-                            string paras9 = string.Empty;
-                            foreach (var item in dates9)
+                            var orListText = sc.val1.ToString();
+                            string[] orListValues = orListText.Split(',');
+                            string orListParams = string.Empty;
+                            foreach (var item in orListValues)
                             {
                                 parameters.Add(MakeParaGuid("@_p" + u, new Guid(item)));
-                                paras9 += " @_p" + u + ",";
+                                orListParams += " @_p" + u + ",";
                                 u++;
                             }
                             if (!and_or)//and
                             {
-                                return whereSTR + " or  CyvaVel_" + categoryId + ".c" + sc.patternId + "  in  (" + paras9.Trim(',') + ")";
+                                return whereSTR + " or  CyvaVel_" + categoryId + ".c" + sc.patternId + "  in  (" + orListParams.Trim(',') + ")";
                             }
                             else//or
                             {
-                                replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + ".c" + sc.patternId + "  in (" + paras9.Trim(',') + ")");
+                                replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + ".c" + sc.patternId + "  in (" + orListParams.Trim(',') + ")");
                             }
                             break;
                         default:
@@ -640,22 +640,22 @@ namespace zentevio
                             }
                             break;
                         case (int)OperationType.介于:
-                            var s5 = sc.val1.ToString();
-                            string[] dates5 = s5.Split(',');
+                            var listText = sc.val1.ToString();
+                            string[] listValues = listText.Split(',');
                             // The IN list starts with the literal '____', so it always has at
                             // least one entry and stays valid SQL even before any parameter is
                             // added. Example: "x,y" with u 2 gives ('____' ,@_p2 ,@_p3 ) and
                             // leaves u at 4.
-                            var paras5 = "'____'";
-                            foreach (var item in dates5)
+                            var listParams = "'____'";
+                            foreach (var item in listValues)
                             {
                                 parameters.Add(MakePara2("@_p" + u, item));
-                                paras5 += " ,@_p" + u + " ";
+                                listParams += " ,@_p" + u + " ";
                                 u++;
                             }
                             // This list form is always appended with "and", whatever findex is. A
                             // placeholder in whereSTR is never swapped on this path.
-                            return whereSTR + " and  CyvaVel_" + categoryId + ".c" + sc.patternId + " in (" + paras5 + ")  ";
+                            return whereSTR + " and  CyvaVel_" + categoryId + ".c" + sc.patternId + " in (" + listParams + ")  ";
                         case (int)OperationType.或者Is:
                             parameters.Add(MakePara2("@_p" + u, sc.val1));
                             if (!and_or)//and
@@ -691,7 +691,7 @@ namespace zentevio
                     var paraName = "@_p" + u;
                     var acName = "c" + sc.patternId;
                     // Type 16 matches on the ID column instead of a c{patternId} field column.
-                    if (sc.pTypeId == 16) acName = "ID";
+                    if (sc.pTypeId == (int)PropertyType.Id) acName = "ID";
                     iDebug("sc"
                         ,sc);
                     iDebug(
@@ -701,7 +701,7 @@ namespace zentevio
                     System.Text.RegularExpressions.Regex.IsMatch(sc.val1.ToString(), @"^\d+(,\d+)*?$"));
 
                     iDebug(
-                    sc.val1.ToString().IsGuid() && sc.pTypeId == 16);
+                    sc.val1.ToString().IsGuid() && sc.pTypeId == (int)PropertyType.Id);
 
                     // The checks run in order: a single int, then a comma-separated int list, then
                     // a single Guid, then a comma-separated Guid list. The two Guid forms apply
@@ -873,27 +873,27 @@ namespace zentevio
                         {
                             // Each number in the list gets its own parameter. Example: "4,8" with
                             // u 1 binds @_p1 and @_p2 and leaves u at 3.
-                            var s5 = sc.val1.ToString();
-                            string[] dates5 = s5.Split(',');
-                            string paras5 = string.Empty;
-                            foreach (var item in dates5)
+                            var listText = sc.val1.ToString();
+                            string[] listValues = listText.Split(',');
+                            string listParams = string.Empty;
+                            foreach (var item in listValues)
                             {
                                 parameters.Add(MakeParaInt("@_p" + u, item));
-                                paras5 += " @_p" + u + ",";
+                                listParams += " @_p" + u + ",";
                                 u++;
                             }
 
                             if (!and_or)//and
                             {
-                                return whereSTR + " and CyvaVel_" + categoryId + "." + acName + " in  (" + paras5.Trim(',') + ")";
+                                return whereSTR + " and CyvaVel_" + categoryId + "." + acName + " in  (" + listParams.Trim(',') + ")";
                             }
                             else//or
                             {
-                                replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + acName + " in (" + paras5.Trim(',') + ")");
+                                replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + acName + " in (" + listParams.Trim(',') + ")");
                             }
                         }
                     }
-                    else if (sc.val1.ToString().IsGuid() && sc.pTypeId == 16)//是GUID
+                    else if (sc.val1.ToString().IsGuid() && sc.pTypeId == (int)PropertyType.Id)//是GUID
                     {
                         iDebug("server_identity");
                         // A single Guid for type 16 is matched against server_identity, not ID.
@@ -926,7 +926,7 @@ namespace zentevio
                         }
 
                     }
-                    else if (sc.val1.ToString().IsSplitGuid() && sc.pTypeId == 16)//是GUID带','  主键专用
+                    else if (sc.val1.ToString().IsSplitGuid() && sc.pTypeId == (int)PropertyType.Id)//是GUID带','  主键专用
                     {
                         // The Guid-list form for type 16 works only with 介于. Other operations
                         // neutralise the placeholder with " 0=0 ".
@@ -936,14 +936,14 @@ namespace zentevio
                         }
                         else
                         {
-                            var s5 = sc.val1.ToString();
-                            var dates5 = s5.Split(',');
-                            var paras5 = string.Empty;
-                            foreach (var item in dates5)
+                            var listText = sc.val1.ToString();
+                            var listValues = listText.Split(',');
+                            var listParams = string.Empty;
+                            foreach (var item in listValues)
                             {
                                 // new Guid throws if an item is not a valid Guid.
                                 parameters.Add(MakeParaGuid("@_p" + u, new Guid(item)));
-                                paras5 += " @_p" + u + ",";
+                                listParams += " @_p" + u + ",";
                                 u++;
                             }
 
@@ -951,11 +951,11 @@ namespace zentevio
                             {
                                 // The Guid list is matched against server_identity with IN, so a
                                 // row passes if its identity equals any listed Guid.
-                                return whereSTR + " and CyvaVel_" + categoryId + ".server_identity  in  (" + paras5.Trim(',') + ")";
+                                return whereSTR + " and CyvaVel_" + categoryId + ".server_identity  in  (" + listParams.Trim(',') + ")";
                             }
                             else//or
                             {
-                                replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + ".server_identity  in (" + paras5.Trim(',') + ")");
+                                replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + ".server_identity  in (" + listParams.Trim(',') + ")");
                             }
 
                         }
@@ -1015,21 +1015,21 @@ namespace zentevio
                             // reaches new Guid.
                             if (sc.val1 == null || string.IsNullOrWhiteSpace(sc.val1.ToString()))
                                 return whereSTR;
-                            var s5 = sc.val1.ToString();
-                            string[] dates5 = s5.Split(',');
-                            var ss = new List<string>();
-                            foreach (var item in dates5)
+                            var listText = sc.val1.ToString();
+                            string[] listValues = listText.Split(',');
+                            var listParams = new List<string>();
+                            foreach (var item in listValues)
                             {
                                 // Each list item must be a valid Guid. The names are joined with
                                 // commas, so no trailing comma needs trimming.
                                 parameters.Add(MakeParaGuid("@_p" + u, new Guid(item)));
-                                ss.Add("@_p" + u);
+                                listParams.Add("@_p" + u);
                                 u++;
                             }
 
                             // This list form is always appended with "and", even when findex is
                             // non-zero.
-                            return whereSTR + " and  CyvaVel_" + categoryId + ".c" + sc.patternId + " in (" + string.Join(",", ss) + ")  ";
+                            return whereSTR + " and  CyvaVel_" + categoryId + ".c" + sc.patternId + " in (" + string.Join(",", listParams) + ")  ";
                     }
                     break;
 
