@@ -54,7 +54,7 @@ namespace zentevio
             var parameters = new List<SqlParameter> { MakeParameter(0, 0, identity) };
             var cols = string.Empty;
             var vals = string.Empty;
-            foreach (var s in (item.list ?? new List<ItemValuePair>()).Where(x => x.ptyeId != 16).GroupBy(x => x.patternId).Select(g => g.First()))
+            foreach (var s in (item.list ?? new List<ItemValuePair>()).Where(x => x.ptyeId != (int)PropertyType.Id).GroupBy(x => x.patternId).Select(g => g.First()))
             {
                 cols += ",c" + s.patternId;
                 vals += ",@c" + s.patternId;

@@ -18,7 +18,7 @@ using  CyvaVel.Core;
 namespace zentevio  {
     public partial class GETDATA : zentevio.ZENTEVIOBase {
         public bool UpdateCooItem(ListItemValuePair a, GETDATA gd) {
-            a.list = a.list.Where(x => x.ptyeId != 16).ToList();
+            a.list = a.list.Where(x => x.ptyeId != (int)PropertyType.Id).ToList();
             if (a.itemId > 0) {
                 var cateId = a.categoryId;
 
@@ -157,14 +157,14 @@ namespace zentevio  {
                     }
                 }
 
-                if (g.Any(x => x.pTypeId == 18)) {
+                if (g.Any(x => x.pTypeId == (int)PropertyType.Tree)) {
 
                     var pt51 = g.FirstOrDefault(x => x.pTypeId == 5 && !string.IsNullOrWhiteSpace(x.property) && x.property.ToLower().Contains("inherit"));
 
                     if (pt51 == null) {
                         pt51 = g.FirstOrDefault(x => x.pTypeId == 5);
                     }
-                    if (pt51 != null && a.list.Any(x => x.ptyeId == 18) && a.list.Any(x => x.patternId == pt51.ID)) {
+                    if (pt51 != null && a.list.Any(x => x.ptyeId == (int)PropertyType.Tree) && a.list.Any(x => x.patternId == pt51.ID)) {
                         var v51 = a.list.Find(x => x.patternId == pt51.ID);
                         var ds = GetCooDataTableList(a.categoryId, " ID = " + a.itemId, gd);
 
@@ -178,9 +178,9 @@ namespace zentevio  {
                     }
                 }
 
-                if (a.list.Any(x => x.ptyeId == 18) && g.Any(x => x.pTypeId == 18)) {
-                    var pt18 = g.FirstOrDefault(x => x.pTypeId == 18);
-                    var v18 = a.list.Find(x => x.ptyeId == 18);
+                if (a.list.Any(x => x.ptyeId == (int)PropertyType.Tree) && g.Any(x => x.pTypeId == (int)PropertyType.Tree)) {
+                    var pt18 = g.FirstOrDefault(x => x.pTypeId == (int)PropertyType.Tree);
+                    var v18 = a.list.Find(x => x.ptyeId == (int)PropertyType.Tree);
                     var parents = GetCooDataTableList(pt18.categoryId, " server_identity= '" + v18.value.ToString().Replace("'", "''") + "' ", gd);
                     var ds = GetCooDataTableList(pt18.categoryId, " ID = " + a.itemId, gd);
 

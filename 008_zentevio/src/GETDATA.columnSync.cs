@@ -228,7 +228,7 @@ namespace zentevio
             var pat = pats.Find(p => p.ID == columnId);
             // Type 16 fields are stored in the ID column; every other field is stored in "c"
             // followed by its id, for example column 42 is "c42".
-            if (pat.pTypeId == 16)
+            if (pat.pTypeId == (int)PropertyType.Id)
             {
                 return "ID";
             }
@@ -250,18 +250,18 @@ namespace zentevio
             var conditions = new List<SearchCondition>();
             // Uses the first type 16 field of any category as the key column; without one the
             // lookup cannot run and Guid.Empty is returned.
-            var idPat = pats.FirstOrDefault(x => x.pTypeId == 16);
+            var idPat = pats.FirstOrDefault(x => x.pTypeId == (int)PropertyType.Id);
             if (idPat == null) return Guid.Empty;
-            conditions.Add(new SearchCondition(idPat.ID, indexId, 1, 16, null, cateId));
+            conditions.Add(new SearchCondition(idPat.ID, indexId, (int)OperationType.等于, (int)PropertyType.Id, null, cateId));
             var row = GetRow(cateId.ToString(), cateId, conditions);
             var categoryPats = pats.Where(x => x.categoryId == cateId).ToList();
             if (row != null)
             {
                 // Only the first type 18 column of the category is read as the parent link; a
                 // DBNull value gives Guid.Empty.
-                if (categoryPats.Any(x => x.pTypeId == 18))
+                if (categoryPats.Any(x => x.pTypeId == (int)PropertyType.Tree))
                 {
-                    var parentPat = categoryPats.FirstOrDefault(x => x.pTypeId == 18);
+                    var parentPat = categoryPats.FirstOrDefault(x => x.pTypeId == (int)PropertyType.Tree);
                     parentId = row.dr["c" + parentPat.ID] == DBNull.Value ? Guid.Empty : new Guid(row.dr["c" + parentPat.ID].ToString());
                 }
                 // The return value is the row's own server_identity, not the parent's; the parent

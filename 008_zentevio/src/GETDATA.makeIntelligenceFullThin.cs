@@ -234,7 +234,7 @@ namespace zentevio {
                 }
                 var currentPats = pats.Where(x => x.categoryId == categoryId).ToList();
                 foreach (var pat in currentPats) {
-                    if (pat.pTypeId == 16) {
+                    if (pat.pTypeId == (int)PropertyType.Id) {
                         // A type 16 field is exposed as the joined table's ID under
                         // "c{patternId}", plus its server_identity under "c{categoryId}rowid",
                         // which makeIntelligenceFullThin reads back.
@@ -264,13 +264,13 @@ namespace zentevio {
                             // A link stored from the previous category joins its joinCategoryId;
                             // one stored the other way joins its categoryId.
                             if (chainJs[i - 1] == cvj.categoryId) {
-                                if (cp.pTypeId == 16) {
+                                if (cp.pTypeId == (int)PropertyType.Id) {
                                     sb.Append(string.Format(" left join CyvaVel_{0} on c{1} = {2} ", cvj.joinCategoryId, cvj.baseId, "CyvaVel_" + cvj.joinCategoryId + ".server_identity"));
                                 } else {
                                     sb.Append(string.Format(" left join CyvaVel_{0} on c{1} = c{2} ", cvj.joinCategoryId, cvj.baseId, cvj.joinPatternId));
                                 }
                             } else {
-                                if (cp.pTypeId == 16) {
+                                if (cp.pTypeId == (int)PropertyType.Id) {
                                     sb.Append(string.Format(" left join CyvaVel_{0} on c{1} = {2} ", cvj.categoryId, cvj.joinPatternId, "CyvaVel_" + cvj.categoryId + ".server_identity"));
                                 } else {
                                     sb.Append(string.Format(" left join CyvaVel_{0} on c{1} = c{2} ", cvj.categoryId, cvj.joinPatternId, cvj.baseId));

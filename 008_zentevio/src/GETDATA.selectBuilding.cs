@@ -44,7 +44,7 @@ namespace zentevio
 
                 foreach (var p in categoryPats)
                 {
-                    if (p.pTypeId == 16)
+                    if (p.pTypeId == (int)PropertyType.Id)
                     {
                         if (viewCategoryId != mainCategoryId)
                         {
@@ -60,7 +60,7 @@ namespace zentevio
                             selectList.Append(string.Format(",CyvaVel_{0}.ID ,CyvaVel_{0}.ID as c{1}  ,CyvaVel_{0}.server_identity  ", p.categoryId, p.ID));
                         }
                     }
-                    else if (p.pTypeId == 18)
+                    else if (p.pTypeId == (int)PropertyType.Tree)
                     {//子元素
                         if (viewCategoryId == mainCategoryId)
                         {
@@ -179,7 +179,7 @@ namespace zentevio
                                         jointedCategories.Add(link.joinCategoryId.Value);
                                         // Type 16 stores the related row's server_identity, so the
                                         // join matches on that column and not on a pattern column.
-                                        if (basePat.pTypeId == 16)
+                                        if (basePat.pTypeId == (int)PropertyType.Id)
                                         {
                                             fromClause.Append(string.Format(" left join CyvaVel_{0} on c{1} = {2} ", link.joinCategoryId, link.baseId, "CyvaVel_" + link.joinCategoryId + ".server_identity"));
                                         }
@@ -194,7 +194,7 @@ namespace zentevio
                                     if (!jointedCategories.Contains(link.categoryId.Value))
                                     {
                                         jointedCategories.Add(link.categoryId.Value);
-                                        if (basePat.pTypeId == 16)
+                                        if (basePat.pTypeId == (int)PropertyType.Id)
                                         {
                                             fromClause.Append(string.Format(" left join CyvaVel_{0} on c{1} = {2} ", link.categoryId, link.baseId, "CyvaVel_" + link.joinCategoryId + ".server_identity"));
                                         }

@@ -33,7 +33,7 @@ namespace zentevio
                 {
                     foreach (var jsnTemplate in list)
                     {
-                        jsnTemplate.list = jsnTemplate.list.Where(x => x.ptyeId != 16).ToList();
+                        jsnTemplate.list = jsnTemplate.list.Where(x => x.ptyeId != (int)PropertyType.Id).ToList();
                         List<CyvaVel.WcfCommon.DTO.CooItemPatternDTO> aspakitem = pats.Where(x => x.parentblook).ToList();
 
                         jsnTemplate.server_identity = wrapItemIdentity(jsnTemplate, gd);
