@@ -21,25 +21,25 @@ namespace zentevio
         {
             var rw = new ReturnWrap();
             var path = gd.configurations.FirstOrDefault(x => x.configuration_key == "path").configuration_value;
-            var p1 = Regex.Match(path, @"[^\\]+(?=\\$)").Value;
-            var p0 = Regex.Match(path, @"^.+\\(?=[^\\]+\\$)").Value;
+            var folder = Regex.Match(path, @"[^\\]+(?=\\$)").Value;
+            var middlePath = Regex.Match(path, @"^.+\\(?=[^\\]+\\$)").Value;
             var text = "";
             var webDirectory = "";
 
-            using (StreamReader sr = new StreamReader(osPath(p0 + "config.txt"), Encoding.UTF8)) {
+            using (StreamReader sr = new StreamReader(osPath(middlePath + "config.txt"), Encoding.UTF8)) {
                 text = sr.ReadToEnd();
             }
 
-            dynamic o = JsonConvert.DeserializeObject(text);
-            webDirectory = (string)o.webDirectory;
-            var td = webDirectory + p1 + @"\web\design\" + gd.companyId + @"\";
-            string[] filenames = Directory.GetFiles(osPath(td), "*.*", SearchOption.AllDirectories).Select(winPath).ToArray();
-            string[] pathnames = Directory.GetDirectories(osPath(td), "*.*", SearchOption.AllDirectories).Select(winPath).ToArray();
+            dynamic mvcConfig = JsonConvert.DeserializeObject(text);
+            webDirectory = (string)mvcConfig.webDirectory;
+            var sitePath = webDirectory + folder + @"\web\design\" + gd.companyId + @"\";
+            string[] filenames = Directory.GetFiles(osPath(sitePath), "*.*", SearchOption.AllDirectories).Select(winPath).ToArray();
+            string[] pathnames = Directory.GetDirectories(osPath(sitePath), "*.*", SearchOption.AllDirectories).Select(winPath).ToArray();
 
-            List<string> fs = filenames.ToList();
-            fs.Add(webDirectory + p1 + @"\index.html");
+            List<string> files = filenames.ToList();
+            files.Add(webDirectory + folder + @"\index.html");
 
-            foreach (string filename in fs) {
+            foreach (string filename in files) {
                 if (!filename.Contains(@"\tpl\") && filename.ToLower().EndsWith(".html")) {
                     // master page
                     string masterPage = string.Empty;
@@ -49,8 +49,8 @@ namespace zentevio
 
                     List<string> templateRelativePath = new List<string>();
 
-                    MatchCollection mc = Regex.Matches(masterPage, @"<!--\s*?([^-]{0,255}.html)\s*?-->", RegexOptions.IgnoreCase);
-                    foreach (Match m in mc) {
+                    MatchCollection includes = Regex.Matches(masterPage, @"<!--\s*?([^-]{0,255}.html)\s*?-->", RegexOptions.IgnoreCase);
+                    foreach (Match m in includes) {
                         templateRelativePath.Add(m.Groups[1].Value);
                     }
 
@@ -62,7 +62,7 @@ namespace zentevio
 
                     foreach (var t in templateRelativePath) {
                         var templateContent = string.Empty;
-                        using (StreamReader sr = new StreamReader(osPath(td + t), Encoding.UTF8)) {
+                        using (StreamReader sr = new StreamReader(osPath(sitePath + t), Encoding.UTF8)) {
                             templateContent = sr.ReadToEnd();
                         }
 
@@ -86,18 +86,18 @@ namespace zentevio
         {
             var rw = new ReturnWrap();
             var path = gd.configurations.FirstOrDefault(x => x.configuration_key == "path").configuration_value;
-            var p1 = Regex.Match(path, @"[^\\]+(?=\\$)").Value;
-            var p0 = Regex.Match(path, @"^.+\\(?=[^\\]+\\$)").Value;
+            var folder = Regex.Match(path, @"[^\\]+(?=\\$)").Value;
+            var middlePath = Regex.Match(path, @"^.+\\(?=[^\\]+\\$)").Value;
             var text = "";
             var webDirectory = "";
 
-            using (StreamReader sr = new StreamReader(osPath(p0 + "config.txt"), Encoding.UTF8)) {
+            using (StreamReader sr = new StreamReader(osPath(middlePath + "config.txt"), Encoding.UTF8)) {
                 text = sr.ReadToEnd();
             }
 
-            dynamic o = JsonConvert.DeserializeObject(text);
-            webDirectory = (string)o.webDirectory;
-            var td = webDirectory + p1 + @"\web\design\" + gd.companyId + @"\";
+            dynamic mvcConfig = JsonConvert.DeserializeObject(text);
+            webDirectory = (string)mvcConfig.webDirectory;
+            var sitePath = webDirectory + folder + @"\web\design\" + gd.companyId + @"\";
 
             var pathName = string.Empty;
             var fileName = string.Empty;
@@ -110,14 +110,14 @@ namespace zentevio
             }
 
             if (gd.argsDic.ContainsKey("queryString")) {
-                dynamic o1 = JsonConvert.DeserializeObject(gd.argsDic["queryString"].ToString());
-                pathName = (string)o1.path;
-                var pathType = (int?)o1.pathType;
-                fileName = (string)o1.name;
+                dynamic query = JsonConvert.DeserializeObject(gd.argsDic["queryString"].ToString());
+                pathName = (string)query.path;
+                var pathType = (int?)query.pathType;
+                fileName = (string)query.name;
                 if (pathType == 1 && !pathName.Contains(".")) {
                     pathName = Regex.Replace(pathName, @"^site[\\]*", "");
-                    pathName = td + pathName;
-                    baseDirectory = td;
+                    pathName = sitePath + pathName;
+                    baseDirectory = sitePath;
                 } else if (pathType == 3 && !pathName.Contains(".") && !string.IsNullOrWhiteSpace(nodeDirectory)) {
                     pathName = Regex.Replace(pathName, @"^nodeDirectory\\src[\\]*", "");
                     pathName = nodeDirectory + pathName;
@@ -135,18 +135,18 @@ namespace zentevio
             if (!string.IsNullOrWhiteSpace(pathName)) {
                 // 创建文件
                 if (fileName.Contains(".")) {
-                    string fn = pathName + "\\" + fileName;
-                    if (!File.Exists(osPath(fn))) {
-                        File.Create(osPath(fn)).Dispose();
+                    string filePath = pathName + "\\" + fileName;
+                    if (!File.Exists(osPath(filePath))) {
+                        File.Create(osPath(filePath)).Dispose();
                     } else {
                         returnStr = tool.retWrap("已存在", "000003");
                     }
                 }
                 // 创建目录
                 else {
-                    string fp = pathName + "\\" + fileName;
-                    if (!Directory.Exists(osPath(fp))) {
-                        Directory.CreateDirectory(osPath(fp));
+                    string directoryPath = pathName + "\\" + fileName;
+                    if (!Directory.Exists(osPath(directoryPath))) {
+                        Directory.CreateDirectory(osPath(directoryPath));
                     } else {
                         returnStr = tool.retWrap("已存在", "000003");
                     }
@@ -178,8 +178,8 @@ namespace zentevio
 
             var pairList = new List<ComboBoxPairs>();
 
-            JObject o1 = (JObject)JsonConvert.DeserializeObject(gd.argsDic["queryString"].ToString());
-            foreach (JProperty prop in o1.Properties()) {
+            JObject query = (JObject)JsonConvert.DeserializeObject(gd.argsDic["queryString"].ToString());
+            foreach (JProperty prop in query.Properties()) {
                 pairList.Add(new ComboBoxPairs(prop.Name, prop.Value.ToString()));
             }
 
@@ -195,34 +195,34 @@ namespace zentevio
                 Type kvType = kv.Value.GetType();
                 if (kvType.ToString() == "Newtonsoft.Json.Linq.JValue") {
                     if (pairList.Any(x => x._Key == kv.Name)) {
-                        var vp = pairList.FirstOrDefault(x => x._Key == kv.Name);
+                        var posted = pairList.FirstOrDefault(x => x._Key == kv.Name);
                         // bool类型
-                        if (Regex.IsMatch(vp._Value.ToLower(), "^(true|false)$")) {
-                            kv.Value = Convert.ToBoolean(vp._Value);
-                        } else if (vp._Key == "version") {
+                        if (Regex.IsMatch(posted._Value.ToLower(), "^(true|false)$")) {
+                            kv.Value = Convert.ToBoolean(posted._Value);
+                        } else if (posted._Key == "version") {
                             modifyIndex = true;
-                            version = vp._Value;
-                            kv.Value = vp._Value;
-                        } else if (Regex.IsMatch(vp._Value, @"^\d{1,18}$")) {
-                            kv.Value = Convert.ToInt64(vp._Value);
+                            version = posted._Value;
+                            kv.Value = posted._Value;
+                        } else if (Regex.IsMatch(posted._Value, @"^\d{1,18}$")) {
+                            kv.Value = Convert.ToInt64(posted._Value);
                         } else {
-                            kv.Value = vp._Value;
+                            kv.Value = posted._Value;
                         }
                     }
                 }
                 // 配置
                 else {
                     var kvObj = (JObject)kv.Value;
-                    foreach (var kv2 in kvObj.Properties()) {
-                        if (pairList.Any(x => x._Key == kv2.Name)) {
-                            var vp = pairList.FirstOrDefault(x => x._Key == kv2.Name);
+                    foreach (var innerKv in kvObj.Properties()) {
+                        if (pairList.Any(x => x._Key == innerKv.Name)) {
+                            var posted = pairList.FirstOrDefault(x => x._Key == innerKv.Name);
                             // bool类型
-                            if (Regex.IsMatch(vp._Value.ToLower(), "^(true|false)$")) {
-                                kv2.Value = Convert.ToBoolean(vp._Value);
-                            } else if (Regex.IsMatch(vp._Value, @"^\d{1,18}$")) {
-                                kv2.Value = Convert.ToInt64(vp._Value);
+                            if (Regex.IsMatch(posted._Value.ToLower(), "^(true|false)$")) {
+                                innerKv.Value = Convert.ToBoolean(posted._Value);
+                            } else if (Regex.IsMatch(posted._Value, @"^\d{1,18}$")) {
+                                innerKv.Value = Convert.ToInt64(posted._Value);
                             } else {
-                                kv2.Value = vp._Value;
+                                innerKv.Value = posted._Value;
                             }
                         }
                     }
