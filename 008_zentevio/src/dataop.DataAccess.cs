@@ -27,26 +27,26 @@ namespace zentevio
         public static List<ListItemValuePair> DataTable2ListItem(GETDATA gd,DataTable dt, int? mainCategoryId)
         {
             List<CooItemPatternDTO> pats = gd.pats.Where(c => c.categoryId == mainCategoryId).ToList();
-            Dictionary<string, CooItemPatternDTO> column2IP = new Dictionary<string, CooItemPatternDTO>();
+            Dictionary<string, CooItemPatternDTO> columnPats = new Dictionary<string, CooItemPatternDTO>();
             foreach (DataColumn dc in dt.Columns)
             {
                 // Column names are trimmed and compared with pName without regard to case.
-                CooItemPatternDTO ppptt = pats.FirstOrDefault(c => string.Equals(c.pName, dc.ColumnName.Trim(), StringComparison.OrdinalIgnoreCase));
-                if (ppptt != null)
+                CooItemPatternDTO pat = pats.FirstOrDefault(c => string.Equals(c.pName, dc.ColumnName.Trim(), StringComparison.OrdinalIgnoreCase));
+                if (pat != null)
                 {
                     // Keyed by the column's own name, so its cells are read as the sheet names them.
-                    column2IP.Add(dc.ColumnName, ppptt);
+                    columnPats.Add(dc.ColumnName, pat);
                 }
             }
-            List<string> lstLoginName = new List<string>();
-            List<string> lststatusName = new List<string>();
+            List<string> statusNames = new List<string>();
+            List<string> userNames = new List<string>();
             Dictionary<string, string> userDic = new Dictionary<string, string>();
             Dictionary<string, int> statusDic = new Dictionary<string, int>();
-            var ret = new List<ListItemValuePair>();
+            var result = new List<ListItemValuePair>();
 
             foreach (DataRow row in dt.Rows)
             {
-                foreach (var p in column2IP)
+                foreach (var p in columnPats)
                 {
                     if (p.Value.pTypeId == (int)CyvaVel.EnumComponentType.AccountLogin || p.Value.pTypeId == (int)CyvaVel.EnumComponentType.cMultiAccountsLogin || p.Value.pTypeId == (int)CyvaVel.EnumComponentType.cMultiEpicPhaseStatus)
                     {
@@ -55,8 +55,8 @@ namespace zentevio
                             // Splits on ASCII or full-width period and comma, so "a,b。c" yields
                             // three names. Empty pieces such as the one after a trailing comma are
                             // kept.
-                            string[] ck = Regex.Split(row[p.Key].ToString(), "[.。，,]");
-                            lstLoginName.AddRange(ck);
+                            string[] names = Regex.Split(row[p.Key].ToString(), "[.。，,]");
+                            statusNames.AddRange(names);
                         }
                         
                     }
@@ -64,8 +64,8 @@ namespace zentevio
                     {
                         if (!string.IsNullOrWhiteSpace(row[p.Key].ToString()))
                         {
-                            string[] ck = Regex.Split(row[p.Key].ToString(), "[.。，,]");
-                            lststatusName.AddRange(ck);
+                            string[] names = Regex.Split(row[p.Key].ToString(), "[.。，,]");
+                            userNames.AddRange(names);
                         }
                     }
                 }
@@ -73,7 +73,7 @@ namespace zentevio
 
             // Throws if no db_conn entry exists, unlike GetDataTable and GetDataSet below, which
             // return empty results.
-            string appSql = gd.configurations.FirstOrDefault(x => x.configuration_key == "db_conn").configuration_value;
+            string dbConn = gd.configurations.FirstOrDefault(x => x.configuration_key == "db_conn").configuration_value;
             // The first result table is filled from the names collected for 姓名 and cMultiUsers
             // columns, and the second from the AccountLogin, cMultiAccountsLogin and
             // cMultiEpicPhaseStatus columns. Single quotes are doubled before being embedded. An
@@ -82,7 +82,7 @@ namespace zentevio
 				 
 					select * from aspnet_users  where XingMing in ('{0}')
 					select *  from cooStatus where statusName in ('{1}')
-					", string.Join("','", lststatusName.Select(x => x.Replace("'", "''"))), string.Join("','", lstLoginName.Select(x => x.Replace("'", "''")))), appSql);
+					", string.Join("','", userNames.Select(x => x.Replace("'", "''"))), string.Join("','", statusNames.Select(x => x.Replace("'", "''")))), dbConn);
 
             // One XingMing with several UserIds takes the first of them. Keys match
             // case-sensitively against the cell text.
@@ -93,10 +93,10 @@ namespace zentevio
 
             foreach (DataRow row in dt.Rows)
             {
-                ListItemValuePair LIVP = new ListItemValuePair();
+                ListItemValuePair item = new ListItemValuePair();
                 // mainCategoryId must have a value here, or this throws.
-                LIVP.categoryId = mainCategoryId.Value;
-                foreach (var p in column2IP)
+                item.categoryId = mainCategoryId.Value;
+                foreach (var p in columnPats)
                 {
                     switch (p.Value.pTypeId)
                     {
@@ -113,7 +113,7 @@ namespace zentevio
                         case (int)CyvaVel.EnumComponentType.cAutoIdentity:
                             if (row[p.Key].ToString()!=null && row[p.Key].ToString().IsInt())
                             {
-                                LIVP.itemId = Convert.ToInt32(row[p.Key]);
+                                item.itemId = Convert.ToInt32(row[p.Key]);
                             }
                             break;
                         case (int)CyvaVel.EnumComponentType.AccountLogin:
@@ -124,7 +124,7 @@ namespace zentevio
                                 // The whole cell text is the lookup key here, without splitting.
                                 if (statusDic.ContainsKey(row[p.Key].ToString()))
                                 {
-                                    LIVP.PUSH(p.Value.ID, (int)p.Value.pTypeId, statusDic[row[p.Key].ToString()]);
+                                    item.PUSH(p.Value.ID, (int)p.Value.pTypeId, statusDic[row[p.Key].ToString()]);
                                 }                                
                             }
                             break;
@@ -134,7 +134,7 @@ namespace zentevio
 
                                 if (userDic.ContainsKey(row[p.Key].ToString()))
                                 {
-                                    LIVP.PUSH(p.Value.ID, (int)p.Value.pTypeId, userDic[row[p.Key].ToString()]);
+                                    item.PUSH(p.Value.ID, (int)p.Value.pTypeId, userDic[row[p.Key].ToString()]);
                                 }
                                                                  
                             }
@@ -146,11 +146,11 @@ namespace zentevio
                                 // userDic, the field is not pushed at all for this row. Otherwise
                                 // the stored value is the user GUIDs joined by commas in cell
                                 // order.
-                                string[] lstUser = Regex.Split(row[p.Key].ToString(), "[.。，,]");
+                                string[] cellUsers = Regex.Split(row[p.Key].ToString(), "[.。，,]");
                                 bool allFound = true;
-                                foreach (var allN in lstUser)
+                                foreach (var name in cellUsers)
                                 {
-                                    if (!userDic.ContainsKey(allN))
+                                    if (!userDic.ContainsKey(name))
                                     {
                                         allFound = false;
                                         break;
@@ -158,7 +158,7 @@ namespace zentevio
                                 }
                                 if (allFound)
                                 {
-                                    LIVP.PUSH(p.Value.ID, (int)p.Value.pTypeId, string.Join<Guid>(",", lstUser.Select(x => new Guid(userDic[x]))));
+                                    item.PUSH(p.Value.ID, (int)p.Value.pTypeId, string.Join<Guid>(",", cellUsers.Select(x => new Guid(userDic[x]))));
                                 }
                             }
                             
@@ -169,11 +169,11 @@ namespace zentevio
                             {
                                 // As with cMultiUsers, one unknown status drops the whole field.
                                 // For example, "a,b" with IDs 3 and 7 is stored as "3,7".
-                                string[] allN = Regex.Split(row[p.Key].ToString(), "[.。，,]");
+                                string[] cellStatuses = Regex.Split(row[p.Key].ToString(), "[.。，,]");
                                 bool allFound = true;
-                                foreach(var a in allN)
+                                foreach(var status in cellStatuses)
                                 {
-                                    if (!statusDic.ContainsKey(a))
+                                    if (!statusDic.ContainsKey(status))
                                     {
                                         allFound = false;
                                         break;
@@ -181,22 +181,22 @@ namespace zentevio
                                 }
                                 if (allFound)
                                 {
-                                    LIVP.PUSH(p.Value.ID, (int)p.Value.pTypeId, string.Join<int>(",", allN.Select(x => statusDic[x])));
+                                    item.PUSH(p.Value.ID, (int)p.Value.pTypeId, string.Join<int>(",", cellStatuses.Select(x => statusDic[x])));
                                 }
                             }
                             break;
                         // All other types are pushed as the raw cell text, including empty cells.
                         default:
-                            LIVP.PUSH(p.Value.ID, (int)p.Value.pTypeId, row[p.Key].ToString());
+                            item.PUSH(p.Value.ID, (int)p.Value.pTypeId, row[p.Key].ToString());
                             break;
 
                     }
 
                 }
-                ret.Add(LIVP);
+                result.Add(item);
             }            
                         
-            return ret;
+            return result;
 
         }
 
@@ -207,30 +207,30 @@ namespace zentevio
         /// </summary>
         public static Guid? correctGuid(string id, int? categoryId,GETDATA gd)
         {
-            Guid? xx = null;
+            Guid? result = null;
             if (string.IsNullOrWhiteSpace(id))
             {
                 // Blank or null input gives null.
-                return xx;
+                return result;
             }
-            bool IsNum = System.Text.RegularExpressions.Regex.IsMatch(id, @"^\d+$");
-            if(!IsNum)
+            bool isNumber = System.Text.RegularExpressions.Regex.IsMatch(id, @"^\d+$");
+            if(!isNumber)
             {
                 // Throws FormatException if id is neither digits nor a valid Guid.
-                xx = new Guid(id);
+                result = new Guid(id);
             }
             else
             {
-                DataTable tableX = GetDataTable($"select top 1 * from CyvaVel_{categoryId} where ID = {id}", gd);
+                DataTable matches = GetDataTable($"select top 1 * from CyvaVel_{categoryId} where ID = {id}", gd);
 
                 // No matching row leaves the result null.
-                if (tableX.Rows.Count > 0)
+                if (matches.Rows.Count > 0)
                 {
-                    xx = new Guid(tableX.Rows[0]["server_identity"].ToString());
+                    result = new Guid(matches.Rows[0]["server_identity"].ToString());
                 }
 
             }
-            return xx;
+            return result;
         }
 
 
@@ -256,17 +256,17 @@ namespace zentevio
 
         public static DataSet GetDataSet(string sql, GETDATA gd)
         {
-            DataSet table = new DataSet();
+            DataSet dataSet = new DataSet();
 
             CooConfigurationDTO co = gd.configurations
                    .FirstOrDefault(x => x.configuration_key == "db_conn");
 
             if (co != null)
             {
-                table = DataProvider.GetDataSet(sql, co.configuration_value);
+                dataSet = DataProvider.GetDataSet(sql, co.configuration_value);
             }
 
-            return table;
+            return dataSet;
         }
 
         /// <summary>
@@ -276,17 +276,17 @@ namespace zentevio
         /// <returns>DataSet</returns>
         public static DataSet GetDataSet(string sql, GETDATA gd, params SqlParameter[] cmdParms)
         {
-            DataSet table = new DataSet();
+            DataSet dataSet = new DataSet();
 
             CooConfigurationDTO co = gd.configurations
                    .FirstOrDefault(x => x.configuration_key == "db_conn");
 
             if (co != null)
             {
-                table = DataProvider.GetDataSet(sql, co.configuration_value, cmdParms);
+                dataSet = DataProvider.GetDataSet(sql, co.configuration_value, cmdParms);
             }
 
-            return table;
+            return dataSet;
         }
 
         /// <summary>
@@ -296,17 +296,17 @@ namespace zentevio
         /// <returns>结果（int）</returns>
         public static int ExecuteSql(string sql, GETDATA gd, params SqlParameter[] cmdParms)
         {
-            int table = 0;
+            int affected = 0;
 
             CooConfigurationDTO co = gd.configurations
                    .FirstOrDefault(x => x.configuration_key == "db_conn");
 
             if (co != null)
             {
-                table = DataProvider.ExecuteSql(sql, co.configuration_value, cmdParms);
+                affected = DataProvider.ExecuteSql(sql, co.configuration_value, cmdParms);
             }
 
-            return table;
+            return affected;
         }
 
         public static DataSet dataSetFromExcel(string excelPath, bool IsFirstRowAsColumnNames)
@@ -315,19 +315,19 @@ namespace zentevio
             try
             {
                 FileStream stream = File.Open(osPath(excelPath), FileMode.Open, FileAccess.Read);
-                IExcelDataReader iexcelDataReader;
+                IExcelDataReader reader;
                 // The extension check is case-sensitive, so ".XLS" files go to the OpenXml reader.
                 if (excelPath.EndsWith(".xls"))
                 {
-                     iexcelDataReader = ExcelReaderFactory.CreateBinaryReader(stream);
+                     reader = ExcelReaderFactory.CreateBinaryReader(stream);
                 }
                 else
                 {
-                    iexcelDataReader = ExcelReaderFactory.CreateOpenXmlReader(stream);
+                    reader = ExcelReaderFactory.CreateOpenXmlReader(stream);
                 }
-                iexcelDataReader.IsFirstRowAsColumnNames = IsFirstRowAsColumnNames;
-                source = iexcelDataReader.AsDataSet();
-                iexcelDataReader.Close();
+                reader.IsFirstRowAsColumnNames = IsFirstRowAsColumnNames;
+                source = reader.AsDataSet();
+                reader.Close();
 
             }
             catch (Exception)
