@@ -225,7 +225,7 @@ namespace zentevio
                         {
                             // The alias CyvaVel_{cat}_{level} lets the same category table be
                             // joined once for each level.
-                            fromClause.Append(string.Format(" left join CyvaVel_{0} as CyvaVel_{0}_{1} on CyvaVel_{0}_{1}.server_identity = leveledCategory{3} ", leveledCategory.categoryId, leveledCategory.level, mainJoins[0].joinPatternId, mainJoins[0].baseId));
+                            fromClause.Append(string.Format(" left join CyvaVel_{0} as CyvaVel_{0}_{1} on CyvaVel_{0}_{1}.server_identity = c{3} ", leveledCategory.categoryId, leveledCategory.level, mainJoins[0].joinPatternId, mainJoins[0].baseId));
                         }
                     }
                 }
