@@ -22,35 +22,33 @@ namespace zentevio  {
             if (a.itemId > 0) {
                 var cateId = a.categoryId;
 
-                var f = gd.pats;
+                var allPats = gd.pats;
 
-                var g = f.Where(c => c.categoryId == cateId && c.showInAdd == "1").ToList();
+                var addPats = allPats.Where(c => c.categoryId == cateId && c.showInAdd == "1").ToList();
                 var parameters = new List<SqlParameter>();
-                var i = parameters;
-                var j = g;
-                var k = new List<int>();
+                var seenPatternIds = new List<int>();
 
-                var sb = new StringBuilder();
-                foreach (var s in a.list) {
+                var setClause = new StringBuilder();
+                foreach (var field in a.list) {
 
-                    if (k.Contains(s.patternId)) continue;
-                    if (!j.Any(q => q.ID == s.patternId)) continue;
+                    if (seenPatternIds.Contains(field.patternId)) continue;
+                    if (!addPats.Any(q => q.ID == field.patternId)) continue;
 
-                    k.Add(s.patternId);
-                    switch (s.ptyeId) {
+                    seenPatternIds.Add(field.patternId);
+                    switch (field.ptyeId) {
                         case 16:
                             break;
                         case 10: {
                                 string attNames = null;
-                                if (s.value != null && s.value.ToString().IsSplitInt()) {
-                                    var dt_att = DataProvider.GetDataTable(
+                                if (field.value != null && field.value.ToString().IsSplitInt()) {
+                                    var attachments = DataProvider.GetDataTable(
                                                                         "select * from   Attachment where  ID in (" +
-                                                                        (s.value) + ") "
+                                                                        (field.value) + ") "
                                                                         , gd.getConfig("db_conn"));
-                                    var att_ids = s.value.ToString().Split(',').ToList();
+                                    var attIdTexts = field.value.ToString().Split(',').ToList();
 
-                                    var attIds = att_ids.SelectMany(c =>
-                                    dt_att.Select().Where(d => Convert.ToInt32(c) == d.Field<int?>("ID")),
+                                    var attIds = attIdTexts.SelectMany(c =>
+                                    attachments.Select().Where(d => Convert.ToInt32(c) == d.Field<int?>("ID")),
                                     (c, d) => new { c, d })
                                         .Where(c => Convert.ToInt32(c.c) == c.d.Field<int?>("ID"))
                                         .Select(c => c.d.Field<Guid?>("att_identity")).ToList();
@@ -62,46 +60,46 @@ namespace zentevio  {
 
 
                                 }
-                                sb.AppendFormat(",c{0} = @c{0}", s.patternId);
-                                var paramenter
-                                             = MakeParameter(s.ptyeId,
-                                                             s.patternId,
+                                setClause.AppendFormat(",c{0} = @c{0}", field.patternId);
+                                var parameter
+                                             = MakeParameter(field.ptyeId,
+                                                             field.patternId,
                                                              attNames);
 
-                                parameters.Add(paramenter);
+                                parameters.Add(parameter);
                                 break;
                             }
                         case 11: {
                                 string attNames = null;
-                                if (s.value != null && s.value.ToString().IsInt()) {
-                                    var dt_att_maps = DataProvider.GetDataTable(
+                                if (field.value != null && field.value.ToString().IsInt()) {
+                                    var attIdentityList = DataProvider.GetDataTable(
                                        @"select  stuff((select  ',' +  isnull(CONVERT(nvarchar(36),  att_identity ),'')    from  Attachment
 
  where  ID in (" +
-                                    (s.value) + @")  for xml path('')),1,1,'')"
+                                    (field.value) + @")  for xml path('')),1,1,'')"
                          , gd.getConfig("db_conn"));
-                                    if (dt_att_maps.Rows.Count > 0 && dt_att_maps.Rows[0][0] != DBNull.Value) {
-                                        attNames = dt_att_maps.Rows[0][0].ToString().Trim(',');
+                                    if (attIdentityList.Rows.Count > 0 && attIdentityList.Rows[0][0] != DBNull.Value) {
+                                        attNames = attIdentityList.Rows[0][0].ToString().Trim(',');
                                     }
 
                                 }
-                                sb.AppendFormat(",c{0} = @c{0}", s.patternId);
-                                var paramenter
-                                             = MakeParameter(s.ptyeId,
-                                                             s.patternId,
+                                setClause.AppendFormat(",c{0} = @c{0}", field.patternId);
+                                var parameter
+                                             = MakeParameter(field.ptyeId,
+                                                             field.patternId,
                                                              attNames);
 
-                                parameters.Add(paramenter);
+                                parameters.Add(parameter);
                                 break;
                             }
                         default: {
-                                sb.AppendFormat(",c{0} = @c{0}", s.patternId);
-                                var paramenter
-                                            = MakeParameter(s.ptyeId,
-                                                            s.patternId,
-                                                            s.value);
+                                setClause.AppendFormat(",c{0} = @c{0}", field.patternId);
+                                var parameter
+                                            = MakeParameter(field.ptyeId,
+                                                            field.patternId,
+                                                            field.value);
 
-                                parameters.Add(paramenter);
+                                parameters.Add(parameter);
                             }
                             break;
 
@@ -109,12 +107,12 @@ namespace zentevio  {
 
                     }
                 }// end of each ptye
-                sb.AppendFormat(",status={0}", 1);
+                setClause.AppendFormat(",status={0}", 1);
 
                 var sql = string.Empty;
                 sql = " update [dbo].["
 
-                 + "CyvaVel_" + cateId + "] set " + sb.ToString().Trim(',') + " where ID = " + a.itemId;
+                 + "CyvaVel_" + cateId + "] set " + setClause.ToString().Trim(',') + " where ID = " + a.itemId;
 
                 if (a.list.Count == 0) {
                     sql = " update [dbo].["
@@ -123,7 +121,7 @@ namespace zentevio  {
                 }
 
 
-                if (sb.ToString().Length > 3 || a.list.Count == 0) {
+                if (setClause.ToString().Length > 3 || a.list.Count == 0) {
                     DataProvider.ExecuteSql(
                                         sql,
                                         gd.getConfig("db_conn")
@@ -132,63 +130,63 @@ namespace zentevio  {
 
                 }
 
-                var cc = gd.viewJoins;
+                var joins = gd.viewJoins;
 
                 if (a.list.Any(x => x.ptyeId == 14)) {
-                    var ls14 = a.list.Where(x => x.ptyeId == 14).ToList();
-                    foreach (var ls14_ in ls14) {
-                        var pat14 = f.Find(c => c.ID == ls14_.patternId);
-                        var viewJoin = cc.Find(c => c.linkId == ls14_.patternId);
-                        if (viewJoin != null && ls14_.value != null && ls14_.value.ToString().IsSplitInt()) {
-                            var sb14 = new StringBuilder();
-                            sb14.AppendFormat(@"delete from  CyvaVel_{0}  where c{2} ={4}   and c{1} not in ({3})", pat14.categoryId, pat14.ID, viewJoin.baseId, ls14_.value, a.itemId);
-                            var sids = ls14_.value.ToString().Split(',');
-                            foreach (var sid in sids) {
-                                sb14.AppendFormat(@" 
+                    var linkFields = a.list.Where(x => x.ptyeId == 14).ToList();
+                    foreach (var linkField in linkFields) {
+                        var linkPat = allPats.Find(c => c.ID == linkField.patternId);
+                        var viewJoin = joins.Find(c => c.linkId == linkField.patternId);
+                        if (viewJoin != null && linkField.value != null && linkField.value.ToString().IsSplitInt()) {
+                            var linkSql = new StringBuilder();
+                            linkSql.AppendFormat(@"delete from  CyvaVel_{0}  where c{2} ={4}   and c{1} not in ({3})", linkPat.categoryId, linkPat.ID, viewJoin.baseId, linkField.value, a.itemId);
+                            var linkedIds = linkField.value.ToString().Split(',');
+                            foreach (var linkedId in linkedIds) {
+                                linkSql.AppendFormat(@" 
                            if not exists (select top 1 * from  [dbo].[CyvaVel_{0}] where c{1}= {3} and c{2}={4})
                                                           begin
                             insert into CyvaVel_{0}(c{1},c{2},status) values({3},{4},1)
                                                           end
                           ",
-                          pat14.categoryId, pat14.ID, viewJoin.baseId, sid, a.itemId);
+                          linkPat.categoryId, linkPat.ID, viewJoin.baseId, linkedId, a.itemId);
                             }
-                            DataProvider.ExecuteNonQuery(sb14.ToString(), gd.getConfig("db_conn"));
+                            DataProvider.ExecuteNonQuery(linkSql.ToString(), gd.getConfig("db_conn"));
                         }
                     }
                 }
 
-                if (g.Any(x => x.pTypeId == (int)PropertyType.Tree)) {
+                if (addPats.Any(x => x.pTypeId == (int)PropertyType.Tree)) {
 
-                    var pt51 = g.FirstOrDefault(x => x.pTypeId == 5 && !string.IsNullOrWhiteSpace(x.property) && x.property.ToLower().Contains("inherit"));
+                    var textPat = addPats.FirstOrDefault(x => x.pTypeId == 5 && !string.IsNullOrWhiteSpace(x.property) && x.property.ToLower().Contains("inherit"));
 
-                    if (pt51 == null) {
-                        pt51 = g.FirstOrDefault(x => x.pTypeId == 5);
+                    if (textPat == null) {
+                        textPat = addPats.FirstOrDefault(x => x.pTypeId == 5);
                     }
-                    if (pt51 != null && a.list.Any(x => x.ptyeId == (int)PropertyType.Tree) && a.list.Any(x => x.patternId == pt51.ID)) {
-                        var v51 = a.list.Find(x => x.patternId == pt51.ID);
-                        var ds = GetCooDataTableList(a.categoryId, " ID = " + a.itemId, gd);
+                    if (textPat != null && a.list.Any(x => x.ptyeId == (int)PropertyType.Tree) && a.list.Any(x => x.patternId == textPat.ID)) {
+                        var textField = a.list.Find(x => x.patternId == textPat.ID);
+                        var itemRows = GetCooDataTableList(a.categoryId, " ID = " + a.itemId, gd);
 
-                        var treePath = ds[0].row["treeNode"].ToString() + "." + ds[0].ID;
+                        var treePath = itemRows[0].row["treeNode"].ToString() + "." + itemRows[0].ID;
                         treePath = treePath.Trim('.');
 
                         var sqlTree = string.Format(@" update CyvaVel_{0} set  treeText=@treeText  where 
                      treeNode =@treeNode   ", a.categoryId);
                         DataProvider.ExecuteSql(sqlTree, gd.getConfig("db_conn"),
-                            new[] { new SqlParameter("@treeText", v51.value.ToString()), new SqlParameter("@treeNode", treePath) });
+                            new[] { new SqlParameter("@treeText", textField.value.ToString()), new SqlParameter("@treeNode", treePath) });
                     }
                 }
 
-                if (a.list.Any(x => x.ptyeId == (int)PropertyType.Tree) && g.Any(x => x.pTypeId == (int)PropertyType.Tree)) {
-                    var pt18 = g.FirstOrDefault(x => x.pTypeId == (int)PropertyType.Tree);
-                    var v18 = a.list.Find(x => x.ptyeId == (int)PropertyType.Tree);
-                    var parents = GetCooDataTableList(pt18.categoryId, " server_identity= '" + v18.value.ToString().Replace("'", "''") + "' ", gd);
-                    var ds = GetCooDataTableList(pt18.categoryId, " ID = " + a.itemId, gd);
+                if (a.list.Any(x => x.ptyeId == (int)PropertyType.Tree) && addPats.Any(x => x.pTypeId == (int)PropertyType.Tree)) {
+                    var treePat = addPats.FirstOrDefault(x => x.pTypeId == (int)PropertyType.Tree);
+                    var treeField = a.list.Find(x => x.ptyeId == (int)PropertyType.Tree);
+                    var parents = GetCooDataTableList(treePat.categoryId, " server_identity= '" + treeField.value.ToString().Replace("'", "''") + "' ", gd);
+                    var itemRows = GetCooDataTableList(treePat.categoryId, " ID = " + a.itemId, gd);
 
                     if (parents.Count > 0 && parents[0].row.Table.Columns.Contains("treeNode")) {
                         var parentPath = parents[0].row["treeNode"].ToString() + "." + parents[0].ID;
                         parentPath = parentPath.Trim('.');
 
-                        var treePath = ds[0].row["treeNode"].ToString() + "." + ds[0].ID;
+                        var treePath = itemRows[0].row["treeNode"].ToString() + "." + itemRows[0].ID;
                         treePath = treePath.Trim('.');
 
                         var pathPattern = treePath.Replace(".", @"\.");
@@ -196,11 +194,11 @@ namespace zentevio  {
                         var depth = parentPath.Split('.').Length;
 
                         var treeText = string.Empty;
-                        var inheritPattern = g.FirstOrDefault(x => x.pTypeId == 5 && !string.IsNullOrWhiteSpace(x.property) && x.property.ToLower().Contains("inherit"));
+                        var inheritPattern = addPats.FirstOrDefault(x => x.pTypeId == 5 && !string.IsNullOrWhiteSpace(x.property) && x.property.ToLower().Contains("inherit"));
                         if (inheritPattern != null) {
                             treeText = parents[0].row["c" + inheritPattern.ID].ToString();
                         } else {
-                            var valuePattern = g.FirstOrDefault(x => x.pTypeId == 5);
+                            var valuePattern = addPats.FirstOrDefault(x => x.pTypeId == 5);
                             if (valuePattern != null) {
                                 treeText = parents[0].row["c" + valuePattern.ID].ToString();
                             }
@@ -210,7 +208,7 @@ namespace zentevio  {
                      treeNode = @movePath or [dbo].[ufn_RegExIsMatch](treeNode,'^' + @movePattern + '\.',1)=1  ",
                             a.categoryId);
 
-                        var sql2 =
+                        var treeSql =
                         @"  
                                       {5}
                                     
@@ -218,9 +216,9 @@ namespace zentevio  {
 	                                   
                                 ";
 
-                        sql2 = string.Format(sql2, pt18.categoryId, null, null, a.itemId, depth, sqlMove);
+                        treeSql = string.Format(treeSql, treePat.categoryId, null, null, a.itemId, depth, sqlMove);
 
-                        DataProvider.ExecuteSql(sql2, gd.getConfig("db_conn"),
+                        DataProvider.ExecuteSql(treeSql, gd.getConfig("db_conn"),
                             new[] {
                                 new SqlParameter("@movePattern", pathPattern),
                                 new SqlParameter("@moveTarget", parentPath + "." + a.itemId),
@@ -234,22 +232,20 @@ namespace zentevio  {
                 if (a.list.Any(x => x.ptyeId == 10 || x.ptyeId == 11)) {
                     // update attachment map table
                     var attachmentIds = new List<int>();
-                    foreach (var v10 in a.list.Where(x => x.ptyeId == 10)) {
-                        var v = v10;
+                    foreach (var field in a.list.Where(x => x.ptyeId == 10)) {
 
-                        if (v.value != null && v.value.ToString().IsSplitInt()) {
-                            var ss = v.value.ToString().Split(',');
-                            foreach (var s in ss) {
-                                attachmentIds.Add(Convert.ToInt32(s));
+                        if (field.value != null && field.value.ToString().IsSplitInt()) {
+                            var ids = field.value.ToString().Split(',');
+                            foreach (var id in ids) {
+                                attachmentIds.Add(Convert.ToInt32(id));
                             }
                         }
 
                     }
 
-                    foreach (var v11 in a.list.Where(x => x.ptyeId == 11)) {
-                        var v = v11;
-                        if (v.value != null && v.value.ToString().IsInt()) {
-                            attachmentIds.Add(Convert.ToInt32(v.value));
+                    foreach (var field in a.list.Where(x => x.ptyeId == 11)) {
+                        if (field.value != null && field.value.ToString().IsInt()) {
+                            attachmentIds.Add(Convert.ToInt32(field.value));
                         }
 
 
@@ -261,42 +257,42 @@ namespace zentevio  {
 
                     // attachments that are already mapped
 
-                    var dt_nInA = attachmentIds.Count == 0 ? new DataTable() : DataProvider.GetDataTable(@"select aa.id from Attachment  aa inner join AttachmentMap bb on aa.att_identity = bb.att_identity
+                    var mappedRows = attachmentIds.Count == 0 ? new DataTable() : DataProvider.GetDataTable(@"select aa.id from Attachment  aa inner join AttachmentMap bb on aa.att_identity = bb.att_identity
 
 where aa.ID   in (" + string.Join(",", attachmentIds) + ")", gd.getConfig("db_conn"));
 
-                    var id_inA = new List<int>();
-                    for (var i_ = 0; i_ < dt_nInA.Rows.Count; i_++) {
-                        id_inA.Add(Convert.ToInt32(dt_nInA.Rows[i_][0]));
+                    var mappedIds = new List<int>();
+                    for (var rowIndex = 0; rowIndex < mappedRows.Rows.Count; rowIndex++) {
+                        mappedIds.Add(Convert.ToInt32(mappedRows.Rows[rowIndex][0]));
                     }
 
-                    var k2 = attachmentIds.Except(id_inA).ToList();
+                    var unmappedIds = attachmentIds.Except(mappedIds).ToList();
 
 
 
-                    foreach (var add in k2) {
-                        var dt_AHave = DataProvider.GetDataTable(
-                            string.Format(@"select top 1 * from Attachment where ID={0} ", add)
+                    foreach (var attachmentId in unmappedIds) {
+                        var attachment = DataProvider.GetDataTable(
+                            string.Format(@"select top 1 * from Attachment where ID={0} ", attachmentId)
 
                             , gd.getConfig("db_conn"));
 
-                        var cToA = GetCooDataTableList(a.categoryId, "ID = " + a.itemId, gd);
+                        var itemRows = GetCooDataTableList(a.categoryId, "ID = " + a.itemId, gd);
 
-                        var att_identity = Guid.Empty;
-                        if (dt_AHave.Rows.Count > 0 && cToA.Count>0) {
-                            if (cToA[0].row.Table.Columns.Contains("server_identity"))
-                                if (cToA[0].row["server_identity"] != DBNull.Value) {
-                                    att_identity = new Guid(cToA[0].row["server_identity"].ToString());
+                        var itemIdentity = Guid.Empty;
+                        if (attachment.Rows.Count > 0 && itemRows.Count>0) {
+                            if (itemRows[0].row.Table.Columns.Contains("server_identity"))
+                                if (itemRows[0].row["server_identity"] != DBNull.Value) {
+                                    itemIdentity = new Guid(itemRows[0].row["server_identity"].ToString());
                                 }
 
 
-                            string sql_InserUserToCateAttachment = string.Format(@"
+                            string mapSql = string.Format(@"
 						insert into AttachmentMap(itemId,categoryId,companyId,att_identity,server_identity)
 						values({0},{1},{2},'{3}','{4}')						
-						", a.itemId, a.categoryId, gd.companyId, dt_AHave.Rows[0]["att_identity"].ToString(), att_identity);
+						", a.itemId, a.categoryId, gd.companyId, attachment.Rows[0]["att_identity"].ToString(), itemIdentity);
 
                             DataProvider.ExecuteNonQuery(
-                                                                            sql_InserUserToCateAttachment
+                                                                            mapSql
                                                                             , gd.getConfig("db_conn"));
                         }//end of map
                     }
