@@ -198,14 +198,14 @@ namespace zentevio
         //查询外建父类ID
         protected int get3join2(int categoryId, int joinCategoryId)
         {
-            // Returns the category that joins back to joinCategoryId, or 0 when no reverse forwardJoin
+            // Returns the category that joins back to joinCategoryId, or 0 when no reverse join
             // exists. Example: with joins 5→7 and 7→5, get3join2(5, 7) returns 7.
             var joins = viewJoins;
             var forwardJoins = joins.Where(x => x.categoryId == categoryId && x.joinCategoryId == joinCategoryId).ToList();
             var backCategoryId = 0;
             foreach (var forwardJoin in forwardJoins)
             {
-                // Looks for the reverse forwardJoin (joinCategoryId back to categoryId); the first match
+                // Looks for the reverse join (joinCategoryId back to categoryId); the first match
                 // wins.
                 var joinItem = joins.Where(x => x.categoryId == joinCategoryId && x.joinCategoryId == forwardJoin.categoryId).FirstOrDefault();
                 if (joinItem != null)
