@@ -17,7 +17,7 @@ namespace zentevio {
         /// several rows or fields is added each time.
         /// </summary>
         public DataTable makeIntelligenceFullThin(int? mainCategoryId, List<CooItemPatternDTO> viewPats, DataTable sourceTable, ref List<string> listAtt, ref List<string> listUsers, ref List<int?> listStatus) {
-            var tab = new DataTable();
+            var result = new DataTable();
             // Pattern types not listed in the switch get no "__c" column; the copy loop below has
             // no case for 17 and 24, so those columns stay unfilled.
             foreach (var pat in viewPats) {
@@ -25,32 +25,32 @@ namespace zentevio {
                 switch (pat.pTypeId) {
                     case 1:
                     case 21:
-                        tab.Columns.Add(name, typeof(bool));
+                        result.Columns.Add(name, typeof(bool));
                         break;
                     case 3:
-                        tab.Columns.Add(name, typeof(int));
+                        result.Columns.Add(name, typeof(int));
                         break;
                     case 16:
-                        tab.Columns.Add(name, typeof(int));
+                        result.Columns.Add(name, typeof(int));
                         // A type 16 field of a joined category also carries that category's row
                         // identity, matching the "c{categoryId}rowid" alias produced in
                         // selectBuilding.
                         if (pat.categoryId != mainCategoryId) {
-                            tab.Columns.Add(string.Format("c{0}rowid", pat.categoryId), typeof(Guid));
+                            result.Columns.Add(string.Format("c{0}rowid", pat.categoryId), typeof(Guid));
                         }
                         break;
                     case 18:
-                        tab.Columns.Add(name, typeof(string));
+                        result.Columns.Add(name, typeof(string));
                         // Tree columns are added once per type 18 pattern; a second type 18
                         // pattern in viewPats would make Columns.Add throw on the duplicate
                         // "rootId".
-                        tab.Columns.Add("rootId", typeof(Guid));
-                        tab.Columns.Add("treeIndex", typeof(float));
-                        tab.Columns.Add("treeNode");
-                        tab.Columns.Add("treeText");
+                        result.Columns.Add("rootId", typeof(Guid));
+                        result.Columns.Add("treeIndex", typeof(float));
+                        result.Columns.Add("treeNode");
+                        result.Columns.Add("treeText");
                         break;
                     case 4:
-                        tab.Columns.Add(name, typeof(decimal));
+                        result.Columns.Add(name, typeof(decimal));
                         break;
                     case 5:
                     case 7:
@@ -64,15 +64,15 @@ namespace zentevio {
                     case 20:
                     case 24:
                     case 26:
-                        tab.Columns.Add(name, typeof(string)); break;
-                    case 6: tab.Columns.Add(name, typeof(DateTime)); break;
+                        result.Columns.Add(name, typeof(string)); break;
+                    case 6: result.Columns.Add(name, typeof(DateTime)); break;
                     case 22:
 
-                    case 23: tab.Columns.Add(name, typeof(Guid)); break;
+                    case 23: result.Columns.Add(name, typeof(Guid)); break;
                 }
             }
-            tab.Columns.Add("ID", typeof(int));
-            tab.Columns.Add("server_identity", typeof(Guid));
+            result.Columns.Add("ID", typeof(int));
+            result.Columns.Add("server_identity", typeof(Guid));
             // Source columns not already modelled here are passed through with their own type, so
             // extra computed columns survive the conversion.
             foreach (DataColumn col in sourceTable.Columns) {
@@ -82,10 +82,10 @@ namespace zentevio {
                     && col.ColumnName != "server_identity"
                     && col.ColumnName != "rootId" && col.ColumnName != "treeIndex" && col.ColumnName != "treeNode" && col.ColumnName != "treeText"
                     )
-                    tab.Columns.Add(col.ColumnName, col.DataType);
+                    result.Columns.Add(col.ColumnName, col.DataType);
             }
             foreach (DataRow row in sourceTable.Rows) {
-                var nr = tab.NewRow();
+                var newRow = result.NewRow();
                 foreach (var pat in viewPats) {
                     // Patterns with no matching source column are skipped, leaving the target cell
                     // null rather than throwing.
@@ -95,22 +95,22 @@ namespace zentevio {
                     var name = "__c" + pat.ID;
                     switch (pat.pTypeId) {
                         case 18:
-                            nr[name] = row["c" + pat.ID].ToString();
+                            newRow[name] = row["c" + pat.ID].ToString();
                             if (row.Table.Columns.Contains("treeNode")) {
-                                nr["treeNode"] = row["treeNode"];
-                                nr["treeText"] = row["treeText"];
+                                newRow["treeNode"] = row["treeNode"];
+                                newRow["treeText"] = row["treeText"];
                                 // The "depth" column is expected to come through the pass-through
                                 // loop above; without it in sourceTable this assignment throws.
-                                nr["depth"] = row["depth"];
+                                newRow["depth"] = row["depth"];
                             }
                             break;
                         case 16:
-                            nr[name] = row["c" + pat.ID];
+                            newRow[name] = row["c" + pat.ID];
                             // For the main category the record key doubles as the row ID.
                             if (pat.categoryId == mainCategoryId) {
-                                nr["ID"] = row["c" + pat.ID];
+                                newRow["ID"] = row["c" + pat.ID];
                             } else {
-                                nr[string.Format("c{0}rowid", pat.categoryId)] = row[string.Format("c{0}rowid", pat.categoryId)];
+                                newRow[string.Format("c{0}rowid", pat.categoryId)] = row[string.Format("c{0}rowid", pat.categoryId)];
                             }
                             break;
                         case 1:
@@ -121,29 +121,29 @@ namespace zentevio {
                         case 22:
                         case 23:
                         case 26:
-                            nr[name] = row["c" + pat.ID];
+                            newRow[name] = row["c" + pat.ID];
                             break;
                         case 5:
                         case 7:
                             // DBNull becomes an empty string, so these text columns never hold
                             // null.
-                            nr[name] = row["c" + pat.ID] == DBNull.Value ? string.Empty : protect_square(row["c" + pat.ID].ToString());
+                            newRow[name] = row["c" + pat.ID] == DBNull.Value ? string.Empty : protect_square(row["c" + pat.ID].ToString());
                             break;
                         case 2:
                         case 13:
-                            nr[name] = row["c" + pat.ID];
+                            newRow[name] = row["c" + pat.ID];
                             if (row["c" + pat.ID] != DBNull.Value) {
                                 listStatus.Add(Convert.ToInt32(row["c" + pat.ID]));
                             }
                             break;
                         case 12:
-                            nr[name] = row["c" + pat.ID];
+                            newRow[name] = row["c" + pat.ID];
                             if (row["c" + pat.ID] != DBNull.Value) {
                                 listUsers.Add(row["c" + pat.ID].ToString());
                             }
                             break;
                         case 11:
-                            nr[name] = row["c" + pat.ID];
+                            newRow[name] = row["c" + pat.ID];
                             if (row["c" + pat.ID] != DBNull.Value) {
                                 listAtt.Add(row["c" + pat.ID].ToString());
                             }
@@ -152,32 +152,32 @@ namespace zentevio {
                             // A null multi-value field is shown as the JSON empty array "[]";
                             // otherwise the stored comma-separated text is kept and its parts are
                             // collected, e.g. "a,b" adds "a" and "b".
-                            nr[name] = row["c" + pat.ID] == DBNull.Value ? "[]" : row["c" + pat.ID];
+                            newRow[name] = row["c" + pat.ID] == DBNull.Value ? "[]" : row["c" + pat.ID];
                             if (row["c" + pat.ID] != DBNull.Value) {
                                 listAtt.AddRange(row["c" + pat.ID].ToString().Split(','));
                             }
                             break;
                         case 19:
-                            nr[name] = row["c" + pat.ID] == DBNull.Value ? "[]" : row["c" + pat.ID];
+                            newRow[name] = row["c" + pat.ID] == DBNull.Value ? "[]" : row["c" + pat.ID];
                             if (row["c" + pat.ID] != DBNull.Value) {
                                 listUsers.AddRange(row["c" + pat.ID].ToString().Split(','));
                             }
                             break;
                         case 20:
-                            nr[name] = row["c" + pat.ID] == DBNull.Value ? "[]" : row["c" + pat.ID];
+                            newRow[name] = row["c" + pat.ID] == DBNull.Value ? "[]" : row["c" + pat.ID];
                             if (row["c" + pat.ID] != DBNull.Value) {
-                                var nums = row["c" + pat.ID].ToString().Split(',');
+                                var parts = row["c" + pat.ID].ToString().Split(',');
                                 // Every comma-separated part must parse as an integer, otherwise
                                 // Convert.ToInt32 throws.
-                                var ints = nums.Select(c => (int?)Convert.ToInt32(c)).ToList();
-                                listStatus.AddRange(ints);
+                                var statuses = parts.Select(c => (int?)Convert.ToInt32(c)).ToList();
+                                listStatus.AddRange(statuses);
                             }
                             break;
 
                     }
                 }
                 if (sourceTable.Columns.Contains("server_identity")) {
-                    nr["server_identity"] = row["server_identity"];
+                    newRow["server_identity"] = row["server_identity"];
                 }
                 foreach (DataColumn col in sourceTable.Columns) {
                     // Unlike the column setup, tree columns are not excluded here, so a
@@ -188,47 +188,47 @@ namespace zentevio {
                       && !Regex.IsMatch(col.ColumnName, "^c\\d+rowid$")
                       && col.ColumnName != "ID"
                       && col.ColumnName != "server_identity"
-                      && tab.Columns.Contains(col.ColumnName)
+                      && result.Columns.Contains(col.ColumnName)
                   )
-                        nr[col.ColumnName] = row[col.ColumnName];
+                        newRow[col.ColumnName] = row[col.ColumnName];
                 }
-                tab.Rows.Add(nr);
+                result.Rows.Add(newRow);
             }
-            return tab;
+            return result;
         }
         /// <summary>
         /// Builds "select ... from ... left join ..." for a comma-separated category list whose
         /// first entry is the main table; every entry must be an integer.
         /// </summary>
         public string selectBuilding(string categoryIds) {
-            StringBuilder sb = new StringBuilder();
-            StringBuilder sbq = new StringBuilder();
-            var arr = categoryIds.Split(',');
-            var ints = arr.Select(x => Convert.ToInt32(x)).ToList();
-            var mainCategoryId = ints[0];
-            sb.Append(string.Format(" from CyvaVel_{0}", mainCategoryId));
-            sbq.AppendFormat(" CyvaVel_{0}.* ",mainCategoryId);
+            StringBuilder fromClause = new StringBuilder();
+            StringBuilder selectList = new StringBuilder();
+            var idTexts = categoryIds.Split(',');
+            var categoryIdList = idTexts.Select(x => Convert.ToInt32(x)).ToList();
+            var mainCategoryId = categoryIdList[0];
+            fromClause.Append(string.Format(" from CyvaVel_{0}", mainCategoryId));
+            selectList.AppendFormat(" CyvaVel_{0}.* ",mainCategoryId);
             Dictionary<int, List<int>> chainDic = new Dictionary<int, List<int>>();
             if (page != null && !string.IsNullOrWhiteSpace(page.pageProperty)) {
                 // A join chain can be forced by the page's pageProperty, where "join" holds a JSON
                 // object mapping a category ID to the ordered list of category IDs to join
                 // through.
-                var reg = Regex.Match(page.pageProperty, "['\"]join['\"]:['\"]([^'\"]+)['\"]");
-                var str = reg.Groups[1].Value;
-                if (!string.IsNullOrWhiteSpace(str)) {
-                    var jobj = (JObject)JsonConvert.DeserializeObject(str);
-                    foreach (var p in jobj.Properties()) {
+                var joinMatch = Regex.Match(page.pageProperty, "['\"]join['\"]:['\"]([^'\"]+)['\"]");
+                var joinSetting = joinMatch.Groups[1].Value;
+                if (!string.IsNullOrWhiteSpace(joinSetting)) {
+                    var chainSetting = (JObject)JsonConvert.DeserializeObject(joinSetting);
+                    foreach (var p in chainSetting.Properties()) {
                         var key = Convert.ToInt32(p.Name);
-                        var arrValue = new List<int>();
+                        var chainIds = new List<int>();
                         foreach (var v in p.Values()) {
-                            arrValue.Add(Convert.ToInt32(v));
+                            chainIds.Add(Convert.ToInt32(v));
                         }
                         // Dictionary.Add throws if the same category key appears twice.
-                        chainDic.Add(key, arrValue);
+                        chainDic.Add(key, chainIds);
                     }
                 }
             }
-            foreach (var categoryId in ints) {
+            foreach (var categoryId in categoryIdList) {
                 if (categoryId == mainCategoryId) {
                     continue;
                 }
@@ -238,42 +238,42 @@ namespace zentevio {
                         // A type 16 field is exposed as the joined table's ID under
                         // "c{patternId}", plus its server_identity under "c{categoryId}rowid",
                         // which makeIntelligenceFullThin reads back.
-                        sbq.AppendFormat(" ,CyvaVel_{0}.ID as c{1} ,CyvaVel_{0}.server_identity as c{0}rowid ", categoryId, pat.ID);
+                        selectList.AppendFormat(" ,CyvaVel_{0}.ID as c{1} ,CyvaVel_{0}.server_identity as c{0}rowid ", categoryId, pat.ID);
                     } else {
-                        sbq.AppendFormat(" ,c{0} ", pat.ID);
+                        selectList.AppendFormat(" ,c{0} ", pat.ID);
                     }
                 }
-                var chainJs = new List<int>();
+                var chain = new List<int>();
                 if (chainDic.ContainsKey(categoryId)) {
-                    chainJs = chainDic[categoryId];
+                    chain = chainDic[categoryId];
                 } else {
                     // Without an explicit chain, the path from the main category is worked out
                     // from viewJoins.
-                    chainJoins(mainCategoryId, categoryId, viewJoins, ref   chainJs);
+                    chainJoins(mainCategoryId, categoryId, viewJoins, ref   chain);
                 }
                 // A chain starts with a 0 placeholder, so joining starts at index 2: a direct join,
                 // e.g. [0, 1, 5], adds one left join, and each later pair (i-1, i) adds one.
-                if (chainJs.Count > 2) {
-                    for (int i = 2; i < chainJs.Count; i++) {
+                if (chain.Count > 2) {
+                    for (int i = 2; i < chain.Count; i++) {
                         // chainJoins follows links in either direction, so a link stored either way
                         // between the pair counts.
-                        var cvj = viewJoins.FirstOrDefault(x => (x.categoryId == chainJs[i - 1] && x.joinCategoryId == chainJs[i]) || (x.joinCategoryId == chainJs[i - 1] && x.categoryId == chainJs[i]));
-                        // If no viewJoin matches the pair, cvj is null and this line throws.
-                        var cp = pats.FirstOrDefault(x => x.ID == cvj.joinPatternId);
-                        if (cp != null) {
+                        var link = viewJoins.FirstOrDefault(x => (x.categoryId == chain[i - 1] && x.joinCategoryId == chain[i]) || (x.joinCategoryId == chain[i - 1] && x.categoryId == chain[i]));
+                        // If no viewJoin matches the pair, link is null and this line throws.
+                        var joinPat = pats.FirstOrDefault(x => x.ID == link.joinPatternId);
+                        if (joinPat != null) {
                             // A link stored from the previous category joins its joinCategoryId;
                             // one stored the other way joins its categoryId.
-                            if (chainJs[i - 1] == cvj.categoryId) {
-                                if (cp.pTypeId == (int)PropertyType.Id) {
-                                    sb.Append(string.Format(" left join CyvaVel_{0} on c{1} = {2} ", cvj.joinCategoryId, cvj.baseId, "CyvaVel_" + cvj.joinCategoryId + ".server_identity"));
+                            if (chain[i - 1] == link.categoryId) {
+                                if (joinPat.pTypeId == (int)PropertyType.Id) {
+                                    fromClause.Append(string.Format(" left join CyvaVel_{0} on c{1} = {2} ", link.joinCategoryId, link.baseId, "CyvaVel_" + link.joinCategoryId + ".server_identity"));
                                 } else {
-                                    sb.Append(string.Format(" left join CyvaVel_{0} on c{1} = c{2} ", cvj.joinCategoryId, cvj.baseId, cvj.joinPatternId));
+                                    fromClause.Append(string.Format(" left join CyvaVel_{0} on c{1} = c{2} ", link.joinCategoryId, link.baseId, link.joinPatternId));
                                 }
                             } else {
-                                if (cp.pTypeId == (int)PropertyType.Id) {
-                                    sb.Append(string.Format(" left join CyvaVel_{0} on c{1} = {2} ", cvj.categoryId, cvj.joinPatternId, "CyvaVel_" + cvj.categoryId + ".server_identity"));
+                                if (joinPat.pTypeId == (int)PropertyType.Id) {
+                                    fromClause.Append(string.Format(" left join CyvaVel_{0} on c{1} = {2} ", link.categoryId, link.joinPatternId, "CyvaVel_" + link.categoryId + ".server_identity"));
                                 } else {
-                                    sb.Append(string.Format(" left join CyvaVel_{0} on c{1} = c{2} ", cvj.categoryId, cvj.joinPatternId, cvj.baseId));
+                                    fromClause.Append(string.Format(" left join CyvaVel_{0} on c{1} = c{2} ", link.categoryId, link.joinPatternId, link.baseId));
                                 }
                             }
                         }
@@ -282,23 +282,21 @@ namespace zentevio {
             }
             // Column list and from/join text are kept in separate builders so joins can be
             // appended after all columns are known.
-            var cooStandard = "select " + sbq.ToString() + sb.ToString();
-            return cooStandard;
+            return "select " + selectList.ToString() + fromClause.ToString();
         }
         /// <summary>
         /// Returns the category list extended by each search condition's category, keeping order
         /// and skipping ones already present; a condition without categoryId throws.
         /// </summary>
         protected string newCategoryIds(string categoryIds, List<SearchCondition> lsc) {
-            var arr = categoryIds.Split(',');
-            var ints = arr.Select(x => Convert.ToInt32(x)).ToList();
+            var idTexts = categoryIds.Split(',');
+            var categoryIdList = idTexts.Select(x => Convert.ToInt32(x)).ToList();
             foreach (var sc in lsc) {
-                if (!ints.Contains(sc.categoryId.Value)) {
-                    ints.Add(sc.categoryId.Value);
+                if (!categoryIdList.Contains(sc.categoryId.Value)) {
+                    categoryIdList.Add(sc.categoryId.Value);
                 }
             }
-            var newIds = string.Join(",", ints);
-            return newIds;
+            return string.Join(",", categoryIdList);
         }
         /// <summary>
         /// Mutates and returns the given list: for each condition whose category has no field in it
@@ -307,8 +305,8 @@ namespace zentevio {
         protected List<CooItemPatternDTO> newViewPats(List<CooItemPatternDTO> viewPats, List<SearchCondition> lsc) {
             foreach (var sc in lsc) {
                 if (viewPats.Any(x => x.categoryId == sc.categoryId) || !(sc.categoryId > 0)) continue;
-                var cp = pats.FirstOrDefault(x => x.categoryId == sc.categoryId && x.pName == sc.pName);
-                viewPats.Add(cp);
+                var namedPat = pats.FirstOrDefault(x => x.categoryId == sc.categoryId && x.pName == sc.pName);
+                viewPats.Add(namedPat);
             }
             return viewPats;
         }
