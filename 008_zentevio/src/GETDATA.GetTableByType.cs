@@ -18,22 +18,21 @@ namespace zentevio
 		public DynamicPage3 GetTable( Dictionary<string, object> z )
 		{
 
-			var tb = new DataTable();
-			var rb = new DynamicPage3();
+			var listItems = new DataTable();
+			var result = new DynamicPage3();
 
-			if (!z.ContainsKey("GETTABLETYPE")) { return rb; }
+			if (!z.ContainsKey("GETTABLETYPE")) { return result; }
 			var queryType = (int)z["GETTABLETYPE"];
 
 			int? page = 1;
 			int? rows = 10;
 			var sidx = string.Empty;
 			var parameters = new List<SqlParameter>();
-			int totalRecords = 0;
-			var pps2 = pats;
+			int parameterIndex = 0;
 
 			#region Debug
 
-			var debugStr = string.Empty;
+			var batchSql = string.Empty;
 
 
 			#endregion
@@ -41,10 +40,10 @@ namespace zentevio
 
 			int? mainCategoryId = (int?)z["mainCategoryId"];
 			var pages = argsDic["pages"] as List<CooPageDTO>;
-			var myPages = new List<CooPageEventDTO>();
+			var pageEvents = new List<CooPageEventDTO>();
 
 			if (argsDic.ContainsKey("events")) {
-				myPages = argsDic["events"] as List<CooPageEventDTO>;
+				pageEvents = argsDic["events"] as List<CooPageEventDTO>;
 			}
 
 
@@ -54,7 +53,7 @@ namespace zentevio
 			var colsCal = string.Empty;
 			var subColsCal = string.Empty;
 
-			var tabEvents = myPages.SelectMany(
+			var tabEvents = pageEvents.SelectMany(
 								c => pages, (c,d)=>new{c,d}).Where(a=>a.c.pageId==a.d.ID && a.d.pageType==13
 								)
 								.Select(a=>a.c).ToList();
@@ -78,10 +77,10 @@ namespace zentevio
 					viewPats = newViewPats(viewPats, lsc);
 
 
-					var viewPieces1 = selectBuilding(viewPats, mainCategoryId);
-					var viewPieces2 = filterBuilding(lsc, mainCategoryId, ref parameters,ref totalRecords, ref joinCols);
+					var selectSql = selectBuilding(viewPats, mainCategoryId);
+					var filterSql = filterBuilding(lsc, mainCategoryId, ref parameters,ref parameterIndex, ref joinCols);
 
-					var viewPieces = viewPieces1 + viewPieces2;
+					var pageSql = selectSql + filterSql;
 
 
 					if ( tabEvents.Any() ) {
@@ -93,20 +92,20 @@ namespace zentevio
 						colsCal = "," + colsCal;
 					}
 
-					var sqlpagecount  = string.Empty;
-					sqlpagecount = Regex.Replace(viewPieces, @"^select[\s\S]*?from", string.Format("select count(*) {0} from ", colsCal));
+					var countSql  = string.Empty;
+					countSql = Regex.Replace(pageSql, @"^select[\s\S]*?from", string.Format("select count(*) {0} from ", colsCal));
 
-					var sqlserver_indentity = string.Format(" CyvaVel_{0}.server_identity ,CyvaVel_{0}.ID , ", mainCategoryId);
+					var identityColumns = string.Format(" CyvaVel_{0}.server_identity ,CyvaVel_{0}.ID , ", mainCategoryId);
 					if (viewPats.Any(x => x.cptColName == "ID"))
 					{
-						sqlserver_indentity = string.Empty;
+						identityColumns = string.Empty;
 					}
-					viewPieces = Regex.Replace(viewPieces, @"^select\s*?1[^,]*?,", string.Format("select * from (select  ROW_NUMBER() OVER ( ORDER BY {0} ) AS RowNum, {1}", joinCols, sqlserver_indentity));
-					viewPieces = viewPieces + @" ) zz where RowNum>{0} and RowNum<={1}  ".Replace("{0}", ((page - 1) * rows).ToString()).Replace("{1}", (page * rows).ToString());
+					pageSql = Regex.Replace(pageSql, @"^select\s*?1[^,]*?,", string.Format("select * from (select  ROW_NUMBER() OVER ( ORDER BY {0} ) AS RowNum, {1}", joinCols, identityColumns));
+					pageSql = pageSql + @" ) zz where RowNum>{0} and RowNum<={1}  ".Replace("{0}", ((page - 1) * rows).ToString()).Replace("{1}", (page * rows).ToString());
 
-					debugStr = debugStr + Environment.NewLine + Environment.NewLine + viewPieces;
+					batchSql = batchSql + Environment.NewLine + Environment.NewLine + pageSql;
 
-					debugStr = debugStr + Environment.NewLine + Environment.NewLine + sqlpagecount;
+					batchSql = batchSql + Environment.NewLine + Environment.NewLine + countSql;
 
 
 					#endregion
@@ -116,16 +115,16 @@ namespace zentevio
 					break;
 			}
 
-			iDebug("buildSql", debugStr);
+			iDebug("buildSql", batchSql);
 
 
-			var ds = DataProvider.GetDataSet(debugStr, db_conn, parameters.ToArray());
+			var ds = DataProvider.GetDataSet(batchSql, db_conn, parameters.ToArray());
 
 			#region Mapping 关联字段
-			var ds2 = new DataSet();
-			var str_att = new List<string>();
-			var str_Author = new List<string>();
-			var str_status = new List<int?>();
+			var thinTables = new DataSet();
+			var attIds = new List<string>();
+			var userIds = new List<string>();
+			var statusIds = new List<int?>();
 
 			switch (queryType)
 			{
@@ -133,9 +132,9 @@ namespace zentevio
 					{
 						var viewPats = string2pats((string)z["viewCols"]);
 
-						var dt = makeIntelligenceFullThin(mainCategoryId, viewPats, ds.Tables[0], ref str_att, ref str_Author, ref str_status);
+						var thinTable = makeIntelligenceFullThin(mainCategoryId, viewPats, ds.Tables[0], ref attIds, ref userIds, ref statusIds);
 
-						ds2.Tables.Add(dt);
+						thinTables.Tables.Add(thinTable);
 						break;
 					}
 			}
@@ -144,14 +143,14 @@ namespace zentevio
 
 
 			iDebug(ds.Tables[0]);
-			iDebug(str_Author);
+			iDebug(userIds);
 
 
 
 
-			var subDs = new DataSet();
-			var subDs2 = new DataSet();
-			var subDs3 = new List<CooViewJoinDTO>();
+			var subTables = new DataSet();
+			var mappedSubTables = new DataSet();
+			var subJoins = new List<CooViewJoinDTO>();
 
 			if (z.ContainsKey("subViewCols"))
 			{
@@ -163,42 +162,42 @@ namespace zentevio
 
 				if(identities.Count ==0 ) identities.Add(Guid.Empty);
 
-				var sub_viewPats = matchListString((string)z["subViewCols"]);
+				var subViewCols = matchListString((string)z["subViewCols"]);
 
-				iDebug(sub_viewPats);
+				iDebug(subViewCols);
 
-				foreach (var sub_viewPat in sub_viewPats)
+				foreach (var subViewCol in subViewCols)
 				{
-					var list = string2pats(sub_viewPat);
+					var subPats = string2pats(subViewCol);
 
-					if( !list.Any(y => y.cptColName == "ID" ) ) { list.Add(mainPat); }
+					if( !subPats.Any(y => y.cptColName == "ID" ) ) { subPats.Add(mainPat); }
 
 					var chainCategories = new List<int>();
-					var subCount = subDs.Tables.Count;
-					var tc2 = chainJoins(parseMainCategoryId(sub_viewPat), mainCategoryId, viewJoins, ref chainCategories);
+					var subCount = subTables.Tables.Count;
+					var chained = chainJoins(parseMainCategoryId(subViewCol), mainCategoryId, viewJoins, ref chainCategories);
 
-					if( tc2 ) {
-						var sub_viewPieces1 = selectBuilding(list, parseMainCategoryId(sub_viewPat),true);
-						var sub_viewJoins = viewJoins.FirstOrDefault(a => a.viewMainId == mainCategoryId && a.mainCateId == parseMainCategoryId(sub_viewPat) );
+					if( chained ) {
+						var subSelectSql = selectBuilding(subPats, parseMainCategoryId(subViewCol),true);
+						var subJoin = viewJoins.FirstOrDefault(a => a.viewMainId == mainCategoryId && a.mainCateId == parseMainCategoryId(subViewCol) );
 
-						if( sub_viewJoins != null ) {
-							subDs3.Add( sub_viewJoins );
+						if( subJoin != null ) {
+							subJoins.Add( subJoin );
 
-							var debugStr2 = string.Empty;
-							debugStr2 = sub_viewPieces1 + string.Format("  where 1=1 and CyvaVel_{2}.status>0 and  CyvaVel_{0}.server_identity  in  ('{1}') ", mainCategoryId, string.Join("','",identities), parseMainCategoryId(sub_viewPat) );
+							var subSql = string.Empty;
+							subSql = subSelectSql + string.Format("  where 1=1 and CyvaVel_{2}.status>0 and  CyvaVel_{0}.server_identity  in  ('{1}') ", mainCategoryId, string.Join("','",identities), parseMainCategoryId(subViewCol) );
 
-							iDebug(debugStr2);
+							iDebug(subSql);
 
-							var tbx = DataProvider.GetDataTable(debugStr2, db_conn);
+							var subRows = DataProvider.GetDataTable(subSql, db_conn);
 
-							var subtb2 = makeIntelligenceFullThin(parseMainCategoryId(sub_viewPat), list, tbx, ref str_att, ref str_Author, ref str_status);
-							subDs.Tables.Add(subtb2);
+							var subThinTable = makeIntelligenceFullThin(parseMainCategoryId(subViewCol), subPats, subRows, ref attIds, ref userIds, ref statusIds);
+							subTables.Tables.Add(subThinTable);
 						}
 
 					}
 					// A sub-view that gets no table keeps its place with an empty one, so the
 					// i-th table below stays the i-th sub-view's.
-					if (subDs.Tables.Count == subCount) subDs.Tables.Add(new DataTable());
+					if (subTables.Tables.Count == subCount) subTables.Tables.Add(new DataTable());
 
 				}
 
@@ -207,152 +206,152 @@ namespace zentevio
 
 
 
-			var boolSp = false;
-			if (str_att.Count + str_Author.Count + str_status.Count > 0) {
-				boolSp = true;
+			var hasReferences = false;
+			if (attIds.Count + userIds.Count + statusIds.Count > 0) {
+				hasReferences = true;
 			}
 
-			str_att = str_att.Where(x => !string.IsNullOrWhiteSpace(x) ).ToList();
-			str_Author = str_Author.Where(x => !string.IsNullOrWhiteSpace(x) ).ToList();
+			attIds = attIds.Where(x => !string.IsNullOrWhiteSpace(x) ).ToList();
+			userIds = userIds.Where(x => !string.IsNullOrWhiteSpace(x) ).ToList();
 
-			if(str_att.Count ==0 ) str_att.Add(Guid.Empty.ToString());
-			if(str_Author.Count ==0 ) str_Author.Add(Guid.Empty.ToString());
-			if(str_status.Count ==0 ) str_status.Add(0);
+			if(attIds.Count ==0 ) attIds.Add(Guid.Empty.ToString());
+			if(userIds.Count ==0 ) userIds.Add(Guid.Empty.ToString());
+			if(statusIds.Count ==0 ) statusIds.Add(0);
 
 
-			var dict_att = new Dictionary<string,string>();
-			var dict_Author = new Dictionary<string,string>();
-			var dict_status = new Dictionary<int, string>();
-			var dict_department = new Dictionary<int, string>();
+			var attDic = new Dictionary<string,string>();
+			var userDic = new Dictionary<string,string>();
+			var statusDic = new Dictionary<int, string>();
+			var departmentDic = new Dictionary<int, string>();
 
-			var viewPats1 = string2pats((string)z["viewCols"]);
+			var mainViewPats = string2pats((string)z["viewCols"]);
 
-			if(boolSp || viewPats1.Any(x=>x.pTypeId == + 26)) {
+			if(hasReferences || mainViewPats.Any(x=>x.pTypeId == 26)) {
 
-				var sqltext2 = string.Format(@"
+				var lookupSql = string.Format(@"
 					select * from attachment where att_identity in ('{0}')
 					select * from aspnet_users  where UserId in ('{1}')
 					select *  from cooStatus where ID in ({2})
 					
-					", string.Join("','", safeGuids(str_att))
-				, string.Join("','", safeGuids(str_Author))
-				, string.Join(",", str_status)
+					", string.Join("','", safeGuids(attIds))
+				, string.Join("','", safeGuids(userIds))
+				, string.Join(",", statusIds)
 				);
 
-				if(viewPats1.Any(x=>x.pTypeId == 26 )) {
-					sqltext2 = sqltext2 + " select * from department ";
+				if(mainViewPats.Any(x=>x.pTypeId == 26 )) {
+					lookupSql = lookupSql + " select * from department ";
 				}
 
-				var ds3 = DataProvider.GetDataSet(sqltext2, db_conn);
+				var lookups = DataProvider.GetDataSet(lookupSql, db_conn);
 
 					// 文件关联
-				dict_att = ds3.Tables[0].AsEnumerable().Select(
+				attDic = lookups.Tables[0].AsEnumerable().Select(
 					c => new { att_identity = c.Field<Guid?>("att_identity").ToString().ToLower(), FilePath = c.Field<string>("FilePath") }
 				).ToList().Distinct().ToDictionary(x => x.att_identity, x => x.FilePath);
 
 
 					// 人名
-				dict_Author = ds3.Tables[1].AsEnumerable().Select(
-					c => new { UserId = c.Field<Guid?>("UserId").ToString().ToLower(), XingMing = (string)c.Field<string>("XingMing") }
+				userDic = lookups.Tables[1].AsEnumerable().Select(
+					c => new { UserId = c.Field<Guid?>("UserId").ToString().ToLower(), XingMing = c.Field<string>("XingMing") }
 				).ToList().Distinct().ToDictionary(x => x.UserId, x => x.XingMing);
 
 
 					//状态
-				dict_status = ds3.Tables[2].AsEnumerable().Select(
-					c => new { ID = c.Field<int?>("ID").Value, statusName = (string)c.Field<string>("statusName") }
+				statusDic = lookups.Tables[2].AsEnumerable().Select(
+					c => new { ID = c.Field<int?>("ID").Value, statusName = c.Field<string>("statusName") }
 				).ToList().Distinct().ToDictionary(x => x.ID, x => x.statusName);
 
-				if(viewPats1.Any(x=>x.pTypeId == 26)) {
+				if(mainViewPats.Any(x=>x.pTypeId == 26)) {
 
 
 					//部门
-					dict_department = ds3.Tables[3].AsEnumerable().Select(
-						c => new { ID = c.Field<int?>("ID").Value, departmentName = (string)c.Field<string>("departmentName") }
+					departmentDic = lookups.Tables[3].AsEnumerable().Select(
+						c => new { ID = c.Field<int?>("ID").Value, departmentName = c.Field<string>("departmentName") }
 					).ToList().ToDictionary(x => x.ID, x => x.departmentName);
 				}
 
-				var viewPats2 = string2pats((string)z["viewCols"]);
+				var mappingPats = string2pats((string)z["viewCols"]);
 
 				#region View Mapping
 				switch (queryType)
 				{
 					case 0:
 						{
-							tb = mappingResource(viewPats2, ds2.Tables[0], ref dict_att
-										, ref dict_Author, ref dict_status, ref dict_department);
+							listItems = mappingResource(mappingPats, thinTables.Tables[0], ref attDic
+										, ref userDic, ref statusDic, ref departmentDic);
 							break;
 						}
 				}
 				#endregion
 
-				var dsTemp = new Dictionary<string , DataTable>();
+				var subRowsByItem = new Dictionary<string , DataTable>();
 
 				if(z.ContainsKey("subViewCols"))
 				{
-					var sub_viewPats = matchListString((string)z["subViewCols"]);
+					var subViewCols = matchListString((string)z["subViewCols"]);
 					var mainPat = pats.FirstOrDefault(x=>x.categoryId ==mainCategoryId && x.cptColName == "ID");
 
-					iDebug("subViewCols",sub_viewPats);
+					iDebug("subViewCols",subViewCols);
 
-					for(int i = 0; i < sub_viewPats.Count; i ++)
+					for(int i = 0; i < subViewCols.Count; i ++)
 					{
-						var vp = string2pats(sub_viewPats[i]);
-						var t = mappingResource(vp, subDs.Tables[i], ref dict_att
-										, ref dict_Author, ref dict_status );
-						subDs2.Tables.Add(t.Copy() );
+						var subPats = string2pats(subViewCols[i]);
+						var mappedSub = mappingResource(subPats, subTables.Tables[i], ref attDic
+										, ref userDic, ref statusDic );
+						mappedSubTables.Tables.Add(mappedSub.Copy() );
 					}
 
-					iDebug(subDs2);
+					iDebug(mappedSubTables);
 					iDebug("subDs2");
 
-					foreach(DataRow dr in tb.Rows)
+					foreach(DataRow dr in listItems.Rows)
 					{
-						var dtTemp = new DataTable();
-						for(int i =0; i < sub_viewPats.Count; i ++)
+						var itemSubRows = new DataTable();
+						for(int i =0; i < subViewCols.Count; i ++)
 						{
-							var colss = subDs2.Tables[i].AsEnumerable();
-							var bbn = colss.Where( a=>a.Field<Guid?>(string.Format("c{0}rowid",mainCategoryId)) ==dr.Field<Guid?>("server_identity")).ToList();
-							dtTemp = bbn.Count >0 ? bbn.CopyToDataTable() : new DataTable();
-							dsTemp.Add(string.Format("{0}_{1}",parseMainCategoryId(sub_viewPats[i]) ,dr["server_identity"].ToString().ToLower()), dtTemp);
+							var subRowsAll = mappedSubTables.Tables[i].AsEnumerable();
+							var itemMatches = subRowsAll.Where( a=>a.Field<Guid?>(string.Format("c{0}rowid",mainCategoryId)) ==dr.Field<Guid?>("server_identity")).ToList();
+							itemSubRows = itemMatches.Count >0 ? itemMatches.CopyToDataTable() : new DataTable();
+							subRowsByItem.Add(string.Format("{0}_{1}",parseMainCategoryId(subViewCols[i]) ,dr["server_identity"].ToString().ToLower()), itemSubRows);
 						}
 					}
 				}
 
-				rb.listItems = tb;
+				result.listItems = listItems;
 
-				rb.StatisticsSTR = getCalFormula(subColsCal, ds.Tables[1]);
-				rb.itemCount = Convert.ToInt32(ds.Tables[1].Rows[0][0]);
-				rb.outlist = dsTemp;
+				result.StatisticsSTR = getCalFormula(subColsCal, ds.Tables[1]);
+				result.itemCount = Convert.ToInt32(ds.Tables[1].Rows[0][0]);
+				result.outlist = subRowsByItem;
 
 			}
 			else
 			{
-				var dsTemp = new Dictionary<string , DataTable>();
+				var subRowsByItem = new Dictionary<string , DataTable>();
 
 				if(z.ContainsKey("subViewCols"))
 				{
-					var sub_viewPats = matchListString((string)z["subViewCols"]);
-					foreach(DataRow dr in tb.Rows)
+					var subViewCols = matchListString((string)z["subViewCols"]);
+					foreach(DataRow dr in listItems.Rows)
 					{
-						var dtTemp = new DataTable();
-						for(int i =0; i < sub_viewPats.Count; i ++)
+						var itemSubRows = new DataTable();
+						for(int i =0; i < subViewCols.Count; i ++)
 						{
-							var colss = subDs2.Tables[i].AsEnumerable();
-							var bbn = colss.Where( a=>a.Field<Guid?>(string.Format("c{0}rowid",mainCategoryId)) ==dr.Field<Guid?>("server_identity")).ToList();
-							if( bbn.Count >0 ) dtTemp = bbn.CopyToDataTable();
-							dsTemp.Add(string.Format("{0}_{1}",parseMainCategoryId(sub_viewPats[i]) ,dr["server_identity"].ToString().ToLower()), dtTemp);
+							var subRowsAll = mappedSubTables.Tables[i].AsEnumerable();
+							var itemMatches = subRowsAll.Where( a=>a.Field<Guid?>(string.Format("c{0}rowid",mainCategoryId)) ==dr.Field<Guid?>("server_identity")).ToList();
+							if( itemMatches.Count >0 ) itemSubRows = itemMatches.CopyToDataTable();
+							subRowsByItem.Add(string.Format("{0}_{1}",parseMainCategoryId(subViewCols[i]) ,dr["server_identity"].ToString().ToLower()), itemSubRows);
 						}
 					}
 				}
 
 
-				rb.listItems = ds2.Tables[0];
-				rb.StatisticsSTR = getCalFormula(subColsCal, ds.Tables[1]);
-				rb.itemCount = Convert.ToInt32(ds.Tables[1].Rows[0][0]);
-				rb.outlist = dsTemp;
+				result.listItems = thinTables.Tables[0];
+				result.StatisticsSTR = getCalFormula(subColsCal, ds.Tables[1]);
+				result.itemCount = Convert.ToInt32(ds.Tables[1].Rows[0][0]);
+				result.outlist = subRowsByItem;
 			}
 
-			return rb;
+			return result;
 		}
 
 		private static IEnumerable<string> safeGuids(IEnumerable<string> values)
