@@ -23,106 +23,104 @@ namespace zentevio
         /// </summary>
         protected void related(ListItemValuePair item, GETDATA gd)
         {
-            var vj = gd.viewJoins;
+            var joins = gd.viewJoins;
 
 
             item = wrapItem(item, gd);
             if (item.relatedList != null && item.relatedList.Count > 0)
             {
-                var reData = string.Empty;
-                var vals = new List<KeyValuePair<int, int>>();
-                foreach (var it in item.relatedList)
+                var removedIds = string.Empty;
+                var removedChildren = new List<KeyValuePair<int, int>>();
+                foreach (var child in item.relatedList)
                 {
-                    var vj2 = vj.Where(t => t.v_categoryId == it.categoryId).ToList();
-                    if (vj2.Count > 0)
+                    var itemJoins = joins.Where(t => t.v_categoryId == child.categoryId).ToList();
+                    if (itemJoins.Count > 0)
                     {
-                        ItemValuePair itv = new ItemValuePair()
+                        ItemValuePair link = new ItemValuePair()
                         {
                             ptyeId = 23,
-                            patternId = vj2[0].baseId.Value,
+                            patternId = itemJoins[0].baseId.Value,
                             value = item.server_identity
                         };
                         // Any join field already present for this pattern is dropped first, so the
                         // record carries exactly one link to the parent.
-                        it.list = it.list.Where(t => t.patternId != vj2[0].baseId.Value).ToList();
-                        it.list.Add(itv);
+                        child.list = child.list.Where(t => t.patternId != itemJoins[0].baseId.Value).ToList();
+                        child.list.Add(link);
                     }
                     // The wrap is built from the absolute id, so a record marked for removal with
                     // a negative id still resolves to its stored row.
-                    var rWrap = wrapId(new IdWrap(Math.Abs(it.itemId), it.server_identity ?? Guid.Empty), it.categoryId, gd);
+                    var childWrap = wrapId(new IdWrap(Math.Abs(child.itemId), child.server_identity ?? Guid.Empty), child.categoryId, gd);
                     // The sign of itemId picks the action: zero creates, positive updates,
                     // negative marks the row inactive.
-                    if (it.itemId == 0)
+                    if (child.itemId == 0)
                     {
-                        rWrap = createItem(it, gd);
+                        childWrap = createItem(child, gd);
                     }
-                    else if (it.itemId > 0) UpdateCooItem(it, gd);
+                    else if (child.itemId > 0) UpdateCooItem(child, gd);
                     else
                     {
                         // Stripping non-digits removes the minus sign, so -42 becomes "42" in the
                         // id list.
-                        reData += "," + Regex.Replace(it.itemId.ToString(), @"\D", "");
-                        vals.Add(new KeyValuePair<int, int>(it.categoryId, it.itemId));
+                        removedIds += "," + Regex.Replace(child.itemId.ToString(), @"\D", "");
+                        removedChildren.Add(new KeyValuePair<int, int>(child.categoryId, child.itemId));
                     }
-                    reData = reData.Trim(',');
+                    removedIds = removedIds.Trim(',');
 
 
 
-                    if (it.relatedList != null)
+                    if (child.relatedList != null)
                     {
-                        var reData1 = new List<KeyValuePair<int, int>>();
-                        foreach (var it2 in it.relatedList)
+                        var removedGrandchildren = new List<KeyValuePair<int, int>>();
+                        foreach (var grandchild in child.relatedList)
                         {
 
                             // A grandchild gets two links: one to its direct parent, using the
                             // identity returned by wrapId or createItem, and one to the top item.
-                            var vj3 = vj.Where(t => t.v_categoryId == item.categoryId).ToList();
-                            if (vj3.Count > 0)
+                            var parentJoins = joins.Where(t => t.v_categoryId == item.categoryId).ToList();
+                            if (parentJoins.Count > 0)
                             {
-                                ItemValuePair itv = new ItemValuePair()
+                                ItemValuePair link = new ItemValuePair()
                                 {
                                     ptyeId = 23,
-                                    patternId = vj3[0].baseId.Value,
-                                    value = rWrap.SERVER_IDENTITY
+                                    patternId = parentJoins[0].baseId.Value,
+                                    value = childWrap.SERVER_IDENTITY
                                 };
-                                it2.list = it2.list.Where(t => t.patternId != vj3[0].baseId.Value).ToList();
-                                it2.list.Add(itv);
+                                grandchild.list = grandchild.list.Where(t => t.patternId != parentJoins[0].baseId.Value).ToList();
+                                grandchild.list.Add(link);
                             }
 
-                            var vj4 = vj.Where(t => t.v_categoryId == it.categoryId).ToList();
-                            if (vj4.Count > 0)
+                            var topJoins = joins.Where(t => t.v_categoryId == child.categoryId).ToList();
+                            if (topJoins.Count > 0)
                             {
-                                ItemValuePair itv = new ItemValuePair()
+                                ItemValuePair link = new ItemValuePair()
                                 {
                                     ptyeId = 23,
-                                    patternId = vj4[0].baseId.Value,
+                                    patternId = topJoins[0].baseId.Value,
                                     value = item.server_identity
                                 };
-                                it2.list = it2.list.Where(t => t.patternId != vj4[0].baseId.Value).ToList();
-                                it2.list.Add(itv);
+                                grandchild.list = grandchild.list.Where(t => t.patternId != topJoins[0].baseId.Value).ToList();
+                                grandchild.list.Add(link);
                             }
 
-                            var rWrap2 = wrapId(new IdWrap(it2.itemId, it2.server_identity ?? Guid.Empty), it2.categoryId, gd);
+                            var grandchildWrap = wrapId(new IdWrap(grandchild.itemId, grandchild.server_identity ?? Guid.Empty), grandchild.categoryId, gd);
                             // Here creation depends on the resolved wrap id, not on itemId being
                             // zero as it does for direct children.
-                            if (rWrap2.ID == 0)
+                            if (grandchildWrap.ID == 0)
                             {
-                                rWrap2 = createItem(it2, gd);
+                                grandchildWrap = createItem(grandchild, gd);
                             }
-                            else if (it2.itemId > 0) UpdateCooItem(it2, gd);
+                            else if (grandchild.itemId > 0) UpdateCooItem(grandchild, gd);
                             else
                             {
-                                reData1.Add(new KeyValuePair<int, int>(it2.categoryId, Math.Abs(it2.itemId)));
+                                removedGrandchildren.Add(new KeyValuePair<int, int>(grandchild.categoryId, Math.Abs(grandchild.itemId)));
                             }
                         }
-                        if (reData1.Count > 0)
+                        if (removedGrandchildren.Count > 0)
                         {
                             // Grandchildren may belong to different categories, so the ids are
                             // updated in the table of each one's own category.
-                            foreach (var g in reData1.GroupBy(t => t.Key))
+                            foreach (var g in removedGrandchildren.GroupBy(t => t.Key))
                                 DataProvider.ExecuteSql(@"update  [dbo].[CyvaVel_" + g.Key + @"]  set [status]=0   where ID in (" + string.Join(",", g.Select(t => t.Value)) + ") ", gd.getConfig("db_conn"));
-                            var vals2 = new List<KeyValuePair<int, int>>();
-                            vals2 = reData1.Select(t => new KeyValuePair<int, int>(t.Key, t.Value)).ToList();
                         }
                     }
 
@@ -130,18 +128,16 @@ namespace zentevio
 
                 // Removals of direct children are deferred until the loop ends and sent as one
                 // batch, one update per record because categories may differ.
-                if (vals.Count > 0)
+                if (removedChildren.Count > 0)
                 {
                     var sql = string.Empty;
-                    foreach (var v in vals)
+                    foreach (var v in removedChildren)
                     {
                         sql += @"
                        update  [dbo].[CyvaVel_" + v.Key + @"] set [status]=0    where ID in (" + Math.Abs(v.Value) + @")
                         ";
                     }
                     DataProvider.ExecuteSql(sql, gd.getConfig("db_conn"));
-                    var vals2 = new List<KeyValuePair<int, int>>();
-                    vals2 = vals.Select(c => new KeyValuePair<int, int>(c.Key, c.Value)).ToList();
 
 
                 }
