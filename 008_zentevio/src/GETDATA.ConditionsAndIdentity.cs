@@ -14,7 +14,7 @@ namespace zentevio
         private string build_conditions(string where, List<SearchCondition> listSC,int level,int key,int max_level)
         {
 
-            List<int> branchs = new List<int>();
+            List<int> branches = new List<int>();
             string recursive_where = String.Empty;
             foreach (var sc in listSC)
             {
@@ -22,7 +22,7 @@ namespace zentevio
                 {
                     if (sc.findex < 100)
                     {
-                        branchs.Add(sc.findex);
+                        branches.Add(sc.findex);
                     }
                 }
                 else
@@ -36,34 +36,33 @@ namespace zentevio
                         {
                             // Keeps only the two-digit branch, for example key 3 and findex 305
                             // give 305 % 300 = 5.
-                            int branch_id = sc.findex % (key*100);
-                            branchs.Add(branch_id);
+                            int branch = sc.findex % (key*100);
+                            branches.Add(branch);
                         }
                     }
                 }
             }
 
             // Duplicate indexes become one branch, and sorting fixes the order of the clauses.
-            branchs = branchs.Distinct().OrderBy(x=>x).ToList();
-            foreach (int branch in branchs)
+            branches = branches.Distinct().OrderBy(x=>x).ToList();
+            foreach (int branch in branches)
             {
-                SearchCondition item = null;
-                string kv = branch >= 10 ? branch.ToString() : "0" + branch.ToString();
+                SearchCondition condition = null;
 
                 if (level == 0)
                 {
-                    item = listSC.FirstOrDefault(x => x.findex == branch);
+                    condition = listSC.FirstOrDefault(x => x.findex == branch);
                 }
                 else
                 {
-                    item = listSC.FirstOrDefault(x => x.findex == (key * 100 + branch));
+                    condition = listSC.FirstOrDefault(x => x.findex == (key * 100 + branch));
                 }
 
-                if (item != null)
+                if (condition != null)
                 {
                     // Each condition becomes a "( n = n )" placeholder keyed by its own index.
                     // Operations above 9 join with "or", all others with "and".
-                    recursive_where += (item.operation > 9 ? " or " : " and ") + " ( " + item.findex + " = " + item.findex + " ) ";
+                    recursive_where += (condition.operation > 9 ? " or " : " and ") + " ( " + condition.findex + " = " + condition.findex + " ) ";
                 }
               
             }
@@ -83,12 +82,12 @@ namespace zentevio
             if (level == max_level)
                 return where;
 
-            foreach (var branch in branchs)
+            foreach (var branch in branches)
             {
                 // Top-level branches are their own indexes, while deeper ones add the parent
                 // prefix.
-                var myIndex = level == 0 ? branch : key*100 + branch;
-                where = build_conditions(where, listSC, level + 1, myIndex, max_level);
+                var childKey = level == 0 ? branch : key*100 + branch;
+                where = build_conditions(where, listSC, level + 1, childKey, max_level);
             }
 
             return where;
@@ -141,9 +140,7 @@ namespace zentevio
         }
         protected DataTable getRow(int? categoryId, int? itemId, GETDATA gd)
         {
-            var dt = DataProvider.GetDataTable("select * from CyvaVel_" + categoryId + " where ID = " + itemId, gd.getConfig("db_conn"));
-
-            return dt;
+            return DataProvider.GetDataTable("select * from CyvaVel_" + categoryId + " where ID = " + itemId, gd.getConfig("db_conn"));
         }
     }
 }
