@@ -27,21 +27,21 @@ namespace zentevio
         /// </summary>
         protected CooDataTableList dr2dataTableList3(DataRow r, string parentDisplay, string display)
         {
-            Func<string, object> v = c => c != null && r.Table.Columns.Contains(c) && r[c] != DBNull.Value ? r[c] : null;
-            var o = new CooDataTableList();
-            o.row = r;
-            o.ID = Convert.ToInt32(v("ID") ?? 0);
-            o.server_identity = v("server_identity") as Guid?;
-            o.categoryId = Convert.ToInt32(v("categoryId") ?? 0);
-            o.status = v("status") == null ? (int?)null : Convert.ToInt32(v("status"));
-            o.parentId = v("parentId") as Guid?;
-            o.rootId = v("rootId") as Guid?;
-            o.treeIndex = v("treeIndex") == null ? (double?)null : Convert.ToDouble(v("treeIndex"));
-            o.depth = v("depth") == null ? (int?)null : Convert.ToInt32(v("depth"));
-            o.joinId = v("joinId") as Guid?;
-            o.Label = Convert.ToString(v(display));
-            o.Notes = Convert.ToString(v(parentDisplay));
-            return o;
+            Func<string, object> cell = c => c != null && r.Table.Columns.Contains(c) && r[c] != DBNull.Value ? r[c] : null;
+            var record = new CooDataTableList();
+            record.row = r;
+            record.ID = Convert.ToInt32(cell("ID") ?? 0);
+            record.server_identity = cell("server_identity") as Guid?;
+            record.categoryId = Convert.ToInt32(cell("categoryId") ?? 0);
+            record.status = cell("status") == null ? (int?)null : Convert.ToInt32(cell("status"));
+            record.parentId = cell("parentId") as Guid?;
+            record.rootId = cell("rootId") as Guid?;
+            record.treeIndex = cell("treeIndex") == null ? (double?)null : Convert.ToDouble(cell("treeIndex"));
+            record.depth = cell("depth") == null ? (int?)null : Convert.ToInt32(cell("depth"));
+            record.joinId = cell("joinId") as Guid?;
+            record.Label = Convert.ToString(cell(display));
+            record.Notes = Convert.ToString(cell(parentDisplay));
+            return record;
         }
 
         /// <summary>
@@ -54,11 +54,11 @@ namespace zentevio
             var parameters = new List<SqlParameter> { MakeParameter(0, 0, identity) };
             var cols = string.Empty;
             var vals = string.Empty;
-            foreach (var s in (item.list ?? new List<ItemValuePair>()).Where(x => x.ptyeId != (int)PropertyType.Id).GroupBy(x => x.patternId).Select(g => g.First()))
+            foreach (var field in (item.list ?? new List<ItemValuePair>()).Where(x => x.ptyeId != (int)PropertyType.Id).GroupBy(x => x.patternId).Select(g => g.First()))
             {
-                cols += ",c" + s.patternId;
-                vals += ",@c" + s.patternId;
-                parameters.Add(MakeParameter(s.ptyeId, s.patternId, s.value));
+                cols += ",c" + field.patternId;
+                vals += ",@c" + field.patternId;
+                parameters.Add(MakeParameter(field.ptyeId, field.patternId, field.value));
             }
             var sql = string.Format(@"insert into [dbo].[CyvaVel_{0}] (server_identity,status{1}) values (@server_identity,1{2})
 select ID, server_identity from [dbo].[CyvaVel_{0}] where ID = SCOPE_IDENTITY()", item.categoryId, cols, vals);
@@ -101,14 +101,14 @@ select ID, server_identity from [dbo].[CyvaVel_{0}] where ID = SCOPE_IDENTITY()"
                 companyId = r.Field<int?>("companyId"), joinCategoryId = r.Field<int?>("joinCategoryId"), baseCategoryId = r.Field<int?>("baseCategoryId") }).ToList();
 
             var subs = new Dictionary<int, KeyValuePair<List<CooItemPatternDTO>, DataTable>>();
-            foreach (var sp in pages.Where(x => x.parentId == pageId && x.categoryId.HasValue))
+            foreach (var subPage in pages.Where(x => x.parentId == pageId && x.categoryId.HasValue))
             {
-                var vj = (viewJoins ?? new List<CooViewJoinDTO>()).FirstOrDefault(t => t.v_categoryId == sp.categoryId);
-                if (vj == null || identity == DBNull.Value) continue;
-                var subPats = pats.Where(x => x.categoryId == sp.categoryId).ToList();
-                var rows = DataProvider.GetDataTable(string.Format("select * from CyvaVel_{0} where status > 0 and c{1} = @sid order by ID", sp.categoryId, vj.baseId), db_conn,
+                var subJoin = (viewJoins ?? new List<CooViewJoinDTO>()).FirstOrDefault(t => t.v_categoryId == subPage.categoryId);
+                if (subJoin == null || identity == DBNull.Value) continue;
+                var subPats = pats.Where(x => x.categoryId == subPage.categoryId).ToList();
+                var rows = DataProvider.GetDataTable(string.Format("select * from CyvaVel_{0} where status > 0 and c{1} = @sid order by ID", subPage.categoryId, subJoin.baseId), db_conn,
                     new[] { new SqlParameter("@sid", identity) });
-                subs[sp.ID] = new KeyValuePair<List<CooItemPatternDTO>, DataTable>(subPats, makeIntelligenceFullThin(sp.categoryId, subPats, rows, ref atts, ref users, ref statuses));
+                subs[subPage.ID] = new KeyValuePair<List<CooItemPatternDTO>, DataTable>(subPats, makeIntelligenceFullThin(subPage.categoryId, subPats, rows, ref atts, ref users, ref statuses));
             }
 
             users = users.Where(x => !string.IsNullOrWhiteSpace(x)).ToList();
