@@ -141,19 +141,18 @@ namespace zentevio
                                 // Items are split on bare commas and not trimmed, so "a, b" looks
                                 // up " b". Identifiers that are not in the dictionary are left out
                                 // of the array, with no placeholder.
-                                string[] identityAry = dataIdentity.Split(',');
-                                var resultAtt = new StringBuilder();
-                                foreach (var item in identityAry)
+                                string[] identities = dataIdentity.Split(',');
+                                var entries = new StringBuilder();
+                                foreach (var identity in identities)
                                 {
-                                    var tmpIdentity = item;
-                                    if (attDic.ContainsKey(tmpIdentity.ToLower()))
+                                    if (attDic.ContainsKey(identity.ToLower()))
                                     {
-                                        resultAtt.AppendFormat("{{ \"att_identity\":\"{0}\",\"FilePath\":{1} }},", tmpIdentity, JsonConvert.ToString(attDic[tmpIdentity.ToLower()] ?? ""));
+                                        entries.AppendFormat("{{ \"att_identity\":\"{0}\",\"FilePath\":{1} }},", identity, JsonConvert.ToString(attDic[identity.ToLower()] ?? ""));
                                     }
                                 }
                                 // Each matched item adds a trailing comma, and Trim removes the
                                 // last one. Two hits give "[{...},{...}]" and no hits give "[]".
-                                row[field] = "[" + resultAtt.ToString().Trim(',') + "]";
+                                row[field] = "[" + entries.ToString().Trim(',') + "]";
                             }
                             break;
                         case 19://批量人员
@@ -164,17 +163,16 @@ namespace zentevio
                             else
                             {
                                 string dataIdentity = row[field].ToString();
-                                string[] identityAry = dataIdentity.Split(',');
-                                var resultAtt = new StringBuilder();
-                                foreach (var item in identityAry)
+                                string[] identities = dataIdentity.Split(',');
+                                var entries = new StringBuilder();
+                                foreach (var identity in identities)
                                 {
-                                    var tmpIdentity = item;
-                                    if (userDic.ContainsKey(tmpIdentity.ToLower()))
+                                    if (userDic.ContainsKey(identity.ToLower()))
                                     {
-                                        resultAtt.AppendFormat("{{ \"UserId\":\"{0}\",\"XingMing\":{1} }},", tmpIdentity, JsonConvert.ToString(userDic[tmpIdentity.ToLower()] ?? ""));
+                                        entries.AppendFormat("{{ \"UserId\":\"{0}\",\"XingMing\":{1} }},", identity, JsonConvert.ToString(userDic[identity.ToLower()] ?? ""));
                                     }
                                 }
-                                row[field] = "[" + resultAtt.ToString().Trim(',') + "]";
+                                row[field] = "[" + entries.ToString().Trim(',') + "]";
                             }
                             break;
                         case 20: //批量状态
@@ -185,19 +183,18 @@ namespace zentevio
                             else
                             {
                                 string dataIdentity = row[field].ToString();
-                                string[] identityAry = dataIdentity.Split(',');
-                                var resultAtt = new StringBuilder();
-                                foreach (var item in identityAry)
+                                string[] identities = dataIdentity.Split(',');
+                                var entries = new StringBuilder();
+                                foreach (var identity in identities)
                                 {
-                                    var tmpIdentity = item;
                                     // Every item must parse as an integer, or Convert.ToInt32
                                     // throws; an empty item, as from a trailing comma, is skipped.
-                                    if (!string.IsNullOrWhiteSpace(tmpIdentity) && statusDic.ContainsKey(Convert.ToInt32(tmpIdentity)))
+                                    if (!string.IsNullOrWhiteSpace(identity) && statusDic.ContainsKey(Convert.ToInt32(identity)))
                                     {
-                                        resultAtt.AppendFormat("{{ \"ID\":{0},\"statusName\":{1} }},", Convert.ToInt32(tmpIdentity), JsonConvert.ToString(statusDic[Convert.ToInt32(tmpIdentity)] ?? ""));
+                                        entries.AppendFormat("{{ \"ID\":{0},\"statusName\":{1} }},", Convert.ToInt32(identity), JsonConvert.ToString(statusDic[Convert.ToInt32(identity)] ?? ""));
                                     }
                                 }
-                                row[field] = "[" + resultAtt.ToString().Trim(',') + "]";
+                                row[field] = "[" + entries.ToString().Trim(',') + "]";
                             }
                             break;
                     }

@@ -12,15 +12,13 @@ namespace zentevio {
 
         public List<CooDataTableList> GetCooDataTableList(int? categoryId, string whereClause, GETDATA gd) {
             var isCooItem = gd.pats.Any(a => a.categoryId == categoryId);
-            var rs = new List<CooDataTableList>();
             var sql = $"select *,CAST(CAST(0 as BINARY) AS UNIQUEIDENTIFIER) as joinId from  [dbo].[CyvaVel_{categoryId}] ";
             if (!string.IsNullOrWhiteSpace(whereClause)) {
                 whereClause = System.Text.RegularExpressions.Regex.Replace(whereClause, @"^\s*where\b", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 sql += " where " + whereClause;
             }
             var dt = DataProvider.GetDataTable(sql, gd.getConfig("db_conn"));
-            rs = dataTable3List(dt, categoryId.Value, isCooItem);
-            return rs;
+            return dataTable3List(dt, categoryId.Value, isCooItem);
         }
 
         private SqlParameter MakeParameter(int cTypeId, int patternId, object value) {
@@ -73,33 +71,27 @@ namespace zentevio {
 
         public SqlParameter MakeParaBool(string name, object val) {
             //注意2013这里很坑，需要指定size等信息
-            var para = new SqlParameter(name, SqlDbType.Bit, 1, ParameterDirection.Input, true, 0, 0, String.Empty, DataRowVersion.Current, val ?? DBNull.Value);
-            return para;
+            return new SqlParameter(name, SqlDbType.Bit, 1, ParameterDirection.Input, true, 0, 0, String.Empty, DataRowVersion.Current, val ?? DBNull.Value);
         }
 
         // 2013 需要指定size 大于等于255
         public SqlParameter MakePara2(string name, object val) {
-            var para = new SqlParameter(name, SqlDbType.NVarChar, 255, ParameterDirection.Input, true, 0, 0, String.Empty, DataRowVersion.Current, val ?? DBNull.Value); ;
-            return para;
+            return new SqlParameter(name, SqlDbType.NVarChar, 255, ParameterDirection.Input, true, 0, 0, String.Empty, DataRowVersion.Current, val ?? DBNull.Value);
         }
 
         public SqlParameter MakeParaInt(string name, object val) {
-            var para = new SqlParameter(name, SqlDbType.Int, 32, ParameterDirection.Input, true, 0, 0, String.Empty, DataRowVersion.Current, val ?? DBNull.Value);
-            return para;
+            return new SqlParameter(name, SqlDbType.Int, 32, ParameterDirection.Input, true, 0, 0, String.Empty, DataRowVersion.Current, val ?? DBNull.Value);
         }
         public SqlParameter MakeParaDecimal(string name, object val) {
-            var para = new SqlParameter(name, SqlDbType.Decimal, 32, ParameterDirection.Input, true, 0, 0, String.Empty, DataRowVersion.Current, val ?? DBNull.Value);
-            return para;
+            return new SqlParameter(name, SqlDbType.Decimal, 32, ParameterDirection.Input, true, 0, 0, String.Empty, DataRowVersion.Current, val ?? DBNull.Value);
         }
 
         public SqlParameter MakeParaDateTime(string name, object val) {
-            var para = new SqlParameter(name, SqlDbType.DateTime, 8, ParameterDirection.Input, true, 0, 0, String.Empty, DataRowVersion.Current, val ?? DBNull.Value);
-            return para;
+            return new SqlParameter(name, SqlDbType.DateTime, 8, ParameterDirection.Input, true, 0, 0, String.Empty, DataRowVersion.Current, val ?? DBNull.Value);
         }
 
         public SqlParameter MakeParaGuid(string name, object val) {
-            var para = new SqlParameter(name, SqlDbType.UniqueIdentifier, 32, ParameterDirection.Input, true, 0, 0, String.Empty, DataRowVersion.Current, val ?? DBNull.Value);
-            return para;
+            return new SqlParameter(name, SqlDbType.UniqueIdentifier, 32, ParameterDirection.Input, true, 0, 0, String.Empty, DataRowVersion.Current, val ?? DBNull.Value);
         }
         
     }
