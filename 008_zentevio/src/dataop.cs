@@ -17,36 +17,32 @@ namespace zentevio
         //xlsx  2007
         private static Border GenerateBorder()
         {
-            Border border2 = new Border();
+            Border border = new Border();
             LeftBorder leftBorder = new LeftBorder() { Style = BorderStyleValues.Thin };
-            Color color = new Color() { Indexed = 64U };
-            LeftBorder leftBorder1 = leftBorder;
-            leftBorder1.Append(color);
+            Color leftColor = new Color() { Indexed = 64U };
+            leftBorder.Append(leftColor);
 
             RightBorder rightBorder = new RightBorder() { Style = BorderStyleValues.Thin };
-            Color color1 = new Color() { Indexed = 64U };
-            RightBorder rightBorder1 = rightBorder;
-            rightBorder1.Append(color1);
+            Color rightColor = new Color() { Indexed = 64U };
+            rightBorder.Append(rightColor);
 
             TopBorder topBorder = new TopBorder() { Style = BorderStyleValues.Thin };
-            Color color2 = new Color() { Indexed = 64U };
-            TopBorder topBorder1 = topBorder;
-            topBorder1.Append(color2);
+            Color topColor = new Color() { Indexed = 64U };
+            topBorder.Append(topColor);
 
             BottomBorder bottomBorder = new BottomBorder() { Style = BorderStyleValues.Thin };
-            Color color3 = new Color() { Indexed = 64U };
-            BottomBorder bottomBorder1 = bottomBorder;
-            bottomBorder1.Append(color3);
+            Color bottomColor = new Color() { Indexed = 64U };
+            bottomBorder.Append(bottomColor);
 
             DiagonalBorder diagonalBorder = new DiagonalBorder();
-            border2.Append(leftBorder1);
-            border2.Append(rightBorder1);
-            border2.Append(topBorder1);
-            border2.Append(bottomBorder1);
-            border2.Append(diagonalBorder);
+            border.Append(leftBorder);
+            border.Append(rightBorder);
+            border.Append(topBorder);
+            border.Append(bottomBorder);
+            border.Append(diagonalBorder);
 
 
-            return border2;
+            return border;
         }
 
         //xlsx 2007
@@ -71,14 +67,13 @@ namespace zentevio
                 workbookStylesPart.Stylesheet.Fills.AppendChild(new Fill { PatternFill = new PatternFill() { PatternType = PatternValues.Gray125 } });
 
               
-                foreach (var ccc in colors)
+                foreach (var hexColor in colors)
                 {
-                    var hexcolor = ccc;
-                    var pf = new PatternFill() { PatternType = PatternValues.Solid };
-                    pf.ForegroundColor = new ForegroundColor { Rgb = HexBinaryValue.FromString(hexcolor) };
-                    pf.BackgroundColor = new BackgroundColor { Indexed = 64 };
+                    var patternFill = new PatternFill() { PatternType = PatternValues.Solid };
+                    patternFill.ForegroundColor = new ForegroundColor { Rgb = HexBinaryValue.FromString(hexColor) };
+                    patternFill.BackgroundColor = new BackgroundColor { Indexed = 64 };
 
-                    workbookStylesPart.Stylesheet.Fills.AppendChild(new Fill { PatternFill = pf });
+                    workbookStylesPart.Stylesheet.Fills.AppendChild(new Fill { PatternFill = patternFill });
                 }
                 // The count has to match the fills appended: the two reserved ones plus one per
                 // colour.
@@ -90,8 +85,8 @@ namespace zentevio
                 workbookStylesPart.Stylesheet.Borders.AppendChild(new Border());
 
 
-                Border b2 = GenerateBorder();
-                workbookStylesPart.Stylesheet.Borders.AppendChild(b2);
+                Border thinBorder = GenerateBorder();
+                workbookStylesPart.Stylesheet.Borders.AppendChild(thinBorder);
 
                 workbookStylesPart.Stylesheet.CellStyleFormats = new CellStyleFormats();
                 workbookStylesPart.Stylesheet.CellStyleFormats.Count = 1;
@@ -102,24 +97,23 @@ namespace zentevio
                 workbookStylesPart.Stylesheet.CellFormats.AppendChild(new CellFormat());
                 //id=1
                 workbookStylesPart.Stylesheet.CellFormats.AppendChild(new CellFormat())
-                    .AppendChild(new Alignment() { WrapText = true, Horizontal = HorizontalAlignmentValues.Center, Vertical = VerticalAlignmentValues.Center }); ;
+                    .AppendChild(new Alignment() { WrapText = true, Horizontal = HorizontalAlignmentValues.Center, Vertical = VerticalAlignmentValues.Center });
 
-                int iii=0;
-                foreach (var ccc in colors)
+                int colorIndex=0;
+                foreach (var hexColor in colors)
                 {
-                    var hexcolor = ccc;   
-                    CellFormat cf = workbookStylesPart.
+                    CellFormat cellFormat = workbookStylesPart.
                         Stylesheet.CellFormats.
                         AppendChild(new CellFormat() {
                             FormatId = 0,
                             FontId = 0,
                             BorderId = 1,
-                            FillId = Convert.ToUInt32(iii+2),
+                            FillId = Convert.ToUInt32(colorIndex+2),
                             ApplyFill = true
                         });
-                    cf.AppendChild(new Alignment() { WrapText = true, Horizontal = HorizontalAlignmentValues.Center, Vertical = VerticalAlignmentValues.Center });
+                    cellFormat.AppendChild(new Alignment() { WrapText = true, Horizontal = HorizontalAlignmentValues.Center, Vertical = VerticalAlignmentValues.Center });
 
-                    iii++;
+                    colorIndex++;
                 }
 
                 
@@ -143,25 +137,25 @@ namespace zentevio
                     Columns columns = new Columns();
                     for (int i = 1; i <= table.Columns.Count; i++)
                     {
-                        double kddth = 16; 
-                        var lt = pats.FirstOrDefault(
-                            (kd) => {
+                        double width = 16; 
+                        var pat = pats.FirstOrDefault(
+                            (candidate) => {
                                 // An alias is compared only on the text before its first '['. For
                                 // example, "Price [USD]" matches a column named "Price".
-                                var xk = kd.alias.Split(new[] { '[' })[0].Trim();
-                               return xk == table.Columns[i-1].ColumnName;
+                                var aliasName = candidate.alias.Split(new[] { '[' })[0].Trim();
+                               return aliasName == table.Columns[i-1].ColumnName;
                             
                             }
                             );
                             
                         // Columns whose pattern has type 7 get a width of 80 instead of the
                         // default 16.
-                        if (lt != null && lt.pTypeId == 7)
+                        if (pat != null && pat.pTypeId == 7)
                                 {
-                                    kddth = 80;
+                                    width = 80;
                                 }
                      
-                        columns.Append(CreateColumnData(Convert.ToUInt32(i), Convert.ToUInt32(1 + i), kddth)); //设置列宽
+                        columns.Append(CreateColumnData(Convert.ToUInt32(i), Convert.ToUInt32(1 + i), width)); //设置列宽
                     }
                     worksheetPart.Worksheet.Append(columns);
 
@@ -171,10 +165,10 @@ namespace zentevio
                     Row headerRow = new Row();
                     // Keeps the header order, so each data row is written in the same column
                     // order.
-                    List<String> columns2 = new List<string>();
+                    List<String> columnNames = new List<string>();
                     foreach (var column in table.Columns)
                     {
-                        columns2.Add(((DataColumn)column).ColumnName);
+                        columnNames.Add(((DataColumn)column).ColumnName);
                         Cell cell = new Cell();
                         cell.DataType = CellValues.String;
                         cell.CellValue = new CellValue(((DataColumn)column).ColumnName);
@@ -191,30 +185,28 @@ namespace zentevio
                     headerRow.CustomHeight = true;
                     sheetData.AppendChild(headerRow);
 
-                    foreach (DataRow dsrow in table.Rows)
+                    foreach (DataRow dataRow in table.Rows)
                     {
                         Row newRow = new Row();
-                        foreach (String col in columns2)
+                        foreach (String col in columnNames)
                         {
                             // A column with no matching pattern is written as text.
-                            var lt = pats.FirstOrDefault(
-                                    (kd) =>
+                            var pat = pats.FirstOrDefault(
+                                    (candidate) =>
                                     {
-                                        var xk = kd.alias.Split(new[] { '[' })[0].Trim();
-                                        return xk== col;
+                                        var aliasName = candidate.alias.Split(new[] { '[' })[0].Trim();
+                                        return aliasName== col;
 
                                     }
                                     );
 
                             Cell cell = new Cell();
-                            string diyzdz = dsrow[col].ToString();
+                            string text = dataRow[col].ToString();
 
-                            uint stleid = 1;
-
-                            cell.StyleIndex = stleid; //需要相同的样式，否则无设置的边框 
+                            cell.StyleIndex = 1; //需要相同的样式，否则无设置的边框 
 
 
-                            if (lt == null)
+                            if (pat == null)
                             {
                                 cell.DataType = CellValues.String;
                             }
@@ -223,7 +215,7 @@ namespace zentevio
                                 // Only pattern types 3, 4 and 16 become number cells. The value is
                                 // still the field's ToString result, so it has to be text that
                                 // parses as a number.
-                                switch (lt.pTypeId)
+                                switch (pat.pTypeId)
                                 {
                                     case 4:
                                     case 3:
@@ -236,7 +228,7 @@ namespace zentevio
                                 }
                             }
 
-                            cell.CellValue = new CellValue(diyzdz);
+                            cell.CellValue = new CellValue(text);
                             newRow.AppendChild(cell);
                         }
                         newRow.Height = 50;
@@ -284,17 +276,17 @@ namespace zentevio
             for (int i = dt.Rows.Count - 1; i >= 0; i--)
             {
                 DataRow dr = dt.Rows[i];
-                bool _is = true;
+                bool isEmpty = true;
                 //check empty cell in row
                 foreach (string col in cols)
                 {
                     if (!string.IsNullOrWhiteSpace(dr[col].ToString()))
                     {
-                        _is = false;
+                        isEmpty = false;
                         break;
                     }
                 }
-                if (_is)
+                if (isEmpty)
                     dr.Delete();
             }
             // Commits the deletions, so rows that were only marked deleted leave the Rows
