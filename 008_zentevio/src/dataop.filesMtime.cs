@@ -39,9 +39,9 @@ namespace zentevio
                 List<dynamic> list = JsonConvert.DeserializeObject<List<dynamic>>(gd.argsDic["queryString"].ToString());
 
                 // Directories stay in the returned list unchanged but get no comparison.
-                List<dynamic> filelist = list.Where(x => !((bool?)x.isDirectory).Value).ToList();
+                List<dynamic> files = list.Where(x => !((bool?)x.isDirectory).Value).ToList();
 
-                if(filelist.Count == 0)
+                if(files.Count == 0)
                 {
                     rw.data = JsonConvert.SerializeObject(list);
                     return rw;
@@ -49,16 +49,16 @@ namespace zentevio
 
                 // Only the first file's id decides the branch, so the whole batch is treated as
                 // one directory kind.
-                var testfile = ((string)filelist[0].id);
+                var firstId = ((string)files[0].id);
 
                 //backend目录
-                if (testfile.Contains("backend")) {
+                if (firstId.Contains("backend")) {
 
                     // Seeded with "0" so the IN list is never empty, even when no id yields a page
                     // number.
                     List<string> pageIds = new List<string>{ "0"};
 
-                    foreach (var item in filelist)
+                    foreach (var item in files)
                     {
                         // Takes the digits before an optional "r" and ".linq", so "...\123r.linq"
                         // gives "123". Ids without that pattern give an empty string and are
@@ -66,9 +66,9 @@ namespace zentevio
                         string pageId = Regex.Match((string)item.id,@"(\d+)r?\.linq", RegexOptions.IgnoreCase).Groups[1].Value;
                         if (!String.IsNullOrWhiteSpace(pageId)) pageIds.Add(pageId);
                     }
-                    DataTable dt_events = GetDataTable(String.Format("select * from CooPageEvent  where pageId in ({0}) ", string.Join(",",pageIds)), gd);
+                    DataTable eventRows = GetDataTable(String.Format("select * from CooPageEvent  where pageId in ({0}) ", string.Join(",",pageIds)), gd);
 
-                    var events = dt_events.AsEnumerable().Select(c => new
+                    var events = eventRows.AsEnumerable().Select(c => new
                     {
                         id = c.Field<int?>("ID"),
                         pageId = c.Field<int?>("pageId"),
@@ -76,10 +76,10 @@ namespace zentevio
                         t = c.Field<DateTime?>("t")
                     }).ToList();
 
-                    foreach (var item in filelist)
+                    foreach (var item in files)
                     {
                         string pageId = Regex.Match((string)item.id,@"(\d+)r?\.linq", RegexOptions.IgnoreCase).Groups[1].Value;
-                        int? eventType2 = (int?)item.eventType;
+                        int? fileEventType = (int?)item.eventType;
                        DateTime? mtime = (DateTime?)item.mtime;
 
 
@@ -87,30 +87,30 @@ namespace zentevio
                         {
                             // Both pageId and eventType must match. Only the first matching event
                             // is used.
-                            var edata = events.FirstOrDefault(o => o.pageId.ToString() == pageId && o.eventType == eventType2);
-                            if(edata != null)
+                            var pageEvent = events.FirstOrDefault(o => o.pageId.ToString() == pageId && o.eventType == fileEventType);
+                            if(pageEvent != null)
                             {
                                 // These fields are added onto the client's own objects, so they
                                 // appear in the serialized list. Unmatched files come back without
                                 // ts or mtime2.
-                                item.eventId = edata.id;
+                                item.eventId = pageEvent.id;
 
-                                item.mtime2 = edata.t;
+                                item.mtime2 = pageEvent.t;
 
 
                                 //当前文件时间与最后更新时间是否大约一秒
-                                TimeSpan? ts = mtime - edata.t;
-                                // Without both times there is no ts.
-                                if (ts.HasValue)
+                                TimeSpan? gap = mtime - pageEvent.t;
+                                // Without both times there is no gap.
+                                if (gap.HasValue)
                                 {
                                     // Ticks divided by 10,000,000 gives whole seconds, truncated
                                     // toward zero: 2.9 s gives 2 and -1.5 s gives -1. Positive means
                                     // the client file is newer than the event.
-                                    long ts2 = ts.Value.Ticks / 10000000L;
+                                    long seconds = gap.Value.Ticks / TimeSpan.TicksPerSecond;
                                     // A gap of one second or less either way counts as in sync and is
                                     // reported as 0.
-                                    if (Math.Abs(ts2) <= 1) ts2 = 0;
-                                    item.ts = ts2;
+                                    if (Math.Abs(seconds) <= 1) seconds = 0;
+                                    item.ts = seconds;
                                 }
                             }
 
@@ -121,31 +121,31 @@ namespace zentevio
                 
                 
                 //nodeDirectory目录
-                if (testfile.Contains("nodeDirectory")) {
+                if (firstId.Contains("nodeDirectory")) {
 
-                    string path2demo = gd.configurations.FirstOrDefault(x => x.configuration_key == "nodePath").configuration_value;
+                    string nodePath = gd.configurations.FirstOrDefault(x => x.configuration_key == "nodePath").configuration_value;
 
-                    foreach (var item in filelist)
+                    foreach (var item in files)
                     {
-                        string fn = (string)item.id;
+                        string filePath = (string)item.id;
 
                         // Drops everything up to and including "nodeDirectory\". The remaining
                         // relative path is joined to nodePath with its last "src\" removed.
-                        fn = Regex.Replace(fn, "^.+nodeDirectory\\\\", "");
-                        string nodeBase = Regex.Replace(path2demo, @"(?<=\\)src\\$", "");
-                        fn = nodeBase + fn;
+                        filePath = Regex.Replace(filePath, "^.+nodeDirectory\\\\", "");
+                        string nodeBase = Regex.Replace(nodePath, @"(?<=\\)src\\$", "");
+                        filePath = nodeBase + filePath;
 
                         DateTime? mtime = (DateTime?)item.mtime;
                         // Only files that resolve inside nodeBase are read from disk.
-                        if (IsWithinNodeBase(nodeBase, fn) && File.Exists(osPath(fn))) {
-                            DateTime mtime2 = File.GetLastWriteTime(osPath(fn));
+                        if (IsWithinNodeBase(nodeBase, filePath) && File.Exists(osPath(filePath))) {
+                            DateTime mtime2 = File.GetLastWriteTime(osPath(filePath));
                             item.mtime2 = mtime2;
 
                                 //当前文件时间与最后更新时间是否大约一秒
-                                TimeSpan? dt = mtime - mtime2;
-                                long ts = dt.Value.Ticks / 10000000L;
-                                if (Math.Abs(ts) <= 1) ts = 0;
-                                item.ts = ts;
+                                TimeSpan? gap = mtime - mtime2;
+                                long seconds = gap.Value.Ticks / TimeSpan.TicksPerSecond;
+                                if (Math.Abs(seconds) <= 1) seconds = 0;
+                                item.ts = seconds;
                         }
 
                     }
