@@ -72,7 +72,7 @@ namespace zentevio
                 else if (pathType == 3 && !string.IsNullOrWhiteSpace(nodePath))
                 {
                     fullPath = Regex.Replace(fullPath, @"^nodeDirectory[\\]*", "");
-                    // Writes go to the folder above src, while reads (line 178) go into nodePath
+                    // Writes go to the folder above src, while reads (fileinfo) go into nodePath
                     // itself after removing a leading "nodeDirectory\src".
                     baseDir = Regex.Replace(nodePath, @"(?<=\\)src\\$", "");
                     fullPath = Regex.Replace(nodePath, @"(?<=\\)src\\$", "")  + fullPath;
