@@ -37,10 +37,10 @@ namespace zentevio
             {
                 // queryString is expected to be a JSON object. Any of pageIndex, pageSize or
                 // pathType that is missing or null falls back to 1, 3000 or 0.
-                dynamic ds = JsonConvert.DeserializeObject(gd.argsDic["queryString"] as string);
-                pageIndex = (int?)ds.pageIndex;
-                pageSize = (int?)ds.pageSize;
-                pathType = (int?)ds.pathType;
+                dynamic query = JsonConvert.DeserializeObject(gd.argsDic["queryString"] as string);
+                pageIndex = (int?)query.pageIndex;
+                pageSize = (int?)query.pageSize;
+                pathType = (int?)query.pathType;
                 pageIndex = pageIndex.HasValue ? pageIndex : 1;
                 pageSize = pageSize.HasValue ? pageSize : 3000;
                 pathType = pathType.HasValue ? pathType : 0;
@@ -54,7 +54,7 @@ namespace zentevio
             // matches come back empty unless the path ends in a backslash.
             string rootName = Regex.Match(path, @"[^\\]+(?=\\$)").Value;
             string configFilePath = Regex.Match(path, @"^.+\\(?=[^\\]+\\$)").Value;
-            var configuration_value = "";
+            var webDirectory = "";
             var configJson = "";
             // config.txt sits in the folder above the configured path and must hold JSON with a
             // webDirectory field. That value is joined to the root name without a separator, so it
@@ -63,17 +63,17 @@ namespace zentevio
             {
                 configJson = sr.ReadToEnd();
             }
-            dynamic webDirectoryData = JsonConvert.DeserializeObject(configJson);
-            configuration_value = (string)webDirectoryData.webDirectory;
+            dynamic mvcConfig = JsonConvert.DeserializeObject(configJson);
+            webDirectory = (string)mvcConfig.webDirectory;
 
             // The company's design folder must exist, since the directory listings below throw
             // when it is absent.
-            string path2 = configuration_value + rootName + "\\web\\design\\" + gd.companyId + "\\";
+            string designPath = webDirectory + rootName + "\\web\\design\\" + gd.companyId + "\\";
 
             // 获取目录下的所有文件（递归查找所有文件）
-            string[] fileNames = System.IO.Directory.GetFiles(osPath(path2), "*.*", System.IO.SearchOption.AllDirectories).Select(winPath).ToArray();
+            string[] fileNames = System.IO.Directory.GetFiles(osPath(designPath), "*.*", System.IO.SearchOption.AllDirectories).Select(winPath).ToArray();
             // 获取目录下的所有子目录（递归查找所有目录）
-            string[] directoryNames = Directory.GetDirectories(osPath(path2), "*.*", System.IO.SearchOption.AllDirectories).Select(winPath).ToArray();
+            string[] directoryNames = Directory.GetDirectories(osPath(designPath), "*.*", System.IO.SearchOption.AllDirectories).Select(winPath).ToArray();
 
 
             // 创建模板（path=文件路径，key2=.格式的路径，name=文件名/目录名，key4=类型，key5=修改时间）
@@ -102,17 +102,17 @@ namespace zentevio
                 // "site\", so "...\design\42\css\a.css" becomes "site\css\a.css". The lazy match
                 // stops at the first segment equal to the id, so an earlier folder with the same
                 // name would cut the path too soon.
-                var path3 = System.Text.RegularExpressions.Regex.Replace(item, @"^.*?\\" + gd.companyId + @"\\", @"site\");
+                var relativePath = System.Text.RegularExpressions.Regex.Replace(item, @"^.*?\\" + gd.companyId + @"\\", @"site\");
                 // The file name is dropped and the separators become dots, so "site\css\a.css"
                 // gives "site.css." and, once the trailing dot is trimmed, the key2 "site.css".
                 // That key2 equals the directory entry's own path in dotted form, which lets a
                 // file be placed under its folder.
-                var formatPath = System.Text.RegularExpressions.Regex.Replace(path3, @"[^\\]+$", "").Replace(@"\", ".");
+                var formatPath = System.Text.RegularExpressions.Regex.Replace(relativePath, @"[^\\]+$", "").Replace(@"\", ".");
                 var name = Regex.Match(item, @"[^\\]+$").Value;
                 list.Add(
                     new
                     {
-                        path = path3,  //文件路径
+                        path = relativePath,  //文件路径
                         key2 = System.Text.RegularExpressions.Regex.Replace(formatPath, @"\.$", ""),  //格式化
                         name = name,   //名字
                         key4 = 1,  //类型（0=文件，1=目录）
@@ -127,15 +127,15 @@ namespace zentevio
                 // write time for directories.
                 DateTime modifyTime = System.IO.File.GetLastWriteTime(osPath(item));
 
-                var path3 = System.Text.RegularExpressions.Regex.Replace(item, @"^.*?\\" + gd.companyId + @"\\", @"site\");
+                var relativePath = System.Text.RegularExpressions.Regex.Replace(item, @"^.*?\\" + gd.companyId + @"\\", @"site\");
                 // Directories keep their last segment here, so the key2 of "site\css" is
                 // "site.css" and matches the key2 its files are given.
-                var formatPath = path3.Replace(@"\", ".");
-                var name = Regex.Match(path3, @"[^\\]+$").Value;
+                var formatPath = relativePath.Replace(@"\", ".");
+                var name = Regex.Match(relativePath, @"[^\\]+$").Value;
                 list.Add(
                     new
                     {
-                        path = path3,  //文件路径
+                        path = relativePath,  //文件路径
                         key2 = System.Text.RegularExpressions.Regex.Replace(formatPath, @"\.$", ""),  //格式化
                         name = name,   //名字
                         key4 = 1,  //类型（0=文件，1=目录）
@@ -178,23 +178,23 @@ namespace zentevio
                     }
                 );
 
-            string path4 = configuration_value + rootName + "\\web\\icons\\";
-            string[] fileNames2 = System.IO.Directory.GetFiles(osPath(path4), "*.*", System.IO.SearchOption.AllDirectories).Select(winPath).ToArray();
+            string iconsPath = webDirectory + rootName + "\\web\\icons\\";
+            string[] iconFileNames = System.IO.Directory.GetFiles(osPath(iconsPath), "*.*", System.IO.SearchOption.AllDirectories).Select(winPath).ToArray();
 
-            foreach (var item in fileNames2)
+            foreach (var item in iconFileNames)
             {
                 DateTime modifyTime = System.IO.File.GetLastWriteTime(osPath(item));
 
                 // Icon paths are re-rooted under "webDirectory\web\icons\" so they sit beneath the
                 // fixed entries added just above. The first "\web\icons\" in the full path marks
                 // the cut.
-                var path3 = System.Text.RegularExpressions.Regex.Replace(item, @"^.*?\\web\\icons\\", @"webDirectory\web\icons\");
-                var formatPath = System.Text.RegularExpressions.Regex.Replace(path3, @"[^\\]+$", "").Replace(@"\", ".");
+                var relativePath = System.Text.RegularExpressions.Regex.Replace(item, @"^.*?\\web\\icons\\", @"webDirectory\web\icons\");
+                var formatPath = System.Text.RegularExpressions.Regex.Replace(relativePath, @"[^\\]+$", "").Replace(@"\", ".");
                 var name = Regex.Match(item, @"[^\\]+$").Value;
                 list.Add(
                     new
                     {
-                        path = path3,  //文件路径
+                        path = relativePath,  //文件路径
                         key2 = System.Text.RegularExpressions.Regex.Replace(formatPath, @"\.$", ""),  //格式化
                         name = name,   //名字
                         key4 = 3,  //类型（0=文件，1=目录,2=设置目录）
@@ -301,13 +301,13 @@ namespace zentevio
 
                         // Paths are cut at the first "\src\" in the absolute path. A nodePath that
                         // itself contains an earlier "\src\" would cut at that point instead.
-                        var path3 = System.Text.RegularExpressions.Regex.Replace(item, @"^.*?\\src\\", @"nodeDirectory\src\");
-                        var formatPath = System.Text.RegularExpressions.Regex.Replace(path3, @"[^\\]+$", "").Replace(@"\", ".");
+                        var relativePath = System.Text.RegularExpressions.Regex.Replace(item, @"^.*?\\src\\", @"nodeDirectory\src\");
+                        var formatPath = System.Text.RegularExpressions.Regex.Replace(relativePath, @"[^\\]+$", "").Replace(@"\", ".");
                         var name = Regex.Match(item, @"[^\\]+$").Value;
                         list.Add(
                             new
                             {
-                                path = path3,  //文件路径
+                                path = relativePath,  //文件路径
                                 key2 = System.Text.RegularExpressions.Regex.Replace(formatPath, @"\.$", ""),  //格式化
                                 name = name,   //名字
                                 key4 = 3,  //类型（0=文件，1=目录,）
@@ -322,13 +322,13 @@ namespace zentevio
                     {
                         DateTime modifyTime = System.IO.File.GetLastWriteTime(osPath(item));
 
-                        var path3 = System.Text.RegularExpressions.Regex.Replace(item, @"^.*?\\src\\", @"nodeDirectory\src\");
-                        var formatPath = path3.Replace(@"\", ".");
-                        var name = Regex.Match(path3, @"[^\\]+$").Value;
+                        var relativePath = System.Text.RegularExpressions.Regex.Replace(item, @"^.*?\\src\\", @"nodeDirectory\src\");
+                        var formatPath = relativePath.Replace(@"\", ".");
+                        var name = Regex.Match(relativePath, @"[^\\]+$").Value;
                         list.Add(
                             new
                             {
-                                path = path3,  //文件路径
+                                path = relativePath,  //文件路径
                                 key2 = System.Text.RegularExpressions.Regex.Replace(formatPath, @"\.$", ""),  //格式化
                                 name = name,   //名字
                                 key4 = 3,  //类型（0=文件，1=目录）
