@@ -45,8 +45,8 @@ namespace zentevio
             {
                 rootDirectory = sr.ReadToEnd();
             }
-            dynamic obj = JsonConvert.DeserializeObject(rootDirectory);
-            rootDirectory = (string)obj.webDirectory;
+            dynamic mvcConfig = JsonConvert.DeserializeObject(rootDirectory);
+            rootDirectory = (string)mvcConfig.webDirectory;
             string filesDir = rootDirectory + appName + @"\web\design\" + gd.companyId + @"\";//文件存放的路径
 
             string nodeDir = String.Empty;
@@ -173,39 +173,39 @@ namespace zentevio
             Guid userId = Guid.NewGuid();
 
             string conn = configs.FirstOrDefault(x => x.configuration_key == "db_conn").configuration_value;
-            var sqlParams = new List<System.Data.SqlClient.SqlParameter>();
-            var userIdParam = new SqlParameter("@UserId", SqlDbType.UniqueIdentifier, 32, ParameterDirection.Output, true, 0, 0, String.Empty, DataRowVersion.Current, Guid.Empty); ;
-            sqlParams.Add(new SqlParameter("@ApplicationName", "CyvaVel"));
-            sqlParams.Add(new SqlParameter("@UserName", companyId + ":"+username));
-            sqlParams.Add(new SqlParameter("@Password", password));
-            sqlParams.Add(new SqlParameter("@PasswordSalt", "PASSWORD_SALT_PLACEHOLDER"));
-            sqlParams.Add(new SqlParameter("@Email", String.Empty));
-            sqlParams.Add(new SqlParameter("@PasswordQuestion", String.Empty));
-            sqlParams.Add(new SqlParameter("@PasswordAnswer", String.Empty));
-            sqlParams.Add(new SqlParameter("@IsApproved", SqlDbType.Bit, 1, ParameterDirection.Input, true, 0, 0, String.Empty, DataRowVersion.Current, true));
-            sqlParams.Add(new SqlParameter("@CurrentTimeUtc", DateTime.Now));
-            sqlParams.Add(new SqlParameter("@CreateDate", DateTime.Now));
-            sqlParams.Add(new SqlParameter("@UniqueEmail", SqlDbType.BigInt));
-            sqlParams.Add(new SqlParameter("@PasswordFormat", SqlDbType.BigInt));
-            sqlParams.Add(userIdParam);
+            var membershipParams = new List<System.Data.SqlClient.SqlParameter>();
+            var userIdParam = new SqlParameter("@UserId", SqlDbType.UniqueIdentifier, 32, ParameterDirection.Output, true, 0, 0, String.Empty, DataRowVersion.Current, Guid.Empty);
+            membershipParams.Add(new SqlParameter("@ApplicationName", "CyvaVel"));
+            membershipParams.Add(new SqlParameter("@UserName", companyId + ":"+username));
+            membershipParams.Add(new SqlParameter("@Password", password));
+            membershipParams.Add(new SqlParameter("@PasswordSalt", "PASSWORD_SALT_PLACEHOLDER"));
+            membershipParams.Add(new SqlParameter("@Email", String.Empty));
+            membershipParams.Add(new SqlParameter("@PasswordQuestion", String.Empty));
+            membershipParams.Add(new SqlParameter("@PasswordAnswer", String.Empty));
+            membershipParams.Add(new SqlParameter("@IsApproved", SqlDbType.Bit, 1, ParameterDirection.Input, true, 0, 0, String.Empty, DataRowVersion.Current, true));
+            membershipParams.Add(new SqlParameter("@CurrentTimeUtc", DateTime.Now));
+            membershipParams.Add(new SqlParameter("@CreateDate", DateTime.Now));
+            membershipParams.Add(new SqlParameter("@UniqueEmail", SqlDbType.BigInt));
+            membershipParams.Add(new SqlParameter("@PasswordFormat", SqlDbType.BigInt));
+            membershipParams.Add(userIdParam);
             var returnParam = new SqlParameter("@ReturnValue", SqlDbType.Int) { Direction = ParameterDirection.ReturnValue };
-            sqlParams.Add(returnParam);
-            DataSet ds = DataProvider.ProcedureDataSet("aspnet_Membership_CreateUser", sqlParams.ToArray(), "result", conn);
+            membershipParams.Add(returnParam);
+            DataSet ds = DataProvider.ProcedureDataSet("aspnet_Membership_CreateUser", membershipParams.ToArray(), "result", conn);
             // A name already in use (or any other failure) creates no user.
             if (Convert.ToInt32(returnParam.Value) != 0)
                 return null;
 
-            string[] roleArr = commaRoles.Split(',');
+            string[] roles = commaRoles.Split(',');
 
-            string asString = string.Join(",", roleArr.Select(r => ConvertRoleGid(companyId,r)));
+            string roleNames = string.Join(",", roles.Select(r => ConvertRoleGid(companyId,r)));
  
-            var sqlParamsx = new List<System.Data.SqlClient.SqlParameter>();
-            sqlParamsx.Add(new SqlParameter("@ApplicationName", "CyvaVel"));
-            sqlParamsx.Add(new SqlParameter("@UserNames", companyId + ":"+username));
-            sqlParamsx.Add(new SqlParameter("@RoleNames", asString));
-            sqlParamsx.Add(new SqlParameter("@CurrentTimeUtc", DateTime.Now));
+            var roleParams = new List<System.Data.SqlClient.SqlParameter>();
+            roleParams.Add(new SqlParameter("@ApplicationName", "CyvaVel"));
+            roleParams.Add(new SqlParameter("@UserNames", companyId + ":"+username));
+            roleParams.Add(new SqlParameter("@RoleNames", roleNames));
+            roleParams.Add(new SqlParameter("@CurrentTimeUtc", DateTime.Now));
 
-            DataProvider.ProcedureDataSet("aspnet_UsersInRoles_AddUsersToRoles", sqlParamsx.ToArray(), "result", conn);
+            DataProvider.ProcedureDataSet("aspnet_UsersInRoles_AddUsersToRoles", roleParams.ToArray(), "result", conn);
 
             string default_avatar = "https://center.example/NodeWeb/images/avatar/default.jpg";
             string sql = @"
@@ -216,14 +216,14 @@ namespace zentevio
 								";
 
 
-            var sqlParamsy = new List<System.Data.SqlClient.SqlParameter>();
-            sqlParamsy.Add(new SqlParameter("@name", xingMing));
-            sqlParamsy.Add(new SqlParameter("@img", default_avatar));
+            var profileParams = new List<System.Data.SqlClient.SqlParameter>();
+            profileParams.Add(new SqlParameter("@name", xingMing));
+            profileParams.Add(new SqlParameter("@img", default_avatar));
 
-            string strProp = default_avatar + ",," + default_app_gid;
-            sqlParamsy.Add(new SqlParameter("@prop", strProp));
+            string profile = default_avatar + ",," + default_app_gid;
+            profileParams.Add(new SqlParameter("@prop", profile));
 
-            DataProvider.GetDataSet(sql,conn,sqlParamsy.ToArray());
+            DataProvider.GetDataSet(sql,conn,profileParams.ToArray());
 
             return new Guid(userIdParam.Value.ToString());
 
@@ -270,10 +270,10 @@ namespace zentevio
         {
             string childCompanyId = String.Empty;
 
-            string k = kv.Key;
-            string val = kv.Value;
-            k = Regex.Replace(k, "['\"\\[\\{\\}\\]\\:;]", "");
-            val = Regex.Replace(val, "['\"\\[\\{\\}\\]\\:;]", "");
+            string key = kv.Key;
+            string value = kv.Value;
+            key = Regex.Replace(key, "['\"\\[\\{\\}\\]\\:;]", "");
+            value = Regex.Replace(value, "['\"\\[\\{\\}\\]\\:;]", "");
 
             //更新、查询aspnet表爱数数据表aspnet_Membership
             DataTable dt = DataProvider.GetDataTable(String.Format(@"
@@ -285,19 +285,19 @@ namespace zentevio
                 string origComment = dt.Rows[0]["Comment"].ToString();
                 if (string.IsNullOrWhiteSpace(origComment))
                 {
-                    origComment = string.Format("url:;{0}:{1}", k, val);
+                    origComment = string.Format("url:;{0}:{1}", key, value);
                 }
                 else
                 {
                     if (origComment.Contains(";"))
                     {//新数据存储格式
-                        if (origComment.Contains(k + ":"))//若已经存在同样的key
+                        if (origComment.Contains(key + ":"))//若已经存在同样的key
                         {
-                            origComment = Regex.Replace(origComment, @"(" + k + @":[^:;]*)", k + ":" + val);
+                            origComment = Regex.Replace(origComment, @"(" + key + @":[^:;]*)", key + ":" + value);
                         }
                         else
                         {
-                            origComment = origComment + ";" + k + ":" + val;
+                            origComment = origComment + ";" + key + ":" + value;
                         }
                     }
                     else
@@ -310,14 +310,14 @@ namespace zentevio
                             commentKeys.Add("mobile");
                             commentKeys.Add("weappid");
 
-                            if (commentKeys.Contains(k))
+                            if (commentKeys.Contains(key))
                             {
                                 origComment = String.Empty;
                                 for (int i = 0; i <= 2; i++)
                                 {
-                                    if (commentKeys[i] == k)
+                                    if (commentKeys[i] == key)
                                     {
-                                        origComment = origComment + k + ":" + val + ";";
+                                        origComment = origComment + key + ":" + value + ";";
                                     }
                                     else
                                     {
@@ -334,7 +334,7 @@ namespace zentevio
                                 {
                                     origComment = origComment + commentKeys[i] + ":" + origCommentArr[i] + ";";
                                 }
-                                origComment = origComment + k + ":" + val;
+                                origComment = origComment + key + ":" + value;
                             }
                         }
 
