@@ -29,13 +29,13 @@ namespace zentevio
     {
         public static DataTable MobileAlert(string appId, string appSecret, string appName, string db_conn, List<ListItemValuePair> list, int? companyId)
         {
-            DataTable dt = new DataTable();
-            dt.Columns.Add("title", typeof(string));
-            dt.Columns.Add("body", typeof(string));
-            dt.Columns.Add("users", typeof(string));
-            dt.Columns.Add("categoryId", typeof(int));
-            dt.Columns.Add("gid", typeof(Guid));
-            dt.Columns.Add("id", typeof(int));
+            DataTable alerts = new DataTable();
+            alerts.Columns.Add("title", typeof(string));
+            alerts.Columns.Add("body", typeof(string));
+            alerts.Columns.Add("users", typeof(string));
+            alerts.Columns.Add("categoryId", typeof(int));
+            alerts.Columns.Add("gid", typeof(Guid));
+            alerts.Columns.Add("id", typeof(int));
 
             foreach (var item in list)
             {
@@ -89,65 +89,62 @@ namespace zentevio
                         item.server_identity = gid;
                     }
                     DataSet ds = DataProvider.GetDataSet(sql, db_conn, new SqlParameter("@companyId", (object)companyId ?? DBNull.Value));
-                    string beizhu = string.Empty;
+                    string ruleContent = string.Empty;
                     string xingming = string.Empty;
-                    string name = string.Empty;
+                    string ccContent = string.Empty;
                     //抄送
                     if (ds.Tables[4].Rows.Count > 0)
                     {
                         List<string> users = new List<string>();
                         foreach (DataRow row in ds.Tables[4].Rows)
                         {
-                            // name is reset for each copy rule, so the title uses the content of
+                            // ccContent is reset for each copy rule, so the title uses the content of
                             // the last rule that has contentPats.
-                            name = string.Empty;
+                            ccContent = string.Empty;
                             //正文字段拼接
                             if (row["contentPats"] != DBNull.Value)
                             {
                                 // Each entry in contentPats is a field id. On the record row it
                                 // maps to a column named "c" plus the id, so id 7 reads column c7.
-                                var arr = row["contentPats"].ToString().Split(',').ToList();
-                                foreach (var arrItem in arr)
+                                var patIds = row["contentPats"].ToString().Split(',').ToList();
+                                foreach (var pId in patIds)
                                 {
-                                    var pId = arrItem;
-
                                     if (item.itemId > 0)
                                     {
                                         if (ds.Tables[5].Rows.Count > 0 && ds.Tables[5].Rows[0]["c" + pId] != DBNull.Value)
                                         {
-                                            name += ds.Tables[5].Rows[0]["c" + pId].ToString() + " ";
+                                            ccContent += ds.Tables[5].Rows[0]["c" + pId].ToString() + " ";
                                         }
 
                                     }
                                     else
                                     {
-                                        var val = (item.GETVAL(Convert.ToInt32(pId)));
-                                        name = name + (string)(Convert.ToString(val) + " ");
+                                        var fieldValue = (item.GETVAL(Convert.ToInt32(pId)));
+                                        ccContent = ccContent + (Convert.ToString(fieldValue) + " ");
                                     }
                                 }
                                 // HTML tags are stripped before the 50-character cut, so markup
                                 // doesn't use up the length or get split mid-tag.
-                                name = Regex.Replace(name, "<[^>]*?>", "");
-                                if (name.Length > 50) name = name.Substring(0, 50);
+                                ccContent = Regex.Replace(ccContent, "<[^>]*?>", "");
+                                if (ccContent.Length > 50) ccContent = ccContent.Substring(0, 50);
                             }
 
 
-                            string[] cs;
+                            string[] ccUsers;
                             //配置抄送用户
 
                             if (row["ccUserPats"] != DBNull.Value && !string.IsNullOrWhiteSpace(row["ccUserPats"].ToString()))
                             {
-                                var arr = row["ccUserPats"].ToString().Split(',').ToList();
-                                List<string> _l = new List<string>();
+                                var patIds = row["ccUserPats"].ToString().Split(',').ToList();
+                                List<string> fieldUsers = new List<string>();
 
-                                foreach (var arrItem in arr)
+                                foreach (var pId in patIds)
                                 {
-                                    var pId = arrItem;
                                     if (item.itemId > 0)
                                     {
                                         if (ds.Tables[5].Rows.Count > 0 && ds.Tables[5].Rows[0]["c" + pId] != DBNull.Value)
                                         {
-                                            _l.Add(ds.Tables[5].Rows[0]["c" + pId].ToString());
+                                            fieldUsers.Add(ds.Tables[5].Rows[0]["c" + pId].ToString());
                                         }
 
                                     }
@@ -155,18 +152,18 @@ namespace zentevio
                                     {
                                         // For unsaved records, user fields must hold Guid values,
                                         // and an empty field adds no one.
-                                        Guid? v = (Guid?)(item.GETVAL(Convert.ToInt32(pId)));
-                                        if(v.HasValue) _l.Add(v.Value.ToString());
+                                        Guid? fieldUser = (Guid?)(item.GETVAL(Convert.ToInt32(pId)));
+                                        if(fieldUser.HasValue) fieldUsers.Add(fieldUser.Value.ToString());
                                     }
                                 }
-                                users.AddRange(_l);
+                                users.AddRange(fieldUsers);
                             }
                             if (row["ccUsers"] != DBNull.Value && !string.IsNullOrWhiteSpace(row["ccUsers"].ToString()))
                             {
                                 // Configured copy users are lowercased so they match the
                                 // lowercased user ids used elsewhere.
-                                cs = row["ccUsers"].ToString().ToLower().Split(',');
-                                users.AddRange(cs);
+                                ccUsers = row["ccUsers"].ToString().ToLower().Split(',');
+                                users.AddRange(ccUsers);
 
                             }
 
@@ -175,25 +172,25 @@ namespace zentevio
                         var title = "[抄送]" + appName + " 新的业务消息";
                         // "DEFINE" is removed from the category name wherever it is shown.
                         var body = ds.Tables[2].Rows[0]["categoryName"].ToString().Replace("DEFINE", "") + " " + ds.Tables[3].Rows[0]["statusName"].ToString() + "   ";
-                        if (!string.IsNullOrWhiteSpace(name))
+                        if (!string.IsNullOrWhiteSpace(ccContent))
                         {
-                            title = "[抄送] " + name + " " + ds.Tables[2].Rows[0]["categoryName"].ToString().Replace("DEFINE", "");
+                            title = "[抄送] " + ccContent + " " + ds.Tables[2].Rows[0]["categoryName"].ToString().Replace("DEFINE", "");
                         }
 
 
                         // The first list is passed empty, so recipients are addressed only through
                         // the users list.
-                        var res = tool.sendMobileAlert(appId, appSecret, new List<string> { }, users, title, body);
-                        tool.LOG(res);
+                        var response = tool.sendMobileAlert(appId, appSecret, new List<string> { }, users, title, body);
+                        tool.LOG(response);
 
-                        DataRow dr = dt.NewRow();
-                        dr["title"] = title;
-                        dr["body"] = body;
-                        dr["users"] = string.Join(",", users);
-                        dr["categoryId"] = item.categoryId;
-                        dr["gid"] = gid;
-                        dr["id"] = id;
-                        dt.Rows.Add(dr);
+                        DataRow alert = alerts.NewRow();
+                        alert["title"] = title;
+                        alert["body"] = body;
+                        alert["users"] = string.Join(",", users);
+                        alert["categoryId"] = item.categoryId;
+                        alert["gid"] = gid;
+                        alert["id"] = id;
+                        alerts.Rows.Add(alert);
 
                     }
                     if (ds.Tables[0].Rows.Count > 0)
@@ -208,12 +205,12 @@ namespace zentevio
                             }
                             else
                             {
-                                beizhu = string.Empty;
+                                ruleContent = string.Empty;
 
                                 // With departmentInherit set, role members are limited to the
                                 // department of the user named by createUserPat. Without it, every
                                 // company user in the role is included.
-                                var departmentInherit = row["departmentInherit"] != DBNull.Value && Convert.ToBoolean(row["departmentInherit"]) ? true : false;
+                                var departmentInherit = row["departmentInherit"] != DBNull.Value && Convert.ToBoolean(row["departmentInherit"]);
 
                                 if (row["userId"] != DBNull.Value)
                                 {
@@ -224,8 +221,8 @@ namespace zentevio
                                     // The role id is matched as a substring of the comma-joined
                                     // RoleIds, which are lowercased here. The role id itself is
                                     // used as it stands.
-                                    var _l = ds.Tables[1].AsEnumerable().Where(c => c.Field<string>("RoleIds").ToLower().Contains(row["roleId"].ToString())).Select(c => c.Field<Guid?>("UserId").ToString()).ToList();
-                                    users.AddRange(_l);
+                                    var roleUsers = ds.Tables[1].AsEnumerable().Where(c => c.Field<string>("RoleIds").ToLower().Contains(row["roleId"].ToString())).Select(c => c.Field<Guid?>("UserId").ToString()).ToList();
+                                    users.AddRange(roleUsers);
                                 }
 
                                 if (row["createUserPat"] != DBNull.Value)
@@ -233,7 +230,7 @@ namespace zentevio
                                     // It starts as a new random Guid, so when the field holds no
                                     // value, no user matches and xingming and departmentId stay
                                     // null.
-                                    Guid allowUser = Guid.NewGuid();
+                                    Guid creatorId = Guid.NewGuid();
                                     var pId = Convert.ToInt32(row["createUserPat"]);
 
                                     if (item.itemId > 0)
@@ -242,29 +239,29 @@ namespace zentevio
                                         {
                                             // For saved records, the column text must parse as a
                                             // Guid or the constructor throws.
-                                            allowUser = new Guid(ds.Tables[5].Rows[0]["c" + pId].ToString());
+                                            creatorId = new Guid(ds.Tables[5].Rows[0]["c" + pId].ToString());
                                         }
                                     }
                                     else
                                     {
 
-                                        Guid? v = (Guid?)(item.GETVAL(pId));
-                                        if (v.HasValue) allowUser = (Guid)v;
+                                        Guid? creator = (Guid?)(item.GETVAL(pId));
+                                        if (creator.HasValue) creatorId = (Guid)creator;
                                     }
 
 
-                                    var dr = ds.Tables[1].AsEnumerable().Where(c => c.Field<Guid?>("UserId") == allowUser).FirstOrDefault();
-                                    // xingming and beizhu are overwritten by each rule, so the
+                                    var creatorRow = ds.Tables[1].AsEnumerable().Where(c => c.Field<Guid?>("UserId") == creatorId).FirstOrDefault();
+                                    // xingming and ruleContent are overwritten by each rule, so the
                                     // alert shows values from the last qualifying rule.
-                                    xingming = dr != null ? dr.Field<string>("xingming") : null;
-                                    var departmentId = dr != null ? dr.Field<int?>("departmentId") : null;
+                                    xingming = creatorRow != null ? creatorRow.Field<string>("xingming") : null;
+                                    var departmentId = creatorRow != null ? creatorRow.Field<int?>("departmentId") : null;
 
                                     // If the creator isn't found, departmentId is null, and only
                                     // users with a null department in that role match.
                                     if (departmentInherit && row["roleId"] != DBNull.Value)
                                     {
-                                        var _l = ds.Tables[1].AsEnumerable().Where(c => c.Field<int?>("departmentId") == departmentId && c.Field<string>("RoleIds").ToLower().Contains(row["roleId"].ToString())).Select(c => c.Field<Guid?>("UserId").ToString()).ToList();
-                                        users.AddRange(_l);
+                                        var roleUsers = ds.Tables[1].AsEnumerable().Where(c => c.Field<int?>("departmentId") == departmentId && c.Field<string>("RoleIds").ToLower().Contains(row["roleId"].ToString())).Select(c => c.Field<Guid?>("UserId").ToString()).ToList();
+                                        users.AddRange(roleUsers);
                                     }
 
                                 }
@@ -273,52 +270,50 @@ namespace zentevio
                                 //提示用户可见
                                 if (row["informUserPats"] != DBNull.Value && !string.IsNullOrWhiteSpace(row["informUserPats"].ToString()))
                                 {
-                                    var arr = row["informUserPats"].ToString().Split(',').ToList();
-                                    List<string> _l = new List<string>();
+                                    var patIds = row["informUserPats"].ToString().Split(',').ToList();
+                                    List<string> fieldUsers = new List<string>();
 
-                                    foreach (var arrItem in arr)
+                                    foreach (var pId in patIds)
                                     {
-                                        var pId = arrItem;
                                         if (item.itemId > 0)
                                         {
                                             if (ds.Tables[5].Rows.Count > 0 && ds.Tables[5].Rows[0]["c" + pId] != DBNull.Value)
                                             {
-                                                _l.Add(ds.Tables[5].Rows[0]["c" + pId].ToString());
+                                                fieldUsers.Add(ds.Tables[5].Rows[0]["c" + pId].ToString());
                                             }
 
                                         }
                                         else
                                         {
-                                            Guid? v = (Guid?)(item.GETVAL(Convert.ToInt32(pId)));
-                                            if (v.HasValue) _l.Add(v.Value.ToString());
+                                            Guid? fieldUser = (Guid?)(item.GETVAL(Convert.ToInt32(pId)));
+                                            if (fieldUser.HasValue) fieldUsers.Add(fieldUser.Value.ToString());
                                         }
                                     }
-                                    users.AddRange(_l);
+                                    users.AddRange(fieldUsers);
                                 }
 
                                 //正文字段拼接
                                 if (row["contentPats"] != DBNull.Value)
                                 {
-                                    var arr = row["contentPats"].ToString().Split(',').ToList();
-                                    foreach (var arrItem in arr)
+                                    var patIds = row["contentPats"].ToString().Split(',').ToList();
+                                    foreach (var pId in patIds)
                                     {
-                                        var pId = arrItem;
                                         if (item.itemId > 0)
                                         {
                                             if (ds.Tables[5].Rows.Count > 0 && ds.Tables[5].Rows[0]["c" + pId] != DBNull.Value)
                                             {
-                                                beizhu += ds.Tables[5].Rows[0]["c" + pId].ToString() + " ";
+                                                ruleContent += ds.Tables[5].Rows[0]["c" + pId].ToString() + " ";
                                             }
 
                                         }
                                         else
                                         {
-                                            var val = (item.GETVAL(Convert.ToInt32(pId)));
-                                            beizhu = beizhu + (string)(Convert.ToString(val) + " ");
+                                            var fieldValue = (item.GETVAL(Convert.ToInt32(pId)));
+                                            ruleContent = ruleContent + (Convert.ToString(fieldValue) + " ");
                                         }
                                     }
-                                    beizhu = Regex.Replace(beizhu, "<[^>]*?>", "");
-                                    if (beizhu.Length > 50) beizhu = beizhu.Substring(0, 50);
+                                    ruleContent = Regex.Replace(ruleContent, "<[^>]*?>", "");
+                                    if (ruleContent.Length > 50) ruleContent = ruleContent.Substring(0, 50);
                                 }
                             }
                         }
@@ -331,30 +326,30 @@ namespace zentevio
                             string body = ds.Tables[2].Rows[0]["categoryName"].ToString().Replace("DEFINE", "") + " " + ds.Tables[3].Rows[0]["statusName"].ToString() + "   " + xingming;
                             // Without content text, the title is the generic app message. With it,
                             // the title leads with the content, then the category, then the name.
-                            if (!string.IsNullOrWhiteSpace(beizhu))
+                            if (!string.IsNullOrWhiteSpace(ruleContent))
                             {
-                                title = beizhu + " " + ds.Tables[2].Rows[0]["categoryName"].ToString().Replace("DEFINE", "") + " " + xingming;
+                                title = ruleContent + " " + ds.Tables[2].Rows[0]["categoryName"].ToString().Replace("DEFINE", "") + " " + xingming;
                             }
 
-                            var res = tool.sendMobileAlert(appId, appSecret, new List<string> { }, users, title, body);
-                            tool.LOG(res);
+                            var response = tool.sendMobileAlert(appId, appSecret, new List<string> { }, users, title, body);
+                            tool.LOG(response);
 
                             // Each sent alert adds one row. A record can yield up to two rows, one
                             // for copy users and one for workflow recipients.
-                            DataRow dr = dt.NewRow();
-                            dr["title"] = title;
-                            dr["body"] = body;
-                            dr["users"] = string.Join(",", users);
-                            dr["categoryId"] = item.categoryId;
-                            dr["gid"] = gid;
-                            dr["id"] = id;
-                            dt.Rows.Add(dr);
+                            DataRow alert = alerts.NewRow();
+                            alert["title"] = title;
+                            alert["body"] = body;
+                            alert["users"] = string.Join(",", users);
+                            alert["categoryId"] = item.categoryId;
+                            alert["gid"] = gid;
+                            alert["id"] = id;
+                            alerts.Rows.Add(alert);
                         }
                     }
                 }
             }
             // The table is empty when no record carries a status field or no rules match.
-            return dt;
+            return alerts;
         }
 
 
