@@ -36,7 +36,7 @@ namespace zentevio
             List<dynamic> list = mt.list;
             var mainCategoryId = mt.mainCategoryId;
             ReturnWrap rw = new ReturnWrap();
-            List<Guid?> sids = new List<Guid?>();
+            List<Guid?> identities = new List<Guid?>();
             List<int?> ids = new List<int?>();
 
             foreach (var item in list)
@@ -46,13 +46,13 @@ namespace zentevio
                     ids.Add((int?)item.ID);
 
                 if (IsPropertyExist(item, "server_identity") && item.server_identity != null)
-                    sids.Add((Guid?)item.server_identity);
+                    identities.Add((Guid?)item.server_identity);
             }
 
 
             // Having no key at all is the only failure code. Otherwise success is returned even if
             // no row matched.
-            if (ids.Count == 0 && sids.Count == 0)
+            if (ids.Count == 0 && identities.Count == 0)
             {
                 rw.message = "数据对象中未包含主键，删除失败";
                 rw.returnCode = "000003";
@@ -69,11 +69,11 @@ namespace zentevio
                 // The leading 0 keeps the IN list from starting with a comma.
                 condition = string.Format(" and ID in (0,{0})", string.Join(",", ids));
             }
-            else if (sids.Count > 0)
+            else if (identities.Count > 0)
             {
                 // Server identities are used only when no record carried an ID. The all-zero GUID
                 // entry fills the same place as the 0 in the ID list.
-                condition = string.Format(" and server_identity in ('00000000-0000-0000-0000-000000000000','{0}')", string.Join("','", sids));
+                condition = string.Format(" and server_identity in ('00000000-0000-0000-0000-000000000000','{0}')", string.Join("','", identities));
             }
 
             if(!string.IsNullOrWhiteSpace(condition)){
