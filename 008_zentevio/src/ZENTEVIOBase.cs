@@ -89,10 +89,10 @@ namespace zentevio
                         /*---搜索结果 检视方式 通过pageId获取page值---*/
                         if (argsDic.ContainsKey("pageId"))
                         {
-                            int? pid = argsDic["pageId"] as int?;
+                            int? pageId = argsDic["pageId"] as int?;
                             // Leaves page null when pageId is missing or not an int; throws if
                             // "pages" is not a List<CooPageDTO>.
-                            page = pages.FirstOrDefault(x => x.ID == pid.GetValueOrDefault() && pid != null);
+                            page = pages.FirstOrDefault(x => x.ID == pageId.GetValueOrDefault() && pageId != null);
                         }
                     }
 
@@ -130,15 +130,15 @@ namespace zentevio
                         var lscStrJson = argsDic["lscStr"] as string;
                         // A null or non-string "lscStr" gives a null list, and the foreach below
                         // then throws.
-                        var lscStrObj = Newtonsoft.Json.JsonConvert.DeserializeObject<List<ComboBoxPairs>>(lscStrJson);
+                        var lscPairs = Newtonsoft.Json.JsonConvert.DeserializeObject<List<ComboBoxPairs>>(lscStrJson);
                         lscStr = new Dictionary<string, string>();
-                        foreach (var p in lscStrObj)
+                        foreach (var pair in lscPairs)
                         {
                             // Keys are compared after all "__" are removed, so "__a" and "a"
                             // collide and only the first value is kept.
-                            if (!lscStr.ContainsKey(p._Key.Replace("__", "")))
+                            if (!lscStr.ContainsKey(pair._Key.Replace("__", "")))
                             {
-                                lscStr.Add(p._Key.Replace("__", ""), p._Value);
+                                lscStr.Add(pair._Key.Replace("__", ""), pair._Value);
                             }
                         }
                     }
@@ -148,29 +148,28 @@ namespace zentevio
             // passed as false; a non-bool value becomes null and also skips the load.
             if (zentevioCrossProcessInit == true)
             {
-                CacheManager cm = new CacheManager(this.configurations);
-                this.pats = cm.allpattern();
-                this.viewJoins = cm.alljoin();
+                CacheManager cache = new CacheManager(this.configurations);
+                this.pats = cache.allpattern();
+                this.viewJoins = cache.alljoin();
             }
 
             // Throws when "configurations" was absent or not a List<CooConfigurationDTO>, because
-            // cfgs is then null.
-            var cfgs = configurations;
-            var db_confs = cfgs.FirstOrDefault(x => x.configuration_key == "db_conn");
-            var cp_confs = cfgs.FirstOrDefault(x => x.configuration_key == "companyId");
-            var fileServs = cfgs.FirstOrDefault(x => x.configuration_key == "fileServer");
-            if (db_confs != null)
+            // configurations is then null.
+            var dbConnSetting = configurations.FirstOrDefault(x => x.configuration_key == "db_conn");
+            var companyIdSetting = configurations.FirstOrDefault(x => x.configuration_key == "companyId");
+            var fileServerSetting = configurations.FirstOrDefault(x => x.configuration_key == "fileServer");
+            if (dbConnSetting != null)
             {
-                this.db_conn = db_confs.configuration_value;
+                this.db_conn = dbConnSetting.configuration_value;
             }
-            if (cp_confs != null)
+            if (companyIdSetting != null)
             {
                 // A non-numeric companyId value throws FormatException here and ends construction.
-                this.companyId = Convert.ToInt32(cp_confs.configuration_value);
+                this.companyId = Convert.ToInt32(companyIdSetting.configuration_value);
             }
-            if (fileServs != null)
+            if (fileServerSetting != null)
             {
-                this.fileServer = fileServs.configuration_value;
+                this.fileServer = fileServerSetting.configuration_value;
             }
         }
     }
