@@ -1,6 +1,6 @@
 /*
  * zentevio's own helpers: a log, the reply wrapper of the site-designer jobs, and the mobile push
- * MobileAlert sends through (a JPush push request; its stand-in is stubs/ApiServers).
+ * MobileAlert sends through (a JPush push request).
  */
 using System;
 using System.Collections.Generic;
