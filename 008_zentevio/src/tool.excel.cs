@@ -47,12 +47,12 @@ namespace zentevio
                 var worksheetPart = workbookPart.WorksheetParts.First();
                 var sheetData =
                     worksheetPart.Worksheet.Elements<SheetData>().FirstOrDefault();
-                var sheetWs = worksheetPart.Worksheet;
+                var worksheet = worksheetPart.Worksheet;
 
                 ////移动图片
                 ExcelMoveUpImages((int)endRowIndex, (int)(endRowIndex - startRowIndex + 1 - dtCount), worksheetPart);
                 ////移动合并单元格
-                ExcelMoveUpMergeCells((int)endRowIndex, (int)(endRowIndex - startRowIndex + 1 - dtCount), sheetWs);
+                ExcelMoveUpMergeCells((int)endRowIndex, (int)(endRowIndex - startRowIndex + 1 - dtCount), worksheet);
                 ////移动行
                 RemoveRangeRows(startRowIndex + dtCount, endRowIndex, sheetData);
 
@@ -70,19 +70,19 @@ namespace zentevio
         /// </summary>
         public static Dictionary<int, string> GetGroupList(DataTable dt, int groupPatId, int startRowIndex)
         {
-            Dictionary<int, string> gList = new Dictionary<int, string>();
+            Dictionary<int, string> groups = new Dictionary<int, string>();
             //将mainDt按指定模块分组
-              string group_PName = "__c" + groupPatId;
+              string groupColumn = "__c" + groupPatId;
             // A groupPatId of 0 groups by the record identity column instead of a pattern column.
             if (groupPatId == 0)
             {
-                group_PName = "server_identity";
+                groupColumn = "server_identity";
             }
 
 
 
             //相同的分组
-            var dtGroupRows = from c in (dt.AsEnumerable().GroupBy(c => c.Field<Guid?>(group_PName)))
+            var groupRows = from c in (dt.AsEnumerable().GroupBy(c => c.Field<Guid?>(groupColumn)))
                               select new
                               {
                                   groupID = c.Key,
@@ -95,16 +95,16 @@ namespace zentevio
             int currentIndex = startRowIndex;
             //排序字典
 
-            foreach (var g in dtGroupRows)
+            foreach (var g in groupRows)
             {
 
                 // Add throws on a duplicate key, but keys cannot repeat because currentIndex only
                 // grows by each group's positive count.
-                gList.Add(currentIndex, currentIndex + ":" + (currentIndex + g.list.Count - 1));
+                groups.Add(currentIndex, currentIndex + ":" + (currentIndex + g.list.Count - 1));
                 currentIndex = currentIndex + g.list.Count;
             }
 
-            return gList;
+            return groups;
         }
 
 
@@ -125,8 +125,8 @@ namespace zentevio
                 var worksheetPart = workbookPart.WorksheetParts.First();
                 var sheetData =
                     worksheetPart.Worksheet.Elements<SheetData>().FirstOrDefault();
-                var wsMergeCells = worksheetPart.Worksheet;
-                InsertMergeCells(wsMergeCells, mergeCols);
+                var worksheet = worksheetPart.Worksheet;
+                InsertMergeCells(worksheet, mergeCols);
                 if (dev)
                 {
                     tool.LOG("txtDic");
@@ -136,8 +136,8 @@ namespace zentevio
                 #region 替换文本
                 foreach (Row r in sheetData.Elements<Row>())
                 {
-                    var fCells = r.Descendants<Cell>();
-                    foreach (var c in fCells)
+                    var cells = r.Descendants<Cell>();
+                    foreach (var c in cells)
                     {
                         if (txtDic.ContainsKey(c.CellReference.InnerText))
                         {
@@ -148,8 +148,7 @@ namespace zentevio
                         if (formulaDic.ContainsKey(c.CellReference.InnerText))
                         {
                             // Set through the property, so the formula goes before any value the cell holds.
-                            var cFormula = new CellFormula(formulaDic[c.CellReference.InnerText]);
-                            c.CellFormula = cFormula;
+                            c.CellFormula = new CellFormula(formulaDic[c.CellReference.InnerText]);
                         }
                     }
 
@@ -180,26 +179,26 @@ namespace zentevio
 
             // This one-element array only fixes the anonymous element type for the list. The seed
             // is removed at once, so the list starts empty.
-            var oriSynclist = new[] { new { ColName = "", RowIndex = (uint)0, NewValue = "", TypeId = 0, FieldId = 0 } };
+            var syncSeed = new[] { new { ColName = "", RowIndex = (uint)0, NewValue = "", TypeId = 0, FieldId = 0 } };
 
-            var sysnList = oriSynclist.ToList();
-            sysnList.RemoveAt(0);
+            var syncList = syncSeed.ToList();
+            syncList.RemoveAt(0);
 
             // Column letters come from this string, so only the first 26 columns (A to Z) can be
             // addressed. A higher column index throws.
-            string englishWord = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
+            string columnLetters = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
 
             for (int i = 0; i < dt.Rows.Count; i++)
             {
 
                 for (int j = 0; j < dt.Columns.Count; j++)
                 {
-                    string pname = dt.Rows[i][j].ToString();
-                    if (pname.Contains("{") && pname.Contains("}"))
+                    string cellText = dt.Rows[i][j].ToString();
+                    if (cellText.Contains("{") && cellText.Contains("}"))
                     {
-                        sysnList.Add(new
+                        syncList.Add(new
                         {
-                            ColName = englishWord[j].ToString(),
+                            ColName = columnLetters[j].ToString(),
                             RowIndex = (uint)i + 1,
                             NewValue = "",
                             TypeId = 0,
@@ -215,7 +214,7 @@ namespace zentevio
 
             }
 
-            OpenXMLExcelReplace.ExcelTemplateReplace(filePath, JsonConvert.SerializeObject(sysnList));
+            OpenXMLExcelReplace.ExcelTemplateReplace(filePath, JsonConvert.SerializeObject(syncList));
 
 
         }
@@ -245,17 +244,17 @@ namespace zentevio
                         select new { c, d }).Select(a => a.c).ToList();
 
 
-            var subpats = (from c in gd.pats
+            var subPats = (from c in gd.pats
                            from d in elements
                            where c.ID == d.patternId && d.pageId == subPage.ID
                            select new { c, d }).Select(a => a.c).ToList();
 
-            var oriSynclist = new[] { new { ColName = "", RowIndex = (uint)0, NewValue = "", TypeId = 0, FieldId = 0 } };
+            var syncSeed = new[] { new { ColName = "", RowIndex = (uint)0, NewValue = "", TypeId = 0, FieldId = 0 } };
 
-            var sysnList = oriSynclist.ToList();
-            sysnList.RemoveAt(0);
+            var syncList = syncSeed.ToList();
+            syncList.RemoveAt(0);
 
-            string englishWord = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
+            string columnLetters = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
             for (int i = 0; i < dt.Rows.Count; i++)
             {
                 // Skips the rows kept for the detail data. Their placeholders are filled from
@@ -266,51 +265,51 @@ namespace zentevio
                 }
                 for (int j = 0; j < dt.Columns.Count; j++)
                 {
-                    string pname = dt.Rows[i][j].ToString();
-                    if (pname.Contains("{") && pname.Contains("}"))
+                    string cellText = dt.Rows[i][j].ToString();
+                    if (cellText.Contains("{") && cellText.Contains("}"))
                     {
                         //提取模块名
-                        var patName = Regex.Match(pname, "\\{(.+)\\}").Groups[1].Value;
+                        var patName = Regex.Match(cellText, "\\{(.+)\\}").Groups[1].Value;
                         var pat = pats.FirstOrDefault(x => x.pName == patName);
 
                         if (pat != null)
                         {
-                            var fieldId = pat.pTypeId;
+                            var typeId = pat.pTypeId;
                             // Main-record values are always taken from the first row of dlist.
                             var newValue = dlist.Rows[0]["__c" + pat.ID].ToString();
                             // 特殊处理
-                            if (fieldId == 2)
+                            if (typeId == 2)
                             {
 
-                                fieldId = 5;
+                                typeId = 5;
                                 newValue = Regex.Match(newValue, "(?<=statusName\":\")([^\"]+)").Value;
                             }
                             // Type 6 values are dates written as yyyy-MM-dd and reported as type
                             // 5. Convert.ToDateTime throws on text it cannot parse.
-                            if (fieldId == 6)
+                            if (typeId == 6)
                             {
                                 newValue = Convert.ToDateTime(newValue).ToString("yyyy-MM-dd");
-                                fieldId = 5;
+                                typeId = 5;
 
                             }
                             // Type 7 values have markup tags stripped and keep their type.
-                            if (fieldId == 7)
+                            if (typeId == 7)
                             {
                                 newValue = Regex.Replace(newValue, "<[^>]+>", "");
                             }
 
                             // Only the placeholder is replaced, so text around it in the template
                             // cell stays. For example, "No. {Code}" becomes "No. A12".
-                            newValue = Regex.Replace(pname, "\\{" + Regex.Escape(patName) + "\\}", newValue);
+                            newValue = Regex.Replace(cellText, "\\{" + Regex.Escape(patName) + "\\}", newValue);
 
                             //保存替换参数
 
-                            sysnList.Add(new
+                            syncList.Add(new
                             {
-                                ColName = englishWord[j].ToString(),
+                                ColName = columnLetters[j].ToString(),
                                 RowIndex = (uint)i + 1,
                                 NewValue = newValue,
-                                TypeId = fieldId.Value,
+                                TypeId = typeId.Value,
                                 FieldId = pat.ID
                             });
 
@@ -326,12 +325,12 @@ namespace zentevio
             for (int j = 0; j < dt.Columns.Count; j++)
             {
                 // startRowIndex is one-based, and the DataTable row is one less.
-                string pname = dt.Rows[(int)startRowIndex - 1][j].ToString();
-                if (pname.Contains("{") && pname.Contains("}"))
+                string cellText = dt.Rows[(int)startRowIndex - 1][j].ToString();
+                if (cellText.Contains("{") && cellText.Contains("}"))
                 {
 
-                    var patName = Regex.Match(pname, "\\{(.+)\\}").Groups[1].Value;
-                    var pat = subpats.FirstOrDefault(x => x.pName == patName);
+                    var patName = Regex.Match(cellText, "\\{(.+)\\}").Groups[1].Value;
+                    var pat = subPats.FirstOrDefault(x => x.pName == patName);
 
                     if (pat != null)
                     {
@@ -339,32 +338,32 @@ namespace zentevio
                         for (int i = 0; i < subDt.Rows.Count; i++)
                         {
 
-                            var fieldId = pat.pTypeId;
+                            var typeId = pat.pTypeId;
                             string newValue = subDt.Rows[i]["__c" + pat.ID].ToString();
                             //特殊处理
-                            if (fieldId == 2)
+                            if (typeId == 2)
                             {
-                                fieldId = 5;
+                                typeId = 5;
                                 newValue = Regex.Match(newValue, "(?<=statusName\":\")([^\"]+)").Value;
                             }
-                            if (fieldId == 6)
+                            if (typeId == 6)
                             {
                                 newValue = Convert.ToDateTime(newValue).ToString("yyyy-MM-dd");
-                                fieldId = 5;
+                                typeId = 5;
 
                             }
-                            if (fieldId == 7)
+                            if (typeId == 7)
                             {
                                 newValue = Regex.Replace(newValue, "<[^>]+>", "");
                             }
 
-                            newValue = Regex.Replace(pname, "\\{" + Regex.Escape(patName) + "\\}", newValue);
-                            sysnList.Add(new
+                            newValue = Regex.Replace(cellText, "\\{" + Regex.Escape(patName) + "\\}", newValue);
+                            syncList.Add(new
                             {
-                                ColName = englishWord[j].ToString(),
+                                ColName = columnLetters[j].ToString(),
                                 RowIndex = (uint)i + startRowIndex,
                                 NewValue = newValue,
-                                TypeId = fieldId.Value,
+                                TypeId = typeId.Value,
                                 FieldId = pat.ID
                             });
 
@@ -377,7 +376,7 @@ namespace zentevio
 
 
             // All replacements go to the file in one call, after both loops have collected them.
-            OpenXMLExcelReplace.ExcelTemplateReplace(filePath, JsonConvert.SerializeObject(sysnList));
+            OpenXMLExcelReplace.ExcelTemplateReplace(filePath, JsonConvert.SerializeObject(syncList));
 
             #endregion
         }
@@ -401,7 +400,7 @@ namespace zentevio
 
             // The column maps are comma-separated "columnIndex:patternId" pairs. columnIndex is
             // zero-based into A to Z, so "2:15" means column C filled from __c15.
-            string englishWord = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
+            string columnLetters = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
             //根据传过来的dt还原列
             for (int i = 0; i < subDt.Rows.Count; i++)
             {
@@ -421,7 +420,7 @@ namespace zentevio
                         {
                             // Builds a single-column range for the group. For example, column 2
                             // with group "5:7" gives "C5:C7".
-                            var mergeCol = string.Format("{0}{1}:{0}{2}", englishWord[Convert.ToInt32(col.Split(':')[0])], groupList[currentIndex].Split(':')[0], groupList[currentIndex].Split(':')[1]);
+                            var mergeCol = string.Format("{0}{1}:{0}{2}", columnLetters[Convert.ToInt32(col.Split(':')[0])], groupList[currentIndex].Split(':')[0], groupList[currentIndex].Split(':')[1]);
                             mergeCols.Add(mergeCol);
                             // The image path is the FilePath value found in the cell's JSON text.
                             // It is keyed by the merge range so the image can span the merged
@@ -440,12 +439,12 @@ namespace zentevio
                     {
                         if (!string.IsNullOrWhiteSpace(col))
                         {
-                            var mergeCol = string.Format("{0}{1}:{0}{2}", englishWord[Convert.ToInt32(col.Split(':')[0])], groupList[currentIndex].Split(':')[0], groupList[currentIndex].Split(':')[1]);
+                            var mergeCol = string.Format("{0}{1}:{0}{2}", columnLetters[Convert.ToInt32(col.Split(':')[0])], groupList[currentIndex].Split(':')[0], groupList[currentIndex].Split(':')[1]);
                             mergeCols.Add(mergeCol);
 
                             // The text goes only into the top-left cell of the merge. Other cells
                             // in a merged range are not shown.
-                            txtDic.Add(string.Format("{0}{1}", englishWord[Convert.ToInt32(col.Split(':')[0])], currentIndex), dr["__c" + col.Split(':')[1]].ToString());
+                            txtDic.Add(string.Format("{0}{1}", columnLetters[Convert.ToInt32(col.Split(':')[0])], currentIndex), dr["__c" + col.Split(':')[1]].ToString());
 
                         }
                     }
@@ -493,16 +492,16 @@ namespace zentevio
         /// <param name="imgDic"></param>
         public static void ReplaceExcelImage(string filePath, string fileServer, Dictionary<string, string> imgDic)
         {
-            string englishWord = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
+            string columnLetters = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
 
             foreach (var img in imgDic)
             {
 
                 // The key is a range such as "C5:C7". Stripping the letters gives the one-based
                 // first and last rows, and these are passed to the drawing zero-based.
-                var sArr = Regex.Replace(img.Key, "[a-zA-Z]", "").Split(':');
+                var rowBounds = Regex.Replace(img.Key, "[a-zA-Z]", "").Split(':');
                 // Only the first letter is read, so keys are single-letter columns.
-                int colIndex = englishWord.IndexOf(img.Key[0]);
+                int colIndex = columnLetters.IndexOf(img.Key[0]);
 
                 string imagePath = fileServer + Regex.Replace(img.Value, @"\/", @"\");
                 if (!IsInsideFolder(fileServer, imagePath))
@@ -512,7 +511,7 @@ namespace zentevio
                 }
 
                 //插入图片
-                InsertImage2Excel(filePath, imagePath, (uint)(100 * colIndex + Convert.ToInt32(sArr[0])), colIndex, Convert.ToInt32(sArr[0]) - 1, colIndex, Convert.ToInt32(sArr[1]) - 1);
+                InsertImage2Excel(filePath, imagePath, (uint)(100 * colIndex + Convert.ToInt32(rowBounds[0])), colIndex, Convert.ToInt32(rowBounds[0]) - 1, colIndex, Convert.ToInt32(rowBounds[1]) - 1);
 
             }
 
@@ -668,10 +667,10 @@ namespace zentevio
                 foreach (Cell c in r.Elements<Cell>())
                 {
 
-                    var CellReference = c.CellReference.Value;
+                    var reference = c.CellReference.Value;
                     // Rewrites the row number inside each cell reference, for example "B25"
                     // becomes "B8".
-                    c.CellReference = new StringValue(CellReference.Replace(r.RowIndex.Value.ToString(), rowIndex.ToString()));
+                    c.CellReference = new StringValue(reference.Replace(r.RowIndex.Value.ToString(), rowIndex.ToString()));
 
 
                 }
@@ -752,13 +751,12 @@ namespace zentevio
             #region 循环向指定的cell添加公式
             foreach (Row r in sheetData.Elements<Row>())
             {
-                var fCells = r.Descendants<Cell>();
-                foreach (var c in fCells)
+                var cells = r.Descendants<Cell>();
+                foreach (var c in cells)
                 {
                     if (fDic.ContainsKey(c.CellReference.InnerText))
                     {
-                        var cFormula = new CellFormula(fDic[c.CellReference.InnerText]);
-                        c.CellFormula = cFormula;
+                        c.CellFormula = new CellFormula(fDic[c.CellReference.InnerText]);
                     }
                 }
 
@@ -783,22 +781,22 @@ namespace zentevio
 
                 foreach (MergeCell mCell in mergeCells.Elements<MergeCell>().ToList())
                 {
-                    string strCellReference = mCell.Reference.InnerText;
-                    var rArr = Regex.Replace(strCellReference, "[a-zA-Z]", "").Split(':');
-                    if (Convert.ToInt32(rArr[0]) > endRowIndex - removeRowCount && Convert.ToInt32(rArr[0]) <= endRowIndex)
+                    string reference = mCell.Reference.InnerText;
+                    var rowBounds = Regex.Replace(reference, "[a-zA-Z]", "").Split(':');
+                    if (Convert.ToInt32(rowBounds[0]) > endRowIndex - removeRowCount && Convert.ToInt32(rowBounds[0]) <= endRowIndex)
                     {
                         mCell.Remove();
                         continue;
                     }
                     //如果合并单元格全在移除区域后
-                    if (Convert.ToInt32(rArr[0]) <= endRowIndex)
+                    if (Convert.ToInt32(rowBounds[0]) <= endRowIndex)
                         continue;
                     // The first regex changes the number before the colon and the second the
                     // number at the end. Single-cell references without a colon are not handled.
-                    string newcellReference = Regex.Replace(strCellReference, "\\d+(?=:)", (Convert.ToInt32(rArr[0]) - removeRowCount).ToString());
-                    newcellReference = Regex.Replace(newcellReference, "\\d+$", (Convert.ToInt32(rArr[1]) - removeRowCount).ToString());
+                    string newReference = Regex.Replace(reference, "\\d+(?=:)", (Convert.ToInt32(rowBounds[0]) - removeRowCount).ToString());
+                    newReference = Regex.Replace(newReference, "\\d+$", (Convert.ToInt32(rowBounds[1]) - removeRowCount).ToString());
 
-                    mCell.Reference = new StringValue(newcellReference);
+                    mCell.Reference = new StringValue(newReference);
 
                 }
                 // A mergeCells element may not be left empty.
@@ -1012,7 +1010,7 @@ namespace zentevio
                 extent.Cy = extents.Cy;
 
 
-                string englishWord = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
+                string columnLetters = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
                 //获取指定列的宽度
 
                 double colWidth = 1;
@@ -1021,8 +1019,6 @@ namespace zentevio
                 // The width of column c1 is looked up by its one-based Min. The width stays 1 if
                 // no Column element starts there.
                 var colNode = ws.GetFirstChild<Columns>() ?? new Columns();
-
-                int columnIndex = 0;
 
                 foreach (Column col in colNode)
                 {
@@ -1033,8 +1029,8 @@ namespace zentevio
                 }
                 // The offsets scale with the column width. With width 10, the image starts 45,720
                 // EMU into column c1 and ends 731,520 EMU into column c2.
-                int imgWidthIndent = Convert.ToInt32(colWidth * 0.1 * 914400.0 * 0.05);
-                int imgHeigthIndent = Convert.ToInt32(colWidth * 0.1 * 914400.0 * 0.8);
+                int startColumnOffset = Convert.ToInt32(colWidth * 0.1 * 914400.0 * 0.05);
+                int endColumnOffset = Convert.ToInt32(colWidth * 0.1 * 914400.0 * 0.8);
 
                 #region 上移行号大于40的图片
                 // Each call moves every anchor starting below row 40 up by 20 rows, including
@@ -1055,14 +1051,14 @@ namespace zentevio
 
                 #endregion
 
-                string RowOffsetAdjust = System.String.Empty;
+                string rowOffsetAdjust = System.String.Empty;
 
                 // A single-row span gets a 225 EMU margin and a multi-row span a 76,225 EMU
                 // margin, applied at the top and bottom.
                 if (r2 - r1 < 1)
-                    RowOffsetAdjust = "225";
+                    rowOffsetAdjust = "225";
                 else
-                    RowOffsetAdjust = "76225";
+                    rowOffsetAdjust = "76225";
 
                 // The end marker is the row after r2 with a negative offset, so the picture ends
                 // just above that row's top edge.
@@ -1070,14 +1066,14 @@ namespace zentevio
                     drawingsPart.WorksheetDrawing.AppendChild(new Xdr.TwoCellAnchor(
                         new Xdr.FromMarker(
                             new Xdr.ColumnId((c1).ToString()),
-                            new Xdr.ColumnOffset(imgWidthIndent.ToString()),
+                            new Xdr.ColumnOffset(startColumnOffset.ToString()),
                             new Xdr.RowId(r1.ToString()),
-                            new Xdr.RowOffset(RowOffsetAdjust)),
+                            new Xdr.RowOffset(rowOffsetAdjust)),
                         new Xdr.ToMarker(
                             new Xdr.ColumnId(c2.ToString()),
-                            new Xdr.ColumnOffset(imgHeigthIndent.ToString()),
+                            new Xdr.ColumnOffset(endColumnOffset.ToString()),
                             new Xdr.RowId((r2 + 1).ToString()),
-                            new Xdr.RowOffset("-" + RowOffsetAdjust)
+                            new Xdr.RowOffset("-" + rowOffsetAdjust)
                     )));
                 anchor.Append(picture);
                 anchor.Append(new Xdr.ClientData());
