@@ -210,7 +210,7 @@ namespace zentevio
                                     compoundJoin = plainJoin;
                                 }
 
-                                var linked = listCooItemOther.Where(o2 => o2.categoryId == compoundJoin.categoryId2 && o2.server_identity == ci.server_identity).ToList();
+                                var linked = listCooItemOther.Where(other => other.categoryId == compoundJoin.categoryId2 && other.server_identity == ci.server_identity).ToList();
 
                                 if (linked.Count > 0)
                                 {
@@ -224,7 +224,7 @@ namespace zentevio
                                 // With no such join, the first record of that category in
                                 // listCooItemOther is used for every row alike, not one matched to
                                 // ci.
-                                var linked = listCooItemOther.Where(o2 => o2.categoryId == p.categoryId).ToList();
+                                var linked = listCooItemOther.Where(other => other.categoryId == p.categoryId).ToList();
 
                                 if (linked.Count > 0)
                                 {
@@ -513,10 +513,10 @@ namespace zentevio
                                             {
                                                 var linkedRecords =
 
-                                                    (from o2 in listCooItemOther
-                                                     join o1 in listCooItemRet on o2.server_identity equals (oneToOneJoin.isOneToOne == true ? o1.server_identity : null)
-                                                     where o2.pTypeId == 3 && o2.property == "server_identity" && o2.categoryId == ci.categoryId && o1.server_identity == ci.server_identity
-                                                     select o2).ToList();
+                                                    (from other in listCooItemOther
+                                                     join candidate in listCooItemRet on other.server_identity equals (oneToOneJoin.isOneToOne == true ? candidate.server_identity : null)
+                                                     where other.pTypeId == 3 && other.property == "server_identity" && other.categoryId == ci.categoryId && candidate.server_identity == ci.server_identity
+                                                     select other).ToList();
 
                                                 if (linkedRecords.Count() > 0)
                                                 {
@@ -535,10 +535,10 @@ namespace zentevio
                                             {
                                                 var linkedRecords =
 
-                                                    (from o2 in listCooItemOther
-                                                     join o1 in listCooItemRet on o2.server_identity equals (oneToOneJoin.isOneToOne == true ? o1.server_identity : null)
-                                                     where o2.pTypeId == 3 && o2.property == "server_identity" && o2.categoryId == p.categoryId && o1.server_identity == ci.server_identity
-                                                     select o2).ToList();
+                                                    (from other in listCooItemOther
+                                                     join candidate in listCooItemRet on other.server_identity equals (oneToOneJoin.isOneToOne == true ? candidate.server_identity : null)
+                                                     where other.pTypeId == 3 && other.property == "server_identity" && other.categoryId == p.categoryId && candidate.server_identity == ci.server_identity
+                                                     select other).ToList();
 
                                                 if (linkedRecords.Count() > 0)
                                                 {
@@ -574,14 +574,14 @@ namespace zentevio
                                                 // Linked records of type 17 ("nCategoryId") that
                                                 // share the current row's server_identity and belong
                                                 // to a category joined to p's category.
-                                                var linked = listCooItemOther.Where(o2 => o2.pTypeId == 17 && o2.property == "nCategoryId" && o2.server_identity == ci.server_identity
-                                                    && patternCategoryJoins.Any(v => v.categoryId1 == o2.categoryId || v.categoryId2 == o2.categoryId)).ToList();
+                                                var linked = listCooItemOther.Where(other => other.pTypeId == 17 && other.property == "nCategoryId" && other.server_identity == ci.server_identity
+                                                    && patternCategoryJoins.Any(v => v.categoryId1 == other.categoryId || v.categoryId2 == other.categoryId)).ToList();
 
                                                 var linkedRecords =
-                                                    (from o1 in linked
-                                                     from o2 in listCooItemOther
-                                                     where o2.categoryId == p.categoryId && o2.server_identity == o1.server_identity
-                                                     select o2).ToList();
+                                                    (from candidate in linked
+                                                     from other in listCooItemOther
+                                                     where other.categoryId == p.categoryId && other.server_identity == candidate.server_identity
+                                                     select other).ToList();
 
                                                 if (linkedRecords.Count > 0)
                                                 {
