@@ -50,7 +50,7 @@ namespace zentevio
             {
 
                 // 情况一：当对应条件是排序，且用户为输入条件时
-                if (sc.operation != 0 && sc.pTypeId != (int)PropertyType.Tree && (sc.val1 == null || string.IsNullOrWhiteSpace(sc.val1.ToString())))
+                if (sc.operation != (int)OperationType.空白 && sc.pTypeId != (int)PropertyType.Tree && (sc.val1 == null || string.IsNullOrWhiteSpace(sc.val1.ToString())))
                 {
                     sql = " and 42 = 42";
                     string column = ".c" + sc.patternId;
