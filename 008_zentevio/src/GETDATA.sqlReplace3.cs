@@ -20,18 +20,18 @@ namespace zentevio
         {
             var categoryId = sc.categoryId.ToString();
 
-            StringBuilder _whereSTR = new StringBuilder();
+            StringBuilder booleanMarker = new StringBuilder();
             // and_or is true exactly when findex is non-zero. Throughout the method, "!and_or"
             // therefore means "append" and the else branches mean "swap the placeholder".
-            var and_or = sc.findex == 0 ? false : true;//判断and 或者 or  
+            var and_or = sc.findex != 0;//判断and 或者 or  
             // A path that swaps nothing returns the filter it was given, so the caller keeps the
             // conditions already in it.
             var replaceWhere = whereSTR;
             switch (sc.pTypeId)
             {
                 case 1://BooleanConditionCell
-                    _whereSTR = new StringBuilder();
-                    _whereSTR.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
+                    booleanMarker = new StringBuilder();
+                    booleanMarker.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
                     // The yes/no parameter is added before findex is checked, so it exists for
                     // both the append and the swap forms.
                     parameters.Add(MakeParaBool("@_p" + u, sc.val1));
