@@ -689,9 +689,9 @@ namespace zentevio
                     // The parameter name is taken from u once, and the numeric and Guid
                     // single-value branches below reuse it.
                     var paraName = "@_p" + u;
-                    var acName = "c" + sc.patternId;
+                    var columnName = "c" + sc.patternId;
                     // Type 16 matches on the ID column instead of a c{patternId} field column.
-                    if (sc.pTypeId == (int)PropertyType.Id) acName = "ID";
+                    if (sc.pTypeId == (int)PropertyType.Id) columnName = "ID";
                     iDebug("sc"
                         ,sc);
                     iDebug(
@@ -715,61 +715,61 @@ namespace zentevio
                             case (int)OperationType.等于:
                                 if (!and_or)//and
                                 {
-                                    return whereSTR + " and CyvaVel_" + categoryId + "." + acName + " =   " + paraName;
+                                    return whereSTR + " and CyvaVel_" + categoryId + "." + columnName + " =   " + paraName;
                                 }
                                 else//or
                                 {
-                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + acName + " = " + paraName);
+                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + columnName + " = " + paraName);
                                 }
                                 break;
                             case (int)OperationType.小于:
                                 if (!and_or)//and
                                 {
-                                    return whereSTR + " and CyvaVel_" + categoryId + "." + acName + " <   " + paraName;
+                                    return whereSTR + " and CyvaVel_" + categoryId + "." + columnName + " <   " + paraName;
                                 }
                                 else//or
                                 {
-                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + acName + "  < " + paraName);
+                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + columnName + "  < " + paraName);
                                 }
                                 break;
                             case (int)OperationType.大于:
                                 if (!and_or)//and
                                 {
-                                    return whereSTR + " and CyvaVel_" + categoryId + "." + acName + " >   " + paraName;
+                                    return whereSTR + " and CyvaVel_" + categoryId + "." + columnName + " >   " + paraName;
                                 }
                                 else//or
                                 {
-                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + acName + "  > " + paraName);
+                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + columnName + "  > " + paraName);
                                 }
                                 break;
                             case (int)OperationType.不等于:
                                 if (!and_or)//and
                                 {
-                                    return whereSTR + " and CyvaVel_" + categoryId + "." + acName + " <>   " + paraName;
+                                    return whereSTR + " and CyvaVel_" + categoryId + "." + columnName + " <>   " + paraName;
                                 }
                                 else//or
                                 {
-                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + acName + "  <> " + paraName);
+                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + columnName + "  <> " + paraName);
                                 }
                                 break;
                             case (int)OperationType.大于等于:
                                 if (!and_or)//and
                                 {
-                                    return whereSTR + " and  CyvaVel_" + categoryId + "." + acName + " >=   " + paraName;
+                                    return whereSTR + " and  CyvaVel_" + categoryId + "." + columnName + " >=   " + paraName;
                                 }
                                 else//or
                                 {
-                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + acName + "  >= " + paraName);
+                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + columnName + "  >= " + paraName);
                                 }
                                 break;
                             case (int)OperationType.小于等于:
                                 if (!and_or)//and
                                 {
-                                    return whereSTR + " and CyvaVel_" + categoryId + "." + acName + " <=   " + paraName;
+                                    return whereSTR + " and CyvaVel_" + categoryId + "." + columnName + " <=   " + paraName;
                                 }
                                 else//or
                                 {
-                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + acName + "  <= " + paraName);
+                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + columnName + "  <= " + paraName);
                                 }
                                 break;
                             case (int)OperationType.介于:
@@ -777,81 +777,81 @@ namespace zentevio
                                 {
                                     // With a single int, IN holds one parameter, so it behaves as
                                     // an equality test.
-                                    return whereSTR + " and CyvaVel_" + categoryId + "." + acName + " in (" + paraName + ")";
+                                    return whereSTR + " and CyvaVel_" + categoryId + "." + columnName + " in (" + paraName + ")";
                                 }
                                 else//or
                                 {
-                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + acName + " in (" + paraName + ") ");
+                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + columnName + " in (" + paraName + ") ");
                                 }
                                 break;
                             case (int)OperationType.或者Is:
                                 if (!and_or)//and
                                 {
-                                    return whereSTR + " or CyvaVel_" + categoryId + "." + acName + " =   " + paraName;
+                                    return whereSTR + " or CyvaVel_" + categoryId + "." + columnName + " =   " + paraName;
                                 }
                                 else//or
                                 {
-                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + acName + " = " + paraName);
+                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + columnName + " = " + paraName);
                                 }
                                 break;
                             case (int)OperationType.或者小于:
                                 if (!and_or)//and
                                 {
-                                    return whereSTR + " or CyvaVel_" + categoryId + "." + acName + " <   " + paraName;
+                                    return whereSTR + " or CyvaVel_" + categoryId + "." + columnName + " <   " + paraName;
                                 }
                                 else//or
                                 {
-                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + acName + "  < " + paraName);
+                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + columnName + "  < " + paraName);
                                 }
                                 break;
                             case (int)OperationType.或者大于:
                                 if (!and_or)//and
                                 {
-                                    return whereSTR + " or CyvaVel_" + categoryId + "." + acName + " >   " + paraName;
+                                    return whereSTR + " or CyvaVel_" + categoryId + "." + columnName + " >   " + paraName;
                                 }
                                 else//or
                                 {
-                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + acName + "  > " + paraName);
+                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + columnName + "  > " + paraName);
                                 }
                                 break;
                             case (int)OperationType.或者不包含:
                                 if (!and_or)//and
                                 {
-                                    return whereSTR + " or CyvaVel_" + categoryId + "." + acName + " <>   " + paraName;
+                                    return whereSTR + " or CyvaVel_" + categoryId + "." + columnName + " <>   " + paraName;
                                 }
                                 else//or
                                 {
-                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + acName + "  <> " + paraName);
+                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + columnName + "  <> " + paraName);
                                 }
                                 break;
                             case (int)OperationType.或者大于等于:
                                 if (!and_or)//and
                                 {
-                                    return whereSTR + " or  CyvaVel_" + categoryId + "." + acName + " >=   " + paraName;
+                                    return whereSTR + " or  CyvaVel_" + categoryId + "." + columnName + " >=   " + paraName;
                                 }
                                 else//or
                                 {
-                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + acName + "  >= " + paraName);
+                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + columnName + "  >= " + paraName);
                                 }
                                 break;
                             case (int)OperationType.或者小于等于:
                                 if (!and_or)//and
                                 {
-                                    return whereSTR + " or CyvaVel_" + categoryId + "." + acName + " <=   " + paraName;
+                                    return whereSTR + " or CyvaVel_" + categoryId + "." + columnName + " <=   " + paraName;
                                 }
                                 else//or
                                 {
-                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + acName + "  <= " + paraName);
+                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + columnName + "  <= " + paraName);
                                 }
                                 break;
                             case (int)OperationType.或者介于:
                                 if (!and_or)//and
                                 {
-                                    return whereSTR + " or CyvaVel_" + categoryId + "." + acName + " in (" + paraName + ")";
+                                    return whereSTR + " or CyvaVel_" + categoryId + "." + columnName + " in (" + paraName + ")";
                                 }
                                 else//or
                                 {
-                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + acName + " in (" + paraName + ") ");
+                                    replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + columnName + " in (" + paraName + ") ");
                                 }
                                 break;
                             default:
@@ -885,11 +885,11 @@ namespace zentevio
 
                             if (!and_or)//and
                             {
-                                return whereSTR + " and CyvaVel_" + categoryId + "." + acName + " in  (" + listParams.Trim(',') + ")";
+                                return whereSTR + " and CyvaVel_" + categoryId + "." + columnName + " in  (" + listParams.Trim(',') + ")";
                             }
                             else//or
                             {
-                                replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + acName + " in (" + listParams.Trim(',') + ")");
+                                replaceWhere = System.Text.RegularExpressions.Regex.Replace(whereSTR, " " + sc.findex + " = " + sc.findex + " ", " CyvaVel_" + categoryId + "." + columnName + " in (" + listParams.Trim(',') + ")");
                             }
                         }
                     }
