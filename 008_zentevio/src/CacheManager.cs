@@ -41,15 +41,15 @@ namespace zentevio
             var list = new List<T>();
             foreach (DataRow row in dt.Rows)
             {
-                var o = new T();
+                var item = new T();
                 foreach (var p in props)
                 {
-                    var v = row[p.Name];
-                    if (v == DBNull.Value) continue;
-                    var t = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
-                    p.SetValue(o, t.IsInstanceOfType(v) ? v : Convert.ChangeType(v, t));
+                    var value = row[p.Name];
+                    if (value == DBNull.Value) continue;
+                    var type = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
+                    p.SetValue(item, type.IsInstanceOfType(value) ? value : Convert.ChangeType(value, type));
                 }
-                list.Add(o);
+                list.Add(item);
             }
             return list;
         }

@@ -24,8 +24,8 @@ namespace zentevio
         /// <summary>The value of the first entry for patternId, or null.</summary>
         public static object GETVAL(this ListItemValuePair item, int patternId)
         {
-            var p = item.list == null ? null : item.list.FirstOrDefault(x => x.patternId == patternId);
-            return p == null ? null : p.value;
+            var entry = item.list == null ? null : item.list.FirstOrDefault(x => x.patternId == patternId);
+            return entry == null ? null : entry.value;
         }
     }
 
@@ -36,12 +36,12 @@ namespace zentevio
         {
             foreach (DataRow row in table.Rows)
             {
-                IDictionary<string, object> o = new ExpandoObject();
+                IDictionary<string, object> members = new ExpandoObject();
                 foreach (DataColumn c in table.Columns)
                 {
-                    o[c.ColumnName] = row[c] == DBNull.Value ? null : row[c];
+                    members[c.ColumnName] = row[c] == DBNull.Value ? null : row[c];
                 }
-                yield return o;
+                yield return members;
             }
         }
     }
