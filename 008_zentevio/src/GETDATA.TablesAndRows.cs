@@ -61,17 +61,17 @@ namespace zentevio
 
 
             var parameters = new List<SqlParameter>();
-            var numberPara = 0;
+            var parameterIndex = 0;
             var batch = string.Empty;
             var orderby = string.Empty;
 
 
 var pats=string2pats(viewCols);
 pats=newViewPats(pats,lsc );
-var sSelect=selectBuilding(pats,mainCategoryId);
-var filter=filterBuilding(lsc,mainCategoryId,ref parameters,ref numberPara,ref orderby);
+var selectSql=selectBuilding(pats,mainCategoryId);
+var filter=filterBuilding(lsc,mainCategoryId,ref parameters,ref parameterIndex,ref orderby);
 
-var sql=sSelect+filter;
+var sql=selectSql+filter;
 
 
 
@@ -105,23 +105,19 @@ else
 
 
             var parameters = new List<SqlParameter>();
-            var numberPara = 0;
+            var parameterIndex = 0;
             var batch = string.Empty;
             var orderby = string.Empty;
 
-var cs=categoryIds.Split(',');
-var clist=cs.Select(x=>Convert.ToInt32(x) ).ToList();
+var queryCategoryIds=categoryIds;
+queryCategoryIds=newCategoryIds(queryCategoryIds,lsc);
 
 
-var tempcategoryIds=categoryIds;
-tempcategoryIds=newCategoryIds(tempcategoryIds,lsc);
+var selectSql=selectBuilding(queryCategoryIds);
+var filter=filterBuilding(lsc,mainCategoryId,ref parameters,ref parameterIndex,ref orderby);
 
 
-var sSelect=selectBuilding(tempcategoryIds);
-var filter=filterBuilding(lsc,mainCategoryId,ref parameters,ref numberPara,ref orderby);
-
-
-var sql=sSelect+filter;
+var sql=selectSql+filter;
 
 
 
@@ -153,24 +149,18 @@ else
 
 
             var parameters = new List<SqlParameter>();
-            var numberPara = 0;
+            var parameterIndex = 0;
             var batch = string.Empty;
             var orderby = string.Empty;
 
-var cs=categoryIds.Split(',');
-var clist=cs.Select(x=>Convert.ToInt32(x) ).ToList();
+var queryCategoryIds=categoryIds;
+queryCategoryIds=newCategoryIds(queryCategoryIds,lsc);
 
+var selectSql=selectBuilding(queryCategoryIds);
+var filter=filterBuilding(lsc,mainCategoryId,ref parameters,ref parameterIndex,ref orderby);
 
-var tempcategoryIds=categoryIds;
-tempcategoryIds=newCategoryIds(tempcategoryIds,lsc);
+var sql=selectSql+filter;
 
-var sSelect=selectBuilding(tempcategoryIds);
-var filter=filterBuilding(lsc,mainCategoryId,ref parameters,ref numberPara,ref orderby);
-
-var sql=sSelect+filter;
-
-var sqlFind=string.Empty;
-sqlFind=Regex.Replace(sql,@"^select[\s\S]*?from", "select count(*) from ");
 sql=Regex.Replace(sql,"^select ", " select top 1 ",RegexOptions.IgnoreCase);
 
 
@@ -202,20 +192,18 @@ else
 
 
             var parameters = new List<SqlParameter>();
-            var numberPara = 0;
+            var parameterIndex = 0;
             var batch = string.Empty;
             var orderby = string.Empty;
 
 
 var pats=string2pats(viewCols);
 pats=newViewPats(pats,lsc );
-var sSelect=selectBuilding(pats,mainCategoryId);
-var filter=filterBuilding(lsc,mainCategoryId,ref parameters,ref numberPara,ref orderby);
+var selectSql=selectBuilding(pats,mainCategoryId);
+var filter=filterBuilding(lsc,mainCategoryId,ref parameters,ref parameterIndex,ref orderby);
 
-var sql=sSelect+filter;
+var sql=selectSql+filter;
 
-var sqlFind=string.Empty;
-sqlFind=Regex.Replace(sql,@"^select[\s\S]*?from", "select count(*) from ");
 sql=Regex.Replace(sql,"^select ", " select top 1 ",RegexOptions.IgnoreCase);
 
 
