@@ -68,7 +68,7 @@ namespace zentevio
         }
 
 
-        private Dictionary<string, string> GetPageInfo2(string pageInfo)
+        private Dictionary<string, string> GetPageInfoDictionary(string pageInfo)
         {
             Dictionary<string, string> result = new Dictionary<string, string>();
             JObject json = (JObject)JsonConvert.DeserializeObject(pageInfo);
