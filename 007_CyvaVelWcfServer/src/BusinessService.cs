@@ -21,7 +21,7 @@ namespace CyvaVel.WcfServer
     /// <summary>
     /// The company's settings: every list and change is scoped to the caller's company (the
     /// "companyId:" prefix of the signed-in name). This part holds the shared helpers, the company,
-    /// groups, apps, the caller's password, users and roles; BusinessService.2.cs holds the rest.
+    /// groups, apps, the caller's password, users and roles; BusinessService.CategorySettings.cs holds the rest.
     /// </summary>
     public partial class BusinessService : BaseService, IBusinessService
     {

@@ -1,9 +1,0 @@
-using CyvaVel.WcfCommon;
-
-namespace CyvaVel.WcfServer
-{
-
-    public partial class CooItemService : BaseService, ICooItemService
-    {
-    }
-}
