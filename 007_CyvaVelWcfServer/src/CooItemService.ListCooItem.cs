@@ -54,7 +54,7 @@ namespace CyvaVel.WcfServer
             }
 
             //待返回数据
-            Dictionary<string, string> retNumber = new Dictionary<string, string>();
+            Dictionary<string, string> relatedRows = new Dictionary<string, string>();
             bool otherCategorySearch = false;
 
             if (listSC.Any(an => an.otherCategoryId > 0))
@@ -79,13 +79,13 @@ namespace CyvaVel.WcfServer
 
             var hasBaseItemSrole = false;
 
-            var cat = SCS.ListCompanyItemAuth(companyId,categoryId);
+            var itemAuths = SCS.ListCompanyItemAuth(companyId,categoryId);
 
 
-            foreach (var s in cat.Where(an => an.itemSpecial == true).Select(an=>an.entityId).ToList())
+            foreach (var s in itemAuths.Where(an => an.itemSpecial == true).Select(an=>an.entityId).ToList())
             {
-                var rr = Grole.ToLower();
-                if (s != null && rr.Split(',').Contains(s.ToString().ToLower()))
+                var roles = Grole.ToLower();
+                if (s != null && roles.Split(',').Contains(s.ToString().ToLower()))
                 {
                     hasBaseItemSrole = true;
                     break;
@@ -94,16 +94,16 @@ namespace CyvaVel.WcfServer
             var pAuthUserId = new List<int>();
             if (!hasBaseItemSrole)
             {
-                pAuthUserId = cat.Where(an => an.authModify == true).Select(an => an.parentItemAttrid).ToList();
+                pAuthUserId = itemAuths.Where(an => an.authModify == true).Select(an => an.parentItemAttrid).ToList();
             }
           
             List<int> pAuthUserGrupId = new List<int>();
 
             if (!hasBaseItemSrole)
             {
-                var userGroupItemAuthIds = cat.Where(an => an.authModify == true).Select(an => an.parentItemAttrid).ToList();
-                var method13Ids = allPatterns.Where(an => an.pTypeId == 13 || an.pTypeId == 17 || an.pTypeId == 12 || an.pTypeId == 20).ToList();
-                foreach (var a in method13Ids)
+                var userGroupItemAuthIds = itemAuths.Where(an => an.authModify == true).Select(an => an.parentItemAttrid).ToList();
+                var groupPatterns = allPatterns.Where(an => an.pTypeId == 13 || an.pTypeId == 17 || an.pTypeId == 12 || an.pTypeId == 20).ToList();
+                foreach (var a in groupPatterns)
                 {
 
                     if (!listSC.Any(an=>an.patternId==a.ID ))
@@ -116,7 +116,7 @@ namespace CyvaVel.WcfServer
                     }
                 }
 
-                foreach (var m in method13Ids)
+                foreach (var m in groupPatterns)
                 {
                     if (userGroupItemAuthIds.Contains(m.ID))
                         pAuthUserGrupId.Add(m.ID);
@@ -124,9 +124,9 @@ namespace CyvaVel.WcfServer
             }
 
             var strSql = string.Empty;
-            var strOther3 = string.Empty;
-            var strBmkway = string.Empty;
-            var rrrr = string.Empty;
+            var strJoins = string.Empty;
+            var strRootJoin = string.Empty;
+            var strWhere = string.Empty;
             var strOrderby = "aa.indexId";
             var strColumns = string.Empty;
             var strJoinCol = " aa.status>0 ";
@@ -159,7 +159,7 @@ namespace CyvaVel.WcfServer
             bool formatQuery=false;
 
             string strOther = string.Empty;
-            string rretPattern2 = string.Empty;
+            string formatTemplate = string.Empty;
 
             var usedPatterns = new List<CooItemPatternDTO>();
 
@@ -171,10 +171,10 @@ namespace CyvaVel.WcfServer
 
                 if (pageId > 0)
                 {
-                    var sd1 = pageSQL.SelectMany(an => cooPages, (n, m) => new { eventSr = n, eventPage = m }).Where(an => an.eventSr.pageId == pageId).Select(v => v.eventSr).ToList();
-                    if (sd1.Count > 0)
+                    var pageEvents = pageSQL.SelectMany(an => cooPages, (n, m) => new { eventSr = n, eventPage = m }).Where(an => an.eventSr.pageId == pageId).Select(v => v.eventSr).ToList();
+                    if (pageEvents.Count > 0)
                     {
-                        strOther = sd1[0].eventSource;
+                        strOther = pageEvents[0].eventSource;
 
                         if (strOther.StartsWith("NK:"))
                         {
@@ -190,16 +190,16 @@ namespace CyvaVel.WcfServer
                                 strOther = "";
                             }
                         }
-                        Regex r2 = new Regex(@"\[([^\[\]]+)\]", RegexOptions.IgnoreCase);
-                        var foo2 = r2.Matches(strOther);
-                        var lcountStr = new List<string>();
-                        for (int i2 = 0; i2 < foo2.Count; i2++)
+                        Regex nameRegex = new Regex(@"\[([^\[\]]+)\]", RegexOptions.IgnoreCase);
+                        var nameMatches = nameRegex.Matches(strOther);
+                        var usedNames = new List<string>();
+                        for (int i2 = 0; i2 < nameMatches.Count; i2++)
                         {
-                            lcountStr.Add(foo2[i2].Groups[1].Value);
+                            usedNames.Add(nameMatches[i2].Groups[1].Value);
                         }
-                        lcountStr = lcountStr.Distinct().ToList();
+                        usedNames = usedNames.Distinct().ToList();
 
-                        usedPatterns = allPatterns.Where(an => lcountStr.Any(pp => pp == an.eName)).ToList();
+                        usedPatterns = allPatterns.Where(an => usedNames.Any(pp => pp == an.eName)).ToList();
 
                         foreach (var a in usedPatterns)
                         {
@@ -223,7 +223,7 @@ namespace CyvaVel.WcfServer
                     var formatR = pageSQL.Where(an => an.pageId == formatPageId).ToList();
                     if (formatR.Count > 0 && !string.IsNullOrWhiteSpace(formatR[0].eventSource) && CyvaVel.WcfServer.ServerCore.Service.common.CheckForValid(formatR[0].eventSource))
                     {
-                        rretPattern2 = formatR[0].eventSource;
+                        formatTemplate = formatR[0].eventSource;
                         formatQuery = true;
                     }
                 }
@@ -234,38 +234,38 @@ namespace CyvaVel.WcfServer
 
             if (formatQuery)
             {
-                var fids = listSC.Select(an => an.patternId).Distinct().ToList();
+                var searchedPatternIds = listSC.Select(an => an.patternId).Distinct().ToList();
 
 
-                var clear0 = System.Text.RegularExpressions.Regex.Matches(rretPattern2, @"\[(\d+)\]\s+(=|<|>|in|like)?\s*?\{(\d+)\}");
+                var placeholders = System.Text.RegularExpressions.Regex.Matches(formatTemplate, @"\[(\d+)\]\s+(=|<|>|in|like)?\s*?\{(\d+)\}");
 
 
             
-                var tempDc = new   Dictionary<int, int>();
-                for (int i2 = 0; i2 < clear0.Count; i2++)
+                var placeholderPatterns = new   Dictionary<int, int>();
+                for (int i2 = 0; i2 < placeholders.Count; i2++)
                 {
-                    tempDc[Convert.ToInt32(clear0[i2].Groups[3].Value)] = Convert.ToInt32(clear0[i2].Groups[1].Value);
+                    placeholderPatterns[Convert.ToInt32(placeholders[i2].Groups[3].Value)] = Convert.ToInt32(placeholders[i2].Groups[1].Value);
                 }
 
 
-                var removeIndexDupe = tempDc.Where(an => !fids.Contains(an.Value)).Select(an=>an.Key).ToList();
-                foreach (var a in removeIndexDupe)
+                var unusedPlaceholders = placeholderPatterns.Where(an => !searchedPatternIds.Contains(an.Value)).Select(an=>an.Key).ToList();
+                foreach (var a in unusedPlaceholders)
                 {
-                   rretPattern2 = System.Text.RegularExpressions.Regex.Replace(rretPattern2, @"\[\d+\]\s+\{" + a + @"\}", "1=1");
+                   formatTemplate = System.Text.RegularExpressions.Regex.Replace(formatTemplate, @"\[\d+\]\s+\{" + a + @"\}", "1=1");
                 }
 
 
-                rrrr = rretPattern2;
+                strWhere = formatTemplate;
             }
 
 
             int bmki = 0;
-            int dc = 0;
+            int paramIndex = 0;
            
 
             foreach (var sc in listSC)
             {
-                dc++;
+                paramIndex++;
                 switch (sc.pTypeId)
                 {
                     case 1:
@@ -275,15 +275,15 @@ namespace CyvaVel.WcfServer
                         {
                           
 
-                            rrrr = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, rrrr, sc, bmki, formatQuery,  ref sqlPara, ref dc);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, strWhere, sc, bmki, formatQuery,  ref sqlPara, ref paramIndex);
 
                             
                         }
                         break;
 
                     case 15:
-                        sqlPara.Add(ServerCore.Service.common.MakeParaInt("@_p" + dc, sc.val1));
-                        strJoinCol = " aa.status= @_p" + dc;
+                        sqlPara.Add(ServerCore.Service.common.MakeParaInt("@_p" + paramIndex, sc.val1));
+                        strJoinCol = " aa.status= @_p" + paramIndex;
                         break;
 
                     case 5:
@@ -291,7 +291,7 @@ namespace CyvaVel.WcfServer
                         //邮箱
                         if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()))
                         {
-                            rrrr = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, rrrr, sc, bmki,formatQuery,  ref sqlPara, ref dc);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, strWhere, sc, bmki,formatQuery,  ref sqlPara, ref paramIndex);
                         }
                         break;
                     case 2:
@@ -305,15 +305,15 @@ namespace CyvaVel.WcfServer
 
 
                               
-                                    var ztr2 = indexColumn.Contains(sc.patternId) ? mapedColumn[sc.patternId] : @"Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d-]+'))";
-                                    strOther = strOther.Replace("[" + ename + "]", ztr2);
+                                    var columnSql = indexColumn.Contains(sc.patternId) ? mapedColumn[sc.patternId] : @"Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d-]+'))";
+                                    strOther = strOther.Replace("[" + ename + "]", columnSql);
                                 
                                
                             }
                         }
                         if (sc.val1 != null && CyvaVel.Core.StringExtensions.IsSplitInt(sc.val1.ToString()))
                         {
-                            rrrr = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, rrrr, sc, bmki,formatQuery,  ref sqlPara, ref dc);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, strWhere, sc, bmki,formatQuery,  ref sqlPara, ref paramIndex);
                         }
                         if (sc.orderBy != null)
                         {
@@ -334,7 +334,7 @@ namespace CyvaVel.WcfServer
                                 }
                                 else
                                 {
-                                    strBmkway = " left join   [dbo].[CooItem] bbb on aa.rootId=bbb.ID ";
+                                    strRootJoin = " left join   [dbo].[CooItem] bbb on aa.rootId=bbb.ID ";
                                     switch (sc.orderBy)
                                     {
                                         case 1:
@@ -355,7 +355,7 @@ namespace CyvaVel.WcfServer
                         // guid
                         if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()) && CyvaVel.Core.StringExtensions.IsSplitGuid(sc.val1.ToString()))
                         {
-                            rrrr = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, rrrr, sc, bmki, formatQuery, ref sqlPara, ref dc);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, strWhere, sc, bmki, formatQuery, ref sqlPara, ref paramIndex);
                         }
                         break;
                     case 13:
@@ -364,7 +364,7 @@ namespace CyvaVel.WcfServer
                         //用户组,内容组
                         if (sc.val1 != null && sc.val1.ToString() != "0" && CyvaVel.Core.StringExtensions.IsSplitInt(sc.val1.ToString()))
                         {
-                            rrrr = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, rrrr, sc, bmki,formatQuery, ref sqlPara, ref dc);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, strWhere, sc, bmki,formatQuery, ref sqlPara, ref paramIndex);
 
                         }
                         break;
@@ -373,7 +373,7 @@ namespace CyvaVel.WcfServer
                         //用户
                         if (sc.val1 != null && CyvaVel.Core.StringExtensions.IsSplitGuid(sc.val1.ToString()))
                         {
-                            rrrr = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, rrrr, sc, bmki,formatQuery, ref sqlPara, ref dc);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, strWhere, sc, bmki,formatQuery, ref sqlPara, ref paramIndex);
                         }
                         break;
                     case 4:
@@ -386,15 +386,15 @@ namespace CyvaVel.WcfServer
 
 
 
-                                var ztr2 = indexColumn.Contains(sc.patternId) ? mapedColumn[sc.patternId] : @"Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.floatSET,'(?<=<" + sc.patternId + @":)[\d\.-]+'))";
+                                var columnSql = indexColumn.Contains(sc.patternId) ? mapedColumn[sc.patternId] : @"Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.floatSET,'(?<=<" + sc.patternId + @":)[\d\.-]+'))";
                                       
 
-                                strOther = strOther.Replace("[" + ename + "]", ztr2);
+                                strOther = strOther.Replace("[" + ename + "]", columnSql);
                             }
                         }
                         if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()) && CyvaVel.Core.StringExtensions.IsDouble(sc.val1.ToString()))
                         {
-                            rrrr = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, rrrr, sc, bmki,formatQuery,  ref sqlPara, ref dc);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, strWhere, sc, bmki,formatQuery,  ref sqlPara, ref paramIndex);
                         }
                         if (sc.orderBy != null)
                         {
@@ -415,7 +415,7 @@ namespace CyvaVel.WcfServer
                                 }
                                 else
                                 {
-                                    strBmkway = " left join   [dbo].[CooItem] bbb on aa.rootId=bbb.ID ";
+                                    strRootJoin = " left join   [dbo].[CooItem] bbb on aa.rootId=bbb.ID ";
                                     switch (sc.orderBy)
                                     {
                                         case 1:
@@ -439,13 +439,13 @@ namespace CyvaVel.WcfServer
                         {
                             if (!CyvaVel.Core.StringExtensions.IsDateTIme(sc.val1.ToString()))
                             {
-                                DateTime d9 = new DateTime();
-                                if (!DateTime.TryParse(sc.val1.ToString(), out d9))
+                                DateTime parsed;
+                                if (!DateTime.TryParse(sc.val1.ToString(), out parsed))
                                 {
                                     continue;
                                 }
                             }
-                            rrrr = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, rrrr, sc, bmki,formatQuery,  ref sqlPara, ref dc);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, strWhere, sc, bmki,formatQuery,  ref sqlPara, ref paramIndex);
                         }
                         if (sc.orderBy != null)
                         {
@@ -466,7 +466,7 @@ namespace CyvaVel.WcfServer
                                 }
                                 else
                                 {
-                                    strBmkway = " left join   [dbo].[CooItem] bbb on aa.rootId=bbb.ID ";
+                                    strRootJoin = " left join   [dbo].[CooItem] bbb on aa.rootId=bbb.ID ";
                                     switch (sc.orderBy)
                                     {
                                         case 1:
@@ -491,13 +491,13 @@ namespace CyvaVel.WcfServer
                         }
                         if (sc.val1 != null)
                         {
-                            rrrr = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, rrrr, sc, bmki,formatQuery, ref sqlPara, ref dc);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, strWhere, sc, bmki,formatQuery, ref sqlPara, ref paramIndex);
                         }
                         if (sc.orderBy != null)
                         {
                             if (otherCategorySearch)
                             {
-                                strBmkway = " left join   [dbo].[CooItem] bbb on aa.rootId=bbb.ID ";
+                                strRootJoin = " left join   [dbo].[CooItem] bbb on aa.rootId=bbb.ID ";
                                 switch (sc.orderBy)
                                 {
                                     case 1:
@@ -539,19 +539,19 @@ namespace CyvaVel.WcfServer
 
                             if (sc.val1 != null && CyvaVel.Core.StringExtensions.IsInt(sc.val1.ToString()))
                             {
-                                rrrr = CyvaVel.WcfServer.ServerCore.Service.common.sqlReplace(rrrr, sc, " aa.parentId = " + MappingId(Convert.ToInt32(sc.val1), categoryId), formatQuery);
+                                strWhere = CyvaVel.WcfServer.ServerCore.Service.common.sqlReplace(strWhere, sc, " aa.parentId = " + MappingId(Convert.ToInt32(sc.val1), categoryId), formatQuery);
                             }
 
                             if (sc.val2 != null)
                             {
-                                string[] gg = sc.val2.ToString().Split(',');
-                                if (gg.Length > 0 && CyvaVel.Core.StringExtensions.IsInt(gg[0]) && Convert.ToInt32(gg[0]) > 0)
+                                string[] treeParts = sc.val2.ToString().Split(',');
+                                if (treeParts.Length > 0 && CyvaVel.Core.StringExtensions.IsInt(treeParts[0]) && Convert.ToInt32(treeParts[0]) > 0)
                                 {
-                                    rrrr = CyvaVel.WcfServer.ServerCore.Service.common.sqlReplace(rrrr, sc, " aa.rootId = " + MappingId(Convert.ToInt32(gg[0]), categoryId), formatQuery);
+                                    strWhere = CyvaVel.WcfServer.ServerCore.Service.common.sqlReplace(strWhere, sc, " aa.rootId = " + MappingId(Convert.ToInt32(treeParts[0]), categoryId), formatQuery);
                                 }
-                                if (gg.Length > 1 && CyvaVel.Core.StringExtensions.IsInt(gg[1]))
+                                if (treeParts.Length > 1 && CyvaVel.Core.StringExtensions.IsInt(treeParts[1]))
                                 {
-                                    rrrr = CyvaVel.WcfServer.ServerCore.Service.common.sqlReplace(rrrr, sc, " isnull(aa.depth,0) <=" + gg[1].ToString(), formatQuery);
+                                    strWhere = CyvaVel.WcfServer.ServerCore.Service.common.sqlReplace(strWhere, sc, " isnull(aa.depth,0) <=" + treeParts[1], formatQuery);
                                 }
                             }
 
@@ -575,7 +575,7 @@ namespace CyvaVel.WcfServer
                 }
                 else
                 {
-                    strBmkway = " left join   [dbo].[CooItem] bbb on aa.rootId=bbb.ID ";
+                    strRootJoin = " left join   [dbo].[CooItem] bbb on aa.rootId=bbb.ID ";
                     strOrderby = "bbb.ID desc,aa.rootid desc,aa.treeIndex desc";
 
                 }
@@ -593,20 +593,20 @@ namespace CyvaVel.WcfServer
                     var otherMapedColumn = SCS.IndexColumnMapping(companyId,j);
                     var otherIndexColumn = otherMapedColumn.Keys.ToList();
 
-                    if (!strOther3.Contains("jjj")) strOther3 += " inner join  [dbo].[CooItemJoin] jjj on aa.ID= jjj.baseId ";
+                    if (!strJoins.Contains("jjj")) strJoins += " inner join  [dbo].[CooItemJoin] jjj on aa.ID= jjj.baseId ";
 
                
 
 
-                    var sc2222 = otherCategoryPatterns.Where(an => an.otherCategoryId == j).Select(an => new SearchCondition() { pTypeId = an.sc.pTypeId, patternId = an.sc.patternId,val1 = an.sc.val1, val2 = an.sc.val2, operation = an.sc.operation }).ToList();
+                    var otherConditions = otherCategoryPatterns.Where(an => an.otherCategoryId == j).Select(an => new SearchCondition() { pTypeId = an.sc.pTypeId, patternId = an.sc.patternId,val1 = an.sc.val1, val2 = an.sc.val2, operation = an.sc.operation }).ToList();
 
 
 
-                    strOther3 = strOther3  + "inner join   [dbo].[CooItem] a" + j.ToString() + " on jjj.joinId =  a" + j.ToString() + ".ID ";
+                    strJoins = strJoins  + "inner join   [dbo].[CooItem] a" + j.ToString() + " on jjj.joinId =  a" + j.ToString() + ".ID ";
 
-                    foreach (var sc in sc2222)
+                    foreach (var sc in otherConditions)
                     {
-                        dc++;
+                        paramIndex++;
                         switch (sc.pTypeId)
                         {
                             case 1:
@@ -614,7 +614,7 @@ namespace CyvaVel.WcfServer
 
                                 if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()))
                                 {
-                                    rrrr = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, rrrr, sc, j, formatQuery, ref sqlPara, ref dc);
+                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, strWhere, sc, j, formatQuery, ref sqlPara, ref paramIndex);
                                 }
                                 break;
 
@@ -623,7 +623,7 @@ namespace CyvaVel.WcfServer
                                 //邮箱
                                 if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()))
                                 {
-                                    rrrr = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, rrrr, sc, j, formatQuery, ref sqlPara, ref dc);
+                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, strWhere, sc, j, formatQuery, ref sqlPara, ref paramIndex);
                                 }
                                 break;
                             case 13:
@@ -632,19 +632,19 @@ namespace CyvaVel.WcfServer
                                 //用户组,内容组
                                 if (sc.val1 != null && sc.val1.ToString() != "0" && CyvaVel.Core.StringExtensions.IsSplitInt(sc.val1.ToString()))
                                 {
-                                    rrrr = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, rrrr, sc, j, formatQuery, ref sqlPara, ref dc); ;
+                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, strWhere, sc, j, formatQuery, ref sqlPara, ref paramIndex); ;
                                 }
                                 break;
                             case 12:
                                 //用户
                                 if (sc.val1 != null && CyvaVel.Core.StringExtensions.IsGuid(sc.val1.ToString()))
                                 {
-                                    rrrr = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, rrrr, sc, j, formatQuery, ref sqlPara, ref dc);
+                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, strWhere, sc, j, formatQuery, ref sqlPara, ref paramIndex);
                                 }
                                 break;
                             case 15:
 
-                                    rrrr += " and a" + j + ".status >0 ";
+                                    strWhere += " and a" + j + ".status >0 ";
                                 
 
                                 break;
@@ -654,21 +654,21 @@ namespace CyvaVel.WcfServer
                                 //整数
                                 if (sc.val1 != null && CyvaVel.Core.StringExtensions.IsInt(sc.val1.ToString()))
                                 {
-                                    rrrr = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, rrrr, sc, j, formatQuery, ref sqlPara, ref dc);
+                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, strWhere, sc, j, formatQuery, ref sqlPara, ref paramIndex);
                                 }
                                 break;
                             case 19:
                                 // guid
                                 if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()) && CyvaVel.Core.StringExtensions.IsSplitGuid(sc.val1.ToString()))
                                 {
-                                    rrrr = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, rrrr, sc, j, formatQuery, ref sqlPara, ref dc);
+                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, strWhere, sc, j, formatQuery, ref sqlPara, ref paramIndex);
                                 }
                                 break;
                             case 4:
                                 //浮点数
                                 if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()) && CyvaVel.Core.StringExtensions.IsDouble(sc.val1.ToString()))
                                 {
-                                    rrrr = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, rrrr, sc, j, formatQuery , ref sqlPara, ref dc);
+                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, strWhere, sc, j, formatQuery , ref sqlPara, ref paramIndex);
                                 }
 
                                 break;
@@ -677,7 +677,7 @@ namespace CyvaVel.WcfServer
                                 // 日期
                                 if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()) && CyvaVel.Core.StringExtensions.IsDateTIme(sc.val1.ToString()))
                                 {
-                                    rrrr = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, rrrr, sc, j, formatQuery , ref sqlPara, ref dc);
+                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, strWhere, sc, j, formatQuery , ref sqlPara, ref paramIndex);
                                 }
 
                                 break;
@@ -694,34 +694,34 @@ namespace CyvaVel.WcfServer
 
             if (hasBaseItemSrole)
             {
-                strSql = "select  ROW_NUMBER() OVER ( ORDER BY " + strOrderby + " ) AS RowNum, aa.*  from  [dbo].[CooItem] aa " + strOther3 + strBmkway + "  where aa.companyId=" + companyId + " and aa.categoryId=" + categoryId + " and " + strJoinCol + rrrr;
+                strSql = "select  ROW_NUMBER() OVER ( ORDER BY " + strOrderby + " ) AS RowNum, aa.*  from  [dbo].[CooItem] aa " + strJoins + strRootJoin + "  where aa.companyId=" + companyId + " and aa.categoryId=" + categoryId + " and " + strJoinCol + strWhere;
             }
             else
             {
-                strSql = "select  ROW_NUMBER() OVER ( ORDER BY " + strOrderby + " ) AS RowNum, aa.*   " + strColumns + " from  [dbo].[CooItem] aa  " + strOther3 + strBmkway + "  where aa.companyId=" + companyId + " and aa.categoryId=" + categoryId + " and  " + strJoinCol + rrrr + " and (  ";
+                strSql = "select  ROW_NUMBER() OVER ( ORDER BY " + strOrderby + " ) AS RowNum, aa.*   " + strColumns + " from  [dbo].[CooItem] aa  " + strJoins + strRootJoin + "  where aa.companyId=" + companyId + " and aa.categoryId=" + categoryId + " and  " + strJoinCol + strWhere + " and (  ";
 
                 var strAuth = string.Empty;
                 foreach (var uid in pAuthUserId)
                 {
                     if (mapedColumn.Keys.Contains(uid))
                     {
-                        dc++;
-                        sqlPara.Add(ServerCore.Service.common.MakeParaGuid("@_p" + dc, Guser));
-                        strAuth += string.IsNullOrWhiteSpace(strAuth) ? " aa." + mapedColumn[uid] + " = @_p" + dc : " or  aa." + mapedColumn[uid] + " = @_p" + dc;
+                        paramIndex++;
+                        sqlPara.Add(ServerCore.Service.common.MakeParaGuid("@_p" + paramIndex, Guser));
+                        strAuth += string.IsNullOrWhiteSpace(strAuth) ? " aa." + mapedColumn[uid] + " = @_p" + paramIndex : " or  aa." + mapedColumn[uid] + " = @_p" + paramIndex;
                     }
                     else
                     {
-                        dc++;
-                        sqlPara.Add(ServerCore.Service.common.MakeParaGuid("@_p" + dc, Guser));
-                        strAuth += string.IsNullOrWhiteSpace(strAuth) ? " aa.userSET like '%<" + uid + ":' + CONVERT(nvarchar(36), @_p" + dc + ") + '%' " : " or   aa.userSET like '%<" + uid + ":' + CONVERT(nvarchar(36), @_p" + dc + ") + '%' ";
+                        paramIndex++;
+                        sqlPara.Add(ServerCore.Service.common.MakeParaGuid("@_p" + paramIndex, Guser));
+                        strAuth += string.IsNullOrWhiteSpace(strAuth) ? " aa.userSET like '%<" + uid + ":' + CONVERT(nvarchar(36), @_p" + paramIndex + ") + '%' " : " or   aa.userSET like '%<" + uid + ":' + CONVERT(nvarchar(36), @_p" + paramIndex + ") + '%' ";
                     }
                 }
 
                 foreach (var gid in pAuthUserGrupId)
                 {
-                    dc++;
-                    sqlPara.Add(ServerCore.Service.common.MakePara2("@_p" + dc, Guser.ToString()));
-                    strAuth += string.IsNullOrWhiteSpace(strAuth) ? " aa.userGroupSET like '%<" + gid + ":%' + @_p" + dc + " + '%' " : " or   aa.userGroupSET like '%<" + gid + ":%' + @_p" + dc + " + '%' ";
+                    paramIndex++;
+                    sqlPara.Add(ServerCore.Service.common.MakePara2("@_p" + paramIndex, Guser.ToString()));
+                    strAuth += string.IsNullOrWhiteSpace(strAuth) ? " aa.userGroupSET like '%<" + gid + ":%' + @_p" + paramIndex + " + '%' " : " or   aa.userGroupSET like '%<" + gid + ":%' + @_p" + paramIndex + " + '%' ";
                 }
 
                 strSql = strSql + (string.IsNullOrWhiteSpace(strAuth) ? " 1=2 " : strAuth) + " )";
@@ -738,18 +738,17 @@ namespace CyvaVel.WcfServer
             }
 
 
-            var str0 = string.Empty;
-            str0 = Regex.Replace(strSql, @"ROW_NUMBER[\s\S]+from", " count(*) " + strOther.sqlChar() + " from ", RegexOptions.IgnoreCase);
+            var countSql = Regex.Replace(strSql, @"ROW_NUMBER[\s\S]+from", " count(*) " + strOther.sqlChar() + " from ", RegexOptions.IgnoreCase);
 
 
-            var ss6 = dc + 1;
-            var ss7 = dc + 2;
-            sqlPara.Add(new SqlParameter("@_p" + ss6, beginIndex));
-            sqlPara.Add(new SqlParameter("@_p" + ss7, endIndex));
+            var beginParam = paramIndex + 1;
+            var endParam = paramIndex + 2;
+            sqlPara.Add(new SqlParameter("@_p" + beginParam, beginIndex));
+            sqlPara.Add(new SqlParameter("@_p" + endParam, endIndex));
 
-            strSql = "select * from (" + strSql + " ) as zz where RowNum>@_p" + ss6 + " and RowNum<=@_p" + ss7;
+            strSql = "select * from (" + strSql + " ) as zz where RowNum>@_p" + beginParam + " and RowNum<=@_p" + endParam;
 
-            strSql = strSql + " " + str0;
+            strSql = strSql + " " + countSql;
 
             strSql = @"
                         declare @ids table
@@ -835,29 +834,29 @@ namespace CyvaVel.WcfServer
             
             DataSet ds = DataProvider.GetDataSet(strSql, dbString(), sqlPara.ToArray());
 
-            var retCooItemSS = new DynamicPage();
-            retCooItemSS.itemCount = Convert.ToInt32(ds.Tables[0].Rows[0][0]);
-            retCooItemSS.StatisticsSTR = string.Empty;
+            var page = new DynamicPage();
+            page.itemCount = Convert.ToInt32(ds.Tables[0].Rows[0][0]);
+            page.StatisticsSTR = string.Empty;
             for (int i = 1; i < ds.Tables[0].Columns.Count; i++)
             {
-                retCooItemSS.StatisticsSTR += ds.Tables[0].Rows[0][i].ToString() + ",";
+                page.StatisticsSTR += ds.Tables[0].Rows[0][i].ToString() + ",";
             }
 
-            retCooItemSS.StatisticsSTR = retCooItemSS.StatisticsSTR.Trim(',');
+            page.StatisticsSTR = page.StatisticsSTR.Trim(',');
 
 
             //元素集合
             //主查询
-            List<CooItemDTO> el00 = new List<CooItemDTO>();
+            List<CooItemDTO> mainItems = new List<CooItemDTO>();
             if (ds.Tables[1].Rows.Count > 0)
             {
-                el00 = ds.Tables[1].AsEnumerable().Select(DataRowExt.ItemDTO).ToList();
+                mainItems = ds.Tables[1].AsEnumerable().Select(DataRowExt.ItemDTO).ToList();
             }
             //分表查询
-            List<CooItemDTO> elX = new List<CooItemDTO>();
+            List<CooItemDTO> otherItems = new List<CooItemDTO>();
             if (ds.Tables[2].Rows.Count > 0)
             {
-                elX = ds.Tables[2].AsEnumerable().Select(DataRowExt.ItemDTO).ToList();
+                otherItems = ds.Tables[2].AsEnumerable().Select(DataRowExt.ItemDTO).ToList();
             }
             //联系查询
             List<CooItemJoinDTO> elJoins = new List<CooItemJoinDTO>();
@@ -874,9 +873,7 @@ namespace CyvaVel.WcfServer
 
 
             //元素返回
-            var el0 = new List<dynamic>();
-
-            el0 = makeStupid(listPatterns, el00, elX, elAtta, elJoins, indexColumn, mapedColumn);
+            var rows = makeStupid(listPatterns, mainItems, otherItems, elAtta, elJoins, indexColumn, mapedColumn);
 
             // 关联分类元素
             var columnAuths = SCS.ListColumnAuth(companyId);
@@ -898,7 +895,7 @@ namespace CyvaVel.WcfServer
 
                 var subMapedColumn = SCS.IndexColumnMapping(companyId, jid);
                 var subIndexColumn = subMapedColumn.Keys.ToList();
-                var subCooItemRet = elX.Where(an => an.categoryId == jid).ToList();
+                var subCooItemRet = otherItems.Where(an => an.categoryId == jid).ToList();
                 var subItems = makeStupid(subPatterns, subCooItemRet, new List<CooItemDTO>(), elAtta, elJoins, subIndexColumn, subMapedColumn);
 
                 if (jid == categoryId)
@@ -906,18 +903,18 @@ namespace CyvaVel.WcfServer
                     for (int f = 0; f < subItems.Count; f++)
                     {
                         var join = new CooItemJoinDTO();
-                        if (el00.Where(an => an.ID == subCooItemRet[f].parentId).ToList().Count > 0)
+                        if (mainItems.Where(an => an.ID == subCooItemRet[f].parentId).ToList().Count > 0)
                         {
-                            join.baseId = el00.Where(an => an.ID == subCooItemRet[f].parentId).ToList()[0].indexId;
+                            join.baseId = mainItems.Where(an => an.ID == subCooItemRet[f].parentId).ToList()[0].indexId;
                         }
                         else
                         {
-                            join.baseId = el00.Where(an => an.ID == subCooItemRet[f].rootId).Select(an => an.indexId).FirstOrDefault();
+                            join.baseId = mainItems.Where(an => an.ID == subCooItemRet[f].rootId).Select(an => an.indexId).FirstOrDefault();
                         }
                         join.joinCategoryId = subCooItemRet[f].categoryId;
                         join.joinId = subCooItemRet[f].indexId;
                         var kv = new KeyValuePair<string, CooItemJoinDTO>(categoryId.ToString() + "_" + join.joinId.ToString(), join);
-                        retNumber.Add(JsonConvert.SerializeObject(kv), JsonConvert.SerializeObject(subItems[f]));
+                        relatedRows.Add(JsonConvert.SerializeObject(kv), JsonConvert.SerializeObject(subItems[f]));
                     }
                 }
                 else
@@ -927,23 +924,23 @@ namespace CyvaVel.WcfServer
                         var subjoins = elJoins.Where(an => an.joinId == subCooItemRet[f].ID).ToList();
                         if (subjoins.Count > 0)
                         {
-                            int? subIndexId = elX.Find(an => an.ID == subjoins[0].joinId).indexId;
+                            int? subIndexId = otherItems.Find(an => an.ID == subjoins[0].joinId).indexId;
                             var kv = new KeyValuePair<string, CooItemJoinDTO>(subjoins[0].joinCategoryId.ToString() + "_" + subIndexId.ToString(), subjoins[0]);
-                            retNumber.Add(JsonConvert.SerializeObject(kv), JsonConvert.SerializeObject(subItems[f]));
+                            relatedRows.Add(JsonConvert.SerializeObject(kv), JsonConvert.SerializeObject(subItems[f]));
                         }
                     }
                 }
             }
 
-            retCooItemSS.listItems = new List<string>();
-            foreach (var b in el0)
+            page.listItems = new List<string>();
+            foreach (var b in rows)
             {
-                retCooItemSS.listItems.Add(FilterNull(JsonConvert.SerializeObject(b)));
+                page.listItems.Add(FilterNull(JsonConvert.SerializeObject(b)));
             }
 
-            ret2 = retNumber;
+            ret2 = relatedRows;
 
-            return retCooItemSS;
+            return page;
         }
 
     
