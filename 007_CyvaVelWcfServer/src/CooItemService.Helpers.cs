@@ -15,18 +15,18 @@ using Newtonsoft.Json.Linq;
 namespace CyvaVel.WcfServer
 {
     /// <summary>
-    /// A pair of values (c, d), as the item joins are paired in makeStupid2.
+    /// A pair of values (First, Second), as the item joins are paired in makeStupid2.
     /// </summary>
-    public class t<A, B>
+    public class Pair<A, B>
     {
-        public t(A c, B d)
+        public Pair(A first, B second)
         {
-            this.c = c;
-            this.d = d;
+            this.First = first;
+            this.Second = second;
         }
 
-        public A c { get; set; }
-        public B d { get; set; }
+        public A First { get; set; }
+        public B Second { get; set; }
     }
 
     public partial class CooItemService : BaseService, ICooItemService

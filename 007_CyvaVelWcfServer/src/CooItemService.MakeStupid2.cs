@@ -25,13 +25,13 @@ namespace CyvaVel.WcfServer
         protected List<object> makeStupid2(List<CooItemPatternDTO> listPatterns, List<CooItemDTO> listCooItemRet, List<CooItemDTO> listCooItemOther, List<AttachmentDTO> listAttachments, List<CooItemJoinDTO> listCooItemJoins, List<int> excolumns, Dictionary<int, string> dc, Dictionary<int, int> mappingIds)
         {
             //StupidDynamic
-            var retCog = new List<object>();
+            var rows = new List<object>();
             //Pattern version , category , parentid , fulltext search
-            var coLogicJoinNum = listPatterns.Count + 3;
+            var slotCount = listPatterns.Count + 3;
             // Returns before any company lookups when there is nothing to build.
             if (listCooItemRet.Count == 0)
             {
-                return retCog;
+                return rows;
             }
 
 
@@ -47,7 +47,7 @@ namespace CyvaVel.WcfServer
 
             // Pairs each joined item with every join record whose joinId equals its ID, so a join
             // can later be found by baseId and joinCategoryId.
-            var listCjc = listCooItemOther.SelectMany(c => listCooItemJoins, (c, d) => new t<CooItemDTO, CooItemJoinDTO>(c, d)).Where(a => a.c.ID == a.d.joinId).Select(a => new t<CooItemDTO, CooItemJoinDTO>(a.c, a.d)).ToList();
+            var joinedItems = listCooItemOther.SelectMany(c => listCooItemJoins, (c, d) => new Pair<CooItemDTO, CooItemJoinDTO>(c, d)).Where(a => a.First.ID == a.Second.joinId).Select(a => new Pair<CooItemDTO, CooItemJoinDTO>(a.First, a.Second)).ToList();
 
 
             //order patterns               
@@ -55,7 +55,7 @@ namespace CyvaVel.WcfServer
 
             // Passing true makes this throw when no row type exists for the slot count, rather
             // than returning null.
-            var type = Type.GetType("CyvaVel.Core.StupidDynamic_" + coLogicJoinNum + ",CyvaVel.Core", true);
+            var type = Type.GetType("CyvaVel.Core.StupidDynamic_" + slotCount + ",CyvaVel.Core", true);
             foreach (var ci in listCooItemRet)
             {
                 //stupidDynamic
@@ -63,7 +63,7 @@ namespace CyvaVel.WcfServer
 
                 // Slot index for the current pattern. It must advance exactly once per pattern,
                 // including skipped ones, or later values land in the wrong slot.
-                int num = 0;
+                int slot = 0;
 
                 foreach (var p in listPatterns)
                 {
@@ -86,11 +86,11 @@ namespace CyvaVel.WcfServer
                         currentCi = null;
 
 
-                        var foundrets = listCjc.Where(x => x.d.baseId == ci.ID && x.d.joinCategoryId == p.categoryId).ToList();
+                        var joined = joinedItems.Where(x => x.Second.baseId == ci.ID && x.Second.joinCategoryId == p.categoryId).ToList();
 
-                        if (foundrets.Count > 0)
+                        if (joined.Count > 0)
                         {
-                            currentCi = foundrets[0].c;
+                            currentCi = joined[0].First;
                         }
                     }
 
@@ -98,7 +98,7 @@ namespace CyvaVel.WcfServer
                     {
                         // Advances the slot before skipping, so later patterns keep their
                         // positions.
-                        num++; // for STE
+                        slot++; // for STE
                         continue;
                     }
 
@@ -137,7 +137,7 @@ namespace CyvaVel.WcfServer
                                             }
                                         }
                                     }
-                                    type.GetProperty("v" + num).SetValue(o, v, null);
+                                    type.GetProperty("v" + slot).SetValue(o, v, null);
                                 }
                                 break;
                             }
@@ -150,7 +150,7 @@ namespace CyvaVel.WcfServer
                                     {
                                         tv = currentCi.isPublic.Value;
                                     }
-                                    type.GetProperty("v" + num).SetValue(o, tv, null);
+                                    type.GetProperty("v" + slot).SetValue(o, tv, null);
                                 }
                                 break;
                             }
@@ -176,7 +176,7 @@ namespace CyvaVel.WcfServer
                                         break;
                                     }
 
-                                    type.GetProperty("v" + num).SetValue(o, v, null);
+                                    type.GetProperty("v" + slot).SetValue(o, v, null);
 
                                 }
                                 break;
@@ -204,7 +204,7 @@ namespace CyvaVel.WcfServer
 
                                     if (rets.Count > 0)
                                     {
-                                        type.GetProperty("v" + num).SetValue(o, rets, null);
+                                        type.GetProperty("v" + slot).SetValue(o, rets, null);
                                     }
                                 }
 
@@ -233,7 +233,7 @@ namespace CyvaVel.WcfServer
                                         {
                                             if (!string.IsNullOrWhiteSpace(rd.Filename))
                                             {
-                                                type.GetProperty("v" + num).SetValue(o, rd, null);
+                                                type.GetProperty("v" + slot).SetValue(o, rd, null);
                                             }
                                         }
 
@@ -249,7 +249,7 @@ namespace CyvaVel.WcfServer
                                     // with no mapping leaves the slot empty.
                                     if (currentCi.parentId != null && mappingIds.ContainsKey(currentCi.parentId.Value))
                                     {
-                                        type.GetProperty("v" + num).SetValue(o, mappingIds[currentCi.parentId.Value], null);
+                                        type.GetProperty("v" + slot).SetValue(o, mappingIds[currentCi.parentId.Value], null);
                                     }
                                 }
                                 break;
@@ -264,7 +264,7 @@ namespace CyvaVel.WcfServer
                                     {
                                         v = currentCi.workflowId.Value;
                                     }
-                                    type.GetProperty("v" + num).SetValue(o, v, null);
+                                    type.GetProperty("v" + slot).SetValue(o, v, null);
                                 }
                                 break;
                             }
@@ -277,7 +277,7 @@ namespace CyvaVel.WcfServer
                                     {
                                         // Written as "categoryId_joinId". A join to item 42 in
                                         // category 7 gives "7_42".
-                                        type.GetProperty("v" + num).SetValue(o, founds[0].joinCategoryId + "_" + founds[0].joinId, null);
+                                        type.GetProperty("v" + slot).SetValue(o, founds[0].joinCategoryId + "_" + founds[0].joinId, null);
                                     }
                                 }
                                 break;
@@ -288,7 +288,7 @@ namespace CyvaVel.WcfServer
                                 {
                                     // Requires indexId to have a value. Reading Value on a null
                                     // indexId throws.
-                                    type.GetProperty("v" + num).SetValue(o, currentCi.indexId.Value, null);
+                                    type.GetProperty("v" + slot).SetValue(o, currentCi.indexId.Value, null);
                                 }
                                 break;
                             }
@@ -311,7 +311,7 @@ namespace CyvaVel.WcfServer
 
                                     // The list is written even when no tags matched, so the slot
                                     // can hold an empty list.
-                                    type.GetProperty("v" + num).SetValue(o, tags, null);
+                                    type.GetProperty("v" + slot).SetValue(o, tags, null);
                                 }
                                 break;
                             }
@@ -351,7 +351,7 @@ namespace CyvaVel.WcfServer
                                         break;
                                     }
 
-                                    type.GetProperty("v" + num).SetValue(o, user, null);
+                                    type.GetProperty("v" + slot).SetValue(o, user, null);
                                 }
                                 break;
                             }
@@ -385,7 +385,7 @@ namespace CyvaVel.WcfServer
                                     {
                                         break;
                                     }
-                                    type.GetProperty("v" + num).SetValue(o, v, null);
+                                    type.GetProperty("v" + slot).SetValue(o, v, null);
                                 }
                                 break;
                             }
@@ -401,7 +401,7 @@ namespace CyvaVel.WcfServer
                                     // this pattern has no entry.
                                     var v = Regex.Match(currentCi.userGroupSET, sb.ToString()).Groups[1].Value;
 
-                                    type.GetProperty("v" + num).SetValue(o, v, null);
+                                    type.GetProperty("v" + slot).SetValue(o, v, null);
                                 }
                                 break;
                             }
@@ -415,7 +415,7 @@ namespace CyvaVel.WcfServer
 
                                     var v = Regex.Match(currentCi.statGroupSET, sb.ToString()).Groups[1].Value;
 
-                                    type.GetProperty("v" + num).SetValue(o, v, null);
+                                    type.GetProperty("v" + slot).SetValue(o, v, null);
                                 }
                                 break;
                             }
@@ -430,23 +430,23 @@ namespace CyvaVel.WcfServer
                                     if (p.categoryId != ci.categoryId && listViewJoins.Any(x => x.joinCategoryId == p.categoryId && (x.nRelation == 2 || x.nRelation == 4)))
                                     {//resolve on multi join(2-m)
 
-                                        var founds = listCjc.Where(x => x.d.baseId == ci.ID && x.d.joinCategoryId == p.categoryId).ToList();
+                                        var founds = joinedItems.Where(x => x.Second.baseId == ci.ID && x.Second.joinCategoryId == p.categoryId).ToList();
                                         if (founds.Count > 0)
                                         {
                                             var foundString = string.Empty;
                                             foreach (var f in founds)
                                             {
 
-                                                if (!string.IsNullOrWhiteSpace(f.c.stringSET))
+                                                if (!string.IsNullOrWhiteSpace(f.First.stringSET))
                                                 {
-                                                    foundString += Regex.Match(f.c.stringSET, "<" + p.ID + @":([^>]+)\/>").Groups[1].Value + ",";
+                                                    foundString += Regex.Match(f.First.stringSET, "<" + p.ID + @":([^>]+)\/>").Groups[1].Value + ",";
                                                 }
                                             }
                                             // Trimming removes only leading and trailing commas. A
                                             // joined item without an entry for this pattern still
                                             // leaves an empty element inside, such as "a,,b".
                                             foundString = foundString.Trim(',');
-                                            type.GetProperty("v" + num).SetValue(o, foundString.UnProtectSpecChar(), null);
+                                            type.GetProperty("v" + slot).SetValue(o, foundString.UnProtectSpecChar(), null);
                                         }
                                         // The multi-join branch always ends here, so the
                                         // single-item lookup below applies only to one-to-one
@@ -461,7 +461,7 @@ namespace CyvaVel.WcfServer
 
                                         var foundString = Regex.Match(currentCi.stringSET, sb.ToString()).Groups[1].Value;
 
-                                        type.GetProperty("v" + num).SetValue(o, foundString.UnProtectSpecChar(), null);
+                                        type.GetProperty("v" + slot).SetValue(o, foundString.UnProtectSpecChar(), null);
                                     }
                                 }
                                 break;
@@ -475,7 +475,7 @@ namespace CyvaVel.WcfServer
 
                                     var foundString = Regex.Match(currentCi.wikiSET, sb.ToString()).Groups[1].Value;
 
-                                    type.GetProperty("v" + num).SetValue(o, foundString.UnProtectSpecChar(), null);
+                                    type.GetProperty("v" + slot).SetValue(o, foundString.UnProtectSpecChar(), null);
                                 }
                                 break;
                             }
@@ -505,27 +505,27 @@ namespace CyvaVel.WcfServer
                                     {
                                         break;
                                     }
-                                    type.GetProperty("v" + num).SetValue(o, v, null);
+                                    type.GetProperty("v" + slot).SetValue(o, v, null);
 
                                 }
                                 break;
                             }
                         default:
                             // Unknown pattern types explicitly set the slot to null.
-                            type.GetProperty("v" + num).SetValue(o, null, null);
+                            type.GetProperty("v" + slot).SetValue(o, null, null);
                             break;
                     }
-                    num++;
+                    slot++;
 
                     // Depth goes into the first slot after the pattern slots. It is rewritten on
                     // every pattern pass with the same value.
-                    type.GetProperty("v" + (coLogicJoinNum - 3)).SetValue(o, ci.depth, null);
+                    type.GetProperty("v" + (slotCount - 3)).SetValue(o, ci.depth, null);
                 }
-                // treeIndex takes the last slot. Slot coLogicJoinNum - 2 is never written here.
-                type.GetProperty("v" + (coLogicJoinNum - 1)).SetValue(o, ci.treeIndex, null);
-                retCog.Add(o);
+                // treeIndex takes the last slot. Slot slotCount - 2 is never written here.
+                type.GetProperty("v" + (slotCount - 1)).SetValue(o, ci.treeIndex, null);
+                rows.Add(o);
             }
-            return retCog;
+            return rows;
         }
         protected CooItemDTO FilterCooItem(CooItemDTO ci, List<CooItemPatternDTO> listPatterns, List<CooItemPatternDTO> originalPattherns)
         {
