@@ -148,15 +148,15 @@ namespace CyvaVel.WcfServer
             // category, giving table alias aa, or the category id for another one, giving
             // a7 for category 7. Combined with asTableDict, pattern 42 becomes column alias aa_42
             // or a7_42.
-            var cdic = allPats.SelectMany(p => lgc, (p, d) => new { Pattern = p, Group = d }).Where(x => x.Group.patternId == x.Pattern.ID).Select(x => new { col1 = x.Group.patternId, col2 = x.Pattern.categoryId, col3 = x.Pattern.categoryId == categoryId ? "a" : x.Pattern.categoryId.ToString() }).ToList();
-            var pdic = cdic.ToDictionary(k => k.col1, e => e.col3);
-            if (cdic.Any(s => s.col2 != categoryId)) //判断所有指标 是否和item在同一 分类
+            var groupedPatterns = allPats.SelectMany(p => lgc, (p, d) => new { Pattern = p, Group = d }).Where(x => x.Group.patternId == x.Pattern.ID).Select(x => new { patternId = x.Group.patternId, patternCategoryId = x.Pattern.categoryId, alias = x.Pattern.categoryId == categoryId ? "a" : x.Pattern.categoryId.ToString() }).ToList();
+            var tableAliases = groupedPatterns.ToDictionary(k => k.patternId, e => e.alias);
+            if (groupedPatterns.Any(s => s.patternCategoryId != categoryId)) //判断所有指标 是否和item在同一 分类
             {
      
                 // Queues each grouped pattern from another category as a bare condition holding
                 // only patternId. This makes sure its category is joined even when no search
                 // condition names it.
-                var otherSC = cdic.SelectMany(p => app.Where(d => d.ID == p.col1), (p, d) => new { ac = p, Pattern = d }).Where(p => p.ac.col2 != categoryId).Select(p => new { joinId = (int?)p.ac.col2, sc = new SearchCondition() { patternId = p.Pattern.ID } }).ToList();
+                var otherSC = groupedPatterns.SelectMany(p => app.Where(d => d.ID == p.patternId), (p, d) => new { ac = p, Pattern = d }).Where(p => p.ac.patternCategoryId != categoryId).Select(p => new { joinId = (int?)p.ac.patternCategoryId, sc = new SearchCondition() { patternId = p.Pattern.ID } }).ToList();
                 joinSCs.AddRange(otherSC);
 
             }
@@ -166,7 +166,7 @@ namespace CyvaVel.WcfServer
             string sumName = string.Empty;
             // Default status filter for the base table. A pTypeId 15 condition replaces it with an
             // exact parameterized status.
-            string str1 = " aa.status>0 ";
+            string statusCondition = " aa.status>0 ";
 
             // Sorting here fixes the column order in all three fragments and the vN index each
             // value is written to after the query.
@@ -189,19 +189,19 @@ namespace CyvaVel.WcfServer
                         // otherwise extracted as a number from intSET.
                         if (daterPatIds.Contains(lgc[i].patternId))
                         {
-                            sqlStr += ",a" + pdic[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + " as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                            sqlStr += ",a" + tableAliases[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + " as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
                         }
                         else
                         {
                             // The regex takes the text between "<id:" and "/>". For pattern 42 it
                             // captures what follows <42: up to the next slash or closing bracket,
                             // and the result is converted to INT.
-                            sqlStr += ", Convert(INT,[dbo].[ufn_RegexMatchNumberic](a" + pdic[lgc[i].patternId] + ".intSET,'(?<=<" + lgc[i].patternId.ToString() + ":)[^\\/>]+(?=\\/>)')) as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                            sqlStr += ", Convert(INT,[dbo].[ufn_RegexMatchNumberic](a" + tableAliases[lgc[i].patternId] + ".intSET,'(?<=<" + lgc[i].patternId.ToString() + ":)[^\\/>]+(?=\\/>)')) as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
                         }
                         // The outer select turns nulls into 0, while the raw value stays the group
                         // key.
-                        sumName += ",isnull(a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId] + ",0) as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
-                        selName += ",a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        sumName += ",isnull(a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId] + ",0) as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        selName += ",a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
                         break;
                     // Same extraction as case 2, but the value is summed per group instead of
                     // grouped, so it is not added to selName.
@@ -209,20 +209,20 @@ namespace CyvaVel.WcfServer
 
                         if (daterPatIds.Contains(lgc[i].patternId))
                         {
-                            sqlStr += ",a" + pdic[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + " as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                            sqlStr += ",a" + tableAliases[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + " as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
                         }
                         else
                         {
-                            sqlStr += ", Convert(INT,[dbo].[ufn_RegexMatchNumberic](a" + pdic[lgc[i].patternId] + ".intSET,'(?<=<" + lgc[i].patternId.ToString() + ":)[^\\/>]+(?=\\/>)')) as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                            sqlStr += ", Convert(INT,[dbo].[ufn_RegexMatchNumberic](a" + tableAliases[lgc[i].patternId] + ".intSET,'(?<=<" + lgc[i].patternId.ToString() + ":)[^\\/>]+(?=\\/>)')) as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
                         }
-                        sumName += ", isnull(sum(a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId] + "),0) as  a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        sumName += ", isnull(sum(a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId] + "),0) as  a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
                         break;
                     // Groups by the workflowId column of the item's table; a null workflow shows
                     // as 0.
                     case 13:
-                        sqlStr += ",a" + pdic[lgc[i].patternId] + ".workflowId as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
-                        sumName += ",isnull(a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId] + ",0) as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
-                        selName += ",a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        sqlStr += ",a" + tableAliases[lgc[i].patternId] + ".workflowId as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        sumName += ",isnull(a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId] + ",0) as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        selName += ",a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
 
                         break;
                     // Groups by a user id. Without an index column, the text from userSET is
@@ -230,34 +230,34 @@ namespace CyvaVel.WcfServer
                     case 12:
                         if (daterPatIds.Contains(lgc[i].patternId))
                         {
-                            sqlStr += ",a" + pdic[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + " as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                            sqlStr += ",a" + tableAliases[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + " as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
                         }
                         else
                         {
-                            sqlStr += ", Convert(uniqueidentifier,[dbo].[ufn_RegexMatch](a" + pdic[lgc[i].patternId] + ".userSET,'(?<=<" + lgc[i].patternId.ToString() + ":)[^\\/>]+(?=\\/>)')) as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                            sqlStr += ", Convert(uniqueidentifier,[dbo].[ufn_RegexMatch](a" + tableAliases[lgc[i].patternId] + ".userSET,'(?<=<" + lgc[i].patternId.ToString() + ":)[^\\/>]+(?=\\/>)')) as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
                         }
-                        sumName += ",a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
-                        selName += ",a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        sumName += ",a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        selName += ",a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
                         break;
                     // A decimal value summed per group, read from floatSET as decimal(18,4) when
                     // the pattern has no index column.
                     case 4:
                         if (daterPatIds.Contains(lgc[i].patternId))
                         {
-                            sqlStr += ",a" + pdic[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + " as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                            sqlStr += ",a" + tableAliases[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + " as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
                         }
                         else
                         {
-                            sqlStr += ", Convert(decimal(18,4),[dbo].[ufn_RegexMatchNumberic](a" + pdic[lgc[i].patternId] + ".floatSET,'(?<=<" + lgc[i].patternId.ToString() + ":)[^\\/>]+(?=\\/>)')) as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                            sqlStr += ", Convert(decimal(18,4),[dbo].[ufn_RegexMatchNumberic](a" + tableAliases[lgc[i].patternId] + ".floatSET,'(?<=<" + lgc[i].patternId.ToString() + ":)[^\\/>]+(?=\\/>)')) as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
                         }
-                        sumName += ", isnull(sum(a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId] + "),0) as  a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        sumName += ", isnull(sum(a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId] + "),0) as  a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
                         break;
                     // Groups by a text value from stringSET; the outer select turns nulls into an
                     // empty string.
                     case 5:
-                        sqlStr += ",[dbo].[ufn_RegexMatch](a" + pdic[lgc[i].patternId] + ".stringSET,'(?<=<" + lgc[i].patternId.ToString() + ":)[^\\/>]+(?=\\/>)') as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
-                        sumName += ", isnull(a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId] + ",'') as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
-                        selName += ",a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        sqlStr += ",[dbo].[ufn_RegexMatch](a" + tableAliases[lgc[i].patternId] + ".stringSET,'(?<=<" + lgc[i].patternId.ToString() + ":)[^\\/>]+(?=\\/>)') as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        sumName += ", isnull(a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId] + ",'') as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                        selName += ",a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
                         break;
                     // Date bucket: only patterns in daterPatIds produce a column, and Format picks
                     // year, quarter, month, week or day. Any other Format, or a pattern outside
@@ -273,8 +273,8 @@ namespace CyvaVel.WcfServer
                                     // _year number. The outer dateAdd turns that number back into
                                     // the first day of the period. A date 115 years past the base
                                     // gives _year 115 and maps to the start of that year.
-                                    sqlStr += ", datediff (year, 0,a" + pdic[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + ")  as _year";
-                                    sumName += ",  dateAdd (year, _year,0) as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                                    sqlStr += ", datediff (year, 0,a" + tableAliases[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + ")  as _year";
+                                    sumName += ",  dateAdd (year, _year,0) as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
                                     // Groups on the bucket number, not on the rebuilt date.
                                     selName += " ,_year";
                                 }
@@ -283,32 +283,32 @@ namespace CyvaVel.WcfServer
 
                                 if (daterPatIds.Contains(lgc[i].patternId) && daterPatIds.Contains(lgc[i].patternId))
                                 {
-                                    sqlStr += ", datediff (quarter, 0,a" + pdic[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + ")  as _season";
-                                    sumName += ",  dateAdd (quarter, _season,0) as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                                    sqlStr += ", datediff (quarter, 0,a" + tableAliases[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + ")  as _season";
+                                    sumName += ",  dateAdd (quarter, _season,0) as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
                                     selName += " ,_season";
                                 }
                                 break;
                             case (int)Format.Month:
                                 if (daterPatIds.Contains(lgc[i].patternId) && daterPatIds.Contains(lgc[i].patternId))
                                 {
-                                    sqlStr += ", datediff (month, 0,a" + pdic[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + ")  as _month";
-                                    sumName += ",  dateAdd (month, _month,0) as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                                    sqlStr += ", datediff (month, 0,a" + tableAliases[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + ")  as _month";
+                                    sumName += ",  dateAdd (month, _month,0) as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
                                     selName += " ,_month";
                                 }
                                 break;
                             case (int)Format.Week:
                                 if (daterPatIds.Contains(lgc[i].patternId) && daterPatIds.Contains(lgc[i].patternId))
                                 {
-                                    sqlStr += ", datediff (week, 0,a" + pdic[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + ")  as _week";
-                                    sumName += ",  dateAdd (week, _week,0) as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                                    sqlStr += ", datediff (week, 0,a" + tableAliases[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + ")  as _week";
+                                    sumName += ",  dateAdd (week, _week,0) as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
                                     selName += " ,_week";
                                 }
                                 break;
                             case (int)Format.Day:
                                 if (daterPatIds.Contains(lgc[i].patternId) && daterPatIds.Contains(lgc[i].patternId))
                                 {
-                                    sqlStr += ", datediff (day, 0,a" + pdic[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + ")  as _day";
-                                    sumName += ",  dateAdd (day, _day,0) as a" + pdic[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
+                                    sqlStr += ", datediff (day, 0,a" + tableAliases[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + ")  as _day";
+                                    sumName += ",  dateAdd (day, _day,0) as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
                                     selName += " ,_day";
                                 }
                                 break;
@@ -347,23 +347,23 @@ namespace CyvaVel.WcfServer
             {
                 // Finds template pieces like "[12] = {3}": group 1 is a pattern id, group 2 an
                 // optional operator, and group 3 the placeholder number.
-                var regex1 = new System.Text.RegularExpressions.Regex(@"\[(\d+)\]\s+(=|<|>|in|like)?\s*?\{(\d+)\}");
+                var placeholderRegex = new System.Text.RegularExpressions.Regex(@"\[(\d+)\]\s+(=|<|>|in|like)?\s*?\{(\d+)\}");
 
-                var mats = regex1.Matches(jsql);
-                var matSC = new Dictionary<int, int>();
-                for (int j = 0; j < mats.Count; j++)
+                var placeholders = placeholderRegex.Matches(jsql);
+                var placeholderPatterns = new Dictionary<int, int>();
+                for (int j = 0; j < placeholders.Count; j++)
                 {
 
                     // Keyed by placeholder number, with the pattern id as value. A placeholder
                     // number used again in the template keeps one entry.
-                    matSC[Convert.ToInt32(mats[j].Groups[3].Value)] = Convert.ToInt32(mats[j].Groups[1].Value);
+                    placeholderPatterns[Convert.ToInt32(placeholders[j].Groups[3].Value)] = Convert.ToInt32(placeholders[j].Groups[1].Value);
 
                 }
                 var fids = listSC.Select(p => p.patternId).Distinct().ToList();
 
                 // For every template pattern that no search condition uses, its piece of the form
                 // "[digits] {placeholder}" is replaced with 1=1, so that clause always holds.
-                foreach (var itemId in matSC.Where(f => !fids.Contains(f.Value)).Select(k => k.Key).ToList())
+                foreach (var itemId in placeholderPatterns.Where(f => !fids.Contains(f.Value)).Select(k => k.Key).ToList())
                 {
                     jsql = Regex.Replace(jsql, "\\[\\d+\\]\\s+\\{" + itemId + "\\}", "1=1");
                 }
@@ -379,10 +379,10 @@ namespace CyvaVel.WcfServer
             // Counter for the parameter names @_p1, @_p2 and so on. It rises once per condition
             // here and is passed by ref, so helpers can raise it further and later names stay
             // unique. The join and access sections keep counting from where this loop ends.
-            int cc = 0;
+            int paramIndex = 0;
             foreach (var q in listSC)
             {
-                cc++;
+                paramIndex++;
 
                 // Each case checks that val1 has the shape its type needs before calling
                 // sqlReplace. A condition that fails the check, or a pTypeId with no case, adds no
@@ -393,7 +393,7 @@ namespace CyvaVel.WcfServer
                         //textbox search type
                         if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()))
                         {
-                            showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref cc);
+                            showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref paramIndex);
                         }
                         break;
                     case 13:
@@ -403,28 +403,28 @@ namespace CyvaVel.WcfServer
                         // Lists of integers, where a value of exactly "0" means no filter.
                         if (q.val1 != null && !(q.val1.ToString() == "0") && q.val1.ToString().IsSplitInt())
                         {
-                            showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref cc);
+                            showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref paramIndex);
                         }
                         break;
                     case 12:
 
                         if (q.val1 != null && q.val1.ToString().IsSplitGuid())
                         {
-                            showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref cc);
+                            showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref paramIndex);
                         }
                         break;
                     // Status condition: the value is bound as an integer parameter and replaces
                     // the default status>0 filter. If several appear, the last one wins.
                     case 15:
-                        parameters.Add(Service.common.MakeParaInt("@_p" + cc, q.val1));
-                        str1 = " aa.status= @_p" + cc;
+                        parameters.Add(Service.common.MakeParaInt("@_p" + paramIndex, q.val1));
+                        statusCondition = " aa.status= @_p" + paramIndex;
                         break;
                     case 5:
                     case 7:
                         {
                             if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()))
                             {
-                                showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref cc);
+                                showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref paramIndex);
                             }
 
                             break;
@@ -436,7 +436,7 @@ namespace CyvaVel.WcfServer
 
                             if (q.val1 != null && q.val1.ToString().IsSplitInt())
                             {
-                                showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref cc);
+                                showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref paramIndex);
                             }
                             break;
                         }
@@ -447,7 +447,7 @@ namespace CyvaVel.WcfServer
                             // top-level patterns have a blank val1 and stop here.
                             if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsSplitGuid())
                             {
-                                showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref cc);
+                                showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref paramIndex);
                             }
                             break;
 
@@ -457,7 +457,7 @@ namespace CyvaVel.WcfServer
 
                             if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsDouble())
                             {
-                                showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref cc);
+                                showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref paramIndex);
                             }
                             break;
 
@@ -471,7 +471,7 @@ namespace CyvaVel.WcfServer
                                 // DateTime.TryParse can parse it; dt itself is never used.
                                 if (q.val1.ToString().IsDateTIme() || (DateTime.TryParse(q.val1.ToString(), out dt)))
                                 {
-                                    showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref cc);
+                                    showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref paramIndex);
                                 }
                             }
 
@@ -485,7 +485,7 @@ namespace CyvaVel.WcfServer
                             {
                                 if (q.val1 != null)
                                 {
-                                    showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref cc);
+                                    showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref paramIndex);
                                 }
                             }
 
@@ -505,17 +505,17 @@ namespace CyvaVel.WcfServer
 
                             if (q.val2 != null)
                             {
-                                var val2 = q.val2.ToString().Split(',');
+                                var treeParts = q.val2.ToString().Split(',');
                                 // A root of 0 or less is ignored. The depth text is checked with
                                 // IsInt before it is written into the SQL.
-                                if (val2.Length > 0 && ((string)val2[0]).IsInt() && Convert.ToInt32(val2[0]) > 0)
+                                if (treeParts.Length > 0 && ((string)treeParts[0]).IsInt() && Convert.ToInt32(treeParts[0]) > 0)
                                 {
-                                    showPats = Service.common.sqlReplace(showPats, q, " aa.rootId = " + MappingId(Convert.ToInt32(val2[0]), categoryId), isJPage);
+                                    showPats = Service.common.sqlReplace(showPats, q, " aa.rootId = " + MappingId(Convert.ToInt32(treeParts[0]), categoryId), isJPage);
                                 }
 
-                                if (val2.Length > 1 && ((string)val2[1]).IsInt() )
+                                if (treeParts.Length > 1 && ((string)treeParts[1]).IsInt() )
                                 {
-                                    showPats = Service.common.sqlReplace(showPats, q, " isnull(aa.depth,0) <=" + val2[1].ToString(), isJPage);
+                                    showPats = Service.common.sqlReplace(showPats, q, " isnull(aa.depth,0) <=" + treeParts[1].ToString(), isJPage);
                                 }
                             }
 
@@ -552,21 +552,21 @@ namespace CyvaVel.WcfServer
                     var otherSCs = joinSCs.Where(p => p.joinId == jpatId).Select(p => p.sc).ToList();
 
                     // The joined item gets alias a plus its category id, such as a7. This
-                    // matches the "a" plus pdic prefix used for its columns in the select.
+                    // matches the "a" plus tableAliases prefix used for its columns in the select.
                     partjoin = partjoin + "inner join   [dbo].[CooItem] a" + jpatId.ToString() + " on jjj.joinId =  a" + jpatId.ToString() + ".ID ";
 
-                    // Handles the conditions for this category only. cc keeps rising, so their
+                    // Handles the conditions for this category only. paramIndex keeps rising, so their
                     // parameter names follow the base-table ones.
                     foreach (var q in otherSCs)
                     {
-                        cc++;
+                        paramIndex++;
                         switch (q.pTypeId)
                         {
                             case 1:
                                 //textbox search type
                                 if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()))
                                 {
-                                    showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref cc);
+                                    showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref paramIndex);
                                 }
                                 break;
                             case 13:
@@ -575,14 +575,14 @@ namespace CyvaVel.WcfServer
 
                                 if (q.val1 != null && !(q.val1.ToString() == "0") && q.val1.ToString().IsSplitInt())
                                 {
-                                    showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref cc);
+                                    showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref paramIndex);
                                 }
                                 break;
                             case 12:
 
                                 if (q.val1 != null && q.val1.ToString().IsGuid())
                                 {
-                                    showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref cc);
+                                    showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref paramIndex);
                                 }
                                 break;
                             case 15:
@@ -595,7 +595,7 @@ namespace CyvaVel.WcfServer
                                 {
                                     if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()))
                                     {
-                                        showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref cc);
+                                        showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref paramIndex);
                                     }
 
                                     break;
@@ -607,7 +607,7 @@ namespace CyvaVel.WcfServer
 
                                     if (q.val1 != null && q.val1.ToString().IsInt())
                                     {
-                                        showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref cc);
+                                        showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref paramIndex);
                                     }
                                     break;
                                 }
@@ -616,7 +616,7 @@ namespace CyvaVel.WcfServer
 
                                     if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsSplitGuid())
                                     {
-                                        showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref cc);
+                                        showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref paramIndex);
                                     }
                                     break;
 
@@ -626,7 +626,7 @@ namespace CyvaVel.WcfServer
 
                                     if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsDouble())
                                     {
-                                        showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref cc);
+                                        showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref paramIndex);
                                     }
                                     break;
 
@@ -635,7 +635,7 @@ namespace CyvaVel.WcfServer
                                 {
                                     if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsDateTIme())
                                     {
-                                        showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref cc);
+                                        showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref paramIndex);
                                     }
 
                                     break;
@@ -657,31 +657,31 @@ namespace CyvaVel.WcfServer
             {
                 // Trim removes the leading commas left by the column fragments, so the list starts
                 // with a column.
-                sqlStr = "select  " + sqlStr.Trim(',') + "  from  [dbo].[CooItem] aa " + partjoin + "  where aa.companyId=" + companyId + " and aa.categoryId=" + categoryId + " and " + str1 + showPats;
+                sqlStr = "select  " + sqlStr.Trim(',') + "  from  [dbo].[CooItem] aa " + partjoin + "  where aa.companyId=" + companyId + " and aa.categoryId=" + categoryId + " and " + statusCondition + showPats;
             }
             else
             {
                 // Without group access, an extra parenthesized block is opened and then filled
                 // from allGuserIds and browerPatIds. It is closed after both loops.
-                sqlStr = "select    " + sqlStr.Trim(',') + " from  [dbo].[CooItem] aa  " + partjoin + "  where aa.companyId=" + companyId + " and aa.categoryId=" + categoryId + " and  " + str1 + showPats+ " and ( 2=2  ";
+                sqlStr = "select    " + sqlStr.Trim(',') + " from  [dbo].[CooItem] aa  " + partjoin + "  where aa.companyId=" + companyId + " and aa.categoryId=" + categoryId + " and  " + statusCondition + showPats+ " and ( 2=2  ";
 
                 var sqlupdate = string.Empty;
                 foreach (var gd in allGuserIds)
                 {
                     // A user pattern with an index column is compared to a Guid parameter.
                     // Otherwise userSET text is matched with LIKE against the pattern's <id:
-                    // marker. Each branch adds one parameter under the next cc number.
+                    // marker. Each branch adds one parameter under the next paramIndex number.
                     if (indexMap.Keys.Contains(gd))
                     {
-                        cc++;
-                        parameters.Add(Service.common.MakeParaGuid("@_p" + cc, Guser));
-                        sqlupdate += string.IsNullOrWhiteSpace(sqlupdate) ? " aa." + indexMap[gd] + " = @_p" + cc : " or  aa." + indexMap[gd] + " = @_p" + cc;
+                        paramIndex++;
+                        parameters.Add(Service.common.MakeParaGuid("@_p" + paramIndex, Guser));
+                        sqlupdate += string.IsNullOrWhiteSpace(sqlupdate) ? " aa." + indexMap[gd] + " = @_p" + paramIndex : " or  aa." + indexMap[gd] + " = @_p" + paramIndex;
                     }
                     else
                     {
-                        cc++;
-                        parameters.Add(Service.common.MakePara2("@_p" + cc, Guser.ToString()));
-                        sqlupdate += string.IsNullOrWhiteSpace(sqlupdate) ? " aa.userSET like '%<" + gd + ":' + @_p" + cc + " + '%' " : " or   aa.userSET like '%<" + gd + ":' + @_p" + cc + " + '%' ";
+                        paramIndex++;
+                        parameters.Add(Service.common.MakePara2("@_p" + paramIndex, Guser.ToString()));
+                        sqlupdate += string.IsNullOrWhiteSpace(sqlupdate) ? " aa.userSET like '%<" + gd + ":' + @_p" + paramIndex + " + '%' " : " or   aa.userSET like '%<" + gd + ":' + @_p" + paramIndex + " + '%' ";
                     }
                 }
 
@@ -689,9 +689,9 @@ namespace CyvaVel.WcfServer
                 // another parameter.
                 foreach (var gd in browerPatIds)
                 {
-                    cc++;
-                    parameters.Add(Service.common.MakePara2("@_p" + cc, Guser.ToString()));
-                    sqlupdate += string.IsNullOrWhiteSpace(sqlupdate) ? " aa.userGroupSET like '%<" + gd+":%' + @_p" + cc + " + '%' " : " or   aa.userGroupSET like '%<" + gd + ":%' + @_p" + cc + " + '%' ";
+                    paramIndex++;
+                    parameters.Add(Service.common.MakePara2("@_p" + paramIndex, Guser.ToString()));
+                    sqlupdate += string.IsNullOrWhiteSpace(sqlupdate) ? " aa.userGroupSET like '%<" + gd+":%' + @_p" + paramIndex + " + '%' " : " or   aa.userGroupSET like '%<" + gd + ":%' + @_p" + paramIndex + " + '%' ";
                 
                 }
 
@@ -747,7 +747,7 @@ namespace CyvaVel.WcfServer
                 }
                 else
                 {
-                    sqlStr = sqlStr + "  order by a" + pdic[c] + "_" + asTableDict[c] + " desc";
+                    sqlStr = sqlStr + "  order by a" + tableAliases[c] + "_" + asTableDict[c] + " desc";
                 }
 
             }
@@ -786,7 +786,7 @@ namespace CyvaVel.WcfServer
                     // columnName is rebuilt only for entries with a pattern; case 0 reads _count
                     // and needs none.
                     if(f.patternId>0)
-                    columnName = "a" + pdic[f.patternId] + "_" + asTableDict[f.patternId];
+                    columnName = "a" + tableAliases[f.patternId] + "_" + asTableDict[f.patternId];
 
                     switch (f.pTypeId)
                     {
