@@ -47,9 +47,9 @@ namespace CyvaVel.WcfServer
             List<CooItemDTO> citemCellOld = new List<CooItemDTO>();
             foreach (CooItem c in ci)
             {
-                var ctemp = new CooItemDTO();
-                CompareDiff.CopyClassToDTO(c, ctemp);
-                citemCellOld.Add(ctemp);
+                var snapshot = new CooItemDTO();
+                CompareDiff.CopyClassToDTO(c, snapshot);
+                citemCellOld.Add(snapshot);
 
 
             }
@@ -120,16 +120,15 @@ namespace CyvaVel.WcfServer
                 // the item to the top level.
                 if (lParent[0].value != null && lParent[0].value.ToString().IsInt())
                 {
-                    var i_parentId = Convert.ToInt32(lParent[0].value);
-                    citemCell.parentId = i_parentId;
+                    citemCell.parentId = Convert.ToInt32(lParent[0].value);
                     if (citemCell.parentId == 0)//最上層了
                     {
                         //最上層要重算樹根
-                        List<CooItem> CooItemOTI = ctx.CooItems.Where(x => x.companyId == companyId && x.categoryId == citemCell.categoryId && x.rootId == citemCell.rootId && x.treeIndex < citemCell.treeIndex && (x.depth == null || (x.depth != null && x.depth <= citemCell.depth))).OrderByDescending(x => x.treeIndex).ToList();
+                        List<CooItem> itemsBefore = ctx.CooItems.Where(x => x.companyId == companyId && x.categoryId == citemCell.categoryId && x.rootId == citemCell.rootId && x.treeIndex < citemCell.treeIndex && (x.depth == null || (x.depth != null && x.depth <= citemCell.depth))).OrderByDescending(x => x.treeIndex).ToList();
                         double oldTreeIndex = 0;
-                        if (CooItemOTI.Count != 0)
+                        if (itemsBefore.Count != 0)
                         {
-                            oldTreeIndex = CooItemOTI[0].treeIndex.Value;
+                            oldTreeIndex = itemsBefore[0].treeIndex.Value;
                         }
                         double thisTreeindex = citemCell.treeIndex.Value;
                         int tRootId = citemCell.rootId.Value;
@@ -158,11 +157,11 @@ namespace CyvaVel.WcfServer
                             // Old neighbour and position are captured before the item's root and
                             // depth change, because recursiveTreeIndex needs both the old and the
                             // new placement.
-                            List<CooItem> CooItemOTI = ctx.CooItems.Where(x => x.companyId == companyId && x.categoryId == citemCell.categoryId && x.rootId == citemCell.rootId && x.treeIndex < citemCell.treeIndex && (x.depth == null || (x.depth != null && x.depth <= citemCell.depth))).OrderByDescending(x => x.treeIndex).ToList();
+                            List<CooItem> itemsBefore = ctx.CooItems.Where(x => x.companyId == companyId && x.categoryId == citemCell.categoryId && x.rootId == citemCell.rootId && x.treeIndex < citemCell.treeIndex && (x.depth == null || (x.depth != null && x.depth <= citemCell.depth))).OrderByDescending(x => x.treeIndex).ToList();
                             double oldTreeIndex = 0;
-                            if (CooItemOTI.Count != 0)
+                            if (itemsBefore.Count != 0)
                             {
-                                oldTreeIndex = CooItemOTI[0].treeIndex.Value;
+                                oldTreeIndex = itemsBefore[0].treeIndex.Value;
                             }
                             double thisTreeindex = citemCell.treeIndex.Value;
                             int tRootId = citemCell.rootId.Value;
@@ -540,12 +539,12 @@ namespace CyvaVel.WcfServer
                             pmIdsNotIn += "," + ciid.joinId.Value;
                         }
                     }
-                    var flag = false;
+                    var joinsAdded = false;
                     foreach (var mid in mids)
                     {
                         if (!midList.Any(x => x.joinId == mid))
                         {
-                            flag = true;
+                            joinsAdded = true;
 
                             var ciji = new CooItemJoin();
                             ciji.baseId = citemCell.ID;
@@ -560,7 +559,7 @@ namespace CyvaVel.WcfServer
                     }
                     // Inserts are saved right away, while deletions wait for the shared batch at
                     // the end.
-                    if (flag)
+                    if (joinsAdded)
                     {
                         ctx.Entry(citemCell).State = EntityState.Modified;
                         ctx.SaveChanges();
@@ -617,27 +616,27 @@ namespace CyvaVel.WcfServer
                 var oldNew = makeStupid2(icpList, citemCellOld, new List<CooItemDTO>(), new List<AttachmentDTO>(), new List<CooItemJoinDTO>(), icpListInt, columnMapping, everyLogId);
 
 
-                var log2 = new CooLog();
-                log2.companyId = companyId;
-                log2.itemId = citemCell.ID;
-                log2.LogTime = DateTime.Now;
-                log2.Loguser = Guser;
-                log2.Logpattern = 1;
-                log2.Logtxt = FilterNull(JsonConvert.SerializeObject(oldNew[0]));
-                log2.ctype = "Item";
-                ctx.CooLogs.Add(log2);
+                var baselineLog = new CooLog();
+                baselineLog.companyId = companyId;
+                baselineLog.itemId = citemCell.ID;
+                baselineLog.LogTime = DateTime.Now;
+                baselineLog.Loguser = Guser;
+                baselineLog.Logpattern = 1;
+                baselineLog.Logtxt = FilterNull(JsonConvert.SerializeObject(oldNew[0]));
+                baselineLog.ctype = "Item";
+                ctx.CooLogs.Add(baselineLog);
                 ctx.SaveChanges();
             }
 
 
-            var log1 = new CooLog();
-            log1.companyId = companyId;
-            log1.itemId = citemCell.ID;
-            log1.LogTime = DateTime.Now;
-            log1.Loguser = Guser;
-            log1.Logtxt = JsonConvert.SerializeObject(lLog);
-            log1.ctype = typeof(List<ItemValuePair>).ToString();
-            ctx.CooLogs.Add(log1);
+            var changeLog = new CooLog();
+            changeLog.companyId = companyId;
+            changeLog.itemId = citemCell.ID;
+            changeLog.LogTime = DateTime.Now;
+            changeLog.Loguser = Guser;
+            changeLog.Logtxt = JsonConvert.SerializeObject(lLog);
+            changeLog.ctype = typeof(List<ItemValuePair>).ToString();
+            ctx.CooLogs.Add(changeLog);
             ctx.SaveChanges();
 
 
