@@ -264,147 +264,138 @@ namespace CyvaVel.WcfServer
                 var item = ctx.CooItems.Where(x => x.indexId == i.itemId && x.categoryId == cateId && x.companyId == companyId).ToList();
                 if (item.Count != 0)
                 {
-                    CooItem t = null;
-                    t = item[0];
+                    CooItem record = item[0];
 
-                    if (i.list.Any(x => x.ptyeId == 5))//字符串
+                    if (i.list.Any(x => x.ptyeId == (int)PageTypeType.txt))//字符串
                     {
-                        var strqueryies = i.list.Where(x => x.ptyeId == 5).ToList();
+                        var strqueryies = i.list.Where(x => x.ptyeId == (int)PageTypeType.txt).ToList();
                         for (var n = 0; n < strqueryies.Count; n++)
                         {
                             var update = new StringBuilder();
-                            update = new StringBuilder();
-                            update.AppendFormat("<{0}:{1}/>", strqueryies[n].patternId, cs.NullToString((object)strqueryies[n].value).ProtectSpecChar());
+                            update.AppendFormat("<{0}:{1}/>", strqueryies[n].patternId, cs.NullToString(strqueryies[n].value).ProtectSpecChar());
                             // Same first-tag-or-append rule as the SQL version, done in .NET with
                             // case-insensitive matching.
-                            t.stringSET = Regex.Replace(t.stringSET, "(?<!<" + strqueryies[n].patternId + ":[^>]*/>.*)(<" + "" + strqueryies[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                            record.stringSET = Regex.Replace(record.stringSET, "(?<!<" + strqueryies[n].patternId + ":[^>]*/>.*)(<" + "" + strqueryies[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
                         }
                     }
 
-                    if (i.list.Any(x => x.ptyeId == 7))//富文本
+                    if (i.list.Any(x => x.ptyeId == (int)PageTypeType.wikiTxt))//富文本
                     {
-                        var strqueryies = i.list.Where(x => x.ptyeId == 7).ToList();
+                        var strqueryies = i.list.Where(x => x.ptyeId == (int)PageTypeType.wikiTxt).ToList();
                         for (var n = 0; n < strqueryies.Count; n++)
                         {
                             var update = new StringBuilder();
-                            update = new StringBuilder();
-                            update.AppendFormat("<{0}:{1}/>", strqueryies[n].patternId, cs.NullToString((object)strqueryies[n].value).ProtectSpecChar());
-                            t.wikiSET = Regex.Replace(t.wikiSET, "(?<!<" + strqueryies[n].patternId + ":[^>]*/>.*)(<" + "" + strqueryies[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                            update.AppendFormat("<{0}:{1}/>", strqueryies[n].patternId, cs.NullToString(strqueryies[n].value).ProtectSpecChar());
+                            record.wikiSET = Regex.Replace(record.wikiSET, "(?<!<" + strqueryies[n].patternId + ":[^>]*/>.*)(<" + "" + strqueryies[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
                         }
                     }
-                    if (i.list.Any(x => x.ptyeId == 13))//workflow
+                    if (i.list.Any(x => x.ptyeId == (int)PageTypeType.select))//workflow
                     {
-                        var strqueryies = i.list.Where(x => x.ptyeId == 13).ToList();
+                        var strqueryies = i.list.Where(x => x.ptyeId == (int)PageTypeType.select).ToList();
 
                         // Only the first workflow entry is used; any later workflow entries for
                         // the same record are ignored.
-                        if (strqueryies[0].value != null && ((object)strqueryies[0].value).ToString().IsInt())
+                        if (strqueryies[0].value != null && strqueryies[0].value.ToString().IsInt())
                         {
-                            t.workflowId = Convert.ToInt32(strqueryies[0].value);
+                            record.workflowId = Convert.ToInt32(strqueryies[0].value);
                         }
                     }
 
-                    if (i.list.Any(x => x.ptyeId == 1))//bool
+                    if (i.list.Any(x => x.ptyeId == (int)PageTypeType.boolean))//bool
                     {
-                        var strqueryies = i.list.Where(x => x.ptyeId == 1).ToList();
+                        var strqueryies = i.list.Where(x => x.ptyeId == (int)PageTypeType.boolean).ToList();
                         for (var n = 0; n < strqueryies.Count; n++)
                         {
                             var update = new StringBuilder();
-                            update = new StringBuilder();
                             update.AppendFormat("<{0}:{1}/>", strqueryies[n].patternId, strqueryies[n].value);
-                            t.boolSET = Regex.Replace(t.boolSET, "(?<!<" + strqueryies[n].patternId + ":[^>]*/>.*)(<" + "" + strqueryies[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                            record.boolSET = Regex.Replace(record.boolSET, "(?<!<" + strqueryies[n].patternId + ":[^>]*/>.*)(<" + "" + strqueryies[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
                         }
                     }
 
-                    if (i.list.Any(x => x.ptyeId == 17))//17 //Tag
+                    if (i.list.Any(x => x.ptyeId == (int)PageTypeType.tag))//17 //Tag
                     {
-                        var strqueryies = i.list.Where(x => x.ptyeId == 17).ToList();
+                        var strqueryies = i.list.Where(x => x.ptyeId == (int)PageTypeType.tag).ToList();
                         for (var n = 0; n < strqueryies.Count; n++)
                         {
                             var update = new StringBuilder();
-                            update = new StringBuilder();
                             update.AppendFormat("<{0}:{1}/>", strqueryies[n].patternId, strqueryies[n].value);
-                            t.tagSET = Regex.Replace(t.tagSET, "(?<!<" + strqueryies[n].patternId + ":[^>]*/>.*)(<" + "" + strqueryies[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                            record.tagSET = Regex.Replace(record.tagSET, "(?<!<" + strqueryies[n].patternId + ":[^>]*/>.*)(<" + "" + strqueryies[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
                         }
                     }
-                    if (i.list.Any(x => x.ptyeId == 19))//19 //userGroupSET
+                    if (i.list.Any(x => x.ptyeId == (int)PageTypeType.dTag))//19 //userGroupSET
                     {
-                        var strqueryies = i.list.Where(x => x.ptyeId == 19).ToList();
+                        var strqueryies = i.list.Where(x => x.ptyeId == (int)PageTypeType.dTag).ToList();
                         for (var n = 0; n < strqueryies.Count; n++)
                         {
                             var update = new StringBuilder();
-                            update = new StringBuilder();
                             update.AppendFormat("<{0}:{1}/>", strqueryies[n].patternId, strqueryies[n].value);
-                            t.userGroupSET = Regex.Replace(t.userGroupSET, "(?<!<" + strqueryies[n].patternId + ":[^>]*/>.*)(<" + "" + strqueryies[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                            record.userGroupSET = Regex.Replace(record.userGroupSET, "(?<!<" + strqueryies[n].patternId + ":[^>]*/>.*)(<" + "" + strqueryies[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
                         }
                     }
-                    if (i.list.Any(x => x.ptyeId == 20))//20 //statGroup
+                    if (i.list.Any(x => x.ptyeId == (int)PageTypeType.gTag))//20 //statGroup
                     {
-                        var strqueryies = i.list.Where(x => x.ptyeId == 20).ToList();
+                        var strqueryies = i.list.Where(x => x.ptyeId == (int)PageTypeType.gTag).ToList();
                         for (var n = 0; n < strqueryies.Count; n++)
                         {
                             var update = new StringBuilder();
-                            update = new StringBuilder();
                             update.AppendFormat("<{0}:{1}/>", strqueryies[n].patternId, strqueryies[n].value);
                             // Type 20 values are written into tagSET here, while the bulk column
                             // switch names statGroupSET for 20.
-                            t.tagSET = Regex.Replace(t.tagSET, "(?<!<" + strqueryies[n].patternId + ":[^>]*/>.*)(<" + "" + strqueryies[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                            record.tagSET = Regex.Replace(record.tagSET, "(?<!<" + strqueryies[n].patternId + ":[^>]*/>.*)(<" + "" + strqueryies[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
                         }
                     }
 
-                    if (i.list.Any(x => x.ptyeId == 2 || x.ptyeId == 3))//整数
+                    if (i.list.Any(x => x.ptyeId == (int)PageTypeType.intt || x.ptyeId == (int)PageTypeType.slider))//整数
                     {
-                        var queries = i.list.Where(x => x.ptyeId == 2 || x.ptyeId == 3).ToList();
+                        var queries = i.list.Where(x => x.ptyeId == (int)PageTypeType.intt || x.ptyeId == (int)PageTypeType.slider).ToList();
 
                         foreach (var q in queries)
                         {
-                            if (((object)q.value) != null && ((object)q.value).ToString().IsInt())
+                            if (q.value != null && q.value.ToString().IsInt())
                             {
                                 if (ints.Contains(q.patternId))
                                 {
                                     // The property is named by sortDic, and the value, which IsInt
                                     // passed on its string form, is assigned as an int by reflection.
-                                    t.GetType().GetProperty(sortDic[q.patternId]).SetValue(t, Convert.ToInt32(q.value), null);
+                                    record.GetType().GetProperty(sortDic[q.patternId]).SetValue(record, Convert.ToInt32(q.value), null);
                                 }
                                 else
                                 {
                                     var update = new StringBuilder();
-                                    update = new StringBuilder();
                                     update.AppendFormat("<{0}:{1}/>", q.patternId, q.value);
-                                    t.intSET = Regex.Replace(t.intSET, "(?<!<" + q.patternId + ":[^>]*/>.*)(<" + "" + q.patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                                    record.intSET = Regex.Replace(record.intSET, "(?<!<" + q.patternId + ":[^>]*/>.*)(<" + "" + q.patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
 
                                 }
                             }
                         }
                     }
 
-                    if (i.list.Any(x => x.ptyeId == 4))//double
+                    if (i.list.Any(x => x.ptyeId == (int)PageTypeType.num))//double
                     {
-                        var queries = i.list.Where(x => x.ptyeId == 4).ToList();
+                        var queries = i.list.Where(x => x.ptyeId == (int)PageTypeType.num).ToList();
 
                         foreach (var q in queries)
                         {
-                            if (((object)q.value) != null && ((object)q.value).ToString().IsDouble())
+                            if (q.value != null && q.value.ToString().IsDouble())
                             {
                                 if (ints.Contains(q.patternId))
                                 {
-                                    t.GetType().GetProperty(sortDic[q.patternId]).SetValue(t, Convert.ToDecimal(q.value), null);
+                                    record.GetType().GetProperty(sortDic[q.patternId]).SetValue(record, Convert.ToDecimal(q.value), null);
                                 }
                                 else
                                 {
                                     var update = new StringBuilder();
-                                    update = new StringBuilder();
                                     update.AppendFormat("<{0}:{1}/>", q.patternId, q.value);
-                                    t.floatSET = Regex.Replace(t.floatSET, "(?<!<" + q.patternId + ":[^>]*/>.*)(<" + "" + q.patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                                    record.floatSET = Regex.Replace(record.floatSET, "(?<!<" + q.patternId + ":[^>]*/>.*)(<" + "" + q.patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
 
                                 }
                             }
                         }
                     }
 
-                    if (i.list.Any(x => x.ptyeId == 6))//datetime
+                    if (i.list.Any(x => x.ptyeId == (int)PageTypeType.dt))//datetime
                     {
-                        var queries = i.list.Where(x => x.ptyeId == 6).ToList();
+                        var queries = i.list.Where(x => x.ptyeId == (int)PageTypeType.dt).ToList();
                         foreach (var q in queries)
                         {
                             DateTime time;
@@ -413,52 +404,50 @@ namespace CyvaVel.WcfServer
                             // A value passes when IsDateTIme accepts it or DateTime.TryParse does.
                             // A null value skips both checks and is then ignored by the null test
                             // below, so a null date is never written.
-                            if (((object)q.value) != null && !((object)q.value).ToString().IsDateTIme())
+                            if (q.value != null && !q.value.ToString().IsDateTIme())
                             {
-                                if (!DateTime.TryParse(((object)q.value).ToString(), out time))
+                                if (!DateTime.TryParse(q.value.ToString(), out time))
                                 {
                                     continue;
                                 }
                             }
 
-                            if (((object)q.value) != null)
+                            if (q.value != null)
                             {
                                 if (ints.Contains(q.patternId))
                                 {
                                     // Convert.ToDateTime uses the server's current culture, so the
                                     // stored date depends on that culture for strings such as
                                     // "03/04/2020".
-                                    t.GetType().GetProperty(sortDic[q.patternId]).SetValue(t, Convert.ToDateTime(q.value), null);
+                                    record.GetType().GetProperty(sortDic[q.patternId]).SetValue(record, Convert.ToDateTime(q.value), null);
                                 }
                                 else
                                 {
                                     var update = new StringBuilder();
-                                    update = new StringBuilder();
                                     update.AppendFormat("<{0}:{1}/>", q.patternId, q.value);
-                                    t.datetimeSET = Regex.Replace(t.datetimeSET, "(?<!<" + q.patternId + ":[^>]*/>.*)(<" + "" + q.patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                                    record.datetimeSET = Regex.Replace(record.datetimeSET, "(?<!<" + q.patternId + ":[^>]*/>.*)(<" + "" + q.patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
 
                                 }
                             }
                         }
                     }
 
-                    if (i.list.Any(x => x.ptyeId == 12))//user
+                    if (i.list.Any(x => x.ptyeId == (int)PageTypeType.user))//user
                     {
-                        var queries = i.list.Where(x => x.ptyeId == 12).ToList();
+                        var queries = i.list.Where(x => x.ptyeId == (int)PageTypeType.user).ToList();
                         foreach (var q in queries)
                         {
-                            if (((object)q.value) != null && ((object)q.value).ToString().IsGuid())
+                            if (q.value != null && q.value.ToString().IsGuid())
                             {
                                 if (ints.Contains(q.patternId))
                                 {
-                                    t.GetType().GetProperty(sortDic[q.patternId]).SetValue(t, new Guid(((object)q.value).ToString()), null);
+                                    record.GetType().GetProperty(sortDic[q.patternId]).SetValue(record, new Guid(q.value.ToString()), null);
                                 }
                                 else
                                 {
                                     var update = new StringBuilder();
-                                    update = new StringBuilder();
                                     update.AppendFormat("<{0}:{1}/>", q.patternId, q.value);
-                                    t.userSET = Regex.Replace(t.userSET, "(?<!<" + q.patternId + ":[^>]*/>.*)(<" + "" + q.patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                                    record.userSET = Regex.Replace(record.userSET, "(?<!<" + q.patternId + ":[^>]*/>.*)(<" + "" + q.patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
 
                                 }
                             }
@@ -467,7 +456,7 @@ namespace CyvaVel.WcfServer
                     // Marking the whole entity Modified makes Entity Framework write every column,
                     // not only the ones changed above. SaveChanges runs once per record, so a
                     // failure partway leaves earlier records saved.
-                    ctx.Entry(t).State = System.Data.Entity.EntityState.Modified;
+                    ctx.Entry(record).State = System.Data.Entity.EntityState.Modified;
                     ctx.SaveChanges();
                     // str is never assigned after its initialization, so this extra SQL never
                     // runs.
