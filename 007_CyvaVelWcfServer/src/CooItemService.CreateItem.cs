@@ -39,21 +39,21 @@ namespace CyvaVel.WcfServer
                     string tag = "<" + v.patternId + ":" + s.ProtectSpecChar() + "/>";
                     switch (v.ptyeId)
                     {
-                        case 1: ci.boolSET += tag; break;
-                        case 2: case 3: ci.intSET += tag; break;
-                        case 4: ci.floatSET += tag; break;
-                        case 6: ci.datetimeSET += tag; break;
-                        case 7: ci.wikiSET += tag; break;
-                        case 10: case 11: ci.attachmentSET += tag; break;
-                        case 12: ci.userSET += tag; break;
-                        case 13: ci.workflowId = Convert.ToInt32(s); break;
+                        case (int)PageTypeType.boolean: ci.boolSET += tag; break;
+                        case (int)PageTypeType.intt: case (int)PageTypeType.slider: ci.intSET += tag; break;
+                        case (int)PageTypeType.num: ci.floatSET += tag; break;
+                        case (int)PageTypeType.dt: ci.datetimeSET += tag; break;
+                        case (int)PageTypeType.wikiTxt: ci.wikiSET += tag; break;
+                        case (int)PageTypeType.media: case 11: ci.attachmentSET += tag; break;
+                        case (int)PageTypeType.user: ci.userSET += tag; break;
+                        case (int)PageTypeType.select: ci.workflowId = Convert.ToInt32(s); break;
                         case 15: ci.status = Convert.ToInt32(s); break;
                         case 16: ci.indexId = Convert.ToInt32(s); break;
-                        case 17: ci.tagSET += tag; break;
-                        case 18: ci.parentId = MappingId(Convert.ToInt32(s), cateId); break;
-                        case 19: ci.userGroupSET += tag; break;
-                        case 20: ci.statGroupSET += tag; break;
-                        case 21: ci.isPublic = Convert.ToBoolean(s); break;
+                        case (int)PageTypeType.tag: ci.tagSET += tag; break;
+                        case (int)PageTypeType.parent: ci.parentId = MappingId(Convert.ToInt32(s), cateId); break;
+                        case (int)PageTypeType.dTag: ci.userGroupSET += tag; break;
+                        case (int)PageTypeType.gTag: ci.statGroupSET += tag; break;
+                        case (int)PageTypeType.vip: ci.isPublic = Convert.ToBoolean(s); break;
                         default: ci.stringSET += tag; break;
                     }
                 }
