@@ -113,8 +113,8 @@ namespace CyvaVel.WcfServer.ServerCore.Service
             // Accepts only braces, brackets, parentheses, the words and/or (any case), digits and
             // whitespace, so "(1 and 2) or 3" passes and "1 and x" fails. The + needs at least one
             // character, so an empty string returns false; a null string makes IsMatch throw.
-            Regex rx3 = new Regex("^(\\{|\\}|\\[|\\]|\\(|\\)|and|or|\\d|\\s)+$", RegexOptions.IgnoreCase);
-            return rx3.IsMatch(s);
+            Regex whitelist = new Regex("^(\\{|\\}|\\[|\\]|\\(|\\)|and|or|\\d|\\s)+$", RegexOptions.IgnoreCase);
+            return whitelist.IsMatch(s);
         }
 
         /// <summary>
@@ -149,8 +149,8 @@ namespace CyvaVel.WcfServer.ServerCore.Service
             // Whitelist for what remains: aggregate names, arithmetic operators, commas,
             // parentheses, aN.data column references, numbers, CASE keywords, "as" and single
             // quotes. Any other character makes the expression invalid.
-            Regex rx3 = new Regex(@"^(sum|avg|max|min|\/|\*|\+|-|,|\(|\)|a\d+\.data|\s|\d+(\.\d+)?|case|when|in|then|else|end|as|')+$", RegexOptions.IgnoreCase);
-            if (!rx3.IsMatch(instr))
+            Regex whitelist = new Regex(@"^(sum|avg|max|min|\/|\*|\+|-|,|\(|\)|a\d+\.data|\s|\d+(\.\d+)?|case|when|in|then|else|end|as|')+$", RegexOptions.IgnoreCase);
+            if (!whitelist.IsMatch(instr))
             {
                 return false;
             }
@@ -167,7 +167,7 @@ namespace CyvaVel.WcfServer.ServerCore.Service
         /// <returns>替换后字符串</returns>
         public static   string sqlReplace( string whereSTR, SearchCondition sc, string rep, bool formatEnable)
         {
-            string b = string.Empty;
+            string result = string.Empty;
          
             switch (sc.pTypeId)
             {
@@ -182,15 +182,15 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         switch (sc.operation)
                         {
                             case 1:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= 1");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= 1");
                                 break;
                             case 4:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "< 1");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "< 1");
                                 break;
                             default:
                                 // Operations a branch does not handle become the always-true
                                 // "1=1", so the surrounding boolean expression stays valid.
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                 break;
                         }
                         break;
@@ -205,13 +205,13 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         {
                             case 1:
                             case 5:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= 1");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= 1");
                                 break;
                             case 4:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "< 1");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "< 1");
                                 break;
                             default:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                 break;
                         }
                         break;
@@ -224,11 +224,11 @@ namespace CyvaVel.WcfServer.ServerCore.Service
 
                         if (sc.operation == 1 || sc.operation == 6)
                         {
-                            b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= 1");
+                            result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= 1");
                         }
                         else
                         {
-                            b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                            result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                         }
                         break;
                     }
@@ -242,27 +242,27 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                              case 1://=
                                  if (!formatEnable)
                                      return whereSTR + " and " + rep + " =   " + SqlValue(sc.val1.ToString());
-                                 b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= " + SqlValue(sc.val1.ToString()));
+                                 result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= " + SqlValue(sc.val1.ToString()));
                                  break;
                             case 2://<
                                  if (!formatEnable)
                                      return whereSTR + " and " + rep + " <   " + SqlValue(sc.val1.ToString());
-                                 b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " < " + SqlValue(sc.val1.ToString()));
+                                 result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " < " + SqlValue(sc.val1.ToString()));
                                  break;
                             case 3://>
                                  if (!formatEnable)
                                      return whereSTR + " and " + rep + " >   " + SqlValue(sc.val1.ToString());
-                                 b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " > " + SqlValue(sc.val1.ToString()));
+                                 result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " > " + SqlValue(sc.val1.ToString()));
                                  break;
                              case 7://>=
                                  if (!formatEnable)
                                      return whereSTR + " and " + rep + " >=   " + SqlValue(sc.val1.ToString());
-                                 b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " >= " + SqlValue(sc.val1.ToString()));
+                                 result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " >= " + SqlValue(sc.val1.ToString()));
                                  break;
                             case 8://<=
                                  if (!formatEnable)
                                      return whereSTR + " and " + rep + " <=   " + SqlValue(sc.val1.ToString());
-                                 b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " <= " + SqlValue(sc.val1.ToString()));
+                                 result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " <= " + SqlValue(sc.val1.ToString()));
                                  break;
                              case 5://in
                                  if (!formatEnable)
@@ -274,14 +274,14 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                  {
                                      if (sc.pTypeId == EnumPatternType.IndexType)
                                      {
-                                         b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " in (" + SqlValueList(sc.val1.ToString()) + ")");
+                                         result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " in (" + SqlValueList(sc.val1.ToString()) + ")");
                                          break;
                                      }
                                  }
-                                 b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                 result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                  break;
                              default:
-                                 b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                 result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                  break;
                          }
                         break;
@@ -293,7 +293,7 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         if (!formatEnable)
                             return whereSTR + " and " + rep + " = 1 ";
 
-                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= 1");
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= 1");
                         break;
                     }
                 case EnumPatternType.WorkFlowType://工作流类型
@@ -303,19 +303,19 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                             return whereSTR + " and " + rep;
                         // rep is inserted as a complete condition, with no operator or value
                         // added.
-                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep); 
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep); 
                         break;
                     }
                 case   EnumPatternType.LikeType ://模糊类型
                     {
                           if (!formatEnable)
                             return whereSTR + " and " + rep  +" = " +SqlValue(sc.val1.ToString ());
-                          b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " = " + SqlValue(sc.val1.ToString()));
+                          result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " = " + SqlValue(sc.val1.ToString()));
                         break;
                     }
 
             }
-            return b;
+            return result;
         
         }
 
@@ -331,14 +331,14 @@ namespace CyvaVel.WcfServer.ServerCore.Service
         /// <param name="k">第几个模型</param>
         /// <param name="formatEnable">是否格式化</param>
         /// <param name="parameters">参数</param>
-        /// <param name="u">参数编号</param>
+        /// <param name="paramIndex">参数编号</param>
         /// <returns>替换后字符串</returns>
-        public static   string sqlReplace3( List<int> extColumns, Dictionary<int, string> dc, string whereSTR, SearchCondition sc, CooItemPatternDTO pat,int k, bool formatEnable, ref  List<SqlParameter> parameters,ref int u)
+        public static   string sqlReplace3( List<int> extColumns, Dictionary<int, string> dc, string whereSTR, SearchCondition sc, CooItemPatternDTO pat,int k, bool formatEnable, ref  List<SqlParameter> parameters,ref int paramIndex)
         {
 
             string c = pat.categoryId.ToString();
             StringBuilder sb = new StringBuilder();
-            string b = string.Empty;
+            string result = string.Empty;
           
             switch (sc.pTypeId)
             {
@@ -350,22 +350,22 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         // value 3 the pattern is "%<12:3/>%", a LIKE match for that exact entry.
                         sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
                         // Added before the operation switch, so operations that yield "1=1" still
-                        // leave @_p{u} in the list, unused.
-                        parameters.Add(MakePara2( "@_p" +u,sb.ToString() ));
+                        // leave @_p{paramIndex} in the list, unused.
+                        parameters.Add(MakePara2( "@_p" +paramIndex,sb.ToString() ));
                         if (!formatEnable)
-                            return whereSTR + " and  a" + c + ".boolSET like @_p"+u + " ";
+                            return whereSTR + " and  a" + c + ".boolSET like @_p"+paramIndex + " ";
                    
                         switch (sc.operation)
                         {
                             case 1:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".boolSET like @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".boolSET like @_p" + paramIndex + " ");
                                 break;
                             case 4:
                                 // Operation 4 negates the same LIKE pattern.
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".boolSET not like @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".boolSET not like @_p" + paramIndex + " ");
                                 break;
                             default:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                 break;
                         }
                         break;
@@ -382,7 +382,7 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         if (!formatEnable)
                             return whereSTR + " and  a" + c + ".isPublic = " + t + " ";
                         
-                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".isPublic = " + t);
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".isPublic = " + t);
                         break;
                     }
                 case EnumPatternType.IntType://整数
@@ -396,78 +396,78 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                             // parameter is skipped here.
                             if (sc.val1.ToString().IsInt() && sc.operation != 5)
                             {
-                                parameters.Add(MakeParaInt("@_p"+u, sc.val1));
+                                parameters.Add(MakeParaInt("@_p"+paramIndex, sc.val1));
                             }
 
                             switch (sc.operation)
                             {
                                 case 1:
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ");
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ");
                                     break;
                                 case 2://<
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " < @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " < @_p" + u + " ");
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " < @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " < @_p" + paramIndex + " ");
                                     break;
                                 case 3://>
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " > @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " > @_p" + u + " ");
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " > @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " > @_p" + paramIndex + " ");
                                     break;
                                 case 4:
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ");
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ");
                                     break;
                                  
 
                                 case 7://>=
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " >= @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " >= @_p" + u + " ");
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " >= @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " >= @_p" + paramIndex + " ");
                                     break;
 
                                 case 8://<=
                                     if (!formatEnable)
-                                        return whereSTR + " and  a" + c + "." + dc[sc.patternId] + " <= @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <= @_p" + u + " ");
+                                        return whereSTR + " and  a" + c + "." + dc[sc.patternId] + " <= @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <= @_p" + paramIndex + " ");
                                     break;
 
                                 case 5:
                                     {
-                                        // Each item gets its own @_p{u} and u is advanced, leaving
-                                        // u one past the last name used. For "4,7" with u=10 the
-                                        // result is "in ( @_p10, @_p11)" and u ends at 11.
+                                        // Each item gets its own @_p{paramIndex} and paramIndex is advanced, leaving
+                                        // paramIndex one past the last name used. For "4,7" with paramIndex=10 the
+                                        // result is "in ( @_p10, @_p11)" and paramIndex ends at 11.
                                         // MakeParaInt receives the raw string items.
                                         string[] ss = sc.val1.ToString().Split(',');
                                         string s2 = string.Empty;
                                         foreach (string s in ss)
                                         {
-                                            parameters.Add(MakeParaInt("@_p"+u, s));
-                                            s2 = s2 + " @_p"+u+",";
-                                            u = u + 1;
+                                            parameters.Add(MakeParaInt("@_p"+paramIndex, s));
+                                            s2 = s2 + " @_p"+paramIndex+",";
+                                            paramIndex = paramIndex + 1;
                                         }
                                         if (!formatEnable)
                                             return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + s2.Trim(new char[] { ',' }) + ")";
 
-                                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + s2.Trim(new char[] { ',' }) + ")");
+                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + s2.Trim(new char[] { ',' }) + ")");
 
                                     }
                                   
                                     break;
                                 default:
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                     break;
                             }
                             break;
                         }
 
-                        parameters.Add(MakeParaInt("@_p" + u,sc.val1));
-                        // The ref parameter u cannot be captured by the lambdas below, so its
+                        parameters.Add(MakeParaInt("@_p" + paramIndex,sc.val1));
+                        // The ref parameter paramIndex cannot be captured by the lambdas below, so its
                         // value is copied into a local first.
-                        int u2 = u;
+                        int u2 = paramIndex;
                         switch (sc.operation)
                         {
                             case 1:
@@ -475,51 +475,51 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     // Replaces the int parameter just added with a string LIKE
                                     // pattern under the same name.
                                     parameters.RemoveAll(x => x.ParameterName == "@_p" + u2);
-                                    parameters.Add(MakePara2("@_p" + u, "%<" + sc.patternId + ":" + sc.val1.ToString() + "/>%"));
+                                    parameters.Add(MakePara2("@_p" + paramIndex, "%<" + sc.patternId + ":" + sc.val1.ToString() + "/>%"));
 
                                     if (!formatEnable)
-                                        return whereSTR + " and  a" + c + ".intSET  like @_p" + u + "  ";
+                                        return whereSTR + " and  a" + c + ".intSET  like @_p" + paramIndex + "  ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  a" + c + ".intSET  like @_p" + u + "  ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  a" + c + ".intSET  like @_p" + paramIndex + "  ");
                                     break;
 
                                 }
                             case 2://小于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )"+" < @_p" + u + " ";
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )"+" < @_p" + paramIndex + " ";
                               
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "< @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "< @_p" + paramIndex + " ");
                     
                                 break;
                             case 3://大于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" +"> @_p" + u + " ";
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" +"> @_p" + paramIndex + " ";
                          
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) > @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) > @_p" + paramIndex + " ");
                        
                                 break;
                             case 4:
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "<> @_p" + u + " ";
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "<> @_p" + paramIndex + " ";
                            
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}",
-                                    "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "<> @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}",
+                                    "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "<> @_p" + paramIndex + " ");
                             
                                 break;
                           
                             case 7://大于等于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + ">= @_p" + u + " ";
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + ">= @_p" + paramIndex + " ";
                                 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + ">= @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + ">= @_p" + paramIndex + " ");
                         
                                 break;
 
                             case 8://小于等于
                                 if (!formatEnable)
-                                    return whereSTR + " and    Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+'))" + " <= @_p" + u + " ";
+                                    return whereSTR + " and    Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+'))" + " <= @_p" + paramIndex + " ";
                       
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "<= @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "<= @_p" + paramIndex + " ");
                     
                                 break;
                           
@@ -531,16 +531,16 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     string s2 = sc.val1.ToString().Replace(",", "|");
                                     sb = new StringBuilder();
                                     sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, s2);
-                                    parameters.Add(MakePara2("@_p" + u, sb.ToString ()));
+                                    parameters.Add(MakePara2("@_p" + paramIndex, sb.ToString ()));
                                     if (!formatEnable)
-                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](a" + c + ".intSET,@_p" + u + " ,1) = 1 ";
+                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](a" + c + ".intSET,@_p" + paramIndex + " ,1) = 1 ";
                             
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](a" + c + ".intSET,@_p" + u + " ,1) = 1 ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](a" + c + ".intSET,@_p" + paramIndex + " ,1) = 1 ");
 
                                     break;
                                 }
                             default:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                 break;
                         }
 
@@ -557,51 +557,51 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                             // in sc.val1.
                             if (sc.pTypeId == EnumPatternType.SimpleFloatType)
                             {
-                                parameters.Add(MakeParaDecimal("@_p"+u, sc.val1));
+                                parameters.Add(MakeParaDecimal("@_p"+paramIndex, sc.val1));
                             }
                             else
                             {
-                                parameters.Add(MakeParaDateTime("@_p"+u, sc.val1));
+                                parameters.Add(MakeParaDateTime("@_p"+paramIndex, sc.val1));
 
                             }
                             switch (sc.operation)
                             {
                                 case 1:
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ");
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ");
                                     break;
                                 case 2://<
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " < @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " < @_p" + u + " ");
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " < @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " < @_p" + paramIndex + " ");
                                     break;
                                 case 3://>
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " > @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " > @_p" + u + " ");
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " > @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " > @_p" + paramIndex + " ");
                                     break;
                                 case 4:
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ");
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ");
                                     break;
                                 
 
                                 case 7://大于等于
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " >= @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " >= @_p" + u + " ");
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " >= @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " >= @_p" + paramIndex + " ");
                                     break;
 
                                 case 8://小于等于
                                     if (!formatEnable)
-                                        return whereSTR + " and  a" + c + "." + dc[sc.patternId] + " <= @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <= @_p" + u + " ");
+                                        return whereSTR + " and  a" + c + "." + dc[sc.patternId] + " <= @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <= @_p" + paramIndex + " ");
                                     break;
 
                                 default:
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                     break;
                             }
                             break;
@@ -622,54 +622,54 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         }
                         if (sc.pTypeId == EnumPatternType.SimpleFloatType)
                         {
-                            parameters.Add(MakeParaDecimal("@_p"+u, sc.val1));
+                            parameters.Add(MakeParaDecimal("@_p"+paramIndex, sc.val1));
                         }
                         else
                         {
-                            parameters.Add(MakeParaDateTime("@_p"+u, sc.val1));
+                            parameters.Add(MakeParaDateTime("@_p"+paramIndex, sc.val1));
                           
                         }
                         switch (sc.operation)
                         {
                             case 1:
                                 if (!formatEnable)
-                                    return whereSTR + " and    Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + u + " ";
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + u + " ");
+                                    return whereSTR + " and    Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + paramIndex + " ";
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + paramIndex + " ");
                                 break;
                             case 2://小于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "< @_p" + u + " ";
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) < @_p" + u + " ");
+                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "< @_p" + paramIndex + " ";
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) < @_p" + paramIndex + " ");
                                 break;
                             case 3://大于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "> @_p" + u + " ";
+                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "> @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) > @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) > @_p" + paramIndex + " ");
                                 break;
                             case 4://不等于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<> @_p" + u + " ";
+                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<> @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}",
-                                    "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<> @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}",
+                                    "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<> @_p" + paramIndex + " ");
                                 break;
                               
                             case 7://大于等于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + ">= @_p" + u + " ";
+                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + ">= @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_"+g+"](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) >= @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_"+g+"](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) >= @_p" + paramIndex + " ");
                                 break;
 
                             case 8://小于等于
                                 if (!formatEnable)
-                                    return whereSTR + " and    Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<= @_p" + u + " ";
+                                    return whereSTR + " and    Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<= @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <= @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <= @_p" + paramIndex + " ");
                                 break;
                             default:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                 break;
                         }
                         break;
@@ -683,22 +683,22 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                             // the operation is not a list.
                             if (sc.val1.ToString().IsGuid() && sc.operation != 5)
                             {
-                                parameters.Add( MakeParaGuid("@_p"+u, new Guid(sc.val1.ToString())));
+                                parameters.Add( MakeParaGuid("@_p"+paramIndex, new Guid(sc.val1.ToString())));
                             }
                             switch (sc.operation)
                             {
                                 case 1:
 
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ");
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ");
                                     
                                     break;
                               
                                 case 4:
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ");
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ");
                                     break;
                                
                                
@@ -711,20 +711,20 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                             // new Guid throws FormatException for any item that is
                                             // not a GUID, including an empty item from a trailing
                                             // comma.
-                                            parameters.Add(MakeParaGuid("@_p"+u,    new Guid( s)));
-                                            s2 = s2 + " @_p"+u+",";
-                                            u = u + 1;
+                                            parameters.Add(MakeParaGuid("@_p"+paramIndex,    new Guid( s)));
+                                            s2 = s2 + " @_p"+paramIndex+",";
+                                            paramIndex = paramIndex + 1;
                                         }
                                         if (!formatEnable)
                                             return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + s2.Trim(new char[] { ',' }) + ")";
 
-                                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + s2.Trim(new char[] { ',' }) + ")");
+                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + s2.Trim(new char[] { ',' }) + ")");
 
                                     }
                                   
                                     break;
                                 default:
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                     break;
                             }
                             break;
@@ -734,17 +734,17 @@ namespace CyvaVel.WcfServer.ServerCore.Service
 
                         string e = "a" + c + ".userSET";
                         string e2 = "uniqueidentifier";
-                        parameters.Add(MakeParaGuid("@_p"+u, sc.val1));
-                            int u2 = u;
+                        parameters.Add(MakeParaGuid("@_p"+paramIndex, sc.val1));
+                            int u2 = paramIndex;
                         switch (sc.operation)
                         {
                             case 1:
                                 // ISNULL gives a fixed GUID when no entry exists for the pattern,
                                 // so Convert never receives NULL.
                                 if (!formatEnable)
-                                    return whereSTR + " and    Convert(" + e2 + ",isnull([dbo].[ufn_RegexMatch](" + e + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + u + " ";
+                                    return whereSTR + " and    Convert(" + e2 + ",isnull([dbo].[ufn_RegexMatch](" + e + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + e2 + ",isnull([dbo].[ufn_RegexMatch](" + e + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + e2 + ",isnull([dbo].[ufn_RegexMatch](" + e + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + paramIndex + " ");
                                 break;
                           
                             case 5:
@@ -753,16 +753,16 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     string s2 = sc.val1.ToString().Replace(",", "|");
                                     sb = new StringBuilder();
                                     sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, s2);
-                                    parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                                    parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                                     if (!formatEnable)
-                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](" + e + ",@_p" + u + " ,1) = 1 ";
+                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](" + e + ",@_p" + paramIndex + " ,1) = 1 ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](" + e + ",@_p" + u + " ,1) = 1 ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](" + e + ",@_p" + paramIndex + " ,1) = 1 ");
                                     
                                     break;
                                 }
                             default:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                 break;
                         }
                         break;
@@ -790,11 +790,11 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                             case 1:
                                 {
                                     sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
-                                    parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                                    parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                                     if (!formatEnable)
-                                        return whereSTR + " and " + g + " like @_p"+u+" ";
+                                        return whereSTR + " and " + g + " like @_p"+paramIndex+" ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + g + " like @_p"+u+" ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + g + " like @_p"+paramIndex+" ");
                                     break;
                                 }
                             case 6:
@@ -806,20 +806,20 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     // The second, negated pattern excludes rows where the value is
                                     // matched only across the boundary of two adjacent entries.
                                     sb2.AppendFormat(@"%<{0}:%><%{1}%/>%", sc.patternId, sc.val1);
-                                    parameters.Add(MakePara2("@_p"+u, sb.ToString()));
-                                    // This branch uses two names, @_p{u-1} and @_p{u}, so u is
+                                    parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
+                                    // This branch uses two names, @_p{paramIndex-1} and @_p{paramIndex}, so paramIndex is
                                     // advanced here and ends on the second name.
-                                    u = u + 1;
-                                    int u3 = u;
+                                    paramIndex = paramIndex + 1;
+                                    int u3 = paramIndex;
                                     parameters.Add(MakePara2("@_p" + u3, sb2.ToString()));
                                     if (!formatEnable)
-                                        return whereSTR + " and " + g + " like @_p" + (u - 1) + " and " + g + " not like @_p" + u3 + " ";
+                                        return whereSTR + " and " + g + " like @_p" + (paramIndex - 1) + " and " + g + " not like @_p" + u3 + " ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + g + " like @_p" + (u - 1) + " and " + g + " not like @_p" + u3 + " ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + g + " like @_p" + (paramIndex - 1) + " and " + g + " not like @_p" + u3 + " ");
                                     break;
                                 }
                             default:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                 break;
                         }
                         break;
@@ -828,7 +828,7 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                 case EnumPatternType.WorkFlowType://工作流类型
                 case EnumPatternType.IndexType://项目进度
                     {
-                        string h = "@_p" + u;
+                        string h = "@_p" + paramIndex;
                         string f = "a" + k + ".data";
                         if (sc.pTypeId == EnumPatternType.WorkFlowType)
                         {
@@ -850,40 +850,40 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     if (!formatEnable)
                                         return whereSTR + " and " + f + " =   " + h;
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " = " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " = " + h);
                                     break;
                                 case 2://<
                                     if (!formatEnable)
                                         return whereSTR + " and " + f + " <   " + h;
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  < " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  < " + h);
                                     break;
                                 case 3://>
                                     if (!formatEnable)
                                         return whereSTR + " and " + f + " >   " + h;
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  > " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  > " + h);
                                     break;
                                 case 7://>=
                                     if (!formatEnable)
                                         return whereSTR + " and " + f + " >=   " + h;
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  >= " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  >= " + h);
                                     break;
                                 case 8:// <=
                                     if (!formatEnable)
                                         return whereSTR + " and " + f + " <=   " + h;
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  <= " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  <= " + h);
                                     break;
                                 case 5://in
                                     if (!formatEnable)
                                         return whereSTR + " and " + f + " in (" + h + ")";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " in (" + h + ") ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " in (" + h + ") ");
                                     break;
                                 default:
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                     break;
                             }
                             break;
@@ -894,7 +894,7 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         {
                             if (sc.operation != 5)
                             {
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                 break;
                             }
 
@@ -902,14 +902,14 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                             string s2 = string.Empty;
                             foreach (string s in ss)
                             {
-                                parameters.Add(MakeParaInt("@_p" + u, s));
-                                s2 = s2 + " @_p" + u + ",";
-                                u = u + 1;
+                                parameters.Add(MakeParaInt("@_p" + paramIndex, s));
+                                s2 = s2 + " @_p" + paramIndex + ",";
+                                paramIndex = paramIndex + 1;
                             }
                             if (!formatEnable)
                                 return whereSTR + " and " + f + " in  (" + s2.Trim(new char[] { ',' }) + ")";
 
-                            b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " in (" + s2.Trim(new char[] { ',' }) + ")");
+                            result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " in (" + s2.Trim(new char[] { ',' }) + ")");
 
                         }
                         break;
@@ -920,11 +920,11 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         // Matches val1 anywhere inside the group entry. val1 is placed raw into
                         // the regex, so its metacharacters stay active.
                         sb.AppendFormat(@"<{0}:.*{1}.*/>", sc.patternId, sc.val1);
-                        parameters.Add(MakePara2("@_p" + u, sb.ToString()));
+                        parameters.Add(MakePara2("@_p" + paramIndex, sb.ToString()));
                         if (!formatEnable)
-                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + c + ".userGroupSET,@_p"+u+", 1)=1";
+                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + c + ".userGroupSET,@_p"+paramIndex+", 1)=1";
 
-                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + c + ".userGroupSET,@_p"+u+", 1)=1 ");
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + c + ".userGroupSET,@_p"+paramIndex+", 1)=1 ");
                         break;
                     }
                 case EnumPatternType.AutoNumber://自动编号
@@ -933,38 +933,38 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         // Matches val1 as one element of a comma-separated number list inside the
                         // entry, for example 5 within <12:3,5,9/>.
                         sb.AppendFormat(@"<{0}:(\d+,)*?{1}(,\d+)*?/>", sc.patternId, sc.val1);
-                        parameters.Add(MakePara2("@_p" + u, sb.ToString()));
+                        parameters.Add(MakePara2("@_p" + paramIndex, sb.ToString()));
                         if (!formatEnable)
-                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + c + ".statGroupSET,@_p"+u+", 1)=1";
+                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + c + ".statGroupSET,@_p"+paramIndex+", 1)=1";
 
-                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + c + ".statGroupSET,@_p"+u+", 1)=1 ");
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + c + ".statGroupSET,@_p"+paramIndex+", 1)=1 ");
                         break;
                     }
                 case EnumPatternType.UserParent://父类
                     {
                         // The value is bound as an int and compared with parentId.
-                        string h = "@_p" + u;
+                        string h = "@_p" + paramIndex;
                         parameters.Add(MakeParaInt(h, sc.val1));
                         if (!formatEnable)
                             return whereSTR + " and  a" + c + ".parentId = " + h;
 
-                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".parentId = " + h);
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".parentId = " + h);
                         break;
                     }
                 case EnumPatternType.LikeType://模糊类型
                     {
                         sb = new StringBuilder();
                         sb.AppendFormat(@"<{0}:(\d+,)*?{1}(,\d+)*?/>", sc.patternId, sc.val1);
-                        parameters.Add(MakePara2("@_p" + u, sb.ToString()));
+                        parameters.Add(MakePara2("@_p" + paramIndex, sb.ToString()));
                         if (!formatEnable)
-                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + c +".tagSET,@_p"+u+", 1)=1";
+                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + c +".tagSET,@_p"+paramIndex+", 1)=1";
 
-                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + c + ".tagSET,@_p"+u+", 1)=1 ");
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + c + ".tagSET,@_p"+paramIndex+", 1)=1 ");
                         break;
                     }
                   
             }
-            return b;
+            return result;
         
         }
 
@@ -978,12 +978,12 @@ namespace CyvaVel.WcfServer.ServerCore.Service
         /// <param name="k">模型编号</param>
         /// <param name="formatEnable">是否格式化</param>
         /// <param name="parameters">参数</param>
-        /// <param name="u">参数编号</param>
+        /// <param name="paramIndex">参数编号</param>
         /// <returns>替换后字符串</returns>
-        public static string sqlReplace(List<int> extColumns, Dictionary<int, string> dc, string whereSTR, SearchCondition sc, int k, bool formatEnable,  ref  List<SqlParameter> parameters, ref int u)
+        public static string sqlReplace(List<int> extColumns, Dictionary<int, string> dc, string whereSTR, SearchCondition sc, int k, bool formatEnable,  ref  List<SqlParameter> parameters, ref int paramIndex)
         {
             StringBuilder sb = new StringBuilder();
-            string b = string.Empty;
+            string result = string.Empty;
             switch (sc.pTypeId)
             {
               
@@ -991,20 +991,20 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                     {
                         sb = new StringBuilder();
                         sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
-                        parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                        parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                         if (!formatEnable)
-                            return whereSTR+" and  aa.boolSET like @_p"+u + " ";
+                            return whereSTR+" and  aa.boolSET like @_p"+paramIndex + " ";
 
                         switch (sc.operation)
                         {
                             case 1:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa.boolSET like @_p"+u+" ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa.boolSET like @_p"+paramIndex+" ");
                                 break;
                             case 4:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa.boolSET not like @_p"+u+" ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa.boolSET not like @_p"+paramIndex+" ");
                                 break;
                             default:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                 break;
                         }
                         break;
@@ -1016,49 +1016,49 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         {
                             if (sc.val1.ToString().IsInt() && sc.operation != 5)
                             {
-                                parameters.Add(MakeParaInt("@_p"+u, sc.val1));
+                                parameters.Add(MakeParaInt("@_p"+paramIndex, sc.val1));
                             }
 
                             switch (sc.operation)
                             {
                                 case 1:
                                     if (!formatEnable)
-                                        return whereSTR + " and aa." + dc[sc.patternId] + "  = @_p" + u + " ";
+                                        return whereSTR + " and aa." + dc[sc.patternId] + "  = @_p" + paramIndex + " ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + "  = @_p" + u + " ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + "  = @_p" + paramIndex + " ");
                                     break;
                                 case 2://<
                                     if (!formatEnable)
-                                        return whereSTR + " and aa." + dc[sc.patternId] + " < @_p" + u + " ";
+                                        return whereSTR + " and aa." + dc[sc.patternId] + " < @_p" + paramIndex + " ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " < @_p" + u + " ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " < @_p" + paramIndex + " ");
                                     break;
                                 case 3://>
                                     if (!formatEnable)
-                                        return whereSTR + " and aa." + dc[sc.patternId] + " > @_p" + u + " ";
+                                        return whereSTR + " and aa." + dc[sc.patternId] + " > @_p" + paramIndex + " ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " > @_p" + u + " ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " > @_p" + paramIndex + " ");
                                     break;
                                 case 4:
                                     if (!formatEnable)
-                                        return whereSTR + " and aa." + dc[sc.patternId] + " <> @_p" + u + " ";
+                                        return whereSTR + " and aa." + dc[sc.patternId] + " <> @_p" + paramIndex + " ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " <> @_p" + u + " ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " <> @_p" + paramIndex + " ");
                                     break;
                                 
 
                                 case 7://大于等于
                                     if (!formatEnable)
-                                        return whereSTR + " and aa." + dc[sc.patternId] + " >= @_p" + u + " ";
+                                        return whereSTR + " and aa." + dc[sc.patternId] + " >= @_p" + paramIndex + " ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " >= @_p" + u + " ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " >= @_p" + paramIndex + " ");
                                     break;
 
                                 case 8://小于等于
                                     if (!formatEnable)
-                                        return whereSTR + " and  aa." + dc[sc.patternId] + " <= @_p" + u + " ";
+                                        return whereSTR + " and  aa." + dc[sc.patternId] + " <= @_p" + paramIndex + " ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " <= @_p" + u + " ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " <= @_p" + paramIndex + " ");
                                     break;
                                 case 5:
                                     {
@@ -1066,36 +1066,36 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                         string s2 = string.Empty;
                                         foreach (string s in ss)
                                         {
-                                            parameters.Add(MakeParaInt("@_p"+u, s));
-                                            s2 = s2 + " @_p"+u+",";
-                                            u = u + 1;
+                                            parameters.Add(MakeParaInt("@_p"+paramIndex, s));
+                                            s2 = s2 + " @_p"+paramIndex+",";
+                                            paramIndex = paramIndex + 1;
                                         }
                                         if (!formatEnable)
                                             return whereSTR + " and  aa." + dc[sc.patternId] + "  in  (" + s2.Trim(new char[] { ',' }) + ")";
 
-                                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + "  in (" + s2.Trim(new char[] { ',' }) + ")");
+                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + "  in (" + s2.Trim(new char[] { ',' }) + ")");
 
                                     }
 
                                     break;
                                 default:
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                     break;
                             }
                             break;
                         }
-                        parameters.Add(MakeParaInt("@_p" + u, sc.val1));
-                        int u2 = u;
+                        parameters.Add(MakeParaInt("@_p" + paramIndex, sc.val1));
+                        int u2 = paramIndex;
                         switch (sc.operation)
                         {
                             case 1:
                                 {
                                     parameters.RemoveAll(x => x.ParameterName == "@_p" + u2);
-                                    parameters.Add(MakePara2("@_p" + u , "%<" + sc.patternId + ":" + sc.val1.ToString() + "/>%"));
+                                    parameters.Add(MakePara2("@_p" + paramIndex , "%<" + sc.patternId + ":" + sc.val1.ToString() + "/>%"));
                                     if (!formatEnable)
-                                        return whereSTR + " and  aa.intSET  like @_p" + u + "  ";
+                                        return whereSTR + " and  aa.intSET  like @_p" + paramIndex + "  ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  aa.intSET  like @_p" + u + "  ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  aa.intSET  like @_p" + paramIndex + "  ");
 
 
                                     break;
@@ -1104,41 +1104,41 @@ namespace CyvaVel.WcfServer.ServerCore.Service
 
                             case 2://小于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') ) < @_p" + u + " ";
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') ) < @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "< @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "< @_p" + paramIndex + " ");
 
                                 break;
                             case 3://大于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "> @_p" + u + " ";
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "> @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) > @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) > @_p" + paramIndex + " ");
 
                                 break;
                             case 4:
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "<> @_p" + u + " ";
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "<> @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}",
-                                    "   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "<> @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}",
+                                    "   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "<> @_p" + paramIndex + " ");
 
                                 break;
                            
 
                             case 7://大于等于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + ">= @_p" + u + " ";
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + ">= @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + ">= @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + ">= @_p" + paramIndex + " ");
 
                                 break;
 
                             case 8://小于等于
                                 if (!formatEnable)
-                                    return whereSTR + " and    Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+'))" + " <= @_p" + u + " ";
+                                    return whereSTR + " and    Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+'))" + " <= @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "<= @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "<= @_p" + paramIndex + " ");
 
                                 break;
                             case 5:
@@ -1147,16 +1147,16 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     string s2 = sc.val1.ToString().Replace(",", "|");
                                     sb = new StringBuilder();
                                     sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, s2);
-                                    parameters.Add(MakePara2("@_p" + u, sb.ToString()));
+                                    parameters.Add(MakePara2("@_p" + paramIndex, sb.ToString()));
                                     if (!formatEnable)
-                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](aa.intSET,@_p" + u + " ,1) = 1 ";
+                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](aa.intSET,@_p" + paramIndex + " ,1) = 1 ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](aa.intSET,@_p" + u + " ,1) = 1 ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](aa.intSET,@_p" + paramIndex + " ,1) = 1 ");
                                     
                                     break;
                                 }
                             default:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                 break;
                         }
 
@@ -1170,51 +1170,51 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         {
                             if (sc.pTypeId == EnumPatternType.SimpleFloatType)
                             {
-                                parameters.Add(MakeParaDecimal("@_p"+u, sc.val1));
+                                parameters.Add(MakeParaDecimal("@_p"+paramIndex, sc.val1));
                             }
                             else
                             {
-                                parameters.Add(MakeParaDateTime("@_p"+u, sc.val1));
+                                parameters.Add(MakeParaDateTime("@_p"+paramIndex, sc.val1));
 
                             }
                             switch (sc.operation)
                             {
                                 case 1:
                                     if (!formatEnable)
-                                        return whereSTR + " and aa." + dc[sc.patternId] + "  = @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + "  = @_p" + u + " ");
+                                        return whereSTR + " and aa." + dc[sc.patternId] + "  = @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + "  = @_p" + paramIndex + " ");
                                     break;
                                 case 2://<
                                     if (!formatEnable)
-                                        return whereSTR + " and aa." + dc[sc.patternId] + " < @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " < @_p" + u + " ");
+                                        return whereSTR + " and aa." + dc[sc.patternId] + " < @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " < @_p" + paramIndex + " ");
                                     break;
                                 case 3://>
                                     if (!formatEnable)
-                                        return whereSTR + " and aa." + dc[sc.patternId] + " > @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " > @_p" + u + " ");
+                                        return whereSTR + " and aa." + dc[sc.patternId] + " > @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " > @_p" + paramIndex + " ");
                                     break;
                                 case 4:
                                     if (!formatEnable)
-                                        return whereSTR + " and aa." + dc[sc.patternId] + " <> @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " <> @_p" + u + " ");
+                                        return whereSTR + " and aa." + dc[sc.patternId] + " <> @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " <> @_p" + paramIndex + " ");
                                     break;
                                 
 
                                 case 7://大于等于
                                     if (!formatEnable)
-                                        return whereSTR + " and aa." + dc[sc.patternId] + " >= @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " >= @_p" + u + " ");
+                                        return whereSTR + " and aa." + dc[sc.patternId] + " >= @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " >= @_p" + paramIndex + " ");
                                     break;
 
                                 case 8://小于等于
                                     if (!formatEnable)
-                                        return whereSTR + " and  aa." + dc[sc.patternId] + " <= @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " <= @_p" + u + " ");
+                                        return whereSTR + " and  aa." + dc[sc.patternId] + " <= @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " <= @_p" + paramIndex + " ");
                                     break;
 
                                 default:
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                     break;
                             }
                             break;
@@ -1233,63 +1233,63 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         }
                         if (sc.pTypeId == EnumPatternType.SimpleFloatType)
                         {
-                            parameters.Add(MakeParaDecimal("@_p"+u, sc.val1));
+                            parameters.Add(MakeParaDecimal("@_p"+paramIndex, sc.val1));
                         }
                         else
                         {
-                            parameters.Add(MakeParaDateTime("@_p"+u, sc.val1));
+                            parameters.Add(MakeParaDateTime("@_p"+paramIndex, sc.val1));
 
                         }
                         switch (sc.operation)
                         {
                             case 1:
                                 if (!formatEnable)
-                                    return whereSTR + " and    Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + u + " ";
+                                    return whereSTR + " and    Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + paramIndex + " ");
 
                                 break;
                             case 2://小于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "< @_p" + u + " ";
+                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "< @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) < @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) < @_p" + paramIndex + " ");
 
                                 break;
                             case 3://大于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "> @_p" + u + " ";
+                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "> @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) > @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) > @_p" + paramIndex + " ");
 
                                 break;
                             case 4://不等于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<> @_p" + u + " ";
+                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<> @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}",
-                                    "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<> @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}",
+                                    "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<> @_p" + paramIndex + " ");
 
                                 break;
                            
 
                             case 7://大于等于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + ">= @_p" + u + " ";
+                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + ">= @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) >= @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) >= @_p" + paramIndex + " ");
 
                                 break;
 
                             case 8://小于等于
                                 if (!formatEnable)
-                                    return whereSTR + " and    Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<= @_p" + u + " ";
+                                    return whereSTR + " and    Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<= @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <= @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <= @_p" + paramIndex + " ");
 
                                 break;
                             default:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                 break;
                         }
                         break;
@@ -1301,22 +1301,22 @@ namespace CyvaVel.WcfServer.ServerCore.Service
 
                             if (sc.val1.ToString().IsGuid() && sc.operation != 5)
                             {
-                                parameters.Add(MakeParaGuid("@_p"+u, new Guid(sc.val1.ToString())));
+                                parameters.Add(MakeParaGuid("@_p"+paramIndex, new Guid(sc.val1.ToString())));
                             }
                             switch (sc.operation)
                             {
                                 case 1:
 
                                     if (!formatEnable)
-                                        return whereSTR + " and aa." + dc[sc.patternId] + "  = @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + "  = @_p" + u + " ");
+                                        return whereSTR + " and aa." + dc[sc.patternId] + "  = @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + "  = @_p" + paramIndex + " ");
 
                                     break;
                             
                                 case 4:
                                     if (!formatEnable)
-                                        return whereSTR + " and aa." + dc[sc.patternId] + " <> @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " <> @_p" + u + " ");
+                                        return whereSTR + " and aa." + dc[sc.patternId] + " <> @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + " <> @_p" + paramIndex + " ");
                                     break;
                                 
                                 case 5:
@@ -1325,20 +1325,20 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                         string s2 = string.Empty;
                                         foreach (string s in ss)
                                         {
-                                            parameters.Add(MakeParaGuid("@_p"+u, new Guid(s)));
-                                            s2 = s2 + " @_p"+u+",";
-                                            u = u + 1;
+                                            parameters.Add(MakeParaGuid("@_p"+paramIndex, new Guid(s)));
+                                            s2 = s2 + " @_p"+paramIndex+",";
+                                            paramIndex = paramIndex + 1;
                                         }
                                         if (!formatEnable)
                                             return whereSTR + " and  aa." + dc[sc.patternId] + "  in  (" + s2.Trim(new char[] { ',' }) + ")";
 
-                                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + "  in (" + s2.Trim(new char[] { ',' }) + ")");
+                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + "  in (" + s2.Trim(new char[] { ',' }) + ")");
 
                                     }
                                    
                                     break;
                                 default:
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                     break;
                             }
                             break;
@@ -1350,16 +1350,16 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         string e2 = "uniqueidentifier";
 
 
-                        parameters.Add(MakeParaGuid("@_p"+u, sc.val1));
-                            int u2 =u;
+                        parameters.Add(MakeParaGuid("@_p"+paramIndex, sc.val1));
+                            int u2 =paramIndex;
                         switch (sc.operation)
                         {
                             case 1:
 
                                 if (!formatEnable)
-                                    return whereSTR + " and    Convert(" + e2 + ",isnull([dbo].[ufn_RegexMatch](" + e + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + u + " ";
+                                    return whereSTR + " and    Convert(" + e2 + ",isnull([dbo].[ufn_RegexMatch](" + e + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + e2 + ",isnull([dbo].[ufn_RegexMatch](" + e + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + e2 + ",isnull([dbo].[ufn_RegexMatch](" + e + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + paramIndex + " ");
                                 break;
                             
                             case 5:
@@ -1368,16 +1368,16 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     string s2 = sc.val1.ToString().Replace(",", "|");
                                     sb = new StringBuilder();
                                     sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, s2);
-                                    parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                                    parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                                     if (!formatEnable)
-                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](" + e + ",@_p" + u + " ,1) = 1 ";
+                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](" + e + ",@_p" + paramIndex + " ,1) = 1 ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](" + e + ",@_p" + u + " ,1) = 1 ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](" + e + ",@_p" + paramIndex + " ,1) = 1 ");
                                     
                                     break;
                                 }
                             default:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                 break;
                         }
                         break;
@@ -1407,27 +1407,27 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                   
                         
                                     sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
-                                    parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                                    parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                                     if (!formatEnable)
-                                        return whereSTR+" and "+g+ " like @_p"+u+" ";
+                                        return whereSTR+" and "+g+ " like @_p"+paramIndex+" ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " "+g+" like @_p"+u+" ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " "+g+" like @_p"+paramIndex+" ");
                                     break;
                                 }
                             case 6:
                                 {
                                     // Unlike sqlReplace3, operation 6 here uses only the positive
-                                    // LIKE pattern and does not advance u.
+                                    // LIKE pattern and does not advance paramIndex.
                                     sb.AppendFormat(@"%<{0}:%{1}%/>%", sc.patternId, sc.val1);
-                                    parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                                    parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                                     if (!formatEnable)
-                                        return whereSTR +" and "+g+" like @_p" + u + " ";
+                                        return whereSTR +" and "+g+" like @_p" + paramIndex + " ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + g + " like @_p"+u+" ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + g + " like @_p"+paramIndex+" ");
                                     break;
                                 }
                             default:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                 break;
                         }
                         break;
@@ -1436,7 +1436,7 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                 case EnumPatternType.WorkFlowType://工作流类型
                 case EnumPatternType.IndexType://项目进度
                     {
-                        string h = "@_p" + u;
+                        string h = "@_p" + paramIndex;
                         // k is used only for this default alias, which is replaced for both types
                         // this branch handles.
                         string f = "a" + k + ".data";
@@ -1457,40 +1457,40 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     if (!formatEnable)
                                         return whereSTR + " and " + f + " =   " + h;
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " = " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " = " + h);
                                     break;
                                 case 2://<
                                     if (!formatEnable)
                                         return whereSTR + " and " + f + " <   " + h;
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  < " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  < " + h);
                                     break;
                                 case 3://>
                                     if (!formatEnable)
                                         return whereSTR + " and " + f + " >   " + h;
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  > " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  > " + h);
                                     break;
                                 case 7://>=
                                     if (!formatEnable)
                                         return whereSTR + " and " + f + " >=   " + h;
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  >= " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  >= " + h);
                                     break;
                                 case 8:// <=
                                     if (!formatEnable)
                                         return whereSTR + " and " + f + " <=   " + h;
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  <= " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  <= " + h);
                                     break;
                                 case 5://in
                                     if (!formatEnable)
                                         return whereSTR + " and " + f + " in (" + h + ")";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " in (" + h + ") ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " in (" + h + ") ");
                                     break;
                                 default:
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                     break;
                             }
                             break;
@@ -1500,7 +1500,7 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         {
                             if (sc.operation != 5)
                             {
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                 break;
                             }
 
@@ -1508,13 +1508,13 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                             string s2 = string.Empty;
                             foreach (string s in ss)
                             {
-                                parameters.Add(MakeParaInt("@_p" + u , s));
-                                s2 = s2 + " @_p" + u + ",";
-                                u = u + 1;
+                                parameters.Add(MakeParaInt("@_p" + paramIndex , s));
+                                s2 = s2 + " @_p" + paramIndex + ",";
+                                paramIndex = paramIndex + 1;
                             }
                             if (!formatEnable)
                                 return whereSTR + " and " + f + " in  (" + s2.Trim(new char[] { ',' }) + ")";
-                            b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " in (" + s2.Trim(new char[] { ',' }) + ")");
+                            result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " in (" + s2.Trim(new char[] { ',' }) + ")");
 
                         }
                         break;
@@ -1523,46 +1523,46 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                     {
                         sb = new StringBuilder();
                         sb.AppendFormat(@"<{0}:.*{1}.*/>", sc.patternId, sc.val1);
-                        parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                        parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                         if (!formatEnable)
-                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](aa.userGroupSET,@_p"+u+", 1)=1";
-                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](aa.userGroupSET,@_p" + u + ", 1)=1 ");
+                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](aa.userGroupSET,@_p"+paramIndex+", 1)=1";
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](aa.userGroupSET,@_p" + paramIndex + ", 1)=1 ");
                         break;
                     }
                 case EnumPatternType.AutoNumber://自动编号
                     {
                         sb = new StringBuilder();
                         sb.AppendFormat(@"<{0}:(\d+,)*?{1}(,\d+)*?/>", sc.patternId, sc.val1);
-                        parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                        parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                         if (!formatEnable)
-                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](aa.statGroupSET,@_p"+u+", 1)=1";
+                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](aa.statGroupSET,@_p"+paramIndex+", 1)=1";
 
-                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](aa.statGroupSET,@_p" + u + ", 1)=1 ");
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](aa.statGroupSET,@_p" + paramIndex + ", 1)=1 ");
                         break;
                     }
                 case EnumPatternType.UserParent://父类
                     {
-                        string h = "@_p" + u;
+                        string h = "@_p" + paramIndex;
                         parameters.Add(MakeParaInt(h, sc.val1));
                         if (!formatEnable)
                             return whereSTR + " and  aa.parentId = " + h;
 
-                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa.parentId = " + h);
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa.parentId = " + h);
                         break;
                     }
                 case EnumPatternType.LikeType://模糊
                     {
                         // sb is reused without being reset; it is empty on entry to this branch.
                         sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
-                        parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                        parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                         if (!formatEnable)
-                            return whereSTR + " and aa.tagSET like @_p"+u+"";
+                            return whereSTR + " and aa.tagSET like @_p"+paramIndex+"";
 
-                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa.tagSET like @_p" + u + " ");
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa.tagSET like @_p" + paramIndex + " ");
                         break;
                     }
             }
-            return b;
+            return result;
         
         }
         /// <summary>
@@ -1575,12 +1575,12 @@ namespace CyvaVel.WcfServer.ServerCore.Service
         /// <param name="c">实体模型索引号</param>
         /// <param name="formatEnable">是否格式化</param>
         /// <param name="parameters">参数</param>
-        /// <param name="u">参数号</param>
+        /// <param name="paramIndex">参数号</param>
         /// <returns>替换后字符串</returns>
-        public static string sqlReplace2(List<int> extColumns, Dictionary<int, string> dc, string whereSTR, SearchCondition sc, int c, bool formatEnable, ref List<SqlParameter> parameters, ref int u)
+        public static string sqlReplace2(List<int> extColumns, Dictionary<int, string> dc, string whereSTR, SearchCondition sc, int c, bool formatEnable, ref List<SqlParameter> parameters, ref int paramIndex)
         {
             StringBuilder sb = new StringBuilder();
-            string b = string.Empty;
+            string result = string.Empty;
 
             switch (sc.pTypeId)
             {
@@ -1590,20 +1590,20 @@ namespace CyvaVel.WcfServer.ServerCore.Service
 
                         sb = new StringBuilder();
                         sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
-                        parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                        parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                         if (!formatEnable)
-                            return whereSTR + " and  a"+c+".boolSET like @_p"+u +"";
+                            return whereSTR + " and  a"+c+".boolSET like @_p"+paramIndex +"";
 
                         switch (sc.operation)
                         {
                             case 1:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".boolSET like @_p"+u+"");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".boolSET like @_p"+paramIndex+"");
                                 break;
                             case 4:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".boolSET not like @_p"+u+"");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".boolSET not like @_p"+paramIndex+"");
                                 break;
                             default:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                 break;
                         }
                         break;
@@ -1615,91 +1615,91 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         {
                             if (sc.val1.ToString().IsInt() && sc.operation != 5)
                             {
-                                parameters.Add(MakeParaInt("@_p"+u, sc.val1));
+                                parameters.Add(MakeParaInt("@_p"+paramIndex, sc.val1));
                             }
 
                             switch (sc.operation)
                             {
                                 case 1:
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ";
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ");
                                     break;
                                 case 2://<
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " < @_p" + u + " ";
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " < @_p" + paramIndex + " ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " < @_p" + u + " ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " < @_p" + paramIndex + " ");
                                     break;
                                 case 3://>
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " > @_p" + u + " ";
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " > @_p" + paramIndex + " ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " > @_p" + u + " ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " > @_p" + paramIndex + " ");
                                     break;
                                 case 4:
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ";
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ");
                                     break;
                                     
                                 
                                 case 7://>等于
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " >= @_p" + u + " ";
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " >= @_p" + paramIndex + " ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " >= @_p" + u + " ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " >= @_p" + paramIndex + " ");
                                     break;
                                 case 8:
                                     if (!formatEnable)
-                                        return whereSTR + " and  a" + c + "." + dc[sc.patternId] + " <= @_p" + u + " ";
+                                        return whereSTR + " and  a" + c + "." + dc[sc.patternId] + " <= @_p" + paramIndex + " ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <= @_p" + u + " ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <= @_p" + paramIndex + " ");
                                     break;
                                 case 5:
                                     {
-                                        // Drops any parameter already named @_p{u}, so the first
+                                        // Drops any parameter already named @_p{paramIndex}, so the first
                                         // list item does not add a second parameter with that
                                         // name.
-                                        int u3 = u;
+                                        int u3 = paramIndex;
                                         parameters.RemoveAll(x => x.ParameterName == "@_p" + u3);
 
                                         string[] ss = sc.val1.ToString().Split(',');
                                         string s2 = string.Empty;
                                         foreach (string s in ss)
                                         {
-                                            parameters.Add(MakeParaInt("@_p"+u, s));
-                                            s2 = s2 + " @_p"+u+",";
-                                            u = u + 1;
+                                            parameters.Add(MakeParaInt("@_p"+paramIndex, s));
+                                            s2 = s2 + " @_p"+paramIndex+",";
+                                            paramIndex = paramIndex + 1;
                                         }
                                         if (!formatEnable)
                                             return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + s2.Trim(new char[] { ',' }) + ")";
 
-                                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + s2.Trim(new char[] { ',' }) + ")");
+                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + s2.Trim(new char[] { ',' }) + ")");
                                        
                                     }
                                     break;
                                 default:
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                     break;
                             }
                             break;
                         }
                         // In this method the fallback parameter is created as NVarChar, not Int.
-                        parameters.Add(MakePara2("@_p" +u , sc.val1));
-                        int u2 = u;
+                        parameters.Add(MakePara2("@_p" +paramIndex , sc.val1));
+                        int u2 = paramIndex;
                         switch (sc.operation)
                         {
                             case 1:
                                 {
                                     parameters.RemoveAll(x => x.ParameterName == "@_p" + u2);
-                                    parameters.Add(MakePara2("@_p" + u , "%<" + sc.patternId + ":" + sc.val1.ToString() + "/>%"));
+                                    parameters.Add(MakePara2("@_p" + paramIndex , "%<" + sc.patternId + ":" + sc.val1.ToString() + "/>%"));
 
                                     if (!formatEnable)
-                                        return whereSTR + " and  a" + c + ".intSET  like @_p" + u + "  ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  a" + c + ".intSET  like @_p" + u + "  ");
+                                        return whereSTR + " and  a" + c + ".intSET  like @_p" + paramIndex + "  ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  a" + c + ".intSET  like @_p" + paramIndex + "  ");
 
 
                                     break;
@@ -1707,39 +1707,39 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                 }
                             case 2://小于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) < @_p" + u + " ";
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "< @_p" + u + " ");
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) < @_p" + paramIndex + " ";
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "< @_p" + paramIndex + " ");
 
                                 break;
                             case 3://大于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) > @_p" + u + " ";
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) > @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) > @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) > @_p" + paramIndex + " ");
 
                                 break;
                             case 4:
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) <> @_p" + u + " ";
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) <> @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}",
-                                    "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) <> @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}",
+                                    "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) <> @_p" + paramIndex + " ");
 
                                 break;
                            
                             case 7://大于等于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) >= @_p" + u + " ";
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) >= @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) >= @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) >= @_p" + paramIndex + " ");
 
                                 break;
 
                             case 8://小于等于
                                 if (!formatEnable)
-                                    return whereSTR + " and    Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) <= @_p" + u + " ";
+                                    return whereSTR + " and    Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) <= @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) <= @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) <= @_p" + paramIndex + " ");
 
                                 break;
                             case 5:
@@ -1748,16 +1748,16 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     string s2 = sc.val1.ToString().Replace(",", "|");
                                     sb = new StringBuilder();
                                     sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, s2);
-                                    parameters.Add(MakePara2("@_p" + u, sb.ToString()));
+                                    parameters.Add(MakePara2("@_p" + paramIndex, sb.ToString()));
                                     if (!formatEnable)
-                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](a" + c + ".intSET,@_p" + u + " ,1) = 1 ";
+                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](a" + c + ".intSET,@_p" + paramIndex + " ,1) = 1 ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](a" + c + ".intSET,@_p" + u + " ,1) = 1 ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](a" + c + ".intSET,@_p" + paramIndex + " ,1) = 1 ");
                                     
                                     break;
                                 }
                             default:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                 break;
                         }
 
@@ -1771,50 +1771,50 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         {
                             if (sc.pTypeId == EnumPatternType.SimpleFloatType)
                             {
-                                parameters.Add(MakeParaDecimal("@_p"+u, sc.val1));
+                                parameters.Add(MakeParaDecimal("@_p"+paramIndex, sc.val1));
                             }
                             else
                             {
-                                parameters.Add(MakeParaDateTime("@_p"+u, sc.val1));
+                                parameters.Add(MakeParaDateTime("@_p"+paramIndex, sc.val1));
 
                             }
                             switch (sc.operation)
                             {
                                 case 1:
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ");
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ");
                                     break;
                                 case 2://<
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " < @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " < @_p" + u + " ");
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " < @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " < @_p" + paramIndex + " ");
                                     break;
                                 case 3://>
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " > @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " > @_p" + u + " ");
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " > @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " > @_p" + paramIndex + " ");
                                     break;
                                 case 4:
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ");
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ");
                                     break;
                                     
                                 
                                 case 7://大于等于
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " >= @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " >= @_p" + u + " ");
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " >= @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " >= @_p" + paramIndex + " ");
                                     break;
 
                                 case 8://小于等于
                                     if (!formatEnable)
-                                        return whereSTR + " and  a" + c + "." + dc[sc.patternId] + " <= @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <= @_p" + u + " ");
+                                        return whereSTR + " and  a" + c + "." + dc[sc.patternId] + " <= @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <= @_p" + paramIndex + " ");
                                     break;
                                 default:
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                     break;
                             }
                             break;
@@ -1833,60 +1833,60 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         }
                         if (sc.pTypeId == EnumPatternType.SimpleFloatType)
                         {
-                            parameters.Add(MakeParaDecimal("@_p"+u, sc.val1));
+                            parameters.Add(MakeParaDecimal("@_p"+paramIndex, sc.val1));
                         }
                         else
                         {
-                            parameters.Add(MakeParaDateTime("@_p"+u, sc.val1));
+                            parameters.Add(MakeParaDateTime("@_p"+paramIndex, sc.val1));
 
                         }
                         switch (sc.operation)
                         {
                             case 1:
                                 if (!formatEnable)
-                                    return whereSTR + " and    Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + u + " ";
+                                    return whereSTR + " and    Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + paramIndex + " ");
 
                                 break;
                             case 2://小于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) < @_p" + u + " ";
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) < @_p" + u + " ");
+                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) < @_p" + paramIndex + " ";
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) < @_p" + paramIndex + " ");
 
                                 break;
                             case 3://大于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) > @_p" + u + " ";
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) > @_p" + u + " ");
+                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) > @_p" + paramIndex + " ";
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) > @_p" + paramIndex + " ");
 
                                 break;
                             case 4://不等于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <> @_p" + u + " ";
+                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <> @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}",
-                                    "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <> @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}",
+                                    "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <> @_p" + paramIndex + " ");
 
                                 break;
                          
                             case 7://大于等于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) >= @_p" + u + " ";
+                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) >= @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) >= @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) >= @_p" + paramIndex + " ");
 
                                 break;
 
                             case 8://小于等于
                                 if (!formatEnable)
-                                    return whereSTR + " and    Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <= @_p" + u + " ";
+                                    return whereSTR + " and    Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <= @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <= @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <= @_p" + paramIndex + " ");
 
                                 break;
                             default:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                 break;
                         }
                         break;
@@ -1898,47 +1898,47 @@ namespace CyvaVel.WcfServer.ServerCore.Service
 
                             if (sc.val1.ToString().IsGuid() && sc.operation != 5)
                             {
-                                parameters.Add(MakeParaGuid("@_p"+u, new Guid(sc.val1.ToString())));
+                                parameters.Add(MakeParaGuid("@_p"+paramIndex, new Guid(sc.val1.ToString())));
                             }
                             switch (sc.operation)
                             {
                                 case 1:
 
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ");
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ");
 
                                     break;
                             
                                 case 4:
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ";
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ");
+                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ");
                                     break;
                               
                                 case 5:
                                     {
-                                        int u3 = u;
+                                        int u3 = paramIndex;
                                         parameters.RemoveAll(x => x.ParameterName == "@_p" + u3);
 
                                         string[] ss = sc.val1.ToString().Split(',');
                                         string s2 = string.Empty;
                                         foreach (string s in ss)
                                         {
-                                            parameters.Add(MakeParaGuid("@_p"+u, new Guid(s)));
-                                            s2 = s2 + " @_p"+u+",";
-                                            u = u + 1;
+                                            parameters.Add(MakeParaGuid("@_p"+paramIndex, new Guid(s)));
+                                            s2 = s2 + " @_p"+paramIndex+",";
+                                            paramIndex = paramIndex + 1;
                                         }
                                         if (!formatEnable)
                                             return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + s2.Trim(new char[] { ',' }) + ")";
 
-                                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + s2.Trim(new char[] { ',' }) + ")");
+                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + s2.Trim(new char[] { ',' }) + ")");
 
                                     }
                                    
                                     break;
                                 default:
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                     break;
                             }
                             break;
@@ -1948,16 +1948,16 @@ namespace CyvaVel.WcfServer.ServerCore.Service
 
                         string e = "a" + c + ".userSET";
                         string e2 = "uniqueidentifier";
-                        parameters.Add(MakeParaGuid("@_p"+u, sc.val1));
-                            int u2 =u;
+                        parameters.Add(MakeParaGuid("@_p"+paramIndex, sc.val1));
+                            int u2 =paramIndex;
                         switch (sc.operation)
                         {
                             case 1:
 
                                 if (!formatEnable)
-                                    return whereSTR + " and    Convert(" + e2 + ",isnull([dbo].[ufn_RegexMatch](" + e + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + u + " ";
+                                    return whereSTR + " and    Convert(" + e2 + ",isnull([dbo].[ufn_RegexMatch](" + e + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + paramIndex + " ";
 
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + e2 + ",isnull([dbo].[ufn_RegexMatch](" + e + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + u + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + e2 + ",isnull([dbo].[ufn_RegexMatch](" + e + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + paramIndex + " ");
                                 break;
                           
                             case 5:
@@ -1966,16 +1966,16 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     string s2 = sc.val1.ToString().Replace(",", "|");
                                     sb = new StringBuilder();
                                     sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, s2);
-                                    parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                                    parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                                     if (!formatEnable)
-                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](" + e + ",@_p" + u + " ,1) = 1 ";
+                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](" + e + ",@_p" + paramIndex + " ,1) = 1 ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](" + e + ",@_p" + u + " ,1) = 1 ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](" + e + ",@_p" + paramIndex + " ,1) = 1 ");
                                    
                                     break;
                                 }
                             default:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                 break;
                         }
                         break;
@@ -2003,25 +2003,25 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                             case 1:
                                 {
                                     sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
-                                    parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                                    parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                                     if (!formatEnable)
-                                        return whereSTR + " and " + g + " like @_p" + u + " ";
+                                        return whereSTR + " and " + g + " like @_p" + paramIndex + " ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + g + " like @_p" + u + " ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + g + " like @_p" + paramIndex + " ");
                                     break;
                                 }
                             case 6:
                                 {
                                     sb.AppendFormat(@"%<{0}:%{1}%/>%", sc.patternId, sc.val1);
-                                    parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                                    parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                                     if (!formatEnable)
-                                        return whereSTR + " and " + g + " like @_p" + u + " ";
+                                        return whereSTR + " and " + g + " like @_p" + paramIndex + " ";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + g + " like @_p"+u+" ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + g + " like @_p"+paramIndex+" ");
                                     break;
                                 }
                             default:
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                 break;
                         }
                         break;
@@ -2029,7 +2029,7 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                 case EnumPatternType.WorkFlowType://工作流类型
                 case EnumPatternType.IndexType://项目进度
                     {
-                        string h = "@_p" + u;
+                        string h = "@_p" + paramIndex;
                         // f stays empty only for types that never reach this branch.
                         string f = string.Empty;
                         if (sc.pTypeId == EnumPatternType.WorkFlowType)
@@ -2049,40 +2049,40 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     if (!formatEnable)
                                         return whereSTR + " and " + f + " =   " + h;
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " = " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " = " + h);
                                     break;
                                 case 2://<
                                     if (!formatEnable)
                                         return whereSTR + " and " + f + " <   " + h;
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  < " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  < " + h);
                                     break;
                                 case 3://>
                                     if (!formatEnable)
                                         return whereSTR + " and " + f + " >   " + h;
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  > " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  > " + h);
                                     break;
                                 case 7://>=
                                     if (!formatEnable)
                                         return whereSTR + " and " + f + " >=   " + h;
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  >= " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  >= " + h);
                                     break;
                                 case 8:// <=
                                     if (!formatEnable)
                                         return whereSTR + " and " + f + " <=   " + h;
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  <= " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  <= " + h);
                                     break;
                                 case 5://in
                                     if (!formatEnable)
                                         return whereSTR + " and " + f + " in (" + h + ")";
 
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " in (" + h + ") ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " in (" + h + ") ");
                                     break;
                                 default:
-                                    b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                     break;
                             }
                             break;
@@ -2092,7 +2092,7 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         {
                             if (sc.operation != 5)
                             {
-                                b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                                 break;
                             }
 
@@ -2100,13 +2100,13 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                             string s2 = string.Empty;
                             foreach (string s in ss)
                             {
-                                parameters.Add(MakeParaInt("@_p" + u, s));
-                                s2 = s2 + " @_p" + u + ",";
-                                u = u + 1;
+                                parameters.Add(MakeParaInt("@_p" + paramIndex, s));
+                                s2 = s2 + " @_p" + paramIndex + ",";
+                                paramIndex = paramIndex + 1;
                             }
                             if (!formatEnable)
                                 return whereSTR + " and " + f + " in  (" + s2.Trim(new char[] { ',' }) + ")";
-                            b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " in (" + s2.Trim(new char[] { ',' }) + ")");
+                            result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " in (" + s2.Trim(new char[] { ',' }) + ")");
 
                         }
                         break;
@@ -2116,31 +2116,31 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                     {
                         sb = new StringBuilder();
                         sb.AppendFormat(@"<{0}:.*{1}.*/>", sc.patternId, sc.val1);
-                        parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                        parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                         if (!formatEnable)
-                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + c + ".userGroupSET,@_p"+u+", 1)=1";
-                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + c + ".userGroupSET,@_p" + u + ", 1)=1 ");
+                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + c + ".userGroupSET,@_p"+paramIndex+", 1)=1";
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + c + ".userGroupSET,@_p" + paramIndex + ", 1)=1 ");
                         break;
                     }
                 case    EnumPatternType.AutoNumber://自动编号
                     {
                         sb = new StringBuilder();
                         sb.AppendFormat(@"<{0}:(\d+,)*?{1}(,\d+)*?/>", sc.patternId, sc.val1);
-                        parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                        parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                         if (!formatEnable)
-                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + c + ".statGroupSET,@_p"+u+", 1)=1";
+                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + c + ".statGroupSET,@_p"+paramIndex+", 1)=1";
 
-                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + c + ".statGroupSET,@_p" + u + ", 1)=1 ");
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + c + ".statGroupSET,@_p" + paramIndex + ", 1)=1 ");
                         break;
                     }
                 case     EnumPatternType.UserParent://父类
                     {
-                        string h = "@_p" + u;
+                        string h = "@_p" + paramIndex;
                         parameters.Add(MakeParaInt(h, sc.val1));
                         if (!formatEnable)
                             return whereSTR + " and  a" + c + ".parentId = " + h;
 
-                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".parentId = " + h);
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".parentId = " + h);
                         break;
                     }
                 
@@ -2149,16 +2149,16 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                     {
                         sb = new StringBuilder();
                         sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
-                        parameters.Add(MakePara2("@_p"+u, sb.ToString()));
+                        parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                         if (!formatEnable)
-                            return whereSTR + " and a" + c + ".tagSET like @_p"+u+"" ;
+                            return whereSTR + " and a" + c + ".tagSET like @_p"+paramIndex+"" ;
 
-                        b = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".tagSET like @_p"+u+" ");
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".tagSET like @_p"+paramIndex+" ");
                         break;
                     }
                   
             }
-            return b;
+            return result;
         
         }
 
