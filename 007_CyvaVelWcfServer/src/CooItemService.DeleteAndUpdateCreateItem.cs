@@ -24,22 +24,22 @@ namespace CyvaVel.WcfServer
             AspNet_changeDb();
             if (itemId.Count == 0)
                 return;
-            var _roles = Roles.GetRolesForUser();
-            var allowRs = ctx.CooItemAuths.Where(x => x.companyId == companyId && x.categoryId == cateId).Select(x => x.cRole).ToList();
-            List<string> list = new List<string>();
+            var roles = Roles.GetRolesForUser();
+            var allowedRoles = ctx.CooItemAuths.Where(x => x.companyId == companyId && x.categoryId == cateId).Select(x => x.cRole).ToList();
+            List<string> paramNames = new List<string>();
             foreach (var i in itemId)
             {
-                list.Add("@itemId" + list.Count);
+                paramNames.Add("@itemId" + paramNames.Count);
             }
             // Each id gets its own named parameter (@itemId0, @itemId1, ...) so the IN list holds
             // parameter names, not values; e.g. three ids give "@itemId0,@itemId1,@itemId2".
             // Aggregate throws on an empty list, which the empty check above prevents.
-            string str_itemIds = list.Aggregate((i, j) => i + "," + j);
+            string itemIdParams = paramNames.Aggregate((i, j) => i + "," + j);
 
             // Deletion happens only when at least one of the caller's roles is listed in
             // CooItemAuths for this company and category; otherwise the call returns without any
             // change or error.
-            if (_roles.Any(x => allowRs.Contains(x)))
+            if (roles.Any(x => allowedRoles.Contains(x)))
             {
                 //判断是否总节点删除
                 List<SqlParameter> sqlp = new List<SqlParameter>();
@@ -50,15 +50,15 @@ namespace CyvaVel.WcfServer
                 // Finds every child whose parent is one of the requested items. The whole batch is
                 // skipped when any child is not itself in the request, so a parent is only
                 // soft-deleted together with all of its children.
-                var tab = DataProvider.GetDataSet(
+                var children = DataProvider.GetDataSet(
                      @"  select * from  [dbo].[CooItem] where
                         
-                                                                 parentId in (select ID from  [dbo].[CooItem]  where indexId in (" + str_itemIds + @") and companyId =@companyId  and categoryId=@cateId )", dbString(), sqlp.ToArray()
+                                                                 parentId in (select ID from  [dbo].[CooItem]  where indexId in (" + itemIdParams + @") and companyId =@companyId  and categoryId=@cateId )", dbString(), sqlp.ToArray()
                     );
-                for (int i = 0; i < tab.Tables[0].Rows.Count; i++)
+                for (int i = 0; i < children.Tables[0].Rows.Count; i++)
                 {
                     // The request list holds indexIds, as the parent lookup above matches them.
-                    if (!itemId.Contains(Convert.ToInt32(tab.Tables[0].Rows[i]["indexId"])))
+                    if (!itemId.Contains(Convert.ToInt32(children.Tables[0].Rows[i]["indexId"])))
                     {
                         return;
                     }
@@ -71,7 +71,7 @@ namespace CyvaVel.WcfServer
                 sqlp.Add(new SqlParameter("@cateId", cateId));
                 sqlp.Add(new SqlParameter("@companyId", companyId));
                 //删除
-                DataProvider.ExecuteSql(@"update  [dbo].[CooItem] set status=0 where indexId in (" + str_itemIds + @") and companyId =@companyId and categoryId=@cateId ",
+                DataProvider.ExecuteSql(@"update  [dbo].[CooItem] set status=0 where indexId in (" + itemIdParams + @") and companyId =@companyId and categoryId=@cateId ",
                 dbString(), sqlp.ToArray());
             }
         }
@@ -80,9 +80,9 @@ namespace CyvaVel.WcfServer
 				int itemId, int cateId)
         {
             AspNet_changeDb();
-            var _roles = Roles.GetRolesForUser();
-            var allowRs = ctx.CooItemAuths.Where(x => x.companyId == companyId && x.categoryId == cateId).Select(x => x.cRole).ToList();
-            if (!_roles.Any(x => allowRs.Contains(x)))
+            var roles = Roles.GetRolesForUser();
+            var allowedRoles = ctx.CooItemAuths.Where(x => x.companyId == companyId && x.categoryId == cateId).Select(x => x.cRole).ToList();
+            if (!roles.Any(x => allowedRoles.Contains(x)))
                 return;
             DataProvider.ExecuteSql(@"delete from [dbo].[CooItemJoin] where companyId=@companyId and (baseId in (select ID from [dbo].[CooItem] where indexId=@itemId and companyId=@companyId and categoryId=@cateId) or joinId in (select ID from [dbo].[CooItem] where indexId=@itemId and companyId=@companyId and categoryId=@cateId))
                 delete from [dbo].[CooItem] where indexId=@itemId and companyId=@companyId and categoryId=@cateId", dbString(),
@@ -161,7 +161,7 @@ namespace CyvaVel.WcfServer
 
                 // Procedures are per company: the company id is prefixed to the name.
                 var procName = companyId.ToString() + "_" + proName;
-                var reader = DataProvider.GetDataSet(
+                var procLookup = DataProvider.GetDataSet(
                     @"IF EXISTS ( SELECT  *
                                                             FROM    sys.objects
                                                             WHERE   object_id = OBJECT_ID(@procName)   AND type IN ( N'P', N'PC' ) )
@@ -175,11 +175,11 @@ namespace CyvaVel.WcfServer
                                 );
                 // When the procedure does not exist the IF branch returns no result set, so there
                 // is nothing to call.
-                if (reader.Tables.Count == 0)
+                if (procLookup.Tables.Count == 0)
                 {
                     return;
                 }
-                var  proCols = reader.Tables[0];
+                var  proCols = procLookup.Tables[0];
                 StringBuilder strPara = new StringBuilder();
                 List<SqlParameter> procParas = new List<SqlParameter>();
                 if (proCols.Rows.Count > 0)
