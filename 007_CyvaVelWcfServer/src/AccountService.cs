@@ -43,12 +43,12 @@ namespace CyvaVel.WcfServer
                 ///sql   for company
                 string preDbString = ServerCore.SCS.databaseString(Convert.ToInt32(preDt.Rows[0]["ID"]));
 
-                DataTable dt = DataProvider.GetDataTable(@"select top 1 * from [dbo].[Company] where cname like '%\_\_pre%' escape '\' order by cname", preDbString);
-                if (dt.Rows.Count > 0)
+                DataTable preCompanyRows = DataProvider.GetDataTable(@"select top 1 * from [dbo].[Company] where cname like '%\_\_pre%' escape '\' order by cname", preDbString);
+                if (preCompanyRows.Rows.Count > 0)
                 {
                     List<SqlParameter> plist = new List<SqlParameter>();
                     plist.Add(new SqlParameter("@cname", companyName));
-                    plist.Add(new SqlParameter("@oldcname", dt.Rows[0]["cname"].ToString()));
+                    plist.Add(new SqlParameter("@oldcname", preCompanyRows.Rows[0]["cname"].ToString()));
 
                     TmpDataProvider.GetDataSet(@"update [dbo].[Company] set cname =@cname ,dname=@cname where  cname =@oldcname ", plist.ToArray());
                     DataProvider.GetDataSet(@"update [dbo].[Company] set cname =@cname ,dname=@cname where  cname =@oldcname ", preDbString, plist.ToArray());
@@ -57,7 +57,7 @@ namespace CyvaVel.WcfServer
                     plist.Add(new SqlParameter("@UserName", UserName));
                     plist.Add(new SqlParameter("@LowerName", UserName.ToLower()));
                     plist.Add(new SqlParameter("@xingming", System.Text.RegularExpressions.Regex.Replace(UserName, @"^\d+:", "")));
-                    plist.Add(new SqlParameter("@sadmin", dt.Rows[0]["sadmin"].ToString()));
+                    plist.Add(new SqlParameter("@sadmin", preCompanyRows.Rows[0]["sadmin"].ToString()));
                     DataProvider.GetDataSet(@"update [dbo].[aspnet_Users]  set UserName = [dbo].[ufn_RegExReplace](UserName,'(?<=\d+:).+',@UserName,1) , LoweredUserName = [dbo].[ufn_RegExReplace](LoweredUserName,'(?<=\d+:).+',@LowerName,1) ,xingming = @xingming   where UserId =@sadmin ", preDbString, plist.ToArray());
                     plist = new List<SqlParameter>();
                     string preSalt = ServerCore.SCS.NewSalt();
@@ -65,10 +65,10 @@ namespace CyvaVel.WcfServer
                     plist.Add(new SqlParameter("@PasswordSalt", preSalt));
                     plist.Add(new SqlParameter("@Email", Email));
                     plist.Add(new SqlParameter("@LoweredEmail", Email.ToLower()));
-                    plist.Add(new SqlParameter("@sadmin", dt.Rows[0]["sadmin"].ToString()));
+                    plist.Add(new SqlParameter("@sadmin", preCompanyRows.Rows[0]["sadmin"].ToString()));
                     DataProvider.GetDataSet(@"update [dbo].[aspnet_Membership] set Password = @Password , PasswordSalt = @PasswordSalt , PasswordFormat = 1 , Email =@Email , LoweredEmail=@LoweredEmail where UserId =@sadmin ", preDbString, plist.ToArray());
                     ServerCore.SCS.updateCompany();
-                    ServerCore.SCS.updateCompanyUsers(Convert.ToInt32(dt.Rows[0]["ID"]));
+                    ServerCore.SCS.updateCompanyUsers(Convert.ToInt32(preCompanyRows.Rows[0]["ID"]));
                     msg = "注册成功！";
                     return true;
                 }
@@ -79,19 +79,19 @@ namespace CyvaVel.WcfServer
 
 
 
-            List<SqlParameter> plistcopy = new List<SqlParameter>();
-            plistcopy.Add(new SqlParameter("@cname", companyName));
-            plistcopy.Add(new SqlParameter("@dname", companyName));
+            List<SqlParameter> parameters = new List<SqlParameter>();
+            parameters.Add(new SqlParameter("@cname", companyName));
+            parameters.Add(new SqlParameter("@dname", companyName));
 
 
             int companyId = Convert.ToInt32(TmpDataProvider.GetDataSet(@"insert into [company](cname,dname) values(@cname,@dname) 
-                                          select    SCOPE_IDENTITY() as iid ", plistcopy.ToArray()).Tables[0].Rows[0][0]);
+                                          select    SCOPE_IDENTITY() as iid ", parameters.ToArray()).Tables[0].Rows[0][0]);
 
             changeDatabase(ctx);
-            plistcopy = new List<SqlParameter>();
-            plistcopy.Add(new SqlParameter("@companyId", companyId));
-            plistcopy.Add(new SqlParameter("@dbId", newDBid));
-            TmpDataProvider.ExecuteScalar(@"insert into [coo](companyId,dbId) values(@companyId,@dbId)", plistcopy.ToArray());
+            parameters = new List<SqlParameter>();
+            parameters.Add(new SqlParameter("@companyId", companyId));
+            parameters.Add(new SqlParameter("@dbId", newDBid));
+            TmpDataProvider.ExecuteScalar(@"insert into [coo](companyId,dbId) values(@companyId,@dbId)", parameters.ToArray());
 
             
             ServerCore.SCS.updateCompany();
@@ -104,13 +104,13 @@ namespace CyvaVel.WcfServer
 
 
 
-            plistcopy = new List<SqlParameter>();
-            plistcopy.Add(new SqlParameter("@ID", companyId));
-            plistcopy.Add(new SqlParameter("@cname", companyName));
-            plistcopy.Add(new SqlParameter("@dname", companyName));
+            parameters = new List<SqlParameter>();
+            parameters.Add(new SqlParameter("@ID", companyId));
+            parameters.Add(new SqlParameter("@cname", companyName));
+            parameters.Add(new SqlParameter("@dname", companyName));
 
 
-            DataProvider.GetDataSet(@"insert into [dbo].[Company](ID,cname,dname) values(@ID,@cname,@dname)", dbstring, plistcopy.ToArray());
+            DataProvider.GetDataSet(@"insert into [dbo].[Company](ID,cname,dname) values(@ID,@cname,@dname)", dbstring, parameters.ToArray());
            
 
 #region
@@ -130,67 +130,67 @@ namespace CyvaVel.WcfServer
             UserName = companyId + ":" + UserName;
             bool result = false;
 
-            Guid code = new Guid();
+            Guid userId = new Guid();
             
-            plistcopy = new List<SqlParameter>();
+            parameters = new List<SqlParameter>();
             string salt = ServerCore.SCS.NewSalt();
-            plistcopy.Add(new SqlParameter("@UserName", UserName));
-            plistcopy.Add(new SqlParameter("@ApplicationName", "CyvaVel"));
-            plistcopy.Add(new SqlParameter("@Password", ServerCore.SCS.HashPassword(Password, salt)));
-            plistcopy.Add(new SqlParameter("@Email", Email));
-            plistcopy.Add(new SqlParameter("@PasswordSalt", salt));
-            plistcopy.Add(new SqlParameter("@PasswordQuestion", string.Empty));
-            plistcopy.Add(new SqlParameter("@PasswordAnswer", string.Empty));
-            plistcopy.Add(new SqlParameter("@IsApproved", true));
-            plistcopy.Add(new SqlParameter("@CurrentTimeUtc", DateTime.Now));
-            plistcopy.Add(new SqlParameter("@CreateDate", DateTime.Now));
-            plistcopy.Add(new SqlParameter("@UniqueEmail", SqlDbType.BigInt));
-            plistcopy.Add(new SqlParameter("@PasswordFormat", SqlDbType.Int) { Value = 1 });
-            SqlParameter sp=new SqlParameter("@UserId", code);
-            sp.Direction = ParameterDirection.Output;
-            plistcopy.Add(sp);
-            DataProvider.ProcedureScalar("[dbo].[aspnet_Membership_CreateUser]", dbstring, plistcopy.ToArray());
+            parameters.Add(new SqlParameter("@UserName", UserName));
+            parameters.Add(new SqlParameter("@ApplicationName", "CyvaVel"));
+            parameters.Add(new SqlParameter("@Password", ServerCore.SCS.HashPassword(Password, salt)));
+            parameters.Add(new SqlParameter("@Email", Email));
+            parameters.Add(new SqlParameter("@PasswordSalt", salt));
+            parameters.Add(new SqlParameter("@PasswordQuestion", string.Empty));
+            parameters.Add(new SqlParameter("@PasswordAnswer", string.Empty));
+            parameters.Add(new SqlParameter("@IsApproved", true));
+            parameters.Add(new SqlParameter("@CurrentTimeUtc", DateTime.Now));
+            parameters.Add(new SqlParameter("@CreateDate", DateTime.Now));
+            parameters.Add(new SqlParameter("@UniqueEmail", SqlDbType.BigInt));
+            parameters.Add(new SqlParameter("@PasswordFormat", SqlDbType.Int) { Value = 1 });
+            SqlParameter userIdParam=new SqlParameter("@UserId", userId);
+            userIdParam.Direction = ParameterDirection.Output;
+            parameters.Add(userIdParam);
+            DataProvider.ProcedureScalar("[dbo].[aspnet_Membership_CreateUser]", dbstring, parameters.ToArray());
 
 
-            code = new Guid(sp.Value.ToString());
+            userId = new Guid(userIdParam.Value.ToString());
 
-            DataProvider.ExecuteNonQuery(@"update  [dbo].[aspnet_Membership] set companyId=" + companyId + @" where userid='" + code.ToString() + @"' 
-                                              update  [dbo].[aspnet_Users] set companyId=" + companyId + @" ,xingming='"+StringExtensions.sqlChar(creator)+@"' where userid='" + code.ToString() + @" ' 
-                                              update  [dbo].[Company] set sadmin='" + code.ToString() + @"' where id= "+companyId, dbstring);
+            DataProvider.ExecuteNonQuery(@"update  [dbo].[aspnet_Membership] set companyId=" + companyId + @" where userid='" + userId.ToString() + @"' 
+                                              update  [dbo].[aspnet_Users] set companyId=" + companyId + @" ,xingming='"+StringExtensions.sqlChar(creator)+@"' where userid='" + userId.ToString() + @" ' 
+                                              update  [dbo].[Company] set sadmin='" + userId.ToString() + @"' where id= "+companyId, dbstring);
 
             
-            string roleName=companyId+":admin";
+            string adminRoleName=companyId+":admin";
 
-            plistcopy = new List<SqlParameter>();
-            plistcopy.Add(new SqlParameter("@ApplicationName", "CyvaVel"));
-            plistcopy.Add(new SqlParameter("@RoleName", roleName));
+            parameters = new List<SqlParameter>();
+            parameters.Add(new SqlParameter("@ApplicationName", "CyvaVel"));
+            parameters.Add(new SqlParameter("@RoleName", adminRoleName));
            
-            DataProvider.ProcedureScalar("[dbo].[aspnet_Roles_CreateRole]", dbstring, plistcopy.ToArray());
+            DataProvider.ProcedureScalar("[dbo].[aspnet_Roles_CreateRole]", dbstring, parameters.ToArray());
 
-            DataTable dt2 = DataProvider.GetDataTable(@"select RoleId from    [dbo].[aspnet_Roles] where RoleName= '" + StringExtensions.sqlChar(roleName) + @"'                  
-                update  [dbo].[aspnet_Roles] set  companyId=" + companyId + @",Description='Administrator' where RoleName='" + StringExtensions.sqlChar(roleName) + @"' ", dbstring);
+            DataTable adminRoleRows = DataProvider.GetDataTable(@"select RoleId from    [dbo].[aspnet_Roles] where RoleName= '" + StringExtensions.sqlChar(adminRoleName) + @"'                  
+                update  [dbo].[aspnet_Roles] set  companyId=" + companyId + @",Description='Administrator' where RoleName='" + StringExtensions.sqlChar(adminRoleName) + @"' ", dbstring);
 
-            if (dt2.Rows.Count > 0)
+            if (adminRoleRows.Rows.Count > 0)
             {
-                plistcopy = new List<SqlParameter>();
-                plistcopy.Add(new SqlParameter("@ApplicationName", "CyvaVel"));
-                plistcopy.Add(new SqlParameter("@UserNames", UserName));
-                plistcopy.Add(new SqlParameter("@RoleNames", roleName));
-                plistcopy.Add(new SqlParameter("@CurrentTimeUtc", DateTime.Now));
-                DataProvider.ProcedureScalar("[dbo].[aspnet_UsersInRoles_AddUsersToRoles]", dbstring, plistcopy.ToArray());
-                DataProvider.ExecuteNonQuery(@"update   [dbo].[aspnet_UsersInRoles]  set companyId=" + companyId + @" where UserId='" + code.ToString() + @"'", dbstring);
+                parameters = new List<SqlParameter>();
+                parameters.Add(new SqlParameter("@ApplicationName", "CyvaVel"));
+                parameters.Add(new SqlParameter("@UserNames", UserName));
+                parameters.Add(new SqlParameter("@RoleNames", adminRoleName));
+                parameters.Add(new SqlParameter("@CurrentTimeUtc", DateTime.Now));
+                DataProvider.ProcedureScalar("[dbo].[aspnet_UsersInRoles_AddUsersToRoles]", dbstring, parameters.ToArray());
+                DataProvider.ExecuteNonQuery(@"update   [dbo].[aspnet_UsersInRoles]  set companyId=" + companyId + @" where UserId='" + userId.ToString() + @"'", dbstring);
 
             }
 
-            string roleName2=companyId+":user";
-            plistcopy = new List<SqlParameter>();
-            plistcopy.Add(new SqlParameter("@ApplicationName", "CyvaVel"));
-            plistcopy.Add(new SqlParameter("@RoleName", roleName2));
+            string userRoleName=companyId+":user";
+            parameters = new List<SqlParameter>();
+            parameters.Add(new SqlParameter("@ApplicationName", "CyvaVel"));
+            parameters.Add(new SqlParameter("@RoleName", userRoleName));
 
-            DataProvider.ProcedureScalar("[dbo].[aspnet_Roles_CreateRole]", dbstring, plistcopy.ToArray());
+            DataProvider.ProcedureScalar("[dbo].[aspnet_Roles_CreateRole]", dbstring, parameters.ToArray());
 
-            DataProvider.GetDataTable(@"select RoleId from    [dbo].[aspnet_Roles] where RoleName= '" + StringExtensions.sqlChar(roleName2) + @"'                  
-                update  [dbo].[aspnet_Roles] set  companyId=" + companyId + @",Description='user' where RoleName='" + StringExtensions.sqlChar(roleName2) + @"' ", dbstring);
+            DataProvider.GetDataTable(@"select RoleId from    [dbo].[aspnet_Roles] where RoleName= '" + StringExtensions.sqlChar(userRoleName) + @"'                  
+                update  [dbo].[aspnet_Roles] set  companyId=" + companyId + @",Description='user' where RoleName='" + StringExtensions.sqlChar(userRoleName) + @"' ", dbstring);
 
             ServerCore.SCS.updateCompanyUsers(companyId);
 
