@@ -38,18 +38,18 @@ namespace CyvaVel.WcfServer
         {
             // The providers are set up once; each use points them at the signed-in caller's
             // company database (the configured one when no caller is signed in).
-            string con = companyId > 0 ? SCS.databaseString(companyId) : dbString();
-            FieldInfo dbefi = Membership.Provider.GetType().BaseType.GetField(
+            string connectionString = companyId > 0 ? SCS.databaseString(companyId) : dbString();
+            FieldInfo membershipField = Membership.Provider.GetType().BaseType.GetField(
                "_sqlConnectionString", BindingFlags.NonPublic | BindingFlags.Instance);
-            if (dbefi != null)
+            if (membershipField != null)
             {
-                dbefi.SetValue(Membership.Provider, con);
+                membershipField.SetValue(Membership.Provider, connectionString);
             }
-            FieldInfo dbefi2 = System.Web.Security.Roles.Provider.GetType().BaseType.GetField(
+            FieldInfo roleField = System.Web.Security.Roles.Provider.GetType().BaseType.GetField(
                 "_sqlConnectionString", BindingFlags.NonPublic | BindingFlags.Instance);
-            if (dbefi2 != null)
+            if (roleField != null)
             {
-                dbefi2.SetValue(Roles.Provider, con);
+                roleField.SetValue(Roles.Provider, connectionString);
             }
         }
 
@@ -58,17 +58,17 @@ namespace CyvaVel.WcfServer
         {
 
             cfg = SCS.DictionaryConfig(out cfgDb);
-            string companyI = string.Empty;
+            string userName = string.Empty;
             if (ServiceSecurityContext.Current!=null)
             {
-                companyI = ServiceSecurityContext.Current.PrimaryIdentity.Name;
+                userName = ServiceSecurityContext.Current.PrimaryIdentity.Name;
 
             }
             else if (HttpContext.Current!=null&&HttpContext.Current.User!=null)
             {
-                companyI = HttpContext.Current.User.Identity.Name;
+                userName = HttpContext.Current.User.Identity.Name;
             }
-            if (string.IsNullOrWhiteSpace(companyI) || companyI.IndexOf(':') <= 0)
+            if (string.IsNullOrWhiteSpace(userName) || userName.IndexOf(':') <= 0)
             {
                 List<configCacheDb> cfgDblist = cfgDb.Values.OrderBy(x => x.icount).ToList();
               
@@ -81,7 +81,7 @@ namespace CyvaVel.WcfServer
             }
             else
             {
-                int companyId = Convert.ToInt32(companyI.Substring(0, companyI.IndexOf(':')));
+                int companyId = Convert.ToInt32(userName.Substring(0, userName.IndexOf(':')));
 
                 ConnectionTools.ChangeDatabase(
                db, cfgDb[cfg[companyId].dbId].initialCatalog, cfgDb[cfg[companyId].dbId].dataSource, cfgDb[cfg[companyId].dbId].userId, cfgDb[cfg[companyId].dbId].password);
@@ -94,18 +94,18 @@ namespace CyvaVel.WcfServer
             get
             {
                 int companyId = 0;
-                string companyI = string.Empty;
+                string userName = string.Empty;
                 if (ServiceSecurityContext.Current != null)
                 {
-                    companyI = ServiceSecurityContext.Current.PrimaryIdentity.Name;
+                    userName = ServiceSecurityContext.Current.PrimaryIdentity.Name;
 
                 }
                 else if (HttpContext.Current != null && HttpContext.Current.User != null)
                 {
-                    companyI = HttpContext.Current.User.Identity.Name;
+                    userName = HttpContext.Current.User.Identity.Name;
                 }
-                if (!string.IsNullOrWhiteSpace(companyI) && companyI.IndexOf(':') > 0)
-                { int.TryParse(companyI.Substring(0, companyI.IndexOf(':')), out companyId); }
+                if (!string.IsNullOrWhiteSpace(userName) && userName.IndexOf(':') > 0)
+                { int.TryParse(userName.Substring(0, userName.IndexOf(':')), out companyId); }
                 return companyId;
             }
         }
@@ -114,52 +114,52 @@ namespace CyvaVel.WcfServer
         {
             get
             {
-                string rl = string.Empty;
-                string tname=string.Empty;
+                string roleIds = string.Empty;
+                string userName=string.Empty;
                 if (ServiceSecurityContext.Current!=null)
                 {
-                    tname = ServiceSecurityContext.Current.PrimaryIdentity.Name;
+                    userName = ServiceSecurityContext.Current.PrimaryIdentity.Name;
 
                 }
                 else if (HttpContext.Current!=null&&HttpContext.Current.User!=null)
                 {
-                    tname = HttpContext.Current.User.Identity.Name;
+                    userName = HttpContext.Current.User.Identity.Name;
                 }
                 if (companyId > 0)
                 {
-                    List<cUser> c = SCS.ListCompanyUsers(companyId).Where(x => x.UserName.ToLower() == tname.ToLower()).ToList();
-                    if (c.Count > 0)
+                    List<cUser> users = SCS.ListCompanyUsers(companyId).Where(x => x.UserName.ToLower() == userName.ToLower()).ToList();
+                    if (users.Count > 0)
                     {
-                        rl = c[0].RoleIds;
+                        roleIds = users[0].RoleIds;
                     }
                 }
-                return rl;
+                return roleIds;
             }
         }
         public Guid Guser
         {
             get
             {
-                Guid gid = Guid.Empty;
-                string tname=string.Empty;
+                Guid userId = Guid.Empty;
+                string userName=string.Empty;
                 if (ServiceSecurityContext.Current!=null)
                 {
-                    tname = ServiceSecurityContext.Current.PrimaryIdentity.Name;
+                    userName = ServiceSecurityContext.Current.PrimaryIdentity.Name;
 
                 }
                 else if (HttpContext.Current!=null&&HttpContext.Current.User!=null)
                 {
-                    tname = HttpContext.Current.User.Identity.Name;
+                    userName = HttpContext.Current.User.Identity.Name;
                 }
                 if (companyId > 0)
                 {
-                    List<cUser> c = SCS.ListCompanyUsers(companyId).Where(x => x.UserName.ToLower() == tname.ToLower()).ToList();
-                    if (c.Count > 0)
+                    List<cUser> users = SCS.ListCompanyUsers(companyId).Where(x => x.UserName.ToLower() == userName.ToLower()).ToList();
+                    if (users.Count > 0)
                     {
-                        gid = c[0].UserId.Value;
+                        userId = users[0].UserId.Value;
                     }
                 }
-                return gid;
+                return userId;
             }
         }
 
@@ -170,16 +170,16 @@ namespace CyvaVel.WcfServer
         {
             get
             {
-                string rl = string.Empty;
+                string userName = string.Empty;
                 if (ServiceSecurityContext.Current!=null)
                 {
-                    rl=ServiceSecurityContext.Current.PrimaryIdentity.Name;
+                    userName=ServiceSecurityContext.Current.PrimaryIdentity.Name;
                 }
                 else if (HttpContext.Current!=null&&HttpContext.Current.User!=null)
                 {
-                    rl=HttpContext.Current.User.Identity.Name;
+                    userName=HttpContext.Current.User.Identity.Name;
                 }
-                return rl;
+                return userName;
             }
         }
 
