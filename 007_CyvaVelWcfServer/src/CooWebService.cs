@@ -28,37 +28,37 @@ namespace CyvaVel.WcfServer
 
         public WSDLReturnMessage testData(WSDLMessage wmsg)
         {
-            WSDLReturnMessage rmsg = new WSDLReturnMessage();
-            var rs = ServerCore.SCS.ListCompany().Where(x => x.cname.ToLower() == wmsg.companyName.ToLower()).ToList();
+            WSDLReturnMessage reply = new WSDLReturnMessage();
+            var companies = ServerCore.SCS.ListCompany().Where(x => x.cname.ToLower() == wmsg.companyName.ToLower()).ToList();
             // This default stays the reply only when the converted main list comes back empty.
-            rmsg.msg = "数据为空或溢出";
-            if (rs.Count == 0)
+            reply.msg = "数据为空或溢出";
+            if (companies.Count == 0)
             {
-                rmsg.msg = "公司名称不符";
-                return rmsg;
+                reply.msg = "公司名称不符";
+                return reply;
             }
             // Users are looked up under the key "companyID:username", for example "7:alice" for
             // company 7.
-            if (!ServerCore.SCS.ValidateUser(rs[0].ID + ":" + wmsg.username, wmsg.password))
+            if (!ServerCore.SCS.ValidateUser(companies[0].ID + ":" + wmsg.username, wmsg.password))
             {
-                rmsg.msg = "用户未通过验证";
-                return rmsg;
+                reply.msg = "用户未通过验证";
+                return reply;
             }
             if (wmsg.mdata.Count == 0)
             {
-                rmsg.msg = "条数为0";
-                return rmsg;
+                reply.msg = "条数为0";
+                return reply;
             }
-            int cid = rs[0].ID;
-            CooItemService cs = new CooItemService();
+            int companyId = companies[0].ID;
+            CooItemService itemService = new CooItemService();
             // The first item's category is used for the whole list.
-            var main = cs.MakeListFromItem(wmsg.mdata, wmsg.mdata[0].categoryId, cid);
+            var main = itemService.MakeListFromItem(wmsg.mdata, wmsg.mdata[0].categoryId, companyId);
             if (main.Count == 0)
             {
-                return rmsg;
+                return reply;
             }
             // The main records are inserted before the related ones and the cross-links.
-            cs.BulkInsertCooItems(main.ToArray(), false, cid);
+            itemService.BulkInsertCooItems(main.ToArray(), false, companyId);
             List<CooItemCross> raw = new List<CooItemCross>();
             string server;
             if (wmsg.rdata != null && wmsg.rdata.Count > 0)
@@ -68,21 +68,21 @@ namespace CyvaVel.WcfServer
                     // An empty clist is skipped because clist[0] is read just below.
                     if (sub.clist.Count > 0)
                     {
-                        CooItemCross csub = new CooItemCross();
-                        csub.mainId = sub.mainId;
-                        csub.relatedId = sub.relatedId;
-                        csub.list = cs.MakeListFromItem(sub.clist, sub.clist[0].categoryId, cid);
-                        raw.Add(csub);
-                        cs.BulkInsertCooItems(csub.list.ToArray(), false, cid);
+                        CooItemCross cross = new CooItemCross();
+                        cross.mainId = sub.mainId;
+                        cross.relatedId = sub.relatedId;
+                        cross.list = itemService.MakeListFromItem(sub.clist, sub.clist[0].categoryId, companyId);
+                        raw.Add(cross);
+                        itemService.BulkInsertCooItems(cross.list.ToArray(), false, companyId);
                     }
                 }
             }
             // The cross-links go to the connection string returned for this company ID.
-            server = ServerCore.SCS.databaseString(cid);
-            cs.BulkInsertCrossFire(main, raw, server, cid);
+            server = ServerCore.SCS.databaseString(companyId);
+            itemService.BulkInsertCrossFire(main, raw, server, companyId);
 
-            rmsg.msg = "已导入";
-            return rmsg;
+            reply.msg = "已导入";
+            return reply;
         }
     }
 }
