@@ -17,11 +17,11 @@ namespace CyvaVel.WcfServer
 
         public void ApplyDispatchBehavior(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase)
         {
-            foreach (ChannelDispatcher cd in serviceHostBase.ChannelDispatchers)
+            foreach (ChannelDispatcher channelDispatcher in serviceHostBase.ChannelDispatchers)
             {
-                foreach (EndpointDispatcher ed in cd.Endpoints)
+                foreach (EndpointDispatcher endpointDispatcher in channelDispatcher.Endpoints)
                 {
-                    ed.DispatchRuntime.MessageInspectors.Add(new ServerMessageInspector());
+                    endpointDispatcher.DispatchRuntime.MessageInspectors.Add(new ServerMessageInspector());
                 }
             }
         }

@@ -22,20 +22,20 @@ namespace CyvaVel.WcfServer
         public void BeforeSendReply(ref Message reply, object correlationState)
         {
             int companyId = 0;
-            string config = ServiceSecurityContext.Current.PrimaryIdentity.Name;
-            if (!String.IsNullOrWhiteSpace(config))
+            string userName = ServiceSecurityContext.Current.PrimaryIdentity.Name;
+            if (!String.IsNullOrWhiteSpace(userName))
             {
                 // The identity name is read as "companyId:..."; a name without a colon makes
                 // IndexOf return -1 and Substring throw, and a non-numeric prefix leaves companyId
                 // at 0.
-                Int32.TryParse(config.Substring(0, config.IndexOf(':')), out companyId);
+                Int32.TryParse(userName.Substring(0, userName.IndexOf(':')), out companyId);
             }
 
             // With no identity name, companyId stays 0 and the cache time is looked up for company
             // 0.
             var cacheTime = Service.common.listCacheTime(companyId);
-            MessageHeader head = MessageHeader.CreateHeader("cacheTime", "http://localhost", cacheTime);
-            reply.Headers.Add(head);
+            MessageHeader header = MessageHeader.CreateHeader("cacheTime", "http://localhost", cacheTime);
+            reply.Headers.Add(header);
         }
     }
 
