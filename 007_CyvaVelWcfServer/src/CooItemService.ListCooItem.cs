@@ -859,21 +859,21 @@ namespace CyvaVel.WcfServer
                 otherItems = ds.Tables[2].AsEnumerable().Select(DataRowExt.ItemDTO).ToList();
             }
             //联系查询
-            List<CooItemJoinDTO> elJoins = new List<CooItemJoinDTO>();
+            List<CooItemJoinDTO> itemJoins = new List<CooItemJoinDTO>();
             if (ds.Tables[3].Rows.Count > 0)
             {
-                elJoins = ds.Tables[3].AsEnumerable().Select(DataRowExt.JoinDTO).ToList();
+                itemJoins = ds.Tables[3].AsEnumerable().Select(DataRowExt.JoinDTO).ToList();
             }
             //附件查询
-            List<AttachmentDTO> elAtta = new List<AttachmentDTO>();
+            List<AttachmentDTO> attachments = new List<AttachmentDTO>();
             if (ds.Tables[4].Rows.Count > 0)
             {
-                elAtta = ds.Tables[4].AsEnumerable().Select(DataRowExt.AttaDTO).ToList();
+                attachments = ds.Tables[4].AsEnumerable().Select(DataRowExt.AttaDTO).ToList();
             }
 
 
             //元素返回
-            var rows = makeStupid(listPatterns, mainItems, otherItems, elAtta, elJoins, indexColumn, mapedColumn);
+            var rows = makeStupid(listPatterns, mainItems, otherItems, attachments, itemJoins, indexColumn, mapedColumn);
 
             // 关联分类元素
             var columnAuths = SCS.ListColumnAuth(companyId);
@@ -896,7 +896,7 @@ namespace CyvaVel.WcfServer
                 var subMapedColumn = SCS.IndexColumnMapping(companyId, jid);
                 var subIndexColumn = subMapedColumn.Keys.ToList();
                 var subCooItemRet = otherItems.Where(an => an.categoryId == jid).ToList();
-                var subItems = makeStupid(subPatterns, subCooItemRet, new List<CooItemDTO>(), elAtta, elJoins, subIndexColumn, subMapedColumn);
+                var subItems = makeStupid(subPatterns, subCooItemRet, new List<CooItemDTO>(), attachments, itemJoins, subIndexColumn, subMapedColumn);
 
                 if (jid == categoryId)
                 {
@@ -921,7 +921,7 @@ namespace CyvaVel.WcfServer
                 {
                     for (int f = 0; f < subItems.Count; f++)
                     {
-                        var subjoins = elJoins.Where(an => an.joinId == subCooItemRet[f].ID).ToList();
+                        var subjoins = itemJoins.Where(an => an.joinId == subCooItemRet[f].ID).ToList();
                         if (subjoins.Count > 0)
                         {
                             int? subIndexId = otherItems.Find(an => an.ID == subjoins[0].joinId).indexId;
