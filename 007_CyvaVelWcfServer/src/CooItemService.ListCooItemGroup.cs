@@ -48,7 +48,7 @@ namespace CyvaVel.WcfServer
             // All pattern definitions of the company across categories. Later steps compare each
             // pattern's categoryId with categoryId to tell base-table patterns from ones that need
             // a join.
-            List<CooItemPatternDTO> app = ServerCore.SCS.ListCompanyPatterns(companyId);
+            List<CooItemPatternDTO> companyPatterns = ServerCore.SCS.ListCompanyPatterns(companyId);
       
             // Clamps the row limit used by the final select top: 5000 becomes 1000, 3 becomes 10,
             // and 250 stays 250.
@@ -68,7 +68,7 @@ namespace CyvaVel.WcfServer
             // Pairs every search condition with its pattern and keeps those whose pattern belongs
             // to another category, tagging each with that category as joinId. Conditions whose
             // patternId matches no pattern drop out here and stay in listSC.
-            var joinSCs = listSC.SelectMany(s => app.Where(a => a.ID == s.patternId), (s, pat) => new { Sc = s, Pattern = pat }).Where(d => d.Pattern.categoryId != categoryId).Select(d => new { joinId = (int?)d.Pattern.categoryId, sc = d.Sc }).ToList();
+            var joinSCs = listSC.SelectMany(s => companyPatterns.Where(a => a.ID == s.patternId), (s, pat) => new { Sc = s, Pattern = pat }).Where(d => d.Pattern.categoryId != categoryId).Select(d => new { joinId = (int?)d.Pattern.categoryId, sc = d.Sc }).ToList();
 
             if (joinSCs.Count > 0)
             {
@@ -110,7 +110,7 @@ namespace CyvaVel.WcfServer
                 // parentPId of every local auth entry, used as the set of allowed top-level
                 // patterns.
                 var rootPats = auths.Where(p => p.isLocal).Select(p => p.parentPId).ToList();
-                var topPats = app.Where(p => p.parentPId == 0).ToList();
+                var topPats = companyPatterns.Where(p => p.parentPId == 0).ToList();
 
                 foreach (var p in topPats)
                 {
@@ -133,7 +133,6 @@ namespace CyvaVel.WcfServer
 
             }
 
-            List<CooItemPatternDTO> allPats = app;
             
             string sqlStr = string.Empty;
             string showPats = string.Empty;
@@ -141,14 +140,14 @@ namespace CyvaVel.WcfServer
             // Maps each grouped pattern id to the id as text, which becomes the suffix of its
             // column alias. A pattern listed twice in lgc makes ToDictionary throw
             // ArgumentException, so each pattern can be grouped only once. An entry whose pattern
-            // is not in app gets no key, so later lookups for it throw.
-            var asTableDict = lgc.SelectMany(p => app, (p, d) => new { Group = p, Pattern = d }).Where(x => x.Pattern.ID == x.Group.patternId).Select(x => new KeyValuePair<int, string>(x.Group.patternId, x.Pattern.ID.ToString())).ToList().ToDictionary(k => k.Key, e => e.Value);
+            // is not in companyPatterns gets no key, so later lookups for it throw.
+            var asTableDict = lgc.SelectMany(p => companyPatterns, (p, d) => new { Group = p, Pattern = d }).Where(x => x.Pattern.ID == x.Group.patternId).Select(x => new KeyValuePair<int, string>(x.Group.patternId, x.Pattern.ID.ToString())).ToList().ToDictionary(k => k.Key, e => e.Value);
             
             // For each grouped pattern, builds the tail of its table alias: "a" for the base
             // category, giving table alias aa, or the category id for another one, giving
             // a7 for category 7. Combined with asTableDict, pattern 42 becomes column alias aa_42
             // or a7_42.
-            var groupedPatterns = allPats.SelectMany(p => lgc, (p, d) => new { Pattern = p, Group = d }).Where(x => x.Group.patternId == x.Pattern.ID).Select(x => new { patternId = x.Group.patternId, patternCategoryId = x.Pattern.categoryId, alias = x.Pattern.categoryId == categoryId ? "a" : x.Pattern.categoryId.ToString() }).ToList();
+            var groupedPatterns = companyPatterns.SelectMany(p => lgc, (p, d) => new { Pattern = p, Group = d }).Where(x => x.Group.patternId == x.Pattern.ID).Select(x => new { patternId = x.Group.patternId, patternCategoryId = x.Pattern.categoryId, alias = x.Pattern.categoryId == categoryId ? "a" : x.Pattern.categoryId.ToString() }).ToList();
             var tableAliases = groupedPatterns.ToDictionary(k => k.patternId, e => e.alias);
             if (groupedPatterns.Any(s => s.patternCategoryId != categoryId)) //判断所有指标 是否和item在同一 分类
             {
@@ -156,7 +155,7 @@ namespace CyvaVel.WcfServer
                 // Queues each grouped pattern from another category as a bare condition holding
                 // only patternId. This makes sure its category is joined even when no search
                 // condition names it.
-                var otherSC = groupedPatterns.SelectMany(p => app.Where(d => d.ID == p.patternId), (p, d) => new { ac = p, Pattern = d }).Where(p => p.ac.patternCategoryId != categoryId).Select(p => new { joinId = (int?)p.ac.patternCategoryId, sc = new SearchCondition() { patternId = p.Pattern.ID } }).ToList();
+                var otherSC = groupedPatterns.SelectMany(p => companyPatterns.Where(d => d.ID == p.patternId), (p, d) => new { ac = p, Pattern = d }).Where(p => p.ac.patternCategoryId != categoryId).Select(p => new { joinId = (int?)p.ac.patternCategoryId, sc = new SearchCondition() { patternId = p.Pattern.ID } }).ToList();
                 joinSCs.AddRange(otherSC);
 
             }
@@ -777,7 +776,7 @@ namespace CyvaVel.WcfServer
             for (int j = 0; j < ds.Tables[0].Rows.Count; j++)
             {
                 object instance = Activator.CreateInstance(type);
-                var currow = ds.Tables[0].Rows[j];
+                var row = ds.Tables[0].Rows[j];
 
                 string columnName = string.Empty;
                 int columnCount = 0;
@@ -793,46 +792,46 @@ namespace CyvaVel.WcfServer
                         case 0:
                             // columnCount, not the pattern, picks the property: the first entry
                             // fills v0, the second v1, and so on.
-                            instance.GetType().GetProperty("v" + columnCount.ToString()).SetValue(instance, Convert.ToInt32(currow["_count"]), null);
+                            instance.GetType().GetProperty("v" + columnCount.ToString()).SetValue(instance, Convert.ToInt32(row["_count"]), null);
                             break;
                         case 2:
-                            instance.GetType().GetProperty("v" + columnCount.ToString()).SetValue(instance, Convert.ToInt32(currow[columnName]), null);
+                            instance.GetType().GetProperty("v" + columnCount.ToString()).SetValue(instance, Convert.ToInt32(row[columnName]), null);
                             break;
                         case 3:
-                            instance.GetType().GetProperty("v" + columnCount.ToString()).SetValue(instance, Convert.ToInt32(currow[columnName]), null);
+                            instance.GetType().GetProperty("v" + columnCount.ToString()).SetValue(instance, Convert.ToInt32(row[columnName]), null);
                             break;
                         case 4:
-                            instance.GetType().GetProperty("v" + columnCount.ToString()).SetValue(instance, Convert.ToDecimal(currow[columnName]), null);
+                            instance.GetType().GetProperty("v" + columnCount.ToString()).SetValue(instance, Convert.ToDecimal(row[columnName]), null);
                             break;
                         case 5:
-                            instance.GetType().GetProperty("v" + columnCount.ToString()).SetValue(instance, currow[columnName].ToString(), null);
+                            instance.GetType().GetProperty("v" + columnCount.ToString()).SetValue(instance, row[columnName].ToString(), null);
                             break;
                         case 6:
                             // The date bucket value is stored as the query returns it, without
                             // conversion.
-                            instance.GetType().GetProperty("v" + columnCount.ToString()).SetValue(instance, currow[columnName], null);
+                            instance.GetType().GetProperty("v" + columnCount.ToString()).SetValue(instance, row[columnName], null);
                             break;
                         case 12:
-                            var tusers = new cUser();
+                            var user = new cUser();
 
                             // A null user id, or one not found in companyUsers, leaves an empty
                             // cUser in the property.
-                            if (currow[columnName] != DBNull.Value)
+                            if (row[columnName] != DBNull.Value)
                             {
                                 // The cast to Guid needs the column value to be a
                                 // uniqueidentifier.
-                                var initiators = companyUsers.Where(d => d.UserId == ((Guid)currow[columnName])).ToList();
+                                var initiators = companyUsers.Where(d => d.UserId == ((Guid)row[columnName])).ToList();
                                 if (initiators.Count > 0)
                                 {
-                                    tusers = initiators[0];
+                                    user = initiators[0];
                                 }
                             }
 
-                            instance.GetType().GetProperty("v" + columnCount.ToString()).SetValue(instance, tusers, null);
+                            instance.GetType().GetProperty("v" + columnCount.ToString()).SetValue(instance, user, null);
                             break;
                         case 13:
 
-                            instance.GetType().GetProperty("v" + columnCount.ToString()).SetValue(instance, Convert.ToInt32(currow[columnName]), null);
+                            instance.GetType().GetProperty("v" + columnCount.ToString()).SetValue(instance, Convert.ToInt32(row[columnName]), null);
                             break;
                     }
                     // Advances for every entry, including ones no case handles, so positions stay
