@@ -35,7 +35,7 @@ namespace CyvaVel.WcfServer
             // Patterns with isSortStatistic >= 0 are stored in their own dedicated columns, named
             // by sortDic, rather than inside the tagged *SET strings. Every numeric, date and user
             // branch below checks this list to choose between the two storage paths.
-            var ints = SCS.ListCompanyCategoryPatterns(companyId, cateId).Where(x => x.isSortStatistic >= 0).Select(y => y.ID).ToList();
+            var indexedPatternIds = SCS.ListCompanyCategoryPatterns(companyId, cateId).Where(x => x.isSortStatistic >= 0).Select(y => y.ID).ToList();
 
             var sortDic = SCS.IndexColumnMapping(companyId, cateId);
 
@@ -69,11 +69,10 @@ namespace CyvaVel.WcfServer
 
                 foreach (var repeatkey in repeatkeys)
                 {
-                    var c = repeatkey;
                     foreach (var items in
-                            from y in list where y.patId == c.Key group y by y.value into g select new { Key = g.Key, Count = g.Count() } into z where z.Count > 1 select z)
+                            from y in list where y.patId == repeatkey.Key group y by y.value into g select new { Key = g.Key, Count = g.Count() } into z where z.Count > 1 select z)
                     {
-                        uplist.Add(new { key = c.Key, value = items.Key });
+                        uplist.Add(new { key = repeatkey.Key, value = items.Key });
                     }
                 }
 
@@ -84,11 +83,11 @@ namespace CyvaVel.WcfServer
                 var pats = SCS.ListCompanyCategoryPatterns(companyId, cateId);
                 foreach (var kv in uplist)
                 {
-                    var updateStr = newlist.Where(c => c.patId == kv.key && Equals(c.value, kv.value)).Select(x => x.key).ToList();
-                    // "up" is built from the mapped database IDs, not the caller's keys. A key
-                    // missing from idDic is silently dropped, and if none match, "up" may be empty
+                    var recordKeys = newlist.Where(c => c.patId == kv.key && Equals(c.value, kv.value)).Select(x => x.key).ToList();
+                    // "itemIds" is built from the mapped database IDs, not the caller's keys. A key
+                    // missing from idDic is silently dropped, and if none match, "itemIds" may be empty
                     // and the IN clause would have nothing to select.
-                    var up = idDic.Where(c => updateStr.Contains(c.Key)).Select(c => c.Value).ToList().MakeIds();
+                    var itemIds = idDic.Where(c => recordKeys.Contains(c.Key)).Select(c => c.Value).ToList().MakeIds();
                     // Find returns null when the pattern id is not one of the category's patterns,
                     // and reading pTypeId then throws. The pattern type drives which column is
                     // written, not the ptyeId the caller sent.
@@ -120,7 +119,7 @@ namespace CyvaVel.WcfServer
                             // most one tag per pattern after the update. The lookbehind blocks a
                             // match past an earlier tag with the same id. The final argument 1 is
                             // handed to ufn_RegExReplace as shown.
-                            DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + columnstr + "= [dbo].[ufn_RegExReplace](" + columnstr + ",'(?<!<" + kv.key + ":[^>]*/>.*)(<" + "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + up + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
+                            DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + columnstr + "= [dbo].[ufn_RegExReplace](" + columnstr + ",'(?<!<" + kv.key + ":[^>]*/>.*)(<" + "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
                             break;
                         case 21://公开成员 public col
                             if (kv.value != null)
@@ -133,7 +132,7 @@ namespace CyvaVel.WcfServer
                                 {
                                     isPublic = "false";
                                 }
-                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set  isPublic= '" + isPublic + "' where ID in (" + up + ")  and companyId =" + companyId + "", dbString(), new SqlParameter[0]);
+                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set  isPublic= '" + isPublic + "' where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), new SqlParameter[0]);
                             }
                             break;
 
@@ -154,15 +153,15 @@ namespace CyvaVel.WcfServer
                             }
                             paras = new List<SqlParameter>();
                             paras.Add(new SqlParameter("@data", sqlupdate.ToString()));
-                            DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + columnstr + " = [dbo].[ufn_RegExReplace](" + columnstr + ",'(?<!<" + kv.key + ":[^>]*/>.*)(<" + "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + up + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
+                            DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + columnstr + " = [dbo].[ufn_RegExReplace](" + columnstr + ",'(?<!<" + kv.key + ":[^>]*/>.*)(<" + "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
                             break;
                         case 2://整数
                         case 3:
                             paras = new List<SqlParameter>();
-                            if (ints.Contains(kv.key))
+                            if (indexedPatternIds.Contains(kv.key))
                             {
                                 paras.Add(ServerCore.Service.common.MakeParaInt("@data", kv.value));
-                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + up + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
+                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
                             }
                             else
                             {
@@ -171,16 +170,16 @@ namespace CyvaVel.WcfServer
                                 paras.Add(ServerCore.Service.common.MakePara2("@data", sqlupdate.ToString()));
                                 DataProvider.ExecuteSql(
                                     "update  [dbo].[CooItem] set intSET = [dbo].[ufn_RegExReplace](intSET,'(?<!<" +
-                                    kv.key + ":[^>]*/>.*)(<" + "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + up +
+                                    kv.key + ":[^>]*/>.*)(<" + "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds +
                                     ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
                             }
                             break;
                         case 4:
                             paras = new List<SqlParameter>();
-                            if (ints.Contains(kv.key))
+                            if (indexedPatternIds.Contains(kv.key))
                             {
                                 paras.Add(ServerCore.Service.common.MakeParaDecimal("@data", kv.value));
-                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + up + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
+                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
                             }
                             else
                             {
@@ -190,23 +189,23 @@ namespace CyvaVel.WcfServer
                                 DataProvider.ExecuteSql(
                                 "update  [dbo].[CooItem] set floatSET = [dbo].[ufn_RegExReplace](floatSET,'(?<!<" + kv.key +
                                 ":[^>]*/>.*)(<" +
-                                "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + up + ")  and companyId =" + companyId +
+                                "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds + ")  and companyId =" + companyId +
                                 "", dbString(), paras.ToArray());
                             }
                             break;
                         case 6:
                             paras = new List<SqlParameter>();
-                            if (ints.Contains(kv.key))
+                            if (indexedPatternIds.Contains(kv.key))
                             {
                                 paras.Add(ServerCore.Service.common.MakeParaDateTime("@data", kv.value));
-                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + up + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
+                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
                             }
                             else
                             {
                                 sqlupdate = new StringBuilder();
                                 sqlupdate.AppendFormat("<{0}:{1}/>", kv.key, kv.value);
                                 paras.Add(ServerCore.Service.common.MakePara2("@data", sqlupdate.ToString()));
-                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set datetimeSET = [dbo].[ufn_RegExReplace](datetimeSET,'(?<!<" + kv.key + ":[^>]*/>.*)(<" + "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + up + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
+                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set datetimeSET = [dbo].[ufn_RegExReplace](datetimeSET,'(?<!<" + kv.key + ":[^>]*/>.*)(<" + "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
                             }
                             break;
 
@@ -216,10 +215,10 @@ namespace CyvaVel.WcfServer
                             // an empty or null user never clears the field in bulk.
                             if (kv.value != null && ((object)kv.value).ToString().IsGuid())
                             {
-                                if (ints.Contains(kv.key))
+                                if (indexedPatternIds.Contains(kv.key))
                                 {
                                     paras.Add(ServerCore.Service.common.MakeParaGuid("@data", new Guid(((object)kv.value).ToString())));
-                                    DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + up + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
+                                    DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
                                 }
                                 else
                                 {
@@ -229,7 +228,7 @@ namespace CyvaVel.WcfServer
                                     DataProvider.ExecuteSql(
                                    "update  [dbo].[CooItem] set userSET = [dbo].[ufn_RegExReplace](userSET,'(?<!<" + kv.key +
                                    ":[^>]*/>.*)(<" +
-                                   "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + up + ")  and companyId =" +
+                                   "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds + ")  and companyId =" +
                                    companyId + "", dbString(), paras.ToArray());
                                 }
                             }
@@ -244,7 +243,7 @@ namespace CyvaVel.WcfServer
                             DataProvider.ExecuteSql(
                                 " update  [dbo].[CooItem] set " +
                                 " [workflowId] =@data" +
-                                "\t where ID in (" + up + ")  and companyId =" + companyId +
+                                "\t where ID in (" + itemIds + ")  and companyId =" + companyId +
                                 "", dbString(), paras.ToArray());
 
                             break;
@@ -353,7 +352,7 @@ namespace CyvaVel.WcfServer
                         {
                             if (q.value != null && q.value.ToString().IsInt())
                             {
-                                if (ints.Contains(q.patternId))
+                                if (indexedPatternIds.Contains(q.patternId))
                                 {
                                     // The property is named by sortDic, and the value, which IsInt
                                     // passed on its string form, is assigned as an int by reflection.
@@ -378,7 +377,7 @@ namespace CyvaVel.WcfServer
                         {
                             if (q.value != null && q.value.ToString().IsDouble())
                             {
-                                if (ints.Contains(q.patternId))
+                                if (indexedPatternIds.Contains(q.patternId))
                                 {
                                     record.GetType().GetProperty(sortDic[q.patternId]).SetValue(record, Convert.ToDecimal(q.value), null);
                                 }
@@ -414,7 +413,7 @@ namespace CyvaVel.WcfServer
 
                             if (q.value != null)
                             {
-                                if (ints.Contains(q.patternId))
+                                if (indexedPatternIds.Contains(q.patternId))
                                 {
                                     // Convert.ToDateTime uses the server's current culture, so the
                                     // stored date depends on that culture for strings such as
@@ -439,7 +438,7 @@ namespace CyvaVel.WcfServer
                         {
                             if (q.value != null && q.value.ToString().IsGuid())
                             {
-                                if (ints.Contains(q.patternId))
+                                if (indexedPatternIds.Contains(q.patternId))
                                 {
                                     record.GetType().GetProperty(sortDic[q.patternId]).SetValue(record, new Guid(q.value.ToString()), null);
                                 }
