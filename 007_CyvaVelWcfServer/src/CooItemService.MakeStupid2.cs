@@ -145,12 +145,12 @@ namespace CyvaVel.WcfServer
                             {
                                 if (canShow && currentCi != null)
                                 {
-                                    var tv = false;
+                                    var isPublic = false;
                                     if (currentCi.isPublic != null)
                                     {
-                                        tv = currentCi.isPublic.Value;
+                                        isPublic = currentCi.isPublic.Value;
                                     }
-                                    type.GetProperty("v" + slot).SetValue(o, tv, null);
+                                    type.GetProperty("v" + slot).SetValue(o, isPublic, null);
                                 }
                                 break;
                             }
@@ -191,20 +191,20 @@ namespace CyvaVel.WcfServer
                                     sb.AppendFormat("<{0}:(\\d+)\\/>", p.ID);
 
                                     var matches = Regex.Matches(currentCi.attachmentSET, sb.ToString());
-                                    var attids = new List<int>();
+                                    var attachmentIds = new List<int>();
                                     for (int i = 0; i < matches.Count; i++)
                                     {
-                                        attids.Add(Convert.ToInt32(matches[i].Groups[1].Value));
+                                        attachmentIds.Add(Convert.ToInt32(matches[i].Groups[1].Value));
                                     }
-                                    var rets = new List<AttachmentDTO>();
+                                    var attachments = new List<AttachmentDTO>();
                                     // Keeps this item's attachments whose IDs are among those
                                     // listed for this pattern. The slot is set only if at least
                                     // one remains.
-                                    rets = listAttachments.Where(x => x.itemId == currentCi.ID && attids.Contains(x.ID)).ToList();
+                                    attachments = listAttachments.Where(x => x.itemId == currentCi.ID && attachmentIds.Contains(x.ID)).ToList();
 
-                                    if (rets.Count > 0)
+                                    if (attachments.Count > 0)
                                     {
-                                        type.GetProperty("v" + slot).SetValue(o, rets, null);
+                                        type.GetProperty("v" + slot).SetValue(o, attachments, null);
                                     }
                                 }
 
@@ -220,20 +220,20 @@ namespace CyvaVel.WcfServer
                                     var foundString = Regex.Match(currentCi.attachmentSET, sb.ToString()).Groups[1].Value;
                                     if (!string.IsNullOrWhiteSpace(foundString))
                                     {
-                                        // If the listed ID is absent from listAttachments, rd
+                                        // If the listed ID is absent from listAttachments, attachment
                                         // stays a new DTO with no Filename, so nothing is written.
-                                        var dbm = listAttachments.Where(x => x.ID == Convert.ToInt32(foundString)).ToList();
-                                        var rd = new AttachmentDTO();
-                                        if (dbm.Count > 0)
+                                        var listed = listAttachments.Where(x => x.ID == Convert.ToInt32(foundString)).ToList();
+                                        var attachment = new AttachmentDTO();
+                                        if (listed.Count > 0)
                                         {
-                                            rd = dbm[0];
+                                            attachment = listed[0];
                                         }
 
-                                        if (rd != null)
+                                        if (attachment != null)
                                         {
-                                            if (!string.IsNullOrWhiteSpace(rd.Filename))
+                                            if (!string.IsNullOrWhiteSpace(attachment.Filename))
                                             {
-                                                type.GetProperty("v" + slot).SetValue(o, rd, null);
+                                                type.GetProperty("v" + slot).SetValue(o, attachment, null);
                                             }
                                         }
 
@@ -305,8 +305,8 @@ namespace CyvaVel.WcfServer
                                     {
                                         // The captured group is a comma list. "3,8" selects tags 3
                                         // and 8 from the company's tag list.
-                                        var tids = foundString.Split(',').AsEnumerable().Select(a => { return Convert.ToInt32(a); }).ToList();
-                                        tags = SCS.ListTagNormals(companyId).Where(x => tids.Contains(x.ID)).ToList();
+                                        var tagIds = foundString.Split(',').AsEnumerable().Select(a => { return Convert.ToInt32(a); }).ToList();
+                                        tags = SCS.ListTagNormals(companyId).Where(x => tagIds.Contains(x.ID)).ToList();
                                     }
 
                                     // The list is written even when no tags matched, so the slot
