@@ -30,26 +30,26 @@ namespace CyvaVel.WcfServer
             }
             var sql = string.Empty;
             var cateId = a.categoryId;
-            var icpList = ServerCore.SCS.ListCompanyCategoryPatterns(companyId, cateId);
+            var patterns = ServerCore.SCS.ListCompanyCategoryPatterns(companyId, cateId);
             // Ids of patterns stored in fixed columns rather than in the tagged SET strings.
-            var icpListInt = icpList.Where(x => x.isSortStatistic >= 0).Select(y => y.ID).ToList();
+            var indexedPatternIds = patterns.Where(x => x.isSortStatistic >= 0).Select(y => y.ID).ToList();
             var columnMapping = ServerCore.SCS.IndexColumnMapping(companyId, cateId);//欄位對應 欄位名稱
             var paras = new List<SqlParameter>();
             // The item is matched by indexId within this company and category, not by its row ID.
-            var ci = ctx.CooItems.Where(x => x.indexId == a.itemId && x.categoryId == cateId && x.companyId == companyId).ToList();
-            if (ci.Count == 0)
+            var matchingRows = ctx.CooItems.Where(x => x.indexId == a.itemId && x.categoryId == cateId && x.companyId == companyId).ToList();
+            if (matchingRows.Count == 0)
             {
                 return false;
             }
             // Only the first matching row is edited, while the snapshot covers every matching row
             // so the baseline log can include them all.
-            CooItem citemCell = ci[0];
-            List<CooItemDTO> citemCellOld = new List<CooItemDTO>();
-            foreach (CooItem c in ci)
+            CooItem target = matchingRows[0];
+            List<CooItemDTO> snapshots = new List<CooItemDTO>();
+            foreach (CooItem row in matchingRows)
             {
                 var snapshot = new CooItemDTO();
-                CompareDiff.CopyClassToDTO(c, snapshot);
-                citemCellOld.Add(snapshot);
+                CompareDiff.CopyClassToDTO(row, snapshot);
+                snapshots.Add(snapshot);
 
 
             }
@@ -74,7 +74,7 @@ namespace CyvaVel.WcfServer
                     // already present. Example: "<5:a/><7:b/>" with patternId 5 and value x
                     // becomes "<5:x/><7:b/>". With patternId 9 it becomes "<5:a/><7:b/><9:x/>".
                     // The same pattern is used for every *SET string below.
-                    citemCell.stringSET = Regex.Replace(citemCell.stringSET, @"(?<!<" + lTxt[j].patternId + @":[^>]*/>.*)(<" + lTxt[j].patternId + @":[^>]*/>|$)", sb.ToString(), RegexOptions.IgnoreCase);
+                    target.stringSET = Regex.Replace(target.stringSET, @"(?<!<" + lTxt[j].patternId + @":[^>]*/>.*)(<" + lTxt[j].patternId + @":[^>]*/>|$)", sb.ToString(), RegexOptions.IgnoreCase);
 
                 }
             }
@@ -88,7 +88,7 @@ namespace CyvaVel.WcfServer
                     string wikiStr = lTxtWiki[j].value != null ? lTxtWiki[j].value.ToString().ProtectSpecChar() : string.Empty;
                     sbWiki = new StringBuilder();
                     sbWiki.AppendFormat("<{0}:{1}/>", lTxtWiki[j].patternId, wikiStr);
-                    citemCell.wikiSET = Regex.Replace(citemCell.wikiSET, @"(?<!<" + lTxtWiki[j].patternId + @":[^>]*/>.*)(<" + lTxtWiki[j].patternId + @":[^>]*/>|$)", sbWiki.ToString(), RegexOptions.IgnoreCase);
+                    target.wikiSET = Regex.Replace(target.wikiSET, @"(?<!<" + lTxtWiki[j].patternId + @":[^>]*/>.*)(<" + lTxtWiki[j].patternId + @":[^>]*/>|$)", sbWiki.ToString(), RegexOptions.IgnoreCase);
 
                 }
             }
@@ -100,14 +100,14 @@ namespace CyvaVel.WcfServer
                 // writes a workflow log, which is saved immediately, apart from the item save.
                 if (listSelect[0].value != null && listSelect[0].value.ToString().IsInt())
                 {
-                    citemCell.workflowId = Convert.ToInt32(listSelect[0].value);
-                    CyvaVelFlowLog cl = new CyvaVelFlowLog();
-                    cl.companyId = companyId;
-                    cl.itemId = citemCell.ID;
-                    cl.logTime = DateTime.Now;
-                    cl.logUser = Guser;
-                    cl.tagId1 = citemCell.workflowId;
-                    ctx.CyvaVelFlowLogs.Add(cl);
+                    target.workflowId = Convert.ToInt32(listSelect[0].value);
+                    CyvaVelFlowLog flowLog = new CyvaVelFlowLog();
+                    flowLog.companyId = companyId;
+                    flowLog.itemId = target.ID;
+                    flowLog.logTime = DateTime.Now;
+                    flowLog.logUser = Guser;
+                    flowLog.tagId1 = target.workflowId;
+                    ctx.CyvaVelFlowLogs.Add(flowLog);
                     ctx.SaveChanges();
                 }
 
@@ -120,29 +120,29 @@ namespace CyvaVel.WcfServer
                 // the item to the top level.
                 if (lParent[0].value != null && lParent[0].value.ToString().IsInt())
                 {
-                    citemCell.parentId = Convert.ToInt32(lParent[0].value);
-                    if (citemCell.parentId == 0)//最上層了
+                    target.parentId = Convert.ToInt32(lParent[0].value);
+                    if (target.parentId == 0)//最上層了
                     {
                         //最上層要重算樹根
-                        List<CooItem> itemsBefore = ctx.CooItems.Where(x => x.companyId == companyId && x.categoryId == citemCell.categoryId && x.rootId == citemCell.rootId && x.treeIndex < citemCell.treeIndex && (x.depth == null || (x.depth != null && x.depth <= citemCell.depth))).OrderByDescending(x => x.treeIndex).ToList();
+                        List<CooItem> itemsBefore = ctx.CooItems.Where(x => x.companyId == companyId && x.categoryId == target.categoryId && x.rootId == target.rootId && x.treeIndex < target.treeIndex && (x.depth == null || (x.depth != null && x.depth <= target.depth))).OrderByDescending(x => x.treeIndex).ToList();
                         double oldTreeIndex = 0;
                         if (itemsBefore.Count != 0)
                         {
                             oldTreeIndex = itemsBefore[0].treeIndex.Value;
                         }
-                        double thisTreeindex = citemCell.treeIndex.Value;
-                        int tRootId = citemCell.rootId.Value;
-                        int tDepth = citemCell.depth == null ? 0 : citemCell.depth.Value;
+                        double thisTreeindex = target.treeIndex.Value;
+                        int tRootId = target.rootId.Value;
+                        int tDepth = target.depth == null ? 0 : target.depth.Value;
 
                         // A moved-to-top item becomes its own root at index 1, with null depth and
                         // null parent. The parentId of 0 set just above is overwritten here.
-                        citemCell.depth = null;//最上一層了
-                        citemCell.parentId = null;//最上一層了
-                        citemCell.rootId = citemCell.ID;//自己的ID
-                        citemCell.treeIndex = 1;
+                        target.depth = null;//最上一層了
+                        target.parentId = null;//最上一層了
+                        target.rootId = target.ID;//自己的ID
+                        target.treeIndex = 1;
 
 
-                        recursiveTreeIndex(tRootId, oldTreeIndex, thisTreeindex, 0, 1, citemCell.ID, tDepth, 0);
+                        recursiveTreeIndex(tRootId, oldTreeIndex, thisTreeindex, 0, 1, target.ID, tDepth, 0);
                     }
                     else
                     {
@@ -150,29 +150,29 @@ namespace CyvaVel.WcfServer
                         // parent's ID, so the stored parent link is the row key, not the index. If
                         // no parent row matches, parentId keeps the raw value and nothing else in
                         // the tree changes.
-                        List<CooItem> CooItemParent = ctx.CooItems.Where(x => x.companyId == companyId && x.indexId == citemCell.parentId && x.categoryId == citemCell.categoryId).ToList();
+                        List<CooItem> CooItemParent = ctx.CooItems.Where(x => x.companyId == companyId && x.indexId == target.parentId && x.categoryId == target.categoryId).ToList();
                         if (CooItemParent.Count > 0)
                         {
 
                             // Old neighbour and position are captured before the item's root and
                             // depth change, because recursiveTreeIndex needs both the old and the
                             // new placement.
-                            List<CooItem> itemsBefore = ctx.CooItems.Where(x => x.companyId == companyId && x.categoryId == citemCell.categoryId && x.rootId == citemCell.rootId && x.treeIndex < citemCell.treeIndex && (x.depth == null || (x.depth != null && x.depth <= citemCell.depth))).OrderByDescending(x => x.treeIndex).ToList();
+                            List<CooItem> itemsBefore = ctx.CooItems.Where(x => x.companyId == companyId && x.categoryId == target.categoryId && x.rootId == target.rootId && x.treeIndex < target.treeIndex && (x.depth == null || (x.depth != null && x.depth <= target.depth))).OrderByDescending(x => x.treeIndex).ToList();
                             double oldTreeIndex = 0;
                             if (itemsBefore.Count != 0)
                             {
                                 oldTreeIndex = itemsBefore[0].treeIndex.Value;
                             }
-                            double thisTreeindex = citemCell.treeIndex.Value;
-                            int tRootId = citemCell.rootId.Value;
-                            int tDepth = citemCell.depth == null ? 0 : citemCell.depth.Value;
-                            citemCell.depth = CooItemParent[0].depth == null ? 1 : CooItemParent[0].depth + 1;
-                            citemCell.parentId = CooItemParent[0].ID;
-                            citemCell.rootId = CooItemParent[0].rootId;
+                            double thisTreeindex = target.treeIndex.Value;
+                            int tRootId = target.rootId.Value;
+                            int tDepth = target.depth == null ? 0 : target.depth.Value;
+                            target.depth = CooItemParent[0].depth == null ? 1 : CooItemParent[0].depth + 1;
+                            target.parentId = CooItemParent[0].ID;
+                            target.rootId = CooItemParent[0].rootId;
 
                             int? rid = CooItemParent[0].rootId;
                             double? rTreeIndex = CooItemParent[0].treeIndex;
-                            var treeClosed = ctx.CooItems.Where(x => x.companyId == companyId && x.categoryId == citemCell.categoryId && x.rootId == rid && x.treeIndex < rTreeIndex && (x.depth == null || (x.depth != null && x.depth <= citemCell.depth))).OrderByDescending(x => x.treeIndex).ToList();
+                            var treeClosed = ctx.CooItems.Where(x => x.companyId == companyId && x.categoryId == target.categoryId && x.rootId == rid && x.treeIndex < rTreeIndex && (x.depth == null || (x.depth != null && x.depth <= target.depth))).OrderByDescending(x => x.treeIndex).ToList();
                             if (treeClosed.Count > 0)//有兄弟節點
                             {
                                 // The new index sits halfway between the parent and the closest
@@ -180,15 +180,15 @@ namespace CyvaVel.WcfServer
                                 // treeIndex 8 and preceding node 6 give 4 + 3 = 7. Repeated
                                 // halving keeps producing values in between, but the gaps shrink
                                 // each time.
-                                citemCell.treeIndex = CooItemParent[0].treeIndex / 2 + treeClosed[0].treeIndex / 2;
-                                recursiveTreeIndex(tRootId, oldTreeIndex, thisTreeindex, treeClosed[0].treeIndex.Value, citemCell.treeIndex.Value, citemCell.rootId.Value, tDepth, citemCell.depth.Value);
+                                target.treeIndex = CooItemParent[0].treeIndex / 2 + treeClosed[0].treeIndex / 2;
+                                recursiveTreeIndex(tRootId, oldTreeIndex, thisTreeindex, treeClosed[0].treeIndex.Value, target.treeIndex.Value, target.rootId.Value, tDepth, target.depth.Value);
                             }
                             else//沒有兄弟節點往下走
                             {
                                 // With no preceding node the item takes half the parent's index.
                                 // Example: parent 8 gives 4.
-                                citemCell.treeIndex = CooItemParent[0].treeIndex / 2;
-                                recursiveTreeIndex(tRootId, oldTreeIndex, thisTreeindex, 0, citemCell.treeIndex.Value, citemCell.rootId.Value, tDepth, citemCell.depth.Value);
+                                target.treeIndex = CooItemParent[0].treeIndex / 2;
+                                recursiveTreeIndex(tRootId, oldTreeIndex, thisTreeindex, 0, target.treeIndex.Value, target.rootId.Value, tDepth, target.depth.Value);
                             }
 
                         }
@@ -206,7 +206,7 @@ namespace CyvaVel.WcfServer
                 {
                     sbBool = new StringBuilder();
                     sbBool.AppendFormat("<{0}:{1}/>", lBool[j].patternId, lBool[j].value != null ? lBool[j].value.ToString().ProtectSpecChar() : string.Empty);
-                    citemCell.boolSET = Regex.Replace(citemCell.boolSET, @"(?<!<" + lBool[j].patternId + @":[^>]*/>.*)(<" + lBool[j].patternId + @":[^>]*/>|$)", sbBool.ToString(), RegexOptions.IgnoreCase);
+                    target.boolSET = Regex.Replace(target.boolSET, @"(?<!<" + lBool[j].patternId + @":[^>]*/>.*)(<" + lBool[j].patternId + @":[^>]*/>|$)", sbBool.ToString(), RegexOptions.IgnoreCase);
 
                 }
             }
@@ -221,7 +221,7 @@ namespace CyvaVel.WcfServer
                     var ctnd = (CooTagNormalDTO)lTag[j].value;
                     // The current comma-separated tag id list for this pattern. It is empty when
                     // the item has no tag for it yet.
-                    var oldValue = Regex.Match(citemCell.tagSET, "<" + lTag[j].patternId + ":([^>]*)/>").Groups[1].Value;
+                    var oldValue = Regex.Match(target.tagSET, "<" + lTag[j].patternId + ":([^>]*)/>").Groups[1].Value;
                     // ID 0 means a tag given by name: an existing tag with the same name in this
                     // category is reused, otherwise one is created. The tag is saved at once so
                     // its generated ID can go into the list.
@@ -286,7 +286,7 @@ namespace CyvaVel.WcfServer
 
                     sbTag = new StringBuilder();
                     sbTag.AppendFormat("<{0}:{1}/>", lTag[j].patternId, oldValue);
-                    citemCell.tagSET = Regex.Replace(citemCell.tagSET, @"(?<!<" + lTag[j].patternId + @":[^>]*/>.*)(<" + lTag[j].patternId + @":[^>]*/>|$)", sbTag.ToString(), RegexOptions.IgnoreCase);
+                    target.tagSET = Regex.Replace(target.tagSET, @"(?<!<" + lTag[j].patternId + @":[^>]*/>.*)(<" + lTag[j].patternId + @":[^>]*/>|$)", sbTag.ToString(), RegexOptions.IgnoreCase);
                 }
             }
             if (a.list.Any(x => x.ptyeId == (int)PageTypeType.dTag))
@@ -298,7 +298,7 @@ namespace CyvaVel.WcfServer
                     sbTag = new StringBuilder();
                     sbTag.AppendFormat("<{0}:{1}/>", lTag[j].patternId, lTag[j].value != null ? lTag[j].value.ToString().ProtectSpecChar() : string.Empty);
 
-                    citemCell.userGroupSET = Regex.Replace(citemCell.userGroupSET, @"(?<!<" + lTag[j].patternId + @":[^>]*/>.*)(<" + lTag[j].patternId + @":[^>]*/>|$)", sbTag.ToString(), RegexOptions.IgnoreCase);
+                    target.userGroupSET = Regex.Replace(target.userGroupSET, @"(?<!<" + lTag[j].patternId + @":[^>]*/>.*)(<" + lTag[j].patternId + @":[^>]*/>|$)", sbTag.ToString(), RegexOptions.IgnoreCase);
 
 
                 }
@@ -312,7 +312,7 @@ namespace CyvaVel.WcfServer
                     sbGTag = new StringBuilder();
                     sbGTag.AppendFormat("<{0}:{1}/>", lTag[j].patternId, lTag[j].value != null ? lTag[j].value.ToString().ProtectSpecChar() : string.Empty);
 
-                    citemCell.statGroupSET = Regex.Replace(citemCell.statGroupSET, @"(?<!<" + lTag[j].patternId + @":[^>]*/>.*)(<" + lTag[j].patternId + @":[^>]*/>|$)", sbGTag.ToString(), RegexOptions.IgnoreCase);
+                    target.statGroupSET = Regex.Replace(target.statGroupSET, @"(?<!<" + lTag[j].patternId + @":[^>]*/>.*)(<" + lTag[j].patternId + @":[^>]*/>|$)", sbGTag.ToString(), RegexOptions.IgnoreCase);
 
                 }
             }
@@ -326,15 +326,15 @@ namespace CyvaVel.WcfServer
                         // names the CooItem property, which is set by reflection. A missing
                         // mapping key or property name throws. All other patterns go into the
                         // tagged SET string.
-                        if (icpListInt.Contains(item.patternId))//固定欄位
+                        if (indexedPatternIds.Contains(item.patternId))//固定欄位
                         {
-                            citemCell.GetType().GetProperty(columnMapping[item.patternId]).SetValue(citemCell, Convert.ToInt32(item.value), null);
+                            target.GetType().GetProperty(columnMapping[item.patternId]).SetValue(target, Convert.ToInt32(item.value), null);
                         }
                         else
                         {
                             StringBuilder sbInt = new StringBuilder();
                             sbInt.AppendFormat("<{0}:{1}/>", item.patternId, item.value);
-                            citemCell.intSET = Regex.Replace(citemCell.intSET, @"(?<!<" + item.patternId + @":[^>]*/>.*)(<" + item.patternId + @":[^>]*/>|$)", sbInt.ToString(), RegexOptions.IgnoreCase);
+                            target.intSET = Regex.Replace(target.intSET, @"(?<!<" + item.patternId + @":[^>]*/>.*)(<" + item.patternId + @":[^>]*/>|$)", sbInt.ToString(), RegexOptions.IgnoreCase);
 
                         }
                     }
@@ -346,15 +346,15 @@ namespace CyvaVel.WcfServer
                 {
                     if (item.value != null && item.value.ToString().IsDouble())
                     {
-                        if (icpListInt.Contains(item.patternId))//固定欄位
+                        if (indexedPatternIds.Contains(item.patternId))//固定欄位
                         {
-                            citemCell.GetType().GetProperty(columnMapping[item.patternId]).SetValue(citemCell, Convert.ToDecimal(item.value), null);
+                            target.GetType().GetProperty(columnMapping[item.patternId]).SetValue(target, Convert.ToDecimal(item.value), null);
                         }
                         else
                         {
                             StringBuilder sbFloat = new StringBuilder();
                             sbFloat.AppendFormat("<{0}:{1}/>", item.patternId, item.value);
-                            citemCell.floatSET = Regex.Replace(citemCell.floatSET, @"(?<!<" + item.patternId + @":[^>]*/>.*)(<" + item.patternId + @":[^>]*/>|$)", sbFloat.ToString(), RegexOptions.IgnoreCase);
+                            target.floatSET = Regex.Replace(target.floatSET, @"(?<!<" + item.patternId + @":[^>]*/>.*)(<" + item.patternId + @":[^>]*/>|$)", sbFloat.ToString(), RegexOptions.IgnoreCase);
 
                         }
                     }
@@ -373,15 +373,15 @@ namespace CyvaVel.WcfServer
                         // raw text.
                         if (item.value.ToString().IsDateTIme() || DateTime.TryParse(item.value.ToString(), out _))
                         {
-                            if (icpListInt.Contains(item.patternId))//固定欄位
+                            if (indexedPatternIds.Contains(item.patternId))//固定欄位
                             {
-                                citemCell.GetType().GetProperty(columnMapping[item.patternId]).SetValue(citemCell, Convert.ToDateTime(item.value), null);
+                                target.GetType().GetProperty(columnMapping[item.patternId]).SetValue(target, Convert.ToDateTime(item.value), null);
                             }
                             else
                             {
                                 StringBuilder sbDt = new StringBuilder();
                                 sbDt.AppendFormat("<{0}:{1}/>", item.patternId, item.value);
-                                citemCell.datetimeSET = Regex.Replace(citemCell.datetimeSET, @"(?<!<" + item.patternId + @":[^>]*/>.*)(<" + item.patternId + @":[^>]*/>|$)", sbDt.ToString(), RegexOptions.IgnoreCase);
+                                target.datetimeSET = Regex.Replace(target.datetimeSET, @"(?<!<" + item.patternId + @":[^>]*/>.*)(<" + item.patternId + @":[^>]*/>|$)", sbDt.ToString(), RegexOptions.IgnoreCase);
 
                             }
                         }
@@ -394,15 +394,15 @@ namespace CyvaVel.WcfServer
                 {
                     if (item.value != null && item.value.ToString().IsGuid())
                     {
-                        if (icpListInt.Contains(item.patternId))//固定欄位
+                        if (indexedPatternIds.Contains(item.patternId))//固定欄位
                         {
-                            citemCell.GetType().GetProperty(columnMapping[item.patternId]).SetValue(citemCell, new Guid(item.value.ToString()), null);
+                            target.GetType().GetProperty(columnMapping[item.patternId]).SetValue(target, new Guid(item.value.ToString()), null);
                         }
                         else
                         {
                             StringBuilder sbUser = new StringBuilder();
                             sbUser.AppendFormat("<{0}:{1}/>", item.patternId, item.value);
-                            citemCell.userSET = Regex.Replace(citemCell.userSET, @"(?<!<" + item.patternId + @":[^>]*/>.*)(<" + item.patternId + @":[^>]*/>|$)", sbUser.ToString(), RegexOptions.IgnoreCase);
+                            target.userSET = Regex.Replace(target.userSET, @"(?<!<" + item.patternId + @":[^>]*/>.*)(<" + item.patternId + @":[^>]*/>|$)", sbUser.ToString(), RegexOptions.IgnoreCase);
 
                         }
                     }
@@ -419,11 +419,11 @@ namespace CyvaVel.WcfServer
                         // clears isPublic. A null value leaves it unchanged.
                         if (lVip[0].value.ToString().ToLower() == "true")
                         {
-                            citemCell.isPublic = true;
+                            target.isPublic = true;
                         }
                         else
                         {
-                            citemCell.isPublic = false;
+                            target.isPublic = false;
                         }
                     }
 
@@ -449,7 +449,7 @@ namespace CyvaVel.WcfServer
                         {
                             sbMulti = new StringBuilder();
                         }
-                        citemCell.attachmentSET = Regex.Replace(citemCell.attachmentSET, @"(?<!<" + lMultiFile[j].patternId + @":[^>]*/>.*)(<" + lMultiFile[j].patternId + @":[^>]*/>|$)", sbMulti.ToString(), RegexOptions.IgnoreCase);
+                        target.attachmentSET = Regex.Replace(target.attachmentSET, @"(?<!<" + lMultiFile[j].patternId + @":[^>]*/>.*)(<" + lMultiFile[j].patternId + @":[^>]*/>|$)", sbMulti.ToString(), RegexOptions.IgnoreCase);
 
                         if (Convert.ToInt32(lMultiFile[j].value) > 0)
                         {
@@ -466,7 +466,7 @@ namespace CyvaVel.WcfServer
                 {
 
                     sql += " update  [dbo].[Attachment] set itemId="
-                        + citemCell.ID
+                        + target.ID
                         + " where companyId=" + companyId
                         + " and ID in ("
                         + attachmentIdsIn.Trim(',')
@@ -480,34 +480,34 @@ namespace CyvaVel.WcfServer
 
             // The item is saved before the batched SQL runs, so the attachment and join statements
             // see its committed fields.
-            ctx.Entry(citemCell).State = EntityState.Modified;
+            ctx.Entry(target).State = EntityState.Modified;
             ctx.SaveChanges();
-            var cljs = a.list.Where(x => x.ptyeId == (int)PageTypeType.joinMulti).ToList();
-            List<CooItemJoinMultiDTO> cljList = new List<CooItemJoinMultiDTO>();
-            foreach (ItemValuePair cl in cljs)
+            var joinValues = a.list.Where(x => x.ptyeId == (int)PageTypeType.joinMulti).ToList();
+            List<CooItemJoinMultiDTO> joinMultis = new List<CooItemJoinMultiDTO>();
+            foreach (ItemValuePair joinValue in joinValues)
             {
-                if (cl.value != null)
+                if (joinValue.value != null)
                 {
-                    var cj = (CooItemJoinMultiDTO)cl.value;
-                    cljList.Add(cj);
+                    var joinMulti = (CooItemJoinMultiDTO)joinValue.value;
+                    joinMultis.Add(joinMulti);
                 }
             }
             // Ordering by the string joinId puts the delete-all entries before comma lists in a
             // deterministic order.
-            cljList = cljList.OrderBy(x => x.joinId).ToList();
-            foreach (CooItemJoinMultiDTO cj in cljList)
+            joinMultis = joinMultis.OrderBy(x => x.joinId).ToList();
+            foreach (CooItemJoinMultiDTO joinMulti in joinMultis)
             {
-                cj.joinId = cj.joinId?.Trim('"');
+                joinMulti.joinId = joinMulti.joinId?.Trim('"');
                 // A joinId of zero or below removes every link between this item and the join
                 // category in both directions, whether this item is the base or the join side.
-                if (!string.IsNullOrEmpty(cj.joinId) && cj.joinId.IsInt() && Convert.ToInt32(cj.joinId) <= 0)
+                if (!string.IsNullOrEmpty(joinMulti.joinId) && joinMulti.joinId.IsInt() && Convert.ToInt32(joinMulti.joinId) <= 0)
                 {
                     parameterNumber++;
                     var p1 = parameterNumber;
                     parameterNumber++;
                     var p2 = parameterNumber;
-                    paras.Add(new SqlParameter("@_p" + p1, citemCell.ID));
-                    paras.Add(new SqlParameter("@_p" + p2, cj.joinCategoryId.Value));
+                    paras.Add(new SqlParameter("@_p" + p1, target.ID));
+                    paras.Add(new SqlParameter("@_p" + p2, joinMulti.joinCategoryId.Value));
 
                     sql +=
                         @"    
@@ -516,44 +516,44 @@ namespace CyvaVel.WcfServer
                               Delete from [dbo].[CooItemJoin]  where joinId = @_p" + p1 + " and  baseCategoryId = @_p" + p2 + @" and companyId=" + companyId + "";
 
                 }
-                else if (!string.IsNullOrEmpty(cj.joinId) && cj.joinId.IsSplitInt())
+                else if (!string.IsNullOrEmpty(joinMulti.joinId) && joinMulti.joinId.IsSplitInt())
                 {
-                    var productMainIds = cj.joinId.Split(',');
-                    var listInt = new List<int>();
-                    foreach (var pm in productMainIds)
+                    var joinIdTexts = joinMulti.joinId.Split(',');
+                    var indexIds = new List<int>();
+                    foreach (var idText in joinIdTexts)
                     {
-                        listInt.Add(Convert.ToInt32(pm));
+                        indexIds.Add(Convert.ToInt32(idText));
                     }
-                    var mids = MappingIds(listInt, cj.joinCategoryId.Value);
+                    var joinItemIds = MappingIds(indexIds, joinMulti.joinCategoryId.Value);
                     // "0" seeds the NOT-IN list so the IN clause is never empty. Comparing against
                     // "0" later tells whether any stale id was added.
-                    var pmIdsNotIn = "0";
-                    var midList = citemCell.CooItemJoins.Where(x => x.joinCategoryId == cj.joinCategoryId).ToList();
+                    var staleJoinIds = "0";
+                    var existingJoins = target.CooItemJoins.Where(x => x.joinCategoryId == joinMulti.joinCategoryId).ToList();
 
                     // Existing links to ids no longer in the mapped set are queued for deletion,
                     // in both directions. New ids are added through the entity collection.
-                    foreach (CooItemJoin ciid in midList)//把結果用刪除補不在的join id進去
+                    foreach (CooItemJoin join in existingJoins)//把結果用刪除補不在的join id進去
                     {
-                        if (!mids.Contains(ciid.joinId.Value))
+                        if (!joinItemIds.Contains(join.joinId.Value))
                         {
-                            pmIdsNotIn += "," + ciid.joinId.Value;
+                            staleJoinIds += "," + join.joinId.Value;
                         }
                     }
                     var joinsAdded = false;
-                    foreach (var mid in mids)
+                    foreach (var mid in joinItemIds)
                     {
-                        if (!midList.Any(x => x.joinId == mid))
+                        if (!existingJoins.Any(x => x.joinId == mid))
                         {
                             joinsAdded = true;
 
                             var ciji = new CooItemJoin();
-                            ciji.baseId = citemCell.ID;
-                            ciji.baseCategoryId = cj.baseCategoryId;
-                            ciji.joinCategoryId = cj.joinCategoryId;
+                            ciji.baseId = target.ID;
+                            ciji.baseCategoryId = joinMulti.baseCategoryId;
+                            ciji.joinCategoryId = joinMulti.joinCategoryId;
                             ciji.joinId = mid;
                             ciji.companyId = companyId;
 
-                            citemCell.CooItemJoins.Add(ciji);
+                            target.CooItemJoins.Add(ciji);
 
                         }
                     }
@@ -561,18 +561,18 @@ namespace CyvaVel.WcfServer
                     // the end.
                     if (joinsAdded)
                     {
-                        ctx.Entry(citemCell).State = EntityState.Modified;
+                        ctx.Entry(target).State = EntityState.Modified;
                         ctx.SaveChanges();
                     }
 
-                    if (pmIdsNotIn != "0")
+                    if (staleJoinIds != "0")
                     {
                         sql +=
                             @"    
-                             Delete from [dbo].[CooItemJoin]  where baseId = " + citemCell.ID + " and  joinCategoryId = " + cj.joinCategoryId.Value + " and joinId in (" + pmIdsNotIn + ") and companyId=" + companyId + @"
+                             Delete from [dbo].[CooItemJoin]  where baseId = " + target.ID + " and  joinCategoryId = " + joinMulti.joinCategoryId.Value + " and joinId in (" + staleJoinIds + ") and companyId=" + companyId + @"
                            
                              
-                             Delete from [dbo].[CooItemJoin]  where baseId in (" + pmIdsNotIn + @") and  baseCategoryId = " + cj.joinCategoryId.Value + " and joinId = " + citemCell.ID + " and companyId=" + companyId + ""; ;
+                             Delete from [dbo].[CooItemJoin]  where baseId in (" + staleJoinIds + @") and  baseCategoryId = " + joinMulti.joinCategoryId.Value + " and joinId = " + target.ID + " and companyId=" + companyId + ""; ;
                     }
                 }
             }
@@ -610,15 +610,15 @@ namespace CyvaVel.WcfServer
             // The first update of an item writes a baseline entry (Logpattern 1) built from the
             // snapshot taken before any change, so the history starts with the item's prior state.
             // Later updates skip this and add only the change entry below.
-            if (!ctx.CooLogs.Any(x => x.itemId == citemCell.ID))
+            if (!ctx.CooLogs.Any(x => x.itemId == target.ID))
             {
                 var everyLogId = new Dictionary<int, int>();
-                var oldNew = makeStupid2(icpList, citemCellOld, new List<CooItemDTO>(), new List<AttachmentDTO>(), new List<CooItemJoinDTO>(), icpListInt, columnMapping, everyLogId);
+                var oldNew = makeStupid2(patterns, snapshots, new List<CooItemDTO>(), new List<AttachmentDTO>(), new List<CooItemJoinDTO>(), indexedPatternIds, columnMapping, everyLogId);
 
 
                 var baselineLog = new CooLog();
                 baselineLog.companyId = companyId;
-                baselineLog.itemId = citemCell.ID;
+                baselineLog.itemId = target.ID;
                 baselineLog.LogTime = DateTime.Now;
                 baselineLog.Loguser = Guser;
                 baselineLog.Logpattern = 1;
@@ -631,7 +631,7 @@ namespace CyvaVel.WcfServer
 
             var changeLog = new CooLog();
             changeLog.companyId = companyId;
-            changeLog.itemId = citemCell.ID;
+            changeLog.itemId = target.ID;
             changeLog.LogTime = DateTime.Now;
             changeLog.Loguser = Guser;
             changeLog.Logtxt = JsonConvert.SerializeObject(lLog);
