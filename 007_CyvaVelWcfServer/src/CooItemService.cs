@@ -51,7 +51,7 @@ namespace CyvaVel.WcfServer
                 {
                     foreach (var itemvaluepair in item.Value)
                     {
-                        list.Add(new { key = item.Key, patId = itemvaluepair.patternId, ptyeId = itemvaluepair.ptyeId, value = (object)itemvaluepair.value });
+                        list.Add(new { key = item.Key, patId = itemvaluepair.patternId, ptyeId = itemvaluepair.ptyeId, value = itemvaluepair.value });
                     }
                 }
 
@@ -213,11 +213,11 @@ namespace CyvaVel.WcfServer
                             paras = new List<SqlParameter>();
                             // The user branch writes nothing unless the value parses as a Guid, so
                             // an empty or null user never clears the field in bulk.
-                            if (kv.value != null && ((object)kv.value).ToString().IsGuid())
+                            if (kv.value != null && kv.value.ToString().IsGuid())
                             {
                                 if (indexedPatternIds.Contains(kv.key))
                                 {
-                                    paras.Add(ServerCore.Service.common.MakeParaGuid("@data", new Guid(((object)kv.value).ToString())));
+                                    paras.Add(ServerCore.Service.common.MakeParaGuid("@data", new Guid(kv.value.ToString())));
                                     DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
                                 }
                                 else
