@@ -135,7 +135,7 @@ namespace CyvaVel.WcfServer
 
             
             string sqlStr = string.Empty;
-            string showPats = string.Empty;
+            string strWhere = string.Empty;
 
             // Maps each grouped pattern id to the id as text, which becomes the suffix of its
             // column alias. A pattern listed twice in lgc makes ToDictionary throw
@@ -319,36 +319,36 @@ namespace CyvaVel.WcfServer
             }
 
 
-            // Says whether the WHERE text starts from a page template in jsql instead of from an
+            // Says whether the WHERE text starts from a page template in formatTemplate instead of from an
             // empty string.
-            bool isJPage = false;
+            bool formatQuery = false;
 
-            string jsql = string.Empty;
+            string formatTemplate = string.Empty;
 
             if (formatPageId > 0)
             {
                 // The company's page events. The one with ID formatPageId supplies eventSource as
                 // the template when CheckForValid accepts it.
-                var listpage = ServerCore.SCS.ListCompanyPageEvent(companyId);
+                var pageEvents = ServerCore.SCS.ListCompanyPageEvent(companyId);
 
                 if (formatPageId > 0)
                 {
-                    var selPage = listpage.Where(p => p.ID == formatPageId).ToList();
-                    if (selPage.Count > 0 && !string.IsNullOrWhiteSpace(selPage[0].eventSource) && Service.common.CheckForValid(selPage[0].eventSource))
+                    var formatEvents = pageEvents.Where(p => p.ID == formatPageId).ToList();
+                    if (formatEvents.Count > 0 && !string.IsNullOrWhiteSpace(formatEvents[0].eventSource) && Service.common.CheckForValid(formatEvents[0].eventSource))
                     {
-                        jsql = selPage[0].eventSource;
-                        isJPage = true;
+                        formatTemplate = formatEvents[0].eventSource;
+                        formatQuery = true;
                     }
                 }
             }
 
-            if (isJPage)
+            if (formatQuery)
             {
                 // Finds template pieces like "[12] = {3}": group 1 is a pattern id, group 2 an
                 // optional operator, and group 3 the placeholder number.
                 var placeholderRegex = new System.Text.RegularExpressions.Regex(@"\[(\d+)\]\s+(=|<|>|in|like)?\s*?\{(\d+)\}");
 
-                var placeholders = placeholderRegex.Matches(jsql);
+                var placeholders = placeholderRegex.Matches(formatTemplate);
                 var placeholderPatterns = new Dictionary<int, int>();
                 for (int j = 0; j < placeholders.Count; j++)
                 {
@@ -358,18 +358,18 @@ namespace CyvaVel.WcfServer
                     placeholderPatterns[Convert.ToInt32(placeholders[j].Groups[3].Value)] = Convert.ToInt32(placeholders[j].Groups[1].Value);
 
                 }
-                var fids = listSC.Select(p => p.patternId).Distinct().ToList();
+                var searchedPatternIds = listSC.Select(p => p.patternId).Distinct().ToList();
 
                 // For every template pattern that no search condition uses, its piece of the form
                 // "[digits] {placeholder}" is replaced with 1=1, so that clause always holds.
-                foreach (var itemId in placeholderPatterns.Where(f => !fids.Contains(f.Value)).Select(k => k.Key).ToList())
+                foreach (var placeholder in placeholderPatterns.Where(f => !searchedPatternIds.Contains(f.Value)).Select(k => k.Key).ToList())
                 {
-                    jsql = Regex.Replace(jsql, "\\[\\d+\\]\\s+\\{" + itemId + "\\}", "1=1");
+                    formatTemplate = Regex.Replace(formatTemplate, "\\[\\d+\\]\\s+\\{" + placeholder + "\\}", "1=1");
                 }
 
                 // The edited template becomes the starting WHERE text handed to the sqlReplace
                 // calls below.
-                showPats = jsql;
+                strWhere = formatTemplate;
             }
 
             // 0 marks base-table conditions; the join section passes the joined category id
@@ -392,7 +392,7 @@ namespace CyvaVel.WcfServer
                         //textbox search type
                         if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()))
                         {
-                            showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref paramIndex);
+                            strWhere = Service.common.sqlReplace(daterPatIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                         }
                         break;
                     case 13:
@@ -402,14 +402,14 @@ namespace CyvaVel.WcfServer
                         // Lists of integers, where a value of exactly "0" means no filter.
                         if (q.val1 != null && !(q.val1.ToString() == "0") && q.val1.ToString().IsSplitInt())
                         {
-                            showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref paramIndex);
+                            strWhere = Service.common.sqlReplace(daterPatIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                         }
                         break;
                     case 12:
 
                         if (q.val1 != null && q.val1.ToString().IsSplitGuid())
                         {
-                            showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref paramIndex);
+                            strWhere = Service.common.sqlReplace(daterPatIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                         }
                         break;
                     // Status condition: the value is bound as an integer parameter and replaces
@@ -423,7 +423,7 @@ namespace CyvaVel.WcfServer
                         {
                             if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()))
                             {
-                                showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref paramIndex);
+                                strWhere = Service.common.sqlReplace(daterPatIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                             }
 
                             break;
@@ -435,7 +435,7 @@ namespace CyvaVel.WcfServer
 
                             if (q.val1 != null && q.val1.ToString().IsSplitInt())
                             {
-                                showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref paramIndex);
+                                strWhere = Service.common.sqlReplace(daterPatIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                             }
                             break;
                         }
@@ -446,7 +446,7 @@ namespace CyvaVel.WcfServer
                             // top-level patterns have a blank val1 and stop here.
                             if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsSplitGuid())
                             {
-                                showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref paramIndex);
+                                strWhere = Service.common.sqlReplace(daterPatIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                             }
                             break;
 
@@ -456,7 +456,7 @@ namespace CyvaVel.WcfServer
 
                             if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsDouble())
                             {
-                                showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref paramIndex);
+                                strWhere = Service.common.sqlReplace(daterPatIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                             }
                             break;
 
@@ -470,7 +470,7 @@ namespace CyvaVel.WcfServer
                                 // DateTime.TryParse can parse it; dt itself is never used.
                                 if (q.val1.ToString().IsDateTIme() || (DateTime.TryParse(q.val1.ToString(), out dt)))
                                 {
-                                    showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref paramIndex);
+                                    strWhere = Service.common.sqlReplace(daterPatIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                                 }
                             }
 
@@ -484,7 +484,7 @@ namespace CyvaVel.WcfServer
                             {
                                 if (q.val1 != null)
                                 {
-                                    showPats = Service.common.sqlReplace(daterPatIds, indexMap, showPats, q, joinCategoryId, isJPage, ref parameters, ref paramIndex);
+                                    strWhere = Service.common.sqlReplace(daterPatIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                                 }
                             }
 
@@ -499,7 +499,7 @@ namespace CyvaVel.WcfServer
                         {
                             if (q.val1 != null && q.val1.ToString().IsInt())
                             {
-                                showPats = Service.common.sqlReplace(showPats, q, " aa.parentId = " + MappingId(Convert.ToInt32(q.val1), categoryId), isJPage);
+                                strWhere = Service.common.sqlReplace(strWhere, q, " aa.parentId = " + MappingId(Convert.ToInt32(q.val1), categoryId), formatQuery);
                             }
 
                             if (q.val2 != null)
@@ -507,14 +507,14 @@ namespace CyvaVel.WcfServer
                                 var treeParts = q.val2.ToString().Split(',');
                                 // A root of 0 or less is ignored. The depth text is checked with
                                 // IsInt before it is written into the SQL.
-                                if (treeParts.Length > 0 && ((string)treeParts[0]).IsInt() && Convert.ToInt32(treeParts[0]) > 0)
+                                if (treeParts.Length > 0 && treeParts[0].IsInt() && Convert.ToInt32(treeParts[0]) > 0)
                                 {
-                                    showPats = Service.common.sqlReplace(showPats, q, " aa.rootId = " + MappingId(Convert.ToInt32(treeParts[0]), categoryId), isJPage);
+                                    strWhere = Service.common.sqlReplace(strWhere, q, " aa.rootId = " + MappingId(Convert.ToInt32(treeParts[0]), categoryId), formatQuery);
                                 }
 
-                                if (treeParts.Length > 1 && ((string)treeParts[1]).IsInt() )
+                                if (treeParts.Length > 1 && treeParts[1].IsInt() )
                                 {
-                                    showPats = Service.common.sqlReplace(showPats, q, " isnull(aa.depth,0) <=" + treeParts[1].ToString(), isJPage);
+                                    strWhere = Service.common.sqlReplace(strWhere, q, " isnull(aa.depth,0) <=" + treeParts[1].ToString(), formatQuery);
                                 }
                             }
 
@@ -565,7 +565,7 @@ namespace CyvaVel.WcfServer
                                 //textbox search type
                                 if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()))
                                 {
-                                    showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref paramIndex);
+                                    strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, jpatId, formatQuery, ref parameters, ref paramIndex);
                                 }
                                 break;
                             case 13:
@@ -574,27 +574,27 @@ namespace CyvaVel.WcfServer
 
                                 if (q.val1 != null && !(q.val1.ToString() == "0") && q.val1.ToString().IsSplitInt())
                                 {
-                                    showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref paramIndex);
+                                    strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, jpatId, formatQuery, ref parameters, ref paramIndex);
                                 }
                                 break;
                             case 12:
 
                                 if (q.val1 != null && q.val1.ToString().IsGuid())
                                 {
-                                    showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref paramIndex);
+                                    strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, jpatId, formatQuery, ref parameters, ref paramIndex);
                                 }
                                 break;
                             case 15:
                                 // For joined items, the status check is appended as plain text
                                 // without a parameter.
-                                showPats = showPats + " and a" + jpatId + ".status >0 ";
+                                strWhere = strWhere + " and a" + jpatId + ".status >0 ";
                                 break;
                             case 5:
                             case 7:
                                 {
                                     if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()))
                                     {
-                                        showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref paramIndex);
+                                        strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, jpatId, formatQuery, ref parameters, ref paramIndex);
                                     }
 
                                     break;
@@ -606,7 +606,7 @@ namespace CyvaVel.WcfServer
 
                                     if (q.val1 != null && q.val1.ToString().IsInt())
                                     {
-                                        showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref paramIndex);
+                                        strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, jpatId, formatQuery, ref parameters, ref paramIndex);
                                     }
                                     break;
                                 }
@@ -615,7 +615,7 @@ namespace CyvaVel.WcfServer
 
                                     if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsSplitGuid())
                                     {
-                                        showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref paramIndex);
+                                        strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, jpatId, formatQuery, ref parameters, ref paramIndex);
                                     }
                                     break;
 
@@ -625,7 +625,7 @@ namespace CyvaVel.WcfServer
 
                                     if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsDouble())
                                     {
-                                        showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref paramIndex);
+                                        strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, jpatId, formatQuery, ref parameters, ref paramIndex);
                                     }
                                     break;
 
@@ -634,7 +634,7 @@ namespace CyvaVel.WcfServer
                                 {
                                     if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsDateTIme())
                                     {
-                                        showPats = Service.common.sqlReplace2(joinPats, joinpatIndex, showPats, q, jpatId, isJPage, ref parameters, ref paramIndex);
+                                        strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, jpatId, formatQuery, ref parameters, ref paramIndex);
                                     }
 
                                     break;
@@ -656,47 +656,47 @@ namespace CyvaVel.WcfServer
             {
                 // Trim removes the leading commas left by the column fragments, so the list starts
                 // with a column.
-                sqlStr = "select  " + sqlStr.Trim(',') + "  from  [dbo].[CooItem] aa " + partjoin + "  where aa.companyId=" + companyId + " and aa.categoryId=" + categoryId + " and " + statusCondition + showPats;
+                sqlStr = "select  " + sqlStr.Trim(',') + "  from  [dbo].[CooItem] aa " + partjoin + "  where aa.companyId=" + companyId + " and aa.categoryId=" + categoryId + " and " + statusCondition + strWhere;
             }
             else
             {
                 // Without group access, an extra parenthesized block is opened and then filled
                 // from allGuserIds and browerPatIds. It is closed after both loops.
-                sqlStr = "select    " + sqlStr.Trim(',') + " from  [dbo].[CooItem] aa  " + partjoin + "  where aa.companyId=" + companyId + " and aa.categoryId=" + categoryId + " and  " + statusCondition + showPats+ " and ( 2=2  ";
+                sqlStr = "select    " + sqlStr.Trim(',') + " from  [dbo].[CooItem] aa  " + partjoin + "  where aa.companyId=" + companyId + " and aa.categoryId=" + categoryId + " and  " + statusCondition + strWhere+ " and ( 2=2  ";
 
-                var sqlupdate = string.Empty;
-                foreach (var gd in allGuserIds)
+                var strAuth = string.Empty;
+                foreach (var userPatternId in allGuserIds)
                 {
                     // A user pattern with an index column is compared to a Guid parameter.
                     // Otherwise userSET text is matched with LIKE against the pattern's <id:
                     // marker. Each branch adds one parameter under the next paramIndex number.
-                    if (indexMap.Keys.Contains(gd))
+                    if (indexMap.Keys.Contains(userPatternId))
                     {
                         paramIndex++;
                         parameters.Add(Service.common.MakeParaGuid("@_p" + paramIndex, Guser));
-                        sqlupdate += string.IsNullOrWhiteSpace(sqlupdate) ? " aa." + indexMap[gd] + " = @_p" + paramIndex : " or  aa." + indexMap[gd] + " = @_p" + paramIndex;
+                        strAuth += string.IsNullOrWhiteSpace(strAuth) ? " aa." + indexMap[userPatternId] + " = @_p" + paramIndex : " or  aa." + indexMap[userPatternId] + " = @_p" + paramIndex;
                     }
                     else
                     {
                         paramIndex++;
                         parameters.Add(Service.common.MakePara2("@_p" + paramIndex, Guser.ToString()));
-                        sqlupdate += string.IsNullOrWhiteSpace(sqlupdate) ? " aa.userSET like '%<" + gd + ":' + @_p" + paramIndex + " + '%' " : " or   aa.userSET like '%<" + gd + ":' + @_p" + paramIndex + " + '%' ";
+                        strAuth += string.IsNullOrWhiteSpace(strAuth) ? " aa.userSET like '%<" + userPatternId + ":' + @_p" + paramIndex + " + '%' " : " or   aa.userSET like '%<" + userPatternId + ":' + @_p" + paramIndex + " + '%' ";
                     }
                 }
 
                 // Admits rows by top-level pattern through the user group text, each adding
                 // another parameter.
-                foreach (var gd in browerPatIds)
+                foreach (var groupPatternId in browerPatIds)
                 {
                     paramIndex++;
                     parameters.Add(Service.common.MakePara2("@_p" + paramIndex, Guser.ToString()));
-                    sqlupdate += string.IsNullOrWhiteSpace(sqlupdate) ? " aa.userGroupSET like '%<" + gd+":%' + @_p" + paramIndex + " + '%' " : " or   aa.userGroupSET like '%<" + gd + ":%' + @_p" + paramIndex + " + '%' ";
+                    strAuth += string.IsNullOrWhiteSpace(strAuth) ? " aa.userGroupSET like '%<" + groupPatternId+":%' + @_p" + paramIndex + " + '%' " : " or   aa.userGroupSET like '%<" + groupPatternId + ":%' + @_p" + paramIndex + " + '%' ";
                 
                 }
 
                 // Closes the block opened with 2=2; the entries, when there are any, are joined
                 // to it as one or-group.
-                sqlStr = sqlStr + (string.IsNullOrWhiteSpace(sqlupdate) ? "" : " and (" + sqlupdate + " )") + " )";
+                sqlStr = sqlStr + (string.IsNullOrWhiteSpace(strAuth) ? "" : " and (" + strAuth + " )") + " )";
             }
 
 
@@ -712,20 +712,20 @@ namespace CyvaVel.WcfServer
 
 
             //order by
-            var cond = lgc.Find(p => p.orderType == 1);
-            // c is the pattern of the first lgc entry with orderType 1. A value of 0 means there
+            var orderGroup = lgc.Find(p => p.orderType == 1);
+            // orderPatternId is the pattern of the first lgc entry with orderType 1. A value of 0 means there
             // is no such entry, or it has patternId 0, and the query falls back to ordering by
             // group size.
-            int c = 0;
-            if (cond != null)
-                c = cond.patternId;
-            if (c > 0)
+            int orderPatternId = 0;
+            if (orderGroup != null)
+                orderPatternId = orderGroup.patternId;
+            if (orderPatternId > 0)
             {
                 // A date bucket orders by its period number ascending, oldest first. Other columns
                 // order by their alias descending.
-                if (cond.Format > 0)
+                if (orderGroup.Format > 0)
                 {
-                    switch (cond.Format)
+                    switch (orderGroup.Format)
                     {
                         case (int)Format.Year:
                             sqlStr += "  order by _year asc";
@@ -746,7 +746,7 @@ namespace CyvaVel.WcfServer
                 }
                 else
                 {
-                    sqlStr = sqlStr + "  order by a" + tableAliases[c] + "_" + asTableDict[c] + " desc";
+                    sqlStr = sqlStr + "  order by a" + tableAliases[orderPatternId] + "_" + asTableDict[orderPatternId] + " desc";
                 }
 
             }
