@@ -611,14 +611,14 @@ namespace CyvaVel.WcfServer.ServerCore.Service
 
                         // The value is pulled out of the float or datetime SET column and
                         // converted before comparing, using decimal(18,4) or datetime.
-                        string d = "a" + c + ".floatSET";
-                        string d2 = "decimal(18,4)";
-                        string g = "RegexMatchNumberic";
+                        string setColumn = "a" + c + ".floatSET";
+                        string sqlType = "decimal(18,4)";
+                        string matchFunction = "RegexMatchNumberic";
                         if (sc.pTypeId == EnumPatternType.DateTimeType)
                         {
-                            d = "a" + c + ".datetimeSET";
-                            d2 = "datetime";
-                            g = "RegexMatchDateTime";
+                            setColumn = "a" + c + ".datetimeSET";
+                            sqlType = "datetime";
+                            matchFunction = "RegexMatchDateTime";
                         }
                         if (sc.pTypeId == EnumPatternType.SimpleFloatType)
                         {
@@ -633,40 +633,40 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         {
                             case 1:
                                 if (!formatEnable)
-                                    return whereSTR + " and    Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + paramIndex + " ";
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + paramIndex + " ");
+                                    return whereSTR + " and    Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + paramIndex + " ";
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + paramIndex + " ");
                                 break;
                             case 2://小于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "< @_p" + paramIndex + " ";
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) < @_p" + paramIndex + " ");
+                                    return whereSTR + " and   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "< @_p" + paramIndex + " ";
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) < @_p" + paramIndex + " ");
                                 break;
                             case 3://大于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "> @_p" + paramIndex + " ";
+                                    return whereSTR + " and   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "> @_p" + paramIndex + " ";
 
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) > @_p" + paramIndex + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) > @_p" + paramIndex + " ");
                                 break;
                             case 4://不等于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<> @_p" + paramIndex + " ";
+                                    return whereSTR + " and   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<> @_p" + paramIndex + " ";
 
                                 result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}",
-                                    "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<> @_p" + paramIndex + " ");
+                                    "   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<> @_p" + paramIndex + " ");
                                 break;
                               
                             case 7://大于等于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + ">= @_p" + paramIndex + " ";
+                                    return whereSTR + " and   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + ">= @_p" + paramIndex + " ";
 
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_"+g+"](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) >= @_p" + paramIndex + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + sqlType + ",[dbo].[ufn_"+matchFunction+"](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) >= @_p" + paramIndex + " ");
                                 break;
 
                             case 8://小于等于
                                 if (!formatEnable)
-                                    return whereSTR + " and    Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<= @_p" + paramIndex + " ";
+                                    return whereSTR + " and    Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<= @_p" + paramIndex + " ";
 
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <= @_p" + paramIndex + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <= @_p" + paramIndex + " ");
                                 break;
                             default:
                                 result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
@@ -732,8 +732,8 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         }
 
 
-                        string e = "a" + c + ".userSET";
-                        string e2 = "uniqueidentifier";
+                        string setColumn = "a" + c + ".userSET";
+                        string sqlType = "uniqueidentifier";
                         parameters.Add(MakeParaGuid("@_p"+paramIndex, sc.val1));
                             int u2 = paramIndex;
                         switch (sc.operation)
@@ -742,9 +742,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                 // ISNULL gives a fixed GUID when no entry exists for the pattern,
                                 // so Convert never receives NULL.
                                 if (!formatEnable)
-                                    return whereSTR + " and    Convert(" + e2 + ",isnull([dbo].[ufn_RegexMatch](" + e + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + paramIndex + " ";
+                                    return whereSTR + " and    Convert(" + sqlType + ",isnull([dbo].[ufn_RegexMatch](" + setColumn + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + paramIndex + " ";
 
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + e2 + ",isnull([dbo].[ufn_RegexMatch](" + e + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + paramIndex + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + sqlType + ",isnull([dbo].[ufn_RegexMatch](" + setColumn + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + paramIndex + " ");
                                 break;
                           
                             case 5:
@@ -755,9 +755,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, s2);
                                     parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                                     if (!formatEnable)
-                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](" + e + ",@_p" + paramIndex + " ,1) = 1 ";
+                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](" + setColumn + ",@_p" + paramIndex + " ,1) = 1 ";
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](" + e + ",@_p" + paramIndex + " ,1) = 1 ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](" + setColumn + ",@_p" + paramIndex + " ,1) = 1 ");
                                     
                                     break;
                                 }
@@ -772,17 +772,17 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                 case EnumPatternType.WikiType://超链接
                     {
                         sb = new StringBuilder();
-                        string g = string.Empty;
+                        string column = string.Empty;
                         switch (sc.pTypeId)
                         {
                             case EnumPatternType.StringType:
-                                g = "a" + c + ".stringSET";
+                                column = "a" + c + ".stringSET";
                                 break;
                             case EnumPatternType.WikiType:
-                                g = "a" + c + ".wikiSET";
+                                column = "a" + c + ".wikiSET";
                                 break;
                             default:
-                                g = "a" + c + ".stringSET";
+                                column = "a" + c + ".stringSET";
                                 break;
                         }
                         switch (sc.operation)
@@ -792,9 +792,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
                                     parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                                     if (!formatEnable)
-                                        return whereSTR + " and " + g + " like @_p"+paramIndex+" ";
+                                        return whereSTR + " and " + column + " like @_p"+paramIndex+" ";
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + g + " like @_p"+paramIndex+" ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + " like @_p"+paramIndex+" ");
                                     break;
                                 }
                             case 6:
@@ -813,9 +813,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     int u3 = paramIndex;
                                     parameters.Add(MakePara2("@_p" + u3, sb2.ToString()));
                                     if (!formatEnable)
-                                        return whereSTR + " and " + g + " like @_p" + (paramIndex - 1) + " and " + g + " not like @_p" + u3 + " ";
+                                        return whereSTR + " and " + column + " like @_p" + (paramIndex - 1) + " and " + column + " not like @_p" + u3 + " ";
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + g + " like @_p" + (paramIndex - 1) + " and " + g + " not like @_p" + u3 + " ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + " like @_p" + (paramIndex - 1) + " and " + column + " not like @_p" + u3 + " ");
                                     break;
                                 }
                             default:
@@ -828,59 +828,59 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                 case EnumPatternType.WorkFlowType://工作流类型
                 case EnumPatternType.IndexType://项目进度
                     {
-                        string h = "@_p" + paramIndex;
-                        string f = "a" + k + ".data";
+                        string paramName = "@_p" + paramIndex;
+                        string column = "a" + k + ".data";
                         if (sc.pTypeId == EnumPatternType.WorkFlowType)
                         {
-                            f = "a" + c + ".workFlowId";
+                            column = "a" + c + ".workFlowId";
                         }
                         if (sc.pTypeId == EnumPatternType.IndexType)
                         {
-                            f = "a" + c + ".indexId";
+                            column = "a" + c + ".indexId";
                         }
                         // A single integer gets a plain comparison. A comma list of integers is
                         // handled below and supports only operation 5. Any other value leaves the
                         // result as string.Empty.
                         if (sc.val1.ToString().IsInt())
                         {
-                            parameters.Add(MakeParaInt(h, sc.val1));
+                            parameters.Add(MakeParaInt(paramName, sc.val1));
                             switch (sc.operation)
                             {
                                 case 1://=
                                     if (!formatEnable)
-                                        return whereSTR + " and " + f + " =   " + h;
+                                        return whereSTR + " and " + column + " =   " + paramName;
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " = " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + " = " + paramName);
                                     break;
                                 case 2://<
                                     if (!formatEnable)
-                                        return whereSTR + " and " + f + " <   " + h;
+                                        return whereSTR + " and " + column + " <   " + paramName;
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  < " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + "  < " + paramName);
                                     break;
                                 case 3://>
                                     if (!formatEnable)
-                                        return whereSTR + " and " + f + " >   " + h;
+                                        return whereSTR + " and " + column + " >   " + paramName;
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  > " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + "  > " + paramName);
                                     break;
                                 case 7://>=
                                     if (!formatEnable)
-                                        return whereSTR + " and " + f + " >=   " + h;
+                                        return whereSTR + " and " + column + " >=   " + paramName;
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  >= " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + "  >= " + paramName);
                                     break;
                                 case 8:// <=
                                     if (!formatEnable)
-                                        return whereSTR + " and " + f + " <=   " + h;
+                                        return whereSTR + " and " + column + " <=   " + paramName;
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  <= " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + "  <= " + paramName);
                                     break;
                                 case 5://in
                                     if (!formatEnable)
-                                        return whereSTR + " and " + f + " in (" + h + ")";
+                                        return whereSTR + " and " + column + " in (" + paramName + ")";
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " in (" + h + ") ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + " in (" + paramName + ") ");
                                     break;
                                 default:
                                     result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
@@ -907,9 +907,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                 paramIndex = paramIndex + 1;
                             }
                             if (!formatEnable)
-                                return whereSTR + " and " + f + " in  (" + s2.Trim(new char[] { ',' }) + ")";
+                                return whereSTR + " and " + column + " in  (" + s2.Trim(new char[] { ',' }) + ")";
 
-                            result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " in (" + s2.Trim(new char[] { ',' }) + ")");
+                            result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + " in (" + s2.Trim(new char[] { ',' }) + ")");
 
                         }
                         break;
@@ -943,12 +943,12 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                 case EnumPatternType.UserParent://父类
                     {
                         // The value is bound as an int and compared with parentId.
-                        string h = "@_p" + paramIndex;
-                        parameters.Add(MakeParaInt(h, sc.val1));
+                        string paramName = "@_p" + paramIndex;
+                        parameters.Add(MakeParaInt(paramName, sc.val1));
                         if (!formatEnable)
-                            return whereSTR + " and  a" + c + ".parentId = " + h;
+                            return whereSTR + " and  a" + c + ".parentId = " + paramName;
 
-                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".parentId = " + h);
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".parentId = " + paramName);
                         break;
                     }
                 case EnumPatternType.LikeType://模糊类型
@@ -1222,14 +1222,14 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         }
 
 
-                        string d = "aa.floatSET";
-                        string d2 = "decimal(18,4)";
-                        string g = "RegexMatchNumberic";
+                        string setColumn = "aa.floatSET";
+                        string sqlType = "decimal(18,4)";
+                        string matchFunction = "RegexMatchNumberic";
                         if (sc.pTypeId == EnumPatternType.DateTimeType)
                         {
-                            d = "aa.datetimeSET";
-                            d2 = "datetime";
-                            g = "RegexMatchDateTime";
+                            setColumn = "aa.datetimeSET";
+                            sqlType = "datetime";
+                            matchFunction = "RegexMatchDateTime";
                         }
                         if (sc.pTypeId == EnumPatternType.SimpleFloatType)
                         {
@@ -1244,48 +1244,48 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         {
                             case 1:
                                 if (!formatEnable)
-                                    return whereSTR + " and    Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + paramIndex + " ";
+                                    return whereSTR + " and    Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + paramIndex + " ";
 
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + paramIndex + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + paramIndex + " ");
 
                                 break;
                             case 2://小于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "< @_p" + paramIndex + " ";
+                                    return whereSTR + " and   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "< @_p" + paramIndex + " ";
 
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) < @_p" + paramIndex + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) < @_p" + paramIndex + " ");
 
                                 break;
                             case 3://大于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "> @_p" + paramIndex + " ";
+                                    return whereSTR + " and   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "> @_p" + paramIndex + " ";
 
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) > @_p" + paramIndex + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) > @_p" + paramIndex + " ");
 
                                 break;
                             case 4://不等于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<> @_p" + paramIndex + " ";
+                                    return whereSTR + " and   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<> @_p" + paramIndex + " ";
 
                                 result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}",
-                                    "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<> @_p" + paramIndex + " ");
+                                    "   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<> @_p" + paramIndex + " ");
 
                                 break;
                            
 
                             case 7://大于等于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + ">= @_p" + paramIndex + " ";
+                                    return whereSTR + " and   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + ">= @_p" + paramIndex + " ";
 
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) >= @_p" + paramIndex + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) >= @_p" + paramIndex + " ");
 
                                 break;
 
                             case 8://小于等于
                                 if (!formatEnable)
-                                    return whereSTR + " and    Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<= @_p" + paramIndex + " ";
+                                    return whereSTR + " and    Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+') )" + "<= @_p" + paramIndex + " ";
 
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <= @_p" + paramIndex + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <= @_p" + paramIndex + " ");
 
                                 break;
                             default:
@@ -1346,8 +1346,8 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         }
 
 
-                        string e = "aa.userSET";
-                        string e2 = "uniqueidentifier";
+                        string setColumn = "aa.userSET";
+                        string sqlType = "uniqueidentifier";
 
 
                         parameters.Add(MakeParaGuid("@_p"+paramIndex, sc.val1));
@@ -1357,9 +1357,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                             case 1:
 
                                 if (!formatEnable)
-                                    return whereSTR + " and    Convert(" + e2 + ",isnull([dbo].[ufn_RegexMatch](" + e + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + paramIndex + " ";
+                                    return whereSTR + " and    Convert(" + sqlType + ",isnull([dbo].[ufn_RegexMatch](" + setColumn + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + paramIndex + " ";
 
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + e2 + ",isnull([dbo].[ufn_RegexMatch](" + e + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + paramIndex + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + sqlType + ",isnull([dbo].[ufn_RegexMatch](" + setColumn + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + paramIndex + " ");
                                 break;
                             
                             case 5:
@@ -1370,9 +1370,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, s2);
                                     parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                                     if (!formatEnable)
-                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](" + e + ",@_p" + paramIndex + " ,1) = 1 ";
+                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](" + setColumn + ",@_p" + paramIndex + " ,1) = 1 ";
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](" + e + ",@_p" + paramIndex + " ,1) = 1 ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](" + setColumn + ",@_p" + paramIndex + " ,1) = 1 ");
                                     
                                     break;
                                 }
@@ -1387,17 +1387,17 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                 case EnumPatternType.WikiType://超链接
                     {
                         sb = new StringBuilder();
-                        string g = string.Empty;
+                        string column = string.Empty;
                         switch (sc.pTypeId)
                         {
                             case EnumPatternType.StringType:
-                                g = "aa.stringSET";
+                                column = "aa.stringSET";
                                 break;
                             case EnumPatternType.WikiType:
-                                g = "aa.wikiSET";
+                                column = "aa.wikiSET";
                                 break;
                             default:
-                                g = "aa.stringSET";
+                                column = "aa.stringSET";
                             break;
                         }
                         switch (sc.operation)
@@ -1409,9 +1409,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
                                     parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                                     if (!formatEnable)
-                                        return whereSTR+" and "+g+ " like @_p"+paramIndex+" ";
+                                        return whereSTR+" and "+column+ " like @_p"+paramIndex+" ";
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " "+g+" like @_p"+paramIndex+" ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " "+column+" like @_p"+paramIndex+" ");
                                     break;
                                 }
                             case 6:
@@ -1421,9 +1421,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     sb.AppendFormat(@"%<{0}:%{1}%/>%", sc.patternId, sc.val1);
                                     parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                                     if (!formatEnable)
-                                        return whereSTR +" and "+g+" like @_p" + paramIndex + " ";
+                                        return whereSTR +" and "+column+" like @_p" + paramIndex + " ";
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + g + " like @_p"+paramIndex+" ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + " like @_p"+paramIndex+" ");
                                     break;
                                 }
                             default:
@@ -1436,58 +1436,58 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                 case EnumPatternType.WorkFlowType://工作流类型
                 case EnumPatternType.IndexType://项目进度
                     {
-                        string h = "@_p" + paramIndex;
+                        string paramName = "@_p" + paramIndex;
                         // k is used only for this default alias, which is replaced for both types
                         // this branch handles.
-                        string f = "a" + k + ".data";
+                        string column = "a" + k + ".data";
                         if (sc.pTypeId == EnumPatternType.WorkFlowType)
                         {
-                            f = "aa.workFlowId";
+                            column = "aa.workFlowId";
                         }
                         if (sc.pTypeId == EnumPatternType.IndexType)
                         {
-                            f = "aa.indexId";
+                            column = "aa.indexId";
                         }
                         if (sc.val1.ToString().IsInt())
                         {
-                            parameters.Add(MakeParaInt(h, sc.val1));
+                            parameters.Add(MakeParaInt(paramName, sc.val1));
                             switch (sc.operation)
                             {
                                 case 1://=
                                     if (!formatEnable)
-                                        return whereSTR + " and " + f + " =   " + h;
+                                        return whereSTR + " and " + column + " =   " + paramName;
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " = " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + " = " + paramName);
                                     break;
                                 case 2://<
                                     if (!formatEnable)
-                                        return whereSTR + " and " + f + " <   " + h;
+                                        return whereSTR + " and " + column + " <   " + paramName;
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  < " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + "  < " + paramName);
                                     break;
                                 case 3://>
                                     if (!formatEnable)
-                                        return whereSTR + " and " + f + " >   " + h;
+                                        return whereSTR + " and " + column + " >   " + paramName;
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  > " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + "  > " + paramName);
                                     break;
                                 case 7://>=
                                     if (!formatEnable)
-                                        return whereSTR + " and " + f + " >=   " + h;
+                                        return whereSTR + " and " + column + " >=   " + paramName;
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  >= " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + "  >= " + paramName);
                                     break;
                                 case 8:// <=
                                     if (!formatEnable)
-                                        return whereSTR + " and " + f + " <=   " + h;
+                                        return whereSTR + " and " + column + " <=   " + paramName;
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  <= " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + "  <= " + paramName);
                                     break;
                                 case 5://in
                                     if (!formatEnable)
-                                        return whereSTR + " and " + f + " in (" + h + ")";
+                                        return whereSTR + " and " + column + " in (" + paramName + ")";
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " in (" + h + ") ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + " in (" + paramName + ") ");
                                     break;
                                 default:
                                     result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
@@ -1513,8 +1513,8 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                 paramIndex = paramIndex + 1;
                             }
                             if (!formatEnable)
-                                return whereSTR + " and " + f + " in  (" + s2.Trim(new char[] { ',' }) + ")";
-                            result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " in (" + s2.Trim(new char[] { ',' }) + ")");
+                                return whereSTR + " and " + column + " in  (" + s2.Trim(new char[] { ',' }) + ")";
+                            result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + " in (" + s2.Trim(new char[] { ',' }) + ")");
 
                         }
                         break;
@@ -1542,12 +1542,12 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                     }
                 case EnumPatternType.UserParent://父类
                     {
-                        string h = "@_p" + paramIndex;
-                        parameters.Add(MakeParaInt(h, sc.val1));
+                        string paramName = "@_p" + paramIndex;
+                        parameters.Add(MakeParaInt(paramName, sc.val1));
                         if (!formatEnable)
-                            return whereSTR + " and  aa.parentId = " + h;
+                            return whereSTR + " and  aa.parentId = " + paramName;
 
-                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa.parentId = " + h);
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa.parentId = " + paramName);
                         break;
                     }
                 case EnumPatternType.LikeType://模糊
@@ -1822,14 +1822,14 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         }
 
 
-                        string g = "RegexMatchNumberic";
-                        string d = "a" + c + ".floatSET";
-                        string d2 = "decimal(18,4)";
+                        string matchFunction = "RegexMatchNumberic";
+                        string setColumn = "a" + c + ".floatSET";
+                        string sqlType = "decimal(18,4)";
                         if (sc.pTypeId == EnumPatternType.DateTimeType)
                         {
-                            d = "a" + c + ".datetimeSET";
-                            d2 = "datetime";
-                            g = "RegexMatchDateTime";
+                            setColumn = "a" + c + ".datetimeSET";
+                            sqlType = "datetime";
+                            matchFunction = "RegexMatchDateTime";
                         }
                         if (sc.pTypeId == EnumPatternType.SimpleFloatType)
                         {
@@ -1844,45 +1844,45 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         {
                             case 1:
                                 if (!formatEnable)
-                                    return whereSTR + " and    Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + paramIndex + " ";
+                                    return whereSTR + " and    Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + paramIndex + " ";
 
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + paramIndex + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) = @_p" + paramIndex + " ");
 
                                 break;
                             case 2://小于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) < @_p" + paramIndex + " ";
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) < @_p" + paramIndex + " ");
+                                    return whereSTR + " and   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) < @_p" + paramIndex + " ";
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) < @_p" + paramIndex + " ");
 
                                 break;
                             case 3://大于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) > @_p" + paramIndex + " ";
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) > @_p" + paramIndex + " ");
+                                    return whereSTR + " and   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) > @_p" + paramIndex + " ";
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) > @_p" + paramIndex + " ");
 
                                 break;
                             case 4://不等于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <> @_p" + paramIndex + " ";
+                                    return whereSTR + " and   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <> @_p" + paramIndex + " ";
 
                                 result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}",
-                                    "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <> @_p" + paramIndex + " ");
+                                    "   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <> @_p" + paramIndex + " ");
 
                                 break;
                          
                             case 7://大于等于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) >= @_p" + paramIndex + " ";
+                                    return whereSTR + " and   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) >= @_p" + paramIndex + " ";
 
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) >= @_p" + paramIndex + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) >= @_p" + paramIndex + " ");
 
                                 break;
 
                             case 8://小于等于
                                 if (!formatEnable)
-                                    return whereSTR + " and    Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <= @_p" + paramIndex + " ";
+                                    return whereSTR + " and    Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <= @_p" + paramIndex + " ";
 
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + d2 + ",[dbo].[ufn_" + g + "](" + d + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <= @_p" + paramIndex + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + sqlType + ",[dbo].[ufn_" + matchFunction + "](" + setColumn + ",'(?<=<" + sc.patternId + @":)[\d\+-\.]+')) <= @_p" + paramIndex + " ");
 
                                 break;
                             default:
@@ -1946,8 +1946,8 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         }
 
 
-                        string e = "a" + c + ".userSET";
-                        string e2 = "uniqueidentifier";
+                        string setColumn = "a" + c + ".userSET";
+                        string sqlType = "uniqueidentifier";
                         parameters.Add(MakeParaGuid("@_p"+paramIndex, sc.val1));
                             int u2 =paramIndex;
                         switch (sc.operation)
@@ -1955,9 +1955,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                             case 1:
 
                                 if (!formatEnable)
-                                    return whereSTR + " and    Convert(" + e2 + ",isnull([dbo].[ufn_RegexMatch](" + e + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + paramIndex + " ";
+                                    return whereSTR + " and    Convert(" + sqlType + ",isnull([dbo].[ufn_RegexMatch](" + setColumn + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + paramIndex + " ";
 
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + e2 + ",isnull([dbo].[ufn_RegexMatch](" + e + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + paramIndex + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + sqlType + ",isnull([dbo].[ufn_RegexMatch](" + setColumn + @",'(?<=<" + sc.patternId + @":)[^\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + paramIndex + " ");
                                 break;
                           
                             case 5:
@@ -1968,9 +1968,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, s2);
                                     parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                                     if (!formatEnable)
-                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](" + e + ",@_p" + paramIndex + " ,1) = 1 ";
+                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](" + setColumn + ",@_p" + paramIndex + " ,1) = 1 ";
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](" + e + ",@_p" + paramIndex + " ,1) = 1 ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](" + setColumn + ",@_p" + paramIndex + " ,1) = 1 ");
                                    
                                     break;
                                 }
@@ -1985,17 +1985,17 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                 case EnumPatternType.WikiType://超链接
                     {
                         sb = new StringBuilder();
-                        string g = string.Empty;
+                        string column = string.Empty;
                         switch (sc.pTypeId)
                         {
                             case EnumPatternType.StringType:
-                                g = "a" + c + ".stringSET";
+                                column = "a" + c + ".stringSET";
                                 break;
                             case EnumPatternType.WikiType:
-                                g = "a" + c + ".wikiSET";
+                                column = "a" + c + ".wikiSET";
                                 break;
                             default:
-                                g = "a" + c + ".stringSET";
+                                column = "a" + c + ".stringSET";
                                 break;
                         }
                         switch (sc.operation)
@@ -2005,9 +2005,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
                                     parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                                     if (!formatEnable)
-                                        return whereSTR + " and " + g + " like @_p" + paramIndex + " ";
+                                        return whereSTR + " and " + column + " like @_p" + paramIndex + " ";
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + g + " like @_p" + paramIndex + " ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + " like @_p" + paramIndex + " ");
                                     break;
                                 }
                             case 6:
@@ -2015,9 +2015,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     sb.AppendFormat(@"%<{0}:%{1}%/>%", sc.patternId, sc.val1);
                                     parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                                     if (!formatEnable)
-                                        return whereSTR + " and " + g + " like @_p" + paramIndex + " ";
+                                        return whereSTR + " and " + column + " like @_p" + paramIndex + " ";
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + g + " like @_p"+paramIndex+" ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + " like @_p"+paramIndex+" ");
                                     break;
                                 }
                             default:
@@ -2029,57 +2029,57 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                 case EnumPatternType.WorkFlowType://工作流类型
                 case EnumPatternType.IndexType://项目进度
                     {
-                        string h = "@_p" + paramIndex;
-                        // f stays empty only for types that never reach this branch.
-                        string f = string.Empty;
+                        string paramName = "@_p" + paramIndex;
+                        // column stays empty only for types that never reach this branch.
+                        string column = string.Empty;
                         if (sc.pTypeId == EnumPatternType.WorkFlowType)
                         {
-                            f = "a" + c + ".workFlowId";
+                            column = "a" + c + ".workFlowId";
                         }
                         if (sc.pTypeId == EnumPatternType.IndexType)
                         {
-                            f = "a" + c + ".indexId";
+                            column = "a" + c + ".indexId";
                         }
                         if (sc.val1.ToString().IsInt())
                         {
-                            parameters.Add(MakeParaInt(h, sc.val1));
+                            parameters.Add(MakeParaInt(paramName, sc.val1));
                             switch (sc.operation)
                             {
                                 case 1://=
                                     if (!formatEnable)
-                                        return whereSTR + " and " + f + " =   " + h;
+                                        return whereSTR + " and " + column + " =   " + paramName;
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " = " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + " = " + paramName);
                                     break;
                                 case 2://<
                                     if (!formatEnable)
-                                        return whereSTR + " and " + f + " <   " + h;
+                                        return whereSTR + " and " + column + " <   " + paramName;
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  < " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + "  < " + paramName);
                                     break;
                                 case 3://>
                                     if (!formatEnable)
-                                        return whereSTR + " and " + f + " >   " + h;
+                                        return whereSTR + " and " + column + " >   " + paramName;
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  > " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + "  > " + paramName);
                                     break;
                                 case 7://>=
                                     if (!formatEnable)
-                                        return whereSTR + " and " + f + " >=   " + h;
+                                        return whereSTR + " and " + column + " >=   " + paramName;
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  >= " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + "  >= " + paramName);
                                     break;
                                 case 8:// <=
                                     if (!formatEnable)
-                                        return whereSTR + " and " + f + " <=   " + h;
+                                        return whereSTR + " and " + column + " <=   " + paramName;
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + "  <= " + h);
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + "  <= " + paramName);
                                     break;
                                 case 5://in
                                     if (!formatEnable)
-                                        return whereSTR + " and " + f + " in (" + h + ")";
+                                        return whereSTR + " and " + column + " in (" + paramName + ")";
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " in (" + h + ") ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + " in (" + paramName + ") ");
                                     break;
                                 default:
                                     result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
@@ -2105,8 +2105,8 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                 paramIndex = paramIndex + 1;
                             }
                             if (!formatEnable)
-                                return whereSTR + " and " + f + " in  (" + s2.Trim(new char[] { ',' }) + ")";
-                            result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + f + " in (" + s2.Trim(new char[] { ',' }) + ")");
+                                return whereSTR + " and " + column + " in  (" + s2.Trim(new char[] { ',' }) + ")";
+                            result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + " in (" + s2.Trim(new char[] { ',' }) + ")");
 
                         }
                         break;
@@ -2135,12 +2135,12 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                     }
                 case     EnumPatternType.UserParent://父类
                     {
-                        string h = "@_p" + paramIndex;
-                        parameters.Add(MakeParaInt(h, sc.val1));
+                        string paramName = "@_p" + paramIndex;
+                        parameters.Add(MakeParaInt(paramName, sc.val1));
                         if (!formatEnable)
-                            return whereSTR + " and  a" + c + ".parentId = " + h;
+                            return whereSTR + " and  a" + c + ".parentId = " + paramName;
 
-                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".parentId = " + h);
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".parentId = " + paramName);
                         break;
                     }
                 
