@@ -441,18 +441,18 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                         // paramIndex one past the last name used. For "4,7" with paramIndex=10 the
                                         // result is "in ( @_p10, @_p11)" and paramIndex ends at 11.
                                         // MakeParaInt receives the raw string items.
-                                        string[] ss = sc.val1.ToString().Split(',');
-                                        string s2 = string.Empty;
-                                        foreach (string s in ss)
+                                        string[] items = sc.val1.ToString().Split(',');
+                                        string inList = string.Empty;
+                                        foreach (string s in items)
                                         {
                                             parameters.Add(MakeParaInt("@_p"+paramIndex, s));
-                                            s2 = s2 + " @_p"+paramIndex+",";
+                                            inList = inList + " @_p"+paramIndex+",";
                                             paramIndex = paramIndex + 1;
                                         }
                                         if (!formatEnable)
-                                            return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + s2.Trim(new char[] { ',' }) + ")";
+                                            return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + inList.Trim(new char[] { ',' }) + ")";
 
-                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + s2.Trim(new char[] { ',' }) + ")");
+                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + inList.Trim(new char[] { ',' }) + ")");
 
                                     }
                                   
@@ -467,14 +467,14 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         parameters.Add(MakeParaInt("@_p" + paramIndex,sc.val1));
                         // The ref parameter paramIndex cannot be captured by the lambdas below, so its
                         // value is copied into a local first.
-                        int u2 = paramIndex;
+                        int valueIndex = paramIndex;
                         switch (sc.operation)
                         {
                             case 1:
                                 {
                                     // Replaces the int parameter just added with a string LIKE
                                     // pattern under the same name.
-                                    parameters.RemoveAll(x => x.ParameterName == "@_p" + u2);
+                                    parameters.RemoveAll(x => x.ParameterName == "@_p" + valueIndex);
                                     parameters.Add(MakePara2("@_p" + paramIndex, "%<" + sc.patternId + ":" + sc.val1.ToString() + "/>%"));
 
                                     if (!formatEnable)
@@ -525,12 +525,12 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                           
                             case 5:
                                 {
-                                    parameters.RemoveAll(x => x.ParameterName == "@_p" + u2);
+                                    parameters.RemoveAll(x => x.ParameterName == "@_p" + valueIndex);
                                     // A list "3,5" becomes the regex <12:(3|5)\/> for patternId
                                     // 12, tested by the database regex function.
-                                    string s2 = sc.val1.ToString().Replace(",", "|");
+                                    string alternatives = sc.val1.ToString().Replace(",", "|");
                                     sb = new StringBuilder();
-                                    sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, s2);
+                                    sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, alternatives);
                                     parameters.Add(MakePara2("@_p" + paramIndex, sb.ToString ()));
                                     if (!formatEnable)
                                         return whereSTR + " and   [dbo].[ufn_RegExIsMatch](a" + c + ".intSET,@_p" + paramIndex + " ,1) = 1 ";
@@ -704,21 +704,21 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                
                                 case 5:
                                     {
-                                        string[] ss = sc.val1.ToString().Split(',');
-                                        string s2 = string.Empty;
-                                        foreach (string s in ss)
+                                        string[] items = sc.val1.ToString().Split(',');
+                                        string inList = string.Empty;
+                                        foreach (string s in items)
                                         {
                                             // new Guid throws FormatException for any item that is
                                             // not a GUID, including an empty item from a trailing
                                             // comma.
                                             parameters.Add(MakeParaGuid("@_p"+paramIndex,    new Guid( s)));
-                                            s2 = s2 + " @_p"+paramIndex+",";
+                                            inList = inList + " @_p"+paramIndex+",";
                                             paramIndex = paramIndex + 1;
                                         }
                                         if (!formatEnable)
-                                            return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + s2.Trim(new char[] { ',' }) + ")";
+                                            return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + inList.Trim(new char[] { ',' }) + ")";
 
-                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + s2.Trim(new char[] { ',' }) + ")");
+                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + inList.Trim(new char[] { ',' }) + ")");
 
                                     }
                                   
@@ -735,7 +735,7 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         string setColumn = "a" + c + ".userSET";
                         string sqlType = "uniqueidentifier";
                         parameters.Add(MakeParaGuid("@_p"+paramIndex, sc.val1));
-                            int u2 = paramIndex;
+                            int valueIndex = paramIndex;
                         switch (sc.operation)
                         {
                             case 1:
@@ -749,10 +749,10 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                           
                             case 5:
                                 {
-                                    parameters.RemoveAll(x => x.ParameterName == "@_p"+u2);
-                                    string s2 = sc.val1.ToString().Replace(",", "|");
+                                    parameters.RemoveAll(x => x.ParameterName == "@_p"+valueIndex);
+                                    string alternatives = sc.val1.ToString().Replace(",", "|");
                                     sb = new StringBuilder();
-                                    sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, s2);
+                                    sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, alternatives);
                                     parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                                     if (!formatEnable)
                                         return whereSTR + " and   [dbo].[ufn_RegExIsMatch](" + setColumn + ",@_p" + paramIndex + " ,1) = 1 ";
@@ -810,12 +810,12 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     // This branch uses two names, @_p{paramIndex-1} and @_p{paramIndex}, so paramIndex is
                                     // advanced here and ends on the second name.
                                     paramIndex = paramIndex + 1;
-                                    int u3 = paramIndex;
-                                    parameters.Add(MakePara2("@_p" + u3, sb2.ToString()));
+                                    int notLikeIndex = paramIndex;
+                                    parameters.Add(MakePara2("@_p" + notLikeIndex, sb2.ToString()));
                                     if (!formatEnable)
-                                        return whereSTR + " and " + column + " like @_p" + (paramIndex - 1) + " and " + column + " not like @_p" + u3 + " ";
+                                        return whereSTR + " and " + column + " like @_p" + (paramIndex - 1) + " and " + column + " not like @_p" + notLikeIndex + " ";
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + " like @_p" + (paramIndex - 1) + " and " + column + " not like @_p" + u3 + " ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + " like @_p" + (paramIndex - 1) + " and " + column + " not like @_p" + notLikeIndex + " ");
                                     break;
                                 }
                             default:
@@ -898,18 +898,18 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                 break;
                             }
 
-                            string[] ss = sc.val1.ToString().Split(',');
-                            string s2 = string.Empty;
-                            foreach (string s in ss)
+                            string[] items = sc.val1.ToString().Split(',');
+                            string inList = string.Empty;
+                            foreach (string s in items)
                             {
                                 parameters.Add(MakeParaInt("@_p" + paramIndex, s));
-                                s2 = s2 + " @_p" + paramIndex + ",";
+                                inList = inList + " @_p" + paramIndex + ",";
                                 paramIndex = paramIndex + 1;
                             }
                             if (!formatEnable)
-                                return whereSTR + " and " + column + " in  (" + s2.Trim(new char[] { ',' }) + ")";
+                                return whereSTR + " and " + column + " in  (" + inList.Trim(new char[] { ',' }) + ")";
 
-                            result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + " in (" + s2.Trim(new char[] { ',' }) + ")");
+                            result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + " in (" + inList.Trim(new char[] { ',' }) + ")");
 
                         }
                         break;
@@ -1062,18 +1062,18 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     break;
                                 case 5:
                                     {
-                                        string[] ss = sc.val1.ToString().Split(',');
-                                        string s2 = string.Empty;
-                                        foreach (string s in ss)
+                                        string[] items = sc.val1.ToString().Split(',');
+                                        string inList = string.Empty;
+                                        foreach (string s in items)
                                         {
                                             parameters.Add(MakeParaInt("@_p"+paramIndex, s));
-                                            s2 = s2 + " @_p"+paramIndex+",";
+                                            inList = inList + " @_p"+paramIndex+",";
                                             paramIndex = paramIndex + 1;
                                         }
                                         if (!formatEnable)
-                                            return whereSTR + " and  aa." + dc[sc.patternId] + "  in  (" + s2.Trim(new char[] { ',' }) + ")";
+                                            return whereSTR + " and  aa." + dc[sc.patternId] + "  in  (" + inList.Trim(new char[] { ',' }) + ")";
 
-                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + "  in (" + s2.Trim(new char[] { ',' }) + ")");
+                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + "  in (" + inList.Trim(new char[] { ',' }) + ")");
 
                                     }
 
@@ -1085,12 +1085,12 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                             break;
                         }
                         parameters.Add(MakeParaInt("@_p" + paramIndex, sc.val1));
-                        int u2 = paramIndex;
+                        int valueIndex = paramIndex;
                         switch (sc.operation)
                         {
                             case 1:
                                 {
-                                    parameters.RemoveAll(x => x.ParameterName == "@_p" + u2);
+                                    parameters.RemoveAll(x => x.ParameterName == "@_p" + valueIndex);
                                     parameters.Add(MakePara2("@_p" + paramIndex , "%<" + sc.patternId + ":" + sc.val1.ToString() + "/>%"));
                                     if (!formatEnable)
                                         return whereSTR + " and  aa.intSET  like @_p" + paramIndex + "  ";
@@ -1143,10 +1143,10 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                 break;
                             case 5:
                                 {
-                                    parameters.RemoveAll(x => x.ParameterName == "@_p" + u2);
-                                    string s2 = sc.val1.ToString().Replace(",", "|");
+                                    parameters.RemoveAll(x => x.ParameterName == "@_p" + valueIndex);
+                                    string alternatives = sc.val1.ToString().Replace(",", "|");
                                     sb = new StringBuilder();
-                                    sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, s2);
+                                    sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, alternatives);
                                     parameters.Add(MakePara2("@_p" + paramIndex, sb.ToString()));
                                     if (!formatEnable)
                                         return whereSTR + " and   [dbo].[ufn_RegExIsMatch](aa.intSET,@_p" + paramIndex + " ,1) = 1 ";
@@ -1321,18 +1321,18 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                 
                                 case 5:
                                     {
-                                        string[] ss = sc.val1.ToString().Split(',');
-                                        string s2 = string.Empty;
-                                        foreach (string s in ss)
+                                        string[] items = sc.val1.ToString().Split(',');
+                                        string inList = string.Empty;
+                                        foreach (string s in items)
                                         {
                                             parameters.Add(MakeParaGuid("@_p"+paramIndex, new Guid(s)));
-                                            s2 = s2 + " @_p"+paramIndex+",";
+                                            inList = inList + " @_p"+paramIndex+",";
                                             paramIndex = paramIndex + 1;
                                         }
                                         if (!formatEnable)
-                                            return whereSTR + " and  aa." + dc[sc.patternId] + "  in  (" + s2.Trim(new char[] { ',' }) + ")";
+                                            return whereSTR + " and  aa." + dc[sc.patternId] + "  in  (" + inList.Trim(new char[] { ',' }) + ")";
 
-                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + "  in (" + s2.Trim(new char[] { ',' }) + ")");
+                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " aa." + dc[sc.patternId] + "  in (" + inList.Trim(new char[] { ',' }) + ")");
 
                                     }
                                    
@@ -1351,7 +1351,7 @@ namespace CyvaVel.WcfServer.ServerCore.Service
 
 
                         parameters.Add(MakeParaGuid("@_p"+paramIndex, sc.val1));
-                            int u2 =paramIndex;
+                            int valueIndex =paramIndex;
                         switch (sc.operation)
                         {
                             case 1:
@@ -1364,10 +1364,10 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                             
                             case 5:
                                 {
-                                    parameters.RemoveAll(x => x.ParameterName == "@_p"+u2);
-                                    string s2 = sc.val1.ToString().Replace(",", "|");
+                                    parameters.RemoveAll(x => x.ParameterName == "@_p"+valueIndex);
+                                    string alternatives = sc.val1.ToString().Replace(",", "|");
                                     sb = new StringBuilder();
-                                    sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, s2);
+                                    sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, alternatives);
                                     parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                                     if (!formatEnable)
                                         return whereSTR + " and   [dbo].[ufn_RegExIsMatch](" + setColumn + ",@_p" + paramIndex + " ,1) = 1 ";
@@ -1504,17 +1504,17 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                 break;
                             }
 
-                            string[] ss = sc.val1.ToString().Split(',');
-                            string s2 = string.Empty;
-                            foreach (string s in ss)
+                            string[] items = sc.val1.ToString().Split(',');
+                            string inList = string.Empty;
+                            foreach (string s in items)
                             {
                                 parameters.Add(MakeParaInt("@_p" + paramIndex , s));
-                                s2 = s2 + " @_p" + paramIndex + ",";
+                                inList = inList + " @_p" + paramIndex + ",";
                                 paramIndex = paramIndex + 1;
                             }
                             if (!formatEnable)
-                                return whereSTR + " and " + column + " in  (" + s2.Trim(new char[] { ',' }) + ")";
-                            result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + " in (" + s2.Trim(new char[] { ',' }) + ")");
+                                return whereSTR + " and " + column + " in  (" + inList.Trim(new char[] { ',' }) + ")";
+                            result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + " in (" + inList.Trim(new char[] { ',' }) + ")");
 
                         }
                         break;
@@ -1663,21 +1663,21 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                         // Drops any parameter already named @_p{paramIndex}, so the first
                                         // list item does not add a second parameter with that
                                         // name.
-                                        int u3 = paramIndex;
-                                        parameters.RemoveAll(x => x.ParameterName == "@_p" + u3);
+                                        int listIndex = paramIndex;
+                                        parameters.RemoveAll(x => x.ParameterName == "@_p" + listIndex);
 
-                                        string[] ss = sc.val1.ToString().Split(',');
-                                        string s2 = string.Empty;
-                                        foreach (string s in ss)
+                                        string[] items = sc.val1.ToString().Split(',');
+                                        string inList = string.Empty;
+                                        foreach (string s in items)
                                         {
                                             parameters.Add(MakeParaInt("@_p"+paramIndex, s));
-                                            s2 = s2 + " @_p"+paramIndex+",";
+                                            inList = inList + " @_p"+paramIndex+",";
                                             paramIndex = paramIndex + 1;
                                         }
                                         if (!formatEnable)
-                                            return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + s2.Trim(new char[] { ',' }) + ")";
+                                            return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + inList.Trim(new char[] { ',' }) + ")";
 
-                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + s2.Trim(new char[] { ',' }) + ")");
+                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + inList.Trim(new char[] { ',' }) + ")");
                                        
                                     }
                                     break;
@@ -1689,12 +1689,12 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         }
                         // In this method the fallback parameter is created as NVarChar, not Int.
                         parameters.Add(MakePara2("@_p" +paramIndex , sc.val1));
-                        int u2 = paramIndex;
+                        int valueIndex = paramIndex;
                         switch (sc.operation)
                         {
                             case 1:
                                 {
-                                    parameters.RemoveAll(x => x.ParameterName == "@_p" + u2);
+                                    parameters.RemoveAll(x => x.ParameterName == "@_p" + valueIndex);
                                     parameters.Add(MakePara2("@_p" + paramIndex , "%<" + sc.patternId + ":" + sc.val1.ToString() + "/>%"));
 
                                     if (!formatEnable)
@@ -1744,10 +1744,10 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                 break;
                             case 5:
                                 {
-                                    parameters.RemoveAll(x => x.ParameterName == "@_p" + u2);
-                                    string s2 = sc.val1.ToString().Replace(",", "|");
+                                    parameters.RemoveAll(x => x.ParameterName == "@_p" + valueIndex);
+                                    string alternatives = sc.val1.ToString().Replace(",", "|");
                                     sb = new StringBuilder();
-                                    sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, s2);
+                                    sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, alternatives);
                                     parameters.Add(MakePara2("@_p" + paramIndex, sb.ToString()));
                                     if (!formatEnable)
                                         return whereSTR + " and   [dbo].[ufn_RegExIsMatch](a" + c + ".intSET,@_p" + paramIndex + " ,1) = 1 ";
@@ -1918,21 +1918,21 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                               
                                 case 5:
                                     {
-                                        int u3 = paramIndex;
-                                        parameters.RemoveAll(x => x.ParameterName == "@_p" + u3);
+                                        int listIndex = paramIndex;
+                                        parameters.RemoveAll(x => x.ParameterName == "@_p" + listIndex);
 
-                                        string[] ss = sc.val1.ToString().Split(',');
-                                        string s2 = string.Empty;
-                                        foreach (string s in ss)
+                                        string[] items = sc.val1.ToString().Split(',');
+                                        string inList = string.Empty;
+                                        foreach (string s in items)
                                         {
                                             parameters.Add(MakeParaGuid("@_p"+paramIndex, new Guid(s)));
-                                            s2 = s2 + " @_p"+paramIndex+",";
+                                            inList = inList + " @_p"+paramIndex+",";
                                             paramIndex = paramIndex + 1;
                                         }
                                         if (!formatEnable)
-                                            return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + s2.Trim(new char[] { ',' }) + ")";
+                                            return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + inList.Trim(new char[] { ',' }) + ")";
 
-                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + s2.Trim(new char[] { ',' }) + ")");
+                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + inList.Trim(new char[] { ',' }) + ")");
 
                                     }
                                    
@@ -1949,7 +1949,7 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         string setColumn = "a" + c + ".userSET";
                         string sqlType = "uniqueidentifier";
                         parameters.Add(MakeParaGuid("@_p"+paramIndex, sc.val1));
-                            int u2 =paramIndex;
+                            int valueIndex =paramIndex;
                         switch (sc.operation)
                         {
                             case 1:
@@ -1962,10 +1962,10 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                           
                             case 5:
                                 {
-                                    parameters.RemoveAll(x => x.ParameterName == "@_p"+u2);
-                                    string s2 = sc.val1.ToString().Replace(",", "|");
+                                    parameters.RemoveAll(x => x.ParameterName == "@_p"+valueIndex);
+                                    string alternatives = sc.val1.ToString().Replace(",", "|");
                                     sb = new StringBuilder();
-                                    sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, s2);
+                                    sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, alternatives);
                                     parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                                     if (!formatEnable)
                                         return whereSTR + " and   [dbo].[ufn_RegExIsMatch](" + setColumn + ",@_p" + paramIndex + " ,1) = 1 ";
@@ -2096,17 +2096,17 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                 break;
                             }
 
-                            string[] ss = sc.val1.ToString().Split(',');
-                            string s2 = string.Empty;
-                            foreach (string s in ss)
+                            string[] items = sc.val1.ToString().Split(',');
+                            string inList = string.Empty;
+                            foreach (string s in items)
                             {
                                 parameters.Add(MakeParaInt("@_p" + paramIndex, s));
-                                s2 = s2 + " @_p" + paramIndex + ",";
+                                inList = inList + " @_p" + paramIndex + ",";
                                 paramIndex = paramIndex + 1;
                             }
                             if (!formatEnable)
-                                return whereSTR + " and " + column + " in  (" + s2.Trim(new char[] { ',' }) + ")";
-                            result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + " in (" + s2.Trim(new char[] { ',' }) + ")");
+                                return whereSTR + " and " + column + " in  (" + inList.Trim(new char[] { ',' }) + ")";
+                            result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + column + " in (" + inList.Trim(new char[] { ',' }) + ")");
 
                         }
                         break;
