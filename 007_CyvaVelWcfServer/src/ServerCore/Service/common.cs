@@ -132,25 +132,25 @@ namespace CyvaVel.WcfServer.ServerCore.Service
             {
                 return false;
             }
-            string restr = string.Empty;
-            foreach (CooItemPatternDTO c in listpats)
+            string fieldPattern = string.Empty;
+            foreach (CooItemPatternDTO pattern in listpats)
             {
               
                 // Builds one alternative per field, for example \[price\]. Only the brackets are
                 // escaped, so a regex metacharacter inside eName keeps its regex meaning.
-                restr = restr + @"\[" + c.eName + "\\]|";
+                fieldPattern = fieldPattern + @"\[" + pattern.eName + "\\]|";
 
             }
-            restr = "(" + restr.Trim(new char[] { '|' }) + ")";
+            fieldPattern = "(" + fieldPattern.Trim(new char[] { '|' }) + ")";
             // Field references are removed before the whitelist test, so a field name never has to
             // pass the token whitelist itself. For example, with eName "price", "[price]*2"
             // becomes "*2", which passes.
-            string instr = Regex.Replace(s, restr, "");
+            string remainder = Regex.Replace(s, fieldPattern, "");
             // Whitelist for what remains: aggregate names, arithmetic operators, commas,
             // parentheses, aN.data column references, numbers, CASE keywords, "as" and single
             // quotes. Any other character makes the expression invalid.
             Regex whitelist = new Regex(@"^(sum|avg|max|min|\/|\*|\+|-|,|\(|\)|a\d+\.data|\s|\d+(\.\d+)?|case|when|in|then|else|end|as|')+$", RegexOptions.IgnoreCase);
-            if (!whitelist.IsMatch(instr))
+            if (!whitelist.IsMatch(remainder))
             {
                 return false;
             }
@@ -336,7 +336,7 @@ namespace CyvaVel.WcfServer.ServerCore.Service
         public static   string sqlReplace3( List<int> extColumns, Dictionary<int, string> dc, string whereSTR, SearchCondition sc, CooItemPatternDTO pat,int k, bool formatEnable, ref  List<SqlParameter> parameters,ref int paramIndex)
         {
 
-            string c = pat.categoryId.ToString();
+            string categoryId = pat.categoryId.ToString();
             StringBuilder sb = new StringBuilder();
             string result = string.Empty;
           
@@ -353,16 +353,16 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         // leave @_p{paramIndex} in the list, unused.
                         parameters.Add(MakePara2( "@_p" +paramIndex,sb.ToString() ));
                         if (!formatEnable)
-                            return whereSTR + " and  a" + c + ".boolSET like @_p"+paramIndex + " ";
+                            return whereSTR + " and  a" + categoryId + ".boolSET like @_p"+paramIndex + " ";
                    
                         switch (sc.operation)
                         {
                             case 1:
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".boolSET like @_p" + paramIndex + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + ".boolSET like @_p" + paramIndex + " ");
                                 break;
                             case 4:
                                 // Operation 4 negates the same LIKE pattern.
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".boolSET not like @_p" + paramIndex + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + ".boolSET not like @_p" + paramIndex + " ");
                                 break;
                             default:
                                 result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
@@ -372,17 +372,17 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                     }
                 case EnumPatternType.PublicType://公开
                     {
-                        int t = 0;
+                        int isPublic = 0;
                         // Only the text "true", in any case, maps to 1; every other value maps to
                         // 0.
                         if (sc.val1.ToString().ToLower() == "true")
                         {
-                            t = 1;
+                            isPublic = 1;
                         }
                         if (!formatEnable)
-                            return whereSTR + " and  a" + c + ".isPublic = " + t + " ";
+                            return whereSTR + " and  a" + categoryId + ".isPublic = " + isPublic + " ";
                         
-                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".isPublic = " + t);
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + ".isPublic = " + isPublic);
                         break;
                     }
                 case EnumPatternType.IntType://整数
@@ -403,36 +403,36 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                             {
                                 case 1:
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ";
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ");
+                                        return whereSTR + " and a" + categoryId + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ");
                                     break;
                                 case 2://<
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " < @_p" + paramIndex + " ";
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " < @_p" + paramIndex + " ");
+                                        return whereSTR + " and a" + categoryId + "." + dc[sc.patternId] + " < @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + " < @_p" + paramIndex + " ");
                                     break;
                                 case 3://>
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " > @_p" + paramIndex + " ";
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " > @_p" + paramIndex + " ");
+                                        return whereSTR + " and a" + categoryId + "." + dc[sc.patternId] + " > @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + " > @_p" + paramIndex + " ");
                                     break;
                                 case 4:
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ";
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ");
+                                        return whereSTR + " and a" + categoryId + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ");
                                     break;
                                  
 
                                 case 7://>=
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " >= @_p" + paramIndex + " ";
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " >= @_p" + paramIndex + " ");
+                                        return whereSTR + " and a" + categoryId + "." + dc[sc.patternId] + " >= @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + " >= @_p" + paramIndex + " ");
                                     break;
 
                                 case 8://<=
                                     if (!formatEnable)
-                                        return whereSTR + " and  a" + c + "." + dc[sc.patternId] + " <= @_p" + paramIndex + " ";
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <= @_p" + paramIndex + " ");
+                                        return whereSTR + " and  a" + categoryId + "." + dc[sc.patternId] + " <= @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + " <= @_p" + paramIndex + " ");
                                     break;
 
                                 case 5:
@@ -450,9 +450,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                             paramIndex = paramIndex + 1;
                                         }
                                         if (!formatEnable)
-                                            return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + inList.Trim(new char[] { ',' }) + ")";
+                                            return whereSTR + " and  a" + categoryId + "." + dc[sc.patternId] + "  in  (" + inList.Trim(new char[] { ',' }) + ")";
 
-                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + inList.Trim(new char[] { ',' }) + ")");
+                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + "  in (" + inList.Trim(new char[] { ',' }) + ")");
 
                                     }
                                   
@@ -478,48 +478,48 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     parameters.Add(MakePara2("@_p" + paramIndex, "%<" + sc.patternId + ":" + sc.val1.ToString() + "/>%"));
 
                                     if (!formatEnable)
-                                        return whereSTR + " and  a" + c + ".intSET  like @_p" + paramIndex + "  ";
+                                        return whereSTR + " and  a" + categoryId + ".intSET  like @_p" + paramIndex + "  ";
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  a" + c + ".intSET  like @_p" + paramIndex + "  ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  a" + categoryId + ".intSET  like @_p" + paramIndex + "  ");
                                     break;
 
                                 }
                             case 2://小于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )"+" < @_p" + paramIndex + " ";
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + categoryId + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )"+" < @_p" + paramIndex + " ";
                               
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "< @_p" + paramIndex + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + categoryId + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "< @_p" + paramIndex + " ");
                     
                                 break;
                             case 3://大于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" +"> @_p" + paramIndex + " ";
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + categoryId + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" +"> @_p" + paramIndex + " ";
                          
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) > @_p" + paramIndex + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + categoryId + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) > @_p" + paramIndex + " ");
                        
                                 break;
                             case 4:
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "<> @_p" + paramIndex + " ";
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + categoryId + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "<> @_p" + paramIndex + " ";
                            
                                 result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}",
-                                    "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "<> @_p" + paramIndex + " ");
+                                    "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + categoryId + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "<> @_p" + paramIndex + " ");
                             
                                 break;
                           
                             case 7://大于等于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + ">= @_p" + paramIndex + " ";
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + categoryId + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + ">= @_p" + paramIndex + " ";
                                 
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + ">= @_p" + paramIndex + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + categoryId + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + ">= @_p" + paramIndex + " ");
                         
                                 break;
 
                             case 8://小于等于
                                 if (!formatEnable)
-                                    return whereSTR + " and    Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+'))" + " <= @_p" + paramIndex + " ";
+                                    return whereSTR + " and    Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + categoryId + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+'))" + " <= @_p" + paramIndex + " ";
                       
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "<= @_p" + paramIndex + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + categoryId + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "<= @_p" + paramIndex + " ");
                     
                                 break;
                           
@@ -533,9 +533,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, alternatives);
                                     parameters.Add(MakePara2("@_p" + paramIndex, sb.ToString ()));
                                     if (!formatEnable)
-                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](a" + c + ".intSET,@_p" + paramIndex + " ,1) = 1 ";
+                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](a" + categoryId + ".intSET,@_p" + paramIndex + " ,1) = 1 ";
                             
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](a" + c + ".intSET,@_p" + paramIndex + " ,1) = 1 ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](a" + categoryId + ".intSET,@_p" + paramIndex + " ,1) = 1 ");
 
                                     break;
                                 }
@@ -568,36 +568,36 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                             {
                                 case 1:
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ";
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ");
+                                        return whereSTR + " and a" + categoryId + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ");
                                     break;
                                 case 2://<
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " < @_p" + paramIndex + " ";
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " < @_p" + paramIndex + " ");
+                                        return whereSTR + " and a" + categoryId + "." + dc[sc.patternId] + " < @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + " < @_p" + paramIndex + " ");
                                     break;
                                 case 3://>
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " > @_p" + paramIndex + " ";
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " > @_p" + paramIndex + " ");
+                                        return whereSTR + " and a" + categoryId + "." + dc[sc.patternId] + " > @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + " > @_p" + paramIndex + " ");
                                     break;
                                 case 4:
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ";
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ");
+                                        return whereSTR + " and a" + categoryId + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ");
                                     break;
                                 
 
                                 case 7://大于等于
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " >= @_p" + paramIndex + " ";
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " >= @_p" + paramIndex + " ");
+                                        return whereSTR + " and a" + categoryId + "." + dc[sc.patternId] + " >= @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + " >= @_p" + paramIndex + " ");
                                     break;
 
                                 case 8://小于等于
                                     if (!formatEnable)
-                                        return whereSTR + " and  a" + c + "." + dc[sc.patternId] + " <= @_p" + paramIndex + " ";
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <= @_p" + paramIndex + " ");
+                                        return whereSTR + " and  a" + categoryId + "." + dc[sc.patternId] + " <= @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + " <= @_p" + paramIndex + " ");
                                     break;
 
                                 default:
@@ -611,12 +611,12 @@ namespace CyvaVel.WcfServer.ServerCore.Service
 
                         // The value is pulled out of the float or datetime SET column and
                         // converted before comparing, using decimal(18,4) or datetime.
-                        string setColumn = "a" + c + ".floatSET";
+                        string setColumn = "a" + categoryId + ".floatSET";
                         string sqlType = "decimal(18,4)";
                         string matchFunction = "RegexMatchNumberic";
                         if (sc.pTypeId == EnumPatternType.DateTimeType)
                         {
-                            setColumn = "a" + c + ".datetimeSET";
+                            setColumn = "a" + categoryId + ".datetimeSET";
                             sqlType = "datetime";
                             matchFunction = "RegexMatchDateTime";
                         }
@@ -690,15 +690,15 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                 case 1:
 
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ";
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ");
+                                        return whereSTR + " and a" + categoryId + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ");
                                     
                                     break;
                               
                                 case 4:
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ";
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ");
+                                        return whereSTR + " and a" + categoryId + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ");
                                     break;
                                
                                
@@ -716,9 +716,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                             paramIndex = paramIndex + 1;
                                         }
                                         if (!formatEnable)
-                                            return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + inList.Trim(new char[] { ',' }) + ")";
+                                            return whereSTR + " and  a" + categoryId + "." + dc[sc.patternId] + "  in  (" + inList.Trim(new char[] { ',' }) + ")";
 
-                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + inList.Trim(new char[] { ',' }) + ")");
+                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + "  in (" + inList.Trim(new char[] { ',' }) + ")");
 
                                     }
                                   
@@ -732,7 +732,7 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         }
 
 
-                        string setColumn = "a" + c + ".userSET";
+                        string setColumn = "a" + categoryId + ".userSET";
                         string sqlType = "uniqueidentifier";
                         parameters.Add(MakeParaGuid("@_p"+paramIndex, sc.val1));
                             int valueIndex = paramIndex;
@@ -776,13 +776,13 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         switch (sc.pTypeId)
                         {
                             case EnumPatternType.StringType:
-                                column = "a" + c + ".stringSET";
+                                column = "a" + categoryId + ".stringSET";
                                 break;
                             case EnumPatternType.WikiType:
-                                column = "a" + c + ".wikiSET";
+                                column = "a" + categoryId + ".wikiSET";
                                 break;
                             default:
-                                column = "a" + c + ".stringSET";
+                                column = "a" + categoryId + ".stringSET";
                                 break;
                         }
                         switch (sc.operation)
@@ -832,11 +832,11 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         string column = "a" + k + ".data";
                         if (sc.pTypeId == EnumPatternType.WorkFlowType)
                         {
-                            column = "a" + c + ".workFlowId";
+                            column = "a" + categoryId + ".workFlowId";
                         }
                         if (sc.pTypeId == EnumPatternType.IndexType)
                         {
-                            column = "a" + c + ".indexId";
+                            column = "a" + categoryId + ".indexId";
                         }
                         // A single integer gets a plain comparison. A comma list of integers is
                         // handled below and supports only operation 5. Any other value leaves the
@@ -922,9 +922,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         sb.AppendFormat(@"<{0}:.*{1}.*/>", sc.patternId, sc.val1);
                         parameters.Add(MakePara2("@_p" + paramIndex, sb.ToString()));
                         if (!formatEnable)
-                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + c + ".userGroupSET,@_p"+paramIndex+", 1)=1";
+                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + categoryId + ".userGroupSET,@_p"+paramIndex+", 1)=1";
 
-                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + c + ".userGroupSET,@_p"+paramIndex+", 1)=1 ");
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + categoryId + ".userGroupSET,@_p"+paramIndex+", 1)=1 ");
                         break;
                     }
                 case EnumPatternType.AutoNumber://自动编号
@@ -935,9 +935,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         sb.AppendFormat(@"<{0}:(\d+,)*?{1}(,\d+)*?/>", sc.patternId, sc.val1);
                         parameters.Add(MakePara2("@_p" + paramIndex, sb.ToString()));
                         if (!formatEnable)
-                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + c + ".statGroupSET,@_p"+paramIndex+", 1)=1";
+                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + categoryId + ".statGroupSET,@_p"+paramIndex+", 1)=1";
 
-                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + c + ".statGroupSET,@_p"+paramIndex+", 1)=1 ");
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + categoryId + ".statGroupSET,@_p"+paramIndex+", 1)=1 ");
                         break;
                     }
                 case EnumPatternType.UserParent://父类
@@ -946,9 +946,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         string paramName = "@_p" + paramIndex;
                         parameters.Add(MakeParaInt(paramName, sc.val1));
                         if (!formatEnable)
-                            return whereSTR + " and  a" + c + ".parentId = " + paramName;
+                            return whereSTR + " and  a" + categoryId + ".parentId = " + paramName;
 
-                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".parentId = " + paramName);
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + ".parentId = " + paramName);
                         break;
                     }
                 case EnumPatternType.LikeType://模糊类型
@@ -957,9 +957,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         sb.AppendFormat(@"<{0}:(\d+,)*?{1}(,\d+)*?/>", sc.patternId, sc.val1);
                         parameters.Add(MakePara2("@_p" + paramIndex, sb.ToString()));
                         if (!formatEnable)
-                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + c +".tagSET,@_p"+paramIndex+", 1)=1";
+                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + categoryId +".tagSET,@_p"+paramIndex+", 1)=1";
 
-                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + c + ".tagSET,@_p"+paramIndex+", 1)=1 ");
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + categoryId + ".tagSET,@_p"+paramIndex+", 1)=1 ");
                         break;
                     }
                   
@@ -1572,12 +1572,12 @@ namespace CyvaVel.WcfServer.ServerCore.Service
         /// <param name="dc">字段模型</param>
         /// <param name="whereSTR">where字符串</param>
         /// <param name="sc">选择条件</param>
-        /// <param name="c">实体模型索引号</param>
+        /// <param name="categoryId">实体模型索引号</param>
         /// <param name="formatEnable">是否格式化</param>
         /// <param name="parameters">参数</param>
         /// <param name="paramIndex">参数号</param>
         /// <returns>替换后字符串</returns>
-        public static string sqlReplace2(List<int> extColumns, Dictionary<int, string> dc, string whereSTR, SearchCondition sc, int c, bool formatEnable, ref List<SqlParameter> parameters, ref int paramIndex)
+        public static string sqlReplace2(List<int> extColumns, Dictionary<int, string> dc, string whereSTR, SearchCondition sc, int categoryId, bool formatEnable, ref List<SqlParameter> parameters, ref int paramIndex)
         {
             StringBuilder sb = new StringBuilder();
             string result = string.Empty;
@@ -1592,15 +1592,15 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
                         parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                         if (!formatEnable)
-                            return whereSTR + " and  a"+c+".boolSET like @_p"+paramIndex +"";
+                            return whereSTR + " and  a"+categoryId+".boolSET like @_p"+paramIndex +"";
 
                         switch (sc.operation)
                         {
                             case 1:
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".boolSET like @_p"+paramIndex+"");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + ".boolSET like @_p"+paramIndex+"");
                                 break;
                             case 4:
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".boolSET not like @_p"+paramIndex+"");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + ".boolSET not like @_p"+paramIndex+"");
                                 break;
                             default:
                                 result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
@@ -1622,41 +1622,41 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                             {
                                 case 1:
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ";
+                                        return whereSTR + " and a" + categoryId + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ";
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ");
                                     break;
                                 case 2://<
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " < @_p" + paramIndex + " ";
+                                        return whereSTR + " and a" + categoryId + "." + dc[sc.patternId] + " < @_p" + paramIndex + " ";
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " < @_p" + paramIndex + " ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + " < @_p" + paramIndex + " ");
                                     break;
                                 case 3://>
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " > @_p" + paramIndex + " ";
+                                        return whereSTR + " and a" + categoryId + "." + dc[sc.patternId] + " > @_p" + paramIndex + " ";
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " > @_p" + paramIndex + " ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + " > @_p" + paramIndex + " ");
                                     break;
                                 case 4:
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ";
+                                        return whereSTR + " and a" + categoryId + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ";
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ");
                                     break;
                                     
                                 
                                 case 7://>等于
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " >= @_p" + paramIndex + " ";
+                                        return whereSTR + " and a" + categoryId + "." + dc[sc.patternId] + " >= @_p" + paramIndex + " ";
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " >= @_p" + paramIndex + " ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + " >= @_p" + paramIndex + " ");
                                     break;
                                 case 8:
                                     if (!formatEnable)
-                                        return whereSTR + " and  a" + c + "." + dc[sc.patternId] + " <= @_p" + paramIndex + " ";
+                                        return whereSTR + " and  a" + categoryId + "." + dc[sc.patternId] + " <= @_p" + paramIndex + " ";
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <= @_p" + paramIndex + " ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + " <= @_p" + paramIndex + " ");
                                     break;
                                 case 5:
                                     {
@@ -1675,9 +1675,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                             paramIndex = paramIndex + 1;
                                         }
                                         if (!formatEnable)
-                                            return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + inList.Trim(new char[] { ',' }) + ")";
+                                            return whereSTR + " and  a" + categoryId + "." + dc[sc.patternId] + "  in  (" + inList.Trim(new char[] { ',' }) + ")";
 
-                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + inList.Trim(new char[] { ',' }) + ")");
+                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + "  in (" + inList.Trim(new char[] { ',' }) + ")");
                                        
                                     }
                                     break;
@@ -1698,8 +1698,8 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     parameters.Add(MakePara2("@_p" + paramIndex , "%<" + sc.patternId + ":" + sc.val1.ToString() + "/>%"));
 
                                     if (!formatEnable)
-                                        return whereSTR + " and  a" + c + ".intSET  like @_p" + paramIndex + "  ";
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  a" + c + ".intSET  like @_p" + paramIndex + "  ");
+                                        return whereSTR + " and  a" + categoryId + ".intSET  like @_p" + paramIndex + "  ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  a" + categoryId + ".intSET  like @_p" + paramIndex + "  ");
 
 
                                     break;
@@ -1707,39 +1707,39 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                 }
                             case 2://小于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) < @_p" + paramIndex + " ";
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "< @_p" + paramIndex + " ");
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + categoryId + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) < @_p" + paramIndex + " ";
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + categoryId + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+') )" + "< @_p" + paramIndex + " ");
 
                                 break;
                             case 3://大于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) > @_p" + paramIndex + " ";
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + categoryId + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) > @_p" + paramIndex + " ";
 
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) > @_p" + paramIndex + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + categoryId + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) > @_p" + paramIndex + " ");
 
                                 break;
                             case 4:
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) <> @_p" + paramIndex + " ";
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + categoryId + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) <> @_p" + paramIndex + " ";
 
                                 result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}",
-                                    "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) <> @_p" + paramIndex + " ");
+                                    "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + categoryId + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) <> @_p" + paramIndex + " ");
 
                                 break;
                            
                             case 7://大于等于
                                 if (!formatEnable)
-                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) >= @_p" + paramIndex + " ";
+                                    return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + categoryId + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) >= @_p" + paramIndex + " ";
 
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) >= @_p" + paramIndex + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + categoryId + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) >= @_p" + paramIndex + " ");
 
                                 break;
 
                             case 8://小于等于
                                 if (!formatEnable)
-                                    return whereSTR + " and    Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) <= @_p" + paramIndex + " ";
+                                    return whereSTR + " and    Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + categoryId + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) <= @_p" + paramIndex + " ";
 
-                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) <= @_p" + paramIndex + " ");
+                                result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + categoryId + ".intSET,'(?<=<" + sc.patternId + @":)[\d\+-]+')) <= @_p" + paramIndex + " ");
 
                                 break;
                             case 5:
@@ -1750,9 +1750,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, alternatives);
                                     parameters.Add(MakePara2("@_p" + paramIndex, sb.ToString()));
                                     if (!formatEnable)
-                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](a" + c + ".intSET,@_p" + paramIndex + " ,1) = 1 ";
+                                        return whereSTR + " and   [dbo].[ufn_RegExIsMatch](a" + categoryId + ".intSET,@_p" + paramIndex + " ,1) = 1 ";
 
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](a" + c + ".intSET,@_p" + paramIndex + " ,1) = 1 ");
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](a" + categoryId + ".intSET,@_p" + paramIndex + " ,1) = 1 ");
                                     
                                     break;
                                 }
@@ -1782,36 +1782,36 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                             {
                                 case 1:
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ";
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ");
+                                        return whereSTR + " and a" + categoryId + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ");
                                     break;
                                 case 2://<
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " < @_p" + paramIndex + " ";
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " < @_p" + paramIndex + " ");
+                                        return whereSTR + " and a" + categoryId + "." + dc[sc.patternId] + " < @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + " < @_p" + paramIndex + " ");
                                     break;
                                 case 3://>
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " > @_p" + paramIndex + " ";
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " > @_p" + paramIndex + " ");
+                                        return whereSTR + " and a" + categoryId + "." + dc[sc.patternId] + " > @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + " > @_p" + paramIndex + " ");
                                     break;
                                 case 4:
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ";
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ");
+                                        return whereSTR + " and a" + categoryId + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ");
                                     break;
                                     
                                 
                                 case 7://大于等于
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " >= @_p" + paramIndex + " ";
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " >= @_p" + paramIndex + " ");
+                                        return whereSTR + " and a" + categoryId + "." + dc[sc.patternId] + " >= @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + " >= @_p" + paramIndex + " ");
                                     break;
 
                                 case 8://小于等于
                                     if (!formatEnable)
-                                        return whereSTR + " and  a" + c + "." + dc[sc.patternId] + " <= @_p" + paramIndex + " ";
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <= @_p" + paramIndex + " ");
+                                        return whereSTR + " and  a" + categoryId + "." + dc[sc.patternId] + " <= @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + " <= @_p" + paramIndex + " ");
                                     break;
                                 default:
                                     result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
@@ -1823,11 +1823,11 @@ namespace CyvaVel.WcfServer.ServerCore.Service
 
 
                         string matchFunction = "RegexMatchNumberic";
-                        string setColumn = "a" + c + ".floatSET";
+                        string setColumn = "a" + categoryId + ".floatSET";
                         string sqlType = "decimal(18,4)";
                         if (sc.pTypeId == EnumPatternType.DateTimeType)
                         {
-                            setColumn = "a" + c + ".datetimeSET";
+                            setColumn = "a" + categoryId + ".datetimeSET";
                             sqlType = "datetime";
                             matchFunction = "RegexMatchDateTime";
                         }
@@ -1905,15 +1905,15 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                 case 1:
 
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ";
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ");
+                                        return whereSTR + " and a" + categoryId + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + "  = @_p" + paramIndex + " ");
 
                                     break;
                             
                                 case 4:
                                     if (!formatEnable)
-                                        return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ";
-                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ");
+                                        return whereSTR + " and a" + categoryId + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ";
+                                    result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + " <> @_p" + paramIndex + " ");
                                     break;
                               
                                 case 5:
@@ -1930,9 +1930,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                             paramIndex = paramIndex + 1;
                                         }
                                         if (!formatEnable)
-                                            return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + inList.Trim(new char[] { ',' }) + ")";
+                                            return whereSTR + " and  a" + categoryId + "." + dc[sc.patternId] + "  in  (" + inList.Trim(new char[] { ',' }) + ")";
 
-                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + inList.Trim(new char[] { ',' }) + ")");
+                                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + "." + dc[sc.patternId] + "  in (" + inList.Trim(new char[] { ',' }) + ")");
 
                                     }
                                    
@@ -1946,7 +1946,7 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         }
 
 
-                        string setColumn = "a" + c + ".userSET";
+                        string setColumn = "a" + categoryId + ".userSET";
                         string sqlType = "uniqueidentifier";
                         parameters.Add(MakeParaGuid("@_p"+paramIndex, sc.val1));
                             int valueIndex =paramIndex;
@@ -1989,13 +1989,13 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         switch (sc.pTypeId)
                         {
                             case EnumPatternType.StringType:
-                                column = "a" + c + ".stringSET";
+                                column = "a" + categoryId + ".stringSET";
                                 break;
                             case EnumPatternType.WikiType:
-                                column = "a" + c + ".wikiSET";
+                                column = "a" + categoryId + ".wikiSET";
                                 break;
                             default:
-                                column = "a" + c + ".stringSET";
+                                column = "a" + categoryId + ".stringSET";
                                 break;
                         }
                         switch (sc.operation)
@@ -2034,11 +2034,11 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         string column = string.Empty;
                         if (sc.pTypeId == EnumPatternType.WorkFlowType)
                         {
-                            column = "a" + c + ".workFlowId";
+                            column = "a" + categoryId + ".workFlowId";
                         }
                         if (sc.pTypeId == EnumPatternType.IndexType)
                         {
-                            column = "a" + c + ".indexId";
+                            column = "a" + categoryId + ".indexId";
                         }
                         if (sc.val1.ToString().IsInt())
                         {
@@ -2118,8 +2118,8 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         sb.AppendFormat(@"<{0}:.*{1}.*/>", sc.patternId, sc.val1);
                         parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                         if (!formatEnable)
-                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + c + ".userGroupSET,@_p"+paramIndex+", 1)=1";
-                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + c + ".userGroupSET,@_p" + paramIndex + ", 1)=1 ");
+                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + categoryId + ".userGroupSET,@_p"+paramIndex+", 1)=1";
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + categoryId + ".userGroupSET,@_p" + paramIndex + ", 1)=1 ");
                         break;
                     }
                 case    EnumPatternType.AutoNumber://自动编号
@@ -2128,9 +2128,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         sb.AppendFormat(@"<{0}:(\d+,)*?{1}(,\d+)*?/>", sc.patternId, sc.val1);
                         parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                         if (!formatEnable)
-                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + c + ".statGroupSET,@_p"+paramIndex+", 1)=1";
+                            return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + categoryId + ".statGroupSET,@_p"+paramIndex+", 1)=1";
 
-                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + c + ".statGroupSET,@_p" + paramIndex + ", 1)=1 ");
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + categoryId + ".statGroupSET,@_p" + paramIndex + ", 1)=1 ");
                         break;
                     }
                 case     EnumPatternType.UserParent://父类
@@ -2138,9 +2138,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         string paramName = "@_p" + paramIndex;
                         parameters.Add(MakeParaInt(paramName, sc.val1));
                         if (!formatEnable)
-                            return whereSTR + " and  a" + c + ".parentId = " + paramName;
+                            return whereSTR + " and  a" + categoryId + ".parentId = " + paramName;
 
-                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".parentId = " + paramName);
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + ".parentId = " + paramName);
                         break;
                     }
                 
@@ -2151,9 +2151,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
                         parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
                         if (!formatEnable)
-                            return whereSTR + " and a" + c + ".tagSET like @_p"+paramIndex+"" ;
+                            return whereSTR + " and a" + categoryId + ".tagSET like @_p"+paramIndex+"" ;
 
-                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".tagSET like @_p"+paramIndex+" ");
+                        result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + categoryId + ".tagSET like @_p"+paramIndex+" ");
                         break;
                     }
                   
