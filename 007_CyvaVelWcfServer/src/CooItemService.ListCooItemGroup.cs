@@ -534,12 +534,12 @@ namespace CyvaVel.WcfServer
             if (joinSCs.Count > 0)
             {
                 // Each joined category is handled once, however many conditions point to it.
-                foreach (var jpatId in joinSCs.Where(p => p.joinId.HasValue).Select(p => p.joinId.Value).Distinct().ToList())
+                foreach (var otherCategoryId in joinSCs.Where(p => p.joinId.HasValue).Select(p => p.joinId.Value).Distinct().ToList())
                 {
                     // Takes the patterns with an index column, as daterPatIds does, and their map,
                     // but for the joined category, so sqlReplace2 gets that category's index
                     // columns.
-                    var joinpatIndex = ServerCore.SCS.IndexColumnMapping(companyId, jpatId);
+                    var joinpatIndex = ServerCore.SCS.IndexColumnMapping(companyId, otherCategoryId);
                     var joinPats = joinpatIndex.Keys.ToList();
 
                     // The link table CooItemJoin is joined once as jjj, mapping a base item
@@ -548,11 +548,11 @@ namespace CyvaVel.WcfServer
                     if (!partjoin.Contains("jjj"))
                         partjoin += " inner join  [dbo].[CooItemJoin] jjj on aa.ID= jjj.baseId ";
 
-                    var otherSCs = joinSCs.Where(p => p.joinId == jpatId).Select(p => p.sc).ToList();
+                    var otherSCs = joinSCs.Where(p => p.joinId == otherCategoryId).Select(p => p.sc).ToList();
 
                     // The joined item gets alias a plus its category id, such as a7. This
                     // matches the "a" plus tableAliases prefix used for its columns in the select.
-                    partjoin = partjoin + "inner join   [dbo].[CooItem] a" + jpatId.ToString() + " on jjj.joinId =  a" + jpatId.ToString() + ".ID ";
+                    partjoin = partjoin + "inner join   [dbo].[CooItem] a" + otherCategoryId.ToString() + " on jjj.joinId =  a" + otherCategoryId.ToString() + ".ID ";
 
                     // Handles the conditions for this category only. paramIndex keeps rising, so their
                     // parameter names follow the base-table ones.
@@ -565,7 +565,7 @@ namespace CyvaVel.WcfServer
                                 //textbox search type
                                 if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()))
                                 {
-                                    strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, jpatId, formatQuery, ref parameters, ref paramIndex);
+                                    strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
                                 }
                                 break;
                             case 13:
@@ -574,27 +574,27 @@ namespace CyvaVel.WcfServer
 
                                 if (q.val1 != null && !(q.val1.ToString() == "0") && q.val1.ToString().IsSplitInt())
                                 {
-                                    strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, jpatId, formatQuery, ref parameters, ref paramIndex);
+                                    strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
                                 }
                                 break;
                             case 12:
 
                                 if (q.val1 != null && q.val1.ToString().IsGuid())
                                 {
-                                    strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, jpatId, formatQuery, ref parameters, ref paramIndex);
+                                    strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
                                 }
                                 break;
                             case 15:
                                 // For joined items, the status check is appended as plain text
                                 // without a parameter.
-                                strWhere = strWhere + " and a" + jpatId + ".status >0 ";
+                                strWhere = strWhere + " and a" + otherCategoryId + ".status >0 ";
                                 break;
                             case 5:
                             case 7:
                                 {
                                     if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()))
                                     {
-                                        strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, jpatId, formatQuery, ref parameters, ref paramIndex);
+                                        strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
                                     }
 
                                     break;
@@ -606,7 +606,7 @@ namespace CyvaVel.WcfServer
 
                                     if (q.val1 != null && q.val1.ToString().IsInt())
                                     {
-                                        strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, jpatId, formatQuery, ref parameters, ref paramIndex);
+                                        strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
                                     }
                                     break;
                                 }
@@ -615,7 +615,7 @@ namespace CyvaVel.WcfServer
 
                                     if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsSplitGuid())
                                     {
-                                        strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, jpatId, formatQuery, ref parameters, ref paramIndex);
+                                        strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
                                     }
                                     break;
 
@@ -625,7 +625,7 @@ namespace CyvaVel.WcfServer
 
                                     if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsDouble())
                                     {
-                                        strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, jpatId, formatQuery, ref parameters, ref paramIndex);
+                                        strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
                                     }
                                     break;
 
@@ -634,7 +634,7 @@ namespace CyvaVel.WcfServer
                                 {
                                     if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsDateTIme())
                                     {
-                                        strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, jpatId, formatQuery, ref parameters, ref paramIndex);
+                                        strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
                                     }
 
                                     break;
