@@ -77,7 +77,7 @@ namespace CyvaVel.WcfServer
             var endIndex = pageIndex * pageSize;
 
 
-            var hasBaseItemSrole = false;
+            var hasItemSpecialRole = false;
 
             var itemAuths = SCS.ListCompanyItemAuth(companyId,categoryId);
 
@@ -87,19 +87,19 @@ namespace CyvaVel.WcfServer
                 var roles = Grole.ToLower();
                 if (s != null && roles.Split(',').Contains(s.ToString().ToLower()))
                 {
-                    hasBaseItemSrole = true;
+                    hasItemSpecialRole = true;
                     break;
                 }
             }
             var pAuthUserId = new List<int>();
-            if (!hasBaseItemSrole)
+            if (!hasItemSpecialRole)
             {
                 pAuthUserId = itemAuths.Where(an => an.authModify == true).Select(an => an.parentItemAttrid).ToList();
             }
           
             List<int> pAuthUserGrupId = new List<int>();
 
-            if (!hasBaseItemSrole)
+            if (!hasItemSpecialRole)
             {
                 var userGroupItemAuthIds = itemAuths.Where(an => an.authModify == true).Select(an => an.parentItemAttrid).ToList();
                 var groupPatterns = allPatterns.Where(an => an.pTypeId == 13 || an.pTypeId == 17 || an.pTypeId == 12 || an.pTypeId == 20).ToList();
@@ -153,12 +153,12 @@ namespace CyvaVel.WcfServer
             }
             strAdd = " \r\n                         insert into @ids\r\n                                          " + strAdd;
             strDetail += " )";
-            bool otherQuery = false;
+            bool encryptedStatistics = false;
 
 
             bool formatQuery=false;
 
-            string strOther = string.Empty;
+            string strStatistics = string.Empty;
             string formatTemplate = string.Empty;
 
             var usedPatterns = new List<CooItemPatternDTO>();
@@ -174,24 +174,24 @@ namespace CyvaVel.WcfServer
                     var pageEvents = pageSQL.SelectMany(an => cooPages, (n, m) => new { eventSr = n, eventPage = m }).Where(an => an.eventSr.pageId == pageId).Select(v => v.eventSr).ToList();
                     if (pageEvents.Count > 0)
                     {
-                        strOther = pageEvents[0].eventSource;
+                        strStatistics = pageEvents[0].eventSource;
 
-                        if (strOther.StartsWith("NK:"))
+                        if (strStatistics.StartsWith("NK:"))
                         {
                             var cpyList = SCS.ListCompany().Where(an => an.ID == companyId).ToList();
                             if (cpyList.Count > 0 && !string.IsNullOrWhiteSpace(cpyList[0].salt))
                             {
-                                otherQuery = true;
+                                encryptedStatistics = true;
 
-                                strOther = StringCipher.Decrypt(strOther.Substring(3), cpyList[0].salt);
+                                strStatistics = StringCipher.Decrypt(strStatistics.Substring(3), cpyList[0].salt);
                             }
                             else
                             {
-                                strOther = "";
+                                strStatistics = "";
                             }
                         }
                         Regex nameRegex = new Regex(@"\[([^\[\]]+)\]", RegexOptions.IgnoreCase);
-                        var nameMatches = nameRegex.Matches(strOther);
+                        var nameMatches = nameRegex.Matches(strStatistics);
                         var usedNames = new List<string>();
                         for (int i2 = 0; i2 < nameMatches.Count; i2++)
                         {
@@ -306,7 +306,7 @@ namespace CyvaVel.WcfServer
 
                               
                                     var columnSql = indexColumn.Contains(sc.patternId) ? mapedColumn[sc.patternId] : @"Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d-]+'))";
-                                    strOther = strOther.Replace("[" + ename + "]", columnSql);
+                                    strStatistics = strStatistics.Replace("[" + ename + "]", columnSql);
                                 
                                
                             }
@@ -389,7 +389,7 @@ namespace CyvaVel.WcfServer
                                 var columnSql = indexColumn.Contains(sc.patternId) ? mapedColumn[sc.patternId] : @"Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.floatSET,'(?<=<" + sc.patternId + @":)[\d\.-]+'))";
                                       
 
-                                strOther = strOther.Replace("[" + ename + "]", columnSql);
+                                strStatistics = strStatistics.Replace("[" + ename + "]", columnSql);
                             }
                         }
                         if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()) && CyvaVel.Core.StringExtensions.IsDouble(sc.val1.ToString()))
@@ -692,7 +692,7 @@ namespace CyvaVel.WcfServer
            
             }
 
-            if (hasBaseItemSrole)
+            if (hasItemSpecialRole)
             {
                 strSql = "select  ROW_NUMBER() OVER ( ORDER BY " + strOrderby + " ) AS RowNum, aa.*  from  [dbo].[CooItem] aa " + strJoins + strRootJoin + "  where aa.companyId=" + companyId + " and aa.categoryId=" + categoryId + " and " + strJoinCol + strWhere;
             }
@@ -727,18 +727,18 @@ namespace CyvaVel.WcfServer
                 strSql = strSql + (string.IsNullOrWhiteSpace(strAuth) ? " 1=2 " : strAuth) + " )";
             }
 
-            if (!CyvaVel.Core.cs.IllegalExpression(strOther) && !otherQuery)
+            if (!CyvaVel.Core.cs.IllegalExpression(strStatistics) && !encryptedStatistics)
             {
-                strOther = string.Empty;
+                strStatistics = string.Empty;
             }
 
-            if (!string.IsNullOrEmpty(strOther))
+            if (!string.IsNullOrEmpty(strStatistics))
             {
-                strOther = "," + strOther;
+                strStatistics = "," + strStatistics;
             }
 
 
-            var countSql = Regex.Replace(strSql, @"ROW_NUMBER[\s\S]+from", " count(*) " + strOther.sqlChar() + " from ", RegexOptions.IgnoreCase);
+            var countSql = Regex.Replace(strSql, @"ROW_NUMBER[\s\S]+from", " count(*) " + strStatistics.sqlChar() + " from ", RegexOptions.IgnoreCase);
 
 
             var beginParam = paramIndex + 1;
