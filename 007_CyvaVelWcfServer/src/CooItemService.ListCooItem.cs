@@ -178,12 +178,12 @@ namespace CyvaVel.WcfServer
 
                         if (strStatistics.StartsWith("NK:"))
                         {
-                            var cpyList = SCS.ListCompany().Where(an => an.ID == companyId).ToList();
-                            if (cpyList.Count > 0 && !string.IsNullOrWhiteSpace(cpyList[0].salt))
+                            var companies = SCS.ListCompany().Where(an => an.ID == companyId).ToList();
+                            if (companies.Count > 0 && !string.IsNullOrWhiteSpace(companies[0].salt))
                             {
                                 encryptedStatistics = true;
 
-                                strStatistics = StringCipher.Decrypt(strStatistics.Substring(3), cpyList[0].salt);
+                                strStatistics = StringCipher.Decrypt(strStatistics.Substring(3), companies[0].salt);
                             }
                             else
                             {
@@ -933,9 +933,9 @@ namespace CyvaVel.WcfServer
             }
 
             page.listItems = new List<string>();
-            foreach (var b in rows)
+            foreach (var row in rows)
             {
-                page.listItems.Add(FilterNull(JsonConvert.SerializeObject(b)));
+                page.listItems.Add(FilterNull(JsonConvert.SerializeObject(row)));
             }
 
             ret2 = relatedRows;
