@@ -55,14 +55,14 @@ namespace CyvaVel.WcfServer
             maxSize = (maxSize > 1000) ? 1000 : maxSize;
             maxSize = (maxSize < 10) ? 10 : maxSize;
 
-            // Maps a pattern id to its index column name. Every grouped pattern in daterPatIds
+            // Maps a pattern id to its index column name. Every grouped pattern in indexedPatternIds
             // must be present here, or the indexer throws KeyNotFoundException.
             var indexMap = ServerCore.SCS.IndexColumnMapping(companyId);
 
             // Patterns with their own index column, looked up in indexMap, are read directly. Every
             // other pattern's value is cut out of a packed text column such as intSET with a regex.
             // Only patterns in this list can be bucketed by date.
-            List<int> daterPatIds = indexMap.Keys.ToList();
+            List<int> indexedPatternIds = indexMap.Keys.ToList();
             List<SqlParameter> parameters = new List<SqlParameter>();
 
             // Pairs every search condition with its pattern and keeps those whose pattern belongs
@@ -97,13 +97,13 @@ namespace CyvaVel.WcfServer
 
             // Without group access, type 2 auth entries name patterns whose stored user must match
             // Guser. The null filter means the ?? 0 fallback never applies.
-            List<int> allGuserIds = new List<int>();
+            List<int> userPatternIds = new List<int>();
             if (!hasAuth)
-                allGuserIds = auths.Where(p => p.authType == 2 && p.guserId != null).Select(p => p.guserId ?? 0).ToList();
+                userPatternIds = auths.Where(p => p.authType == 2 && p.guserId != null).Select(p => p.guserId ?? 0).ToList();
 
             // Top-level patterns named by local auth entries. Rows are later admitted when Guser
             // appears in the user group text for one of them.
-            List<int> browerPatIds = new List<int>();
+            List<int> groupPatternIds = new List<int>();
 
             if (!hasAuth)
             {
@@ -127,7 +127,7 @@ namespace CyvaVel.WcfServer
                 {
                     if (rootPats.Contains(p.ID))
                     {
-                        browerPatIds.Add(p.ID);
+                        groupPatternIds.Add(p.ID);
                     }
                 }
 
@@ -186,7 +186,7 @@ namespace CyvaVel.WcfServer
                     case 2:
                         // Grouped integer: read from the index column when the pattern has one,
                         // otherwise extracted as a number from intSET.
-                        if (daterPatIds.Contains(lgc[i].patternId))
+                        if (indexedPatternIds.Contains(lgc[i].patternId))
                         {
                             sqlStr += ",a" + tableAliases[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + " as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
                         }
@@ -206,7 +206,7 @@ namespace CyvaVel.WcfServer
                     // grouped, so it is not added to selName.
                     case 3:
 
-                        if (daterPatIds.Contains(lgc[i].patternId))
+                        if (indexedPatternIds.Contains(lgc[i].patternId))
                         {
                             sqlStr += ",a" + tableAliases[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + " as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
                         }
@@ -227,7 +227,7 @@ namespace CyvaVel.WcfServer
                     // Groups by a user id. Without an index column, the text from userSET is
                     // converted to uniqueidentifier, which the row mapping below casts to Guid.
                     case 12:
-                        if (daterPatIds.Contains(lgc[i].patternId))
+                        if (indexedPatternIds.Contains(lgc[i].patternId))
                         {
                             sqlStr += ",a" + tableAliases[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + " as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
                         }
@@ -241,7 +241,7 @@ namespace CyvaVel.WcfServer
                     // A decimal value summed per group, read from floatSET as decimal(18,4) when
                     // the pattern has no index column.
                     case 4:
-                        if (daterPatIds.Contains(lgc[i].patternId))
+                        if (indexedPatternIds.Contains(lgc[i].patternId))
                         {
                             sqlStr += ",a" + tableAliases[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + " as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
                         }
@@ -258,14 +258,14 @@ namespace CyvaVel.WcfServer
                         sumName += ", isnull(a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId] + ",'') as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
                         selName += ",a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
                         break;
-                    // Date bucket: only patterns in daterPatIds produce a column, and Format picks
+                    // Date bucket: only patterns in indexedPatternIds produce a column, and Format picks
                     // year, quarter, month, week or day. Any other Format, or a pattern outside
-                    // daterPatIds, adds nothing.
+                    // indexedPatternIds, adds nothing.
                     case 6:
                         switch (lgc[i].Format)
                         {
                             case (int)Format.Year:
-                                if (daterPatIds.Contains(lgc[i].patternId))
+                                if (indexedPatternIds.Contains(lgc[i].patternId))
                                 {
                                     // datediff from 0 counts whole periods since the SQL Server
                                     // base date, so every date in the same year gets the same
@@ -280,7 +280,7 @@ namespace CyvaVel.WcfServer
                                 break;
                             case (int)Format.Season:
 
-                                if (daterPatIds.Contains(lgc[i].patternId) && daterPatIds.Contains(lgc[i].patternId))
+                                if (indexedPatternIds.Contains(lgc[i].patternId) && indexedPatternIds.Contains(lgc[i].patternId))
                                 {
                                     sqlStr += ", datediff (quarter, 0,a" + tableAliases[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + ")  as _season";
                                     sumName += ",  dateAdd (quarter, _season,0) as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
@@ -288,7 +288,7 @@ namespace CyvaVel.WcfServer
                                 }
                                 break;
                             case (int)Format.Month:
-                                if (daterPatIds.Contains(lgc[i].patternId) && daterPatIds.Contains(lgc[i].patternId))
+                                if (indexedPatternIds.Contains(lgc[i].patternId) && indexedPatternIds.Contains(lgc[i].patternId))
                                 {
                                     sqlStr += ", datediff (month, 0,a" + tableAliases[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + ")  as _month";
                                     sumName += ",  dateAdd (month, _month,0) as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
@@ -296,7 +296,7 @@ namespace CyvaVel.WcfServer
                                 }
                                 break;
                             case (int)Format.Week:
-                                if (daterPatIds.Contains(lgc[i].patternId) && daterPatIds.Contains(lgc[i].patternId))
+                                if (indexedPatternIds.Contains(lgc[i].patternId) && indexedPatternIds.Contains(lgc[i].patternId))
                                 {
                                     sqlStr += ", datediff (week, 0,a" + tableAliases[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + ")  as _week";
                                     sumName += ",  dateAdd (week, _week,0) as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
@@ -304,7 +304,7 @@ namespace CyvaVel.WcfServer
                                 }
                                 break;
                             case (int)Format.Day:
-                                if (daterPatIds.Contains(lgc[i].patternId) && daterPatIds.Contains(lgc[i].patternId))
+                                if (indexedPatternIds.Contains(lgc[i].patternId) && indexedPatternIds.Contains(lgc[i].patternId))
                                 {
                                     sqlStr += ", datediff (day, 0,a" + tableAliases[lgc[i].patternId] + "." + indexMap[lgc[i].patternId] + ")  as _day";
                                     sumName += ",  dateAdd (day, _day,0) as a" + tableAliases[lgc[i].patternId] + "_" + asTableDict[lgc[i].patternId];
@@ -392,7 +392,7 @@ namespace CyvaVel.WcfServer
                         //textbox search type
                         if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()))
                         {
-                            strWhere = Service.common.sqlReplace(daterPatIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
+                            strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                         }
                         break;
                     case 13:
@@ -402,14 +402,14 @@ namespace CyvaVel.WcfServer
                         // Lists of integers, where a value of exactly "0" means no filter.
                         if (q.val1 != null && !(q.val1.ToString() == "0") && q.val1.ToString().IsSplitInt())
                         {
-                            strWhere = Service.common.sqlReplace(daterPatIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
+                            strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                         }
                         break;
                     case 12:
 
                         if (q.val1 != null && q.val1.ToString().IsSplitGuid())
                         {
-                            strWhere = Service.common.sqlReplace(daterPatIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
+                            strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                         }
                         break;
                     // Status condition: the value is bound as an integer parameter and replaces
@@ -423,7 +423,7 @@ namespace CyvaVel.WcfServer
                         {
                             if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()))
                             {
-                                strWhere = Service.common.sqlReplace(daterPatIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                             }
 
                             break;
@@ -435,7 +435,7 @@ namespace CyvaVel.WcfServer
 
                             if (q.val1 != null && q.val1.ToString().IsSplitInt())
                             {
-                                strWhere = Service.common.sqlReplace(daterPatIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                             }
                             break;
                         }
@@ -446,7 +446,7 @@ namespace CyvaVel.WcfServer
                             // top-level patterns have a blank val1 and stop here.
                             if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsSplitGuid())
                             {
-                                strWhere = Service.common.sqlReplace(daterPatIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                             }
                             break;
 
@@ -456,7 +456,7 @@ namespace CyvaVel.WcfServer
 
                             if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsDouble())
                             {
-                                strWhere = Service.common.sqlReplace(daterPatIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                             }
                             break;
 
@@ -470,7 +470,7 @@ namespace CyvaVel.WcfServer
                                 // DateTime.TryParse can parse it; dt itself is never used.
                                 if (q.val1.ToString().IsDateTIme() || (DateTime.TryParse(q.val1.ToString(), out dt)))
                                 {
-                                    strWhere = Service.common.sqlReplace(daterPatIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                    strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                                 }
                             }
 
@@ -484,7 +484,7 @@ namespace CyvaVel.WcfServer
                             {
                                 if (q.val1 != null)
                                 {
-                                    strWhere = Service.common.sqlReplace(daterPatIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                    strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                                 }
                             }
 
@@ -536,11 +536,11 @@ namespace CyvaVel.WcfServer
                 // Each joined category is handled once, however many conditions point to it.
                 foreach (var otherCategoryId in joinSCs.Where(p => p.joinId.HasValue).Select(p => p.joinId.Value).Distinct().ToList())
                 {
-                    // Takes the patterns with an index column, as daterPatIds does, and their map,
+                    // Takes the patterns with an index column, as indexedPatternIds does, and their map,
                     // but for the joined category, so sqlReplace2 gets that category's index
                     // columns.
-                    var joinpatIndex = ServerCore.SCS.IndexColumnMapping(companyId, otherCategoryId);
-                    var joinPats = joinpatIndex.Keys.ToList();
+                    var joinIndexMap = ServerCore.SCS.IndexColumnMapping(companyId, otherCategoryId);
+                    var joinIndexedPatternIds = joinIndexMap.Keys.ToList();
 
                     // The link table CooItemJoin is joined once as jjj, mapping a base item
                     // (baseId) to a joined item (joinId). The Contains test stops a second copy
@@ -565,7 +565,7 @@ namespace CyvaVel.WcfServer
                                 //textbox search type
                                 if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()))
                                 {
-                                    strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                    strWhere = Service.common.sqlReplace2(joinIndexedPatternIds, joinIndexMap, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
                                 }
                                 break;
                             case 13:
@@ -574,14 +574,14 @@ namespace CyvaVel.WcfServer
 
                                 if (q.val1 != null && !(q.val1.ToString() == "0") && q.val1.ToString().IsSplitInt())
                                 {
-                                    strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                    strWhere = Service.common.sqlReplace2(joinIndexedPatternIds, joinIndexMap, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
                                 }
                                 break;
                             case 12:
 
                                 if (q.val1 != null && q.val1.ToString().IsGuid())
                                 {
-                                    strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                    strWhere = Service.common.sqlReplace2(joinIndexedPatternIds, joinIndexMap, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
                                 }
                                 break;
                             case 15:
@@ -594,7 +594,7 @@ namespace CyvaVel.WcfServer
                                 {
                                     if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()))
                                     {
-                                        strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                        strWhere = Service.common.sqlReplace2(joinIndexedPatternIds, joinIndexMap, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
                                     }
 
                                     break;
@@ -606,7 +606,7 @@ namespace CyvaVel.WcfServer
 
                                     if (q.val1 != null && q.val1.ToString().IsInt())
                                     {
-                                        strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                        strWhere = Service.common.sqlReplace2(joinIndexedPatternIds, joinIndexMap, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
                                     }
                                     break;
                                 }
@@ -615,7 +615,7 @@ namespace CyvaVel.WcfServer
 
                                     if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsSplitGuid())
                                     {
-                                        strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                        strWhere = Service.common.sqlReplace2(joinIndexedPatternIds, joinIndexMap, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
                                     }
                                     break;
 
@@ -625,7 +625,7 @@ namespace CyvaVel.WcfServer
 
                                     if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsDouble())
                                     {
-                                        strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                        strWhere = Service.common.sqlReplace2(joinIndexedPatternIds, joinIndexMap, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
                                     }
                                     break;
 
@@ -634,7 +634,7 @@ namespace CyvaVel.WcfServer
                                 {
                                     if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsDateTIme())
                                     {
-                                        strWhere = Service.common.sqlReplace2(joinPats, joinpatIndex, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                        strWhere = Service.common.sqlReplace2(joinIndexedPatternIds, joinIndexMap, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
                                     }
 
                                     break;
@@ -661,11 +661,11 @@ namespace CyvaVel.WcfServer
             else
             {
                 // Without group access, an extra parenthesized block is opened and then filled
-                // from allGuserIds and browerPatIds. It is closed after both loops.
+                // from userPatternIds and groupPatternIds. It is closed after both loops.
                 sqlStr = "select    " + sqlStr.Trim(',') + " from  [dbo].[CooItem] aa  " + partjoin + "  where aa.companyId=" + companyId + " and aa.categoryId=" + categoryId + " and  " + statusCondition + strWhere+ " and ( 2=2  ";
 
                 var strAuth = string.Empty;
-                foreach (var userPatternId in allGuserIds)
+                foreach (var userPatternId in userPatternIds)
                 {
                     // A user pattern with an index column is compared to a Guid parameter.
                     // Otherwise userSET text is matched with LIKE against the pattern's <id:
@@ -686,7 +686,7 @@ namespace CyvaVel.WcfServer
 
                 // Admits rows by top-level pattern through the user group text, each adding
                 // another parameter.
-                foreach (var groupPatternId in browerPatIds)
+                foreach (var groupPatternId in groupPatternIds)
                 {
                     paramIndex++;
                     parameters.Add(Service.common.MakePara2("@_p" + paramIndex, Guser.ToString()));
