@@ -40,9 +40,9 @@ namespace CyvaVel.WcfServer
 
             var allPatterns = SCS.ListCompanyCategoryPatterns(companyId, categoryId);
             //自身映射组列
-            var mapedColumn = SCS.IndexColumnMapping(companyId, categoryId);
+            var indexMap = SCS.IndexColumnMapping(companyId, categoryId);
             //指数列
-            var indexColumn = mapedColumn.Keys.ToList();
+            var indexedPatternIds = indexMap.Keys.ToList();
             // T 搜索参数
             var sqlPara = new List<SqlParameter>();
             var otherCategoryPatterns = listSC.SelectMany(an => listviewjoins, (n, m) => new { sc = n, jid = m }).Where(z => z.sc.otherCategoryId != null).Select(an => new { otherCategoryId = an.sc.otherCategoryId, sc = an.sc }).ToList();
@@ -275,7 +275,7 @@ namespace CyvaVel.WcfServer
                         {
                           
 
-                            strWhere = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, strWhere, sc, bmki, formatQuery,  ref sqlPara, ref paramIndex);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, bmki, formatQuery,  ref sqlPara, ref paramIndex);
 
                             
                         }
@@ -291,7 +291,7 @@ namespace CyvaVel.WcfServer
                         //邮箱
                         if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()))
                         {
-                            strWhere = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, strWhere, sc, bmki,formatQuery,  ref sqlPara, ref paramIndex);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, bmki,formatQuery,  ref sqlPara, ref paramIndex);
                         }
                         break;
                     case 2:
@@ -305,7 +305,7 @@ namespace CyvaVel.WcfServer
 
 
                               
-                                    var columnSql = indexColumn.Contains(sc.patternId) ? mapedColumn[sc.patternId] : @"Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d-]+'))";
+                                    var columnSql = indexedPatternIds.Contains(sc.patternId) ? indexMap[sc.patternId] : @"Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.intSET,'(?<=<" + sc.patternId + @":)[\d-]+'))";
                                     strStatistics = strStatistics.Replace("[" + ename + "]", columnSql);
                                 
                                
@@ -313,7 +313,7 @@ namespace CyvaVel.WcfServer
                         }
                         if (sc.val1 != null && CyvaVel.Core.StringExtensions.IsSplitInt(sc.val1.ToString()))
                         {
-                            strWhere = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, strWhere, sc, bmki,formatQuery,  ref sqlPara, ref paramIndex);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, bmki,formatQuery,  ref sqlPara, ref paramIndex);
                         }
                         if (sc.orderBy != null)
                         {
@@ -321,14 +321,14 @@ namespace CyvaVel.WcfServer
                             {
                                 if (!otherCategorySearch)
                                 {
-                                    if (mapedColumn.Keys.Contains(sc.patternId))
+                                    if (indexMap.Keys.Contains(sc.patternId))
                                     {
 
-                                        strOrderby = mapedColumn[sc.patternId];
+                                        strOrderby = indexMap[sc.patternId];
 
                                         if (sc.orderBy == 2)
                                         {
-                                            strOrderby = mapedColumn[sc.patternId] + "  desc";
+                                            strOrderby = indexMap[sc.patternId] + "  desc";
                                         }
                                     }
                                 }
@@ -355,7 +355,7 @@ namespace CyvaVel.WcfServer
                         // guid
                         if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()) && CyvaVel.Core.StringExtensions.IsSplitGuid(sc.val1.ToString()))
                         {
-                            strWhere = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, strWhere, sc, bmki, formatQuery, ref sqlPara, ref paramIndex);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, bmki, formatQuery, ref sqlPara, ref paramIndex);
                         }
                         break;
                     case 13:
@@ -364,7 +364,7 @@ namespace CyvaVel.WcfServer
                         //用户组,内容组
                         if (sc.val1 != null && sc.val1.ToString() != "0" && CyvaVel.Core.StringExtensions.IsSplitInt(sc.val1.ToString()))
                         {
-                            strWhere = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, strWhere, sc, bmki,formatQuery, ref sqlPara, ref paramIndex);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, bmki,formatQuery, ref sqlPara, ref paramIndex);
 
                         }
                         break;
@@ -373,7 +373,7 @@ namespace CyvaVel.WcfServer
                         //用户
                         if (sc.val1 != null && CyvaVel.Core.StringExtensions.IsSplitGuid(sc.val1.ToString()))
                         {
-                            strWhere = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, strWhere, sc, bmki,formatQuery, ref sqlPara, ref paramIndex);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, bmki,formatQuery, ref sqlPara, ref paramIndex);
                         }
                         break;
                     case 4:
@@ -386,7 +386,7 @@ namespace CyvaVel.WcfServer
 
 
 
-                                var columnSql = indexColumn.Contains(sc.patternId) ? mapedColumn[sc.patternId] : @"Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.floatSET,'(?<=<" + sc.patternId + @":)[\d\.-]+'))";
+                                var columnSql = indexedPatternIds.Contains(sc.patternId) ? indexMap[sc.patternId] : @"Convert(int,[dbo].[ufn_RegexMatchNumberic](aa.floatSET,'(?<=<" + sc.patternId + @":)[\d\.-]+'))";
                                       
 
                                 strStatistics = strStatistics.Replace("[" + ename + "]", columnSql);
@@ -394,7 +394,7 @@ namespace CyvaVel.WcfServer
                         }
                         if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()) && CyvaVel.Core.StringExtensions.IsDouble(sc.val1.ToString()))
                         {
-                            strWhere = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, strWhere, sc, bmki,formatQuery,  ref sqlPara, ref paramIndex);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, bmki,formatQuery,  ref sqlPara, ref paramIndex);
                         }
                         if (sc.orderBy != null)
                         {
@@ -402,14 +402,14 @@ namespace CyvaVel.WcfServer
                             {
                                 if (!otherCategorySearch)
                                 {
-                                    if (mapedColumn.Keys.Contains(sc.patternId))
+                                    if (indexMap.Keys.Contains(sc.patternId))
                                     {
 
-                                        strOrderby = mapedColumn[sc.patternId];
+                                        strOrderby = indexMap[sc.patternId];
 
                                         if (sc.orderBy == 2)
                                         {
-                                            strOrderby = mapedColumn[sc.patternId] + "  desc";
+                                            strOrderby = indexMap[sc.patternId] + "  desc";
                                         }
                                     }
                                 }
@@ -445,7 +445,7 @@ namespace CyvaVel.WcfServer
                                     continue;
                                 }
                             }
-                            strWhere = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, strWhere, sc, bmki,formatQuery,  ref sqlPara, ref paramIndex);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, bmki,formatQuery,  ref sqlPara, ref paramIndex);
                         }
                         if (sc.orderBy != null)
                         {
@@ -453,14 +453,14 @@ namespace CyvaVel.WcfServer
                             {
                                 if (!otherCategorySearch)
                                 {
-                                    if (mapedColumn.Keys.Contains(sc.patternId))
+                                    if (indexMap.Keys.Contains(sc.patternId))
                                     {
 
-                                        strOrderby = mapedColumn[sc.patternId];
+                                        strOrderby = indexMap[sc.patternId];
 
                                         if (sc.orderBy == 2)
                                         {
-                                            strOrderby = mapedColumn[sc.patternId] + "  desc";
+                                            strOrderby = indexMap[sc.patternId] + "  desc";
                                         }
                                     }
                                 }
@@ -491,7 +491,7 @@ namespace CyvaVel.WcfServer
                         }
                         if (sc.val1 != null)
                         {
-                            strWhere = ServerCore.Service.common.sqlReplace(indexColumn, mapedColumn, strWhere, sc, bmki,formatQuery, ref sqlPara, ref paramIndex);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, bmki,formatQuery, ref sqlPara, ref paramIndex);
                         }
                         if (sc.orderBy != null)
                         {
@@ -590,8 +590,8 @@ namespace CyvaVel.WcfServer
 
                 foreach (var j in jids)
                 {
-                    var otherMapedColumn = SCS.IndexColumnMapping(companyId,j);
-                    var otherIndexColumn = otherMapedColumn.Keys.ToList();
+                    var otherIndexMap = SCS.IndexColumnMapping(companyId,j);
+                    var otherIndexedPatternIds = otherIndexMap.Keys.ToList();
 
                     if (!strJoins.Contains("jjj")) strJoins += " inner join  [dbo].[CooItemJoin] jjj on aa.ID= jjj.baseId ";
 
@@ -614,7 +614,7 @@ namespace CyvaVel.WcfServer
 
                                 if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()))
                                 {
-                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, strWhere, sc, j, formatQuery, ref sqlPara, ref paramIndex);
+                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexedPatternIds, otherIndexMap, strWhere, sc, j, formatQuery, ref sqlPara, ref paramIndex);
                                 }
                                 break;
 
@@ -623,7 +623,7 @@ namespace CyvaVel.WcfServer
                                 //邮箱
                                 if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()))
                                 {
-                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, strWhere, sc, j, formatQuery, ref sqlPara, ref paramIndex);
+                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexedPatternIds, otherIndexMap, strWhere, sc, j, formatQuery, ref sqlPara, ref paramIndex);
                                 }
                                 break;
                             case 13:
@@ -632,14 +632,14 @@ namespace CyvaVel.WcfServer
                                 //用户组,内容组
                                 if (sc.val1 != null && sc.val1.ToString() != "0" && CyvaVel.Core.StringExtensions.IsSplitInt(sc.val1.ToString()))
                                 {
-                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, strWhere, sc, j, formatQuery, ref sqlPara, ref paramIndex); ;
+                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexedPatternIds, otherIndexMap, strWhere, sc, j, formatQuery, ref sqlPara, ref paramIndex); ;
                                 }
                                 break;
                             case 12:
                                 //用户
                                 if (sc.val1 != null && CyvaVel.Core.StringExtensions.IsGuid(sc.val1.ToString()))
                                 {
-                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, strWhere, sc, j, formatQuery, ref sqlPara, ref paramIndex);
+                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexedPatternIds, otherIndexMap, strWhere, sc, j, formatQuery, ref sqlPara, ref paramIndex);
                                 }
                                 break;
                             case 15:
@@ -654,21 +654,21 @@ namespace CyvaVel.WcfServer
                                 //整数
                                 if (sc.val1 != null && CyvaVel.Core.StringExtensions.IsInt(sc.val1.ToString()))
                                 {
-                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, strWhere, sc, j, formatQuery, ref sqlPara, ref paramIndex);
+                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexedPatternIds, otherIndexMap, strWhere, sc, j, formatQuery, ref sqlPara, ref paramIndex);
                                 }
                                 break;
                             case 19:
                                 // guid
                                 if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()) && CyvaVel.Core.StringExtensions.IsSplitGuid(sc.val1.ToString()))
                                 {
-                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, strWhere, sc, j, formatQuery, ref sqlPara, ref paramIndex);
+                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexedPatternIds, otherIndexMap, strWhere, sc, j, formatQuery, ref sqlPara, ref paramIndex);
                                 }
                                 break;
                             case 4:
                                 //浮点数
                                 if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()) && CyvaVel.Core.StringExtensions.IsDouble(sc.val1.ToString()))
                                 {
-                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, strWhere, sc, j, formatQuery , ref sqlPara, ref paramIndex);
+                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexedPatternIds, otherIndexMap, strWhere, sc, j, formatQuery , ref sqlPara, ref paramIndex);
                                 }
 
                                 break;
@@ -677,7 +677,7 @@ namespace CyvaVel.WcfServer
                                 // 日期
                                 if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()) && CyvaVel.Core.StringExtensions.IsDateTIme(sc.val1.ToString()))
                                 {
-                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexColumn, otherMapedColumn, strWhere, sc, j, formatQuery , ref sqlPara, ref paramIndex);
+                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexedPatternIds, otherIndexMap, strWhere, sc, j, formatQuery , ref sqlPara, ref paramIndex);
                                 }
 
                                 break;
@@ -703,11 +703,11 @@ namespace CyvaVel.WcfServer
                 var strAuth = string.Empty;
                 foreach (var uid in pAuthUserId)
                 {
-                    if (mapedColumn.Keys.Contains(uid))
+                    if (indexMap.Keys.Contains(uid))
                     {
                         paramIndex++;
                         sqlPara.Add(ServerCore.Service.common.MakeParaGuid("@_p" + paramIndex, Guser));
-                        strAuth += string.IsNullOrWhiteSpace(strAuth) ? " aa." + mapedColumn[uid] + " = @_p" + paramIndex : " or  aa." + mapedColumn[uid] + " = @_p" + paramIndex;
+                        strAuth += string.IsNullOrWhiteSpace(strAuth) ? " aa." + indexMap[uid] + " = @_p" + paramIndex : " or  aa." + indexMap[uid] + " = @_p" + paramIndex;
                     }
                     else
                     {
@@ -873,7 +873,7 @@ namespace CyvaVel.WcfServer
 
 
             //元素返回
-            var rows = makeStupid(listPatterns, mainItems, otherItems, attachments, itemJoins, indexColumn, mapedColumn);
+            var rows = makeStupid(listPatterns, mainItems, otherItems, attachments, itemJoins, indexedPatternIds, indexMap);
 
             // 关联分类元素
             var columnAuths = SCS.ListColumnAuth(companyId);
@@ -893,10 +893,10 @@ namespace CyvaVel.WcfServer
                     subPatterns = listPatterns;
                 }
 
-                var subMapedColumn = SCS.IndexColumnMapping(companyId, jid);
-                var subIndexColumn = subMapedColumn.Keys.ToList();
+                var subIndexMap = SCS.IndexColumnMapping(companyId, jid);
+                var subIndexedPatternIds = subIndexMap.Keys.ToList();
                 var subCooItemRet = otherItems.Where(an => an.categoryId == jid).ToList();
-                var subItems = makeStupid(subPatterns, subCooItemRet, new List<CooItemDTO>(), attachments, itemJoins, subIndexColumn, subMapedColumn);
+                var subItems = makeStupid(subPatterns, subCooItemRet, new List<CooItemDTO>(), attachments, itemJoins, subIndexedPatternIds, subIndexMap);
 
                 if (jid == categoryId)
                 {
