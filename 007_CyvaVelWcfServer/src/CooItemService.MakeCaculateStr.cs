@@ -23,16 +23,15 @@ namespace CyvaVel.WcfServer
         /// </summary>
         private string MakeCaculateStr(string eventString, List<CooItemPatternDTO> pats, List<int> extColumns, Dictionary<int, string> dc)
         {
-            Regex regexs = new Regex(@"@\((?>\((?<Open>)|\)(?<-Open>)|(?:(?![\(\)]).)*)*(?(Open)(?!))\)", RegexOptions.IgnoreCase);
-            Regex regex = new Regex(@"\[(\d+)\]", RegexOptions.IgnoreCase);
-            MatchCollection parentheses = regexs.Matches(eventString);
+            Regex atGroupRegex = new Regex(@"@\((?>\((?<Open>)|\)(?<-Open>)|(?:(?![\(\)]).)*)*(?(Open)(?!))\)", RegexOptions.IgnoreCase);
+            MatchCollection parentheses = atGroupRegex.Matches(eventString);
             string convertStr = string.Empty;
             string convertType = "int";
             string convertSetType = "intSET";
-            for (int ii = 0; ii < parentheses.Count; ii++)
+            for (int i = 0; i < parentheses.Count; i++)
             {
                 //去掉前面@符号集合
-                string s = parentheses[ii].Value.Substring(1);
+                string s = parentheses[i].Value.Substring(1);
 
                 //取出的变量名，然后进行转换
                 s = Regex.Replace(s, @"\[(\d+)\]", match =>
