@@ -133,8 +133,8 @@ namespace CyvaVel.WcfServer
             }
             // The save result is kept so the stored procedure runs only after a successful save; a
             // failed save is reported to the caller as a fault.
-            var res= updateCreateItem(list, pageId);
-            if (!res)
+            var saved= updateCreateItem(list, pageId);
+            if (!saved)
                 throw new System.ServiceModel.FaultException("保存失败");
 
             var lstPageEvent = CyvaVel.WcfServer.ServerCore.SCS.ListCompanyPageEvent(companyId).Where(x => x.pageId == pageId).ToList();
@@ -149,7 +149,7 @@ namespace CyvaVel.WcfServer
 
             //这里单独执行，考虑保存在一起的过程立马被替换的情况，所以执行存储过程分开执行
 
-            if (!string.IsNullOrWhiteSpace(proName)&&res)
+            if (!string.IsNullOrWhiteSpace(proName)&&saved)
             {
               
                 // Any negative patternId cancels the procedure call entirely.
@@ -179,18 +179,18 @@ namespace CyvaVel.WcfServer
                 {
                     return;
                 }
-                var  proCols = procLookup.Tables[0];
+                var  paramRows = procLookup.Tables[0];
                 StringBuilder strPara = new StringBuilder();
                 List<SqlParameter> procParas = new List<SqlParameter>();
-                if (proCols.Rows.Count > 0)
+                if (paramRows.Rows.Count > 0)
                 {
-                    for (int i = 0; i < proCols.Rows.Count; i++)
+                    for (int i = 0; i < paramRows.Rows.Count; i++)
                     {
                         // Parameters arrive ordered by parameter_id, and that id is matched
                         // against each submitted value's patternId.
-                        var colType = proCols.Rows[i]["Type"].ToString();
-                        var colPara = proCols.Rows[i]["Parameter"].ToString();
-                        var colId = proCols.Rows[i]["ID"].ToString();
+                        var colType = paramRows.Rows[i]["Type"].ToString();
+                        var colPara = paramRows.Rows[i]["Parameter"].ToString();
+                        var colId = paramRows.Rows[i]["ID"].ToString();
 
                         // Every procedure parameter needs a submitted value with the matching
                         // patternId; a single missing one aborts the call.
@@ -326,18 +326,18 @@ namespace CyvaVel.WcfServer
                             // Each related item is created and joined to its base item, and the
                             // join is saved immediately so every link is committed together with
                             // its item.
-                            foreach (var _item in item.relatedList)
+                            foreach (var related in item.relatedList)
                             {
-                                var relItemId = createItem(_item);
+                                var relItemId = createItem(related);
 
-                                CooItemJoin joinItem = new CooItemJoin();
-                                joinItem.companyId = companyId;
-                                joinItem.baseId = itemId;
-                                joinItem.baseCategoryId = item.categoryId;
-                                joinItem.joinCategoryId = _item.categoryId;
-                                joinItem.joinId = relItemId;
+                                CooItemJoin join = new CooItemJoin();
+                                join.companyId = companyId;
+                                join.baseId = itemId;
+                                join.baseCategoryId = item.categoryId;
+                                join.joinCategoryId = related.categoryId;
+                                join.joinId = relItemId;
 
-                                ctx.CooItemJoins.Add(joinItem);
+                                ctx.CooItemJoins.Add(join);
                                 ctx.SaveChanges();
 
                             }
@@ -351,27 +351,27 @@ namespace CyvaVel.WcfServer
                         {
 
 
-                            foreach (var _item in item.relatedList)
+                            foreach (var related in item.relatedList)
                             {
                                 // Under an existing item, only new related items get a join row;
                                 // existing related items are updated in place and keep their
                                 // current links.
-                                if (_item.itemId == 0)
+                                if (related.itemId == 0)
                                 {
-                                    var relItemId = createItem(_item);
-                                    CooItemJoin joinItem = new CooItemJoin();
-                                    joinItem.companyId = companyId;
-                                    joinItem.baseId = item.itemId;
-                                    joinItem.baseCategoryId = item.categoryId;
-                                    joinItem.joinCategoryId = _item.categoryId;
-                                    joinItem.joinId = relItemId;
+                                    var relItemId = createItem(related);
+                                    CooItemJoin join = new CooItemJoin();
+                                    join.companyId = companyId;
+                                    join.baseId = item.itemId;
+                                    join.baseCategoryId = item.categoryId;
+                                    join.joinCategoryId = related.categoryId;
+                                    join.joinId = relItemId;
 
-                                    ctx.CooItemJoins.Add(joinItem);
+                                    ctx.CooItemJoins.Add(join);
                                     ctx.SaveChanges();
                                 }
                                 else
                                 {
-                                    UpdateCooItem(_item, pageId);
+                                    UpdateCooItem(related, pageId);
                                 }
 
 
