@@ -91,9 +91,9 @@ namespace CyvaVel.WcfServer
                     // Find returns null when the pattern id is not one of the category's patterns,
                     // and reading pTypeId then throws. The pattern type drives which column is
                     // written, not the ptyeId the caller sent.
-                    var ptyeId = (int)pats.Find(n => n.ID == kv.key).pTypeId;
+                    var patternType = (int)pats.Find(n => n.ID == kv.key).pTypeId;
                     var sqlupdate = new StringBuilder();
-                    switch (ptyeId)
+                    switch (patternType)
                     {
                         case 1:  //bool
                         case 17: //Tag
@@ -102,7 +102,7 @@ namespace CyvaVel.WcfServer
                             var columnstr = string.Empty;
                             // Only cases 1 and 17 reach this switch, so only the boolSET and
                             // tagSET arms can run.
-                            switch (ptyeId)
+                            switch (patternType)
                             {
                                 case 1: columnstr = "boolSET"; break;
                                 case 17: columnstr = "tagSET"; break;
@@ -144,7 +144,7 @@ namespace CyvaVel.WcfServer
                             // before being wrapped in the tag.
                             sqlupdate.AppendFormat("<{0}:{1}/>", kv.key, cs.NullToString(kv.value).ProtectSpecChar());
                             columnstr = string.Empty;
-                            switch (ptyeId)
+                            switch (patternType)
                             {
 
                                 case 5: columnstr = "stringSET"; break;
