@@ -328,12 +328,12 @@ namespace CyvaVel.WcfServer.ServerCore.Service
         /// <param name="whereSTR">where条件</param>
         /// <param name="sc">选择条件</param>
         /// <param name="pat">模型字段</param>
-        /// <param name="k">第几个模型</param>
+        /// <param name="aliasNo">第几个模型</param>
         /// <param name="formatEnable">是否格式化</param>
         /// <param name="parameters">参数</param>
         /// <param name="paramIndex">参数编号</param>
         /// <returns>替换后字符串</returns>
-        public static   string sqlReplace3( List<int> extColumns, Dictionary<int, string> dc, string whereSTR, SearchCondition sc, CooItemPatternDTO pat,int k, bool formatEnable, ref  List<SqlParameter> parameters,ref int paramIndex)
+        public static   string sqlReplace3( List<int> extColumns, Dictionary<int, string> dc, string whereSTR, SearchCondition sc, CooItemPatternDTO pat,int aliasNo, bool formatEnable, ref  List<SqlParameter> parameters,ref int paramIndex)
         {
 
             string categoryId = pat.categoryId.ToString();
@@ -829,7 +829,7 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                 case EnumPatternType.IndexType://项目进度
                     {
                         string paramName = "@_p" + paramIndex;
-                        string column = "a" + k + ".data";
+                        string column = "a" + aliasNo + ".data";
                         if (sc.pTypeId == EnumPatternType.WorkFlowType)
                         {
                             column = "a" + categoryId + ".workFlowId";
@@ -975,12 +975,12 @@ namespace CyvaVel.WcfServer.ServerCore.Service
         /// <param name="dc">字段</param>
         /// <param name="whereSTR">where条件</param>
         /// <param name="sc">选择条件</param>
-        /// <param name="k">模型编号</param>
+        /// <param name="aliasNo">模型编号</param>
         /// <param name="formatEnable">是否格式化</param>
         /// <param name="parameters">参数</param>
         /// <param name="paramIndex">参数编号</param>
         /// <returns>替换后字符串</returns>
-        public static string sqlReplace(List<int> extColumns, Dictionary<int, string> dc, string whereSTR, SearchCondition sc, int k, bool formatEnable,  ref  List<SqlParameter> parameters, ref int paramIndex)
+        public static string sqlReplace(List<int> extColumns, Dictionary<int, string> dc, string whereSTR, SearchCondition sc, int aliasNo, bool formatEnable,  ref  List<SqlParameter> parameters, ref int paramIndex)
         {
             StringBuilder sb = new StringBuilder();
             string result = string.Empty;
@@ -1437,9 +1437,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                 case EnumPatternType.IndexType://项目进度
                     {
                         string paramName = "@_p" + paramIndex;
-                        // k is used only for this default alias, which is replaced for both types
+                        // aliasNo is used only for this default alias, which is replaced for both types
                         // this branch handles.
-                        string column = "a" + k + ".data";
+                        string column = "a" + aliasNo + ".data";
                         if (sc.pTypeId == EnumPatternType.WorkFlowType)
                         {
                             column = "aa.workFlowId";
