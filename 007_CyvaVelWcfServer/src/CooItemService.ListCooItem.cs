@@ -259,7 +259,7 @@ namespace CyvaVel.WcfServer
             }
 
 
-            int bmki = 0;
+            int aliasNo = 0;
             int paramIndex = 0;
            
 
@@ -275,7 +275,7 @@ namespace CyvaVel.WcfServer
                         {
                           
 
-                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, bmki, formatQuery,  ref sqlPara, ref paramIndex);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, aliasNo, formatQuery,  ref sqlPara, ref paramIndex);
 
                             
                         }
@@ -291,7 +291,7 @@ namespace CyvaVel.WcfServer
                         //邮箱
                         if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()))
                         {
-                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, bmki,formatQuery,  ref sqlPara, ref paramIndex);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, aliasNo,formatQuery,  ref sqlPara, ref paramIndex);
                         }
                         break;
                     case 2:
@@ -313,7 +313,7 @@ namespace CyvaVel.WcfServer
                         }
                         if (sc.val1 != null && CyvaVel.Core.StringExtensions.IsSplitInt(sc.val1.ToString()))
                         {
-                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, bmki,formatQuery,  ref sqlPara, ref paramIndex);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, aliasNo,formatQuery,  ref sqlPara, ref paramIndex);
                         }
                         if (sc.orderBy != null)
                         {
@@ -355,7 +355,7 @@ namespace CyvaVel.WcfServer
                         // guid
                         if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()) && CyvaVel.Core.StringExtensions.IsSplitGuid(sc.val1.ToString()))
                         {
-                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, bmki, formatQuery, ref sqlPara, ref paramIndex);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, aliasNo, formatQuery, ref sqlPara, ref paramIndex);
                         }
                         break;
                     case 13:
@@ -364,7 +364,7 @@ namespace CyvaVel.WcfServer
                         //用户组,内容组
                         if (sc.val1 != null && sc.val1.ToString() != "0" && CyvaVel.Core.StringExtensions.IsSplitInt(sc.val1.ToString()))
                         {
-                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, bmki,formatQuery, ref sqlPara, ref paramIndex);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, aliasNo,formatQuery, ref sqlPara, ref paramIndex);
 
                         }
                         break;
@@ -373,7 +373,7 @@ namespace CyvaVel.WcfServer
                         //用户
                         if (sc.val1 != null && CyvaVel.Core.StringExtensions.IsSplitGuid(sc.val1.ToString()))
                         {
-                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, bmki,formatQuery, ref sqlPara, ref paramIndex);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, aliasNo,formatQuery, ref sqlPara, ref paramIndex);
                         }
                         break;
                     case 4:
@@ -394,7 +394,7 @@ namespace CyvaVel.WcfServer
                         }
                         if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()) && CyvaVel.Core.StringExtensions.IsDouble(sc.val1.ToString()))
                         {
-                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, bmki,formatQuery,  ref sqlPara, ref paramIndex);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, aliasNo,formatQuery,  ref sqlPara, ref paramIndex);
                         }
                         if (sc.orderBy != null)
                         {
@@ -445,7 +445,7 @@ namespace CyvaVel.WcfServer
                                     continue;
                                 }
                             }
-                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, bmki,formatQuery,  ref sqlPara, ref paramIndex);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, aliasNo,formatQuery,  ref sqlPara, ref paramIndex);
                         }
                         if (sc.orderBy != null)
                         {
@@ -491,7 +491,7 @@ namespace CyvaVel.WcfServer
                         }
                         if (sc.val1 != null)
                         {
-                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, bmki,formatQuery, ref sqlPara, ref paramIndex);
+                            strWhere = ServerCore.Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, sc, aliasNo,formatQuery, ref sqlPara, ref paramIndex);
                         }
                         if (sc.orderBy != null)
                         {
