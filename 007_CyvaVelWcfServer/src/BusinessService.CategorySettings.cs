@@ -18,8 +18,8 @@ namespace CyvaVel.WcfServer
         #region 分类服务
         public CooCategoryDTO CreateCategory(string categoryName)
         {
-            var c = Bulk(db.CooCategories, new List<CooCategoryDTO> { new CooCategoryDTO { categoryName = categoryName, status = true } }, null, null, x => x.ID, "category")[0];
-            return Dto<CooCategoryDTO>(c);
+            var category = Bulk(db.CooCategories, new List<CooCategoryDTO> { new CooCategoryDTO { categoryName = categoryName, status = true } }, null, null, x => x.ID, "category")[0];
+            return Dto<CooCategoryDTO>(category);
         }
 
         public List<CooCategoryAuthDTO> listCategoryAuth(string linqExpression)
@@ -99,12 +99,12 @@ namespace CyvaVel.WcfServer
         {
             var added = Bulk(db.CooItemPatterns, insertList, updateList, (delIds ?? new List<CooItemPatternDTO>()).Select(x => x.ID), x => x.ID, "pattern");
             if (!init) return;
-            foreach (var p in added.Where(x => x.isSortStatistic >= 0))
+            foreach (var pattern in added.Where(x => x.isSortStatistic >= 0))
             {
-                var kind = SCS.IndexKind(p.pTypeId);
-                var used = db.CooItemPatterns.Where(x => x.companyId == companyId && x.categoryId == p.categoryId && x.ID != p.ID && x.isSortStatistic >= 0).ToList()
+                var kind = SCS.IndexKind(pattern.pTypeId);
+                var used = db.CooItemPatterns.Where(x => x.companyId == companyId && x.categoryId == pattern.categoryId && x.ID != pattern.ID && x.isSortStatistic >= 0).ToList()
                     .Where(x => SCS.IndexKind(x.pTypeId) == kind).Select(x => x.isSortStatistic.Value).ToList();
-                p.isSortStatistic = kind == null ? -1 : Enumerable.Range(0, kind == "g" ? 5 : 10).Where(i => !used.Contains(i)).DefaultIfEmpty(-1).First();
+                pattern.isSortStatistic = kind == null ? -1 : Enumerable.Range(0, kind == "g" ? 5 : 10).Where(i => !used.Contains(i)).DefaultIfEmpty(-1).First();
             }
             db.SaveChanges();
             Touch("pattern");
@@ -158,9 +158,9 @@ namespace CyvaVel.WcfServer
         /// <summary>Replaces the category's column permissions with the list.</summary>
         public bool updateColumnAuth(List<CooItemColumnAuthDTO> listca, int categoryId)
         {
-            var old = db.CooItemColumnAuths.Where(x => x.companyId == companyId && x.categoryId == categoryId).Select(x => x.ID).ToList();
-            foreach (var c in listca) c.categoryId = categoryId;
-            Bulk(db.CooItemColumnAuths, listca, null, old, x => x.ID, "columnAuth");
+            var oldIds = db.CooItemColumnAuths.Where(x => x.companyId == companyId && x.categoryId == categoryId).Select(x => x.ID).ToList();
+            foreach (var columnAuth in listca) columnAuth.categoryId = categoryId;
+            Bulk(db.CooItemColumnAuths, listca, null, oldIds, x => x.ID, "columnAuth");
             return true;
         }
         #endregion
@@ -295,15 +295,15 @@ namespace CyvaVel.WcfServer
         /// <summary>Writes left and top into each element's property JSON.</summary>
         public void updateElementPositions(List<Cposition> list)
         {
-            foreach (var c in list)
+            foreach (var position in list)
             {
-                var e = Own(db.CooPageElements.Find(c.ID));
-                if (e == null) continue;
-                var o = string.IsNullOrWhiteSpace(e.property) ? new JObject() : JObject.Parse(e.property);
-                o["left"] = c.left;
-                o["top"] = c.top;
-                e.property = o.ToString(Newtonsoft.Json.Formatting.None);
-                e.t = DateTime.Now;
+                var element = Own(db.CooPageElements.Find(position.ID));
+                if (element == null) continue;
+                var property = string.IsNullOrWhiteSpace(element.property) ? new JObject() : JObject.Parse(element.property);
+                property["left"] = position.left;
+                property["top"] = position.top;
+                element.property = property.ToString(Newtonsoft.Json.Formatting.None);
+                element.t = DateTime.Now;
             }
             db.SaveChanges();
             Touch("Element");

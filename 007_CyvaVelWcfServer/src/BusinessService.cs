@@ -42,9 +42,9 @@ namespace CyvaVel.WcfServer
         private static D Dto<D>(object x) where D : new()
         {
             if (x == null) return default(D);
-            var d = new D();
-            CompareDiff.CopyClassToDTO(x, d);
-            return d;
+            var dto = new D();
+            CompareDiff.CopyClassToDTO(x, dto);
+            return dto;
         }
 
         /// <summary>
@@ -55,9 +55,9 @@ namespace CyvaVel.WcfServer
         {
             var x = Expression.Parameter(typeof(E), "x");
             var own = Expression.Lambda<Func<E, bool>>(Expression.Equal(Expression.Property(x, "companyId"), Expression.Constant((int?)companyId, typeof(int?))), x);
-            var q = set.Where(own);
-            if (!string.IsNullOrWhiteSpace(linqExpression)) q = q.Where(linqExpression);
-            return q.ToList().Select(e => Dto<D>(e)).ToList();
+            var rows = set.Where(own);
+            if (!string.IsNullOrWhiteSpace(linqExpression)) rows = rows.Where(linqExpression);
+            return rows.ToList().Select(e => Dto<D>(e)).ToList();
         }
 
         /// <summary>Filters rows already read for the company with a Dynamic LINQ predicate.</summary>
@@ -66,16 +66,16 @@ namespace CyvaVel.WcfServer
             return string.IsNullOrWhiteSpace(linqExpression) ? rows : rows.AsQueryable().Where(linqExpression).ToList();
         }
 
-        private E Own<E>(E e) where E : class
+        private E Own<E>(E entity) where E : class
         {
-            return e != null && (int?)typeof(E).GetProperty("companyId").GetValue(e, null) == companyId ? e : null;
+            return entity != null && (int?)typeof(E).GetProperty("companyId").GetValue(entity, null) == companyId ? entity : null;
         }
 
-        private void Stamp(object e)
+        private void Stamp(object entity)
         {
-            e.GetType().GetProperty("companyId").SetValue(e, (int?)companyId, null);
-            var t = e.GetType().GetProperty("t");
-            if (t != null) t.SetValue(e, (DateTime?)DateTime.Now, null);
+            entity.GetType().GetProperty("companyId").SetValue(entity, (int?)companyId, null);
+            var timeProperty = entity.GetType().GetProperty("t");
+            if (timeProperty != null) timeProperty.SetValue(entity, (DateTime?)DateTime.Now, null);
         }
 
         /// <summary>
@@ -87,24 +87,24 @@ namespace CyvaVel.WcfServer
         {
             fill = fill ?? ((d, e) => CompareDiff.CopyClassToDTO(d, e));
             var added = new List<E>();
-            foreach (var d in insertList ?? new List<D>())
+            foreach (var dto in insertList ?? new List<D>())
             {
-                var e = new E();
-                fill(d, e);
-                Stamp(e);
-                added.Add(set.Add(e));
+                var entity = new E();
+                fill(dto, entity);
+                Stamp(entity);
+                added.Add(set.Add(entity));
             }
-            foreach (var d in updateList ?? new List<D>())
+            foreach (var dto in updateList ?? new List<D>())
             {
-                var e = Own(set.Find(key(d)));
-                if (e == null) continue;
-                fill(d, e);
-                Stamp(e);
+                var entity = Own(set.Find(key(dto)));
+                if (entity == null) continue;
+                fill(dto, entity);
+                Stamp(entity);
             }
-            foreach (var k in delKeys ?? new object[0])
+            foreach (var delKey in delKeys ?? new object[0])
             {
-                var e = Own(set.Find(k));
-                if (e != null) set.Remove(e);
+                var entity = Own(set.Find(delKey));
+                if (entity != null) set.Remove(entity);
             }
             db.SaveChanges();
             Touch(cacheName);
@@ -121,10 +121,10 @@ namespace CyvaVel.WcfServer
         /// <summary>authStr names the grantee: a role id (Guid) or a user pattern id (int).</summary>
         private static void Grantee(string authStr, Action<Guid?> role, Action<int?> pattern)
         {
-            Guid g;
-            int p;
-            if (Guid.TryParse(authStr, out g)) role(g);
-            else if (int.TryParse(authStr, out p)) pattern(p);
+            Guid roleId;
+            int patternId;
+            if (Guid.TryParse(authStr, out roleId)) role(roleId);
+            else if (int.TryParse(authStr, out patternId)) pattern(patternId);
         }
 
         #region 公司服务
@@ -206,14 +206,14 @@ namespace CyvaVel.WcfServer
         /// <summary>Users with their password, approval, department and roles (ids and names, comma separated).</summary>
         public List<UserViewDTO> listUserView(string linqExpression)
         {
-            var ds = DataProvider.GetDataSet(@"select u.UserId, u.UserName, u.xingming, m.Password, m.IsApproved, u.departmentId from [dbo].[aspnet_Users] u inner join [dbo].[aspnet_Membership] m on m.UserId=u.UserId where u.companyId=@companyId
+            var tables = DataProvider.GetDataSet(@"select u.UserId, u.UserName, u.xingming, m.Password, m.IsApproved, u.departmentId from [dbo].[aspnet_Users] u inner join [dbo].[aspnet_Membership] m on m.UserId=u.UserId where u.companyId=@companyId
                 select ur.UserId, r.RoleId, r.RoleName from [dbo].[aspnet_UsersInRoles] ur inner join [dbo].[aspnet_Roles] r on r.RoleId=ur.RoleId where r.companyId=@companyId", dbstring, new SqlParameter("@companyId", companyId));
-            var roles = ds.Tables[1].AsEnumerable().Select(r => new { u = (Guid)r["UserId"], id = r["RoleId"].ToString(), name = r["RoleName"].ToString() }).ToList();
-            var users = ds.Tables[0].AsEnumerable().Select(DataRowExt.To<UserViewDTO>).ToList();
-            foreach (var u in users)
+            var roles = tables.Tables[1].AsEnumerable().Select(r => new { userId = (Guid)r["UserId"], id = r["RoleId"].ToString(), name = r["RoleName"].ToString() }).ToList();
+            var users = tables.Tables[0].AsEnumerable().Select(DataRowExt.To<UserViewDTO>).ToList();
+            foreach (var user in users)
             {
-                u.roles = string.Join(",", roles.Where(x => x.u == u.UserId).Select(x => x.id));
-                u.roleNames = string.Join(",", roles.Where(x => x.u == u.UserId).Select(x => x.name));
+                user.roles = string.Join(",", roles.Where(x => x.userId == user.UserId).Select(x => x.id));
+                user.roleNames = string.Join(",", roles.Where(x => x.userId == user.UserId).Select(x => x.name));
             }
             return Filter(users, linqExpression);
         }
@@ -225,50 +225,50 @@ namespace CyvaVel.WcfServer
         public void BulkAdapterUsers(List<UserViewDTO> insertList, List<UserViewDTO> updateList, List<string> delStrs)
         {
             this.AspNet_changeDb();
-            foreach (var u in insertList ?? new List<UserViewDTO>())
+            foreach (var user in insertList ?? new List<UserViewDTO>())
             {
                 string salt = SCS.NewSalt();
-                SqlParameter id = new SqlParameter("@UserId", SqlDbType.UniqueIdentifier) { Direction = ParameterDirection.Output };
+                SqlParameter userIdParam = new SqlParameter("@UserId", SqlDbType.UniqueIdentifier) { Direction = ParameterDirection.Output };
                 DataProvider.ProcedureScalar("[dbo].[aspnet_Membership_CreateUser]", dbstring, new SqlParameter("@ApplicationName", "CyvaVel"),
-                    new SqlParameter("@UserName", companyId + ":" + u.UserName), new SqlParameter("@Password", SCS.HashPassword(u.Password, salt)), new SqlParameter("@PasswordSalt", salt),
+                    new SqlParameter("@UserName", companyId + ":" + user.UserName), new SqlParameter("@Password", SCS.HashPassword(user.Password, salt)), new SqlParameter("@PasswordSalt", salt),
                     new SqlParameter("@Email", string.Empty), new SqlParameter("@PasswordQuestion", string.Empty), new SqlParameter("@PasswordAnswer", string.Empty),
-                    new SqlParameter("@IsApproved", u.IsApproved), new SqlParameter("@CurrentTimeUtc", DateTime.Now), new SqlParameter("@CreateDate", DateTime.Now),
-                    new SqlParameter("@UniqueEmail", SqlDbType.BigInt), new SqlParameter("@PasswordFormat", SqlDbType.Int) { Value = 1 }, id);
-                u.UserId = new Guid(id.Value.ToString());
-                UserDetails(u);
+                    new SqlParameter("@IsApproved", user.IsApproved), new SqlParameter("@CurrentTimeUtc", DateTime.Now), new SqlParameter("@CreateDate", DateTime.Now),
+                    new SqlParameter("@UniqueEmail", SqlDbType.BigInt), new SqlParameter("@PasswordFormat", SqlDbType.Int) { Value = 1 }, userIdParam);
+                user.UserId = new Guid(userIdParam.Value.ToString());
+                UserDetails(user);
             }
-            foreach (var u in updateList ?? new List<UserViewDTO>())
+            foreach (var user in updateList ?? new List<UserViewDTO>())
             {
-                var c = SCS.ListCompanyUsers(companyId).FirstOrDefault(x => x.UserId == u.UserId);
-                if (c == null) continue;
+                var current = SCS.ListCompanyUsers(companyId).FirstOrDefault(x => x.UserId == user.UserId);
+                if (current == null) continue;
                 // listUserView gives the kept (hashed) password; sent back unchanged, it stays.
-                if (!string.IsNullOrEmpty(u.Password) && u.Password != c.PassWord) SetPassword(u.UserId, u.Password);
-                var old = Roles.GetRolesForUser(c.UserName);
-                if (old.Length > 0) Roles.RemoveUserFromRoles(c.UserName, old);
-                UserDetails(u);
+                if (!string.IsNullOrEmpty(user.Password) && user.Password != current.PassWord) SetPassword(user.UserId, user.Password);
+                var oldRoles = Roles.GetRolesForUser(current.UserName);
+                if (oldRoles.Length > 0) Roles.RemoveUserFromRoles(current.UserName, oldRoles);
+                UserDetails(user);
             }
-            foreach (var s in delStrs ?? new List<string>())
+            foreach (var userId in delStrs ?? new List<string>())
             {
-                var c = SCS.ListCompanyUsers(companyId).FirstOrDefault(x => x.UserId.ToString() == s);
-                if (c != null) Membership.DeleteUser(c.UserName, true);
+                var current = SCS.ListCompanyUsers(companyId).FirstOrDefault(x => x.UserId.ToString() == userId);
+                if (current != null) Membership.DeleteUser(current.UserName, true);
             }
             Touch("Users");
         }
 
         /// <summary>Writes the company, name, department and approval of a user and puts it in its roles.</summary>
-        private void UserDetails(UserViewDTO u)
+        private void UserDetails(UserViewDTO user)
         {
             DataProvider.ExecuteSql(@"update [dbo].[aspnet_Users] set companyId=@companyId, xingming=@xingming, departmentId=@departmentId where UserId=@UserId
                 update [dbo].[aspnet_Membership] set companyId=@companyId, IsApproved=@IsApproved where UserId=@UserId", dbstring,
-                new SqlParameter("@companyId", companyId), new SqlParameter("@IsApproved", u.IsApproved), new SqlParameter("@xingming", (object)u.xingming ?? DBNull.Value),
-                new SqlParameter("@departmentId", (object)u.departmentId ?? DBNull.Value), new SqlParameter("@UserId", u.UserId));
-            var ids = (u.roles ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(Guid.Parse).ToList();
+                new SqlParameter("@companyId", companyId), new SqlParameter("@IsApproved", user.IsApproved), new SqlParameter("@xingming", (object)user.xingming ?? DBNull.Value),
+                new SqlParameter("@departmentId", (object)user.departmentId ?? DBNull.Value), new SqlParameter("@UserId", user.UserId));
+            var ids = (user.roles ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(Guid.Parse).ToList();
             var names = db.aspnet_Roles.Where(r => ids.Contains(r.RoleId) && r.companyId == companyId).Select(r => r.RoleName).ToArray();
             if (names.Length == 0) return;
-            var userName = db.aspnet_Users.Where(x => x.UserId == u.UserId).Select(x => x.UserName).First();
+            var userName = db.aspnet_Users.Where(x => x.UserId == user.UserId).Select(x => x.UserName).First();
             Roles.AddUserToRoles(userName, names);
             DataProvider.ExecuteSql("update [dbo].[aspnet_UsersInRoles] set companyId=@companyId where UserId=@UserId", dbstring,
-                new SqlParameter("@companyId", companyId), new SqlParameter("@UserId", u.UserId));
+                new SqlParameter("@companyId", companyId), new SqlParameter("@UserId", user.UserId));
         }
         #endregion
 
@@ -279,13 +279,13 @@ namespace CyvaVel.WcfServer
             this.AspNet_changeDb();
             string name = companyId + ":" + roleName;
             Roles.CreateRole(name);
-            var r = db.aspnet_Roles.First(x => x.RoleName == name);
-            r.companyId = companyId;
-            r.Description = roleDesc;
-            r.t = DateTime.Now;
+            var role = db.aspnet_Roles.First(x => x.RoleName == name);
+            role.companyId = companyId;
+            role.Description = roleDesc;
+            role.t = DateTime.Now;
             db.SaveChanges();
             Touch("roles");
-            return r.RoleId.ToString();
+            return role.RoleId.ToString();
         }
 
         public List<CooItemRoleDTO> listRolesDTO(string linqExpression)
@@ -296,21 +296,21 @@ namespace CyvaVel.WcfServer
         /// <summary>The company's roles with the name of the category each belongs to (as RoleView).</summary>
         public DataTable listRoles()
         {
-            var dt = DataProvider.GetDataTable(@"select r.RoleId, r.companyId, r.categoryId, r.RoleName, r.Description, c.categoryName from [dbo].[aspnet_Roles] r
+            var roles = DataProvider.GetDataTable(@"select r.RoleId, r.companyId, r.categoryId, r.RoleName, r.Description, c.categoryName from [dbo].[aspnet_Roles] r
                 left join [dbo].[CooCategory] c on c.ID=r.categoryId where r.companyId=@companyId order by r.RoleName", dbstring, new SqlParameter("@companyId", companyId));
-            dt.TableName = "roles";
-            return dt;
+            roles.TableName = "roles";
+            return roles;
         }
 
         public bool updateRoles(string roleId, string roleName, string roleDesc, int categoryId)
         {
-            var r = Own(db.aspnet_Roles.Find(new Guid(roleId)));
-            if (r == null) return false;
-            r.RoleName = companyId + ":" + roleName;
-            r.LoweredRoleName = r.RoleName.ToLower();
-            r.Description = roleDesc;
-            r.categoryId = categoryId;
-            r.t = DateTime.Now;
+            var role = Own(db.aspnet_Roles.Find(new Guid(roleId)));
+            if (role == null) return false;
+            role.RoleName = companyId + ":" + roleName;
+            role.LoweredRoleName = role.RoleName.ToLower();
+            role.Description = roleDesc;
+            role.categoryId = categoryId;
+            role.t = DateTime.Now;
             db.SaveChanges();
             Touch("roles");
             return true;
@@ -319,20 +319,20 @@ namespace CyvaVel.WcfServer
         /// <summary>RoleName is given without the "companyId:" prefix; delStrs are role ids.</summary>
         public void BulkAdapterRoles(List<CooItemRoleDTO> insertList, List<CooItemRoleDTO> updateList, List<string> delStrs)
         {
-            foreach (var r in insertList ?? new List<CooItemRoleDTO>())
-                updateRoles(CreateRoles(r.RoleName, r.Description), r.RoleName, r.Description, r.categoryId ?? 0);
-            foreach (var r in updateList ?? new List<CooItemRoleDTO>())
-                updateRoles(r.RoleId.ToString(), r.RoleName, r.Description, r.categoryId ?? 0);
-            foreach (var s in delStrs ?? new List<string>())
-                delRoles(s);
+            foreach (var role in insertList ?? new List<CooItemRoleDTO>())
+                updateRoles(CreateRoles(role.RoleName, role.Description), role.RoleName, role.Description, role.categoryId ?? 0);
+            foreach (var role in updateList ?? new List<CooItemRoleDTO>())
+                updateRoles(role.RoleId.ToString(), role.RoleName, role.Description, role.categoryId ?? 0);
+            foreach (var roleId in delStrs ?? new List<string>())
+                delRoles(roleId);
         }
 
         public bool delRoles(string roleId)
         {
-            var r = Own(db.aspnet_Roles.Find(new Guid(roleId)));
-            if (r == null) return false;
+            var role = Own(db.aspnet_Roles.Find(new Guid(roleId)));
+            if (role == null) return false;
             this.AspNet_changeDb();
-            bool done = Roles.DeleteRole(r.RoleName, false);
+            bool done = Roles.DeleteRole(role.RoleName, false);
             Touch("roles");
             return done;
         }
