@@ -1,27 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.ComponentModel.DataAnnotations;
-using System.Data.Entity.ModelConfiguration.Configuration;
-using System.IdentityModel;
-using System.IdentityModel.Policy;
-using System.IdentityModel.Selectors;
 using System.Linq;
-using System.ServiceModel;
-using System.Text.RegularExpressions;
 using System.Web.Security;
 
 using CyvaVel.Core;
 using CyvaVel.Data.Mapping;
 using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
-using CyvaVel.WcfServer;
 using System.Data.SqlClient;
 using System.Data;
-using System.Web.Configuration;
-using System.Web;
-using CyvaVel.WcfServer.ServerCore;
-using System.Data.Entity;
 using MIDALOR.COM.SQLWrap;
 
 namespace CyvaVel.WcfServer

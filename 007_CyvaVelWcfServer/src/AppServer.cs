@@ -1,5 +1,4 @@
 using System.ServiceModel;
-using CyvaVel.WcfServer;
 
 namespace CyvaVel.WcfServer
 {

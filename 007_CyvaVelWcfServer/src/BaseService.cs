@@ -1,22 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
-using System.IdentityModel;
-using System.IdentityModel.Policy;
-using System.IdentityModel.Selectors;
 using System.Linq;
-using System.Security.Principal;
 using System.ServiceModel;
 using System.Web;
 using System.Reflection;
 using System.Web.Configuration;
 using System.Web.Security;
-
-using CyvaVel.Core;
 using CyvaVel.Data.Mapping;
-using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
-using System.Net.NetworkInformation;
 using CyvaVel.WcfServer.ServerCore;
 
 namespace CyvaVel.WcfServer

@@ -1,16 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using CyvaVel.WcfCommon;
 using System.ServiceModel.Channels;
-using System.ServiceModel.Security.Tokens;
-using System.IdentityModel.Selectors;
 using System.IdentityModel.Policy;
 using System.Collections.ObjectModel;
 using System.Security.Authentication;
 using System.Security.Principal;
-using CyvaVel.WcfCommon.DTO;
-using System.Collections;
 
 namespace CyvaVel.WcfServer
 {

@@ -5,7 +5,6 @@ using CyvaVel.WcfServer.ServerCore;
 using CyvaVel.Data.Mapping;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfCommon;
-using CyvaVel.Data;
 using CyvaVel.Core;
 
 namespace CyvaVel.WcfServer

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using CyvaVel.WcfCommon;
 using CyvaVel.Data;
@@ -10,8 +9,6 @@ using CyvaVel.WcfServer.ServerCore;
 using CyvaVel.Core;
 using System.Data;
 using System.Data.SqlClient;
-using System.Data.SqlTypes;
-using System.ServiceModel;
 using CyvaVel.WcfCommon.DTO;
 using Newtonsoft.Json;
 using MIDALOR.COM.SQLWrap;

@@ -9,19 +9,13 @@
  * on, then serialized.
  */
 using CyvaVel.Core;
-using CyvaVel.Data;
 using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
-using CyvaVel.WcfServer.ServerCore;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using System.ServiceModel;
-using System.ServiceModel.Activation;
-using System.Linq.Expressions;
-using System.Web;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using MIDALOR.COM.SQLWrap;

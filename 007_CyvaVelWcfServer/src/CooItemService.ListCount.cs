@@ -1,9 +1,4 @@
-using System;
-using System.ComponentModel.DataAnnotations;
 using System.Linq;
-using System.ServiceModel;
-using CyvaVel.Data.Mapping;
-using CyvaVel.WcfCommon;
 
 namespace CyvaVel.WcfServer {
     public partial class CooItemService : BaseService, CyvaVel.WcfCommon.ICooItemService

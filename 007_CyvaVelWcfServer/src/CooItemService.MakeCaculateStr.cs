@@ -1,14 +1,5 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.ServiceModel;
-using System.Security.Cryptography;
-using System.Security.Authentication;
 using CyvaVel.WcfCommon;
-using CyvaVel.Core;
-using CyvaVel.Data;
-using System.Xml.Serialization;
-using System.Web.Hosting;
 using CyvaVel.WcfCommon.DTO;
 using System.Text.RegularExpressions;
 

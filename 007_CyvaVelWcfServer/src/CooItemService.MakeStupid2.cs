@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.ServiceModel;
 using System.Text;
-using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.Data;
-using CyvaVel.WcfServer;
 using CyvaVel.WcfServer.ServerCore;
 using CyvaVel.Core;
 using System.Data.SqlClient;

@@ -1,6 +1,4 @@
-using CyvaVel.Core;
 using CyvaVel.WcfCommon;
-using System.Runtime.Caching;
 using CyvaVel.WcfServer.ServerCore;
 
 namespace CyvaVel.WcfServer

@@ -4,17 +4,12 @@
  * bulk-inserts them. It then writes the main-to-related links into the company's database. Each
  * failure returns early with its own status message.
  */
-using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.ServiceModel;
-using System.ServiceModel.Activation;
-using System.ServiceModel.Web;
 using CyvaVel.Data;
 using CyvaVel.WcfCommon;
-using CyvaVel.WcfCommon.DTO;
-using System.Data.Entity;
 
 namespace CyvaVel.WcfServer
 {

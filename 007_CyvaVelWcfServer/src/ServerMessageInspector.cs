@@ -1,10 +1,6 @@
 using System;
-using System.ServiceModel.Description;
-using System.ServiceModel.Dispatcher;
 using System.ServiceModel.Channels;
 using System.ServiceModel;
-using System.ServiceModel.Security;
-using CyvaVel.WcfServer.ServerCore;
 using Service = CyvaVel.WcfServer.ServerCore.Service;
 
 namespace CyvaVel.WcfServer

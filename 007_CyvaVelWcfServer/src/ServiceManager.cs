@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.ServiceModel;
-using System.ServiceModel.Dispatcher;
 
 namespace CyvaVel.WcfServer
 {

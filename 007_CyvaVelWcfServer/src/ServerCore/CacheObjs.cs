@@ -1,7 +1,3 @@
-using System.Web;
-using System.Runtime.Caching;
-using CyvaVel.Data;
-
 namespace CyvaVel.WcfServer.ServerCore
 {
     /// <summary>

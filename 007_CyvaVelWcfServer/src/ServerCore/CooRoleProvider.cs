@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 using System.Web.Security;
 using System.Reflection;
 using System.ServiceModel;
-using CyvaVel.WcfServer.ServerCore;
 
 namespace CyvaVel.WcfServer.ServerCore
 {

@@ -1,4 +1,3 @@
-using CyvaVel.WcfCommon;
 using System;
 
 namespace CyvaVel.WcfServer.ServerCore

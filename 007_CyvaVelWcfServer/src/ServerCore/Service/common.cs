@@ -8,12 +8,6 @@ using System.Text.RegularExpressions;
 using System.Data;
 using System.Data.SqlClient;
 using CyvaVel.Core;
-using System.Linq.Expressions;
-using System.ServiceModel.Activation;
-using System.ServiceModel;
-using CyvaVel.Data;
-using System.Web.Configuration;
-using System.Runtime.Caching;
 using CyvaVel.WcfCommon.Constants;
 using MIDALOR.COM.SQLWrap;
 namespace CyvaVel.WcfServer.ServerCore.Service
