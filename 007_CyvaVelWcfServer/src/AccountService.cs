@@ -24,11 +24,11 @@ namespace CyvaVel.WcfServer
                 return false;
             }
 
-            DataTable preDt = TmpDataProvider.GetDataTable(@"select top 1 * from [dbo].[Company] where cname like '%\_\_pre%' escape '\' order by cname");
-            if (preDt.Rows.Count > 0)
+            DataTable preCompanies = TmpDataProvider.GetDataTable(@"select top 1 * from [dbo].[Company] where cname like '%\_\_pre%' escape '\' order by cname");
+            if (preCompanies.Rows.Count > 0)
             {
                 ///sql   for company
-                string preDbString = ServerCore.SCS.databaseString(Convert.ToInt32(preDt.Rows[0]["ID"]));
+                string preDbString = ServerCore.SCS.databaseString(Convert.ToInt32(preCompanies.Rows[0]["ID"]));
 
                 DataTable preCompanyRows = DataProvider.GetDataTable(@"select top 1 * from [dbo].[Company] where cname like '%\_\_pre%' escape '\' order by cname", preDbString);
                 if (preCompanyRows.Rows.Count > 0)
@@ -101,21 +101,20 @@ namespace CyvaVel.WcfServer
            
 
 #region
-            foreach (string str in new string[]{"category","roles","pattern","status","columnAuth","Auth","ViewList",
+            foreach (string cacheName in new string[]{"category","roles","pattern","status","columnAuth","Auth","ViewList",
             "Page","Element","Event","Users","WorkFlow","TagAuth","PageAuth","Tag","ItemOrder","Template"})
             {
-                CooCacheTime new_CooCacheTime = new CooCacheTime();
-                new_CooCacheTime.cacheName = str;
-                new_CooCacheTime.cacheTime = DateTime.Now;
-                new_CooCacheTime.companyId = companyId;
-                ctx.CooCacheTime.Add(new_CooCacheTime);
+                CooCacheTime cacheEntry = new CooCacheTime();
+                cacheEntry.cacheName = cacheName;
+                cacheEntry.cacheTime = DateTime.Now;
+                cacheEntry.companyId = companyId;
+                ctx.CooCacheTime.Add(cacheEntry);
                 ctx.SaveChanges();
             }
             #endregion
 
             string creator=UserName;
             UserName = companyId + ":" + UserName;
-            bool result = false;
 
             Guid userId = new Guid();
             
@@ -181,19 +180,18 @@ namespace CyvaVel.WcfServer
 
             ServerCore.SCS.updateCompanyUsers(companyId);
 
-            result = true;
             msg = "注册成功！";
-            return result;
+            return true;
         }
         public bool Login(string username, string password, string company, out int companyId)
         {
             companyId = 0;
-            List<CompanyDTO> dt = ServerCore.SCS.ListCompany().Where(x => x.cname.ToLower() == company.ToLower()).ToList();
-            if (dt.Count == 0)
+            List<CompanyDTO> companies = ServerCore.SCS.ListCompany().Where(x => x.cname.ToLower() == company.ToLower()).ToList();
+            if (companies.Count == 0)
             {
                 return false;
             }
-            companyId = dt[0].ID;
+            companyId = companies[0].ID;
             username = companyId + ":" + username;
             if (ServerCore.SCS.ValidateUser(username, password))
             {
@@ -226,10 +224,10 @@ namespace CyvaVel.WcfServer
             {
                 return new CompanyDTO(); 
             }
-            List<CompanyDTO> dt = ServerCore.SCS.ListCompany().Where(x => x.cname == companyName).ToList();
-            if (dt.Count > 0)
+            List<CompanyDTO> companies = ServerCore.SCS.ListCompany().Where(x => x.cname == companyName).ToList();
+            if (companies.Count > 0)
             {
-                return dt[0];
+                return companies[0];
             }
             return new CompanyDTO(); 
         }
