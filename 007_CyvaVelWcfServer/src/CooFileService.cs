@@ -34,10 +34,10 @@ namespace CyvaVel.WcfServer
             try
             {
                 int size;
-                using (var fs = File.Create(part))
+                using (var file = File.Create(part))
                 {
-                    body.CopyTo(fs);
-                    size = (int)fs.Length;
+                    body.CopyTo(file);
+                    size = (int)file.Length;
                 }
                 if (File.Exists(path)) File.Replace(part, path, null); else File.Move(part, path);
                 return size;
@@ -162,11 +162,11 @@ namespace CyvaVel.WcfServer
                 tpl = ctx.CooTemplateFiles.Add(new CooTemplateFile { filename = name, companyId = companyId, t = DateTime.Now });
             }
             string virtualPath = companyId + "\\template\\" + name;
-            int old = tpl.ContentSize ?? 0;
+            int oldSize = tpl.ContentSize ?? 0;
             tpl.ContentSize = save(msg.fileStream, virtualPath);
             tpl.checkSum = msg.checkSum;
             tpl.updateTime = DateTime.Now;
-            addSize(tpl.ContentSize.Value - old);
+            addSize(tpl.ContentSize.Value - oldSize);
             ctx.SaveChanges();
             return new FileUploadMessageReturn { ID = tpl.ID, virtualPath = virtualPath };
         }
