@@ -14,13 +14,13 @@ namespace CyvaVel.WcfServer.ServerCore
             // Replaces the private connection string of SqlMembershipProvider by reflection with the
             // database of the caller that sets the provider up; as that happens once, each later
             // use is pointed at its own caller's company database by BaseService.AspNet_changeDb.
-            FieldInfo fi = this.GetType().BaseType.GetField("_sqlConnectionString", BindingFlags.NonPublic | BindingFlags.Instance);
-            string confi = ServiceSecurityContext.Current.PrimaryIdentity.Name;
-            if (!String.IsNullOrWhiteSpace(confi))
+            FieldInfo connectionStringField = this.GetType().BaseType.GetField("_sqlConnectionString", BindingFlags.NonPublic | BindingFlags.Instance);
+            string identityName = ServiceSecurityContext.Current.PrimaryIdentity.Name;
+            if (!String.IsNullOrWhiteSpace(identityName))
             {
                 // Throws when the identity name has no colon or a non-numeric prefix; with an
                 // empty name the configured connection string stays.
-                fi.SetValue(this, SCS.databaseString(Convert.ToInt32(confi.Substring(0, confi.IndexOf(':')))));
+                connectionStringField.SetValue(this, SCS.databaseString(Convert.ToInt32(identityName.Substring(0, identityName.IndexOf(':')))));
             }
 
         }

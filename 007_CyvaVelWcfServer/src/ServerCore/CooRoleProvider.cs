@@ -20,15 +20,15 @@ namespace CyvaVel.WcfServer.ServerCore
             // 让系统本身处理数据连接字符串的初始化
             base.Initialize(name, config);
             // 使用反射的方法改变_sqlConnectionString的值
-            FieldInfo fi = this.GetType().BaseType.GetField("_sqlConnectionString", BindingFlags.NonPublic | BindingFlags.Instance);
+            FieldInfo connectionStringField = this.GetType().BaseType.GetField("_sqlConnectionString", BindingFlags.NonPublic | BindingFlags.Instance);
             // 设置_sqlConnectionString的新值
-            string confi = ServiceSecurityContext.Current.PrimaryIdentity.Name;
+            string identityName = ServiceSecurityContext.Current.PrimaryIdentity.Name;
             // With no identity name, the connection string from configuration stays in use;
             // otherwise the company id before the colon selects the database. This runs once;
             // BaseService.AspNet_changeDb points each later role lookup at its caller's database.
-            if (!String.IsNullOrWhiteSpace(confi))
+            if (!String.IsNullOrWhiteSpace(identityName))
             {
-                fi.SetValue(this, SCS.databaseString(Convert.ToInt32(confi.Substring(0, confi.IndexOf(':')))));
+                connectionStringField.SetValue(this, SCS.databaseString(Convert.ToInt32(identityName.Substring(0, identityName.IndexOf(':')))));
             }
         }
     }
