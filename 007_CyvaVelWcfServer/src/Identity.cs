@@ -24,8 +24,8 @@ namespace CyvaVel.WcfServer
         /// </summary>
         public static Credentials FromMessageHeader(Message message)
         {
-            int i = message.Headers.FindHeader(HeaderName, HeaderNamespace);
-            return i < 0 ? new Credentials() : message.Headers.GetHeader<Credentials>(i);
+            int index = message.Headers.FindHeader(HeaderName, HeaderNamespace);
+            return index < 0 ? new Credentials() : message.Headers.GetHeader<Credentials>(index);
         }
 
         public MessageHeader ToMessageHeader()

@@ -59,17 +59,17 @@ namespace CyvaVel.WcfServer
     /// </summary>
     public static class DataRowExt
     {
-        public static T To<T>(DataRow r) where T : new()
+        public static T To<T>(DataRow row) where T : new()
         {
-            var o = new T();
-            foreach (var p in typeof(T).GetProperties())
+            var dto = new T();
+            foreach (var property in typeof(T).GetProperties())
             {
-                if (!p.CanWrite || !r.Table.Columns.Contains(p.Name) || r.IsNull(p.Name)) continue;
-                var t = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
-                object v = r[p.Name];
-                p.SetValue(o, t.IsInstanceOfType(v) ? v : (t == typeof(Guid) ? new Guid(v.ToString()) : Convert.ChangeType(v, t)), null);
+                if (!property.CanWrite || !row.Table.Columns.Contains(property.Name) || row.IsNull(property.Name)) continue;
+                var type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+                object value = row[property.Name];
+                property.SetValue(dto, type.IsInstanceOfType(value) ? value : (type == typeof(Guid) ? new Guid(value.ToString()) : Convert.ChangeType(value, type)), null);
             }
-            return o;
+            return dto;
         }
 
         public static CooItemDTO ItemDTO(DataRow r) { return To<CooItemDTO>(r); }
