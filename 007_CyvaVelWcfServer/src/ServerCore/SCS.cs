@@ -42,23 +42,23 @@ namespace CyvaVel.WcfServer.ServerCore
 
         private static T Get<T>(string key, Func<T> load) where T : class
         {
-            var v = cache.Get(key) as T;
-            if (v != null) return v;
+            var value = cache.Get(key) as T;
+            if (value != null) return value;
             lock (sync)
             {
-                v = cache.Get(key) as T;
-                if (v == null)
+                value = cache.Get(key) as T;
+                if (value == null)
                 {
-                    v = load();
-                    cache.Set(key, v, ObjectCache.InfiniteAbsoluteExpiration);
+                    value = load();
+                    cache.Set(key, value, ObjectCache.InfiniteAbsoluteExpiration);
                 }
-                return v;
+                return value;
             }
         }
 
-        private static List<T> Rows<T>(DataTable dt) where T : new()
+        private static List<T> Rows<T>(DataTable table) where T : new()
         {
-            return dt.AsEnumerable().Select(DataRowExt.To<T>).ToList();
+            return table.AsEnumerable().Select(DataRowExt.To<T>).ToList();
         }
 
         private static List<T> Tenant<T>(int companyId, string table) where T : new()
@@ -121,31 +121,31 @@ namespace CyvaVel.WcfServer.ServerCore
         /// </summary>
         public static string HashPassword(string password, string salt)
         {
-            byte[] s = Convert.FromBase64String(salt), p = Encoding.Unicode.GetBytes(password), all = new byte[s.Length + p.Length];
-            Buffer.BlockCopy(s, 0, all, 0, s.Length);
-            Buffer.BlockCopy(p, 0, all, s.Length, p.Length);
-            using (var h = SHA256.Create()) return Convert.ToBase64String(h.ComputeHash(all));
+            byte[] saltBytes = Convert.FromBase64String(salt), passwordBytes = Encoding.Unicode.GetBytes(password), all = new byte[saltBytes.Length + passwordBytes.Length];
+            Buffer.BlockCopy(saltBytes, 0, all, 0, saltBytes.Length);
+            Buffer.BlockCopy(passwordBytes, 0, all, saltBytes.Length, passwordBytes.Length);
+            using (var sha256 = SHA256.Create()) return Convert.ToBase64String(sha256.ComputeHash(all));
         }
 
         /// <summary>A new random salt for HashPassword, in base64.</summary>
         public static string NewSalt()
         {
-            var b = new byte[16];
-            using (var r = RandomNumberGenerator.Create()) r.GetBytes(b);
-            return Convert.ToBase64String(b);
+            var salt = new byte[16];
+            using (var random = RandomNumberGenerator.Create()) random.GetBytes(salt);
+            return Convert.ToBase64String(salt);
         }
 
         public static List<cUser> ListCompanyUsers(int companyId)
         {
             return Get("users:" + companyId, () =>
             {
-                var ds = DataProvider.GetDataSet(@"select u.UserId, u.UserName, u.xingming as XingMing, m.Password as PassWord, m.PasswordFormat, m.PasswordSalt, m.IsApproved from [dbo].[aspnet_Users] u inner join [dbo].[aspnet_Membership] m on m.UserId=u.UserId where u.companyId=@companyId
+                var tables = DataProvider.GetDataSet(@"select u.UserId, u.UserName, u.xingming as XingMing, m.Password as PassWord, m.PasswordFormat, m.PasswordSalt, m.IsApproved from [dbo].[aspnet_Users] u inner join [dbo].[aspnet_Membership] m on m.UserId=u.UserId where u.companyId=@companyId
                     select ur.UserId, ur.RoleId from [dbo].[aspnet_UsersInRoles] ur inner join [dbo].[aspnet_Users] u on u.UserId=ur.UserId where u.companyId=@companyId", databaseString(companyId), new SqlParameter("@companyId", companyId));
-                var users = Rows<cUser>(ds.Tables[0]);
-                var roles = ds.Tables[1].AsEnumerable().Select(r => new { u = (Guid)r["UserId"], r = r["RoleId"].ToString() }).ToList();
-                foreach (var u in users)
+                var users = Rows<cUser>(tables.Tables[0]);
+                var roles = tables.Tables[1].AsEnumerable().Select(r => new { userId = (Guid)r["UserId"], roleId = r["RoleId"].ToString() }).ToList();
+                foreach (var user in users)
                 {
-                    u.RoleIds = string.Join(",", roles.Where(x => x.u == u.UserId).Select(x => x.r));
+                    user.RoleIds = string.Join(",", roles.Where(x => x.userId == user.UserId).Select(x => x.roleId));
                 }
                 return users;
             });
@@ -184,10 +184,10 @@ namespace CyvaVel.WcfServer.ServerCore
         public static Dictionary<int, string> IndexColumnMapping(int companyId)
         {
             var map = new Dictionary<int, string>();
-            foreach (var p in ListCompanyPatterns(companyId).Where(x => x.isSortStatistic >= 0))
+            foreach (var pattern in ListCompanyPatterns(companyId).Where(x => x.isSortStatistic >= 0))
             {
-                string prefix = IndexKind(p.pTypeId);
-                if (prefix != null) map[p.ID] = prefix + p.isSortStatistic;
+                string prefix = IndexKind(pattern.pTypeId);
+                if (prefix != null) map[pattern.ID] = prefix + pattern.isSortStatistic;
             }
             return map;
         }
@@ -269,8 +269,8 @@ namespace CyvaVel.WcfServer.ServerCore
         /// </summary>
         public static void updateCompanyLists(int companyId)
         {
-            foreach (var k in new[] { "patterns:", "itemAuth:", "columnAuth:", "pageAuth:", "pageEvent:", "page:", "tagNormal:", "viewJoin:" })
-                cache.Remove(k + companyId);
+            foreach (var keyPrefix in new[] { "patterns:", "itemAuth:", "columnAuth:", "pageAuth:", "pageEvent:", "page:", "tagNormal:", "viewJoin:" })
+                cache.Remove(keyPrefix + companyId);
         }
 
         public static List<CooViewJoinDTO> ListViewJoins(int companyId)
