@@ -20,43 +20,43 @@ namespace CyvaVel.WcfServer
         {
             List<CooItem> itemList = new List<CooItem>();
             var columns = companyId > 0 ? SCS.IndexColumnMapping(companyId, cateId) : new Dictionary<int, string>();
-            foreach (var lvp in clist)
+            foreach (var source in clist)
             {
-                var ci = new CooItem { categoryId = cateId, companyId = companyId, status = 1, depth = 0, t = DateTime.Now, stringSET = "", intSET = "", floatSET = "", datetimeSET = "", userSET = "", boolSET = "", wikiSET = "", attachmentSET = "", tagSET = "", userGroupSET = "", statGroupSET = "" };
-                foreach (var v in lvp.list ?? new List<ItemValuePair>())
+                var newItem = new CooItem { categoryId = cateId, companyId = companyId, status = 1, depth = 0, t = DateTime.Now, stringSET = "", intSET = "", floatSET = "", datetimeSET = "", userSET = "", boolSET = "", wikiSET = "", attachmentSET = "", tagSET = "", userGroupSET = "", statGroupSET = "" };
+                foreach (var pair in source.list ?? new List<ItemValuePair>())
                 {
-                    if (v.value == null) continue;
-                    string s = v.value.ToString();
-                    string col;
-                    if (columns.TryGetValue(v.patternId, out col))
+                    if (pair.value == null) continue;
+                    string value = pair.value.ToString();
+                    string column;
+                    if (columns.TryGetValue(pair.patternId, out column))
                     {
-                        var p = typeof(CooItem).GetProperty(col);
-                        var t = Nullable.GetUnderlyingType(p.PropertyType);
-                        p.SetValue(ci, t == typeof(Guid) ? (object)new Guid(s) : Convert.ChangeType(s, t), null);
+                        var property = typeof(CooItem).GetProperty(column);
+                        var type = Nullable.GetUnderlyingType(property.PropertyType);
+                        property.SetValue(newItem, type == typeof(Guid) ? (object)new Guid(value) : Convert.ChangeType(value, type), null);
                         continue;
                     }
-                    string tag = "<" + v.patternId + ":" + s.ProtectSpecChar() + "/>";
-                    switch (v.ptyeId)
+                    string tag = "<" + pair.patternId + ":" + value.ProtectSpecChar() + "/>";
+                    switch (pair.ptyeId)
                     {
-                        case (int)PageTypeType.boolean: ci.boolSET += tag; break;
-                        case (int)PageTypeType.intt: case (int)PageTypeType.slider: ci.intSET += tag; break;
-                        case (int)PageTypeType.num: ci.floatSET += tag; break;
-                        case (int)PageTypeType.dt: ci.datetimeSET += tag; break;
-                        case (int)PageTypeType.wikiTxt: ci.wikiSET += tag; break;
-                        case (int)PageTypeType.media: case 11: ci.attachmentSET += tag; break;
-                        case (int)PageTypeType.user: ci.userSET += tag; break;
-                        case (int)PageTypeType.select: ci.workflowId = Convert.ToInt32(s); break;
-                        case 15: ci.status = Convert.ToInt32(s); break;
-                        case 16: ci.indexId = Convert.ToInt32(s); break;
-                        case (int)PageTypeType.tag: ci.tagSET += tag; break;
-                        case (int)PageTypeType.parent: ci.parentId = MappingId(Convert.ToInt32(s), cateId); break;
-                        case (int)PageTypeType.dTag: ci.userGroupSET += tag; break;
-                        case (int)PageTypeType.gTag: ci.statGroupSET += tag; break;
-                        case (int)PageTypeType.vip: ci.isPublic = Convert.ToBoolean(s); break;
-                        default: ci.stringSET += tag; break;
+                        case (int)PageTypeType.boolean: newItem.boolSET += tag; break;
+                        case (int)PageTypeType.intt: case (int)PageTypeType.slider: newItem.intSET += tag; break;
+                        case (int)PageTypeType.num: newItem.floatSET += tag; break;
+                        case (int)PageTypeType.dt: newItem.datetimeSET += tag; break;
+                        case (int)PageTypeType.wikiTxt: newItem.wikiSET += tag; break;
+                        case (int)PageTypeType.media: case 11: newItem.attachmentSET += tag; break;
+                        case (int)PageTypeType.user: newItem.userSET += tag; break;
+                        case (int)PageTypeType.select: newItem.workflowId = Convert.ToInt32(value); break;
+                        case 15: newItem.status = Convert.ToInt32(value); break;
+                        case 16: newItem.indexId = Convert.ToInt32(value); break;
+                        case (int)PageTypeType.tag: newItem.tagSET += tag; break;
+                        case (int)PageTypeType.parent: newItem.parentId = MappingId(Convert.ToInt32(value), cateId); break;
+                        case (int)PageTypeType.dTag: newItem.userGroupSET += tag; break;
+                        case (int)PageTypeType.gTag: newItem.statGroupSET += tag; break;
+                        case (int)PageTypeType.vip: newItem.isPublic = Convert.ToBoolean(value); break;
+                        default: newItem.stringSET += tag; break;
                     }
                 }
-                itemList.Add(ci);
+                itemList.Add(newItem);
             }
             return itemList;
         }
@@ -67,13 +67,13 @@ namespace CyvaVel.WcfServer
         /// </summary>
         public int createItem(ListItemValuePair item)
         {
-            var ci = MakeListFromItem(new List<ListItemValuePair> { item }, item.categoryId, companyId)[0];
-            Number(new[] { ci });
-            ctx.CooItems.Add(ci);
+            var newItem = MakeListFromItem(new List<ListItemValuePair> { item }, item.categoryId, companyId)[0];
+            Number(new[] { newItem });
+            ctx.CooItems.Add(newItem);
             ctx.SaveChanges();
-            PlaceInTree(ci);
+            PlaceInTree(newItem);
             ctx.SaveChanges();
-            return ci.ID;
+            return newItem.ID;
         }
 
         /// <summary>
@@ -81,10 +81,10 @@ namespace CyvaVel.WcfServer
         /// </summary>
         private void Number(IEnumerable<CooItem> items)
         {
-            foreach (var g in items.Where(x => x.indexId == null).GroupBy(x => new { x.companyId, x.categoryId }))
+            foreach (var category in items.Where(x => x.indexId == null).GroupBy(x => new { x.companyId, x.categoryId }))
             {
-                var last = ctx.CooItems.Where(x => x.companyId == g.Key.companyId && x.categoryId == g.Key.categoryId).Max(x => x.indexId) ?? 0;
-                foreach (var ci in g) ci.indexId = ++last;
+                var last = ctx.CooItems.Where(x => x.companyId == category.Key.companyId && x.categoryId == category.Key.categoryId).Max(x => x.indexId) ?? 0;
+                foreach (var item in category) item.indexId = ++last;
             }
         }
 
@@ -92,12 +92,12 @@ namespace CyvaVel.WcfServer
         /// A newly saved item is the root of a tree of its own (index 1), or goes below the parent
         /// it was given, as UpdateCooItem places a child with no siblings.
         /// </summary>
-        private void PlaceInTree(CooItem ci)
+        private void PlaceInTree(CooItem item)
         {
-            var parent = ci.parentId == null ? null : ctx.CooItems.Find(ci.parentId);
-            ci.rootId = parent == null ? ci.ID : parent.rootId;
-            ci.treeIndex = parent == null ? 1 : parent.treeIndex / 2;
-            if (parent != null) ci.depth = (parent.depth ?? 0) + 1;
+            var parent = item.parentId == null ? null : ctx.CooItems.Find(item.parentId);
+            item.rootId = parent == null ? item.ID : parent.rootId;
+            item.treeIndex = parent == null ? 1 : parent.treeIndex / 2;
+            if (parent != null) item.depth = (parent.depth ?? 0) + 1;
         }
         private bool CheckPageAuth(int pageId)
         {
@@ -110,7 +110,6 @@ namespace CyvaVel.WcfServer
         /// </summary>
         public string bulkCreateItem(List<ListItemValuePair> clist, int cateId, int pageId)
         {
-            string errorStr = string.Empty;
             if (!CheckPageAuth(pageId))
             {
                 return "no page auth";
@@ -120,7 +119,7 @@ namespace CyvaVel.WcfServer
                 item.categoryId = cateId;
                 createItem(item);
             }
-            return errorStr;
+            return string.Empty;
             
         }
     }
