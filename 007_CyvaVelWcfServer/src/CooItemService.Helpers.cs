@@ -36,21 +36,21 @@ namespace CyvaVel.WcfServer
         /// </summary>
         protected Dictionary<int, int> UnMappingDictionaryIds(List<int> indexIds, int? categoryId)
         {
-            var dic = new Dictionary<int, int>();
-            if (indexIds.Count == 0) return dic;
-            var dt = DataProvider.GetDataTable("select indexId, ID as itemId from [dbo].[CooItem] where companyId=@companyId and categoryId=@categoryId and indexId in (" + indexIds.MakeIds() + ")", dbString(),
+            var itemIds = new Dictionary<int, int>();
+            if (indexIds.Count == 0) return itemIds;
+            var rows = DataProvider.GetDataTable("select indexId, ID as itemId from [dbo].[CooItem] where companyId=@companyId and categoryId=@categoryId and indexId in (" + indexIds.MakeIds() + ")", dbString(),
                 new SqlParameter("@companyId", companyId), new SqlParameter("@categoryId", (object)categoryId ?? DBNull.Value));
-            foreach (DataRow r in dt.Rows)
+            foreach (DataRow row in rows.Rows)
             {
-                dic[Convert.ToInt32(r["indexId"])] = Convert.ToInt32(r["itemId"]);
+                itemIds[Convert.ToInt32(row["indexId"])] = Convert.ToInt32(row["itemId"]);
             }
-            return dic;
+            return itemIds;
         }
 
         protected List<int> MappingIds(List<int> indexIds, int? categoryId)
         {
-            var dic = UnMappingDictionaryIds(indexIds, categoryId);
-            return indexIds.Where(dic.ContainsKey).Select(i => dic[i]).ToList();
+            var itemIds = UnMappingDictionaryIds(indexIds, categoryId);
+            return indexIds.Where(itemIds.ContainsKey).Select(i => itemIds[i]).ToList();
         }
 
         /// <summary>
@@ -68,9 +68,9 @@ namespace CyvaVel.WcfServer
         protected List<dynamic> makeStupid(List<CooItemPatternDTO> listPatterns, List<CooItemDTO> listCooItemRet, List<CooItemDTO> listCooItemOther, List<AttachmentDTO> listAttachments, List<CooItemJoinDTO> listCooItemJoins, List<int> excolumns, Dictionary<int, string> dc)
         {
             var mappingIds = new Dictionary<int, int>();
-            foreach (var ci in listCooItemRet.Concat(listCooItemOther).Where(x => x.indexId != null))
+            foreach (var item in listCooItemRet.Concat(listCooItemOther).Where(x => x.indexId != null))
             {
-                mappingIds[ci.ID] = ci.indexId.Value;
+                mappingIds[item.ID] = item.indexId.Value;
             }
             return makeStupid2(listPatterns, listCooItemRet, listCooItemOther, listAttachments, listCooItemJoins, excolumns, dc, mappingIds).Cast<dynamic>().ToList();
         }
@@ -80,9 +80,9 @@ namespace CyvaVel.WcfServer
         /// </summary>
         private static T ToDto<T>(object entity) where T : new()
         {
-            var d = new T();
-            CompareDiff.CopyClassToDTO(entity, d);
-            return d;
+            var dto = new T();
+            CompareDiff.CopyClassToDTO(entity, dto);
+            return dto;
         }
 
         /// <summary>
@@ -93,9 +93,9 @@ namespace CyvaVel.WcfServer
             var token = JToken.Parse(json);
             var container = token as JContainer;
             if (container == null) return json;
-            foreach (var p in container.Descendants().OfType<JProperty>().Where(x => x.Value.Type == JTokenType.Null).ToList())
+            foreach (var property in container.Descendants().OfType<JProperty>().Where(x => x.Value.Type == JTokenType.Null).ToList())
             {
-                p.Remove();
+                property.Remove();
             }
             return token.ToString(Formatting.None);
         }
@@ -136,16 +136,16 @@ namespace CyvaVel.WcfServer
         {
             foreach (var cross in raw)
             {
-                foreach (var r in cross.list)
+                foreach (var related in cross.list)
                 {
-                    var key = TagValue(r, cross.relatedId);
+                    var key = TagValue(related, cross.relatedId);
                     if (key == null) continue;
-                    foreach (var m in main.Where(x => TagValue(x, cross.mainId) == key))
+                    foreach (var mainItem in main.Where(x => TagValue(x, cross.mainId) == key))
                     {
                         DataProvider.ExecuteSql(@"insert into [dbo].[CooItemJoin](baseId, joinId, companyId, baseCategoryId, joinCategoryId, t) values(@m, @r, @cid, @mc, @rc, getdate())
                             insert into [dbo].[CooItemJoin](baseId, joinId, companyId, baseCategoryId, joinCategoryId, t) values(@r, @m, @cid, @rc, @mc, getdate())", server,
-                            new SqlParameter("@m", m.ID), new SqlParameter("@r", r.ID), new SqlParameter("@cid", cid),
-                            new SqlParameter("@mc", (object)m.categoryId ?? DBNull.Value), new SqlParameter("@rc", (object)r.categoryId ?? DBNull.Value));
+                            new SqlParameter("@m", mainItem.ID), new SqlParameter("@r", related.ID), new SqlParameter("@cid", cid),
+                            new SqlParameter("@mc", (object)mainItem.categoryId ?? DBNull.Value), new SqlParameter("@rc", (object)related.categoryId ?? DBNull.Value));
                     }
                 }
             }
@@ -158,8 +158,8 @@ namespace CyvaVel.WcfServer
         {
             foreach (var set in new[] { item.stringSET, item.intSET, item.floatSET, item.datetimeSET, item.userSET, item.boolSET, item.wikiSET })
             {
-                var m = System.Text.RegularExpressions.Regex.Match(set ?? "", "<" + patternId + ":([^>]*)/>");
-                if (m.Success) return m.Groups[1].Value.UnProtectSpecChar();
+                var match = System.Text.RegularExpressions.Regex.Match(set ?? "", "<" + patternId + ":([^>]*)/>");
+                if (match.Success) return match.Groups[1].Value.UnProtectSpecChar();
             }
             return null;
         }
