@@ -32,26 +32,26 @@ namespace CyvaVel.WcfServer
         public String DetailCooItem(int itemId, int pageId, out List<CooItemJoinDTO> outJoins, out Dictionary<int, List<string>> subRelated)
         {
             // itemId is the item's row ID; its joins and the joined items (per category) come with it.
-            var ci = ctx.CooItems.First(x => x.ID == itemId && x.companyId == companyId);
-            var joins = ctx.CooItemJoins.Where(x => x.baseId == ci.ID && x.companyId == companyId).ToList()
+            var record = ctx.CooItems.First(x => x.ID == itemId && x.companyId == companyId);
+            var joins = ctx.CooItemJoins.Where(x => x.baseId == record.ID && x.companyId == companyId).ToList()
                 .Select(ToDto<CooItemJoinDTO>).ToList();
             var joinIds = joins.Select(x => x.joinId).ToList();
             var others = ctx.CooItems.Where(x => joinIds.Contains(x.ID) && x.companyId == companyId && x.status > 0).ToList()
                 .Select(ToDto<CooItemDTO>).ToList();
-            var atts = ctx.Attachments.Where(x => x.itemId == ci.ID && x.companyId == companyId).ToList()
+            var atts = ctx.Attachments.Where(x => x.itemId == record.ID && x.companyId == companyId).ToList()
                 .Select(ToDto<AttachmentDTO>).ToList();
-            var main = ToDto<CooItemDTO>(ci);
+            var main = ToDto<CooItemDTO>(record);
             outJoins = joins;
             subRelated = new Dictionary<int, List<string>>();
-            foreach (var g in others.GroupBy(x => x.categoryId ?? 0))
+            foreach (var category in others.GroupBy(x => x.categoryId ?? 0))
             {
-                var subPatterns = SCS.ListCompanyCategoryPatterns(companyId, g.Key);
-                var subMap = SCS.IndexColumnMapping(companyId, g.Key);
-                subRelated[g.Key] = makeStupid(subPatterns, g.ToList(), new List<CooItemDTO>(), atts, joins, subMap.Keys.ToList(), subMap)
+                var subPatterns = SCS.ListCompanyCategoryPatterns(companyId, category.Key);
+                var subMap = SCS.IndexColumnMapping(companyId, category.Key);
+                subRelated[category.Key] = makeStupid(subPatterns, category.ToList(), new List<CooItemDTO>(), atts, joins, subMap.Keys.ToList(), subMap)
                     .Select(x => FilterNull(JsonConvert.SerializeObject((object)x))).ToList();
             }
-            var patterns = SCS.ListCompanyCategoryPatterns(companyId, ci.categoryId);
-            var map = SCS.IndexColumnMapping(companyId, ci.categoryId);
+            var patterns = SCS.ListCompanyCategoryPatterns(companyId, record.categoryId);
+            var map = SCS.IndexColumnMapping(companyId, record.categoryId);
             var item = makeStupid(patterns, new List<CooItemDTO> { main }, others, atts, joins, map.Keys.ToList(), map);
             return FilterNull(JsonConvert.SerializeObject((object)item[0]));
         }
@@ -87,14 +87,14 @@ namespace CyvaVel.WcfServer
             // The main item, then its related items (new ones are created), then the deleted ones
             // (item → category).
             UpdateCooItem(complexItem, pageId);
-            foreach (var r in complexItem.relatedList ?? new List<ListItemValuePair>())
+            foreach (var related in complexItem.relatedList ?? new List<ListItemValuePair>())
             {
-                if (r.itemId > 0) UpdateCooItem(r, pageId);
-                else createItem(r);
+                if (related.itemId > 0) UpdateCooItem(related, pageId);
+                else createItem(related);
             }
-            foreach (var d in deletedItems ?? new Dictionary<int, int>())
+            foreach (var deleted in deletedItems ?? new Dictionary<int, int>())
             {
-                DeleteItemByID(d.Key, d.Value);
+                DeleteItemByID(deleted.Key, deleted.Value);
             }
         }
 
@@ -108,8 +108,8 @@ namespace CyvaVel.WcfServer
             {
                 var prop = typeof(CooMessage).GetProperty(sc.pname ?? "");
                 if (prop == null || sc.val1 == null) continue;
-                var v = sc.val1.ToString();
-                all = all.Where(x => { var o = prop.GetValue(x, null); return o != null && (sc.operation == 6 ? o.ToString().Contains(v) : o.ToString() == v); }).ToList();
+                var wanted = sc.val1.ToString();
+                all = all.Where(x => { var value = prop.GetValue(x, null); return value != null && (sc.operation == 6 ? value.ToString().Contains(wanted) : value.ToString() == wanted); }).ToList();
             }
             var ids = all.Select(x => x.ID).ToList();
             var ops = ctx.CooMessageOps.Where(o => o.mUser == user && ids.Contains(o.messageId.Value)).ToList();
@@ -125,12 +125,12 @@ namespace CyvaVel.WcfServer
 
         public bool CreateMSG(CooMessageRWDTO cmsg, List<CooTagAuthListDTO> taglist)
         {
-            var m = new CooMessage { itemId = cmsg.itemId, creator = Guser, mContent = cmsg.mContent, createTime = DateTime.Now, updateTime = DateTime.Now, isRoot = true, status = 1, mCount = 0, companyId = companyId, replyUser = cmsg.replyUser, needFeedBack = cmsg.needFeedBack, categoryId = cmsg.categoryId };
+            var message = new CooMessage { itemId = cmsg.itemId, creator = Guser, mContent = cmsg.mContent, createTime = DateTime.Now, updateTime = DateTime.Now, isRoot = true, status = 1, mCount = 0, companyId = companyId, replyUser = cmsg.replyUser, needFeedBack = cmsg.needFeedBack, categoryId = cmsg.categoryId };
             foreach (var tag in taglist ?? new List<CooTagAuthListDTO>())
             {
-                m.CooTagAuthLists.Add(new CooTagAuthList { tagAuthId = tag.tagAuthId, companyId = companyId, t = DateTime.Now });
+                message.CooTagAuthLists.Add(new CooTagAuthList { tagAuthId = tag.tagAuthId, companyId = companyId, t = DateTime.Now });
             }
-            ctx.CooMessages.Add(m);
+            ctx.CooMessages.Add(message);
             return ctx.SaveChanges() > 0;
         }
 
@@ -146,19 +146,19 @@ namespace CyvaVel.WcfServer
 
         public List<CooMessageRWDTO> SingleMessage(int messageId, bool setRead)
         {
-            var list = ctx.CooMessages.Where(x => (x.ID == messageId || x.parentId == messageId) && x.companyId == companyId).OrderBy(x => x.ID).ToList();
+            var messages = ctx.CooMessages.Where(x => (x.ID == messageId || x.parentId == messageId) && x.companyId == companyId).OrderBy(x => x.ID).ToList();
             if (setRead)
             {
                 var user = Guser;
-                var ids = list.Select(x => (int?)x.ID).ToList();
+                var ids = messages.Select(x => (int?)x.ID).ToList();
                 var seen = ctx.CooMessageOps.Where(o => o.mUser == user && ids.Contains(o.messageId)).Select(o => o.messageId).ToList();
-                foreach (var m in list.Where(x => !seen.Contains(x.ID)))
+                foreach (var message in messages.Where(x => !seen.Contains(x.ID)))
                 {
-                    ctx.CooMessageOps.Add(new CooMessageOp { messageId = m.ID, mUser = user, isRead = true, isReply = false, companyId = companyId });
+                    ctx.CooMessageOps.Add(new CooMessageOp { messageId = message.ID, mUser = user, isRead = true, isReply = false, companyId = companyId });
                 }
                 ctx.SaveChanges();
             }
-            return list.Select(ToDto<CooMessageRWDTO>).ToList();
+            return messages.Select(ToDto<CooMessageRWDTO>).ToList();
         }
 
         public void Fileback(int messageId)
@@ -193,10 +193,10 @@ namespace CyvaVel.WcfServer
         public int checkData(int cateId, int patternID, String data, List<CooItemPatternDTO> listcip)
         {
             // 0: accepted; 1: the value fails the pattern's validator; 2: a unique pattern already holds it.
-            var cp = (listcip ?? new List<CooItemPatternDTO>()).Find(x => x.ID == patternID) ?? SCS.ListCompanyCategoryPatterns(companyId, cateId).Find(x => x.ID == patternID);
-            if (cp == null) return 0;
-            if (!string.IsNullOrWhiteSpace(cp.validator) && cp.validator.Length > 2 && !System.Text.RegularExpressions.Regex.IsMatch(data ?? "", cp.validator)) return 1;
-            if (cp.isUnique == true && !CheckUnique(data, cp, 0)) return 2;
+            var pattern = (listcip ?? new List<CooItemPatternDTO>()).Find(x => x.ID == patternID) ?? SCS.ListCompanyCategoryPatterns(companyId, cateId).Find(x => x.ID == patternID);
+            if (pattern == null) return 0;
+            if (!string.IsNullOrWhiteSpace(pattern.validator) && pattern.validator.Length > 2 && !System.Text.RegularExpressions.Regex.IsMatch(data ?? "", pattern.validator)) return 1;
+            if (pattern.isUnique == true && !CheckUnique(data, pattern, 0)) return 2;
             return 0;
         }
 
