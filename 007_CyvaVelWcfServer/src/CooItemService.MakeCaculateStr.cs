@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using CyvaVel.WcfCommon;
+using CyvaVel.WcfCommon.Constants;
 using CyvaVel.WcfCommon.DTO;
 using System.Text.RegularExpressions;
 
@@ -16,23 +17,23 @@ namespace CyvaVel.WcfServer
         {
             Regex atGroupRegex = new Regex(@"@\((?>\((?<Open>)|\)(?<-Open>)|(?:(?![\(\)]).)*)*(?(Open)(?!))\)", RegexOptions.IgnoreCase);
             MatchCollection parentheses = atGroupRegex.Matches(eventString);
-            string convertStr = string.Empty;
+            string converted = string.Empty;
             string convertType = "int";
             string convertSetType = "intSET";
             for (int i = 0; i < parentheses.Count; i++)
             {
                 //去掉前面@符号集合
-                string s = parentheses[i].Value.Substring(1);
+                string expression = parentheses[i].Value.Substring(1);
 
                 //取出的变量名，然后进行转换
-                s = Regex.Replace(s, @"\[(\d+)\]", match =>
+                expression = Regex.Replace(expression, @"\[(\d+)\]", match =>
                 {
                     CooItemPatternDTO pattern = pats.Find(x => x.ID.ToString() == match.Groups[1].Value);
                     if (pattern == null)
                     {
                         return string.Empty;
                     }
-                    if (pattern.pTypeId == 4)
+                    if (pattern.pTypeId == EnumPatternType.SimpleFloatType)
                     {
                         convertType = "DECIMAL(18,4)";
                         convertSetType = "floatSET";
@@ -51,9 +52,9 @@ namespace CyvaVel.WcfServer
                         return "a" + pattern.categoryId + "." + dc[pattern.ID];
                     }
                 }, RegexOptions.IgnoreCase);
-                convertStr += s + ",";
+                converted += expression + ",";
             }
-            return convertStr.Trim(new char[] { ',' });
+            return converted.Trim(new char[] { ',' });
         }
 
         #endregion PrivateMethod
