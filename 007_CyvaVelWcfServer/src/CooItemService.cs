@@ -41,16 +41,16 @@ namespace CyvaVel.WcfServer
 
             //编号 to id
             var idDic = new Dictionary<int, int>();
-            var str = string.Empty;
+            var extraSql = string.Empty;
             {
                 idDic = UnMappingDictionaryIds(updateList.Keys.ToList(), cateId);
-                var list = Enumerable.Empty<object>().Select(r => new { key = 0, patId = 0, ptyeId = 0, value = (object)null }).ToList();
+                var entries = Enumerable.Empty<object>().Select(r => new { key = 0, patId = 0, ptyeId = 0, value = (object)null }).ToList();
                 //批量
                 foreach (var item in updateList)
                 {
-                    foreach (var itemvaluepair in item.Value)
+                    foreach (var pair in item.Value)
                     {
-                        list.Add(new { key = item.Key, patId = itemvaluepair.patternId, ptyeId = itemvaluepair.ptyeId, value = itemvaluepair.value });
+                        entries.Add(new { key = item.Key, patId = pair.patternId, ptyeId = pair.ptyeId, value = pair.value });
                     }
                 }
 
@@ -58,31 +58,31 @@ namespace CyvaVel.WcfServer
                 // only when at least two entries share the same pattern and the same value. A
                 // pattern sent for a single record, or a value used by only one record, produces
                 // no update here and is left to the per-record pass over tlist.
-                var repeatkeys = (from x in list
+                var repeatkeys = (from x in entries
                                   group x by x.patId into g
                                   select new { Key = g.Key, Count = g.Count() } into z
                                   where z.Count > 1
                                   select z);
 
-                var uplist = Enumerable.Empty<object>().Select(r => new { key = 0, value = (object)null }).ToList();
+                var sharedValues = Enumerable.Empty<object>().Select(r => new { key = 0, value = (object)null }).ToList();
 
                 foreach (var repeatkey in repeatkeys)
                 {
-                    foreach (var items in
-                            from y in list where y.patId == repeatkey.Key group y by y.value into g select new { Key = g.Key, Count = g.Count() } into z where z.Count > 1 select z)
+                    foreach (var sharedValue in
+                            from y in entries where y.patId == repeatkey.Key group y by y.value into g select new { Key = g.Key, Count = g.Count() } into z where z.Count > 1 select z)
                     {
-                        uplist.Add(new { key = repeatkey.Key, value = items.Key });
+                        sharedValues.Add(new { key = repeatkey.Key, value = sharedValue.Key });
                     }
                 }
 
-                // newlist keeps only the entries whose (patternId, value) pair appears in uplist,
-                // so each uplist row maps back to the record keys that asked for that exact value.
-                var newlist = list.SelectMany(c => uplist, (c, d) => new { c, d }).Where(a => a.c.patId == a.d.key && Equals(a.c.value, a.d.value)).Select(a => a.c).ToList();
+                // sharedEntries keeps only the entries whose (patternId, value) pair appears in sharedValues,
+                // so each sharedValues row maps back to the record keys that asked for that exact value.
+                var sharedEntries = entries.SelectMany(c => sharedValues, (c, d) => new { c, d }).Where(a => a.c.patId == a.d.key && Equals(a.c.value, a.d.value)).Select(a => a.c).ToList();
 
-                var pats = SCS.ListCompanyCategoryPatterns(companyId, cateId);
-                foreach (var kv in uplist)
+                var patterns = SCS.ListCompanyCategoryPatterns(companyId, cateId);
+                foreach (var kv in sharedValues)
                 {
-                    var recordKeys = newlist.Where(c => c.patId == kv.key && Equals(c.value, kv.value)).Select(x => x.key).ToList();
+                    var recordKeys = sharedEntries.Where(c => c.patId == kv.key && Equals(c.value, kv.value)).Select(x => x.key).ToList();
                     // "itemIds" is built from the mapped database IDs, not the caller's keys. A key
                     // missing from idDic is silently dropped, and if none match, "itemIds" may be empty
                     // and the IN clause would have nothing to select.
@@ -90,35 +90,35 @@ namespace CyvaVel.WcfServer
                     // Find returns null when the pattern id is not one of the category's patterns,
                     // and reading pTypeId then throws. The pattern type drives which column is
                     // written, not the ptyeId the caller sent.
-                    var patternType = (int)pats.Find(n => n.ID == kv.key).pTypeId;
-                    var sqlupdate = new StringBuilder();
+                    var patternType = (int)patterns.Find(n => n.ID == kv.key).pTypeId;
+                    var tag = new StringBuilder();
                     switch (patternType)
                     {
                         case 1:  //bool
                         case 17: //Tag
-                            sqlupdate = new StringBuilder();
-                            sqlupdate.AppendFormat("<{0}:{1}/>", kv.key, kv.value);
-                            var columnstr = string.Empty;
+                            tag = new StringBuilder();
+                            tag.AppendFormat("<{0}:{1}/>", kv.key, kv.value);
+                            var column = string.Empty;
                             // Only cases 1 and 17 reach this switch, so only the boolSET and
                             // tagSET arms can run.
                             switch (patternType)
                             {
-                                case 1: columnstr = "boolSET"; break;
-                                case 17: columnstr = "tagSET"; break;
-                                case 5: columnstr = "stringSET"; break;
-                                case 7: columnstr = "wikiSET"; break;
-                                case 19: columnstr = "userGroupSET"; break;
-                                case 20: columnstr = "statGroupSET"; break;
-                                default: columnstr = "boolSET"; break;
+                                case 1: column = "boolSET"; break;
+                                case 17: column = "tagSET"; break;
+                                case 5: column = "stringSET"; break;
+                                case 7: column = "wikiSET"; break;
+                                case 19: column = "userGroupSET"; break;
+                                case 20: column = "statGroupSET"; break;
+                                default: column = "boolSET"; break;
                             }
-                            var paras = new List<SqlParameter>();
-                            paras.Add(new SqlParameter("@data", sqlupdate.ToString()));
+                            var parameters = new List<SqlParameter>();
+                            parameters.Add(new SqlParameter("@data", tag.ToString()));
                             // The pattern replaces the first "<patternId:...>" tag in the column,
                             // or appends at the end ($) when none exists, so each column holds at
                             // most one tag per pattern after the update. The lookbehind blocks a
                             // match past an earlier tag with the same id. The final argument 1 is
                             // handed to ufn_RegExReplace as shown.
-                            DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + columnstr + "= [dbo].[ufn_RegExReplace](" + columnstr + ",'(?<!<" + kv.key + ":[^>]*/>.*)(<" + "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
+                            DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + column + "= [dbo].[ufn_RegExReplace](" + column + ",'(?<!<" + kv.key + ":[^>]*/>.*)(<" + "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), parameters.ToArray());
                             break;
                         case 21://公开成员 public col
                             if (kv.value != null)
@@ -137,113 +137,113 @@ namespace CyvaVel.WcfServer
 
                         case 5://字符串
                         case 7: //富文本
-                            sqlupdate = new StringBuilder();
+                            tag = new StringBuilder();
                             // Unlike the bool and tag branch, text values are passed through
                             // ProtectSpecChar, and null becomes a string through NullToString
                             // before being wrapped in the tag.
-                            sqlupdate.AppendFormat("<{0}:{1}/>", kv.key, cs.NullToString(kv.value).ProtectSpecChar());
-                            columnstr = string.Empty;
+                            tag.AppendFormat("<{0}:{1}/>", kv.key, cs.NullToString(kv.value).ProtectSpecChar());
+                            column = string.Empty;
                             switch (patternType)
                             {
 
-                                case 5: columnstr = "stringSET"; break;
-                                case 7: columnstr = "wikiSET"; break;
+                                case 5: column = "stringSET"; break;
+                                case 7: column = "wikiSET"; break;
 
                             }
-                            paras = new List<SqlParameter>();
-                            paras.Add(new SqlParameter("@data", sqlupdate.ToString()));
-                            DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + columnstr + " = [dbo].[ufn_RegExReplace](" + columnstr + ",'(?<!<" + kv.key + ":[^>]*/>.*)(<" + "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
+                            parameters = new List<SqlParameter>();
+                            parameters.Add(new SqlParameter("@data", tag.ToString()));
+                            DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + column + " = [dbo].[ufn_RegExReplace](" + column + ",'(?<!<" + kv.key + ":[^>]*/>.*)(<" + "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), parameters.ToArray());
                             break;
                         case 2://整数
                         case 3:
-                            paras = new List<SqlParameter>();
+                            parameters = new List<SqlParameter>();
                             if (indexedPatternIds.Contains(kv.key))
                             {
-                                paras.Add(ServerCore.Service.common.MakeParaInt("@data", kv.value));
-                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
+                                parameters.Add(ServerCore.Service.common.MakeParaInt("@data", kv.value));
+                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), parameters.ToArray());
                             }
                             else
                             {
-                                sqlupdate = new StringBuilder();
-                                sqlupdate.AppendFormat("<{0}:{1}/>", kv.key, kv.value);
-                                paras.Add(ServerCore.Service.common.MakePara2("@data", sqlupdate.ToString()));
+                                tag = new StringBuilder();
+                                tag.AppendFormat("<{0}:{1}/>", kv.key, kv.value);
+                                parameters.Add(ServerCore.Service.common.MakePara2("@data", tag.ToString()));
                                 DataProvider.ExecuteSql(
                                     "update  [dbo].[CooItem] set intSET = [dbo].[ufn_RegExReplace](intSET,'(?<!<" +
                                     kv.key + ":[^>]*/>.*)(<" + "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds +
-                                    ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
+                                    ")  and companyId =" + companyId + "", dbString(), parameters.ToArray());
                             }
                             break;
                         case 4:
-                            paras = new List<SqlParameter>();
+                            parameters = new List<SqlParameter>();
                             if (indexedPatternIds.Contains(kv.key))
                             {
-                                paras.Add(ServerCore.Service.common.MakeParaDecimal("@data", kv.value));
-                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
+                                parameters.Add(ServerCore.Service.common.MakeParaDecimal("@data", kv.value));
+                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), parameters.ToArray());
                             }
                             else
                             {
-                                sqlupdate = new StringBuilder();
-                                sqlupdate.AppendFormat("<{0}:{1}/>", kv.key, kv.value);
-                                paras.Add(ServerCore.Service.common.MakePara2("@data", sqlupdate.ToString()));
+                                tag = new StringBuilder();
+                                tag.AppendFormat("<{0}:{1}/>", kv.key, kv.value);
+                                parameters.Add(ServerCore.Service.common.MakePara2("@data", tag.ToString()));
                                 DataProvider.ExecuteSql(
                                 "update  [dbo].[CooItem] set floatSET = [dbo].[ufn_RegExReplace](floatSET,'(?<!<" + kv.key +
                                 ":[^>]*/>.*)(<" +
                                 "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds + ")  and companyId =" + companyId +
-                                "", dbString(), paras.ToArray());
+                                "", dbString(), parameters.ToArray());
                             }
                             break;
                         case 6:
-                            paras = new List<SqlParameter>();
+                            parameters = new List<SqlParameter>();
                             if (indexedPatternIds.Contains(kv.key))
                             {
-                                paras.Add(ServerCore.Service.common.MakeParaDateTime("@data", kv.value));
-                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
+                                parameters.Add(ServerCore.Service.common.MakeParaDateTime("@data", kv.value));
+                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), parameters.ToArray());
                             }
                             else
                             {
-                                sqlupdate = new StringBuilder();
-                                sqlupdate.AppendFormat("<{0}:{1}/>", kv.key, kv.value);
-                                paras.Add(ServerCore.Service.common.MakePara2("@data", sqlupdate.ToString()));
-                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set datetimeSET = [dbo].[ufn_RegExReplace](datetimeSET,'(?<!<" + kv.key + ":[^>]*/>.*)(<" + "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
+                                tag = new StringBuilder();
+                                tag.AppendFormat("<{0}:{1}/>", kv.key, kv.value);
+                                parameters.Add(ServerCore.Service.common.MakePara2("@data", tag.ToString()));
+                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set datetimeSET = [dbo].[ufn_RegExReplace](datetimeSET,'(?<!<" + kv.key + ":[^>]*/>.*)(<" + "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), parameters.ToArray());
                             }
                             break;
 
                         case 12://用户
-                            paras = new List<SqlParameter>();
+                            parameters = new List<SqlParameter>();
                             // The user branch writes nothing unless the value parses as a Guid, so
                             // an empty or null user never clears the field in bulk.
                             if (kv.value != null && kv.value.ToString().IsGuid())
                             {
                                 if (indexedPatternIds.Contains(kv.key))
                                 {
-                                    paras.Add(ServerCore.Service.common.MakeParaGuid("@data", new Guid(kv.value.ToString())));
-                                    DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), paras.ToArray());
+                                    parameters.Add(ServerCore.Service.common.MakeParaGuid("@data", new Guid(kv.value.ToString())));
+                                    DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), parameters.ToArray());
                                 }
                                 else
                                 {
-                                    sqlupdate = new StringBuilder();
-                                    sqlupdate.AppendFormat("<{0}:{1}/>", kv.key, kv.value);
-                                    paras.Add(ServerCore.Service.common.MakePara2("@data", sqlupdate.ToString()));
+                                    tag = new StringBuilder();
+                                    tag.AppendFormat("<{0}:{1}/>", kv.key, kv.value);
+                                    parameters.Add(ServerCore.Service.common.MakePara2("@data", tag.ToString()));
                                     DataProvider.ExecuteSql(
                                    "update  [dbo].[CooItem] set userSET = [dbo].[ufn_RegExReplace](userSET,'(?<!<" + kv.key +
                                    ":[^>]*/>.*)(<" +
                                    "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds + ")  and companyId =" +
-                                   companyId + "", dbString(), paras.ToArray());
+                                   companyId + "", dbString(), parameters.ToArray());
                                 }
                             }
                             break;
 
                         case 13://workflow
 
-                            paras = new List<SqlParameter>();
+                            parameters = new List<SqlParameter>();
                             // The workflow value is passed as-is with no integer check, unlike the
                             // per-record pass, which requires IsInt.
-                            paras.Add(new SqlParameter("@data", kv.value));
+                            parameters.Add(new SqlParameter("@data", kv.value));
                             DataProvider.ExecuteSql(
                                 " update  [dbo].[CooItem] set " +
                                 " [workflowId] =@data" +
                                 "\t where ID in (" + itemIds + ")  and companyId =" + companyId +
-                                "", dbString(), paras.ToArray());
+                                "", dbString(), parameters.ToArray());
 
                             break;
                     }
@@ -256,96 +256,96 @@ namespace CyvaVel.WcfServer
             // Phase two applies each record's own values through the entity. Records are looked up
             // by indexId within the category and company; when no row is found the entry is
             // skipped without error. Only the first match is modified.
-            foreach (var i in tlist)
+            foreach (var entry in tlist)
             {
-                var listSql = new List<SqlParameter>();
-                var item = ctx.CooItems.Where(x => x.indexId == i.itemId && x.categoryId == cateId && x.companyId == companyId).ToList();
-                if (item.Count != 0)
+                var extraParameters = new List<SqlParameter>();
+                var records = ctx.CooItems.Where(x => x.indexId == entry.itemId && x.categoryId == cateId && x.companyId == companyId).ToList();
+                if (records.Count != 0)
                 {
-                    CooItem record = item[0];
+                    CooItem record = records[0];
 
-                    if (i.list.Any(x => x.ptyeId == (int)PageTypeType.txt))//字符串
+                    if (entry.list.Any(x => x.ptyeId == (int)PageTypeType.txt))//字符串
                     {
-                        var strqueryies = i.list.Where(x => x.ptyeId == (int)PageTypeType.txt).ToList();
-                        for (var n = 0; n < strqueryies.Count; n++)
+                        var queries = entry.list.Where(x => x.ptyeId == (int)PageTypeType.txt).ToList();
+                        for (var n = 0; n < queries.Count; n++)
                         {
                             var update = new StringBuilder();
-                            update.AppendFormat("<{0}:{1}/>", strqueryies[n].patternId, cs.NullToString(strqueryies[n].value).ProtectSpecChar());
+                            update.AppendFormat("<{0}:{1}/>", queries[n].patternId, cs.NullToString(queries[n].value).ProtectSpecChar());
                             // Same first-tag-or-append rule as the SQL version, done in .NET with
                             // case-insensitive matching.
-                            record.stringSET = Regex.Replace(record.stringSET, "(?<!<" + strqueryies[n].patternId + ":[^>]*/>.*)(<" + "" + strqueryies[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                            record.stringSET = Regex.Replace(record.stringSET, "(?<!<" + queries[n].patternId + ":[^>]*/>.*)(<" + "" + queries[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
                         }
                     }
 
-                    if (i.list.Any(x => x.ptyeId == (int)PageTypeType.wikiTxt))//富文本
+                    if (entry.list.Any(x => x.ptyeId == (int)PageTypeType.wikiTxt))//富文本
                     {
-                        var strqueryies = i.list.Where(x => x.ptyeId == (int)PageTypeType.wikiTxt).ToList();
-                        for (var n = 0; n < strqueryies.Count; n++)
+                        var queries = entry.list.Where(x => x.ptyeId == (int)PageTypeType.wikiTxt).ToList();
+                        for (var n = 0; n < queries.Count; n++)
                         {
                             var update = new StringBuilder();
-                            update.AppendFormat("<{0}:{1}/>", strqueryies[n].patternId, cs.NullToString(strqueryies[n].value).ProtectSpecChar());
-                            record.wikiSET = Regex.Replace(record.wikiSET, "(?<!<" + strqueryies[n].patternId + ":[^>]*/>.*)(<" + "" + strqueryies[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                            update.AppendFormat("<{0}:{1}/>", queries[n].patternId, cs.NullToString(queries[n].value).ProtectSpecChar());
+                            record.wikiSET = Regex.Replace(record.wikiSET, "(?<!<" + queries[n].patternId + ":[^>]*/>.*)(<" + "" + queries[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
                         }
                     }
-                    if (i.list.Any(x => x.ptyeId == (int)PageTypeType.select))//workflow
+                    if (entry.list.Any(x => x.ptyeId == (int)PageTypeType.select))//workflow
                     {
-                        var strqueryies = i.list.Where(x => x.ptyeId == (int)PageTypeType.select).ToList();
+                        var queries = entry.list.Where(x => x.ptyeId == (int)PageTypeType.select).ToList();
 
                         // Only the first workflow entry is used; any later workflow entries for
                         // the same record are ignored.
-                        if (strqueryies[0].value != null && strqueryies[0].value.ToString().IsInt())
+                        if (queries[0].value != null && queries[0].value.ToString().IsInt())
                         {
-                            record.workflowId = Convert.ToInt32(strqueryies[0].value);
+                            record.workflowId = Convert.ToInt32(queries[0].value);
                         }
                     }
 
-                    if (i.list.Any(x => x.ptyeId == (int)PageTypeType.boolean))//bool
+                    if (entry.list.Any(x => x.ptyeId == (int)PageTypeType.boolean))//bool
                     {
-                        var strqueryies = i.list.Where(x => x.ptyeId == (int)PageTypeType.boolean).ToList();
-                        for (var n = 0; n < strqueryies.Count; n++)
+                        var queries = entry.list.Where(x => x.ptyeId == (int)PageTypeType.boolean).ToList();
+                        for (var n = 0; n < queries.Count; n++)
                         {
                             var update = new StringBuilder();
-                            update.AppendFormat("<{0}:{1}/>", strqueryies[n].patternId, strqueryies[n].value);
-                            record.boolSET = Regex.Replace(record.boolSET, "(?<!<" + strqueryies[n].patternId + ":[^>]*/>.*)(<" + "" + strqueryies[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                            update.AppendFormat("<{0}:{1}/>", queries[n].patternId, queries[n].value);
+                            record.boolSET = Regex.Replace(record.boolSET, "(?<!<" + queries[n].patternId + ":[^>]*/>.*)(<" + "" + queries[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
                         }
                     }
 
-                    if (i.list.Any(x => x.ptyeId == (int)PageTypeType.tag))//17 //Tag
+                    if (entry.list.Any(x => x.ptyeId == (int)PageTypeType.tag))//17 //Tag
                     {
-                        var strqueryies = i.list.Where(x => x.ptyeId == (int)PageTypeType.tag).ToList();
-                        for (var n = 0; n < strqueryies.Count; n++)
+                        var queries = entry.list.Where(x => x.ptyeId == (int)PageTypeType.tag).ToList();
+                        for (var n = 0; n < queries.Count; n++)
                         {
                             var update = new StringBuilder();
-                            update.AppendFormat("<{0}:{1}/>", strqueryies[n].patternId, strqueryies[n].value);
-                            record.tagSET = Regex.Replace(record.tagSET, "(?<!<" + strqueryies[n].patternId + ":[^>]*/>.*)(<" + "" + strqueryies[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                            update.AppendFormat("<{0}:{1}/>", queries[n].patternId, queries[n].value);
+                            record.tagSET = Regex.Replace(record.tagSET, "(?<!<" + queries[n].patternId + ":[^>]*/>.*)(<" + "" + queries[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
                         }
                     }
-                    if (i.list.Any(x => x.ptyeId == (int)PageTypeType.dTag))//19 //userGroupSET
+                    if (entry.list.Any(x => x.ptyeId == (int)PageTypeType.dTag))//19 //userGroupSET
                     {
-                        var strqueryies = i.list.Where(x => x.ptyeId == (int)PageTypeType.dTag).ToList();
-                        for (var n = 0; n < strqueryies.Count; n++)
+                        var queries = entry.list.Where(x => x.ptyeId == (int)PageTypeType.dTag).ToList();
+                        for (var n = 0; n < queries.Count; n++)
                         {
                             var update = new StringBuilder();
-                            update.AppendFormat("<{0}:{1}/>", strqueryies[n].patternId, strqueryies[n].value);
-                            record.userGroupSET = Regex.Replace(record.userGroupSET, "(?<!<" + strqueryies[n].patternId + ":[^>]*/>.*)(<" + "" + strqueryies[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                            update.AppendFormat("<{0}:{1}/>", queries[n].patternId, queries[n].value);
+                            record.userGroupSET = Regex.Replace(record.userGroupSET, "(?<!<" + queries[n].patternId + ":[^>]*/>.*)(<" + "" + queries[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
                         }
                     }
-                    if (i.list.Any(x => x.ptyeId == (int)PageTypeType.gTag))//20 //statGroup
+                    if (entry.list.Any(x => x.ptyeId == (int)PageTypeType.gTag))//20 //statGroup
                     {
-                        var strqueryies = i.list.Where(x => x.ptyeId == (int)PageTypeType.gTag).ToList();
-                        for (var n = 0; n < strqueryies.Count; n++)
+                        var queries = entry.list.Where(x => x.ptyeId == (int)PageTypeType.gTag).ToList();
+                        for (var n = 0; n < queries.Count; n++)
                         {
                             var update = new StringBuilder();
-                            update.AppendFormat("<{0}:{1}/>", strqueryies[n].patternId, strqueryies[n].value);
+                            update.AppendFormat("<{0}:{1}/>", queries[n].patternId, queries[n].value);
                             // Type 20 values are written into tagSET here, while the bulk column
                             // switch names statGroupSET for 20.
-                            record.tagSET = Regex.Replace(record.tagSET, "(?<!<" + strqueryies[n].patternId + ":[^>]*/>.*)(<" + "" + strqueryies[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                            record.tagSET = Regex.Replace(record.tagSET, "(?<!<" + queries[n].patternId + ":[^>]*/>.*)(<" + "" + queries[n].patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
                         }
                     }
 
-                    if (i.list.Any(x => x.ptyeId == (int)PageTypeType.intt || x.ptyeId == (int)PageTypeType.slider))//整数
+                    if (entry.list.Any(x => x.ptyeId == (int)PageTypeType.intt || x.ptyeId == (int)PageTypeType.slider))//整数
                     {
-                        var queries = i.list.Where(x => x.ptyeId == (int)PageTypeType.intt || x.ptyeId == (int)PageTypeType.slider).ToList();
+                        var queries = entry.list.Where(x => x.ptyeId == (int)PageTypeType.intt || x.ptyeId == (int)PageTypeType.slider).ToList();
 
                         foreach (var q in queries)
                         {
@@ -368,9 +368,9 @@ namespace CyvaVel.WcfServer
                         }
                     }
 
-                    if (i.list.Any(x => x.ptyeId == (int)PageTypeType.num))//double
+                    if (entry.list.Any(x => x.ptyeId == (int)PageTypeType.num))//double
                     {
-                        var queries = i.list.Where(x => x.ptyeId == (int)PageTypeType.num).ToList();
+                        var queries = entry.list.Where(x => x.ptyeId == (int)PageTypeType.num).ToList();
 
                         foreach (var q in queries)
                         {
@@ -391,9 +391,9 @@ namespace CyvaVel.WcfServer
                         }
                     }
 
-                    if (i.list.Any(x => x.ptyeId == (int)PageTypeType.dt))//datetime
+                    if (entry.list.Any(x => x.ptyeId == (int)PageTypeType.dt))//datetime
                     {
-                        var queries = i.list.Where(x => x.ptyeId == (int)PageTypeType.dt).ToList();
+                        var queries = entry.list.Where(x => x.ptyeId == (int)PageTypeType.dt).ToList();
                         foreach (var q in queries)
                         {
                             DateTime time;
@@ -430,9 +430,9 @@ namespace CyvaVel.WcfServer
                         }
                     }
 
-                    if (i.list.Any(x => x.ptyeId == (int)PageTypeType.user))//user
+                    if (entry.list.Any(x => x.ptyeId == (int)PageTypeType.user))//user
                     {
-                        var queries = i.list.Where(x => x.ptyeId == (int)PageTypeType.user).ToList();
+                        var queries = entry.list.Where(x => x.ptyeId == (int)PageTypeType.user).ToList();
                         foreach (var q in queries)
                         {
                             if (q.value != null && q.value.ToString().IsGuid())
@@ -456,11 +456,11 @@ namespace CyvaVel.WcfServer
                     // failure partway leaves earlier records saved.
                     ctx.Entry(record).State = System.Data.Entity.EntityState.Modified;
                     ctx.SaveChanges();
-                    // str is never assigned after its initialization, so this extra SQL never
+                    // extraSql is never assigned after its initialization, so this extra SQL never
                     // runs.
-                    if (str != string.Empty)
+                    if (extraSql != string.Empty)
                     {
-                        DataProvider.ExecuteSql(str, dbString(), listSql.ToArray());
+                        DataProvider.ExecuteSql(extraSql, dbString(), extraParameters.ToArray());
                     }
                 }
             }
