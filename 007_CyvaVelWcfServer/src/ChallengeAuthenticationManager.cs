@@ -54,14 +54,14 @@ namespace CyvaVel.WcfServer
 
         private IIdentity GetClientIdentity(EvaluationContext evaluationContext)
         {
-            object obj;
+            object property;
 
-            if (!evaluationContext.Properties.TryGetValue("Identities", out obj))
+            if (!evaluationContext.Properties.TryGetValue("Identities", out property))
             {
                 throw new Exception("No Identity found!");
             }
 
-            IList<IIdentity> identities = obj as IList<IIdentity>;
+            IList<IIdentity> identities = property as IList<IIdentity>;
             if (identities == null || identities.Count <= 0)
             {
                 throw new Exception("No Identity found!");
