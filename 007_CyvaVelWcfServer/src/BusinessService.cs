@@ -73,9 +73,9 @@ namespace CyvaVel.WcfServer
 
         private void Stamp(object entity)
         {
-            entity.GetType().GetProperty("companyId").SetValue(entity, (int?)companyId, null);
+            entity.GetType().GetProperty("companyId").SetValue(entity, companyId, null);
             var timeProperty = entity.GetType().GetProperty("t");
-            if (timeProperty != null) timeProperty.SetValue(entity, (DateTime?)DateTime.Now, null);
+            if (timeProperty != null) timeProperty.SetValue(entity, DateTime.Now, null);
         }
 
         /// <summary>
