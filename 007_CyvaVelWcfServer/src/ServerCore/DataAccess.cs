@@ -21,19 +21,19 @@ namespace CyvaVel.WcfServer
             get { return ConfigurationManager.ConnectionStrings["CyvaVelMaster"].ConnectionString; }
         }
 
-        public static DataSet GetDataSet(string sql, params SqlParameter[] ps)
+        public static DataSet GetDataSet(string sql, params SqlParameter[] parameters)
         {
-            return DataProvider.GetDataSet(sql, ConnectionString, ps);
+            return DataProvider.GetDataSet(sql, ConnectionString, parameters);
         }
 
-        public static DataTable GetDataTable(string sql, params SqlParameter[] ps)
+        public static DataTable GetDataTable(string sql, params SqlParameter[] parameters)
         {
-            return DataProvider.GetDataTable(sql, ConnectionString, ps);
+            return DataProvider.GetDataTable(sql, ConnectionString, parameters);
         }
 
-        public static object ExecuteScalar(string sql, params SqlParameter[] ps)
+        public static object ExecuteScalar(string sql, params SqlParameter[] parameters)
         {
-            return DataProvider.ExecuteScalar(sql, ConnectionString, ps);
+            return DataProvider.ExecuteScalar(sql, ConnectionString, parameters);
         }
     }
 
@@ -87,13 +87,13 @@ namespace CyvaVel.WcfServer.ServerCore
         /// <summary>
         /// Appends a line to log/yyyyMMdd.txt under appSettings "LogPath" (default: the program's folder).
         /// </summary>
-        public static void LogTxt(string txt)
+        public static void LogTxt(string message)
         {
             string dir = Path.Combine(ConfigurationManager.AppSettings["LogPath"] ?? AppDomain.CurrentDomain.BaseDirectory, "log");
             lock (sync)
             {
                 Directory.CreateDirectory(dir);
-                File.AppendAllText(Path.Combine(dir, DateTime.Now.ToString("yyyyMMdd") + ".txt"), DateTime.Now.ToString("HH:mm:ss ") + txt + Environment.NewLine);
+                File.AppendAllText(Path.Combine(dir, DateTime.Now.ToString("yyyyMMdd") + ".txt"), DateTime.Now.ToString("HH:mm:ss ") + message + Environment.NewLine);
             }
         }
     }

@@ -207,7 +207,7 @@ namespace CyvaVel.WcfServer.ServerCore
         public static List<CompanyItemAuth> ListCompanyItemAuth(int companyId, int categoryId)
         {
             return Get("itemAuth:" + companyId, () => Rows<CooItemAuthDTO>(DataProvider.GetDataTable("select * from [dbo].[CooItemAuth] where companyId=@companyId", databaseString(companyId), new SqlParameter("@companyId", companyId)))
-                .Select(a => new { a, c = new CompanyItemAuth
+                .Select(a => new { a, auth = new CompanyItemAuth
                 {
                     ID = a.ID,
                     groupId = a.groupId,
@@ -219,7 +219,7 @@ namespace CyvaVel.WcfServer.ServerCore
                     parentPId = a.userPatternId ?? 0,
                     authType = a.userPatternId != null ? 2 : 1,
                     guserId = a.userPatternId
-                } }).ToList()).Where(x => x.a.categoryId == categoryId).Select(x => x.c).ToList();
+                } }).ToList()).Where(x => x.a.categoryId == categoryId).Select(x => x.auth).ToList();
         }
 
         public static List<CooItemColumnAuthDTO> ListColumnAuth(int companyId)
