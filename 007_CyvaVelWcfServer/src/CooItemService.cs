@@ -347,21 +347,21 @@ namespace CyvaVel.WcfServer
                     {
                         var queries = entry.list.Where(x => x.ptyeId == (int)PageTypeType.intt || x.ptyeId == (int)PageTypeType.slider).ToList();
 
-                        foreach (var q in queries)
+                        foreach (var pair in queries)
                         {
-                            if (q.value != null && q.value.ToString().IsInt())
+                            if (pair.value != null && pair.value.ToString().IsInt())
                             {
-                                if (indexedPatternIds.Contains(q.patternId))
+                                if (indexedPatternIds.Contains(pair.patternId))
                                 {
                                     // The property is named by sortDic, and the value, which IsInt
                                     // passed on its string form, is assigned as an int by reflection.
-                                    record.GetType().GetProperty(sortDic[q.patternId]).SetValue(record, Convert.ToInt32(q.value), null);
+                                    record.GetType().GetProperty(sortDic[pair.patternId]).SetValue(record, Convert.ToInt32(pair.value), null);
                                 }
                                 else
                                 {
                                     var update = new StringBuilder();
-                                    update.AppendFormat("<{0}:{1}/>", q.patternId, q.value);
-                                    record.intSET = Regex.Replace(record.intSET, "(?<!<" + q.patternId + ":[^>]*/>.*)(<" + "" + q.patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                                    update.AppendFormat("<{0}:{1}/>", pair.patternId, pair.value);
+                                    record.intSET = Regex.Replace(record.intSET, "(?<!<" + pair.patternId + ":[^>]*/>.*)(<" + "" + pair.patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
 
                                 }
                             }
@@ -372,19 +372,19 @@ namespace CyvaVel.WcfServer
                     {
                         var queries = entry.list.Where(x => x.ptyeId == (int)PageTypeType.num).ToList();
 
-                        foreach (var q in queries)
+                        foreach (var pair in queries)
                         {
-                            if (q.value != null && q.value.ToString().IsDouble())
+                            if (pair.value != null && pair.value.ToString().IsDouble())
                             {
-                                if (indexedPatternIds.Contains(q.patternId))
+                                if (indexedPatternIds.Contains(pair.patternId))
                                 {
-                                    record.GetType().GetProperty(sortDic[q.patternId]).SetValue(record, Convert.ToDecimal(q.value), null);
+                                    record.GetType().GetProperty(sortDic[pair.patternId]).SetValue(record, Convert.ToDecimal(pair.value), null);
                                 }
                                 else
                                 {
                                     var update = new StringBuilder();
-                                    update.AppendFormat("<{0}:{1}/>", q.patternId, q.value);
-                                    record.floatSET = Regex.Replace(record.floatSET, "(?<!<" + q.patternId + ":[^>]*/>.*)(<" + "" + q.patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                                    update.AppendFormat("<{0}:{1}/>", pair.patternId, pair.value);
+                                    record.floatSET = Regex.Replace(record.floatSET, "(?<!<" + pair.patternId + ":[^>]*/>.*)(<" + "" + pair.patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
 
                                 }
                             }
@@ -394,7 +394,7 @@ namespace CyvaVel.WcfServer
                     if (entry.list.Any(x => x.ptyeId == (int)PageTypeType.dt))//datetime
                     {
                         var queries = entry.list.Where(x => x.ptyeId == (int)PageTypeType.dt).ToList();
-                        foreach (var q in queries)
+                        foreach (var pair in queries)
                         {
                             DateTime time;
 
@@ -402,28 +402,28 @@ namespace CyvaVel.WcfServer
                             // A value passes when IsDateTIme accepts it or DateTime.TryParse does.
                             // A null value skips both checks and is then ignored by the null test
                             // below, so a null date is never written.
-                            if (q.value != null && !q.value.ToString().IsDateTIme())
+                            if (pair.value != null && !pair.value.ToString().IsDateTIme())
                             {
-                                if (!DateTime.TryParse(q.value.ToString(), out time))
+                                if (!DateTime.TryParse(pair.value.ToString(), out time))
                                 {
                                     continue;
                                 }
                             }
 
-                            if (q.value != null)
+                            if (pair.value != null)
                             {
-                                if (indexedPatternIds.Contains(q.patternId))
+                                if (indexedPatternIds.Contains(pair.patternId))
                                 {
                                     // Convert.ToDateTime uses the server's current culture, so the
                                     // stored date depends on that culture for strings such as
                                     // "03/04/2020".
-                                    record.GetType().GetProperty(sortDic[q.patternId]).SetValue(record, Convert.ToDateTime(q.value), null);
+                                    record.GetType().GetProperty(sortDic[pair.patternId]).SetValue(record, Convert.ToDateTime(pair.value), null);
                                 }
                                 else
                                 {
                                     var update = new StringBuilder();
-                                    update.AppendFormat("<{0}:{1}/>", q.patternId, q.value);
-                                    record.datetimeSET = Regex.Replace(record.datetimeSET, "(?<!<" + q.patternId + ":[^>]*/>.*)(<" + "" + q.patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                                    update.AppendFormat("<{0}:{1}/>", pair.patternId, pair.value);
+                                    record.datetimeSET = Regex.Replace(record.datetimeSET, "(?<!<" + pair.patternId + ":[^>]*/>.*)(<" + "" + pair.patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
 
                                 }
                             }
@@ -433,19 +433,19 @@ namespace CyvaVel.WcfServer
                     if (entry.list.Any(x => x.ptyeId == (int)PageTypeType.user))//user
                     {
                         var queries = entry.list.Where(x => x.ptyeId == (int)PageTypeType.user).ToList();
-                        foreach (var q in queries)
+                        foreach (var pair in queries)
                         {
-                            if (q.value != null && q.value.ToString().IsGuid())
+                            if (pair.value != null && pair.value.ToString().IsGuid())
                             {
-                                if (indexedPatternIds.Contains(q.patternId))
+                                if (indexedPatternIds.Contains(pair.patternId))
                                 {
-                                    record.GetType().GetProperty(sortDic[q.patternId]).SetValue(record, new Guid(q.value.ToString()), null);
+                                    record.GetType().GetProperty(sortDic[pair.patternId]).SetValue(record, new Guid(pair.value.ToString()), null);
                                 }
                                 else
                                 {
                                     var update = new StringBuilder();
-                                    update.AppendFormat("<{0}:{1}/>", q.patternId, q.value);
-                                    record.userSET = Regex.Replace(record.userSET, "(?<!<" + q.patternId + ":[^>]*/>.*)(<" + "" + q.patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
+                                    update.AppendFormat("<{0}:{1}/>", pair.patternId, pair.value);
+                                    record.userSET = Regex.Replace(record.userSET, "(?<!<" + pair.patternId + ":[^>]*/>.*)(<" + "" + pair.patternId + ":[^>]*/>|$)", update.ToString(), RegexOptions.IgnoreCase);
 
                                 }
                             }
