@@ -39,11 +39,11 @@ namespace CyvaVel.WcfServer
 
         private string dbstring { get { return SCS.databaseString(companyId); } }
 
-        private static D Dto<D>(object x) where D : new()
+        private static D Dto<D>(object entity) where D : new()
         {
-            if (x == null) return default(D);
+            if (entity == null) return default(D);
             var dto = new D();
-            CompareDiff.CopyClassToDTO(x, dto);
+            CompareDiff.CopyClassToDTO(entity, dto);
             return dto;
         }
 
