@@ -17,9 +17,8 @@ namespace CyvaVel.WcfServer
     {
         public int newDBid;
         public CyvaVelEntities ctx = new CyvaVelEntities();
-        private Dictionary<int, configCacheDb> cfgDb = new Dictionary<int, configCacheDb>();
-        private Dictionary<int, configCache> cfg = new Dictionary<int, configCache>();
-        private string dbstr = string.Empty;
+        private Dictionary<int, configCacheDb> databases = new Dictionary<int, configCacheDb>();
+        private Dictionary<int, configCache> companyConfigs = new Dictionary<int, configCache>();
 
         public string dbString()
         {
@@ -49,7 +48,7 @@ namespace CyvaVel.WcfServer
         public void changeDatabase(DbContext db)
         {
 
-            cfg = SCS.DictionaryConfig(out cfgDb);
+            companyConfigs = SCS.DictionaryConfig(out databases);
             string userName = string.Empty;
             if (ServiceSecurityContext.Current!=null)
             {
@@ -62,22 +61,22 @@ namespace CyvaVel.WcfServer
             }
             if (string.IsNullOrWhiteSpace(userName) || userName.IndexOf(':') <= 0)
             {
-                List<configCacheDb> cfgDblist = cfgDb.Values.OrderBy(x => x.icount).ToList();
+                List<configCacheDb> databasesByCount = databases.Values.OrderBy(x => x.icount).ToList();
               
-                if (cfgDblist.Count > 0)
+                if (databasesByCount.Count > 0)
                 {
                     ConnectionTools.ChangeDatabase(
-                        db, cfgDblist[0].initialCatalog, cfgDblist[0].dataSource, cfgDblist[0].userId, cfgDblist[0].password);
+                        db, databasesByCount[0].initialCatalog, databasesByCount[0].dataSource, databasesByCount[0].userId, databasesByCount[0].password);
                 }
-                newDBid = cfgDblist[0].ID;
+                newDBid = databasesByCount[0].ID;
             }
             else
             {
                 int companyId = Convert.ToInt32(userName.Substring(0, userName.IndexOf(':')));
 
                 ConnectionTools.ChangeDatabase(
-               db, cfgDb[cfg[companyId].dbId].initialCatalog, cfgDb[cfg[companyId].dbId].dataSource, cfgDb[cfg[companyId].dbId].userId, cfgDb[cfg[companyId].dbId].password);
-                newDBid = cfg[companyId].dbId;
+               db, databases[companyConfigs[companyId].dbId].initialCatalog, databases[companyConfigs[companyId].dbId].dataSource, databases[companyConfigs[companyId].dbId].userId, databases[companyConfigs[companyId].dbId].password);
+                newDBid = companyConfigs[companyId].dbId;
             }
         }
 

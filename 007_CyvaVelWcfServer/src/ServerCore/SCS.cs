@@ -97,8 +97,8 @@ namespace CyvaVel.WcfServer.ServerCore
         public static string databaseString(int companyId)
         {
             Dictionary<int, configCacheDb> dbs;
-            var cfg = DictionaryConfig(out dbs);
-            return dbs[cfg[companyId].dbId].dbString;
+            var companyConfigs = DictionaryConfig(out dbs);
+            return dbs[companyConfigs[companyId].dbId].dbString;
         }
 
         /// <summary>
