@@ -80,9 +80,9 @@ namespace CyvaVel.WcfServer
                 var sharedEntries = entries.SelectMany(c => sharedValues, (c, d) => new { c, d }).Where(a => a.c.patId == a.d.key && Equals(a.c.value, a.d.value)).Select(a => a.c).ToList();
 
                 var patterns = SCS.ListCompanyCategoryPatterns(companyId, cateId);
-                foreach (var kv in sharedValues)
+                foreach (var sharedValue in sharedValues)
                 {
-                    var recordKeys = sharedEntries.Where(c => c.patId == kv.key && Equals(c.value, kv.value)).Select(x => x.key).ToList();
+                    var recordKeys = sharedEntries.Where(c => c.patId == sharedValue.key && Equals(c.value, sharedValue.value)).Select(x => x.key).ToList();
                     // "itemIds" is built from the mapped database IDs, not the caller's keys. A key
                     // missing from idDic is silently dropped, and if none match, "itemIds" may be empty
                     // and the IN clause would have nothing to select.
@@ -90,14 +90,14 @@ namespace CyvaVel.WcfServer
                     // Find returns null when the pattern id is not one of the category's patterns,
                     // and reading pTypeId then throws. The pattern type drives which column is
                     // written, not the ptyeId the caller sent.
-                    var patternType = (int)patterns.Find(n => n.ID == kv.key).pTypeId;
+                    var patternType = (int)patterns.Find(n => n.ID == sharedValue.key).pTypeId;
                     var tag = new StringBuilder();
                     switch (patternType)
                     {
                         case 1:  //bool
                         case 17: //Tag
                             tag = new StringBuilder();
-                            tag.AppendFormat("<{0}:{1}/>", kv.key, kv.value);
+                            tag.AppendFormat("<{0}:{1}/>", sharedValue.key, sharedValue.value);
                             var column = string.Empty;
                             // Only cases 1 and 17 reach this switch, so only the boolSET and
                             // tagSET arms can run.
@@ -118,16 +118,16 @@ namespace CyvaVel.WcfServer
                             // most one tag per pattern after the update. The lookbehind blocks a
                             // match past an earlier tag with the same id. The final argument 1 is
                             // handed to ufn_RegExReplace as shown.
-                            DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + column + "= [dbo].[ufn_RegExReplace](" + column + ",'(?<!<" + kv.key + ":[^>]*/>.*)(<" + "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), parameters.ToArray());
+                            DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + column + "= [dbo].[ufn_RegExReplace](" + column + ",'(?<!<" + sharedValue.key + ":[^>]*/>.*)(<" + "" + sharedValue.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), parameters.ToArray());
                             break;
                         case 21://公开成员 public col
-                            if (kv.value != null)
+                            if (sharedValue.value != null)
                             {
                                 var isPublic = "true";
                                 // Any value other than a case-insensitive "true" is stored as
                                 // false, so "1" or "yes" clears the flag. A null value skips the
                                 // update entirely.
-                                if (kv.value.ToString().ToLower() != "true")
+                                if (sharedValue.value.ToString().ToLower() != "true")
                                 {
                                     isPublic = "false";
                                 }
@@ -141,7 +141,7 @@ namespace CyvaVel.WcfServer
                             // Unlike the bool and tag branch, text values are passed through
                             // ProtectSpecChar, and null becomes a string through NullToString
                             // before being wrapped in the tag.
-                            tag.AppendFormat("<{0}:{1}/>", kv.key, cs.NullToString(kv.value).ProtectSpecChar());
+                            tag.AppendFormat("<{0}:{1}/>", sharedValue.key, cs.NullToString(sharedValue.value).ProtectSpecChar());
                             column = string.Empty;
                             switch (patternType)
                             {
@@ -152,59 +152,59 @@ namespace CyvaVel.WcfServer
                             }
                             parameters = new List<SqlParameter>();
                             parameters.Add(new SqlParameter("@data", tag.ToString()));
-                            DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + column + " = [dbo].[ufn_RegExReplace](" + column + ",'(?<!<" + kv.key + ":[^>]*/>.*)(<" + "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), parameters.ToArray());
+                            DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + column + " = [dbo].[ufn_RegExReplace](" + column + ",'(?<!<" + sharedValue.key + ":[^>]*/>.*)(<" + "" + sharedValue.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), parameters.ToArray());
                             break;
                         case 2://整数
                         case 3:
                             parameters = new List<SqlParameter>();
-                            if (indexedPatternIds.Contains(kv.key))
+                            if (indexedPatternIds.Contains(sharedValue.key))
                             {
-                                parameters.Add(ServerCore.Service.common.MakeParaInt("@data", kv.value));
-                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), parameters.ToArray());
+                                parameters.Add(ServerCore.Service.common.MakeParaInt("@data", sharedValue.value));
+                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[sharedValue.key] + "=@data  where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), parameters.ToArray());
                             }
                             else
                             {
                                 tag = new StringBuilder();
-                                tag.AppendFormat("<{0}:{1}/>", kv.key, kv.value);
+                                tag.AppendFormat("<{0}:{1}/>", sharedValue.key, sharedValue.value);
                                 parameters.Add(ServerCore.Service.common.MakePara2("@data", tag.ToString()));
                                 DataProvider.ExecuteSql(
                                     "update  [dbo].[CooItem] set intSET = [dbo].[ufn_RegExReplace](intSET,'(?<!<" +
-                                    kv.key + ":[^>]*/>.*)(<" + "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds +
+                                    sharedValue.key + ":[^>]*/>.*)(<" + "" + sharedValue.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds +
                                     ")  and companyId =" + companyId + "", dbString(), parameters.ToArray());
                             }
                             break;
                         case 4:
                             parameters = new List<SqlParameter>();
-                            if (indexedPatternIds.Contains(kv.key))
+                            if (indexedPatternIds.Contains(sharedValue.key))
                             {
-                                parameters.Add(ServerCore.Service.common.MakeParaDecimal("@data", kv.value));
-                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), parameters.ToArray());
+                                parameters.Add(ServerCore.Service.common.MakeParaDecimal("@data", sharedValue.value));
+                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[sharedValue.key] + "=@data  where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), parameters.ToArray());
                             }
                             else
                             {
                                 tag = new StringBuilder();
-                                tag.AppendFormat("<{0}:{1}/>", kv.key, kv.value);
+                                tag.AppendFormat("<{0}:{1}/>", sharedValue.key, sharedValue.value);
                                 parameters.Add(ServerCore.Service.common.MakePara2("@data", tag.ToString()));
                                 DataProvider.ExecuteSql(
-                                "update  [dbo].[CooItem] set floatSET = [dbo].[ufn_RegExReplace](floatSET,'(?<!<" + kv.key +
+                                "update  [dbo].[CooItem] set floatSET = [dbo].[ufn_RegExReplace](floatSET,'(?<!<" + sharedValue.key +
                                 ":[^>]*/>.*)(<" +
-                                "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds + ")  and companyId =" + companyId +
+                                "" + sharedValue.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds + ")  and companyId =" + companyId +
                                 "", dbString(), parameters.ToArray());
                             }
                             break;
                         case 6:
                             parameters = new List<SqlParameter>();
-                            if (indexedPatternIds.Contains(kv.key))
+                            if (indexedPatternIds.Contains(sharedValue.key))
                             {
-                                parameters.Add(ServerCore.Service.common.MakeParaDateTime("@data", kv.value));
-                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), parameters.ToArray());
+                                parameters.Add(ServerCore.Service.common.MakeParaDateTime("@data", sharedValue.value));
+                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[sharedValue.key] + "=@data  where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), parameters.ToArray());
                             }
                             else
                             {
                                 tag = new StringBuilder();
-                                tag.AppendFormat("<{0}:{1}/>", kv.key, kv.value);
+                                tag.AppendFormat("<{0}:{1}/>", sharedValue.key, sharedValue.value);
                                 parameters.Add(ServerCore.Service.common.MakePara2("@data", tag.ToString()));
-                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set datetimeSET = [dbo].[ufn_RegExReplace](datetimeSET,'(?<!<" + kv.key + ":[^>]*/>.*)(<" + "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), parameters.ToArray());
+                                DataProvider.ExecuteSql("update  [dbo].[CooItem] set datetimeSET = [dbo].[ufn_RegExReplace](datetimeSET,'(?<!<" + sharedValue.key + ":[^>]*/>.*)(<" + "" + sharedValue.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), parameters.ToArray());
                             }
                             break;
 
@@ -212,22 +212,22 @@ namespace CyvaVel.WcfServer
                             parameters = new List<SqlParameter>();
                             // The user branch writes nothing unless the value parses as a Guid, so
                             // an empty or null user never clears the field in bulk.
-                            if (kv.value != null && kv.value.ToString().IsGuid())
+                            if (sharedValue.value != null && sharedValue.value.ToString().IsGuid())
                             {
-                                if (indexedPatternIds.Contains(kv.key))
+                                if (indexedPatternIds.Contains(sharedValue.key))
                                 {
-                                    parameters.Add(ServerCore.Service.common.MakeParaGuid("@data", new Guid(kv.value.ToString())));
-                                    DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[kv.key] + "=@data  where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), parameters.ToArray());
+                                    parameters.Add(ServerCore.Service.common.MakeParaGuid("@data", new Guid(sharedValue.value.ToString())));
+                                    DataProvider.ExecuteSql("update  [dbo].[CooItem] set " + sortDic[sharedValue.key] + "=@data  where ID in (" + itemIds + ")  and companyId =" + companyId + "", dbString(), parameters.ToArray());
                                 }
                                 else
                                 {
                                     tag = new StringBuilder();
-                                    tag.AppendFormat("<{0}:{1}/>", kv.key, kv.value);
+                                    tag.AppendFormat("<{0}:{1}/>", sharedValue.key, sharedValue.value);
                                     parameters.Add(ServerCore.Service.common.MakePara2("@data", tag.ToString()));
                                     DataProvider.ExecuteSql(
-                                   "update  [dbo].[CooItem] set userSET = [dbo].[ufn_RegExReplace](userSET,'(?<!<" + kv.key +
+                                   "update  [dbo].[CooItem] set userSET = [dbo].[ufn_RegExReplace](userSET,'(?<!<" + sharedValue.key +
                                    ":[^>]*/>.*)(<" +
-                                   "" + kv.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds + ")  and companyId =" +
+                                   "" + sharedValue.key + ":[^>]*/>|$)',@data ,1) where ID in (" + itemIds + ")  and companyId =" +
                                    companyId + "", dbString(), parameters.ToArray());
                                 }
                             }
@@ -238,7 +238,7 @@ namespace CyvaVel.WcfServer
                             parameters = new List<SqlParameter>();
                             // The workflow value is passed as-is with no integer check, unlike the
                             // per-record pass, which requires IsInt.
-                            parameters.Add(new SqlParameter("@data", kv.value));
+                            parameters.Add(new SqlParameter("@data", sharedValue.value));
                             DataProvider.ExecuteSql(
                                 " update  [dbo].[CooItem] set " +
                                 " [workflowId] =@data" +
