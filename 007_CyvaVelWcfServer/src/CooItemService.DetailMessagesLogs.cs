@@ -61,12 +61,12 @@ namespace CyvaVel.WcfServer
             // ListCooItem over the category's allowed patterns and view joins; the conditions on
             // related categories go in as conditions of those categories (otherCategoryId).
             var conditions = new List<SearchCondition>(listSC ?? new List<SearchCondition>());
-            foreach (var kv in relatedSearchConditions ?? new Dictionary<int, List<SearchCondition>>())
+            foreach (var related in relatedSearchConditions ?? new Dictionary<int, List<SearchCondition>>())
             {
-                foreach (var sc in kv.Value)
+                foreach (var condition in related.Value)
                 {
-                    sc.otherCategoryId = kv.Key;
-                    conditions.Add(sc);
+                    condition.otherCategoryId = related.Key;
+                    conditions.Add(condition);
                 }
             }
             var patterns = SCS.allowedPatterns(SCS.ListCompanyCategoryPatterns(companyId, categoryId), companyId, Guser);
@@ -104,12 +104,12 @@ namespace CyvaVel.WcfServer
             // newest first, filtered by the conditions (pname names a message member: 1 =, 6 contains).
             var user = Guser;
             var all = ctx.CooMessages.Where(x => x.companyId == companyId && x.isRoot == true && (categoryId <= 0 || x.categoryId == categoryId)).OrderByDescending(x => x.ID).ToList();
-            foreach (var sc in listSc ?? new List<LogSearchCondition>())
+            foreach (var condition in listSc ?? new List<LogSearchCondition>())
             {
-                var prop = typeof(CooMessage).GetProperty(sc.pname ?? "");
-                if (prop == null || sc.val1 == null) continue;
-                var wanted = sc.val1.ToString();
-                all = all.Where(x => { var value = prop.GetValue(x, null); return value != null && (sc.operation == 6 ? value.ToString().Contains(wanted) : value.ToString() == wanted); }).ToList();
+                var prop = typeof(CooMessage).GetProperty(condition.pname ?? "");
+                if (prop == null || condition.val1 == null) continue;
+                var wanted = condition.val1.ToString();
+                all = all.Where(x => { var value = prop.GetValue(x, null); return value != null && (condition.operation == 6 ? value.ToString().Contains(wanted) : value.ToString() == wanted); }).ToList();
             }
             var ids = all.Select(x => x.ID).ToList();
             var ops = ctx.CooMessageOps.Where(o => o.mUser == user && ids.Contains(o.messageId.Value)).ToList();
