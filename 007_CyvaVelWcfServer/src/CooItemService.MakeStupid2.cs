@@ -53,37 +53,37 @@ namespace CyvaVel.WcfServer
             // Passing true makes this throw when no row type exists for the slot count, rather
             // than returning null.
             var type = Type.GetType("CyvaVel.Core.StupidDynamic_" + slotCount + ",CyvaVel.Core", true);
-            foreach (var ci in listCooItemRet)
+            foreach (var item in listCooItemRet)
             {
                 //stupidDynamic
-                var o = Activator.CreateInstance(type);
+                var row = Activator.CreateInstance(type);
 
                 // Slot index for the current pattern. It must advance exactly once per pattern,
                 // including skipped ones, or later values land in the wrong slot.
                 int slot = 0;
 
-                foreach (var p in listPatterns)
+                foreach (var pattern in listPatterns)
                 {
 
                     bool canShow = true;
                     // A pattern the user may not see still takes its slot. Its value is left at
                     // the type's default.
-                    if (!allowedPatterns.Any(x => x.ID == p.ID))
+                    if (!allowedPatterns.Any(x => x.ID == pattern.ID))
                     {
                         canShow = false;
                     }
 
 
-                    CooItemDTO currentCi = ci;
+                    CooItemDTO currentCi = item;
 
                     // For a pattern from another category, the value comes from the first joined
                     // item of that category. If there is none, the slot stays empty.
-                    if (p.categoryId != ci.categoryId)
+                    if (pattern.categoryId != item.categoryId)
                     {
                         currentCi = null;
 
 
-                        var joined = joinedItems.Where(x => x.Second.baseId == ci.ID && x.Second.joinCategoryId == p.categoryId).ToList();
+                        var joined = joinedItems.Where(x => x.Second.baseId == item.ID && x.Second.joinCategoryId == pattern.categoryId).ToList();
 
                         if (joined.Count > 0)
                         {
@@ -99,7 +99,7 @@ namespace CyvaVel.WcfServer
                         continue;
                     }
 
-                    switch (p.pTypeId)
+                    switch (pattern.pTypeId)
                     {
                         // Type 15 writes nothing and leaves the slot at its default.
                         case 15:
@@ -115,9 +115,9 @@ namespace CyvaVel.WcfServer
                                     // Patterns listed in excolumns are read from a DTO property
                                     // whose name dc holds for that pattern ID, so dc must contain
                                     // every such ID.
-                                    if (excolumns.Contains(p.ID))
+                                    if (excolumns.Contains(pattern.ID))
                                     {
-                                        v = (int?)currentCi.GetType().GetProperty(dc[p.ID]).GetValue(currentCi, null);
+                                        v = (int?)currentCi.GetType().GetProperty(dc[pattern.ID]).GetValue(currentCi, null);
                                     }
                                     else
                                     {
@@ -127,14 +127,14 @@ namespace CyvaVel.WcfServer
                                             // pattern 12, "<12:-5/>" yields -5. With no match,
                                             // Groups[1] is an empty string and the value stays
                                             // null.
-                                            var foundString = Regex.Match(currentCi.intSET, "<" + p.ID + @":([\d-]+)/>").Groups[1].Value;
+                                            var foundString = Regex.Match(currentCi.intSET, "<" + pattern.ID + @":([\d-]+)/>").Groups[1].Value;
                                             if (!string.IsNullOrWhiteSpace(foundString))
                                             {
                                                 v = Convert.ToInt32(foundString);
                                             }
                                         }
                                     }
-                                    type.GetProperty("v" + slot).SetValue(o, v, null);
+                                    type.GetProperty("v" + slot).SetValue(row, v, null);
                                 }
                                 break;
                             }
@@ -147,7 +147,7 @@ namespace CyvaVel.WcfServer
                                     {
                                         isPublic = currentCi.isPublic.Value;
                                     }
-                                    type.GetProperty("v" + slot).SetValue(o, isPublic, null);
+                                    type.GetProperty("v" + slot).SetValue(row, isPublic, null);
                                 }
                                 break;
                             }
@@ -158,7 +158,7 @@ namespace CyvaVel.WcfServer
                                 {
                                     var v = false;
                                     sb = new StringBuilder();
-                                    sb.AppendFormat(@"<{0}:(true|false)\/>", p.ID);
+                                    sb.AppendFormat(@"<{0}:(true|false)\/>", pattern.ID);
 
                                     var foundString = Regex.Match(currentCi.boolSET, sb.ToString(), RegexOptions.IgnoreCase).Groups[1].Value;
                                     if (foundString.ToLower() == "true")
@@ -173,7 +173,7 @@ namespace CyvaVel.WcfServer
                                         break;
                                     }
 
-                                    type.GetProperty("v" + slot).SetValue(o, v, null);
+                                    type.GetProperty("v" + slot).SetValue(row, v, null);
 
                                 }
                                 break;
@@ -185,7 +185,7 @@ namespace CyvaVel.WcfServer
                                     sb = new StringBuilder();
                                     // The same pattern may appear several times in attachmentSET,
                                     // one ID per tag, and all matches are collected.
-                                    sb.AppendFormat("<{0}:(\\d+)\\/>", p.ID);
+                                    sb.AppendFormat("<{0}:(\\d+)\\/>", pattern.ID);
 
                                     var matches = Regex.Matches(currentCi.attachmentSET, sb.ToString());
                                     var attachmentIds = new List<int>();
@@ -201,7 +201,7 @@ namespace CyvaVel.WcfServer
 
                                     if (attachments.Count > 0)
                                     {
-                                        type.GetProperty("v" + slot).SetValue(o, attachments, null);
+                                        type.GetProperty("v" + slot).SetValue(row, attachments, null);
                                     }
                                 }
 
@@ -212,7 +212,7 @@ namespace CyvaVel.WcfServer
                                 if (!string.IsNullOrWhiteSpace(currentCi.attachmentSET) && canShow && currentCi != null)
                                 {
                                     sb = new StringBuilder();
-                                    sb.AppendFormat("<{0}:(\\d+)\\/>", p.ID);
+                                    sb.AppendFormat("<{0}:(\\d+)\\/>", pattern.ID);
 
                                     var foundString = Regex.Match(currentCi.attachmentSET, sb.ToString()).Groups[1].Value;
                                     if (!string.IsNullOrWhiteSpace(foundString))
@@ -230,7 +230,7 @@ namespace CyvaVel.WcfServer
                                         {
                                             if (!string.IsNullOrWhiteSpace(attachment.Filename))
                                             {
-                                                type.GetProperty("v" + slot).SetValue(o, attachment, null);
+                                                type.GetProperty("v" + slot).SetValue(row, attachment, null);
                                             }
                                         }
 
@@ -246,7 +246,7 @@ namespace CyvaVel.WcfServer
                                     // with no mapping leaves the slot empty.
                                     if (currentCi.parentId != null && mappingIds.ContainsKey(currentCi.parentId.Value))
                                     {
-                                        type.GetProperty("v" + slot).SetValue(o, mappingIds[currentCi.parentId.Value], null);
+                                        type.GetProperty("v" + slot).SetValue(row, mappingIds[currentCi.parentId.Value], null);
                                     }
                                 }
                                 break;
@@ -261,7 +261,7 @@ namespace CyvaVel.WcfServer
                                     {
                                         v = currentCi.workflowId.Value;
                                     }
-                                    type.GetProperty("v" + slot).SetValue(o, v, null);
+                                    type.GetProperty("v" + slot).SetValue(row, v, null);
                                 }
                                 break;
                             }
@@ -269,12 +269,12 @@ namespace CyvaVel.WcfServer
                             {
                                 if (canShow && currentCi != null)
                                 {
-                                    var founds = listCooItemJoins.Where(x => x.baseId == currentCi.ID && x.joinCategoryId == p.categoryId).ToList();
+                                    var founds = listCooItemJoins.Where(x => x.baseId == currentCi.ID && x.joinCategoryId == pattern.categoryId).ToList();
                                     if (founds.Count > 0)
                                     {
                                         // Written as "categoryId_joinId". A join to item 42 in
                                         // category 7 gives "7_42".
-                                        type.GetProperty("v" + slot).SetValue(o, founds[0].joinCategoryId + "_" + founds[0].joinId, null);
+                                        type.GetProperty("v" + slot).SetValue(row, founds[0].joinCategoryId + "_" + founds[0].joinId, null);
                                     }
                                 }
                                 break;
@@ -285,7 +285,7 @@ namespace CyvaVel.WcfServer
                                 {
                                     // Requires indexId to have a value. Reading Value on a null
                                     // indexId throws.
-                                    type.GetProperty("v" + slot).SetValue(o, currentCi.indexId.Value, null);
+                                    type.GetProperty("v" + slot).SetValue(row, currentCi.indexId.Value, null);
                                 }
                                 break;
                             }
@@ -294,7 +294,7 @@ namespace CyvaVel.WcfServer
                                 if (canShow && currentCi != null && !string.IsNullOrWhiteSpace(currentCi.tagSET))
                                 {
                                     sb = new StringBuilder();
-                                    sb.AppendFormat(@"<{0}:([\d,]+)\/>", p.ID);
+                                    sb.AppendFormat(@"<{0}:([\d,]+)\/>", pattern.ID);
 
                                     var foundString = Regex.Match(currentCi.tagSET, sb.ToString()).Groups[1].Value;
                                     List<CooTagNormalDTO> tags = new List<CooTagNormalDTO>();
@@ -308,7 +308,7 @@ namespace CyvaVel.WcfServer
 
                                     // The list is written even when no tags matched, so the slot
                                     // can hold an empty list.
-                                    type.GetProperty("v" + slot).SetValue(o, tags, null);
+                                    type.GetProperty("v" + slot).SetValue(row, tags, null);
                                 }
                                 break;
                             }
@@ -321,15 +321,15 @@ namespace CyvaVel.WcfServer
                                     // also runs when no user is stored. A Guid.Empty ID simply
                                     // finds no user.
                                     Guid? userid = Guid.Empty;
-                                    if (excolumns.Contains(p.ID))
+                                    if (excolumns.Contains(pattern.ID))
                                     {
-                                        userid = (Guid?)currentCi.GetType().GetProperty(dc[p.ID]).GetValue(currentCi, null);
+                                        userid = (Guid?)currentCi.GetType().GetProperty(dc[pattern.ID]).GetValue(currentCi, null);
                                     }
                                     else
                                     {
                                         if (!string.IsNullOrWhiteSpace(currentCi.userSET))
                                         {
-                                            var foundString = Regex.Match(currentCi.userSET, "<" + p.ID + ":([^>]+)/>").Groups[1].Value;
+                                            var foundString = Regex.Match(currentCi.userSET, "<" + pattern.ID + ":([^>]+)/>").Groups[1].Value;
                                             if (!string.IsNullOrWhiteSpace(foundString))
                                             {
                                                 userid = new Guid(foundString);
@@ -348,7 +348,7 @@ namespace CyvaVel.WcfServer
                                         break;
                                     }
 
-                                    type.GetProperty("v" + slot).SetValue(o, user, null);
+                                    type.GetProperty("v" + slot).SetValue(row, user, null);
                                 }
                                 break;
                             }
@@ -358,9 +358,9 @@ namespace CyvaVel.WcfServer
                                 {
                                     decimal? v = null;
 
-                                    if (excolumns.Contains(p.ID))
+                                    if (excolumns.Contains(pattern.ID))
                                     {
-                                        v = (decimal?)currentCi.GetType().GetProperty(dc[p.ID]).GetValue(currentCi, null);
+                                        v = (decimal?)currentCi.GetType().GetProperty(dc[pattern.ID]).GetValue(currentCi, null);
                                     }
                                     else
                                     {
@@ -369,7 +369,7 @@ namespace CyvaVel.WcfServer
                                             // Accepts digits, "." and "-". "<9:-1.5/>" yields -1.5
                                             // via Convert.ToDecimal, which uses the current
                                             // culture.
-                                            var foundString = Regex.Match(currentCi.floatSET, "<" + p.ID + @":([\d\.-]+)/>").Groups[1].Value;
+                                            var foundString = Regex.Match(currentCi.floatSET, "<" + pattern.ID + @":([\d\.-]+)/>").Groups[1].Value;
                                             if (!string.IsNullOrWhiteSpace(foundString))
                                             {
                                                 v = Convert.ToDecimal(foundString);
@@ -382,7 +382,7 @@ namespace CyvaVel.WcfServer
                                     {
                                         break;
                                     }
-                                    type.GetProperty("v" + slot).SetValue(o, v, null);
+                                    type.GetProperty("v" + slot).SetValue(row, v, null);
                                 }
                                 break;
                             }
@@ -392,13 +392,13 @@ namespace CyvaVel.WcfServer
                                 {
 
                                     sb = new StringBuilder();
-                                    sb.AppendFormat(@"<{0}:([^>]+)\/>", p.ID);
+                                    sb.AppendFormat(@"<{0}:([^>]+)\/>", pattern.ID);
 
                                     // Written as the raw captured text. It is an empty string when
                                     // this pattern has no entry.
                                     var v = Regex.Match(currentCi.userGroupSET, sb.ToString()).Groups[1].Value;
 
-                                    type.GetProperty("v" + slot).SetValue(o, v, null);
+                                    type.GetProperty("v" + slot).SetValue(row, v, null);
                                 }
                                 break;
                             }
@@ -408,11 +408,11 @@ namespace CyvaVel.WcfServer
                                 {
 
                                     sb = new StringBuilder();
-                                    sb.AppendFormat(@"<{0}:([^>]+)\/>", p.ID);
+                                    sb.AppendFormat(@"<{0}:([^>]+)\/>", pattern.ID);
 
                                     var v = Regex.Match(currentCi.statGroupSET, sb.ToString()).Groups[1].Value;
 
-                                    type.GetProperty("v" + slot).SetValue(o, v, null);
+                                    type.GetProperty("v" + slot).SetValue(row, v, null);
                                 }
                                 break;
                             }
@@ -424,10 +424,10 @@ namespace CyvaVel.WcfServer
                                     // For joined categories whose view relation is 2 or 4, values
                                     // from all joined items are joined with commas. Joined items
                                     // with an empty stringSET contribute nothing.
-                                    if (p.categoryId != ci.categoryId && listViewJoins.Any(x => x.joinCategoryId == p.categoryId && (x.nRelation == 2 || x.nRelation == 4)))
+                                    if (pattern.categoryId != item.categoryId && listViewJoins.Any(x => x.joinCategoryId == pattern.categoryId && (x.nRelation == 2 || x.nRelation == 4)))
                                     {//resolve on multi join(2-m)
 
-                                        var founds = joinedItems.Where(x => x.Second.baseId == ci.ID && x.Second.joinCategoryId == p.categoryId).ToList();
+                                        var founds = joinedItems.Where(x => x.Second.baseId == item.ID && x.Second.joinCategoryId == pattern.categoryId).ToList();
                                         if (founds.Count > 0)
                                         {
                                             var foundString = string.Empty;
@@ -436,14 +436,14 @@ namespace CyvaVel.WcfServer
 
                                                 if (!string.IsNullOrWhiteSpace(f.First.stringSET))
                                                 {
-                                                    foundString += Regex.Match(f.First.stringSET, "<" + p.ID + @":([^>]+)\/>").Groups[1].Value + ",";
+                                                    foundString += Regex.Match(f.First.stringSET, "<" + pattern.ID + @":([^>]+)\/>").Groups[1].Value + ",";
                                                 }
                                             }
                                             // Trimming removes only leading and trailing commas. A
                                             // joined item without an entry for this pattern still
                                             // leaves an empty element inside, such as "a,,b".
                                             foundString = foundString.Trim(',');
-                                            type.GetProperty("v" + slot).SetValue(o, foundString.UnProtectSpecChar(), null);
+                                            type.GetProperty("v" + slot).SetValue(row, foundString.UnProtectSpecChar(), null);
                                         }
                                         // The multi-join branch always ends here, so the
                                         // single-item lookup below applies only to one-to-one
@@ -454,11 +454,11 @@ namespace CyvaVel.WcfServer
                                     if (!string.IsNullOrWhiteSpace(currentCi.stringSET))
                                     {
                                         sb = new StringBuilder();
-                                        sb.AppendFormat(@"<{0}:([^>]+)\/>", p.ID);
+                                        sb.AppendFormat(@"<{0}:([^>]+)\/>", pattern.ID);
 
                                         var foundString = Regex.Match(currentCi.stringSET, sb.ToString()).Groups[1].Value;
 
-                                        type.GetProperty("v" + slot).SetValue(o, foundString.UnProtectSpecChar(), null);
+                                        type.GetProperty("v" + slot).SetValue(row, foundString.UnProtectSpecChar(), null);
                                     }
                                 }
                                 break;
@@ -468,11 +468,11 @@ namespace CyvaVel.WcfServer
                                 if (!string.IsNullOrWhiteSpace(currentCi.wikiSET) && canShow && currentCi != null)
                                 {
                                     sb = new StringBuilder();
-                                    sb.AppendFormat(@"<{0}:([^>]+)\/>", p.ID);
+                                    sb.AppendFormat(@"<{0}:([^>]+)\/>", pattern.ID);
 
                                     var foundString = Regex.Match(currentCi.wikiSET, sb.ToString()).Groups[1].Value;
 
-                                    type.GetProperty("v" + slot).SetValue(o, foundString.UnProtectSpecChar(), null);
+                                    type.GetProperty("v" + slot).SetValue(row, foundString.UnProtectSpecChar(), null);
                                 }
                                 break;
                             }
@@ -481,9 +481,9 @@ namespace CyvaVel.WcfServer
                                 if (canShow && currentCi != null)
                                 {
                                     DateTime? v = null;
-                                    if (excolumns.Contains(p.ID))
+                                    if (excolumns.Contains(pattern.ID))
                                     {
-                                        v = (DateTime?)currentCi.GetType().GetProperty(dc[p.ID]).GetValue(currentCi, null);
+                                        v = (DateTime?)currentCi.GetType().GetProperty(dc[pattern.ID]).GetValue(currentCi, null);
                                     }
                                     else
                                     {
@@ -491,7 +491,7 @@ namespace CyvaVel.WcfServer
                                         {
                                             // The captured text is parsed by Convert.ToDateTime
                                             // with the current culture.
-                                            var foundString = Regex.Match(currentCi.datetimeSET, "<" + p.ID + ":([^>]+)/>").Groups[1].Value;
+                                            var foundString = Regex.Match(currentCi.datetimeSET, "<" + pattern.ID + ":([^>]+)/>").Groups[1].Value;
                                             if (!string.IsNullOrWhiteSpace(foundString))
                                             {
                                                 v = Convert.ToDateTime(foundString);
@@ -502,25 +502,25 @@ namespace CyvaVel.WcfServer
                                     {
                                         break;
                                     }
-                                    type.GetProperty("v" + slot).SetValue(o, v, null);
+                                    type.GetProperty("v" + slot).SetValue(row, v, null);
 
                                 }
                                 break;
                             }
                         default:
                             // Unknown pattern types explicitly set the slot to null.
-                            type.GetProperty("v" + slot).SetValue(o, null, null);
+                            type.GetProperty("v" + slot).SetValue(row, null, null);
                             break;
                     }
                     slot++;
 
                     // Depth goes into the first slot after the pattern slots. It is rewritten on
                     // every pattern pass with the same value.
-                    type.GetProperty("v" + (slotCount - 3)).SetValue(o, ci.depth, null);
+                    type.GetProperty("v" + (slotCount - 3)).SetValue(row, item.depth, null);
                 }
                 // treeIndex takes the last slot. Slot slotCount - 2 is never written here.
-                type.GetProperty("v" + (slotCount - 1)).SetValue(o, ci.treeIndex, null);
-                rows.Add(o);
+                type.GetProperty("v" + (slotCount - 1)).SetValue(row, item.treeIndex, null);
+                rows.Add(row);
             }
             return rows;
         }
