@@ -79,10 +79,10 @@ namespace CyvaVel.WcfServer
             var itemAuths = SCS.ListCompanyItemAuth(companyId,categoryId);
 
 
-            foreach (var s in itemAuths.Where(an => an.itemSpecial == true).Select(an=>an.entityId).ToList())
+            foreach (var entityId in itemAuths.Where(an => an.itemSpecial == true).Select(an=>an.entityId).ToList())
             {
                 var roles = Grole.ToLower();
-                if (s != null && roles.Split(',').Contains(s.ToString().ToLower()))
+                if (entityId != null && roles.Split(',').Contains(entityId.ToString().ToLower()))
                 {
                     hasItemSpecialRole = true;
                     break;
@@ -100,23 +100,23 @@ namespace CyvaVel.WcfServer
             {
                 var userGroupItemAuthIds = itemAuths.Where(an => an.authModify == true).Select(an => an.parentItemAttrid).ToList();
                 var groupPatterns = allPatterns.Where(an => an.pTypeId == 13 || an.pTypeId == 17 || an.pTypeId == 12 || an.pTypeId == 20).ToList();
-                foreach (var a in groupPatterns)
+                foreach (var pattern in groupPatterns)
                 {
 
-                    if (!listSC.Any(an=>an.patternId==a.ID ))
+                    if (!listSC.Any(an=>an.patternId==pattern.ID ))
                     {
                         SearchCondition sc = new SearchCondition();
                         sc.pTypeId = 19;
                         sc.val1 = "";
-                        sc.patternId = a.ID;
+                        sc.patternId = pattern.ID;
                         listSC.Add(sc);
                     }
                 }
 
-                foreach (var m in groupPatterns)
+                foreach (var pattern in groupPatterns)
                 {
-                    if (userGroupItemAuthIds.Contains(m.ID))
-                        pAuthUserGrupId.Add(m.ID);
+                    if (userGroupItemAuthIds.Contains(pattern.ID))
+                        pAuthUserGrupId.Add(pattern.ID);
                 }
             }
 
@@ -140,10 +140,10 @@ namespace CyvaVel.WcfServer
             {
            
                 var joincategoryids = listviewjoins.Select(an => an.joinCategoryId).Distinct().ToList();
-                foreach (var ct in joincategoryids) 
+                foreach (var joinCategoryId in joincategoryids) 
                 {
-                    strAdd += " union " + JoinCategoryFilter(ct, new List<SearchCondition>());
-                    strDetail += " union " + JoinCategoryFilter(ct, new List<SearchCondition>());
+                    strAdd += " union " + JoinCategoryFilter(joinCategoryId, new List<SearchCondition>());
+                    strDetail += " union " + JoinCategoryFilter(joinCategoryId, new List<SearchCondition>());
                 }
 
 
@@ -829,14 +829,14 @@ namespace CyvaVel.WcfServer
             strSql = strSql + "select * from  [dbo].[Attachment] where companyId=" + companyId + " and  itemId in (select zid from @ids) ";
 
             
-            DataSet ds = DataProvider.GetDataSet(strSql, dbString(), sqlPara.ToArray());
+            DataSet tables = DataProvider.GetDataSet(strSql, dbString(), sqlPara.ToArray());
 
             var page = new DynamicPage();
-            page.itemCount = Convert.ToInt32(ds.Tables[0].Rows[0][0]);
+            page.itemCount = Convert.ToInt32(tables.Tables[0].Rows[0][0]);
             page.StatisticsSTR = string.Empty;
-            for (int i = 1; i < ds.Tables[0].Columns.Count; i++)
+            for (int i = 1; i < tables.Tables[0].Columns.Count; i++)
             {
-                page.StatisticsSTR += ds.Tables[0].Rows[0][i].ToString() + ",";
+                page.StatisticsSTR += tables.Tables[0].Rows[0][i].ToString() + ",";
             }
 
             page.StatisticsSTR = page.StatisticsSTR.Trim(',');
@@ -845,27 +845,27 @@ namespace CyvaVel.WcfServer
             //元素集合
             //主查询
             List<CooItemDTO> mainItems = new List<CooItemDTO>();
-            if (ds.Tables[1].Rows.Count > 0)
+            if (tables.Tables[1].Rows.Count > 0)
             {
-                mainItems = ds.Tables[1].AsEnumerable().Select(DataRowExt.ItemDTO).ToList();
+                mainItems = tables.Tables[1].AsEnumerable().Select(DataRowExt.ItemDTO).ToList();
             }
             //分表查询
             List<CooItemDTO> otherItems = new List<CooItemDTO>();
-            if (ds.Tables[2].Rows.Count > 0)
+            if (tables.Tables[2].Rows.Count > 0)
             {
-                otherItems = ds.Tables[2].AsEnumerable().Select(DataRowExt.ItemDTO).ToList();
+                otherItems = tables.Tables[2].AsEnumerable().Select(DataRowExt.ItemDTO).ToList();
             }
             //联系查询
             List<CooItemJoinDTO> itemJoins = new List<CooItemJoinDTO>();
-            if (ds.Tables[3].Rows.Count > 0)
+            if (tables.Tables[3].Rows.Count > 0)
             {
-                itemJoins = ds.Tables[3].AsEnumerable().Select(DataRowExt.JoinDTO).ToList();
+                itemJoins = tables.Tables[3].AsEnumerable().Select(DataRowExt.JoinDTO).ToList();
             }
             //附件查询
             List<AttachmentDTO> attachments = new List<AttachmentDTO>();
-            if (ds.Tables[4].Rows.Count > 0)
+            if (tables.Tables[4].Rows.Count > 0)
             {
-                attachments = ds.Tables[4].AsEnumerable().Select(DataRowExt.AttaDTO).ToList();
+                attachments = tables.Tables[4].AsEnumerable().Select(DataRowExt.AttaDTO).ToList();
             }
 
 
