@@ -106,22 +106,22 @@ namespace CyvaVel.WcfServer
                 var rootPats = auths.Where(p => p.isLocal).Select(p => p.parentPId).ToList();
                 var topPats = companyPatterns.Where(p => p.parentPId == 0).ToList();
 
-                foreach (var p in topPats)
+                foreach (var pattern in topPats)
                 {
-                    if (!listSC.Any(s => s.patternId == p.ID))
+                    if (!listSC.Any(s => s.patternId == pattern.ID))
                     {
                         // Adds a placeholder condition for each top-level pattern no condition
                         // covers. Its val1 is blank, so it fails the case 19 test below and adds
                         // no filter by itself.
-                        listSC.Add(new SearchCondition() { pTypeId = 19, val1 = "", patternId = p.ID });
+                        listSC.Add(new SearchCondition() { pTypeId = 19, val1 = "", patternId = pattern.ID });
                     }
                 }
                                 
-                foreach (var p in topPats)
+                foreach (var pattern in topPats)
                 {
-                    if (rootPats.Contains(p.ID))
+                    if (rootPats.Contains(pattern.ID))
                     {
-                        groupPatternIds.Add(p.ID);
+                        groupPatternIds.Add(pattern.ID);
                     }
                 }
 
@@ -373,20 +373,20 @@ namespace CyvaVel.WcfServer
             // here and is passed by ref, so helpers can raise it further and later names stay
             // unique. The join and access sections keep counting from where this loop ends.
             int paramIndex = 0;
-            foreach (var q in listSC)
+            foreach (var condition in listSC)
             {
                 paramIndex++;
 
                 // Each case checks that val1 has the shape its type needs before calling
                 // sqlReplace. A condition that fails the check, or a pTypeId with no case, adds no
                 // filter.
-                switch (q.pTypeId)
+                switch (condition.pTypeId)
                 {
                     case 1:
                         //textbox search type
-                        if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()))
+                        if (condition.val1 != null && !string.IsNullOrWhiteSpace(condition.val1.ToString()))
                         {
-                            strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
+                            strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, condition, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                         }
                         break;
                     case 13:
@@ -394,30 +394,30 @@ namespace CyvaVel.WcfServer
                     case 20:
 
                         // Lists of integers, where a value of exactly "0" means no filter.
-                        if (q.val1 != null && !(q.val1.ToString() == "0") && q.val1.ToString().IsSplitInt())
+                        if (condition.val1 != null && !(condition.val1.ToString() == "0") && condition.val1.ToString().IsSplitInt())
                         {
-                            strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
+                            strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, condition, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                         }
                         break;
                     case 12:
 
-                        if (q.val1 != null && q.val1.ToString().IsSplitGuid())
+                        if (condition.val1 != null && condition.val1.ToString().IsSplitGuid())
                         {
-                            strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
+                            strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, condition, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                         }
                         break;
                     // Status condition: the value is bound as an integer parameter and replaces
                     // the default status>0 filter. If several appear, the last one wins.
                     case 15:
-                        parameters.Add(Service.common.MakeParaInt("@_p" + paramIndex, q.val1));
+                        parameters.Add(Service.common.MakeParaInt("@_p" + paramIndex, condition.val1));
                         statusCondition = " aa.status= @_p" + paramIndex;
                         break;
                     case 5:
                     case 7:
                         {
-                            if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()))
+                            if (condition.val1 != null && !string.IsNullOrWhiteSpace(condition.val1.ToString()))
                             {
-                                strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, condition, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                             }
 
                             break;
@@ -427,9 +427,9 @@ namespace CyvaVel.WcfServer
                     case 3:
                         {
 
-                            if (q.val1 != null && q.val1.ToString().IsSplitInt())
+                            if (condition.val1 != null && condition.val1.ToString().IsSplitInt())
                             {
-                                strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, condition, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                             }
                             break;
                         }
@@ -438,9 +438,9 @@ namespace CyvaVel.WcfServer
 
                             // Needs a non-blank list of Guids. The placeholders added for
                             // top-level patterns have a blank val1 and stop here.
-                            if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsSplitGuid())
+                            if (condition.val1 != null && !string.IsNullOrWhiteSpace(condition.val1.ToString()) && condition.val1.ToString().IsSplitGuid())
                             {
-                                strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, condition, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                             }
                             break;
 
@@ -448,23 +448,23 @@ namespace CyvaVel.WcfServer
                     case 4:
                         {
 
-                            if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsDouble())
+                            if (condition.val1 != null && !string.IsNullOrWhiteSpace(condition.val1.ToString()) && condition.val1.ToString().IsDouble())
                             {
-                                strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, condition, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                             }
                             break;
 
                         }
                     case 6:
                         {
-                            if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()))
+                            if (condition.val1 != null && !string.IsNullOrWhiteSpace(condition.val1.ToString()))
                             {
                                 DateTime dt;
                                 // Accepts the value when IsDateTIme approves it or
                                 // DateTime.TryParse can parse it; dt itself is never used.
-                                if (q.val1.ToString().IsDateTIme() || (DateTime.TryParse(q.val1.ToString(), out dt)))
+                                if (condition.val1.ToString().IsDateTIme() || (DateTime.TryParse(condition.val1.ToString(), out dt)))
                                 {
-                                    strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                    strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, condition, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                                 }
                             }
 
@@ -474,11 +474,11 @@ namespace CyvaVel.WcfServer
                     case 16:
                         {
 
-                            if (q.val1 != null || q.orderBy != null)
+                            if (condition.val1 != null || condition.orderBy != null)
                             {
-                                if (q.val1 != null)
+                                if (condition.val1 != null)
                                 {
-                                    strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, q, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                    strWhere = Service.common.sqlReplace(indexedPatternIds, indexMap, strWhere, condition, joinCategoryId, formatQuery, ref parameters, ref paramIndex);
                                 }
                             }
 
@@ -489,26 +489,26 @@ namespace CyvaVel.WcfServer
                     // and val2 "15,2", it adds aa.parentId = MappingId(8, categoryId), aa.rootId =
                     // MappingId(15, categoryId) and isnull(aa.depth,0) <=2.
                     case 18:
-                        if (q.val1 != null || q.val2 != null)
+                        if (condition.val1 != null || condition.val2 != null)
                         {
-                            if (q.val1 != null && q.val1.ToString().IsInt())
+                            if (condition.val1 != null && condition.val1.ToString().IsInt())
                             {
-                                strWhere = Service.common.sqlReplace(strWhere, q, " aa.parentId = " + MappingId(Convert.ToInt32(q.val1), categoryId), formatQuery);
+                                strWhere = Service.common.sqlReplace(strWhere, condition, " aa.parentId = " + MappingId(Convert.ToInt32(condition.val1), categoryId), formatQuery);
                             }
 
-                            if (q.val2 != null)
+                            if (condition.val2 != null)
                             {
-                                var treeParts = q.val2.ToString().Split(',');
+                                var treeParts = condition.val2.ToString().Split(',');
                                 // A root of 0 or less is ignored. The depth text is checked with
                                 // IsInt before it is written into the SQL.
                                 if (treeParts.Length > 0 && treeParts[0].IsInt() && Convert.ToInt32(treeParts[0]) > 0)
                                 {
-                                    strWhere = Service.common.sqlReplace(strWhere, q, " aa.rootId = " + MappingId(Convert.ToInt32(treeParts[0]), categoryId), formatQuery);
+                                    strWhere = Service.common.sqlReplace(strWhere, condition, " aa.rootId = " + MappingId(Convert.ToInt32(treeParts[0]), categoryId), formatQuery);
                                 }
 
                                 if (treeParts.Length > 1 && treeParts[1].IsInt() )
                                 {
-                                    strWhere = Service.common.sqlReplace(strWhere, q, " isnull(aa.depth,0) <=" + treeParts[1].ToString(), formatQuery);
+                                    strWhere = Service.common.sqlReplace(strWhere, condition, " isnull(aa.depth,0) <=" + treeParts[1].ToString(), formatQuery);
                                 }
                             }
 
@@ -550,32 +550,32 @@ namespace CyvaVel.WcfServer
 
                     // Handles the conditions for this category only. paramIndex keeps rising, so their
                     // parameter names follow the base-table ones.
-                    foreach (var q in otherSCs)
+                    foreach (var condition in otherSCs)
                     {
                         paramIndex++;
-                        switch (q.pTypeId)
+                        switch (condition.pTypeId)
                         {
                             case 1:
                                 //textbox search type
-                                if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()))
+                                if (condition.val1 != null && !string.IsNullOrWhiteSpace(condition.val1.ToString()))
                                 {
-                                    strWhere = Service.common.sqlReplace2(joinIndexedPatternIds, joinIndexMap, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                    strWhere = Service.common.sqlReplace2(joinIndexedPatternIds, joinIndexMap, strWhere, condition, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
                                 }
                                 break;
                             case 13:
                             case 17:
                             case 20:
 
-                                if (q.val1 != null && !(q.val1.ToString() == "0") && q.val1.ToString().IsSplitInt())
+                                if (condition.val1 != null && !(condition.val1.ToString() == "0") && condition.val1.ToString().IsSplitInt())
                                 {
-                                    strWhere = Service.common.sqlReplace2(joinIndexedPatternIds, joinIndexMap, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                    strWhere = Service.common.sqlReplace2(joinIndexedPatternIds, joinIndexMap, strWhere, condition, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
                                 }
                                 break;
                             case 12:
 
-                                if (q.val1 != null && q.val1.ToString().IsGuid())
+                                if (condition.val1 != null && condition.val1.ToString().IsGuid())
                                 {
-                                    strWhere = Service.common.sqlReplace2(joinIndexedPatternIds, joinIndexMap, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                    strWhere = Service.common.sqlReplace2(joinIndexedPatternIds, joinIndexMap, strWhere, condition, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
                                 }
                                 break;
                             case 15:
@@ -586,9 +586,9 @@ namespace CyvaVel.WcfServer
                             case 5:
                             case 7:
                                 {
-                                    if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()))
+                                    if (condition.val1 != null && !string.IsNullOrWhiteSpace(condition.val1.ToString()))
                                     {
-                                        strWhere = Service.common.sqlReplace2(joinIndexedPatternIds, joinIndexMap, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                        strWhere = Service.common.sqlReplace2(joinIndexedPatternIds, joinIndexMap, strWhere, condition, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
                                     }
 
                                     break;
@@ -598,18 +598,18 @@ namespace CyvaVel.WcfServer
                             case 3:
                                 {
 
-                                    if (q.val1 != null && q.val1.ToString().IsInt())
+                                    if (condition.val1 != null && condition.val1.ToString().IsInt())
                                     {
-                                        strWhere = Service.common.sqlReplace2(joinIndexedPatternIds, joinIndexMap, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                        strWhere = Service.common.sqlReplace2(joinIndexedPatternIds, joinIndexMap, strWhere, condition, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
                                     }
                                     break;
                                 }
                             case 19:
                                 {
 
-                                    if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsSplitGuid())
+                                    if (condition.val1 != null && !string.IsNullOrWhiteSpace(condition.val1.ToString()) && condition.val1.ToString().IsSplitGuid())
                                     {
-                                        strWhere = Service.common.sqlReplace2(joinIndexedPatternIds, joinIndexMap, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                        strWhere = Service.common.sqlReplace2(joinIndexedPatternIds, joinIndexMap, strWhere, condition, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
                                     }
                                     break;
 
@@ -617,18 +617,18 @@ namespace CyvaVel.WcfServer
                             case 4:
                                 {
 
-                                    if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsDouble())
+                                    if (condition.val1 != null && !string.IsNullOrWhiteSpace(condition.val1.ToString()) && condition.val1.ToString().IsDouble())
                                     {
-                                        strWhere = Service.common.sqlReplace2(joinIndexedPatternIds, joinIndexMap, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                        strWhere = Service.common.sqlReplace2(joinIndexedPatternIds, joinIndexMap, strWhere, condition, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
                                     }
                                     break;
 
                                 }
                             case 6:
                                 {
-                                    if (q.val1 != null && !string.IsNullOrWhiteSpace(q.val1.ToString()) && q.val1.ToString().IsDateTIme())
+                                    if (condition.val1 != null && !string.IsNullOrWhiteSpace(condition.val1.ToString()) && condition.val1.ToString().IsDateTIme())
                                     {
-                                        strWhere = Service.common.sqlReplace2(joinIndexedPatternIds, joinIndexMap, strWhere, q, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
+                                        strWhere = Service.common.sqlReplace2(joinIndexedPatternIds, joinIndexMap, strWhere, condition, otherCategoryId, formatQuery, ref parameters, ref paramIndex);
                                     }
 
                                     break;
@@ -753,7 +753,7 @@ namespace CyvaVel.WcfServer
             //execute summary sql
 
 
-            var ds = DataProvider.GetDataSet(sqlStr, dbString(), parameters.ToArray());
+            var tables = DataProvider.GetDataSet(sqlStr, dbString(), parameters.ToArray());
 
             // Company users, used to turn a grouped user id into a cUser object.
             var companyUsers = ServerCore.SCS.ListCompanyUsers(companyId);
@@ -767,10 +767,10 @@ namespace CyvaVel.WcfServer
             var result = new List<String>();
 
             // Each row becomes one new instance, filled in lgc order and serialized to one string.
-            for (int j = 0; j < ds.Tables[0].Rows.Count; j++)
+            for (int j = 0; j < tables.Tables[0].Rows.Count; j++)
             {
                 object instance = Activator.CreateInstance(type);
-                var row = ds.Tables[0].Rows[j];
+                var row = tables.Tables[0].Rows[j];
 
                 string columnName = string.Empty;
                 int columnCount = 0;
