@@ -111,13 +111,13 @@ namespace CyvaVel.WcfServer
                             {
                                 if (currentCi != null && canShow)
                                 {
-                                    int? v = null;
+                                    int? value = null;
                                     // Patterns listed in excolumns are read from a DTO property
                                     // whose name dc holds for that pattern ID, so dc must contain
                                     // every such ID.
                                     if (excolumns.Contains(pattern.ID))
                                     {
-                                        v = (int?)currentCi.GetType().GetProperty(dc[pattern.ID]).GetValue(currentCi, null);
+                                        value = (int?)currentCi.GetType().GetProperty(dc[pattern.ID]).GetValue(currentCi, null);
                                     }
                                     else
                                     {
@@ -130,11 +130,11 @@ namespace CyvaVel.WcfServer
                                             var foundString = Regex.Match(currentCi.intSET, "<" + pattern.ID + @":([\d-]+)/>").Groups[1].Value;
                                             if (!string.IsNullOrWhiteSpace(foundString))
                                             {
-                                                v = Convert.ToInt32(foundString);
+                                                value = Convert.ToInt32(foundString);
                                             }
                                         }
                                     }
-                                    type.GetProperty("v" + slot).SetValue(row, v, null);
+                                    type.GetProperty("v" + slot).SetValue(row, value, null);
                                 }
                                 break;
                             }
@@ -156,24 +156,24 @@ namespace CyvaVel.WcfServer
                                 // The match ignores case, so "<4:TRUE/>" also counts as true.
                                 if (canShow && !string.IsNullOrWhiteSpace(currentCi.boolSET) && currentCi != null)
                                 {
-                                    var v = false;
+                                    var value = false;
                                     sb = new StringBuilder();
                                     sb.AppendFormat(@"<{0}:(true|false)\/>", pattern.ID);
 
                                     var foundString = Regex.Match(currentCi.boolSET, sb.ToString(), RegexOptions.IgnoreCase).Groups[1].Value;
                                     if (foundString.ToLower() == "true")
                                     {
-                                        v = true;
+                                        value = true;
                                     }
 
 
                                     // False is never written, so the slot keeps its default.
-                                    if (!v)
+                                    if (!value)
                                     {
                                         break;
                                     }
 
-                                    type.GetProperty("v" + slot).SetValue(row, v, null);
+                                    type.GetProperty("v" + slot).SetValue(row, value, null);
 
                                 }
                                 break;
@@ -256,12 +256,12 @@ namespace CyvaVel.WcfServer
                                 if (canShow && currentCi != null)
                                 {
                                     // A missing workflow is written as 0, not left null.
-                                    int v = 0;
+                                    int value = 0;
                                     if (currentCi.workflowId != null)
                                     {
-                                        v = currentCi.workflowId.Value;
+                                        value = currentCi.workflowId.Value;
                                     }
-                                    type.GetProperty("v" + slot).SetValue(row, v, null);
+                                    type.GetProperty("v" + slot).SetValue(row, value, null);
                                 }
                                 break;
                             }
@@ -356,11 +356,11 @@ namespace CyvaVel.WcfServer
                             {
                                 if (canShow && currentCi != null)
                                 {
-                                    decimal? v = null;
+                                    decimal? value = null;
 
                                     if (excolumns.Contains(pattern.ID))
                                     {
-                                        v = (decimal?)currentCi.GetType().GetProperty(dc[pattern.ID]).GetValue(currentCi, null);
+                                        value = (decimal?)currentCi.GetType().GetProperty(dc[pattern.ID]).GetValue(currentCi, null);
                                     }
                                     else
                                     {
@@ -372,17 +372,17 @@ namespace CyvaVel.WcfServer
                                             var foundString = Regex.Match(currentCi.floatSET, "<" + pattern.ID + @":([\d\.-]+)/>").Groups[1].Value;
                                             if (!string.IsNullOrWhiteSpace(foundString))
                                             {
-                                                v = Convert.ToDecimal(foundString);
+                                                value = Convert.ToDecimal(foundString);
                                             }
                                         }
                                     }
                                     // A missing value is not written, so the slot keeps its
                                     // default.
-                                    if (!v.HasValue)
+                                    if (!value.HasValue)
                                     {
                                         break;
                                     }
-                                    type.GetProperty("v" + slot).SetValue(row, v, null);
+                                    type.GetProperty("v" + slot).SetValue(row, value, null);
                                 }
                                 break;
                             }
@@ -396,9 +396,9 @@ namespace CyvaVel.WcfServer
 
                                     // Written as the raw captured text. It is an empty string when
                                     // this pattern has no entry.
-                                    var v = Regex.Match(currentCi.userGroupSET, sb.ToString()).Groups[1].Value;
+                                    var value = Regex.Match(currentCi.userGroupSET, sb.ToString()).Groups[1].Value;
 
-                                    type.GetProperty("v" + slot).SetValue(row, v, null);
+                                    type.GetProperty("v" + slot).SetValue(row, value, null);
                                 }
                                 break;
                             }
@@ -410,9 +410,9 @@ namespace CyvaVel.WcfServer
                                     sb = new StringBuilder();
                                     sb.AppendFormat(@"<{0}:([^>]+)\/>", pattern.ID);
 
-                                    var v = Regex.Match(currentCi.statGroupSET, sb.ToString()).Groups[1].Value;
+                                    var value = Regex.Match(currentCi.statGroupSET, sb.ToString()).Groups[1].Value;
 
-                                    type.GetProperty("v" + slot).SetValue(row, v, null);
+                                    type.GetProperty("v" + slot).SetValue(row, value, null);
                                 }
                                 break;
                             }
@@ -431,12 +431,12 @@ namespace CyvaVel.WcfServer
                                         if (founds.Count > 0)
                                         {
                                             var foundString = string.Empty;
-                                            foreach (var f in founds)
+                                            foreach (var found in founds)
                                             {
 
-                                                if (!string.IsNullOrWhiteSpace(f.First.stringSET))
+                                                if (!string.IsNullOrWhiteSpace(found.First.stringSET))
                                                 {
-                                                    foundString += Regex.Match(f.First.stringSET, "<" + pattern.ID + @":([^>]+)\/>").Groups[1].Value + ",";
+                                                    foundString += Regex.Match(found.First.stringSET, "<" + pattern.ID + @":([^>]+)\/>").Groups[1].Value + ",";
                                                 }
                                             }
                                             // Trimming removes only leading and trailing commas. A
@@ -480,10 +480,10 @@ namespace CyvaVel.WcfServer
                             {
                                 if (canShow && currentCi != null)
                                 {
-                                    DateTime? v = null;
+                                    DateTime? value = null;
                                     if (excolumns.Contains(pattern.ID))
                                     {
-                                        v = (DateTime?)currentCi.GetType().GetProperty(dc[pattern.ID]).GetValue(currentCi, null);
+                                        value = (DateTime?)currentCi.GetType().GetProperty(dc[pattern.ID]).GetValue(currentCi, null);
                                     }
                                     else
                                     {
@@ -494,15 +494,15 @@ namespace CyvaVel.WcfServer
                                             var foundString = Regex.Match(currentCi.datetimeSET, "<" + pattern.ID + ":([^>]+)/>").Groups[1].Value;
                                             if (!string.IsNullOrWhiteSpace(foundString))
                                             {
-                                                v = Convert.ToDateTime(foundString);
+                                                value = Convert.ToDateTime(foundString);
                                             }
                                         }
                                     }
-                                    if (!v.HasValue)
+                                    if (!value.HasValue)
                                     {
                                         break;
                                     }
-                                    type.GetProperty("v" + slot).SetValue(row, v, null);
+                                    type.GetProperty("v" + slot).SetValue(row, value, null);
 
                                 }
                                 break;
