@@ -585,9 +585,9 @@ namespace CyvaVel.WcfServer
                 
                 var jids = otherCategoryPatterns.Where(an=>an.otherCategoryId>0 ).Select(an=> an.otherCategoryId.Value).Distinct().ToList();
 
-                foreach (var j in jids)
+                foreach (var joinedCategoryId in jids)
                 {
-                    var otherIndexMap = SCS.IndexColumnMapping(companyId,j);
+                    var otherIndexMap = SCS.IndexColumnMapping(companyId,joinedCategoryId);
                     var otherIndexedPatternIds = otherIndexMap.Keys.ToList();
 
                     if (!strJoins.Contains("jjj")) strJoins += " inner join  [dbo].[CooItemJoin] jjj on aa.ID= jjj.baseId ";
@@ -595,11 +595,11 @@ namespace CyvaVel.WcfServer
                
 
 
-                    var otherConditions = otherCategoryPatterns.Where(an => an.otherCategoryId == j).Select(an => new SearchCondition() { pTypeId = an.sc.pTypeId, patternId = an.sc.patternId,val1 = an.sc.val1, val2 = an.sc.val2, operation = an.sc.operation }).ToList();
+                    var otherConditions = otherCategoryPatterns.Where(an => an.otherCategoryId == joinedCategoryId).Select(an => new SearchCondition() { pTypeId = an.sc.pTypeId, patternId = an.sc.patternId,val1 = an.sc.val1, val2 = an.sc.val2, operation = an.sc.operation }).ToList();
 
 
 
-                    strJoins = strJoins  + "inner join   [dbo].[CooItem] a" + j.ToString() + " on jjj.joinId =  a" + j.ToString() + ".ID ";
+                    strJoins = strJoins  + "inner join   [dbo].[CooItem] a" + joinedCategoryId.ToString() + " on jjj.joinId =  a" + joinedCategoryId.ToString() + ".ID ";
 
                     foreach (var sc in otherConditions)
                     {
@@ -611,7 +611,7 @@ namespace CyvaVel.WcfServer
 
                                 if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()))
                                 {
-                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexedPatternIds, otherIndexMap, strWhere, sc, j, formatQuery, ref sqlPara, ref paramIndex);
+                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexedPatternIds, otherIndexMap, strWhere, sc, joinedCategoryId, formatQuery, ref sqlPara, ref paramIndex);
                                 }
                                 break;
 
@@ -620,7 +620,7 @@ namespace CyvaVel.WcfServer
                                 //邮箱
                                 if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()))
                                 {
-                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexedPatternIds, otherIndexMap, strWhere, sc, j, formatQuery, ref sqlPara, ref paramIndex);
+                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexedPatternIds, otherIndexMap, strWhere, sc, joinedCategoryId, formatQuery, ref sqlPara, ref paramIndex);
                                 }
                                 break;
                             case 13:
@@ -629,19 +629,19 @@ namespace CyvaVel.WcfServer
                                 //用户组,内容组
                                 if (sc.val1 != null && sc.val1.ToString() != "0" && CyvaVel.Core.StringExtensions.IsSplitInt(sc.val1.ToString()))
                                 {
-                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexedPatternIds, otherIndexMap, strWhere, sc, j, formatQuery, ref sqlPara, ref paramIndex); ;
+                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexedPatternIds, otherIndexMap, strWhere, sc, joinedCategoryId, formatQuery, ref sqlPara, ref paramIndex); ;
                                 }
                                 break;
                             case 12:
                                 //用户
                                 if (sc.val1 != null && CyvaVel.Core.StringExtensions.IsGuid(sc.val1.ToString()))
                                 {
-                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexedPatternIds, otherIndexMap, strWhere, sc, j, formatQuery, ref sqlPara, ref paramIndex);
+                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexedPatternIds, otherIndexMap, strWhere, sc, joinedCategoryId, formatQuery, ref sqlPara, ref paramIndex);
                                 }
                                 break;
                             case 15:
 
-                                    strWhere += " and a" + j + ".status >0 ";
+                                    strWhere += " and a" + joinedCategoryId + ".status >0 ";
                                 
 
                                 break;
@@ -651,21 +651,21 @@ namespace CyvaVel.WcfServer
                                 //整数
                                 if (sc.val1 != null && CyvaVel.Core.StringExtensions.IsInt(sc.val1.ToString()))
                                 {
-                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexedPatternIds, otherIndexMap, strWhere, sc, j, formatQuery, ref sqlPara, ref paramIndex);
+                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexedPatternIds, otherIndexMap, strWhere, sc, joinedCategoryId, formatQuery, ref sqlPara, ref paramIndex);
                                 }
                                 break;
                             case 19:
                                 // guid
                                 if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()) && CyvaVel.Core.StringExtensions.IsSplitGuid(sc.val1.ToString()))
                                 {
-                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexedPatternIds, otherIndexMap, strWhere, sc, j, formatQuery, ref sqlPara, ref paramIndex);
+                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexedPatternIds, otherIndexMap, strWhere, sc, joinedCategoryId, formatQuery, ref sqlPara, ref paramIndex);
                                 }
                                 break;
                             case 4:
                                 //浮点数
                                 if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()) && CyvaVel.Core.StringExtensions.IsDouble(sc.val1.ToString()))
                                 {
-                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexedPatternIds, otherIndexMap, strWhere, sc, j, formatQuery , ref sqlPara, ref paramIndex);
+                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexedPatternIds, otherIndexMap, strWhere, sc, joinedCategoryId, formatQuery , ref sqlPara, ref paramIndex);
                                 }
 
                                 break;
@@ -674,7 +674,7 @@ namespace CyvaVel.WcfServer
                                 // 日期
                                 if (sc.val1 != null && !string.IsNullOrWhiteSpace(sc.val1.ToString()) && CyvaVel.Core.StringExtensions.IsDateTIme(sc.val1.ToString()))
                                 {
-                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexedPatternIds, otherIndexMap, strWhere, sc, j, formatQuery , ref sqlPara, ref paramIndex);
+                                    strWhere = ServerCore.Service.common.sqlReplace2(otherIndexedPatternIds, otherIndexMap, strWhere, sc, joinedCategoryId, formatQuery , ref sqlPara, ref paramIndex);
                                 }
 
                                 break;
