@@ -231,14 +231,14 @@ namespace CyvaVel.WcfServer
                         int tagId = 0;
                         if (newTags.Count == 0)
                         {
-                            var ct = new CooTagNormal();
-                            ct.companyId = companyId;
-                            ct.categoryId = cateId;
-                            ct.tagCount = 0;
-                            ct.tagName = ctnd.tagName;
-                            ctx.CooTagNormals.Add(ct);
+                            var newTag = new CooTagNormal();
+                            newTag.companyId = companyId;
+                            newTag.categoryId = cateId;
+                            newTag.tagCount = 0;
+                            newTag.tagName = ctnd.tagName;
+                            ctx.CooTagNormals.Add(newTag);
                             ctx.SaveChanges();//這裡面就開始給他動態值了
-                            tagId = ct.ID;
+                            tagId = newTag.ID;
 
                             // The tag cache is refreshed immediately so the new tag can be
                             // resolved by its ID.
@@ -586,15 +586,15 @@ namespace CyvaVel.WcfServer
             notLogInt.Add((int)PageTypeType.tag);
             // Text values are restored to their unprotected form only for the log. The stored SET
             // strings were saved earlier and keep the protected form.
-            foreach (ItemValuePair ii in a.list)
+            foreach (ItemValuePair pair in a.list)
             {
-                switch (ii.ptyeId)
+                switch (pair.ptyeId)
                 {
                     case (int)PageTypeType.txt:
                     case (int)PageTypeType.wikiTxt:
-                        if (ii.value != null)
+                        if (pair.value != null)
                         {
-                            ii.value = StringExtensions.UnProtectSpecChar(ii.value.ToString());
+                            pair.value = StringExtensions.UnProtectSpecChar(pair.value.ToString());
                         }
                         break;
                     default:
