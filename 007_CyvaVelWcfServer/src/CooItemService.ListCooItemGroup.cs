@@ -774,14 +774,14 @@ namespace CyvaVel.WcfServer
 
                 string columnName = string.Empty;
                 int columnCount = 0;
-                foreach (var f in lgc)
+                foreach (var groupCondition in lgc)
                 {
                     // columnName is rebuilt only for entries with a pattern; case 0 reads _count
                     // and needs none.
-                    if(f.patternId>0)
-                    columnName = "a" + tableAliases[f.patternId] + "_" + asTableDict[f.patternId];
+                    if(groupCondition.patternId>0)
+                    columnName = "a" + tableAliases[groupCondition.patternId] + "_" + asTableDict[groupCondition.patternId];
 
-                    switch (f.pTypeId)
+                    switch (groupCondition.pTypeId)
                     {
                         case 0:
                             // columnCount, not the pattern, picks the property: the first entry
