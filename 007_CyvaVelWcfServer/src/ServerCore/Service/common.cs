@@ -437,9 +437,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                         // MakeParaInt receives the raw string items.
                                         string[] items = sc.val1.ToString().Split(',');
                                         string inList = string.Empty;
-                                        foreach (string s in items)
+                                        foreach (string item in items)
                                         {
-                                            parameters.Add(MakeParaInt("@_p"+paramIndex, s));
+                                            parameters.Add(MakeParaInt("@_p"+paramIndex, item));
                                             inList = inList + " @_p"+paramIndex+",";
                                             paramIndex = paramIndex + 1;
                                         }
@@ -700,12 +700,12 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     {
                                         string[] items = sc.val1.ToString().Split(',');
                                         string inList = string.Empty;
-                                        foreach (string s in items)
+                                        foreach (string item in items)
                                         {
                                             // new Guid throws FormatException for any item that is
                                             // not a GUID, including an empty item from a trailing
                                             // comma.
-                                            parameters.Add(MakeParaGuid("@_p"+paramIndex,    new Guid( s)));
+                                            parameters.Add(MakeParaGuid("@_p"+paramIndex,    new Guid( item)));
                                             inList = inList + " @_p"+paramIndex+",";
                                             paramIndex = paramIndex + 1;
                                         }
@@ -894,9 +894,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
 
                             string[] items = sc.val1.ToString().Split(',');
                             string inList = string.Empty;
-                            foreach (string s in items)
+                            foreach (string item in items)
                             {
-                                parameters.Add(MakeParaInt("@_p" + paramIndex, s));
+                                parameters.Add(MakeParaInt("@_p" + paramIndex, item));
                                 inList = inList + " @_p" + paramIndex + ",";
                                 paramIndex = paramIndex + 1;
                             }
@@ -1058,9 +1058,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     {
                                         string[] items = sc.val1.ToString().Split(',');
                                         string inList = string.Empty;
-                                        foreach (string s in items)
+                                        foreach (string item in items)
                                         {
-                                            parameters.Add(MakeParaInt("@_p"+paramIndex, s));
+                                            parameters.Add(MakeParaInt("@_p"+paramIndex, item));
                                             inList = inList + " @_p"+paramIndex+",";
                                             paramIndex = paramIndex + 1;
                                         }
@@ -1317,9 +1317,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     {
                                         string[] items = sc.val1.ToString().Split(',');
                                         string inList = string.Empty;
-                                        foreach (string s in items)
+                                        foreach (string item in items)
                                         {
-                                            parameters.Add(MakeParaGuid("@_p"+paramIndex, new Guid(s)));
+                                            parameters.Add(MakeParaGuid("@_p"+paramIndex, new Guid(item)));
                                             inList = inList + " @_p"+paramIndex+",";
                                             paramIndex = paramIndex + 1;
                                         }
@@ -1500,9 +1500,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
 
                             string[] items = sc.val1.ToString().Split(',');
                             string inList = string.Empty;
-                            foreach (string s in items)
+                            foreach (string item in items)
                             {
-                                parameters.Add(MakeParaInt("@_p" + paramIndex , s));
+                                parameters.Add(MakeParaInt("@_p" + paramIndex , item));
                                 inList = inList + " @_p" + paramIndex + ",";
                                 paramIndex = paramIndex + 1;
                             }
@@ -1662,9 +1662,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
 
                                         string[] items = sc.val1.ToString().Split(',');
                                         string inList = string.Empty;
-                                        foreach (string s in items)
+                                        foreach (string item in items)
                                         {
-                                            parameters.Add(MakeParaInt("@_p"+paramIndex, s));
+                                            parameters.Add(MakeParaInt("@_p"+paramIndex, item));
                                             inList = inList + " @_p"+paramIndex+",";
                                             paramIndex = paramIndex + 1;
                                         }
@@ -1917,9 +1917,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
 
                                         string[] items = sc.val1.ToString().Split(',');
                                         string inList = string.Empty;
-                                        foreach (string s in items)
+                                        foreach (string item in items)
                                         {
-                                            parameters.Add(MakeParaGuid("@_p"+paramIndex, new Guid(s)));
+                                            parameters.Add(MakeParaGuid("@_p"+paramIndex, new Guid(item)));
                                             inList = inList + " @_p"+paramIndex+",";
                                             paramIndex = paramIndex + 1;
                                         }
@@ -2092,9 +2092,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
 
                             string[] items = sc.val1.ToString().Split(',');
                             string inList = string.Empty;
-                            foreach (string s in items)
+                            foreach (string item in items)
                             {
-                                parameters.Add(MakeParaInt("@_p" + paramIndex, s));
+                                parameters.Add(MakeParaInt("@_p" + paramIndex, item));
                                 inList = inList + " @_p" + paramIndex + ",";
                                 paramIndex = paramIndex + 1;
                             }
