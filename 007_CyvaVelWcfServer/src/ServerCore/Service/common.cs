@@ -331,7 +331,7 @@ namespace CyvaVel.WcfServer.ServerCore.Service
         {
 
             string categoryId = pat.categoryId.ToString();
-            StringBuilder sb = new StringBuilder();
+            StringBuilder tagPattern = new StringBuilder();
             string result = string.Empty;
           
             switch (sc.pTypeId)
@@ -339,13 +339,13 @@ namespace CyvaVel.WcfServer.ServerCore.Service
               
                 case EnumPatternType.SelectType://选择 
                     {
-                        sb = new StringBuilder();
+                        tagPattern = new StringBuilder();
                         // SET columns store entries as <patternId:value/>. For patternId 12 and
                         // value 3 the pattern is "%<12:3/>%", a LIKE match for that exact entry.
-                        sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
+                        tagPattern.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
                         // Added before the operation switch, so operations that yield "1=1" still
                         // leave @_p{paramIndex} in the list, unused.
-                        parameters.Add(MakePara2( "@_p" +paramIndex,sb.ToString() ));
+                        parameters.Add(MakePara2( "@_p" +paramIndex,tagPattern.ToString() ));
                         if (!formatEnable)
                             return whereSTR + " and  a" + categoryId + ".boolSET like @_p"+paramIndex + " ";
                    
@@ -523,9 +523,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                     // A list "3,5" becomes the regex <12:(3|5)\/> for patternId
                                     // 12, tested by the database regex function.
                                     string alternatives = sc.val1.ToString().Replace(",", "|");
-                                    sb = new StringBuilder();
-                                    sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, alternatives);
-                                    parameters.Add(MakePara2("@_p" + paramIndex, sb.ToString ()));
+                                    tagPattern = new StringBuilder();
+                                    tagPattern.AppendFormat(@"<{0}:({1})\/>", sc.patternId, alternatives);
+                                    parameters.Add(MakePara2("@_p" + paramIndex, tagPattern.ToString ()));
                                     if (!formatEnable)
                                         return whereSTR + " and   [dbo].[ufn_RegExIsMatch](a" + categoryId + ".intSET,@_p" + paramIndex + " ,1) = 1 ";
                             
@@ -745,9 +745,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                 {
                                     parameters.RemoveAll(x => x.ParameterName == "@_p"+valueIndex);
                                     string alternatives = sc.val1.ToString().Replace(",", "|");
-                                    sb = new StringBuilder();
-                                    sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, alternatives);
-                                    parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
+                                    tagPattern = new StringBuilder();
+                                    tagPattern.AppendFormat(@"<{0}:({1})\/>", sc.patternId, alternatives);
+                                    parameters.Add(MakePara2("@_p"+paramIndex, tagPattern.ToString()));
                                     if (!formatEnable)
                                         return whereSTR + " and   [dbo].[ufn_RegExIsMatch](" + setColumn + ",@_p" + paramIndex + " ,1) = 1 ";
 
@@ -765,7 +765,7 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                 case EnumPatternType.StringType://字符串
                 case EnumPatternType.WikiType://超链接
                     {
-                        sb = new StringBuilder();
+                        tagPattern = new StringBuilder();
                         string column = string.Empty;
                         switch (sc.pTypeId)
                         {
@@ -783,8 +783,8 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         {
                             case 1:
                                 {
-                                    sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
-                                    parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
+                                    tagPattern.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
+                                    parameters.Add(MakePara2("@_p"+paramIndex, tagPattern.ToString()));
                                     if (!formatEnable)
                                         return whereSTR + " and " + column + " like @_p"+paramIndex+" ";
 
@@ -795,12 +795,12 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                 {
                                     // Operation 6 matches the value anywhere inside the entry, for
                                     // example "%<12:%abc%/>%".
-                                    sb.AppendFormat(@"%<{0}:%{1}%/>%", sc.patternId, sc.val1);
+                                    tagPattern.AppendFormat(@"%<{0}:%{1}%/>%", sc.patternId, sc.val1);
                                     StringBuilder sb2 = new StringBuilder();
                                     // The second, negated pattern excludes rows where the value is
                                     // matched only across the boundary of two adjacent entries.
                                     sb2.AppendFormat(@"%<{0}:%><%{1}%/>%", sc.patternId, sc.val1);
-                                    parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
+                                    parameters.Add(MakePara2("@_p"+paramIndex, tagPattern.ToString()));
                                     // This branch uses two names, @_p{paramIndex-1} and @_p{paramIndex}, so paramIndex is
                                     // advanced here and ends on the second name.
                                     paramIndex = paramIndex + 1;
@@ -910,11 +910,11 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                     }
                 case EnumPatternType.UserGroup://小组
                     {
-                        sb = new StringBuilder();
+                        tagPattern = new StringBuilder();
                         // Matches val1 anywhere inside the group entry. val1 is placed raw into
                         // the regex, so its metacharacters stay active.
-                        sb.AppendFormat(@"<{0}:.*{1}.*/>", sc.patternId, sc.val1);
-                        parameters.Add(MakePara2("@_p" + paramIndex, sb.ToString()));
+                        tagPattern.AppendFormat(@"<{0}:.*{1}.*/>", sc.patternId, sc.val1);
+                        parameters.Add(MakePara2("@_p" + paramIndex, tagPattern.ToString()));
                         if (!formatEnable)
                             return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + categoryId + ".userGroupSET,@_p"+paramIndex+", 1)=1";
 
@@ -923,11 +923,11 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                     }
                 case EnumPatternType.AutoNumber://自动编号
                     {
-                        sb = new StringBuilder();
+                        tagPattern = new StringBuilder();
                         // Matches val1 as one element of a comma-separated number list inside the
                         // entry, for example 5 within <12:3,5,9/>.
-                        sb.AppendFormat(@"<{0}:(\d+,)*?{1}(,\d+)*?/>", sc.patternId, sc.val1);
-                        parameters.Add(MakePara2("@_p" + paramIndex, sb.ToString()));
+                        tagPattern.AppendFormat(@"<{0}:(\d+,)*?{1}(,\d+)*?/>", sc.patternId, sc.val1);
+                        parameters.Add(MakePara2("@_p" + paramIndex, tagPattern.ToString()));
                         if (!formatEnable)
                             return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + categoryId + ".statGroupSET,@_p"+paramIndex+", 1)=1";
 
@@ -947,9 +947,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                     }
                 case EnumPatternType.LikeType://模糊类型
                     {
-                        sb = new StringBuilder();
-                        sb.AppendFormat(@"<{0}:(\d+,)*?{1}(,\d+)*?/>", sc.patternId, sc.val1);
-                        parameters.Add(MakePara2("@_p" + paramIndex, sb.ToString()));
+                        tagPattern = new StringBuilder();
+                        tagPattern.AppendFormat(@"<{0}:(\d+,)*?{1}(,\d+)*?/>", sc.patternId, sc.val1);
+                        parameters.Add(MakePara2("@_p" + paramIndex, tagPattern.ToString()));
                         if (!formatEnable)
                             return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + categoryId +".tagSET,@_p"+paramIndex+", 1)=1";
 
@@ -976,16 +976,16 @@ namespace CyvaVel.WcfServer.ServerCore.Service
         /// <returns>替换后字符串</returns>
         public static string sqlReplace(List<int> extColumns, Dictionary<int, string> dc, string whereSTR, SearchCondition sc, int aliasNo, bool formatEnable,  ref  List<SqlParameter> parameters, ref int paramIndex)
         {
-            StringBuilder sb = new StringBuilder();
+            StringBuilder tagPattern = new StringBuilder();
             string result = string.Empty;
             switch (sc.pTypeId)
             {
               
                 case EnumPatternType.SelectType://选择 
                     {
-                        sb = new StringBuilder();
-                        sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
-                        parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
+                        tagPattern = new StringBuilder();
+                        tagPattern.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
+                        parameters.Add(MakePara2("@_p"+paramIndex, tagPattern.ToString()));
                         if (!formatEnable)
                             return whereSTR+" and  aa.boolSET like @_p"+paramIndex + " ";
 
@@ -1139,9 +1139,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                 {
                                     parameters.RemoveAll(x => x.ParameterName == "@_p" + valueIndex);
                                     string alternatives = sc.val1.ToString().Replace(",", "|");
-                                    sb = new StringBuilder();
-                                    sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, alternatives);
-                                    parameters.Add(MakePara2("@_p" + paramIndex, sb.ToString()));
+                                    tagPattern = new StringBuilder();
+                                    tagPattern.AppendFormat(@"<{0}:({1})\/>", sc.patternId, alternatives);
+                                    parameters.Add(MakePara2("@_p" + paramIndex, tagPattern.ToString()));
                                     if (!formatEnable)
                                         return whereSTR + " and   [dbo].[ufn_RegExIsMatch](aa.intSET,@_p" + paramIndex + " ,1) = 1 ";
 
@@ -1360,9 +1360,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                 {
                                     parameters.RemoveAll(x => x.ParameterName == "@_p"+valueIndex);
                                     string alternatives = sc.val1.ToString().Replace(",", "|");
-                                    sb = new StringBuilder();
-                                    sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, alternatives);
-                                    parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
+                                    tagPattern = new StringBuilder();
+                                    tagPattern.AppendFormat(@"<{0}:({1})\/>", sc.patternId, alternatives);
+                                    parameters.Add(MakePara2("@_p"+paramIndex, tagPattern.ToString()));
                                     if (!formatEnable)
                                         return whereSTR + " and   [dbo].[ufn_RegExIsMatch](" + setColumn + ",@_p" + paramIndex + " ,1) = 1 ";
 
@@ -1380,7 +1380,7 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                 case EnumPatternType.StringType://字符串
                 case EnumPatternType.WikiType://超链接
                     {
-                        sb = new StringBuilder();
+                        tagPattern = new StringBuilder();
                         string column = string.Empty;
                         switch (sc.pTypeId)
                         {
@@ -1400,8 +1400,8 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                 {
                                   
                         
-                                    sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
-                                    parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
+                                    tagPattern.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
+                                    parameters.Add(MakePara2("@_p"+paramIndex, tagPattern.ToString()));
                                     if (!formatEnable)
                                         return whereSTR+" and "+column+ " like @_p"+paramIndex+" ";
 
@@ -1412,8 +1412,8 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                 {
                                     // Unlike sqlReplace3, operation 6 here uses only the positive
                                     // LIKE pattern and does not advance paramIndex.
-                                    sb.AppendFormat(@"%<{0}:%{1}%/>%", sc.patternId, sc.val1);
-                                    parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
+                                    tagPattern.AppendFormat(@"%<{0}:%{1}%/>%", sc.patternId, sc.val1);
+                                    parameters.Add(MakePara2("@_p"+paramIndex, tagPattern.ToString()));
                                     if (!formatEnable)
                                         return whereSTR +" and "+column+" like @_p" + paramIndex + " ";
 
@@ -1515,9 +1515,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                     }
                 case EnumPatternType.UserGroup://小组
                     {
-                        sb = new StringBuilder();
-                        sb.AppendFormat(@"<{0}:.*{1}.*/>", sc.patternId, sc.val1);
-                        parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
+                        tagPattern = new StringBuilder();
+                        tagPattern.AppendFormat(@"<{0}:.*{1}.*/>", sc.patternId, sc.val1);
+                        parameters.Add(MakePara2("@_p"+paramIndex, tagPattern.ToString()));
                         if (!formatEnable)
                             return whereSTR + " and [dbo].[ufn_RegExIsMatch](aa.userGroupSET,@_p"+paramIndex+", 1)=1";
                         result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](aa.userGroupSET,@_p" + paramIndex + ", 1)=1 ");
@@ -1525,9 +1525,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                     }
                 case EnumPatternType.AutoNumber://自动编号
                     {
-                        sb = new StringBuilder();
-                        sb.AppendFormat(@"<{0}:(\d+,)*?{1}(,\d+)*?/>", sc.patternId, sc.val1);
-                        parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
+                        tagPattern = new StringBuilder();
+                        tagPattern.AppendFormat(@"<{0}:(\d+,)*?{1}(,\d+)*?/>", sc.patternId, sc.val1);
+                        parameters.Add(MakePara2("@_p"+paramIndex, tagPattern.ToString()));
                         if (!formatEnable)
                             return whereSTR + " and [dbo].[ufn_RegExIsMatch](aa.statGroupSET,@_p"+paramIndex+", 1)=1";
 
@@ -1546,9 +1546,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                     }
                 case EnumPatternType.LikeType://模糊
                     {
-                        // sb is reused without being reset; it is empty on entry to this branch.
-                        sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
-                        parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
+                        // tagPattern is reused without being reset; it is empty on entry to this branch.
+                        tagPattern.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
+                        parameters.Add(MakePara2("@_p"+paramIndex, tagPattern.ToString()));
                         if (!formatEnable)
                             return whereSTR + " and aa.tagSET like @_p"+paramIndex+"";
 
@@ -1573,7 +1573,7 @@ namespace CyvaVel.WcfServer.ServerCore.Service
         /// <returns>替换后字符串</returns>
         public static string sqlReplace2(List<int> extColumns, Dictionary<int, string> dc, string whereSTR, SearchCondition sc, int categoryId, bool formatEnable, ref List<SqlParameter> parameters, ref int paramIndex)
         {
-            StringBuilder sb = new StringBuilder();
+            StringBuilder tagPattern = new StringBuilder();
             string result = string.Empty;
 
             switch (sc.pTypeId)
@@ -1582,9 +1582,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                 case EnumPatternType.SelectType://选择  
                     {
 
-                        sb = new StringBuilder();
-                        sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
-                        parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
+                        tagPattern = new StringBuilder();
+                        tagPattern.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
+                        parameters.Add(MakePara2("@_p"+paramIndex, tagPattern.ToString()));
                         if (!formatEnable)
                             return whereSTR + " and  a"+categoryId+".boolSET like @_p"+paramIndex +"";
 
@@ -1740,9 +1740,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                 {
                                     parameters.RemoveAll(x => x.ParameterName == "@_p" + valueIndex);
                                     string alternatives = sc.val1.ToString().Replace(",", "|");
-                                    sb = new StringBuilder();
-                                    sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, alternatives);
-                                    parameters.Add(MakePara2("@_p" + paramIndex, sb.ToString()));
+                                    tagPattern = new StringBuilder();
+                                    tagPattern.AppendFormat(@"<{0}:({1})\/>", sc.patternId, alternatives);
+                                    parameters.Add(MakePara2("@_p" + paramIndex, tagPattern.ToString()));
                                     if (!formatEnable)
                                         return whereSTR + " and   [dbo].[ufn_RegExIsMatch](a" + categoryId + ".intSET,@_p" + paramIndex + " ,1) = 1 ";
 
@@ -1958,9 +1958,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                 {
                                     parameters.RemoveAll(x => x.ParameterName == "@_p"+valueIndex);
                                     string alternatives = sc.val1.ToString().Replace(",", "|");
-                                    sb = new StringBuilder();
-                                    sb.AppendFormat(@"<{0}:({1})\/>", sc.patternId, alternatives);
-                                    parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
+                                    tagPattern = new StringBuilder();
+                                    tagPattern.AppendFormat(@"<{0}:({1})\/>", sc.patternId, alternatives);
+                                    parameters.Add(MakePara2("@_p"+paramIndex, tagPattern.ToString()));
                                     if (!formatEnable)
                                         return whereSTR + " and   [dbo].[ufn_RegExIsMatch](" + setColumn + ",@_p" + paramIndex + " ,1) = 1 ";
 
@@ -1978,7 +1978,7 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                 case EnumPatternType.StringType://字符串
                 case EnumPatternType.WikiType://超链接
                     {
-                        sb = new StringBuilder();
+                        tagPattern = new StringBuilder();
                         string column = string.Empty;
                         switch (sc.pTypeId)
                         {
@@ -1996,8 +1996,8 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                         {
                             case 1:
                                 {
-                                    sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
-                                    parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
+                                    tagPattern.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
+                                    parameters.Add(MakePara2("@_p"+paramIndex, tagPattern.ToString()));
                                     if (!formatEnable)
                                         return whereSTR + " and " + column + " like @_p" + paramIndex + " ";
 
@@ -2006,8 +2006,8 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                                 }
                             case 6:
                                 {
-                                    sb.AppendFormat(@"%<{0}:%{1}%/>%", sc.patternId, sc.val1);
-                                    parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
+                                    tagPattern.AppendFormat(@"%<{0}:%{1}%/>%", sc.patternId, sc.val1);
+                                    parameters.Add(MakePara2("@_p"+paramIndex, tagPattern.ToString()));
                                     if (!formatEnable)
                                         return whereSTR + " and " + column + " like @_p" + paramIndex + " ";
 
@@ -2108,9 +2108,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
 
                 case   EnumPatternType.UserGroup://小组
                     {
-                        sb = new StringBuilder();
-                        sb.AppendFormat(@"<{0}:.*{1}.*/>", sc.patternId, sc.val1);
-                        parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
+                        tagPattern = new StringBuilder();
+                        tagPattern.AppendFormat(@"<{0}:.*{1}.*/>", sc.patternId, sc.val1);
+                        parameters.Add(MakePara2("@_p"+paramIndex, tagPattern.ToString()));
                         if (!formatEnable)
                             return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + categoryId + ".userGroupSET,@_p"+paramIndex+", 1)=1";
                         result = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + categoryId + ".userGroupSET,@_p" + paramIndex + ", 1)=1 ");
@@ -2118,9 +2118,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
                     }
                 case    EnumPatternType.AutoNumber://自动编号
                     {
-                        sb = new StringBuilder();
-                        sb.AppendFormat(@"<{0}:(\d+,)*?{1}(,\d+)*?/>", sc.patternId, sc.val1);
-                        parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
+                        tagPattern = new StringBuilder();
+                        tagPattern.AppendFormat(@"<{0}:(\d+,)*?{1}(,\d+)*?/>", sc.patternId, sc.val1);
+                        parameters.Add(MakePara2("@_p"+paramIndex, tagPattern.ToString()));
                         if (!formatEnable)
                             return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + categoryId + ".statGroupSET,@_p"+paramIndex+", 1)=1";
 
@@ -2141,9 +2141,9 @@ namespace CyvaVel.WcfServer.ServerCore.Service
              
                 case   EnumPatternType.LikeType://模糊类型
                     {
-                        sb = new StringBuilder();
-                        sb.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
-                        parameters.Add(MakePara2("@_p"+paramIndex, sb.ToString()));
+                        tagPattern = new StringBuilder();
+                        tagPattern.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
+                        parameters.Add(MakePara2("@_p"+paramIndex, tagPattern.ToString()));
                         if (!formatEnable)
                             return whereSTR + " and a" + categoryId + ".tagSET like @_p"+paramIndex+"" ;
 
