@@ -40,7 +40,7 @@ namespace CyvaVel.WcfServer
             //filter Pattern Permisison
             var allowedPatterns = SCS.allowedPatterns(listPatterns, companyId, Guser);
 
-            var sb = new StringBuilder();
+            var tagPattern = new StringBuilder();
 
             // Pairs each joined item with every join record whose joinId equals its ID, so a join
             // can later be found by baseId and joinCategoryId.
@@ -157,10 +157,10 @@ namespace CyvaVel.WcfServer
                                 if (canShow && !string.IsNullOrWhiteSpace(currentCi.boolSET) && currentCi != null)
                                 {
                                     var value = false;
-                                    sb = new StringBuilder();
-                                    sb.AppendFormat(@"<{0}:(true|false)\/>", pattern.ID);
+                                    tagPattern = new StringBuilder();
+                                    tagPattern.AppendFormat(@"<{0}:(true|false)\/>", pattern.ID);
 
-                                    var foundString = Regex.Match(currentCi.boolSET, sb.ToString(), RegexOptions.IgnoreCase).Groups[1].Value;
+                                    var foundString = Regex.Match(currentCi.boolSET, tagPattern.ToString(), RegexOptions.IgnoreCase).Groups[1].Value;
                                     if (foundString.ToLower() == "true")
                                     {
                                         value = true;
@@ -182,12 +182,12 @@ namespace CyvaVel.WcfServer
                             {
                                 if (!string.IsNullOrWhiteSpace(currentCi.attachmentSET) && canShow && currentCi != null)
                                 {
-                                    sb = new StringBuilder();
+                                    tagPattern = new StringBuilder();
                                     // The same pattern may appear several times in attachmentSET,
                                     // one ID per tag, and all matches are collected.
-                                    sb.AppendFormat("<{0}:(\\d+)\\/>", pattern.ID);
+                                    tagPattern.AppendFormat("<{0}:(\\d+)\\/>", pattern.ID);
 
-                                    var matches = Regex.Matches(currentCi.attachmentSET, sb.ToString());
+                                    var matches = Regex.Matches(currentCi.attachmentSET, tagPattern.ToString());
                                     var attachmentIds = new List<int>();
                                     for (int i = 0; i < matches.Count; i++)
                                     {
@@ -211,10 +211,10 @@ namespace CyvaVel.WcfServer
                             {
                                 if (!string.IsNullOrWhiteSpace(currentCi.attachmentSET) && canShow && currentCi != null)
                                 {
-                                    sb = new StringBuilder();
-                                    sb.AppendFormat("<{0}:(\\d+)\\/>", pattern.ID);
+                                    tagPattern = new StringBuilder();
+                                    tagPattern.AppendFormat("<{0}:(\\d+)\\/>", pattern.ID);
 
-                                    var foundString = Regex.Match(currentCi.attachmentSET, sb.ToString()).Groups[1].Value;
+                                    var foundString = Regex.Match(currentCi.attachmentSET, tagPattern.ToString()).Groups[1].Value;
                                     if (!string.IsNullOrWhiteSpace(foundString))
                                     {
                                         // If the listed ID is absent from listAttachments, attachment
@@ -293,10 +293,10 @@ namespace CyvaVel.WcfServer
                             {
                                 if (canShow && currentCi != null && !string.IsNullOrWhiteSpace(currentCi.tagSET))
                                 {
-                                    sb = new StringBuilder();
-                                    sb.AppendFormat(@"<{0}:([\d,]+)\/>", pattern.ID);
+                                    tagPattern = new StringBuilder();
+                                    tagPattern.AppendFormat(@"<{0}:([\d,]+)\/>", pattern.ID);
 
-                                    var foundString = Regex.Match(currentCi.tagSET, sb.ToString()).Groups[1].Value;
+                                    var foundString = Regex.Match(currentCi.tagSET, tagPattern.ToString()).Groups[1].Value;
                                     List<CooTagNormalDTO> tags = new List<CooTagNormalDTO>();
                                     if (!string.IsNullOrWhiteSpace(foundString))
                                     {
@@ -391,12 +391,12 @@ namespace CyvaVel.WcfServer
                                 if (canShow && currentCi != null && !string.IsNullOrWhiteSpace(currentCi.userGroupSET))
                                 {
 
-                                    sb = new StringBuilder();
-                                    sb.AppendFormat(@"<{0}:([^>]+)\/>", pattern.ID);
+                                    tagPattern = new StringBuilder();
+                                    tagPattern.AppendFormat(@"<{0}:([^>]+)\/>", pattern.ID);
 
                                     // Written as the raw captured text. It is an empty string when
                                     // this pattern has no entry.
-                                    var value = Regex.Match(currentCi.userGroupSET, sb.ToString()).Groups[1].Value;
+                                    var value = Regex.Match(currentCi.userGroupSET, tagPattern.ToString()).Groups[1].Value;
 
                                     type.GetProperty("v" + slot).SetValue(row, value, null);
                                 }
@@ -407,10 +407,10 @@ namespace CyvaVel.WcfServer
                                 if (canShow && currentCi != null && !string.IsNullOrWhiteSpace(currentCi.statGroupSET))
                                 {
 
-                                    sb = new StringBuilder();
-                                    sb.AppendFormat(@"<{0}:([^>]+)\/>", pattern.ID);
+                                    tagPattern = new StringBuilder();
+                                    tagPattern.AppendFormat(@"<{0}:([^>]+)\/>", pattern.ID);
 
-                                    var value = Regex.Match(currentCi.statGroupSET, sb.ToString()).Groups[1].Value;
+                                    var value = Regex.Match(currentCi.statGroupSET, tagPattern.ToString()).Groups[1].Value;
 
                                     type.GetProperty("v" + slot).SetValue(row, value, null);
                                 }
@@ -453,10 +453,10 @@ namespace CyvaVel.WcfServer
 
                                     if (!string.IsNullOrWhiteSpace(currentCi.stringSET))
                                     {
-                                        sb = new StringBuilder();
-                                        sb.AppendFormat(@"<{0}:([^>]+)\/>", pattern.ID);
+                                        tagPattern = new StringBuilder();
+                                        tagPattern.AppendFormat(@"<{0}:([^>]+)\/>", pattern.ID);
 
-                                        var foundString = Regex.Match(currentCi.stringSET, sb.ToString()).Groups[1].Value;
+                                        var foundString = Regex.Match(currentCi.stringSET, tagPattern.ToString()).Groups[1].Value;
 
                                         type.GetProperty("v" + slot).SetValue(row, foundString.UnProtectSpecChar(), null);
                                     }
@@ -467,10 +467,10 @@ namespace CyvaVel.WcfServer
                             {
                                 if (!string.IsNullOrWhiteSpace(currentCi.wikiSET) && canShow && currentCi != null)
                                 {
-                                    sb = new StringBuilder();
-                                    sb.AppendFormat(@"<{0}:([^>]+)\/>", pattern.ID);
+                                    tagPattern = new StringBuilder();
+                                    tagPattern.AppendFormat(@"<{0}:([^>]+)\/>", pattern.ID);
 
-                                    var foundString = Regex.Match(currentCi.wikiSET, sb.ToString()).Groups[1].Value;
+                                    var foundString = Regex.Match(currentCi.wikiSET, tagPattern.ToString()).Groups[1].Value;
 
                                     type.GetProperty("v" + slot).SetValue(row, foundString.UnProtectSpecChar(), null);
                                 }
