@@ -55,26 +55,26 @@ namespace CyvaVel.WcfServer
             }
             int parameterNumber = 0;
             List<ItemValuePair> lTxt;
-            StringBuilder sb;
+            StringBuilder tag;
             if (a.list.Any(x => x.ptyeId == (int)PageTypeType.txt))
             {
                 lTxt = a.list.Where(x => x.ptyeId == (int)PageTypeType.txt).ToList();
-                sb = new StringBuilder();
+                tag = new StringBuilder();
                 for (int j = 0; j < lTxt.Count; j++)
                 {
                     // Values are protected before they go between "<id:" and "/>", so a value
                     // containing ">" cannot end the tag early. A null value writes an empty tag
                     // rather than removing it.
                     string leftStr = lTxt[j].value != null ? lTxt[j].value.ToString().ProtectSpecChar() : string.Empty;
-                    sb = new StringBuilder();
-                    sb.AppendFormat("<{0}:{1}/>", lTxt[j].patternId, leftStr);
+                    tag = new StringBuilder();
+                    tag.AppendFormat("<{0}:{1}/>", lTxt[j].patternId, leftStr);
                     // Replaces only the first "<patternId:...>" tag in stringSET, or appends one
                     // at the end when none exists. The lookbehind blocks every match after an
                     // earlier tag for the same id, and keeps "$" from matching when a tag is
                     // already present. Example: "<5:a/><7:b/>" with patternId 5 and value x
                     // becomes "<5:x/><7:b/>". With patternId 9 it becomes "<5:a/><7:b/><9:x/>".
                     // The same pattern is used for every *SET string below.
-                    target.stringSET = Regex.Replace(target.stringSET, @"(?<!<" + lTxt[j].patternId + @":[^>]*/>.*)(<" + lTxt[j].patternId + @":[^>]*/>|$)", sb.ToString(), RegexOptions.IgnoreCase);
+                    target.stringSET = Regex.Replace(target.stringSET, @"(?<!<" + lTxt[j].patternId + @":[^>]*/>.*)(<" + lTxt[j].patternId + @":[^>]*/>|$)", tag.ToString(), RegexOptions.IgnoreCase);
 
                 }
             }
