@@ -503,17 +503,17 @@ namespace CyvaVel.WcfServer
                 if (!string.IsNullOrEmpty(joinMulti.joinId) && joinMulti.joinId.IsInt() && Convert.ToInt32(joinMulti.joinId) <= 0)
                 {
                     parameterNumber++;
-                    var p1 = parameterNumber;
+                    var itemParamNumber = parameterNumber;
                     parameterNumber++;
-                    var p2 = parameterNumber;
-                    paras.Add(new SqlParameter("@_p" + p1, target.ID));
-                    paras.Add(new SqlParameter("@_p" + p2, joinMulti.joinCategoryId.Value));
+                    var categoryParamNumber = parameterNumber;
+                    paras.Add(new SqlParameter("@_p" + itemParamNumber, target.ID));
+                    paras.Add(new SqlParameter("@_p" + categoryParamNumber, joinMulti.joinCategoryId.Value));
 
                     sql +=
                         @"    
-                             Delete from [dbo].[CooItemJoin]  where baseId = @_p" + p1 + " and  joinCategoryId = @_p" + p2 + " and companyId=" + companyId + @"
+                             Delete from [dbo].[CooItemJoin]  where baseId = @_p" + itemParamNumber + " and  joinCategoryId = @_p" + categoryParamNumber + " and companyId=" + companyId + @"
                            
-                              Delete from [dbo].[CooItemJoin]  where joinId = @_p" + p1 + " and  baseCategoryId = @_p" + p2 + @" and companyId=" + companyId + "";
+                              Delete from [dbo].[CooItemJoin]  where joinId = @_p" + itemParamNumber + " and  baseCategoryId = @_p" + categoryParamNumber + @" and companyId=" + companyId + "";
 
                 }
                 else if (!string.IsNullOrEmpty(joinMulti.joinId) && joinMulti.joinId.IsSplitInt())
