@@ -44,14 +44,14 @@ namespace MIDALOR.COM.BIZHelper
             // or Serialize throws a SerializationException.
             using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
             {
-                System.Runtime.Serialization.Formatters.Binary.BinaryFormatter f = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-                f.Serialize(ms, obj);
+                System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                formatter.Serialize(ms, obj);
                 // Rewinds the stream after writing, because Deserialize reads from the current
                 // position, which would otherwise be the end of the data.
                 ms.Position = 0;
                 // The object read back has the same runtime type that was written, so the cast to
                 // T holds.
-                return (T)f.Deserialize(ms);
+                return (T)formatter.Deserialize(ms);
             }
         }
         #region 创建参数函数
@@ -230,21 +230,21 @@ namespace MIDALOR.COM.BIZHelper
                 return false;
             }
 
-            string patstr = string.Empty;
+            string fieldPattern = string.Empty;
             foreach (var item in listpats)
             {
                 // Adds one alternative per pattern with escaped square brackets. For eNames qty
                 // and price the string becomes "\[qty\]|\[price\]|". The eName text goes in
                 // unescaped, so any regex metacharacter inside a name keeps its regex meaning.
-                patstr +="\\["+item.eName+"\\]|";
+                fieldPattern +="\\["+item.eName+"\\]|";
             }
             // Trims the trailing | left by the loop and wraps the alternatives in a group, giving
             // "(\[qty\]|\[price\])" for the example above.
-            patstr="("+patstr.Trim(new char[]{'|'})+")";
+            fieldPattern="("+fieldPattern.Trim(new char[]{'|'})+")";
             // Deletes every listed field reference, so "sum([qty])*2" becomes "sum()*2" before the
             // whitelist test. A bracketed name that is not among the patterns stays in the text
             // and then fails, because [ and ] are not in the whitelist.
-            string test = Regex.Replace(s, patstr, "");
+            string remainder = Regex.Replace(s, fieldPattern, "");
 
             // The whitelist is case-insensitive and its tokens repeat freely, so "sum()*2" passes
             // as sum, (, ), * and the number 2. A column reference like a12.data passes as one
@@ -253,7 +253,7 @@ namespace MIDALOR.COM.BIZHelper
             // A failed match returns false. This includes the case where the expression held
             // nothing but field references: "[qty]" is reduced to an empty string, and the +
             // quantifier needs at least one token.
-            if (!reg.IsMatch(test)) {
+            if (!reg.IsMatch(remainder)) {
                 return false;
             
             }
@@ -280,8 +280,8 @@ namespace MIDALOR.COM.BIZHelper
             // appended to whereSTR after " and " and the method returns at once. Example: whereSTR
             // "[1] {1} and [2] {2}", findex 2, pTypeId 3, operation 3, val1 "10" and rep
             // "t.amount" give "[1] {1} and t.amount > 10".
-            var s = string.Empty;
-            // A pTypeId with no case below leaves s empty, so the method returns an empty string
+            var sql = string.Empty;
+            // A pTypeId with no case below leaves sql empty, so the method returns an empty string
             // rather than whereSTR.
             switch (sc.pTypeId)
             {
@@ -303,16 +303,16 @@ namespace MIDALOR.COM.BIZHelper
                             // least one white space is required, and not "[7] {12}". Regex.Replace
                             // replaces every match, so a placeholder repeated in the template is
                             // filled each time.
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= 1"); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= 1"); break;
                         case 4:
                             // Operation 4 turns into rep < 1, so for a 0/1 flag it selects the
                             // rows where the flag is 0.
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "< 1"); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "< 1"); break;
                         default:
                             // Any code other than 1 or 4 turns the placeholder into 1=1. That
                             // condition is always true and keeps the surrounding and/or expression
                             // valid.
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                     }
                     break;
                 //分类，MutilTag，
@@ -327,9 +327,9 @@ namespace MIDALOR.COM.BIZHelper
                     switch (sc.operation)
                     {
                         case 1:
-                        case 5: s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= 1"); break;
-                        case 4: s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "< 1"); break;
-                        default: s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                        case 5: sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= 1"); break;
+                        case 4: sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "< 1"); break;
+                        default: sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                     }
                     break;
                 //原有属性部分用户，UserGroup
@@ -344,8 +344,8 @@ namespace MIDALOR.COM.BIZHelper
                     switch (sc.operation)
                     {
                         case 1:
-                        case 6: s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= 1"); break;
-                        default: s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                        case 6: sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= 1"); break;
+                        default: sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                     }
                     break;
                 //Int，decimal，datetime，objectIndex
@@ -365,32 +365,32 @@ namespace MIDALOR.COM.BIZHelper
                                 // " and t.amount =   10".
                                 return whereSTR + " and " + rep + " =   " + sqlValue(sc.val1);
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= " + sqlValue(sc.val1)); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= " + sqlValue(sc.val1)); break;
                         case 2:
                             if (!formatEnable)
                             {
                                 return whereSTR + " and " + rep + " <   " + sqlValue(sc.val1);
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " < " + sqlValue(sc.val1)); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " < " + sqlValue(sc.val1)); break;
                         case 3:
                             if (!formatEnable)
                             {
                                 return whereSTR + " and " + rep + " >   " + sqlValue(sc.val1);
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " > " + sqlValue(sc.val1)); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " > " + sqlValue(sc.val1)); break;
                         // In this method code 7 produces <= and code 8 produces >=.
                         case 7:
                             if (!formatEnable)
                             {
                                 return whereSTR + " and " + rep + " <=   " + sqlValue(sc.val1);
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " <= " + sqlValue(sc.val1)); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " <= " + sqlValue(sc.val1)); break;
                         case 8:
                             if (!formatEnable)
                             {
                                 return whereSTR + " and " + rep + " >=   " + sqlValue(sc.val1);
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " >= " + sqlValue(sc.val1)); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " >= " + sqlValue(sc.val1)); break;
                         // Operation 5 builds an in-list through sqlValueList. For example, val1
                         // "1,2,3" gives "rep in (1,2,3)" and "1,x" gives "rep in (1,'x')".
                         case 5:
@@ -405,15 +405,15 @@ namespace MIDALOR.COM.BIZHelper
                             // the placeholder into 1=1.
                             if ((sc.val1.ToString().Contains(",") || sc.val1.ToString().IsInt()) && sc.pTypeId == 16)
                             {
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " in (" + sqlValueList(sc.val1) + ")"); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " in (" + sqlValueList(sc.val1) + ")"); break;
                             }
                             else
                             {
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                             }
                         default:
                             // Operation codes without a branch here, such as 4 or 0, become 1=1.
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                     }
                     break;
                 //MultiUser,fileType
@@ -423,7 +423,7 @@ namespace MIDALOR.COM.BIZHelper
                     {
                         return whereSTR + " and " + rep + " = 1 ";
                     }
-                    s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= 1"); break;
+                    sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + "= 1"); break;
                 //flowIndex，index
                 case 13:
                 case 18:
@@ -431,7 +431,7 @@ namespace MIDALOR.COM.BIZHelper
                     {
                         return whereSTR + " and " + rep;
                     }
-                    s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep);
+                    sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep);
                     break;
                 // Type 17 always tests rep for equality with val1 rendered by sqlValue, whatever
                 // the operation code.
@@ -440,10 +440,10 @@ namespace MIDALOR.COM.BIZHelper
                     {
                         return whereSTR + " and " + rep + " = " + sqlValue(sc.val1);
                     }
-                    s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " = " + sqlValue(sc.val1));
+                    sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", rep + " = " + sqlValue(sc.val1));
                     break;
             }
-            return s;
+            return sql;
         }
         /// <summary>
         /// 基础分类模式使用
@@ -464,16 +464,13 @@ namespace MIDALOR.COM.BIZHelper
             // replace mode they give the same text as 1 to 8, because the template supplies the
             // connector.
             var catId = pat.categoryId.ToString();
-            var s = string.Empty;
-            StringBuilder sqlB = new StringBuilder();
+            var sql = string.Empty;
             var paramNames = string.Empty;
-            // A pTypeId with no case below leaves s empty, and the method returns an empty string.
+            // A pTypeId with no case below leaves sql empty, and the method returns an empty string.
             switch (sc.pTypeId)
             {
                 //bool
                 case 1:
-                    sqlB = new StringBuilder();
-                    sqlB.AppendFormat("%<{0}:{1}/>%", sc.patternId, sc.val1);
                     // The bool value travels as a Bit parameter named @_p<u>, added before the
                     // operation is examined.
                     parameters.Add(common.MakeParaBool("@_p" + u, sc.val1));
@@ -497,24 +494,24 @@ namespace MIDALOR.COM.BIZHelper
                     switch (sc.operation)
                     {
                         case 1:
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " = @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " = @_p" + u + " "); break;
                         case 4:
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " <> @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " <> @_p" + u + " "); break;
                         default:
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
 
                     }
                     break;
                 //是否为公共查询
                 case 21:
-                    // Public-query flag. flag becomes 1 only when val1's text is "true" in any
+                    // Public-query flag. isPublicValue becomes 1 only when val1's text is "true" in any
                     // letter case; anything else, such as "1" or "yes", gives 0.
-                    var flag = 0;
+                    var isPublicValue = 0;
                     if (sc.val1.ToString().ToLower() == "true")
                     {
-                        flag = 1;
+                        isPublicValue = 1;
                     }
-                    // Append mode does not use flag. Operation 4 selects rows whose isPublic is
+                    // Append mode does not use isPublicValue. Operation 4 selects rows whose isPublic is
                     // not 1, treating NULL as 0, and every other operation selects isPublic = 1.
                     if (!formatEnable)
                     {
@@ -527,9 +524,9 @@ namespace MIDALOR.COM.BIZHelper
                             return whereSTR + " and  CyvaVel_" + catId + ".isPublic = 1 ";
                         }
                     }
-                    // Replace mode writes flag into the SQL as a literal 0 or 1 and ignores the
+                    // Replace mode writes isPublicValue into the SQL as a literal 0 or 1 and ignores the
                     // operation code.
-                    s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".isPublic = " + flag); break;
+                    sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".isPublic = " + isPublicValue); break;
                 //分类，分组
                 case 2:
                 case 3:
@@ -549,7 +546,7 @@ namespace MIDALOR.COM.BIZHelper
                             {
                                 return whereSTR + " and CyvaVel_" + catId + ".c" + sc.patternId + "  is null ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  is null "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  is null "); break;
                         case 1:
                             if (!formatEnable)
                             {
@@ -557,40 +554,40 @@ namespace MIDALOR.COM.BIZHelper
                                 // @_p<u> ".
                                 return whereSTR + " and CyvaVel_" + catId + ".c" + sc.patternId + "  = @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  = @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  = @_p" + u + " "); break;
                         case 2:
                             if (!formatEnable)
                             {
                                 return whereSTR + " and CyvaVel_" + catId + ".c" + sc.patternId + " < @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " < @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " < @_p" + u + " "); break;
 
                         case 3:
                             if (!formatEnable)
                             {
                                 return whereSTR + " and CyvaVel_" + catId + ".c" + sc.patternId + " > @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " > @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " > @_p" + u + " "); break;
 
                         case 4:
                             if (!formatEnable)
                             {
                                 return whereSTR + " and CyvaVel_" + catId + ".c" + sc.patternId + " <> @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " <> @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " <> @_p" + u + " "); break;
 
                         case 7:
                             if (!formatEnable)
                             {
                                 return whereSTR + " and CyvaVel_" + catId + ".c" + sc.patternId + " >= @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " >= @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " >= @_p" + u + " "); break;
                         case 8:
                             if (!formatEnable)
                             {
                                 return whereSTR + " and  CyvaVel_" + catId + ".c" + sc.patternId + " <= @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " <= @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " <= @_p" + u + " "); break;
                         case 5:
                             // Operation 5 splits val1 on commas and gives each item its own Int
                             // parameter. With val1 "3,7" and u 4 it adds @_p4 = 3 and @_p5 = 7 and
@@ -610,7 +607,7 @@ namespace MIDALOR.COM.BIZHelper
                                 // string starts with a space.
                                 return whereSTR + " and  CyvaVel_" + catId + ".c" + sc.patternId + "  in  (" + paramNames.Trim(',') + ")";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  in (" + paramNames.Trim(',') + ")"); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  in (" + paramNames.Trim(',') + ")"); break;
                         // Operations 11 to 18 repeat 1 to 8 with " or " as the append-mode
                         // connector.
                         case 11:
@@ -619,41 +616,41 @@ namespace MIDALOR.COM.BIZHelper
                             {
                                 return whereSTR + " or CyvaVel_" + catId + ".c" + sc.patternId + "  = @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  = @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  = @_p" + u + " "); break;
 
                         case 12:
                             if (!formatEnable)
                             {
                                 return whereSTR + " or CyvaVel_" + catId + ".c" + sc.patternId + " < @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " < @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " < @_p" + u + " "); break;
 
                         case 13:
                             if (!formatEnable)
                             {
                                 return whereSTR + " or CyvaVel_" + catId + ".c" + sc.patternId + " > @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " > @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " > @_p" + u + " "); break;
 
                         case 14:
                             if (!formatEnable)
                             {
                                 return whereSTR + " or CyvaVel_" + catId + ".c" + sc.patternId + " <> @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " <> @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " <> @_p" + u + " "); break;
 
                         case 17:
                             if (!formatEnable)
                             {
                                 return whereSTR + " or CyvaVel_" + catId + ".c" + sc.patternId + " >= @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " >= @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " >= @_p" + u + " "); break;
                         case 18:
                             if (!formatEnable)
                             {
                                 return whereSTR + " or  CyvaVel_" + catId + ".c" + sc.patternId + " <= @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " <= @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " <= @_p" + u + " "); break;
                         case 15:
                             // Operation 15 builds the same numbered Int list as 5, joined with "
                             // or " in append mode.
@@ -669,10 +666,10 @@ namespace MIDALOR.COM.BIZHelper
                             {
                                 return whereSTR + " or  CyvaVel_" + catId + ".c" + sc.patternId + "  in  (" + paramNames.Trim(',') + ")";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  in (" + paramNames.Trim(',') + ")"); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  in (" + paramNames.Trim(',') + ")"); break;
                         // Codes without a branch, such as 6, turn the placeholder into 1=1.
                         default:
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                     }
                     break;
                 //Decimal
@@ -696,86 +693,86 @@ namespace MIDALOR.COM.BIZHelper
                             {
                                 return whereSTR + " and CyvaVel_" + catId + ".c" + sc.patternId + "  is null ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  is null "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  is null "); break;
                         case 1:
                             if (!formatEnable)
                             {
                                 return whereSTR + " and CyvaVel_" + catId + ".c" + sc.patternId + "  = @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  = @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  = @_p" + u + " "); break;
                         case 2:
                             if (!formatEnable)
                             {
                                 return whereSTR + " and CyvaVel_" + catId + ".c" + sc.patternId + " < @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " < @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " < @_p" + u + " "); break;
                         case 3:
                             if (!formatEnable)
                             {
                                 return whereSTR + " and CyvaVel_" + catId + ".c" + sc.patternId + " > @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " > @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " > @_p" + u + " "); break;
                         case 4:
                             if (!formatEnable)
                             {
                                 return whereSTR + " and CyvaVel_" + catId + ".c" + sc.patternId + " <> @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " <> @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " <> @_p" + u + " "); break;
                         case 7:
                             if (!formatEnable)
                             {
                                 return whereSTR + " and CyvaVel_" + catId + ".c" + sc.patternId + " >= @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " >= @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " >= @_p" + u + " "); break;
                         case 8:
                             if (!formatEnable)
                             {
                                 return whereSTR + " and  CyvaVel_" + catId + ".c" + sc.patternId + " <= @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " <= @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " <= @_p" + u + " "); break;
                         case 11:
                             // 将等于 反应为or ={val}
                             if (!formatEnable)
                             {
                                 return whereSTR + " or CyvaVel_" + catId + ".c" + sc.patternId + "  = @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  = @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  = @_p" + u + " "); break;
 
                         case 12:
                             if (!formatEnable)
                             {
                                 return whereSTR + " or CyvaVel_" + catId + ".c" + sc.patternId + " < @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " < @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " < @_p" + u + " "); break;
 
                         case 13:
                             if (!formatEnable)
                             {
                                 return whereSTR + " or CyvaVel_" + catId + ".c" + sc.patternId + " > @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " > @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " > @_p" + u + " "); break;
 
                         case 14:
                             if (!formatEnable)
                             {
                                 return whereSTR + " or CyvaVel_" + catId + ".c" + sc.patternId + " <> @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " <> @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " <> @_p" + u + " "); break;
 
                         case 17:
                             if (!formatEnable)
                             {
                                 return whereSTR + " or CyvaVel_" + catId + ".c" + sc.patternId + " >= @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " >= @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " >= @_p" + u + " "); break;
                         case 18:
                             if (!formatEnable)
                             {
                                 return whereSTR + " or  CyvaVel_" + catId + ".c" + sc.patternId + " <= @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " <= @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " <= @_p" + u + " "); break;
                         default:
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                     }
                     break;
                 //用户搜索
@@ -795,13 +792,13 @@ namespace MIDALOR.COM.BIZHelper
                             {
                                 return whereSTR + " and CyvaVel_" + catId + ".c" + sc.patternId + "  = @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  = @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  = @_p" + u + " "); break;
                         case 4:
                             if (!formatEnable)
                             {
                                 return whereSTR + " and CyvaVel_" + catId + ".c" + sc.patternId + " <> @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " <> @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " <> @_p" + u + " "); break;
                         case 5:
                             // Operation 5 converts each comma-separated item with new Guid, so one
                             // malformed item throws before any SQL is returned. Two good items
@@ -818,21 +815,21 @@ namespace MIDALOR.COM.BIZHelper
                             {
                                 return whereSTR + " and  CyvaVel_" + catId + ".c" + sc.patternId + "  in  (" + paramNames.Trim(',') + ")";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  in (" + paramNames.Trim(',') + ")"); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  in (" + paramNames.Trim(',') + ")"); break;
                         case 11:
                             // 将等于 反应为or ={val}
                             if (!formatEnable)
                             {
                                 return whereSTR + " or CyvaVel_" + catId + ".c" + sc.patternId + "  = @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  = @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  = @_p" + u + " "); break;
 
                         case 14:
                             if (!formatEnable)
                             {
                                 return whereSTR + " or CyvaVel_" + catId + ".c" + sc.patternId + " <> @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " <> @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " <> @_p" + u + " "); break;
 
                         case 15:
                             // Operation 15 builds the same Guid list as 5, joined with " or " in
@@ -849,9 +846,9 @@ namespace MIDALOR.COM.BIZHelper
                             {
                                 return whereSTR + " or  CyvaVel_" + catId + ".c" + sc.patternId + "  in  (" + paramNames.Trim(',') + ")";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  in (" + paramNames.Trim(',') + ")"); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + "  in (" + paramNames.Trim(',') + ")"); break;
                         default:
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                     }
                     break;
                 //String
@@ -868,7 +865,7 @@ namespace MIDALOR.COM.BIZHelper
                             {
                                 return whereSTR + " and CyvaVel_" + catId + ".c" + sc.patternId + " = @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " = @_p" + u + "  "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " = @_p" + u + "  "); break;
                         case 6:
                             // For val1 "abc" the parameter is "%abc%". Any % or _ inside val1 is
                             // not escaped and acts as a LIKE wildcard.
@@ -877,23 +874,23 @@ namespace MIDALOR.COM.BIZHelper
                             {
                                 return whereSTR + " and CyvaVel_" + catId + ".c" + sc.patternId + " like @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " like @_p" + u + "  "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " like @_p" + u + "  "); break;
                         case 11:
                             parameters.Add(common.MakePara2("@_p" + u, sc.val1));
                             if (!formatEnable)
                             {
                                 return whereSTR + " or CyvaVel_" + catId + ".c" + sc.patternId + " = @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " = @_p" + u + "  "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " = @_p" + u + "  "); break;
                         case 16:
                             parameters.Add(common.MakePara2("@_p" + u, "%" + sc.val1 + "%"));
                             if (!formatEnable)
                             {
                                 return whereSTR + " or CyvaVel_" + catId + ".c" + sc.patternId + " like @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " like @_p" + u + "  "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".c" + sc.patternId + " like @_p" + u + "  "); break;
                         default:
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                     }
 
                     break;
@@ -919,97 +916,97 @@ namespace MIDALOR.COM.BIZHelper
                                 {
                                     return whereSTR + " and CyvaVel_" + catId + "." + columnStr + " =   @_p" + u;
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + " = @_p" + u); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + " = @_p" + u); break;
                             case 2:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and CyvaVel_" + catId + "." + columnStr + " <   @_p" + u;
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + "  < @_p" + u); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + "  < @_p" + u); break;
                             case 3:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and CyvaVel_" + catId + "." + columnStr + " >   @_p" + u;
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + "  > @_p" + u); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + "  > @_p" + u); break;
                             case 4:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and CyvaVel_" + catId + "." + columnStr + " <>   @_p" + u;
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + "  <> @_p" + u); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + "  <> @_p" + u); break;
                             case 7:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and  CyvaVel_" + catId + "." + columnStr + " >=   @_p" + u;
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + "  >= @_p" + u); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + "  >= @_p" + u); break;
                             case 8:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and CyvaVel_" + catId + "." + columnStr + " <=   @_p" + u;
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + "  <= @_p" + u); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + "  <= @_p" + u); break;
                             case 5:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and CyvaVel_" + catId + "." + columnStr + " in (@_p" + u + ")";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + " in (@_p" + u + ") "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + " in (@_p" + u + ") "); break;
                             case 11:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " or CyvaVel_" + catId + "." + columnStr + " =   @_p" + u;
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + " = @_p" + u); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + " = @_p" + u); break;
                             case 12:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " or CyvaVel_" + catId + "." + columnStr + " <   @_p" + u;
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + "  < @_p" + u); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + "  < @_p" + u); break;
                             case 13:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " or CyvaVel_" + catId + "." + columnStr + " >   @_p" + u;
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + "  > @_p" + u); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + "  > @_p" + u); break;
                             case 14:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " or CyvaVel_" + catId + "." + columnStr + " <>   @_p" + u;
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + "  <> @_p" + u); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + "  <> @_p" + u); break;
                             case 17:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " or  CyvaVel_" + catId + "." + columnStr + " >=   @_p" + u;
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + "  >= @_p" + u); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + "  >= @_p" + u); break;
                             case 18:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " or CyvaVel_" + catId + "." + columnStr + " <=   @_p" + u;
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + "  <= @_p" + u); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + "  <= @_p" + u); break;
                             case 15:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " or CyvaVel_" + catId + "." + columnStr + " in (@_p" + u + ")";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + " in (@_p" + u + ") "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + " in (@_p" + u + ") "); break;
                             default:
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                         }
                     }
                     else if (sc.val1.ToString().IsSplitInt())
                     {
                         // A comma list of integers, as accepted by IsSplitInt, is used only by
                         // operation 5, and other operations become 1=1. When val1 passes neither
-                        // check, no branch sets s and the method returns an empty string.
+                        // check, no branch sets sql and the method returns an empty string.
                         if (sc.operation != 5)
                         {
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                         }
                         else
                         {
@@ -1027,7 +1024,7 @@ namespace MIDALOR.COM.BIZHelper
                             {
                                 return whereSTR + " and CyvaVel_" + catId + "." + columnStr + " in  (" + paramNames.Trim(',') + ")";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + " in (" + paramNames.Trim(',') + ")");
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + "." + columnStr + " in (" + paramNames.Trim(',') + ")");
                         }
                     }
 
@@ -1048,7 +1045,7 @@ namespace MIDALOR.COM.BIZHelper
                         // is the first or last item, while a stored "ab" does not match a.
                         return whereSTR + " and [dbo].[ufn_RegExIsMatch](','+ CyvaVel_" + catId + ".c" + sc.patternId + " +',' ,@_p" + u + ", 1)=1";
                     }
-                    s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](','+ CyvaVel_" + catId + ".c" + sc.patternId + " +',',@_p" + u + ", 1)=1 "); break;
+                    sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](','+ CyvaVel_" + catId + ".c" + sc.patternId + " +',',@_p" + u + ", 1)=1 "); break;
                
                 //flowIndex，index
                 case 18:
@@ -1059,10 +1056,10 @@ namespace MIDALOR.COM.BIZHelper
                     {
                         return whereSTR + " and  CyvaVel_" + catId + ".parentId = " + "@_p" + u;
                     }
-                    s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".parentId = " + "@_p" + u);
+                    sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + catId + ".parentId = " + "@_p" + u);
                     break;
             }
-            return s;
+            return sql;
         }
 
 
@@ -1084,13 +1081,12 @@ namespace MIDALOR.COM.BIZHelper
             // and fall to 1=1. Parameters and u follow the sqlReplace3 rules: single-value
             // branches reuse @_p<u> without advancing u, and list branches advance it once per
             // item.
-            var s = string.Empty;
-            StringBuilder sqlB = new StringBuilder();
+            var sql = string.Empty;
             var paramNames = string.Empty;
-            string pname = "CyvaVel_" + cpat.categoryId + ".c" + cpat.ID;
+            string patternColumn = "CyvaVel_" + cpat.categoryId + ".c" + cpat.ID;
             var paraName = string.Empty;
             var columnName = string.Empty;
-            // A pTypeId with no case below leaves s empty, and an empty string is returned.
+            // A pTypeId with no case below leaves sql empty, and an empty string is returned.
             switch (sc.pTypeId)
             {
                 //bool
@@ -1100,18 +1096,18 @@ namespace MIDALOR.COM.BIZHelper
                     parameters.Add(common.MakePara2("@_p" + u, sc.val1));
                     if (!formatEnable)
                     {
-                        return whereSTR + " and    " + pname + " = @_p" + u + " ";
+                        return whereSTR + " and    " + patternColumn + " = @_p" + u + " ";
                     }
                     switch (sc.operation)
                     {
                         case 1:
                             // Replace mode supports equality (1) and inequality (4); anything else
                             // becomes 1=1.
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + pname + " = @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + patternColumn + " = @_p" + u + " "); break;
                         case 4:
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + pname + " <> @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + patternColumn + " <> @_p" + u + " "); break;
                         default:
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                     }
                     break;
                 //分类，MutilTag，
@@ -1128,42 +1124,42 @@ namespace MIDALOR.COM.BIZHelper
                         case 1:
                             if (!formatEnable)
                             {
-                                return whereSTR + " and  " + pname + "  = @_p" + u + " ";
+                                return whereSTR + " and  " + patternColumn + "  = @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + pname + "  = @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + patternColumn + "  = @_p" + u + " "); break;
                         case 2:
                             if (!formatEnable)
                             {
-                                return whereSTR + " and " + pname + " < @_p" + u + " ";
+                                return whereSTR + " and " + patternColumn + " < @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + pname + " < @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + patternColumn + " < @_p" + u + " "); break;
 
                         case 3:
                             if (!formatEnable)
                             {
-                                return whereSTR + " and " + pname + " > @_p" + u + " ";
+                                return whereSTR + " and " + patternColumn + " > @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + pname + " > @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + patternColumn + " > @_p" + u + " "); break;
 
                         case 4:
                             if (!formatEnable)
                             {
-                                return whereSTR + " and " + pname + " <> @_p" + u + " ";
+                                return whereSTR + " and " + patternColumn + " <> @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + pname + " <> @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + patternColumn + " <> @_p" + u + " "); break;
 
                         case 7:
                             if (!formatEnable)
                             {
-                                return whereSTR + " and " + pname + " >= @_p" + u + " ";
+                                return whereSTR + " and " + patternColumn + " >= @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + pname + " >= @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + patternColumn + " >= @_p" + u + " "); break;
                         case 8:
                             if (!formatEnable)
                             {
-                                return whereSTR + " and  " + pname + " <= @_p" + u + " ";
+                                return whereSTR + " and  " + patternColumn + " <= @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + pname + " <= @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + patternColumn + " <= @_p" + u + " "); break;
                         case 5:
                             // Splits val1 on commas into numbered Int parameters. For example,
                             // "3,7" with u 4 yields @_p4 and @_p5 and leaves u at 6.
@@ -1177,12 +1173,12 @@ namespace MIDALOR.COM.BIZHelper
                             }
                             if (!formatEnable)
                             {
-                                return whereSTR + " and  " + pname + "  in  (" + paramNames.Trim(',') + ")";
+                                return whereSTR + " and  " + patternColumn + "  in  (" + paramNames.Trim(',') + ")";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + pname + "  in (" + paramNames.Trim(',') + ")"); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + patternColumn + "  in (" + paramNames.Trim(',') + ")"); break;
 
                         default:
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                     }
                     break;
                 //Int，decimal，datetime，objectIndex
@@ -1203,42 +1199,42 @@ namespace MIDALOR.COM.BIZHelper
                         case 1:
                             if (!formatEnable)
                             {
-                                return whereSTR + " and  " + pname + " = @_p" + u + " ";
+                                return whereSTR + " and  " + patternColumn + " = @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + pname + " = @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + patternColumn + " = @_p" + u + " "); break;
                         case 2:
                             if (!formatEnable)
                             {
-                                return whereSTR + " and " + pname + " < @_p" + u + " ";
+                                return whereSTR + " and " + patternColumn + " < @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + pname + " < @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + patternColumn + " < @_p" + u + " "); break;
                         case 3:
                             if (!formatEnable)
                             {
-                                return whereSTR + " and " + pname + " > @_p" + u + " ";
+                                return whereSTR + " and " + patternColumn + " > @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + pname + " > @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + patternColumn + " > @_p" + u + " "); break;
                         case 4:
                             if (!formatEnable)
                             {
-                                return whereSTR + " and " + pname + " <> @_p" + u + " ";
+                                return whereSTR + " and " + patternColumn + " <> @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + pname + " <> @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + patternColumn + " <> @_p" + u + " "); break;
                         case 7:
                             if (!formatEnable)
                             {
-                                return whereSTR + " and " + pname + " >= @_p" + u + " ";
+                                return whereSTR + " and " + patternColumn + " >= @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + pname + " >= @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + patternColumn + " >= @_p" + u + " "); break;
                         case 8:
                             if (!formatEnable)
                             {
-                                return whereSTR + " and  " + pname + " <= @_p" + u + " ";
+                                return whereSTR + " and  " + patternColumn + " <= @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + pname + " <= @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + patternColumn + " <= @_p" + u + " "); break;
 
                         default:
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                     }
                     break;
                 //用户搜索
@@ -1254,15 +1250,15 @@ namespace MIDALOR.COM.BIZHelper
                         case 1:
                             if (!formatEnable)
                             {
-                                return whereSTR + " and  " + pname + "  = @_p" + u + " ";
+                                return whereSTR + " and  " + patternColumn + "  = @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + pname + "  = @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + patternColumn + "  = @_p" + u + " "); break;
                         case 4:
                             if (!formatEnable)
                             {
-                                return whereSTR + " and " + pname + " <> @_p" + u + " ";
+                                return whereSTR + " and " + patternColumn + " <> @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + pname + " <> @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + patternColumn + " <> @_p" + u + " "); break;
                         case 5:
                             // Each item is parsed with new Guid, so one malformed item throws
                             // FormatException.
@@ -1276,11 +1272,11 @@ namespace MIDALOR.COM.BIZHelper
                             }
                             if (!formatEnable)
                             {
-                                return whereSTR + " and  " + pname + "  in  (" + paramNames.Trim(',') + ")";
+                                return whereSTR + " and  " + patternColumn + "  in  (" + paramNames.Trim(',') + ")";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + pname + "  in (" + paramNames.Trim(',') + ")"); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + patternColumn + "  in (" + paramNames.Trim(',') + ")"); break;
                         default:
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                     }
                     break;
                 //String
@@ -1296,17 +1292,17 @@ namespace MIDALOR.COM.BIZHelper
 
                             if (!formatEnable)
                             {
-                                return whereSTR + " and " + pname + " like @_p" + u + " ";
+                                return whereSTR + " and " + patternColumn + " like @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + pname + " like @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + patternColumn + " like @_p" + u + " "); break;
                         case 6:
                             if (!formatEnable)
                             {
-                                return whereSTR + " and " + pname + " like @_p" + u + " ";
+                                return whereSTR + " and " + patternColumn + " like @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + pname + " like @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + patternColumn + " like @_p" + u + " "); break;
                         default:
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                     }
 
                     break;
@@ -1316,7 +1312,7 @@ namespace MIDALOR.COM.BIZHelper
                     // paraName fixes @_p<u> before any list loop changes u. Type 16 switches the
                     // column to the category table's ID.
                     paraName = "@_p" + u;
-                    columnName = pname;
+                    columnName = patternColumn;
                     if (sc.pTypeId == 16)
                     {
                         columnName = "CyvaVel_" + cpat.categoryId + ".ID";
@@ -1333,48 +1329,48 @@ namespace MIDALOR.COM.BIZHelper
                                 {
                                     return whereSTR + " and " + columnName + " =   " + paraName;
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + " = " + paraName); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + " = " + paraName); break;
                             case 2:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and " + columnName + " <   " + paraName;
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + "  < " + paraName); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + "  < " + paraName); break;
                             case 3:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and " + columnName + " >   " + paraName;
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + "  > " + paraName); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + "  > " + paraName); break;
                             case 7:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and " + columnName + " >=   " + paraName;
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + "  >= " + paraName); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + "  >= " + paraName); break;
                             case 8:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and " + columnName + " <=   " + paraName;
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + "  <= " + paraName); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + "  <= " + paraName); break;
                             case 5:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and " + columnName + " in (" + paraName + ")";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + " in (" + paraName + ") "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + " in (" + paraName + ") "); break;
                             default:
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                         }
                     }
                     else if (sc.val1.ToString().IsSplitInt())
                     {
                         // Comma lists apply only to operation 5. If val1 is neither a single
-                        // integer nor such a list, s stays empty and an empty string is returned.
+                        // integer nor such a list, sql stays empty and an empty string is returned.
                         if (sc.operation != 5)
                         {
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                         }
                         else
                         {
@@ -1390,7 +1386,7 @@ namespace MIDALOR.COM.BIZHelper
                             {
                                 return whereSTR + " and " + columnName + " in  (" + paramNames.Trim(',') + ")";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + " in (" + paramNames.Trim(',') + ")");
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + " in (" + paramNames.Trim(',') + ")");
                         }
                     }
                     break;
@@ -1403,9 +1399,9 @@ namespace MIDALOR.COM.BIZHelper
                     parameters.Add(common.MakePara2("@_p" + u, "," + sc.val1.ToString().Replace(",", ",|,") + ","));
                     if (!formatEnable)
                     {
-                        return whereSTR + " and [dbo].[ufn_RegExIsMatch](','+ " + pname + " +',' ,@_p" + u + ", 1)=1";
+                        return whereSTR + " and [dbo].[ufn_RegExIsMatch](','+ " + patternColumn + " +',' ,@_p" + u + ", 1)=1";
                     }
-                    s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](','+ " + pname + " +',',@_p" + u + ", 1)=1 "); break;
+                    sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](','+ " + patternColumn + " +',',@_p" + u + ", 1)=1 "); break;
                
                 //flowIndex，index
                 case 18:
@@ -1416,10 +1412,10 @@ namespace MIDALOR.COM.BIZHelper
                     {
                         return whereSTR + " and  CyvaVel_" + cpat.categoryId + ".parentId = " + paraName;
                     }
-                    s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + cpat.categoryId + ".parentId = " + paraName);
+                    sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " CyvaVel_" + cpat.categoryId + ".parentId = " + paraName);
                     break;
             }
-            return s;
+            return sql;
         }
 
 
@@ -1448,23 +1444,23 @@ namespace MIDALOR.COM.BIZHelper
             // floatSET, datetimeSET, userSET, stringSET, wikiSET, userGroupSET, statGroupSET and
             // tagSET, where each entry reads <patternId:value/>. Those are matched with LIKE or
             // with database regex functions. Parameter naming and u follow the sqlReplace3 rules.
-            var s = string.Empty;
-            StringBuilder sqlB = new StringBuilder();
+            var sql = string.Empty;
+            StringBuilder valuePattern = new StringBuilder();
             var paramNames = string.Empty;
             var paraName = string.Empty;
             var columnName = string.Empty;
-            // A pTypeId with no case below leaves s empty, and an empty string is returned.
+            // A pTypeId with no case below leaves sql empty, and an empty string is returned.
             switch (sc.pTypeId)
             {
                 //bool
                 case 1:
-                    sqlB = new StringBuilder();
+                    valuePattern = new StringBuilder();
                     // For patternId 12 and val1 True the pattern is "%<12:True/>%", which finds
                     // that exact entry anywhere in boolSET. The value is written through its
                     // ToString, so a bool prints as True or False and must equal the stored entry
                     // text.
-                    sqlB.AppendFormat("%<{0}:{1}/>%", sc.patternId, sc.val1);
-                    parameters.Add(common.MakePara2("@_p" + u, sqlB.ToString()));
+                    valuePattern.AppendFormat("%<{0}:{1}/>%", sc.patternId, sc.val1);
+                    parameters.Add(common.MakePara2("@_p" + u, valuePattern.ToString()));
                     // Append mode always uses LIKE whatever the operation. Replace mode maps 4 to
                     // NOT LIKE and anything but 1 or 4 to 1=1.
                     if (!formatEnable)
@@ -1474,13 +1470,13 @@ namespace MIDALOR.COM.BIZHelper
                     switch (sc.operation)
                     {
                         case 1:
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".boolSET like @_p" + u + ""); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".boolSET like @_p" + u + ""); break;
                         case 4:
                             // NOT LIKE keeps rows whose boolSET lacks the entry. A NULL boolSET is
                             // excluded, because NULL NOT LIKE yields unknown.
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".boolSET not like @_p" + u + ""); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".boolSET not like @_p" + u + ""); break;
                         default:
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
 
                     }
                     break;
@@ -1504,45 +1500,45 @@ namespace MIDALOR.COM.BIZHelper
                                     // entry there as well as in extColumns.
                                     return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " "); break;
                             case 2:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and a" + c + "." + dc[sc.patternId] + " < @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " < @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " < @_p" + u + " "); break;
 
                             case 3:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and a" + c + "." + dc[sc.patternId] + " > @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " > @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " > @_p" + u + " "); break;
                             case 4:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " "); break;
                             case 7:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and a" + c + "." + dc[sc.patternId] + " >= @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " >= @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " >= @_p" + u + " "); break;
                             case 8:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and  a" + c + "." + dc[sc.patternId] + " <= @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <= @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <= @_p" + u + " "); break;
                             case 5:
                                 // The lambda below cannot capture the ref parameter u, which C#
-                                // forbids, so its current value is copied to k first. RemoveAll
-                                // drops any parameter already named @_p<k> before the loop reuses
+                                // forbids, so its current value is copied to startIndex first. RemoveAll
+                                // drops any parameter already named @_p<startIndex> before the loop reuses
                                 // that name.
-                                var k = u;
-                                parameters.RemoveAll(x => x.ParameterName == "@_p" + k);
+                                var startIndex = u;
+                                parameters.RemoveAll(x => x.ParameterName == "@_p" + startIndex);
                                 var valArr = sc.val1.ToString().Split(',');
                                 paramNames = string.Empty;
                                 foreach (var item in valArr)
@@ -1557,16 +1553,16 @@ namespace MIDALOR.COM.BIZHelper
                                 {
                                     return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + paramNames.Trim(',') + ")";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + paramNames.Trim(',') + ")"); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + paramNames.Trim(',') + ")"); break;
 
                             default:
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                         }
                     }
                     else
                     {
                         // In the tagged-text path val1 is first bound as NVarChar text. runIndex
-                        // copies u for the lambdas below, for the same ref-capture reason as k
+                        // copies u for the lambdas below, for the same ref-capture reason as startIndex
                         // above.
                         parameters.Add(common.MakePara2("@_p" + u, sc.val1));
                         var runIndex = u;
@@ -1575,14 +1571,14 @@ namespace MIDALOR.COM.BIZHelper
                             case 1:
                                 parameters.RemoveAll(x => x.ParameterName == "@_p" + runIndex);
                                 // patternId 5 and val1 42 give "%<5:42/>%", the whole entry.
-                                sqlB.AppendFormat("<{0}:{1}/>", sc.patternId, sc.val1);
-                                parameters.Add(common.MakePara2("@_p" + u, "%" + sqlB.ToString() + "%"));
+                                valuePattern.AppendFormat("<{0}:{1}/>", sc.patternId, sc.val1);
+                                parameters.Add(common.MakePara2("@_p" + u, "%" + valuePattern.ToString() + "%"));
 
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and  a" + c + ".intSET  like @_p" + u + "  ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  a" + c + ".intSET  like @_p" + u + "  "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  a" + c + ".intSET  like @_p" + u + "  "); break;
 
                             case 2:
                                 if (!formatEnable)
@@ -1593,32 +1589,32 @@ namespace MIDALOR.COM.BIZHelper
                                     // Convert(int, ...) then compares that number with @_p<u>.
                                     return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + ":)[\\d\\+-]+')) < @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + ":)[\\d\\+-]+') )< @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + ":)[\\d\\+-]+') )< @_p" + u + " "); break;
 
                             case 3:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + ":)[\\d\\+-]+')) > @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + ":)[\\d\\+-]+')) > @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + ":)[\\d\\+-]+')) > @_p" + u + " "); break;
                             case 4:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + ":)[\\d\\+-]+')) <> @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + ":)[\\d\\+-]+')) <> @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + ":)[\\d\\+-]+')) <> @_p" + u + " "); break;
                             case 7:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + ":)[\\d\\+-]+')) >= @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + ":)[\\d\\+-]+')) >= @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + ":)[\\d\\+-]+')) >= @_p" + u + " "); break;
                             case 8:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and    Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + ":)[\\d\\+-]+')) <= @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + ":)[\\d\\+-]+')) <= @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(int,[dbo].[ufn_RegexMatchNumberic](a" + c + ".intSET,'(?<=<" + sc.patternId + ":)[\\d\\+-]+')) <= @_p" + u + " "); break;
 
                             case 5:
                                 parameters.RemoveAll(x => x.ParameterName == "@_p" + runIndex);
@@ -1627,19 +1623,19 @@ namespace MIDALOR.COM.BIZHelper
                                 // which ufn_RegExIsMatch tests against intSET; the escaped slash
                                 // matches the entry's literal /.
                                 var valOut = sc.val1.ToString().Replace(",", "|");
-                                sqlB = new StringBuilder();
-                                sqlB.AppendFormat("<{0}:({1})\\/>", sc.patternId, valOut);
-                                parameters.Add(common.MakePara2("@_p" + u, sqlB.ToString()));
+                                valuePattern = new StringBuilder();
+                                valuePattern.AppendFormat("<{0}:({1})\\/>", sc.patternId, valOut);
+                                parameters.Add(common.MakePara2("@_p" + u, valuePattern.ToString()));
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and   [dbo].[ufn_RegExIsMatch](a" + c + ".intSET,@_p" + u + " ,1) = 1 ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](a" + c + ".intSET,@_p" + u + " ,1) = 1 "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](a" + c + ".intSET,@_p" + u + " ,1) = 1 "); break;
 
                             // Codes without a branch turn the placeholder into 1=1, while the text
                             // parameter stays in the list.
                             default:
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                         }
                     }
                     break;
@@ -1666,40 +1662,40 @@ namespace MIDALOR.COM.BIZHelper
                                 {
                                     return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " "); break;
                             case 2:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and a" + c + "." + dc[sc.patternId] + " < @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " < @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " < @_p" + u + " "); break;
                             case 3:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and a" + c + "." + dc[sc.patternId] + " > @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " > @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " > @_p" + u + " "); break;
                             case 4:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " "); break;
                             case 7:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and a" + c + "." + dc[sc.patternId] + " >= @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " >= @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " >= @_p" + u + " "); break;
                             case 8:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and  a" + c + "." + dc[sc.patternId] + " <= @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <= @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <= @_p" + u + " "); break;
 
                             default:
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                         }
                     }
                     else
@@ -1707,18 +1703,18 @@ namespace MIDALOR.COM.BIZHelper
                         // Tagged-text path. The defaults read floatSET, convert to decimal(18,4)
                         // and extract with ufn_RegexMatchNumberic. Type 6 switches to datetimeSET,
                         // datetime and ufn_RegexMatchDateTime.
-                        var columnName1 = "a" + c;
-                        var idColumn = ".floatSET";
-                        var columntype = "decimal(18,4)";
+                        var tableAlias = "a" + c;
+                        var setColumn = ".floatSET";
+                        var columnType = "decimal(18,4)";
                         var funcName = "RegexMatchNumberic";
-                        var columnName2 = columnName1 + idColumn;
+                        var setColumnName = tableAlias + setColumn;
                         if (sc.pTypeId == 6)
                         {
-                            idColumn = ".datetimeSET";
-                            // columnName2 was built from the old idColumn, so it is rebuilt after
+                            setColumn = ".datetimeSET";
+                            // setColumnName was built from the old setColumn, so it is rebuilt after
                             // the switch; without this, type 6 would still read floatSET.
-                            columnName2 = columnName1 + idColumn;
-                            columntype = "datetime";
+                            setColumnName = tableAlias + setColumn;
+                            columnType = "datetime";
                             funcName = "RegexMatchDateTime";
                         }
                         // The parameter type follows pTypeId, so the comparison runs between the
@@ -1739,43 +1735,43 @@ namespace MIDALOR.COM.BIZHelper
                                     // '(?<=<9:)[^\/]+' takes everything after "<9:" up to the next
                                     // slash, so the entry "<9:3.5/>" yields 3.5 before the Convert
                                     // and the comparison.
-                                    return whereSTR + " and    Convert(" + columntype + ",[dbo].[ufn_" + funcName + "](" + columnName2 + ",'(?<=<" + sc.patternId + ":)[^\\/]+')) = @_p" + u + " ";
+                                    return whereSTR + " and    Convert(" + columnType + ",[dbo].[ufn_" + funcName + "](" + setColumnName + ",'(?<=<" + sc.patternId + ":)[^\\/]+')) = @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + columntype + ",[dbo].[ufn_" + funcName + "](" + columnName2 + ",'(?<=<" + sc.patternId + ":)[^\\/]+')) = @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + columnType + ",[dbo].[ufn_" + funcName + "](" + setColumnName + ",'(?<=<" + sc.patternId + ":)[^\\/]+')) = @_p" + u + " "); break;
                             case 2:
                                 if (!formatEnable)
                                 {
-                                    return whereSTR + " and   Convert(" + columntype + ",[dbo].[ufn_" + funcName + "](" + columnName2 + ",'(?<=<" + sc.patternId + ":)[^\\/]+')) < @_p" + u + " ";
+                                    return whereSTR + " and   Convert(" + columnType + ",[dbo].[ufn_" + funcName + "](" + setColumnName + ",'(?<=<" + sc.patternId + ":)[^\\/]+')) < @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + columntype + ",[dbo].[ufn_" + funcName + "](" + columnName2 + ",'(?<=<" + sc.patternId + ":)[^\\/]+')) < @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + columnType + ",[dbo].[ufn_" + funcName + "](" + setColumnName + ",'(?<=<" + sc.patternId + ":)[^\\/]+')) < @_p" + u + " "); break;
                             case 3:
                                 if (!formatEnable)
                                 {
-                                    return whereSTR + " and   Convert(" + columntype + ",[dbo].[ufn_" + funcName + "](" + columnName2 + ",'(?<=<" + sc.patternId + ":)[^\\/]+')) > @_p" + u + " ";
+                                    return whereSTR + " and   Convert(" + columnType + ",[dbo].[ufn_" + funcName + "](" + setColumnName + ",'(?<=<" + sc.patternId + ":)[^\\/]+')) > @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + columntype + ",[dbo].[ufn_" + funcName + "](" + columnName2 + ",'(?<=<" + sc.patternId + ":)[^\\/]+')) > @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + columnType + ",[dbo].[ufn_" + funcName + "](" + setColumnName + ",'(?<=<" + sc.patternId + ":)[^\\/]+')) > @_p" + u + " "); break;
 
                             case 4:
                                 if (!formatEnable)
                                 {
-                                    return whereSTR + " and   Convert(" + columntype + ",[dbo].[ufn_" + funcName + "](" + columnName2 + ",'(?<=<" + sc.patternId + ":)[^\\/]+')) <> @_p" + u + " ";
+                                    return whereSTR + " and   Convert(" + columnType + ",[dbo].[ufn_" + funcName + "](" + setColumnName + ",'(?<=<" + sc.patternId + ":)[^\\/]+')) <> @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + columntype + ",[dbo].[ufn_" + funcName + "](" + columnName2 + ",'(?<=<" + sc.patternId + ":)[^\\/]+')) <> @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + columnType + ",[dbo].[ufn_" + funcName + "](" + setColumnName + ",'(?<=<" + sc.patternId + ":)[^\\/]+')) <> @_p" + u + " "); break;
                             case 7:
                                 if (!formatEnable)
                                 {
-                                    return whereSTR + " and   Convert(" + columntype + ",[dbo].[ufn_" + funcName + "](" + columnName2 + ",'(?<=<" + sc.patternId + ":)[^\\/]+')) >= @_p" + u + " ";
+                                    return whereSTR + " and   Convert(" + columnType + ",[dbo].[ufn_" + funcName + "](" + setColumnName + ",'(?<=<" + sc.patternId + ":)[^\\/]+')) >= @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + columntype + ",[dbo].[ufn_" + funcName + "](" + columnName2 + ",'(?<=<" + sc.patternId + ":)[^\\/]+')) >= @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + columnType + ",[dbo].[ufn_" + funcName + "](" + setColumnName + ",'(?<=<" + sc.patternId + ":)[^\\/]+')) >= @_p" + u + " "); break;
                             case 8:
                                 if (!formatEnable)
                                 {
-                                    return whereSTR + " and    Convert(" + columntype + ",[dbo].[ufn_" + funcName + "](" + columnName2 + ",'(?<=<" + sc.patternId + ":)[^\\/]+')) <= @_p" + u + " ";
+                                    return whereSTR + " and    Convert(" + columnType + ",[dbo].[ufn_" + funcName + "](" + setColumnName + ",'(?<=<" + sc.patternId + ":)[^\\/]+')) <= @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + columntype + ",[dbo].[ufn_" + funcName + "](" + columnName2 + ",'(?<=<" + sc.patternId + ":)[^\\/]+')) <= @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + columnType + ",[dbo].[ufn_" + funcName + "](" + setColumnName + ",'(?<=<" + sc.patternId + ":)[^\\/]+')) <= @_p" + u + " "); break;
 
                             default:
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                         }
                     }
                     break;
@@ -1796,16 +1792,16 @@ namespace MIDALOR.COM.BIZHelper
                                 {
                                     return whereSTR + " and a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  = @_p" + u + " "); break;
                             case 4:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + " <> @_p" + u + " "); break;
                             case 5:
-                                var k = u;
-                                parameters.RemoveAll(x => x.ParameterName == "@_p" + k);
+                                var startIndex = u;
+                                parameters.RemoveAll(x => x.ParameterName == "@_p" + startIndex);
                                 var valArr = sc.val1.ToString().Split(',');
                                 paramNames = string.Empty;
                                 foreach (var item in valArr)
@@ -1820,9 +1816,9 @@ namespace MIDALOR.COM.BIZHelper
                                 {
                                     return whereSTR + " and  a" + c + "." + dc[sc.patternId] + "  in  (" + paramNames.Trim(',') + ")";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + paramNames.Trim(',') + ")"); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + "." + dc[sc.patternId] + "  in (" + paramNames.Trim(',') + ")"); break;
                             default:
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                         }
                     }
                     else
@@ -1844,41 +1840,41 @@ namespace MIDALOR.COM.BIZHelper
                                 {
                                     return whereSTR + " and    Convert(" + type + ",isnull([dbo].[ufn_RegexMatch](" + colName + ",'(?<=<" + sc.patternId + ":)[^\\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + u + " ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + type + ",isnull([dbo].[ufn_RegexMatch](" + colName + ",'(?<=<" + sc.patternId + ":)[^\\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + type + ",isnull([dbo].[ufn_RegexMatch](" + colName + ",'(?<=<" + sc.patternId + ":)[^\\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + u + " "); break;
                             case 5:
 
-                                var k = u;
-                                parameters.RemoveAll(x => x.ParameterName == "@_p" + k);
+                                var startIndex = u;
+                                parameters.RemoveAll(x => x.ParameterName == "@_p" + startIndex);
                                 // Operation 5 swaps that parameter for the regex
                                 // "<patternId:(g1|g2)\/>", built by turning the comma list into
                                 // alternatives. ufn_RegExIsMatch tests it against userSET.
                                 var valOut = sc.val1.ToString().Replace(",", "|");
-                                sqlB = new StringBuilder();
-                                sqlB.AppendFormat("<{0}:({1})\\/>", sc.patternId, valOut);
-                                parameters.Add(common.MakePara2("@_p" + u, sqlB.ToString()));
+                                valuePattern = new StringBuilder();
+                                valuePattern.AppendFormat("<{0}:({1})\\/>", sc.patternId, valOut);
+                                parameters.Add(common.MakePara2("@_p" + u, valuePattern.ToString()));
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and   [dbo].[ufn_RegExIsMatch](" + colName + ",@_p" + u + " ,1) = 1 ";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](" + colName + ",@_p" + u + " ,1) = 1 "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](" + colName + ",@_p" + u + " ,1) = 1 "); break;
                             default:
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                         }
                     }
                     break;
                 //String
                 case 5:
                 case 7:
-                    sqlB = new StringBuilder();
-                    var columnName3 = string.Empty;
+                    valuePattern = new StringBuilder();
+                    var textColumn = string.Empty;
                     switch (sc.pTypeId)
                     {
                         // Type 5 searches stringSET and type 7 searches wikiSET.
-                        case 5: columnName3 = "a" + c + ".stringSET"; break;
-                        case 7: columnName3 = "a" + c + ".wikiSET"; break;
+                        case 5: textColumn = "a" + c + ".stringSET"; break;
+                        case 7: textColumn = "a" + c + ".wikiSET"; break;
                         case 6:
                         default:
-                            columnName3 = "a" + c + ".stringSET";
+                            textColumn = "a" + c + ".stringSET";
                             break;
                     }
                     switch (sc.operation)
@@ -1886,24 +1882,24 @@ namespace MIDALOR.COM.BIZHelper
                         case 1:
                             // Operation 1 matches the whole stored value. patternId 3 and val1 abc
                             // give "%<3:abc/>%", which finds "<3:abc/>" but not "<3:abcd/>".
-                            sqlB.AppendFormat("%<{0}:{1}/>%", sc.patternId, sc.val1);
-                            parameters.Add(common.MakePara2("@_p" + u, sqlB.ToString()));
+                            valuePattern.AppendFormat("%<{0}:{1}/>%", sc.patternId, sc.val1);
+                            parameters.Add(common.MakePara2("@_p" + u, valuePattern.ToString()));
                             if (!formatEnable)
                             {
-                                return whereSTR + " and " + columnName3 + " like @_p" + u + " ";
+                                return whereSTR + " and " + textColumn + " like @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName3 + " like @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + textColumn + " like @_p" + u + " "); break;
                         case 6:
-                            sqlB.AppendFormat("%<{0}:%{1}%/>%", sc.patternId, sc.val1);
-                            parameters.Add(common.MakePara2("@_p" + u, sqlB.ToString()));
+                            valuePattern.AppendFormat("%<{0}:%{1}%/>%", sc.patternId, sc.val1);
+                            parameters.Add(common.MakePara2("@_p" + u, valuePattern.ToString()));
                             if (!formatEnable)
                             {
-                                return whereSTR + " and " + columnName3 + " like @_p" + u + " ";
+                                return whereSTR + " and " + textColumn + " like @_p" + u + " ";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName3 + " like @_p" + u + " "); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + textColumn + " like @_p" + u + " "); break;
 
                         default:
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                     }
 
                     break;
@@ -1935,48 +1931,48 @@ namespace MIDALOR.COM.BIZHelper
                                 {
                                     return whereSTR + " and " + columnName + " =   " + paraName;
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + " = " + paraName); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + " = " + paraName); break;
                             case 2:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and " + columnName + " <   " + paraName;
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + "  < " + paraName); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + "  < " + paraName); break;
                             case 3:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and " + columnName + " >   " + paraName;
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + "  > " + paraName); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + "  > " + paraName); break;
                             case 7:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and " + columnName + " >=   " + paraName;
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + "  >= " + paraName); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + "  >= " + paraName); break;
                             case 8:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and " + columnName + " <=   " + paraName;
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + "  <= " + paraName); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + "  <= " + paraName); break;
                             case 5:
                                 if (!formatEnable)
                                 {
                                     return whereSTR + " and " + columnName + " in (" + paraName + ")";
                                 }
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + " in (" + paraName + ") "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + " in (" + paraName + ") "); break;
                             default:
-                                s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                         }
                     }
                     else if (sc.val1.ToString().IsSplitInt())
                     {
                         // Comma lists apply only to operation 5. A val1 that is neither a single
-                        // integer nor such a list leaves s empty, and an empty string is returned.
+                        // integer nor such a list leaves sql empty, and an empty string is returned.
                         if (sc.operation != 5)
                         {
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1");
                         }
                         else
                         {
@@ -1992,36 +1988,36 @@ namespace MIDALOR.COM.BIZHelper
                             {
                                 return whereSTR + " and " + columnName + " in  (" + paramNames.Trim(',') + ")";
                             }
-                            s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + " in (" + paramNames.Trim(',') + ")");
+                            sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " " + columnName + " in (" + paramNames.Trim(',') + ")");
                         }
                     }
                     break;
                 //MultiUser
                 case 19:
-                    sqlB = new StringBuilder();
+                    valuePattern = new StringBuilder();
                     // [^/]* keeps the match inside the one entry, so val1 found in another
                     // attribute's entry later in userGroupSET does not count.
-                    sqlB.AppendFormat("<{0}:[^/]*{1}[^/]*/>", sc.patternId, sc.val1);
-                    parameters.Add(common.MakePara2("@_p" + u, sqlB.ToString()));
+                    valuePattern.AppendFormat("<{0}:[^/]*{1}[^/]*/>", sc.patternId, sc.val1);
+                    parameters.Add(common.MakePara2("@_p" + u, valuePattern.ToString()));
                     if (!formatEnable)
                     {
                         return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + c + ".userGroupSET,@_p" + u + ", 1)=1";
                     }
-                    s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + c + ".userGroupSET,@_p" + u + ", 1)=1 "); break;
+                    sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + c + ".userGroupSET,@_p" + u + ", 1)=1 "); break;
 
                 //UserGroup
                 case 20:
-                    sqlB = new StringBuilder();
+                    valuePattern = new StringBuilder();
                     // Type 20 matches val1 as one whole item of a comma list of numbers. patternId
                     // 4 and val1 7 give "<4:(\d+,)*?7(,\d+)*?/>", which matches "<4:3,7,9/>" but
                     // not "<4:17/>" or "<4:3,17/>".
-                    sqlB.AppendFormat("<{0}:(\\d+,)*?{1}(,\\d+)*?/>", sc.patternId, sc.val1);
-                    parameters.Add(common.MakePara2("@_p" + u, sqlB.ToString()));
+                    valuePattern.AppendFormat("<{0}:(\\d+,)*?{1}(,\\d+)*?/>", sc.patternId, sc.val1);
+                    parameters.Add(common.MakePara2("@_p" + u, valuePattern.ToString()));
                     if (!formatEnable)
                     {
                         return whereSTR + " and [dbo].[ufn_RegExIsMatch](a" + c + ".statGroupSET,@_p" + u + ", 1)=1";
                     }
-                    s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + c + ".statGroupSET,@_p" + u + ", 1)=1 "); break;
+                    sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " [dbo].[ufn_RegExIsMatch](a" + c + ".statGroupSET,@_p" + u + ", 1)=1 "); break;
 
                 //flowIndex，index
                 case 18:
@@ -2033,22 +2029,22 @@ namespace MIDALOR.COM.BIZHelper
                     {
                         return whereSTR + " and  a" + c + ".parentId = " + paraName;
                     }
-                    s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".parentId = " + paraName);
+                    sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".parentId = " + paraName);
                     break;
                 //MultiUser,fileType
                 case 17:
-                    sqlB = new StringBuilder();
+                    valuePattern = new StringBuilder();
                     // Type 17 looks in tagSET for the exact entry, for example "%<4:abc/>%" for
                     // patternId 4 and val1 abc.
-                    sqlB.AppendFormat("%<{0}:{1}/>%", sc.patternId, sc.val1);
-                    parameters.Add(common.MakePara2("@_p" + u, sqlB.ToString()));
+                    valuePattern.AppendFormat("%<{0}:{1}/>%", sc.patternId, sc.val1);
+                    parameters.Add(common.MakePara2("@_p" + u, valuePattern.ToString()));
                     if (!formatEnable)
                     {
                         return whereSTR + " and a" + c + ".tagSET like @_p" + u;
                     }
-                    s = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".tagSET like @_p" + u + " "); break;
+                    sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", " a" + c + ".tagSET like @_p" + u + " "); break;
             }
-            return s;
+            return sql;
         }
         #endregion
         /// <summary>
@@ -2060,16 +2056,16 @@ namespace MIDALOR.COM.BIZHelper
         /// </summary>
         private static string sqlValue(object val)
         {
-            var text = val.ToString();
+            var valueText = val.ToString();
             decimal number;
             // NumberStyles.Float also admits surrounding white space and exponents, so " 1e3 "
             // counts as a number and is written out as given, spaces included. Thousands
             // separators are not allowed, so "1,000" is quoted.
-            if (decimal.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+            if (decimal.TryParse(valueText, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
             {
-                return text;
+                return valueText;
             }
-            return "'" + text.Replace("'", "''") + "'";
+            return "'" + valueText.Replace("'", "''") + "'";
         }
         private static string sqlValueList(object val)
         {
