@@ -126,40 +126,40 @@ namespace MIDALOR.COM.BIZHelper
                 // first_image is reset for each folder. Every image in a folder points to the
                 // first image enumerated in that folder.
                 var first_image = Guid.Empty;
-                foreach (var s in Directory.EnumerateFiles(current_folder))
+                foreach (var image_path in Directory.EnumerateFiles(current_folder))
                 {
-                    var ext = Path.GetExtension(s);
+                    var ext = Path.GetExtension(image_path);
 
-                    var r = attachment_table.NewRow();
+                    var row = attachment_table.NewRow();
                     // The path relative to the temp folder, with separators turned into
                     // underscores. For example, "A1\x.png" becomes "A1_x.png". This works because
                     // temp_folder ends with a separator.
-                    r["Filename"] = Regex.Replace(s.Replace(temp_folder, ""), @"\\|\/", "_");
-                    r["att_identity"] = Guid.NewGuid();
-                    r["FilePath"] = companyId + "\\" + today + "\\" + r["att_identity"].ToString() + ext;
-                    r["UserId"] = currentUser.UserId.Value;
-                    r["UploadDate"] = DateTime.Now.ToString();
-                    r["companyId"] = companyId;
-                    r["Ext"] = ext;
+                    row["Filename"] = Regex.Replace(image_path.Replace(temp_folder, ""), @"\\|\/", "_");
+                    row["att_identity"] = Guid.NewGuid();
+                    row["FilePath"] = companyId + "\\" + today + "\\" + row["att_identity"].ToString() + ext;
+                    row["UserId"] = currentUser.UserId.Value;
+                    row["UploadDate"] = DateTime.Now.ToString();
+                    row["companyId"] = companyId;
+                    row["Ext"] = ext;
                     // Takes the name of the folder that directly contains the file. For example,
                     // "...\A1\x.png" gives sku "A1". Files at the temp root get whatever folder
                     // holds temp_folder.
-                    r["sku"] = Regex.Match(s, @"[^\\\/]+(?=[\\\/][^\\\/]+$)", RegexOptions.IgnoreCase).Value ?? string.Empty;
+                    row["sku"] = Regex.Match(image_path, @"[^\\\/]+(?=[\\\/][^\\\/]+$)", RegexOptions.IgnoreCase).Value ?? string.Empty;
                     if (first_image == Guid.Empty)
                     {
-                        first_image = new Guid(r["att_identity"].ToString());
+                        first_image = new Guid(row["att_identity"].ToString());
                     }
-                    r["first_image"] = first_image;
+                    row["first_image"] = first_image;
 
-                    attachment_table.Rows.Add(r);
+                    attachment_table.Rows.Add(row);
 
-                    File.Copy(s, fsPath(att_folder + companyId + "\\" + today + "\\" + r["att_identity"].ToString() + ext));
-                    CyvaVel.Core.util.MakeThumbImg(fsPath(att_folder + companyId + "\\" + today + "\\" + r["att_identity"].ToString() + ext), 200);
+                    File.Copy(image_path, fsPath(att_folder + companyId + "\\" + today + "\\" + row["att_identity"].ToString() + ext));
+                    CyvaVel.Core.util.MakeThumbImg(fsPath(att_folder + companyId + "\\" + today + "\\" + row["att_identity"].ToString() + ext), 200);
                 }
 
-                foreach (var s in Directory.EnumerateDirectories(current_folder))
+                foreach (var sub_folder in Directory.EnumerateDirectories(current_folder))
                 {
-                    folder_queue.Enqueue(s);
+                    folder_queue.Enqueue(sub_folder);
                 }
             }
 
@@ -168,8 +168,8 @@ namespace MIDALOR.COM.BIZHelper
                 destinationConnection.Open();
                 // The timer starts after the connection opens, so execute_time covers only the
                 // bulk copy.
-                var sw = new Stopwatch();
-                sw.Start();
+                var stopwatch = new Stopwatch();
+                stopwatch.Start();
 
                 using (var bulkCopy = new SqlBulkCopy(destinationConnection))
                 {
@@ -184,7 +184,7 @@ namespace MIDALOR.COM.BIZHelper
                     bulkCopy.ColumnMappings.Add("att_identity", "att_identity");
 
                     bulkCopy.WriteToServer(attachment_table);
-                    execute_time = sw.ElapsedMilliseconds;
+                    execute_time = stopwatch.ElapsedMilliseconds;
                 }
                 // The extracted folder is deleted only after a successful insert, and only when
                 // its path contains "temp". This limits a recursive delete to folders named as
@@ -290,9 +290,8 @@ namespace MIDALOR.COM.BIZHelper
             using (var destinationConnection = new SqlConnection(db_conn))
             {
                 destinationConnection.Open();
-                var sw = new Stopwatch();
-                string mapped_names = string.Empty;
-                sw.Start();
+                var stopwatch = new Stopwatch();
+                stopwatch.Start();
 
                 using (var bulkCopy = new SqlBulkCopy(destinationConnection))
                 {
@@ -310,7 +309,6 @@ namespace MIDALOR.COM.BIZHelper
                         {
                             var pat = pats.SingleOrDefault(x => x.pName.ToLower() == name.ToLower());
                             bulkCopy.ColumnMappings.Add(pat.pName, "c" + pat.ID);
-                            mapped_names += "\r\n                                    " + pat.pName;
                         }
                         else if (name != "status" && name != "server_identity")
                         {
@@ -321,7 +319,7 @@ namespace MIDALOR.COM.BIZHelper
                     bulkCopy.ColumnMappings.Add("status", "status");
                     bulkCopy.ColumnMappings.Add("server_identity", "server_identity");
                     bulkCopy.WriteToServer(dt);
-                    execute_time = sw.ElapsedMilliseconds;
+                    execute_time = stopwatch.ElapsedMilliseconds;
                 }
                 return file;
             }
@@ -476,19 +474,19 @@ namespace MIDALOR.COM.BIZHelper
             var alluserdic = new Dictionary<string, Guid>();
             if (status_map_col_exist || user_map_col_exist)
             {
-                foreach (CyvaVel.WcfCommon.DTO.cUser u in alluser)
+                foreach (CyvaVel.WcfCommon.DTO.cUser user in alluser)
                 {
-                    if (string.IsNullOrWhiteSpace(u.XingMing))
+                    if (string.IsNullOrWhiteSpace(user.XingMing))
                     {
                         continue;
                     }
-                    if (alluserdic.ContainsKey(u.XingMing))
+                    if (alluserdic.ContainsKey(user.XingMing))
                     {
                         continue;
                     }
                     // User display names are the lookup keys. When two users share a name, the
                     // first one in the list wins. Users with blank names can never be matched.
-                    alluserdic.Add(u.XingMing, u.UserId.Value);
+                    alluserdic.Add(user.XingMing, user.UserId.Value);
                 }
                 foreach (CyvaVel.WcfCommon.DTO.CooItemPatternDTO pat in pats)
                 {
@@ -497,15 +495,15 @@ namespace MIDALOR.COM.BIZHelper
                         case 13:
                         case 2:
                             {
-                                CooStatusMapDTO patstatus = allstatusmap.Find(x => x.patternId.GetValueOrDefault() == pat.ID && x.patternId.HasValue);
-                                if (patstatus == null)
+                                CooStatusMapDTO status_map = allstatusmap.Find(x => x.patternId.GetValueOrDefault() == pat.ID && x.patternId.HasValue);
+                                if (status_map == null)
                                 {
                                     continue;
                                 }
-                                List<CooStatusDTO> group_statuses = (from x in allstatus where x.groupId.GetValueOrDefault() == patstatus.groupId.GetValueOrDefault() && x.groupId.HasValue == patstatus.groupId.HasValue select x).ToList();
-                                foreach (CooStatusDTO s in group_statuses)
+                                List<CooStatusDTO> group_statuses = (from x in allstatus where x.groupId.GetValueOrDefault() == status_map.groupId.GetValueOrDefault() && x.groupId.HasValue == status_map.groupId.HasValue select x).ToList();
+                                foreach (CooStatusDTO status in group_statuses)
                                 {
-                                    if (allstatusdic.ContainsKey(pat.ID + s.statusName))
+                                    if (allstatusdic.ContainsKey(pat.ID + status.statusName))
                                     {
                                         continue;
                                     }
@@ -513,7 +511,7 @@ namespace MIDALOR.COM.BIZHelper
                                     // For example, pattern 5 with status "Open" gives "5Open". The
                                     // same status name under different patterns therefore maps to
                                     // different ids. The first status seen for a key wins.
-                                    allstatusdic.Add(pat.ID + s.statusName, s.ID);
+                                    allstatusdic.Add(pat.ID + status.statusName, status.ID);
                                 }
                                 break;
                             }
@@ -654,22 +652,22 @@ namespace MIDALOR.COM.BIZHelper
                 dr["status"] = 1;
                 dr["server_identity"] = Guid.NewGuid();
             }
-            var deleted_table = from x in dt.AsEnumerable()
+            var deleted_rows = from x in dt.AsEnumerable()
                                 where x.Field<string>("deleted") == "1"
                                 select x;
             // CopyToDataTable throws on an empty sequence, so it is only called when there are
             // rows.
-            if (deleted_table.Count() > 0)
+            if (deleted_rows.Count() > 0)
             {
-                rejected_table = deleted_table.CopyToDataTable();
+                rejected_table = deleted_rows.CopyToDataTable();
             }
 
-            var true_table = from x in dt.AsEnumerable()
+            var kept_rows = from x in dt.AsEnumerable()
                              where x.Field<string>("deleted") == "0"
                              select x;
-            if (true_table.Count() > 0)
+            if (kept_rows.Count() > 0)
             {
-                dt = true_table.CopyToDataTable();
+                dt = kept_rows.CopyToDataTable();
             }
             else
             {
