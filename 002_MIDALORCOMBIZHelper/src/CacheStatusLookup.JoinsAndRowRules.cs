@@ -52,13 +52,13 @@ namespace MIDALOR.COM.BIZHelper
             {
                 return string.Empty;
             }
-            string sqlWhere = string.Empty;
-            string strWheres = string.Empty;
-            sqlWhere =
+            string relatedSql = string.Empty;
+            string otherCategorySql = string.Empty;
+            relatedSql =
                    " select  CyvaVel_" + joinCategoryId + ".* ,bb.server_identity as joinId from CyvaVel_" + joinCategoryId + " CyvaVel_" + joinCategoryId +
                    " inner join @tempItem bb on " + BuildJoinConditionWithAlias(allViewJoins, categoryId, joinCategoryId.Value, "bb");
                    
-            sqlWhere +=
+            relatedSql +=
                         " insert into @ids(zid,categoryId) select CyvaVel_" + joinCategoryId 
                         + ".server_identity, " + joinCategoryId +
                         "  from CyvaVel_" + joinCategoryId + " CyvaVel_" + joinCategoryId +
@@ -75,12 +75,12 @@ namespace MIDALOR.COM.BIZHelper
                 .ForEach(x =>
                 {
                     int patCategoryId = x.categoryId.Value;
-                    strWheres += " select  CyvaVel_" + patCategoryId + ".* ,bb.server_identity as joinId from CyvaVel_" + patCategoryId + " CyvaVel_" + patCategoryId +
+                    otherCategorySql += " select  CyvaVel_" + patCategoryId + ".* ,bb.server_identity as joinId from CyvaVel_" + patCategoryId + " CyvaVel_" + patCategoryId +
                         " inner join   CyvaVel_" + joinCategoryId + "   CyvaVel_" + joinCategoryId + " " +
                           " \r\n\r\n                 on " + BuildJoinCondition(allViewJoins, joinCategoryId.Value, patCategoryId) +
                           "  inner join   @tempItem bb on " + BuildJoinConditionWithAlias(allViewJoins, categoryId, joinCategoryId.Value, "bb");
 
-                    strWheres +=
+                    otherCategorySql +=
                        " insert into @ids(zid,categoryId) select CyvaVel_" + patCategoryId + ".server_identity, " + patCategoryId + " from CyvaVel_" + patCategoryId + " CyvaVel_" + patCategoryId +
                         " inner join   CyvaVel_" + joinCategoryId + "   CyvaVel_" + joinCategoryId + " " +
                           " \r\n\r\n                 on " + BuildJoinCondition(allViewJoins, joinCategoryId.Value, patCategoryId) +
@@ -88,9 +88,9 @@ namespace MIDALOR.COM.BIZHelper
 
                 });
 
-            sqlWhere += strWheres;
+            relatedSql += otherCategorySql;
 
-            return sqlWhere;
+            return relatedSql;
         }
 
         /// <summary>
@@ -100,39 +100,37 @@ namespace MIDALOR.COM.BIZHelper
         /// </summary>
         protected static List<int> getRulePats(string ruleStr)
         {
-            List<int> tempIds = new List<int>();
-            System.Text.RegularExpressions.MatchCollection mc = System.Text.RegularExpressions.Regex.Matches(ruleStr, @"c(\d+)");
-            foreach (System.Text.RegularExpressions.Match m in mc)
+            List<int> patternIds = new List<int>();
+            System.Text.RegularExpressions.MatchCollection matches = System.Text.RegularExpressions.Regex.Matches(ruleStr, @"c(\d+)");
+            foreach (System.Text.RegularExpressions.Match m in matches)
             {
-                tempIds.Add(Convert.ToInt32(m.Groups[1].Value));
+                patternIds.Add(Convert.ToInt32(m.Groups[1].Value));
             }
 
-            return tempIds;
+            return patternIds;
         }
 
         protected static string rowRuleExtractionGroup(string rowRule, List<CooItemPatternDTO> allPats)
         {
-            string outputStr = string.Empty;
-            
             // Each currentGroup=token is replaced either by an outer apply onto CooUsersAutoGroup
             // or by an empty string. The apply keeps the single row whose categoryId matches the
             // pattern's category, preferring it over the category-neutral rows where categoryId is
             // null or 0, because of the descending order.
-            outputStr = Regex.Replace(rowRule, @"currentGroup\s*?=\s*?([a-z0-9A-Z_]+)", m =>
+            return Regex.Replace(rowRule, @"currentGroup\s*?=\s*?([a-z0-9A-Z_]+)", m =>
             {
-                string tempid = m.Groups[1].Value.ToLower();
+                string columnName = m.Groups[1].Value.ToLower();
 
-                if (System.Text.RegularExpressions.Regex.IsMatch(tempid, @"^c\d+$"))
+                if (System.Text.RegularExpressions.Regex.IsMatch(columnName, @"^c\d+$"))
                 {
-                    var p = allPats.Find(x => "c" + x.ID.ToString() == tempid);
-                    if (p != null)
+                    var pattern = allPats.Find(x => "c" + x.ID.ToString() == columnName);
+                    if (pattern != null)
                     {
                         return @"
                                outer apply (
 
                                   select top 1 *  from CooUsersAutoGroup autogroup
  
-                                  where  CyvaVel_" + p.categoryId + @"." + tempid + @" =autogroup.userId and  (isnull(autogroup.categoryId,0)=0 or  isnull(autogroup.categoryId,0)=" + p.categoryId + @"  )
+                                  where  CyvaVel_" + pattern.categoryId + @"." + columnName + @" =autogroup.userId and  (isnull(autogroup.categoryId,0)=0 or  isnull(autogroup.categoryId,0)=" + pattern.categoryId + @"  )
  
                                    order by autogroup.categoryId desc ) autogroup
                                 ";
@@ -141,9 +139,6 @@ namespace MIDALOR.COM.BIZHelper
 
                 return "";
             }, RegexOptions.IgnoreCase);
-
-
-            return outputStr;
         }
 
         /// <summary>
@@ -161,11 +156,11 @@ namespace MIDALOR.COM.BIZHelper
             //rowRule匹配所有currentRole=xxx格式角色解析
             outputStr = Regex.Replace(rowRule, @"currentRole\s*?=\s*?([a-z0-9A-Z_]+)", m =>
             {
-                string RoleName = m.Groups[1].Value.ToLower();
+                string roleName = m.Groups[1].Value.ToLower();
                 // Role names are stored as "<CompanyId>:<name>", so the lookup is scoped to the
                 // current company. A role that is not found removes the token entirely instead of
                 // producing a false condition.
-                var role = allroles.Find(x => x.RoleName.ToLower() == CompanyId + ":" + RoleName);
+                var role = allroles.Find(x => x.RoleName.ToLower() == CompanyId + ":" + roleName);
                 if (role != null)
                 {
                     // " 1=1 " and " 2=1 " are constant true and false predicates, so the
@@ -181,19 +176,19 @@ namespace MIDALOR.COM.BIZHelper
             //匹配所有currentUser=xxx
             outputStr = Regex.Replace(outputStr, @"currentUser\s*?=\s*?([a-z0-9A-Z_]+)", m =>
                                       {
-                                          string str = m.Groups[1].Value.ToLower();
+                                          string operand = m.Groups[1].Value.ToLower();
                                           // A token starting with "c" that is not a GUID is
                                           // treated as a column holding a user id and compared
                                           // with the current user. A literal GUID is decided
                                           // immediately. Anything else becomes false.
-                                          if (str.StartsWith("c") && !StringExtensions.IsGuid(str))
+                                          if (operand.StartsWith("c") && !StringExtensions.IsGuid(operand))
                                           {
-                                              return str + " = '" + CurrentUser.UserId.ToString().ToLower() + "' ";
+                                              return operand + " = '" + CurrentUser.UserId.ToString().ToLower() + "' ";
                                           }
 
-                                          if (StringExtensions.IsGuid(str))
+                                          if (StringExtensions.IsGuid(operand))
                                           {
-                                              if (CurrentUser.UserId == new Guid(str))
+                                              if (CurrentUser.UserId == new Guid(operand))
                                                   return " 1=1 ";
                                           }
                                           return " 2=1 ";
@@ -202,30 +197,27 @@ namespace MIDALOR.COM.BIZHelper
 
             // Nested groups are expanded first, so both the in-list and the membership test see
             // subgroups.
-            var gIds = expandGroupIds(CurrentUser.GroupIds, groupSets);
+            var expandedGroupIds = expandGroupIds(CurrentUser.GroupIds, groupSets);
             outputStr = Regex.Replace(outputStr, @"currentGroup\s*?=\s*?([a-z0-9A-Z_]+)", m =>
             {
-                string tempstr = m.Groups[1].Value.ToLower();
-                if (System.Text.RegularExpressions.Regex.IsMatch(tempstr, @"^c\d+$"))
+                string token = m.Groups[1].Value.ToLower();
+                if (System.Text.RegularExpressions.Regex.IsMatch(token, @"^c\d+$"))
                 {
-                    if (gIds.IsSplitGuid())
+                    if (expandedGroupIds.IsSplitGuid())
                     {
-                        string v = string.Empty;
-                        var p = extPats.Find(x => ("c" + x.ID.ToString()) == tempstr);
-                        v = gIds.Replace(",", "','");
-                        v = " autogroup.groupId in  ('" + v + "')";
-                        return v;
+                        var inList = expandedGroupIds.Replace(",", "','");
+                        return " autogroup.groupId in  ('" + inList + "')";
 
                     }
                 }
                 else
                 {
-                    var p = pgs.Find(x => x.groupName.ToLower() == tempstr.ToLower());
-                    if (p != null)
+                    var group = pgs.Find(x => x.groupName.ToLower() == token.ToLower());
+                    if (group != null)
                     {
-                        if (gIds.IsSplitGuid())
+                        if (expandedGroupIds.IsSplitGuid())
                         {
-                            if (gIds.ToLower().Contains(p.groupId.ToString().ToLower()))
+                            if (expandedGroupIds.ToLower().Contains(group.groupId.ToString().ToLower()))
                                 return " 1=1 ";
                         }
                     }
@@ -240,11 +232,11 @@ namespace MIDALOR.COM.BIZHelper
             // literal '0'.
             outputStr = Regex.Replace(outputStr, @"(?<=[\s])c(\d+)", m =>
                    {
-                       string tempid = m.Groups[1].Value.ToLower();
-                       var p = extPats.Find(x => x.ID.ToString() == tempid);
-                       if (p != null)
+                       string patternId = m.Groups[1].Value.ToLower();
+                       var pattern = extPats.Find(x => x.ID.ToString() == patternId);
+                       if (pattern != null)
                        {
-                           return "a" + p.categoryId + "." + m.Value;
+                           return "a" + pattern.categoryId + "." + m.Value;
                        }
                        return "'0'";
 
@@ -267,13 +259,13 @@ namespace MIDALOR.COM.BIZHelper
                 return System.Guid.Empty.ToString();
             var ids = groupIds.Split(',');
             List<string> treelist = new List<string>();
-            var asls = expandGroup(ids.ToList(), groupSets, treelist);
+            var expandedIds = expandGroup(ids.ToList(), groupSets, treelist);
 
             // treelist holds every subgroup reached, including those between the first and
             // the last level.
-            asls.AddRange(treelist);
-            asls.AddRange(ids);
-            return String.Join(",", asls.Distinct().ToArray());
+            expandedIds.AddRange(treelist);
+            expandedIds.AddRange(ids);
+            return String.Join(",", expandedIds.Distinct().ToArray());
         }
 
         protected static List<string> expandGroup(List<string> groupIds, List<CooGroupSetDTO> lgs, List<string> treelist)
@@ -301,14 +293,14 @@ namespace MIDALOR.COM.BIZHelper
                 return groupIds;
             }
 
-            var asls = mainGroups.Select(x => x.mainGroup.ToString().ToLower()).ToList();
+            var mainIds = mainGroups.Select(x => x.mainGroup.ToString().ToLower()).ToList();
             // The main group ids are lowercased before Except. Only ids that already match in
             // lowercase are removed.
-            groupIds = groupIds.Except(asls).ToList();
-            foreach (var m in mainGroups)
+            groupIds = groupIds.Except(mainIds).ToList();
+            foreach (var groupSet in mainGroups)
             {
-                groupIds.Add(m.subGroup.ToString());
-                treelist.Add(m.subGroup.ToString());
+                groupIds.Add(groupSet.subGroup.ToString());
+                treelist.Add(groupSet.subGroup.ToString());
             }
             return expandGroup(groupIds, lgs, treelist);
         }
