@@ -18,8 +18,8 @@ namespace MIDALOR.COM.HTTPHelper
 
         public static string PostJSON(string url, string json)
         {
-            var rsp = client.PostAsync(url, new StringContent(json, Encoding.UTF8, "application/json")).Result;
-            return rsp.Content.ReadAsStringAsync().Result;
+            var response = client.PostAsync(url, new StringContent(json, Encoding.UTF8, "application/json")).Result;
+            return response.Content.ReadAsStringAsync().Result;
         }
     }
 }

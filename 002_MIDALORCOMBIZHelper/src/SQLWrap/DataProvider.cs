@@ -9,10 +9,10 @@ namespace MIDALOR.COM.SQLWrap
     /// </summary>
     public static class DataProvider
     {
-        private static SqlCommand Command(SqlConnection conn, string sql, SqlParameter[] ps, CommandType type = CommandType.Text)
+        private static SqlCommand Command(SqlConnection conn, string sql, SqlParameter[] parameters, CommandType type = CommandType.Text)
         {
             var cmd = new SqlCommand(sql, conn) { CommandType = type, CommandTimeout = 300 };
-            if (ps != null) cmd.Parameters.AddRange(ps);
+            if (parameters != null) cmd.Parameters.AddRange(parameters);
             return cmd;
         }
 
@@ -41,9 +41,9 @@ namespace MIDALOR.COM.SQLWrap
             using (var cmd = Command(conn, sql, ps))
             {
                 conn.Open();
-                var n = cmd.ExecuteNonQuery();
+                var affectedRows = cmd.ExecuteNonQuery();
                 cmd.Parameters.Clear();
-                return n;
+                return affectedRows;
             }
         }
 
@@ -58,9 +58,9 @@ namespace MIDALOR.COM.SQLWrap
             using (var cmd = Command(conn, sql, ps))
             {
                 conn.Open();
-                var o = cmd.ExecuteScalar();
+                var result = cmd.ExecuteScalar();
                 cmd.Parameters.Clear();
-                return o;
+                return result;
             }
         }
 
@@ -71,9 +71,9 @@ namespace MIDALOR.COM.SQLWrap
             using (var cmd = Command(conn, procName, ps, CommandType.StoredProcedure))
             {
                 conn.Open();
-                var o = cmd.ExecuteScalar();
+                var result = cmd.ExecuteScalar();
                 cmd.Parameters.Clear();
-                return o;
+                return result;
             }
         }
 
