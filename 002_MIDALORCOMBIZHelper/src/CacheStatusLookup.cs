@@ -20,30 +20,30 @@ namespace MIDALOR.COM.BIZHelper
         /// </summary>
         public static DataSet coo_object(object[] args, DataSet ds, List<KeyValuePair<int, int>> pats)
         {
-            DataSet net_ds = new DataSet();
-            List<CooConfigurationDTO> dbs = new List<CooConfigurationDTO>();
+            DataSet new_ds = new DataSet();
+            List<CooConfigurationDTO> configs = new List<CooConfigurationDTO>();
             // The configuration list arrives at args[5] or, failing that, args[4]. args must hold
             // at least six entries or the index throws before any fallback is tried.
             if (args[5].GetType() == typeof(List<CooConfigurationDTO>))
-                dbs = args[5] as List<CooConfigurationDTO>;
+                configs = args[5] as List<CooConfigurationDTO>;
             else
-                dbs = args[4] as List<CooConfigurationDTO>;
+                configs = args[4] as List<CooConfigurationDTO>;
 
             // Keys are compared lower-cased, so "Cache_Name" and "cache_name" both match. When a
             // key appears more than once, only the first entry is used.
-            List<CooConfigurationDTO> cachenames = dbs.Where(x => x.configuration_key.ToLower() == "cache_name").ToList();
+            List<CooConfigurationDTO> cachenames = configs.Where(x => x.configuration_key.ToLower() == "cache_name").ToList();
             if (cachenames.Count == 0)
                 return ds;
 
-            List<CooConfigurationDTO> connstrs = dbs.Where(x => x.configuration_key.ToLower() == "db_conn").ToList();
+            List<CooConfigurationDTO> connstrs = configs.Where(x => x.configuration_key.ToLower() == "db_conn").ToList();
             if (connstrs.Count == 0)
                 return ds;
 
-            List<CooConfigurationDTO> companyids = dbs.Where(x => x.configuration_key.ToLower() == "companyid").ToList();
+            List<CooConfigurationDTO> companyids = configs.Where(x => x.configuration_key.ToLower() == "companyid").ToList();
             if (companyids.Count == 0)
                 return ds;
 
-            List<CooConfigurationDTO> fileservers = dbs.Where(x => x.configuration_key.ToLower() == "file_server").ToList();
+            List<CooConfigurationDTO> fileservers = configs.Where(x => x.configuration_key.ToLower() == "file_server").ToList();
             if (fileservers.Count == 0)
                 return ds;
             string fileserver = fileservers[0].configuration_value;
@@ -53,7 +53,7 @@ namespace MIDALOR.COM.BIZHelper
             // exception reaches the caller.
             int companyId = Convert.ToInt32(companyids[0].configuration_value);
             // This may be empty; the catch block then logs nothing.
-            List<CooConfigurationDTO> debug_log = dbs.Where(x => x.configuration_key.ToLower() == "debug_log").ToList();
+            List<CooConfigurationDTO> debug_log = configs.Where(x => x.configuration_key.ToLower() == "debug_log").ToList();
 
             List<string> users_str_list = new List<string>();
             List<int> stats_int_list = new List<int>();
@@ -73,33 +73,33 @@ namespace MIDALOR.COM.BIZHelper
                 List<CooStatusDTO> stats_list = get_status(cachename, companyId, stats_int_list);
                 List<AttachmentDTO> atts_list = get_atts(connstr, companyId, atts_guid_list);
 
-                // The returned tables are new objects. Callers get net_ds, not ds, whenever
+                // The returned tables are new objects. Callers get new_ds, not ds, whenever
                 // configuration is complete and every table converts.
                 foreach (DataTable dt in ds.Tables)
                 {
-                    DataTable net_dt = new DataTable();
+                    DataTable new_dt = new DataTable();
                     List<string> columns_name = new List<string>();
-                    Dictionary<string, string> kvps = new Dictionary<string, string>();
+                    Dictionary<string, string> output_to_source = new Dictionary<string, string>();
                     foreach (DataColumn dc in dt.Columns)
                     {
                         columns_name.Add(dc.ColumnName);
-                        string tmpname = dc.ColumnName;
+                        string output_name = dc.ColumnName;
                         // This takes the first run of digits anywhere in the name. For example,
                         // "x12y" gives "12". A column then becomes a string column if that number
                         // is a pat key, even when the name is not exactly "c12".
                         string columnNumberString = Regex.Match(dc.ColumnName, @"\d+").Value;
                         // Only names of the exact form c<digits> get the "__" prefix. For example,
-                        // "C7" becomes "__C7". The kvps map keeps the new name pointing back to
+                        // "C7" becomes "__C7". The output_to_source map keeps the new name pointing back to
                         // the source name.
-                        if (System.Text.RegularExpressions.Regex.IsMatch(tmpname, @"^c\d+$", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
-                            tmpname = "__" + dc.ColumnName;
+                        if (System.Text.RegularExpressions.Regex.IsMatch(output_name, @"^c\d+$", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
+                            output_name = "__" + dc.ColumnName;
 
-                        kvps.Add(tmpname, dc.ColumnName);
+                        output_to_source.Add(output_name, dc.ColumnName);
 
                         if (!string.IsNullOrWhiteSpace(columnNumberString) && pats.Any(x => x.Key == Convert.ToInt32(columnNumberString)))
-                            net_dt.Columns.Add(tmpname, typeof(string));
+                            new_dt.Columns.Add(output_name, typeof(string));
                         else
-                            net_dt.Columns.Add(tmpname, dc.DataType);
+                            new_dt.Columns.Add(output_name, dc.DataType);
                     }
 
                     List<KeyValuePair<int, int>> statusIndexes = pats.Where(x => (x.Value == 2 || x.Value == 13) && columns_name.Contains("c" + x.Key)).ToList();
@@ -111,37 +111,37 @@ namespace MIDALOR.COM.BIZHelper
 
                     // This includes every pat key, even ones absent from this table, so their raw
                     // values are never copied into the output.
-                    List<string> coo_cs = new List<string>();
+                    List<string> columns_pattern = new List<string>();
                     foreach (var item in pats)
                     {
-                        coo_cs.Add("c" + item.Key);
+                        columns_pattern.Add("c" + item.Key);
                     }
 
-                    foreach (DataRow item in dt.Rows)
+                    foreach (DataRow row in dt.Rows)
                     {
-                        var dr = net_dt.NewRow();
+                        var new_dr = new_dt.NewRow();
 
-                        foreach (var kvp in kvps)
+                        foreach (var kvp in output_to_source)
                         {
                             // Matching here is case-sensitive. A source column "C7" is not in
-                            // coo_cs, so its raw value is copied. The typed branches below only
+                            // columns_pattern, so its raw value is copied. The typed branches below only
                             // address "c"/"__c" + key.
-                            if (!coo_cs.Contains(kvp.Value))
-                                dr[kvp.Key] = item[kvp.Value];
+                            if (!columns_pattern.Contains(kvp.Value))
+                                new_dr[kvp.Key] = row[kvp.Value];
                         }
 
                         foreach (var multiatt_kvp in multiattIndex)
                         {
                             // The default is "[]" when the cell is null. It stays "[]" when no
                             // stored attachment matches.
-                            dr["__c" + multiatt_kvp.Key] = "[]";
-                            if (item["c" + multiatt_kvp.Key] != DBNull.Value)
+                            new_dr["__c" + multiatt_kvp.Key] = "[]";
+                            if (row["c" + multiatt_kvp.Key] != DBNull.Value)
                             {
                                 List<Guid> guids = new List<Guid>();
                                 // Trim(',') drops leading and trailing commas, so ",a,b," parses
                                 // as two GUIDs. Any blank or non-GUID part throws and ends the
                                 // whole conversion.
-                                foreach (string guid_str in item["c" + multiatt_kvp.Key].ToString().Trim(',').Split(','))
+                                foreach (string guid_str in row["c" + multiatt_kvp.Key].ToString().Trim(',').Split(','))
                                 {
                                     guids.Add(new Guid(guid_str));
                                 }
@@ -161,26 +161,26 @@ namespace MIDALOR.COM.BIZHelper
                                         att.FilePath = fileserver + Regex.Replace(att.FilePath, @"(\/|\\)+(?=[^\/\\]+$)", @"/100/");
                                     }
                                 }
-                                dr["__c" + multiatt_kvp.Key] = JsonConvert.SerializeObject(atts);
+                                new_dr["__c" + multiatt_kvp.Key] = JsonConvert.SerializeObject(atts);
                             }
                         }
 
                         foreach (var att_kvp in attIndex)
                         {
-                            dr["__c" + att_kvp.Key] = "{}";
-                            if (item["c" + att_kvp.Key] != DBNull.Value)
+                            new_dr["__c" + att_kvp.Key] = "{}";
+                            if (row["c" + att_kvp.Key] != DBNull.Value)
                             {
                                 // The match is on the cell's string form against the Guid's
                                 // ToString, which is lower-case and hyphenated. A cell stored in
                                 // another GUID format will not match.
-                                AttachmentDTO att = atts_list.Where(a => item["c" + att_kvp.Key].ToString() == a.att_identity.ToString()).Select(a => common.DeepClone(a)).FirstOrDefault();
+                                AttachmentDTO att = atts_list.Where(a => row["c" + att_kvp.Key].ToString() == a.att_identity.ToString()).Select(a => common.DeepClone(a)).FirstOrDefault();
                                 if (att != null && !att.FilePath.ToLower().StartsWith("http"))
                                 {
                                     att.FilePath = Regex.Replace(att.FilePath, @"\\+", "/");
                                     att.FilePath = fileserver + Regex.Replace(att.FilePath, @"(\/|\\)+(?=[^\/\\]+$)", @"/100/");
                                 }
                                 if (att != null)
-                                    dr["__c" + att_kvp.Key] = JsonConvert.SerializeObject(att);
+                                    new_dr["__c" + att_kvp.Key] = JsonConvert.SerializeObject(att);
                             }
                         }
 
@@ -190,80 +190,80 @@ namespace MIDALOR.COM.BIZHelper
                             // cUser. A missing match sets user to null, which serializes as
                             // "null".
                             cUser user = new cUser();
-                            if (item["c" + user_kvp.Key] != DBNull.Value)
+                            if (row["c" + user_kvp.Key] != DBNull.Value)
                             {
-                                user = users_list.FirstOrDefault(u => item["c" + user_kvp.Key].ToString() == u.UserId.ToString());
+                                user = users_list.FirstOrDefault(u => row["c" + user_kvp.Key].ToString() == u.UserId.ToString());
                                 if (user != null)
                                 {
                                     // The password is blanked on a deep copy, so the cached user
                                     // in users_list is never altered and is not exposed in the
                                     // JSON.
-                                    cUser net_user = common.DeepClone<cUser>(user);
-                                    net_user.PassWord = "";
-                                    user = net_user;
+                                    cUser user_copy = common.DeepClone<cUser>(user);
+                                    user_copy.PassWord = "";
+                                    user = user_copy;
                                 }
                             }
-                            dr["__c" + user_kvp.Key] = JsonConvert.SerializeObject(user);
+                            new_dr["__c" + user_kvp.Key] = JsonConvert.SerializeObject(user);
                         }
 
                         foreach (var multiuser_kvp in multiuserIndexes)
                         {
-                            dr["__c" + multiuser_kvp.Key] = "[]";
-                            if (item["c" + multiuser_kvp.Key] != DBNull.Value)
+                            new_dr["__c" + multiuser_kvp.Key] = "[]";
+                            if (row["c" + multiuser_kvp.Key] != DBNull.Value)
                             {
                                 // Unlike the attachment list, this does not trim commas. A
                                 // trailing comma gives an empty part, and new Guid throws on it.
-                                List<Guid> tids = item["c" + multiuser_kvp.Key].ToString().Split(',').AsEnumerable().Select(a => new Guid(a)).ToList();
+                                List<Guid> user_ids = row["c" + multiuser_kvp.Key].ToString().Split(',').AsEnumerable().Select(a => new Guid(a)).ToList();
 
-                                List<cUser> users = users_list.Where(u => tids.Contains(u.UserId.GetValueOrDefault())).Select(u =>
+                                List<cUser> users = users_list.Where(u => user_ids.Contains(u.UserId.GetValueOrDefault())).Select(u =>
                                 {
-                                    cUser net_user = common.DeepClone<cUser>(u);
-                                    net_user.PassWord = "";
-                                    return net_user;
+                                    cUser user_copy = common.DeepClone<cUser>(u);
+                                    user_copy.PassWord = "";
+                                    return user_copy;
                                 }).ToList();
 
-                                dr["__c" + multiuser_kvp.Key] = JsonConvert.SerializeObject(users);
+                                new_dr["__c" + multiuser_kvp.Key] = JsonConvert.SerializeObject(users);
                             }
                         }
 
                         foreach (var status_kvp in statusIndexes)
                         {
-                            dr["__c" + status_kvp.Key] = "{}";
-                            if (item["c" + status_kvp.Key] != DBNull.Value)
+                            new_dr["__c" + status_kvp.Key] = "{}";
+                            if (row["c" + status_kvp.Key] != DBNull.Value)
                             {
                                 // Convert.ToInt32 throws for a non-numeric cell, and that aborts
                                 // the whole conversion.
-                                CooStatusDTO stat = stats_list.FirstOrDefault(u => u.ID == Convert.ToInt32(item["c" + status_kvp.Key]));
+                                CooStatusDTO stat = stats_list.FirstOrDefault(u => u.ID == Convert.ToInt32(row["c" + status_kvp.Key]));
                                 if (stat != null)
-                                    dr["__c" + status_kvp.Key] = JsonConvert.SerializeObject(stat);
+                                    new_dr["__c" + status_kvp.Key] = JsonConvert.SerializeObject(stat);
                             }
                         }
 
                         foreach (var multistate_kvp in multistateIndex)
                         {
-                            dr["__c" + multistate_kvp.Key] = "[]";
-                            if (item["c" + multistate_kvp.Key] != DBNull.Value)
+                            new_dr["__c" + multistate_kvp.Key] = "[]";
+                            if (row["c" + multistate_kvp.Key] != DBNull.Value)
                             {
-                                List<int> tids = item["c" + multistate_kvp.Key].ToString().Split(',').AsEnumerable().Select(a => Convert.ToInt32(a)).ToList();
+                                List<int> status_ids = row["c" + multistate_kvp.Key].ToString().Split(',').AsEnumerable().Select(a => Convert.ToInt32(a)).ToList();
 
-                                List<CooStatusDTO> stats = stats_list.Where(u => tids.Contains(u.ID)).ToList();
+                                List<CooStatusDTO> stats = stats_list.Where(u => status_ids.Contains(u.ID)).ToList();
 
-                                dr["__c" + multistate_kvp.Key] = JsonConvert.SerializeObject(stats);
+                                new_dr["__c" + multistate_kvp.Key] = JsonConvert.SerializeObject(stats);
                             }
                         }
 
-                        net_dt.Rows.Add(dr);
+                        new_dt.Rows.Add(new_dr);
                     }
 
-                    net_ds.Tables.Add(net_dt);
+                    new_ds.Tables.Add(new_dt);
                 }
 
-                return net_ds;
+                return new_ds;
             }
             catch (Exception ex)
             {
                 // On failure, the error is logged when a debug_log entry exists and passed on to
-                // the caller, rather than returning a partly filled net_ds.
+                // the caller, rather than returning a partly filled new_ds.
                 if (debug_log.Count > 0)
                     util.LOG(ex, debug_log[0].configuration_value);
                 throw;
@@ -280,8 +280,8 @@ namespace MIDALOR.COM.BIZHelper
                 string[] patArray = pats_str.Split(';');
                 foreach (string pat in patArray)
                 {
-                    string[] net_pat = pat.Split(':');
-                    pats.Add(new KeyValuePair<int, int>(Convert.ToInt32(net_pat[0]), Convert.ToInt32(net_pat[1])));
+                    string[] key_and_type = pat.Split(':');
+                    pats.Add(new KeyValuePair<int, int>(Convert.ToInt32(key_and_type[0]), Convert.ToInt32(key_and_type[1])));
                 }
             }
             return coo_object(args, ds, pats);
@@ -299,8 +299,8 @@ namespace MIDALOR.COM.BIZHelper
                 string[] patArray = pats_str.Split(';');
                 foreach (string pat in patArray)
                 {
-                    string[] net_pat = pat.Split(':');
-                    pats.Add(new KeyValuePair<int, int>(Convert.ToInt32(net_pat[0]), Convert.ToInt32(net_pat[1])));
+                    string[] key_and_type = pat.Split(':');
+                    pats.Add(new KeyValuePair<int, int>(Convert.ToInt32(key_and_type[0]), Convert.ToInt32(key_and_type[1])));
                 }
             }
             return coo_object(args, ds, pats);
@@ -327,15 +327,15 @@ namespace MIDALOR.COM.BIZHelper
             List<KeyValuePair<int, int>> multiattIndex = pats.Where(x => x.Value == 10 && dt_cols.Contains("c" + x.Key)).ToList();
             List<KeyValuePair<int, int>> attIndex = pats.Where(x => x.Value == 11 && dt_cols.Contains("c" + x.Key)).ToList();
 
-            foreach (DataRow item in dt.Rows)
+            foreach (DataRow row in dt.Rows)
             {
 
                 foreach (var multiatt_kvp in multiattIndex)
                 {
-                    if (item["c" + multiatt_kvp.Key] != DBNull.Value)
+                    if (row["c" + multiatt_kvp.Key] != DBNull.Value)
                     {
                         // As in the output pass, Trim(',') drops leading and trailing commas.
-                        foreach (string guid in item["c" + multiatt_kvp.Key].ToString().Trim(',').Split(','))
+                        foreach (string guid in row["c" + multiatt_kvp.Key].ToString().Trim(',').Split(','))
                         {
                             atts_guid_list.Add(new Guid(guid));
                         }
@@ -344,40 +344,40 @@ namespace MIDALOR.COM.BIZHelper
 
                 foreach (var att_kvp in attIndex)
                 {
-                    if (item["c" + att_kvp.Key] != DBNull.Value)
+                    if (row["c" + att_kvp.Key] != DBNull.Value)
                     {
-                        atts_guid_list.Add(new Guid(item["c" + att_kvp.Key].ToString()));
+                        atts_guid_list.Add(new Guid(row["c" + att_kvp.Key].ToString()));
                     }
                 }
 
                 foreach (var kvp in userIndexes)
                 {
-                    if (item["c" + kvp.Key] != DBNull.Value)
+                    if (row["c" + kvp.Key] != DBNull.Value)
                     {
                         // User ids are kept as strings. Parsing is left to get_users.
-                        users_str_list.Add(item["c" + kvp.Key].ToString());
+                        users_str_list.Add(row["c" + kvp.Key].ToString());
                     }
                 }
                 foreach (var kvp in multiuserIndexes)
                 {
-                    if (item["c" + kvp.Key] != DBNull.Value)
+                    if (row["c" + kvp.Key] != DBNull.Value)
                     {
-                        users_str_list.AddRange(item["c" + kvp.Key].ToString().Split(','));
+                        users_str_list.AddRange(row["c" + kvp.Key].ToString().Split(','));
                     }
                 }
                 foreach (var kvp in statusIndexes)
                 {
-                    if (item["c" + kvp.Key] != DBNull.Value)
+                    if (row["c" + kvp.Key] != DBNull.Value)
                     {
-                        stats_int_list.Add(Convert.ToInt32(item["c" + kvp.Key]));
+                        stats_int_list.Add(Convert.ToInt32(row["c" + kvp.Key]));
                     }
                 }
 
                 foreach (var kvp in multistateIndex)
                 {
-                    if (item["c" + kvp.Key] != DBNull.Value)
+                    if (row["c" + kvp.Key] != DBNull.Value)
                     {
-                        foreach (string state_str in item["c" + kvp.Key].ToString().Split(','))
+                        foreach (string state_str in row["c" + kvp.Key].ToString().Split(','))
                         {
                             stats_int_list.Add(Convert.ToInt32(state_str));
                         }
