@@ -65,8 +65,8 @@ namespace MIDALOR.COM.BIZHelper
                     normal.Add(name, col.ColumnName);
                     // The first digit run in the name picks the column number, e.g. "__c7" gives
                     // 7; a matched column becomes string typed because it will hold JSON text.
-                    var rx = Regex.Match(name, @"\d+").Value;
-                    if (!string.IsNullOrWhiteSpace(rx) && pats.Any(x => x.Key == Convert.ToInt32(rx)))
+                    var columnNumber = Regex.Match(name, @"\d+").Value;
+                    if (!string.IsNullOrWhiteSpace(columnNumber) && pats.Any(x => x.Key == Convert.ToInt32(columnNumber)))
                     {
                         new_dt.Columns.Add(name, typeof(string));
                     }

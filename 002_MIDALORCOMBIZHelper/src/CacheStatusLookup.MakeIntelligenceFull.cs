@@ -63,11 +63,11 @@ namespace MIDALOR.COM.BIZHelper
             foreach (var ci in listCooItemRet)
             {
                 var joinSelector = new JoinCategorySelector { ItemSource = itemSource, CurrentItem = ci };
-                var dr = outTable.NewRow();
+                var outRow = outTable.NewRow();
                 foreach (DataColumn dc in ci.row.Table.Columns)
                 {
                     if (!own.Any(x => "c" + x.ID == dc.ColumnName))
-                        dr[outName(dc.ColumnName)] = ci.row[dc.ColumnName];
+                        outRow[outName(dc.ColumnName)] = ci.row[dc.ColumnName];
                 }
 
                 foreach (var p in pats.Where(x => ci.row.Table.Columns.Contains("c" + x.ID)))
@@ -79,13 +79,13 @@ namespace MIDALOR.COM.BIZHelper
 
                     if (p.categoryId != ci.categoryId)
                     {
-                        var vj = lvjs.FirstOrDefault(patternFilter.IsPatternJoinMatch);
-                        if (vj == null)
+                        var viewJoin = lvjs.FirstOrDefault(patternFilter.IsPatternJoinMatch);
+                        if (viewJoin == null)
                             continue;
                         CooDataTableList joined;
-                        if (patternFilter.MatchesPatternJoinCategory(vj))
+                        if (patternFilter.MatchesPatternJoinCategory(viewJoin))
                         {
-                            var baseIdFilter = new BaseIdCategoryMatcher { CurrentFilter = currentFilter, PatternFilter = patternFilter, JoinSelector = joinSelector, ItemSource = itemSource, ViewJoin = vj };
+                            var baseIdFilter = new BaseIdCategoryMatcher { CurrentFilter = currentFilter, PatternFilter = patternFilter, JoinSelector = joinSelector, ItemSource = itemSource, ViewJoin = viewJoin };
                             joined = itemSource.listCooItemOther.FirstOrDefault(baseIdFilter.MatchesBaseIdCategory);
                         }
                         else
@@ -93,7 +93,7 @@ namespace MIDALOR.COM.BIZHelper
                             joined = itemSource.listCooItemOther.FirstOrDefault(patternFilter.MatchesItemCategory);
                         }
                         if (joined != null && joined.row.Table.Columns.Contains(col))
-                            dr[outCol] = joined.row[col];
+                            outRow[outCol] = joined.row[col];
                         continue;
                     }
 
@@ -105,60 +105,60 @@ namespace MIDALOR.COM.BIZHelper
                     switch (p.pTypeId)
                     {
                         case 10:
-                            dr[outCol] = "[]";
+                            outRow[outCol] = "[]";
                             if (cell != null)
                             {
                                 var attFilter = new AttachmentCategoryFilter { UserGuidFilter = userGuidFilter, CurrentFilter = currentFilter, PatternFilter = patternFilter, JoinSelector = joinSelector, ItemSource = itemSource,
                                     attids = cell.Trim(',').Split(',').Select(a => new Guid(a)).ToList() };
                                 var atts = listAtt.SelectMany(itemSource.AttachmentMapsFor, (h, f) => new AttachmentJoin<AttachmentDTO, AttachmentMapDTO> { h = h, f = f })
                                     .Where(attFilter.MatchesAttachmentCategory).Select(a => a.h).Distinct().ToList();
-                                dr[outCol] = JsonConvert.SerializeObject(atts);
+                                outRow[outCol] = JsonConvert.SerializeObject(atts);
                             }
                             break;
                         case 11:
-                            dr[outCol] = "{}";
+                            outRow[outCol] = "{}";
                             if (cell != null)
                             {
                                 var att = listAtt.FirstOrDefault(currentFilter.MatchesAttachmentForCurrent);
                                 if (att != null)
-                                    dr[outCol] = JsonConvert.SerializeObject(att);
+                                    outRow[outCol] = JsonConvert.SerializeObject(att);
                             }
                             break;
                         case 12:
-                            dr[outCol] = "{}";
+                            outRow[outCol] = "{}";
                             if (cell != null)
                             {
                                 userGuidFilter.UserGuid = new Guid(cell);
                                 var user = users.FirstOrDefault(userGuidFilter.MatchesUserGuidEquality);
                                 if (user != null)
-                                    dr[outCol] = JsonConvert.SerializeObject(user);
+                                    outRow[outCol] = JsonConvert.SerializeObject(user);
                             }
                             break;
                         case 19:
-                            dr[outCol] = "[]";
+                            outRow[outCol] = "[]";
                             if (cell != null)
                             {
                                 var userListFilter = new UserIdListMatcher { UserGuidFilter = userGuidFilter, CurrentFilter = currentFilter, PatternFilter = patternFilter, JoinSelector = joinSelector, ItemSource = itemSource,
                                     tids = cell.Split(',').Select(a => new Guid(a)).ToList() };
-                                dr[outCol] = JsonConvert.SerializeObject(users.Where(userListFilter.MatchesUserIdInList).ToList());
+                                outRow[outCol] = JsonConvert.SerializeObject(users.Where(userListFilter.MatchesUserIdInList).ToList());
                             }
                             break;
                         case 13:
                         case 20:
-                            dr[outCol] = p.pTypeId == 13 ? "{}" : "[]";
+                            outRow[outCol] = p.pTypeId == 13 ? "{}" : "[]";
                             if (cell != null)
                             {
                                 var statusFilter = new CellStatusIdFilter { tids = cell.Split(',').Select(a => Convert.ToInt32(a)).ToList() };
                                 var found = stats.Where(statusFilter.MatchesStatusId).ToList();
                                 if (p.pTypeId == 20)
-                                    dr[outCol] = JsonConvert.SerializeObject(found);
+                                    outRow[outCol] = JsonConvert.SerializeObject(found);
                                 else if (found.Count > 0)
-                                    dr[outCol] = JsonConvert.SerializeObject(found[0]);
+                                    outRow[outCol] = JsonConvert.SerializeObject(found[0]);
                             }
                             break;
                     }
                 }
-                outTable.Rows.Add(dr);
+                outTable.Rows.Add(outRow);
             }
             return outTable;
         }

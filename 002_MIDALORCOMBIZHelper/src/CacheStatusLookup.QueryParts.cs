@@ -106,47 +106,47 @@ namespace MIDALOR.COM.BIZHelper
         /// </summary>
         protected static string columnMapping(int? cTypeId)
         {
-            string s = string.Empty;
+            string sqlType = string.Empty;
             switch (cTypeId)
             {
                 case 1:
                 case 21:
-                    s = "bit";
+                    sqlType = "bit";
                     break;
                 case 2:
                 case 3:
                 case 13:
                 case 16:
-                    s = "int";
+                    sqlType = "int";
                     break;
                 case 18:
-                    s = "int";
+                    sqlType = "int";
                     break;
                 case 4:
-                    s = "decimal(18,4)";
+                    sqlType = "decimal(18,4)";
                     break;
                 case 5:
                 case 7:
                 case 10:
                 case 11:
-                    s = "nvarchar(max)";
+                    sqlType = "nvarchar(max)";
                     break;
                 case 17:
                 case 19:
                 case 20:
                 case 24:
-                    s = "nvarchar(max)";
+                    sqlType = "nvarchar(max)";
                     break;
                 case 6:
-                    s = "datetime";
+                    sqlType = "datetime";
                     break;
                 case 12:
                 case 22:
                 case 23:
-                    s = "uniqueidentifier";
+                    sqlType = "uniqueidentifier";
                     break;
             }
-            return s;
+            return sqlType;
         }
         protected static string BuildJoinCondition(List<CooViewJoinDTO> lvjs, int c1, int c2)
         {

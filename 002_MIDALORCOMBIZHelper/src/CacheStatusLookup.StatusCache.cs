@@ -71,8 +71,8 @@ namespace MIDALOR.COM.BIZHelper
             Alachisoft.NCache.Web.Caching.Cache nCache;
 
             nCache = Alachisoft.NCache.Web.Caching.NCache.InitializeCache(cache_name);
-            var obj = nCache.Get(key);
-            return Newtonsoft.Json.JsonConvert.SerializeObject(obj);
+            var cached = nCache.Get(key);
+            return Newtonsoft.Json.JsonConvert.SerializeObject(cached);
               
         }
 
