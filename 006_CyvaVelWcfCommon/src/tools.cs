@@ -25,14 +25,14 @@ namespace CyvaVel.WcfCommon
             // This seed is always true, so every appended clause can start with its own && or ||
             // joiner. With no accepted conditions, the result is just this seed.
             var whereSTR = " 1==1 ";
-            // Values are keyed by u, the number written into each @u placeholder: the position the
+            // Values are keyed by paramNo, the number written into each @paramNo placeholder: the position the
             // value takes in the caller's list, after the entries it already holds and the values
             // of the conditions before it.
-            Dictionary<int, object> paras = new Dictionary<int, object>();
+            Dictionary<int, object> valuesByNo = new Dictionary<int, object>();
             for (int i = 0; i < lsc.Count; i++)
             {
                 var item = lsc[i];
-                int u = parameters.Count + paras.Count;
+                int paramNo = parameters.Count + valuesByNo.Count;
                 // Each pTypeId has its own check on val1. A condition that fails its check is
                 // skipped with continue, and a pTypeId with no case here is ignored entirely.
                 switch (item.pTypeId)
@@ -44,7 +44,7 @@ namespace CyvaVel.WcfCommon
                             continue;
                         }
                         //执行到这里，说明一定是一个有效的输入
-                        whereSTR = buildCondition(whereSTR, item, ref paras, ref u);
+                        whereSTR = buildCondition(whereSTR, item, ref valuesByNo, ref paramNo);
                         break;
                     // Skips a val1 of exactly "0" as well as any value failing IsSplitInt.
                     // buildCondition later splits the accepted text on commas.
@@ -55,7 +55,7 @@ namespace CyvaVel.WcfCommon
                         {
                             continue;
                         }
-                        whereSTR = buildCondition(whereSTR, item, ref paras, ref u);
+                        whereSTR = buildCondition(whereSTR, item, ref valuesByNo, ref paramNo);
                         break;
                     // Accepted only when val1 passes IsSplitGuid. A list that passes reaches
                     // buildCondition and is handled there by the in-list operations.
@@ -64,7 +64,7 @@ namespace CyvaVel.WcfCommon
                         {
                             continue;
                         }
-                        whereSTR = buildCondition(whereSTR, item, ref paras, ref u);
+                        whereSTR = buildCondition(whereSTR, item, ref valuesByNo, ref paramNo);
                         break;
                     case 5:
                     case 7:
@@ -72,7 +72,7 @@ namespace CyvaVel.WcfCommon
                         {
                             continue;
                         }
-                        whereSTR = buildCondition(whereSTR, item, ref paras, ref u);
+                        whereSTR = buildCondition(whereSTR, item, ref valuesByNo, ref paramNo);
                         break;
                     // Unlike pTypeId 13, 17 and 20, a val1 of "0" is accepted here and becomes a
                     // real comparison with zero.
@@ -82,14 +82,14 @@ namespace CyvaVel.WcfCommon
                         {
                             continue;
                         }
-                        whereSTR = buildCondition(whereSTR, item, ref paras, ref u);
+                        whereSTR = buildCondition(whereSTR, item, ref valuesByNo, ref paramNo);
                         break;
                     case 19:
                         if (item.val1 == null || String.IsNullOrWhiteSpace(item.val1.ToString()) || !item.val1.ToString().IsSplitGuid())
                         {
                             continue;
                         }
-                        whereSTR = buildCondition(whereSTR, item, ref paras, ref u);
+                        whereSTR = buildCondition(whereSTR, item, ref valuesByNo, ref paramNo);
                         break;
                     // Decimal text must pass IsDouble here; buildCondition then parses it with
                     // Convert.ToDecimal.
@@ -98,7 +98,7 @@ namespace CyvaVel.WcfCommon
                         {
                             continue;
                         }
-                        whereSTR = buildCondition(whereSTR, item, ref paras, ref u);
+                        whereSTR = buildCondition(whereSTR, item, ref valuesByNo, ref paramNo);
                         break;
                     case 6:
                         if (item.val1 == null || String.IsNullOrWhiteSpace(item.val1.ToString()))
@@ -116,7 +116,7 @@ namespace CyvaVel.WcfCommon
                                 continue;
                             }
                         }
-                        whereSTR = buildCondition(whereSTR, item, ref paras, ref u);
+                        whereSTR = buildCondition(whereSTR, item, ref valuesByNo, ref paramNo);
                         break;
                     case 16:
 
@@ -130,7 +130,7 @@ namespace CyvaVel.WcfCommon
                         {//如果val1为null,那么字段主要是用来排序的一个字段，它在循环中负责传递
                             continue;
                         }
-                        whereSTR = buildCondition(whereSTR, item, ref paras, ref u);
+                        whereSTR = buildCondition(whereSTR, item, ref valuesByNo, ref paramNo);
                         break;
                     case 18://目前使用在树形结构分类查询
                         // Kept when either val1 or val2 is set. buildCondition tries val1 as a
@@ -139,73 +139,73 @@ namespace CyvaVel.WcfCommon
                         {
                             continue;
                         }
-                        whereSTR = buildCondition(whereSTR, item, ref paras, ref u);
+                        whereSTR = buildCondition(whereSTR, item, ref valuesByNo, ref paramNo);
                         break;
                 }
             }
-            // Values are appended in the order paras enumerates its keys, and any entries already
+            // Values are appended in the order valuesByNo enumerates its keys, and any entries already
             // in the caller's list stay in front of them.
-            foreach (var item in paras.Keys)
+            foreach (var item in valuesByNo.Keys)
             {
-                parameters.Add(paras[item]);
+                parameters.Add(valuesByNo[item]);
             }
             return whereSTR;
         }
 
-        private static string buildCondition(string whereSTR, SearchCondition sc, ref Dictionary<int, object> parameters, ref Int32 u)
+        private static string buildCondition(string whereSTR, SearchCondition sc, ref Dictionary<int, object> parameters, ref Int32 paramNo)
         {
             // With categoryId 7 and patternId 3, every column reference below reads S7.C3.
-            string CategoryCode = sc.categoryId.ToString();
+            string categoryCode = sc.categoryId.ToString();
             switch (sc.pTypeId)
             {
                 case 1://bit
                     // "True" or "False" in any case, or an int (1 or 0) as text.
-                    parameters.Add(u, Convert.ToBoolean(sc.val1.ToString().IsInt() ? Convert.ToInt32(sc.val1) : sc.val1));
+                    parameters.Add(paramNo, Convert.ToBoolean(sc.val1.ToString().IsInt() ? Convert.ToInt32(sc.val1) : sc.val1));
                     // Only 4 (&& !=) and 14 (|| !=) are distinct here; every other operation, 11
                     // included, gives && ==.
                     switch (sc.operation)
                     {
                         case 4:
-                            whereSTR += " &&  S" + CategoryCode + ".C" + sc.patternId + "  !=  @" + u + " ";
+                            whereSTR += " &&  S" + categoryCode + ".C" + sc.patternId + "  !=  @" + paramNo + " ";
                             break;
                         case 14:
-                            whereSTR += " ||  S" + CategoryCode + ".C" + sc.patternId + "  !=  @" + u + " ";
+                            whereSTR += " ||  S" + categoryCode + ".C" + sc.patternId + "  !=  @" + paramNo + " ";
                             break;
                         default:
-                            whereSTR += "  &&  S" + CategoryCode + ".C" + sc.patternId + "  ==  @" + u + " ";
+                            whereSTR += "  &&  S" + categoryCode + ".C" + sc.patternId + "  ==  @" + paramNo + " ";
                             break;
 
                     }
                     break;
                 case 2://int
                 case 3://tock
-                    // A comma-list val1 rather than a single int leaves dvalue at 0. That 0 is
-                    // stored under u even when the clause inlines the list.
-                    dynamic dvalue = sc.val1.ToString().IsInt() ? Convert.ToInt32(sc.val1) : 0;
+                    // A comma-list val1 rather than a single int leaves intValue at 0. That 0 is
+                    // stored under paramNo even when the clause inlines the list.
+                    dynamic intValue = sc.val1.ToString().IsInt() ? Convert.ToInt32(sc.val1) : 0;
                     switch (sc.operation)
                     {
                         case 0:
                             // This clause uses no placeholder, though a value is still stored for
-                            // u below.
-                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  == null ";
+                            // paramNo below.
+                            whereSTR += " && S" + categoryCode + ".C" + sc.patternId + "  == null ";
                             break;
                         case 1:
-                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  == @" + u + " ";
+                            whereSTR += " && S" + categoryCode + ".C" + sc.patternId + "  == @" + paramNo + " ";
                             break;
                         case 2:
-                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + " <  @" + u + " ";
+                            whereSTR += " && S" + categoryCode + ".C" + sc.patternId + " <  @" + paramNo + " ";
                             break;
                         case 3:
-                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + " >  @" + u + " ";
+                            whereSTR += " && S" + categoryCode + ".C" + sc.patternId + " >  @" + paramNo + " ";
                             break;
                         case 4:
-                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  !=  @" + u + " ";
+                            whereSTR += " && S" + categoryCode + ".C" + sc.patternId + "  !=  @" + paramNo + " ";
                             break;
                         case 7:
-                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + " >=  @" + u + " ";
+                            whereSTR += " && S" + categoryCode + ".C" + sc.patternId + " >=  @" + paramNo + " ";
                             break;
                         case 8:
-                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + " <=  @" + u + " ";
+                            whereSTR += " && S" + categoryCode + ".C" + sc.patternId + " <=  @" + paramNo + " ";
                             break;
                         case 5:
                             // Each list item is written into the text as given, not bound as a
@@ -216,41 +216,41 @@ namespace CyvaVel.WcfCommon
                             whereSTR += " &&  ( 2=1 ";
                             foreach (var item in andItems)
                             {
-                                whereSTR += "  ||  S" + CategoryCode + ".C" + sc.patternId + " == " + item;
+                                whereSTR += "  ||  S" + categoryCode + ".C" + sc.patternId + " == " + item;
                             }
                             whereSTR += " )";
                             break;
                         case 11:
-                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + "  == @" + u + " ";
+                            whereSTR += " || S" + categoryCode + ".C" + sc.patternId + "  == @" + paramNo + " ";
                             break;
                         case 12:
-                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + " <  @" + u + " ";
+                            whereSTR += " || S" + categoryCode + ".C" + sc.patternId + " <  @" + paramNo + " ";
                             break;
                         case 13:
-                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + " >  @" + u + " ";
+                            whereSTR += " || S" + categoryCode + ".C" + sc.patternId + " >  @" + paramNo + " ";
                             break;
                         case 14:
-                            whereSTR += "  || S" + CategoryCode + ".C" + sc.patternId + "  !=  @" + u + " ";
+                            whereSTR += "  || S" + categoryCode + ".C" + sc.patternId + "  !=  @" + paramNo + " ";
                             break;
                         case 17:
-                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + " >=  @" + u + " ";
+                            whereSTR += " || S" + categoryCode + ".C" + sc.patternId + " >=  @" + paramNo + " ";
                             break;
                         case 18:
-                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + " <=  @" + u + " ";
+                            whereSTR += " || S" + categoryCode + ".C" + sc.patternId + " <=  @" + paramNo + " ";
                             break;
                         case 15:
                             string[] orItems = sc.val1.ToString().Split(',');
                             whereSTR += " ||  ( 2=1 ";
                             foreach (var item in orItems)
                             {
-                                whereSTR += "  ||  S" + CategoryCode + ".C" + sc.patternId + " == " + item;
+                                whereSTR += "  ||  S" + categoryCode + ".C" + sc.patternId + " == " + item;
                             }
                             whereSTR += " )";
                             break;
                     }
-                    // This runs after the switch, so a value is stored for u whatever the
+                    // This runs after the switch, so a value is stored for paramNo whatever the
                     // operation, including 0, 5, 15 and unlisted codes.
-                    parameters.Add(u, dvalue);
+                    parameters.Add(paramNo, intValue);
                     break;
                 case 4://decimal
                 case 6://date
@@ -260,10 +260,10 @@ namespace CyvaVel.WcfCommon
                     switch (sc.pTypeId)
                     {
                         case 4:
-                            parameters.Add(u, Convert.ToDecimal(sc.val1));
+                            parameters.Add(paramNo, Convert.ToDecimal(sc.val1));
                             break;
                         case 6:
-                            parameters.Add(u, Convert.ToDateTime(sc.val1));
+                            parameters.Add(paramNo, Convert.ToDateTime(sc.val1));
                             break;
                     }
                     // Uses the same operation table as the int branch, minus the in-list
@@ -271,58 +271,58 @@ namespace CyvaVel.WcfCommon
                     switch (sc.operation)
                     {
                         case 0:
-                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  == null ";
+                            whereSTR += " && S" + categoryCode + ".C" + sc.patternId + "  == null ";
                             break;
                         case 1:
-                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  == @" + u + " ";
+                            whereSTR += " && S" + categoryCode + ".C" + sc.patternId + "  == @" + paramNo + " ";
                             break;
                         case 2:
-                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + " <  @" + u + " ";
+                            whereSTR += " && S" + categoryCode + ".C" + sc.patternId + " <  @" + paramNo + " ";
                             break;
                         case 3:
-                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + " >  @" + u + " ";
+                            whereSTR += " && S" + categoryCode + ".C" + sc.patternId + " >  @" + paramNo + " ";
                             break;
                         case 4:
-                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  !=  @" + u + " ";
+                            whereSTR += " && S" + categoryCode + ".C" + sc.patternId + "  !=  @" + paramNo + " ";
                             break;
                         case 7:
-                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + " >=  @" + u + " ";
+                            whereSTR += " && S" + categoryCode + ".C" + sc.patternId + " >=  @" + paramNo + " ";
                             break;
                         case 8:
-                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + " <=  @" + u + " ";
+                            whereSTR += " && S" + categoryCode + ".C" + sc.patternId + " <=  @" + paramNo + " ";
                             break;
                         case 11:
-                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + "  == @" + u + " ";
+                            whereSTR += " || S" + categoryCode + ".C" + sc.patternId + "  == @" + paramNo + " ";
                             break;
                         case 12:
-                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + " <  @" + u + " ";
+                            whereSTR += " || S" + categoryCode + ".C" + sc.patternId + " <  @" + paramNo + " ";
                             break;
                         case 13:
-                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + " >  @" + u + " ";
+                            whereSTR += " || S" + categoryCode + ".C" + sc.patternId + " >  @" + paramNo + " ";
                             break;
                         case 14:
-                            whereSTR += "  || S" + CategoryCode + ".C" + sc.patternId + "  !=  @" + u + " ";
+                            whereSTR += "  || S" + categoryCode + ".C" + sc.patternId + "  !=  @" + paramNo + " ";
                             break;
                         case 17:
-                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + " >=  @" + u + " ";
+                            whereSTR += " || S" + categoryCode + ".C" + sc.patternId + " >=  @" + paramNo + " ";
                             break;
                         case 18:
-                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + " <=  @" + u + " ";
+                            whereSTR += " || S" + categoryCode + ".C" + sc.patternId + " <=  @" + paramNo + " ";
                             break;
                     }
                     break;
 
                 case 12://Guid
                     // A list val1 leaves guidValue as Guid.Empty; only the single-value operations use
-                    // @u.
+                    // @paramNo.
                     dynamic guidValue = sc.val1.ToString().IsGuid() ? new Guid(sc.val1.ToString()) : Guid.Empty;
                     switch (sc.operation)
                     {
                         case 1:
-                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  == @" + u + " ";
+                            whereSTR += " && S" + categoryCode + ".C" + sc.patternId + "  == @" + paramNo + " ";
                             break;
                         case 4:
-                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  !=  @" + u + " ";
+                            whereSTR += " && S" + categoryCode + ".C" + sc.patternId + "  !=  @" + paramNo + " ";
                             break;
                         case 5:
                             // Each item becomes a double-quoted literal in the text rather than a
@@ -331,22 +331,22 @@ namespace CyvaVel.WcfCommon
                             whereSTR += " &&  ( 2=1 ";
                             foreach (var item in andGuids)
                             {
-                                whereSTR += "  ||  S" + CategoryCode + ".C" + sc.patternId + " == \"" + item + "\" ";
+                                whereSTR += "  ||  S" + categoryCode + ".C" + sc.patternId + " == \"" + item + "\" ";
                             }
                             whereSTR += " )";
                             break;
                         case 11:
-                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + "  == @" + u + " ";
+                            whereSTR += " || S" + categoryCode + ".C" + sc.patternId + "  == @" + paramNo + " ";
                             break;
                         case 14:
-                            whereSTR += "  || S" + CategoryCode + ".C" + sc.patternId + "  !=  @" + u + " ";
+                            whereSTR += "  || S" + categoryCode + ".C" + sc.patternId + "  !=  @" + paramNo + " ";
                             break;
                         case 15:
                             string[] orGuids = sc.val1.ToString().Split(',');
                             whereSTR += " ||  ( 2=1 ";
                             foreach (var item in orGuids)
                             {
-                                whereSTR += "  ||  S" + CategoryCode + ".C" + sc.patternId + " == \"" + item + "\" ";
+                                whereSTR += "  ||  S" + categoryCode + ".C" + sc.patternId + " == \"" + item + "\" ";
                             }
                             whereSTR += " )";
                             break;
@@ -356,18 +356,18 @@ namespace CyvaVel.WcfCommon
                         case 12: break;
                         case 13: break;
                     }
-                    parameters.Add(u, guidValue);
+                    parameters.Add(paramNo, guidValue);
 
                     break;
                 case 5://string
                 case 7:
                     // Stored before the switch; operations other than 1, 5, 6, 11 and 16 keep the
                     // value but add no clause.
-                    parameters.Add(u, Convert.ToString(sc.val1));
+                    parameters.Add(paramNo, Convert.ToString(sc.val1));
                     switch (sc.operation)
                     {
                         case 1:
-                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + "  == @" + u + " ";
+                            whereSTR += " && S" + categoryCode + ".C" + sc.patternId + "  == @" + paramNo + " ";
                             break;
                         case 5:
                             string[] andTexts = sc.val1.ToString().Split(',');
@@ -377,7 +377,7 @@ namespace CyvaVel.WcfCommon
                                 // Embedded quotes are doubled before quoting: val1 a"b,c gives
                                 // S7.C3 == "a""b" and S7.C3 == "c". A comma inside a wanted value
                                 // splits it in two.
-                                whereSTR += "  ||  S" + CategoryCode + ".C" + sc.patternId + " == \"" + item.Replace("\"", "\"\"") + "\" ";
+                                whereSTR += "  ||  S" + categoryCode + ".C" + sc.patternId + " == \"" + item.Replace("\"", "\"\"") + "\" ";
                             }
                             whereSTR += " )";
                             break;
@@ -385,30 +385,30 @@ namespace CyvaVel.WcfCommon
                         case 6:
                             // Substring match against the bound value; operation 16 is the same
                             // test joined with ||.
-                            whereSTR += " && S" + CategoryCode + ".C" + sc.patternId + ".Contains(@" + u + ") ";
+                            whereSTR += " && S" + categoryCode + ".C" + sc.patternId + ".Contains(@" + paramNo + ") ";
                             break;
                         case 11:
-                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + "  == @" + u + " ";
+                            whereSTR += " || S" + categoryCode + ".C" + sc.patternId + "  == @" + paramNo + " ";
                             break;
                         case 16:
-                            whereSTR += " || S" + CategoryCode + ".C" + sc.patternId + ".Contains(@" + u + ") ";
+                            whereSTR += " || S" + categoryCode + ".C" + sc.patternId + ".Contains(@" + paramNo + ") ";
                             break;
                     }
                     break;
                 case 13://table
                 case 16://sysuser
-                    // v is 0 whenever val1 is not a single int, which includes every list handled
+                    // idValue is 0 whenever val1 is not a single int, which includes every list handled
                     // by the else branch below.
-                    dynamic v = sc.val1.ToString().IsInt() ? Convert.ToInt32(sc.val1) : 0;
+                    dynamic idValue = sc.val1.ToString().IsInt() ? Convert.ToInt32(sc.val1) : 0;
 
                     // pTypeId 16 compares the row's own ID instead of column C{patternId}.
-                    string cname = "C" + sc.patternId;
+                    string columnName = "C" + sc.patternId;
                     if (sc.pTypeId == 16)
                     {
-                        cname = "ID";
+                        columnName = "ID";
                     }
-                    // A single int uses @u. A value that fails both this check and IsSplitInt adds
-                    // no clause but still stores 0 under u.
+                    // A single int uses @paramNo. A value that fails both this check and IsSplitInt adds
+                    // no clause but still stores 0 under paramNo.
                     if (sc.val1.ToString().IsInt())
                     {
                         switch (sc.operation)
@@ -416,55 +416,55 @@ namespace CyvaVel.WcfCommon
                             case 1:
                             // Operation 5 falls back to plain equality when val1 is a single int.
                             case 5:
-                                whereSTR += " && S" + CategoryCode + "." + cname + "  == @" + u + " ";
+                                whereSTR += " && S" + categoryCode + "." + columnName + "  == @" + paramNo + " ";
                                 break;
                             case 2:
-                                whereSTR += " && S" + CategoryCode + "." + cname + "  <  @" + u + " ";
+                                whereSTR += " && S" + categoryCode + "." + columnName + "  <  @" + paramNo + " ";
 
                                 break;
                             case 3:
-                                whereSTR += " && S" + CategoryCode + "." + cname + "  >  @" + u + " ";
+                                whereSTR += " && S" + categoryCode + "." + columnName + "  >  @" + paramNo + " ";
 
                                 break;
                             case 4:
-                                whereSTR += " && S" + CategoryCode + "." + cname + "  !=  @" + u + " ";
+                                whereSTR += " && S" + categoryCode + "." + columnName + "  !=  @" + paramNo + " ";
 
                                 break;
                             case 7:
-                                whereSTR += " && S" + CategoryCode + "." + cname + "  >=  @" + u + " ";
+                                whereSTR += " && S" + categoryCode + "." + columnName + "  >=  @" + paramNo + " ";
 
                                 break;
                             case 8:
-                                whereSTR += " && S" + CategoryCode + "." + cname + "  <=  @" + u + " ";
+                                whereSTR += " && S" + categoryCode + "." + columnName + "  <=  @" + paramNo + " ";
 
                                 break;
                             case 11:
-                                whereSTR += " || S" + CategoryCode + "." + cname + "  == @" + u + " ";
+                                whereSTR += " || S" + categoryCode + "." + columnName + "  == @" + paramNo + " ";
 
                                 break;
                             case 12:
-                                whereSTR += " || S" + CategoryCode + "." + cname + "  <  @" + u + " ";
+                                whereSTR += " || S" + categoryCode + "." + columnName + "  <  @" + paramNo + " ";
 
                                 break;
                             case 13:
-                                whereSTR += " || S" + CategoryCode + "." + cname + "  >  @" + u + " ";
+                                whereSTR += " || S" + categoryCode + "." + columnName + "  >  @" + paramNo + " ";
 
                                 break;
                             case 14:
-                                whereSTR += " || S" + CategoryCode + "." + cname + "  !=  @" + u + " ";
+                                whereSTR += " || S" + categoryCode + "." + columnName + "  !=  @" + paramNo + " ";
 
                                 break;
                             case 17:
-                                whereSTR += " || S" + CategoryCode + "." + cname + "  >=  @" + u + " ";
+                                whereSTR += " || S" + categoryCode + "." + columnName + "  >=  @" + paramNo + " ";
 
                                 break;
                             case 18:
-                                whereSTR += " || S" + CategoryCode + "." + cname + "  <=  @" + u + " ";
+                                whereSTR += " || S" + categoryCode + "." + columnName + "  <=  @" + paramNo + " ";
 
                                 break;
                             case 15:
                                 // Operation 15 is likewise equality, joined with ||.
-                                whereSTR += " || S" + CategoryCode + "." + cname + "  == @" + u + " ";
+                                whereSTR += " || S" + categoryCode + "." + columnName + "  == @" + paramNo + " ";
 
                                 break;
                         }
@@ -478,11 +478,11 @@ namespace CyvaVel.WcfCommon
                         whereSTR += " &&  ( 2=1 ";
                         foreach (var item in ints)
                         {
-                            whereSTR += "  ||  S" + CategoryCode + "." + cname + " == " + item + " ";
+                            whereSTR += "  ||  S" + categoryCode + "." + columnName + " == " + item + " ";
                         }
                         whereSTR += " )";
                     }
-                    parameters.Add(u, v);
+                    parameters.Add(paramNo, idValue);
 
                     break;
                 case 19:
@@ -496,11 +496,11 @@ namespace CyvaVel.WcfCommon
                     foreach (var item in guids)
                     {
                         string wrappedItem = "\"," + item + ",\"";
-                        whereSTR += "  ||  (\",\"+S" + CategoryCode + ".C" + sc.patternId + " +\",\").Contains( " + wrappedItem + " )";
+                        whereSTR += "  ||  (\",\"+S" + categoryCode + ".C" + sc.patternId + " +\",\").Contains( " + wrappedItem + " )";
                     }
                     whereSTR += " )";
-                    // The whole val1 string is stored under u, though the clause never names @u.
-                    parameters.Add(u, Convert.ToString(sc.val1));
+                    // The whole val1 string is stored under paramNo, though the clause never names @paramNo.
+                    parameters.Add(paramNo, Convert.ToString(sc.val1));
                     #endregion
                     break;
                 case 20:
@@ -510,18 +510,18 @@ namespace CyvaVel.WcfCommon
                     foreach (var item in ids)
                     {
                         string wrappedItem = "\"," + item + ",\"";
-                        whereSTR += "  ||  (\",\"+S" + CategoryCode + ".C" + sc.patternId + " +\",\").Contains( " + wrappedItem + " )";
+                        whereSTR += "  ||  (\",\"+S" + categoryCode + ".C" + sc.patternId + " +\",\").Contains( " + wrappedItem + " )";
                     }
                     whereSTR += " )";
-                    parameters.Add(u, Convert.ToString(sc.val1));
+                    parameters.Add(paramNo, Convert.ToString(sc.val1));
                     break;
                 case 18://树形结构catalog表之分类使用
-                    // A single-int val1 takes precedence: it filters on parentId through @u, and
+                    // A single-int val1 takes precedence: it filters on parentId through @paramNo, and
                     // val2 is ignored.
                     if (sc.val1 != null && sc.val1.ToString().IsInt())//查询一个指定parentId的分类项
                     {
-                        parameters.Add(u, Convert.ToInt32(sc.val1));
-                        whereSTR += " && S" + CategoryCode + ".parentId  == @" + u + " ";
+                        parameters.Add(paramNo, Convert.ToInt32(sc.val1));
+                        whereSTR += " && S" + categoryCode + ".parentId  == @" + paramNo + " ";
                     }
                     else if (sc.val2 != null)//查询一个指定root的全部分类项
                     {
@@ -531,16 +531,16 @@ namespace CyvaVel.WcfCommon
                         string[] rootAndDepth = sc.val2.ToString().Split(',');
                         if (rootAndDepth.Length >= 1 && rootAndDepth[0].IsInt() && Convert.ToInt32(rootAndDepth[0]) > 0)
                         {
-                            whereSTR += " && S" + CategoryCode + ".rootId  == " + Convert.ToInt32(rootAndDepth[0]) + " ";
+                            whereSTR += " && S" + categoryCode + ".rootId  == " + Convert.ToInt32(rootAndDepth[0]) + " ";
                         }
                         //深度限定
                         if (rootAndDepth.Length > 1 && rootAndDepth[1].IsInt())
                         {
-                            whereSTR += " && S" + CategoryCode + ".depth  <=  " + Convert.ToInt32(rootAndDepth[1]) + " ";
+                            whereSTR += " && S" + categoryCode + ".depth  <=  " + Convert.ToInt32(rootAndDepth[1]) + " ";
                         }
-                        // Stores val1 as text even though neither clause uses @u. When val1 is set
+                        // Stores val1 as text even though neither clause uses @paramNo. When val1 is set
                         // but not an int and val2 is null, neither a clause nor a value is added.
-                        parameters.Add(u, Convert.ToString(sc.val1));
+                        parameters.Add(paramNo, Convert.ToString(sc.val1));
                     }
                     break;
 
