@@ -153,12 +153,12 @@ namespace MIDALOR.COM.BIZHelper
             // Same lookup as the alias version: the link may be stored from either category's
             // side, and the side holding it decides which table's "c" column is compared with the
             // other's server_identity.
-            CooViewJoinDTO j = lvjs.Find(x => x.categoryId == c1 && x.joinCategoryId == c2 || x.categoryId == c2 && x.joinCategoryId == c1);
-            if (j == null)
+            CooViewJoinDTO viewJoin = lvjs.Find(x => x.categoryId == c1 && x.joinCategoryId == c2 || x.categoryId == c2 && x.joinCategoryId == c1);
+            if (viewJoin == null)
                 return "  2=1";
-            if (j.categoryId == c1)
-                return " CyvaVel_" + c1 + "." + ColumnName(j.baseId) + " = CyvaVel_" + c2 + ".server_identity";
-            return " CyvaVel_" + c2 + "." + ColumnName(j.baseId) + " = CyvaVel_" + c1 + ".server_identity";
+            if (viewJoin.categoryId == c1)
+                return " CyvaVel_" + c1 + "." + ColumnName(viewJoin.baseId) + " = CyvaVel_" + c2 + ".server_identity";
+            return " CyvaVel_" + c2 + "." + ColumnName(viewJoin.baseId) + " = CyvaVel_" + c1 + ".server_identity";
         }
         /// <summary>
         /// Field columns are named "c" + id, for example id 42 gives "c42"; a null id gives just
@@ -172,8 +172,8 @@ namespace MIDALOR.COM.BIZHelper
         {
             // Balanced-group pattern: matches "@(" up to its matching ")", counting nested
             // parentheses, so "@((a+b)*c)" is taken whole rather than cut at the first ")".
-            Regex r = new Regex(@"@\((?>\((?<Open>)|\)(?<-Open>)|(?:(?![\(\)]).)*)*(?(Open)(?!))\)", RegexOptions.IgnoreCase);
-            MatchCollection matches = r.Matches(eventString);
+            Regex expressionRegex = new Regex(@"@\((?>\((?<Open>)|\)(?<-Open>)|(?:(?![\(\)]).)*)*(?(Open)(?!))\)", RegexOptions.IgnoreCase);
+            MatchCollection matches = expressionRegex.Matches(eventString);
             string caculateStr = string.Empty;
             for (int i = 0; i < matches.Count; i++)
             {
@@ -302,8 +302,8 @@ namespace MIDALOR.COM.BIZHelper
             if (joinCategoryId == null)
                 return string.Empty;
 
-            string andString = string.Empty;
-            string innerJoinGet3 = string.Empty;
+            string directJoinSql = string.Empty;
+            string bridgeJoinSql = string.Empty;
             // A direct link between the two categories gives two statements: one selecting the
             // joined rows with the matching @tempItem row's server_identity as joinId, and one
             // recording their ids in @ids.
@@ -311,41 +311,40 @@ namespace MIDALOR.COM.BIZHelper
             {
                 // The search conditions are applied to the direct join only; the joins through a
                 // third category below carry no where clause.
-                string and = " where 1=1 " + CacheStatusLookup.searchConditon2parameters(listSC, pats11, ref parameters, ref u);
-                andString = " select  CyvaVel_" + joinCategoryId + ".* ,bb.server_identity as joinId from " + "CyvaVel_" + joinCategoryId + " CyvaVel_" + joinCategoryId + " inner join @tempItem bb on " + BuildJoinConditionWithAlias(lvjs, categoryId, joinCategoryId.Value, "bb") + " " + and;
-                andString += " insert into @ids(zid,categoryId) select CyvaVel_" + joinCategoryId + ".server_identity, " + joinCategoryId + "  from " + "CyvaVel_" + joinCategoryId + " CyvaVel_" + joinCategoryId + " inner join @tempItem bb on " + BuildJoinConditionWithAlias(lvjs, categoryId, joinCategoryId.Value, "bb") + " " + and;
+                string whereClause = " where 1=1 " + CacheStatusLookup.searchConditon2parameters(listSC, pats11, ref parameters, ref u);
+                directJoinSql = " select  CyvaVel_" + joinCategoryId + ".* ,bb.server_identity as joinId from " + "CyvaVel_" + joinCategoryId + " CyvaVel_" + joinCategoryId + " inner join @tempItem bb on " + BuildJoinConditionWithAlias(lvjs, categoryId, joinCategoryId.Value, "bb") + " " + whereClause;
+                directJoinSql += " insert into @ids(zid,categoryId) select CyvaVel_" + joinCategoryId + ".server_identity, " + joinCategoryId + "  from " + "CyvaVel_" + joinCategoryId + " CyvaVel_" + joinCategoryId + " inner join @tempItem bb on " + BuildJoinConditionWithAlias(lvjs, categoryId, joinCategoryId.Value, "bb") + " " + whereClause;
             }
             // A positive result names a third category that connects the two; rows of both the
             // joined category and that third category are then selected and recorded in @ids.
             int bridgeId = get3join(categoryId, joinCategoryId.Value, lvjs);
             if (bridgeId > 0)
             {
-                innerJoinGet3 += " select  CyvaVel_" + joinCategoryId + ".* ,CyvaVel_" + bridgeId + ".server_identity as joinId" + " from " + "CyvaVel_" + bridgeId + " CyvaVel_" + bridgeId + " inner join " + "  CyvaVel_" + joinCategoryId + "   CyvaVel_" + joinCategoryId + " \r\n\r\n                 on " + BuildJoinCondition(lvjs, joinCategoryId.Value, bridgeId) + "  inner join   @tempItem bb on " + BuildJoinConditionWithAlias(lvjs, categoryId, bridgeId, "bb");
-                innerJoinGet3 += " insert into @ids(zid,categoryId) select CyvaVel_" + joinCategoryId + ".server_identity, " + joinCategoryId + " from " + "CyvaVel_" + bridgeId + " CyvaVel_" + bridgeId + " inner join " + "  CyvaVel_" + joinCategoryId + "   CyvaVel_" + joinCategoryId + " \r\n\r\n                 on " + BuildJoinCondition(lvjs, joinCategoryId.Value, bridgeId) + "  inner join   @tempItem bb on " + BuildJoinConditionWithAlias(lvjs, categoryId, bridgeId, "bb");
-                innerJoinGet3 += " select  CyvaVel_" + bridgeId + ".* ,bb.server_identity as joinId" + " from " + "CyvaVel_" + bridgeId + " CyvaVel_" + bridgeId + " inner join " + "  CyvaVel_" + joinCategoryId + "   CyvaVel_" + joinCategoryId + " \r\n\r\n                 on " + BuildJoinCondition(lvjs, joinCategoryId.Value, bridgeId) + "  inner join   @tempItem bb on " + BuildJoinConditionWithAlias(lvjs, categoryId, bridgeId, "bb");
-                innerJoinGet3 += " insert into @ids(zid,categoryId) select CyvaVel_" + bridgeId + ".server_identity, " + bridgeId + " from " + "CyvaVel_" + bridgeId + " CyvaVel_" + bridgeId + " inner join " + "  CyvaVel_" + joinCategoryId + "   CyvaVel_" + joinCategoryId + " \r\n\r\n                 on " + BuildJoinCondition(lvjs, joinCategoryId.Value, bridgeId) + "  inner join   @tempItem bb on " + BuildJoinConditionWithAlias(lvjs, categoryId, bridgeId, "bb");
+                bridgeJoinSql += " select  CyvaVel_" + joinCategoryId + ".* ,CyvaVel_" + bridgeId + ".server_identity as joinId" + " from " + "CyvaVel_" + bridgeId + " CyvaVel_" + bridgeId + " inner join " + "  CyvaVel_" + joinCategoryId + "   CyvaVel_" + joinCategoryId + " \r\n\r\n                 on " + BuildJoinCondition(lvjs, joinCategoryId.Value, bridgeId) + "  inner join   @tempItem bb on " + BuildJoinConditionWithAlias(lvjs, categoryId, bridgeId, "bb");
+                bridgeJoinSql += " insert into @ids(zid,categoryId) select CyvaVel_" + joinCategoryId + ".server_identity, " + joinCategoryId + " from " + "CyvaVel_" + bridgeId + " CyvaVel_" + bridgeId + " inner join " + "  CyvaVel_" + joinCategoryId + "   CyvaVel_" + joinCategoryId + " \r\n\r\n                 on " + BuildJoinCondition(lvjs, joinCategoryId.Value, bridgeId) + "  inner join   @tempItem bb on " + BuildJoinConditionWithAlias(lvjs, categoryId, bridgeId, "bb");
+                bridgeJoinSql += " select  CyvaVel_" + bridgeId + ".* ,bb.server_identity as joinId" + " from " + "CyvaVel_" + bridgeId + " CyvaVel_" + bridgeId + " inner join " + "  CyvaVel_" + joinCategoryId + "   CyvaVel_" + joinCategoryId + " \r\n\r\n                 on " + BuildJoinCondition(lvjs, joinCategoryId.Value, bridgeId) + "  inner join   @tempItem bb on " + BuildJoinConditionWithAlias(lvjs, categoryId, bridgeId, "bb");
+                bridgeJoinSql += " insert into @ids(zid,categoryId) select CyvaVel_" + bridgeId + ".server_identity, " + bridgeId + " from " + "CyvaVel_" + bridgeId + " CyvaVel_" + bridgeId + " inner join " + "  CyvaVel_" + joinCategoryId + "   CyvaVel_" + joinCategoryId + " \r\n\r\n                 on " + BuildJoinCondition(lvjs, joinCategoryId.Value, bridgeId) + "  inner join   @tempItem bb on " + BuildJoinConditionWithAlias(lvjs, categoryId, bridgeId, "bb");
             }
 
             // Direct-join statements come before the third-category ones; either part may be
             // empty.
-            andString = andString + innerJoinGet3;
-            return andString;
+            return directJoinSql + bridgeJoinSql;
         }
         protected static string BuildJoinConditionWithAlias(List<CooViewJoinDTO> lvjs, int c1, int c2, string cc)
         {
             // Finds the link in either direction between the two categories, so argument order
             // does not matter for the lookup, only for which side holds the link column.
-            CooViewJoinDTO j = lvjs.Find(x => x.categoryId == c1 && x.joinCategoryId == c2 || x.categoryId == c2 && x.joinCategoryId == c1);
+            CooViewJoinDTO viewJoin = lvjs.Find(x => x.categoryId == c1 && x.joinCategoryId == c2 || x.categoryId == c2 && x.joinCategoryId == c1);
             // With no link between the categories, the clause becomes the always-false "2=1", so
             // the join yields no rows instead of producing invalid SQL.
-            if (j == null)
+            if (viewJoin == null)
                 return "  2=1";
             // When c1 owns the link, its link column is read through the alias cc and matched to
             // c2's server_identity; otherwise c2 holds the column and cc supplies the
             // server_identity.
-            if (j.categoryId == c1)
-                return "  " + cc + "." + ColumnName(j.baseId) + " = CyvaVel_" + c2 + ".server_identity";
-            return " CyvaVel_" + c2 + "." + ColumnName(j.baseId) + " =  " + cc + ".server_identity";
+            if (viewJoin.categoryId == c1)
+                return "  " + cc + "." + ColumnName(viewJoin.baseId) + " = CyvaVel_" + c2 + ".server_identity";
+            return " CyvaVel_" + c2 + "." + ColumnName(viewJoin.baseId) + " =  " + cc + ".server_identity";
         }
     }
 }

@@ -188,12 +188,12 @@ namespace MIDALOR.COM.BIZHelper
 
             string tabName = "CyvaVel_" + mainPat.categoryId;
             StringBuilder query_main = new StringBuilder();
-            StringBuilder tempTable = new StringBuilder();
-            StringBuilder tempTable_to_1 = new StringBuilder();
-            StringBuilder tempTable_to_2 = new StringBuilder();
-            tempTable.Append(" RowNum int,ID int,[status] int, joinId uniqueidentifier,[server_identity] uniqueidentifier,ga nchar(4),gb nchar(4),gc nchar(4),g nchar(255)");
-            tempTable_to_1.Append("ID,[status],joinId,[server_identity],ga,gb,gc,g");
-            tempTable_to_2.AppendFormat(@"{0}.ID,{0}.[status],CAST(CAST(0 as BINARY) AS UNIQUEIDENTIFIER) as joinId,{0}.[server_identity],{0}.ga,{0}.gb,{0}.gc,{0}.g", tabName);
+            StringBuilder tempTableColumns = new StringBuilder();
+            StringBuilder insertColumns = new StringBuilder();
+            StringBuilder selectColumns = new StringBuilder();
+            tempTableColumns.Append(" RowNum int,ID int,[status] int, joinId uniqueidentifier,[server_identity] uniqueidentifier,ga nchar(4),gb nchar(4),gc nchar(4),g nchar(255)");
+            insertColumns.Append("ID,[status],joinId,[server_identity],ga,gb,gc,g");
+            selectColumns.AppendFormat(@"{0}.ID,{0}.[status],CAST(CAST(0 as BINARY) AS UNIQUEIDENTIFIER) as joinId,{0}.[server_identity],{0}.ga,{0}.gb,{0}.gc,{0}.g", tabName);
 
             foreach (var pat_key in itemPattern)
             {
@@ -202,9 +202,9 @@ namespace MIDALOR.COM.BIZHelper
                 // differ.
                 if (pat_key.pTypeId!=16)
                 {
-                    tempTable.AppendFormat(@",c{0} {1}", pat_key.ID, columnMapping(pat_key.pTypeId.Value));
-                    tempTable_to_1.AppendFormat(@",c{0} ", pat_key.ID);
-                    tempTable_to_2.AppendFormat(@",c{0} ", pat_key.ID);
+                    tempTableColumns.AppendFormat(@",c{0} {1}", pat_key.ID, columnMapping(pat_key.pTypeId.Value));
+                    insertColumns.AppendFormat(@",c{0} ", pat_key.ID);
+                    selectColumns.AppendFormat(@",c{0} ", pat_key.ID);
                 }
             }
 
@@ -213,8 +213,8 @@ namespace MIDALOR.COM.BIZHelper
 
             // partial_sql must start with "select *". That prefix is swapped for a row number,
             // ordered by ID descending, plus the fixed and pattern columns. The column order
-            // matches tempTable_to_1 so that the insert lines up.
-            ex_main = Regex.Replace(partial_sql, @"^\s*?select\s*?\*", @"select ROW_NUMBER() OVER ( ORDER BY  "+ tabName + @".ID desc ) AS RowNum ,   " + tempTable_to_2, RegexOptions.IgnoreCase);
+            // matches insertColumns so that the insert lines up.
+            ex_main = Regex.Replace(partial_sql, @"^\s*?select\s*?\*", @"select ROW_NUMBER() OVER ( ORDER BY  "+ tabName + @".ID desc ) AS RowNum ,   " + selectColumns, RegexOptions.IgnoreCase);
 
             // Uses the same filtered query as the paging query, so the count covers every matching
             // row, not just the page.
@@ -227,12 +227,12 @@ namespace MIDALOR.COM.BIZHelper
                              (
                                 {0}
                              )            
-                      ", tempTable);
+                      ", tempTableColumns);
 
 
             // The filter and ROW_NUMBER run over the whole filtered set, and only the rows of the
             // requested page are kept in @tempItem.
-            query_main.AppendFormat(@" insert into @tempItem select RowNum,{0} from  ({1}) zz where RowNum > {2} and RowNum<= {3} ",  tempTable_to_1, ex_main, itemIndex, end);
+            query_main.AppendFormat(@" insert into @tempItem select RowNum,{0} from  ({1}) zz where RowNum > {2} and RowNum<= {3} ",  insertColumns, ex_main, itemIndex, end);
 
             query_main.Append(count_main);
 
