@@ -23,25 +23,25 @@ namespace MIDALOR.COM.BIZHelper
         /// </summary>
         public static DynamicPage3 wrap_list(object[] args,string partial_sql)
         {
-            DynamicPage3 _out = new DynamicPage3();
+            DynamicPage3 page = new DynamicPage3();
             List<SearchCondition> search_condition_list = args[1] as List<SearchCondition>;
             int? retail_id = args[3] as int?;
-            List<CooConfigurationDTO> cGlobalConfigurationDTO = args[4] as List<CooConfigurationDTO>;
+            List<CooConfigurationDTO> configurations = args[4] as List<CooConfigurationDTO>;
             List<CooItemPatternDTO> itemPattern = args[5] as List<CooItemPatternDTO>;
             int? pageIndex = args[6] as int?;
             int? pageSize = args[7] as int?;
             List<CooViewJoinDTO> view_join_list = args[9] as List<CooViewJoinDTO>;
-            var dbConnConfigs = cGlobalConfigurationDTO.Where(x => x.configuration_key.ToLower() == "db_conn").ToList();
+            var dbConnConfigs = configurations.Where(x => x.configuration_key.ToLower() == "db_conn").ToList();
             if (dbConnConfigs.Count == 0)
             {
-                _out.StatisticsSTR = "数据库链接未初始化！";
-                return _out;
+                page.StatisticsSTR = "数据库链接未初始化！";
+                return page;
             }
-            var cacheNameConfigs = cGlobalConfigurationDTO.Where(x => x.configuration_key.ToLower() == "cache_name").ToList();
+            var cacheNameConfigs = configurations.Where(x => x.configuration_key.ToLower() == "cache_name").ToList();
             if (cacheNameConfigs.Count == 0)
             {
-                _out.StatisticsSTR = "缓存未初始化!";
-                return _out;
+                page.StatisticsSTR = "缓存未初始化!";
+                return page;
             }
             string db_conn = dbConnConfigs[0].configuration_value;
             string cache_name = cacheNameConfigs[0].configuration_value;
@@ -86,65 +86,65 @@ namespace MIDALOR.COM.BIZHelper
 
             string query = string.Empty;
 
-            int index = 0;
+            int paramIndex = 0;
 
             int propertyIndex = 0;
 
-            bool notrunc = false;
+            bool formatEnable = false;
 
             List<SqlParameter> sqlParamList = new List<SqlParameter>();
 
             foreach (var searchOne in search_condition_list) {
-                // index is passed by ref, so sqlReplace3 can move it further than this increment.
-                index++;
-                CooItemPatternDTO dto = new CooItemPatternDTO();
-                dto.categoryId = searchOne.categoryId;
+                // paramIndex is passed by ref, so sqlReplace3 can move it further than this increment.
+                paramIndex++;
+                CooItemPatternDTO conditionPattern = new CooItemPatternDTO();
+                conditionPattern.categoryId = searchOne.categoryId;
                 switch (searchOne.pTypeId) {
                     case 1:
                         // A condition is only added when val1 passes the check for its pTypeId.
                         // Otherwise it is skipped and does not filter. Types not listed are always
                         // ignored.
                         if (searchOne.val1 != null && !string.IsNullOrWhiteSpace(searchOne.val1.ToString())) {
-                            query = common.sqlReplace3(query, searchOne, dto, propertyIndex, notrunc, ref sqlParamList, ref index);
+                            query = common.sqlReplace3(query, searchOne, conditionPattern, propertyIndex, formatEnable, ref sqlParamList, ref paramIndex);
                         }
                         break;
                     case 21:
                         if (searchOne.val1 != null && !string.IsNullOrWhiteSpace(searchOne.val1.ToString())) {
-                            query = common.sqlReplace3(query, searchOne, dto, propertyIndex, notrunc, ref sqlParamList, ref index);
+                            query = common.sqlReplace3(query, searchOne, conditionPattern, propertyIndex, formatEnable, ref sqlParamList, ref paramIndex);
                         }
                         break;
                     case 13:
                     case 17:
                     case 20:
                         if (searchOne.val1 != null && searchOne.val1.ToString() != "0" && searchOne.val1.ToString().IsSplitInt()) {
-                            query = common.sqlReplace3(query, searchOne, dto, propertyIndex, notrunc, ref sqlParamList, ref index);
+                            query = common.sqlReplace3(query, searchOne, conditionPattern, propertyIndex, formatEnable, ref sqlParamList, ref paramIndex);
                         }
                         break;
                     case 12:
                         if (searchOne.val1 != null && searchOne.val1.ToString().IsSplitGuid()) {
-                            query = common.sqlReplace3(query, searchOne, dto, propertyIndex, notrunc, ref sqlParamList, ref index);
+                            query = common.sqlReplace3(query, searchOne, conditionPattern, propertyIndex, formatEnable, ref sqlParamList, ref paramIndex);
                         }
                         break;
                     case 5:
                     case 7:
                         if (searchOne.val1 != null && !string.IsNullOrWhiteSpace(searchOne.val1.ToString())) {
-                            query = common.sqlReplace3(query, searchOne, dto, propertyIndex, notrunc, ref sqlParamList, ref index);
+                            query = common.sqlReplace3(query, searchOne, conditionPattern, propertyIndex, formatEnable, ref sqlParamList, ref paramIndex);
                         }
                         break;
                     case 2:
                     case 3:
                         if (searchOne.val1 != null && searchOne.val1.ToString().IsSplitInt()) {
-                            query = common.sqlReplace3(query, searchOne, dto, propertyIndex, notrunc, ref sqlParamList, ref index);
+                            query = common.sqlReplace3(query, searchOne, conditionPattern, propertyIndex, formatEnable, ref sqlParamList, ref paramIndex);
                         }
                         break;
                     case 19:
                         if (searchOne.val1 != null && !string.IsNullOrWhiteSpace(searchOne.val1.ToString()) && searchOne.val1.ToString().IsSplitGuid()) {
-                            query = common.sqlReplace3(query, searchOne, dto, propertyIndex, notrunc, ref sqlParamList, ref index);
+                            query = common.sqlReplace3(query, searchOne, conditionPattern, propertyIndex, formatEnable, ref sqlParamList, ref paramIndex);
                         }
                         break;
                     case 4:
                         if (searchOne.val1 != null && !string.IsNullOrWhiteSpace(searchOne.val1.ToString()) && searchOne.val1.ToString().IsDouble()) {
-                            query = common.sqlReplace3(query, searchOne, dto, propertyIndex, notrunc, ref sqlParamList, ref index);
+                            query = common.sqlReplace3(query, searchOne, conditionPattern, propertyIndex, formatEnable, ref sqlParamList, ref paramIndex);
                         }
                         break;
                     case 6:
@@ -152,13 +152,13 @@ namespace MIDALOR.COM.BIZHelper
                             // A date is accepted if IsDateTIme passes, or, failing that, if
                             // DateTime.TryParse can read it.
                             if (!searchOne.val1.ToString().IsDateTIme()) {
-                                DateTime x;
-                                if (!DateTime.TryParse(searchOne.val1.ToString(), out x)) {
+                                DateTime parsedDate;
+                                if (!DateTime.TryParse(searchOne.val1.ToString(), out parsedDate)) {
                                     break;
                                 }
 
                             }
-                            query = common.sqlReplace3(query, searchOne, dto, propertyIndex, notrunc, ref sqlParamList, ref index);
+                            query = common.sqlReplace3(query, searchOne, conditionPattern, propertyIndex, formatEnable, ref sqlParamList, ref paramIndex);
                         }
                         break;
                     case 16:
@@ -169,7 +169,7 @@ namespace MIDALOR.COM.BIZHelper
                         }
 
                         if (searchOne.val1 != null) {
-                            query = common.sqlReplace3(query, searchOne, dto, propertyIndex, notrunc, ref sqlParamList, ref index);
+                            query = common.sqlReplace3(query, searchOne, conditionPattern, propertyIndex, formatEnable, ref sqlParamList, ref paramIndex);
                         }
                         break;
                     default:
@@ -290,7 +290,7 @@ namespace MIDALOR.COM.BIZHelper
 
 
             // The count comes from the first result set even when the page is empty.
-            _out.itemCount = Convert.ToInt32(ds_out.Tables[0].Rows[0][0]);
+            page.itemCount = Convert.ToInt32(ds_out.Tables[0].Rows[0][0]);
 
             List<CooDataTableList> items = new List<CooDataTableList>();
 
@@ -334,8 +334,8 @@ namespace MIDALOR.COM.BIZHelper
             }
             // Passes an empty second list. Users are resolved through cache_name inside
             // makeIntelligenceFull.
-            _out.listItems = makeIntelligenceFull(itemPattern, items, new List<CooDataTableList>(), listAtt, listAttMap, view_join_list, cache_name, retail_id);
-            return _out;
+            page.listItems = makeIntelligenceFull(itemPattern, items, new List<CooDataTableList>(), listAtt, listAttMap, view_join_list, cache_name, retail_id);
+            return page;
         }
 
 
@@ -347,7 +347,7 @@ namespace MIDALOR.COM.BIZHelper
         private static List<cUser> get_users(string cache_name, int companyId, List<string> users_str_list)
         {
 
-            List<cUser> _out = new List<cUser>();
+            List<cUser> users = new List<cUser>();
             var cache = Alachisoft.NCache.Web.Caching.NCache.InitializeCache(cache_name);
             Hashtable attributeValues = new Hashtable();
 
@@ -376,10 +376,10 @@ namespace MIDALOR.COM.BIZHelper
                     var enumerator = entries.GetEnumerator();
                     while (enumerator.MoveNext())
                     {
-                        UserCacheDTO uc = (UserCacheDTO)enumerator.Value;
-                        cUser cu = new cUser();
-                        CompareDiff.CopyCacheDTOToClass(uc, cu);
-                        _out.Add(cu);
+                        UserCacheDTO cachedUser = (UserCacheDTO)enumerator.Value;
+                        cUser userDto = new cUser();
+                        CompareDiff.CopyCacheDTOToClass(cachedUser, userDto);
+                        users.Add(userDto);
                     }
                 }
 
@@ -390,7 +390,7 @@ namespace MIDALOR.COM.BIZHelper
 
 
 
-            return _out;
+            return users;
         }
 
 
