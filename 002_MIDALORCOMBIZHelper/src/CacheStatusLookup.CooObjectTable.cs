@@ -50,19 +50,19 @@ namespace MIDALOR.COM.BIZHelper
                 var companyid = Convert.ToInt32(xml_companyid[0].configuration_value);
                 var new_dt = new DataTable();
                 var columns = new List<string>();
-                var normal = new Dictionary<string, string>();
+                var outputToSource = new Dictionary<string, string>();
 
                 foreach (DataColumn col in ds.Columns)
                 {
                     var name = col.ColumnName;
                     columns.Add(name);
                     // Columns named like "c7" become "__c7" so their JSON output cannot share a
-                    // name with the raw value; normal maps the new name back to the source name.
+                    // name with the raw value; outputToSource maps the new name back to the source name.
                     if (Regex.IsMatch(name, @"^c\d+$", RegexOptions.IgnoreCase))
                     {
                         name = "__" + name;
                     }
-                    normal.Add(name, col.ColumnName);
+                    outputToSource.Add(name, col.ColumnName);
                     // The first digit run in the name picks the column number, e.g. "__c7" gives
                     // 7; a matched column becomes string typed because it will hold JSON text.
                     var columnNumber = Regex.Match(name, @"\d+").Value;
@@ -162,11 +162,11 @@ namespace MIDALOR.COM.BIZHelper
                 foreach (DataRow dr in ds.Rows)
                 {
                     var new_dr = new_dt.NewRow();
-                    foreach (var normalitem in normal)
+                    foreach (var column in outputToSource)
                     {
-                        if (!columns_pattern.Contains(normalitem.Value))
+                        if (!columns_pattern.Contains(column.Value))
                         {
-                            new_dr[normalitem.Key] = dr[normalitem.Value];
+                            new_dr[column.Key] = dr[column.Value];
                         }
                     }
                     foreach (var multi in multiAtt)
@@ -178,11 +178,11 @@ namespace MIDALOR.COM.BIZHelper
                         {
                             // As in the first pass, surrounding commas are trimmed, e.g. ",a,b,"
                             // gives two ids.
-                            string[] strids = dr["c" + multi.Key].ToString().Trim(new char[] { ',' }).Split(new char[] { ',' });
+                            string[] idTexts = dr["c" + multi.Key].ToString().Trim(new char[] { ',' }).Split(new char[] { ',' });
                             var ids = new List<Guid>() { };
-                            foreach (string strid in strids)
+                            foreach (string idText in idTexts)
                             {
-                                ids.Add(new Guid(strid));
+                                ids.Add(new Guid(idText));
                             }
 
                             var atts = listAtts.Where(x => ids.Contains(x.att_identity.GetValueOrDefault())).Select(x => common.DeepClone(x)).ToList();
@@ -228,21 +228,21 @@ namespace MIDALOR.COM.BIZHelper
                     foreach (var user in singleUsers)
                     {
                         // With a null cell this serializes a new empty cUser; with an id that is
-                        // not found, item becomes null and the JSON is "null".
-                        cUser item = new cUser();
+                        // not found, matchedUser becomes null and the JSON is "null".
+                        cUser matchedUser = new cUser();
                         if (dr["c" + user.Key] != DBNull.Value)
                         {
-                            item = listUsers.FirstOrDefault(x => x.UserId.ToString() == dr["c" + user.Key].ToString());
-                            if (item != null)
+                            matchedUser = listUsers.FirstOrDefault(x => x.UserId.ToString() == dr["c" + user.Key].ToString());
+                            if (matchedUser != null)
                             {
                                 // The password is blanked on a deep copy so the user objects in
                                 // listUsers stay as they were.
-                                var _item = common.DeepClone(item);
-                                _item.PassWord = "";
-                                item = _item;
+                                var userCopy = common.DeepClone(matchedUser);
+                                userCopy.PassWord = "";
+                                matchedUser = userCopy;
                             }
                         }
-                        new_dr["__c" + user.Key] = JsonConvert.SerializeObject(item);
+                        new_dr["__c" + user.Key] = JsonConvert.SerializeObject(matchedUser);
                     }
                     foreach (var user in multiUsers)
                     {
@@ -252,13 +252,13 @@ namespace MIDALOR.COM.BIZHelper
                             // Each piece must parse as a Guid; a bad piece throws and the whole
                             // table is lost.
                             var ids = dr["c" + user.Key].ToString().Split(new char[] { ',' }).Select(a => new Guid(a)).ToList();
-                            var item = listUsers.Where(x => ids.Contains(x.UserId.GetValueOrDefault())).Select(x =>
+                            var matchedUsers = listUsers.Where(x => ids.Contains(x.UserId.GetValueOrDefault())).Select(x =>
                             {
-                                var _item = common.DeepClone(x);
-                                _item.PassWord = "";
-                                return _item;
+                                var userCopy = common.DeepClone(x);
+                                userCopy.PassWord = "";
+                                return userCopy;
                             }).ToList();
-                            new_dr["__c" + user.Key] = JsonConvert.SerializeObject(item);
+                            new_dr["__c" + user.Key] = JsonConvert.SerializeObject(matchedUsers);
                         }
                     }
                     foreach (var status in singleStatuses)
@@ -266,13 +266,13 @@ namespace MIDALOR.COM.BIZHelper
                         new_dr["__c" + status.Key] = "{}";
                         if (dr["c" + status.Key] != DBNull.Value)
                         {
-                            var item = listStatussets.FirstOrDefault(x => x.ID.ToString() == dr["c" + status.Key].ToString());
-                            if (item != null)
+                            var matchedStatus = listStatussets.FirstOrDefault(x => x.ID.ToString() == dr["c" + status.Key].ToString());
+                            if (matchedStatus != null)
                             {
                                 // data1 is cleared on the object from listStatussets itself, not
                                 // on a copy, so it stays empty for later rows too.
-                                item.data1 = "";
-                                new_dr["__c" + status.Key] = JsonConvert.SerializeObject(item);
+                                matchedStatus.data1 = "";
+                                new_dr["__c" + status.Key] = JsonConvert.SerializeObject(matchedStatus);
                             }
                         }
                     }
@@ -282,12 +282,12 @@ namespace MIDALOR.COM.BIZHelper
                         if (dr["c" + status.Key] != DBNull.Value)
                         {
                             var ids = dr["c" + status.Key].ToString().Split(new char[] { ',' }).Select(a => Convert.ToInt32(a)).ToList();
-                            var items = listStatussets.Where(x => ids.Contains(x.ID)).ToList();
-                            foreach (var item in items)
+                            var matchedStatuses = listStatussets.Where(x => ids.Contains(x.ID)).ToList();
+                            foreach (var item in matchedStatuses)
                             {
                                 item.data1 = "";
                             }
-                            new_dr["__c" + status.Key] = JsonConvert.SerializeObject(items);
+                            new_dr["__c" + status.Key] = JsonConvert.SerializeObject(matchedStatuses);
                         }
                     }
                     new_dt.Rows.Add(new_dr);
