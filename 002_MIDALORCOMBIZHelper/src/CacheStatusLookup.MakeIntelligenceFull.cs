@@ -12,7 +12,7 @@ namespace MIDALOR.COM.BIZHelper
     {
         private sealed partial class CellStatusIdFilter
         {
-            public List<int> tids;
+            public List<int> statusIds;
         }
 
         /// <summary>
@@ -30,19 +30,19 @@ namespace MIDALOR.COM.BIZHelper
                 return outTable;
             var itemSource = new CooItemListSource { listCooItemRet = listCooItemRet, listCooItemOther = listCooItemOther, listAttMaps = listAttMaps };
             var jsonTypes = new List<int?> { 10, 11, 12, 13, 19, 20 };
-            var own = pats.Where(x => x.categoryId == listCooItemRet[0].categoryId && jsonTypes.Contains(x.pTypeId)).ToList();
+            var ownJsonPats = pats.Where(x => x.categoryId == listCooItemRet[0].categoryId && jsonTypes.Contains(x.pTypeId)).ToList();
 
             // As in coo_object, a column named c<digits> comes out as __c<digits>.
             Func<string, string> outName = name => Regex.IsMatch(name, @"^c\d+$", RegexOptions.IgnoreCase) ? "__" + name : name;
             foreach (DataColumn dc in listCooItemRet[0].row.Table.Columns)
-                outTable.Columns.Add(outName(dc.ColumnName), own.Any(x => "c" + x.ID == dc.ColumnName) ? typeof(string) : dc.DataType);
+                outTable.Columns.Add(outName(dc.ColumnName), ownJsonPats.Any(x => "c" + x.ID == dc.ColumnName) ? typeof(string) : dc.DataType);
 
             // The users and statuses the page refers to are read from the cache once.
             var userIds = new List<string>();
             var statusIds = new List<int>();
             foreach (var ci in listCooItemRet)
             {
-                foreach (var p in own.Where(x => ci.row.Table.Columns.Contains("c" + x.ID) && ci.row["c" + x.ID] != DBNull.Value))
+                foreach (var p in ownJsonPats.Where(x => ci.row.Table.Columns.Contains("c" + x.ID) && ci.row["c" + x.ID] != DBNull.Value))
                 {
                     var cell = ci.row["c" + p.ID].ToString();
                     if (p.pTypeId == 12 || p.pTypeId == 19)
@@ -55,9 +55,9 @@ namespace MIDALOR.COM.BIZHelper
             var stats = statusIds.Count > 0 ? get_status(cache_name, companyId.GetValueOrDefault(), statusIds.Distinct().ToList()) : new List<CooStatusDTO>();
             users = users.Select(u =>
             {
-                var net_user = common.DeepClone(u);
-                net_user.PassWord = "";
-                return net_user;
+                var userCopy = common.DeepClone(u);
+                userCopy.PassWord = "";
+                return userCopy;
             }).ToList();
 
             foreach (var ci in listCooItemRet)
@@ -66,7 +66,7 @@ namespace MIDALOR.COM.BIZHelper
                 var outRow = outTable.NewRow();
                 foreach (DataColumn dc in ci.row.Table.Columns)
                 {
-                    if (!own.Any(x => "c" + x.ID == dc.ColumnName))
+                    if (!ownJsonPats.Any(x => "c" + x.ID == dc.ColumnName))
                         outRow[outName(dc.ColumnName)] = ci.row[dc.ColumnName];
                 }
 
@@ -139,7 +139,7 @@ namespace MIDALOR.COM.BIZHelper
                             if (cell != null)
                             {
                                 var userListFilter = new UserIdListMatcher { UserGuidFilter = userGuidFilter, CurrentFilter = currentFilter, PatternFilter = patternFilter, JoinSelector = joinSelector, ItemSource = itemSource,
-                                    tids = cell.Split(',').Select(a => new Guid(a)).ToList() };
+                                    userIds = cell.Split(',').Select(a => new Guid(a)).ToList() };
                                 outRow[outCol] = JsonConvert.SerializeObject(users.Where(userListFilter.MatchesUserIdInList).ToList());
                             }
                             break;
@@ -148,7 +148,7 @@ namespace MIDALOR.COM.BIZHelper
                             outRow[outCol] = p.pTypeId == 13 ? "{}" : "[]";
                             if (cell != null)
                             {
-                                var statusFilter = new CellStatusIdFilter { tids = cell.Split(',').Select(a => Convert.ToInt32(a)).ToList() };
+                                var statusFilter = new CellStatusIdFilter { statusIds = cell.Split(',').Select(a => Convert.ToInt32(a)).ToList() };
                                 var found = stats.Where(statusFilter.MatchesStatusId).ToList();
                                 if (p.pTypeId == 20)
                                     outRow[outCol] = JsonConvert.SerializeObject(found);

@@ -11,11 +11,11 @@ namespace MIDALOR.COM.BIZHelper
         private sealed partial class CellStatusIdFilter
         {
             /// <summary>
-            /// The lookup against tids uses List.Contains, which takes linear time per call.
+            /// The lookup against statusIds uses List.Contains, which takes linear time per call.
             /// </summary>
             public bool MatchesStatusId(CooStatusDTO x)
             {
-                return tids.Contains(x.ID);
+                return statusIds.Contains(x.ID);
             }
         }
 
@@ -127,14 +127,14 @@ namespace MIDALOR.COM.BIZHelper
         {
             public CacheStatusLookup.RowContext RowSource;
             public CacheStatusLookup.ColumnValueFilter ColumnSource;
-            public List<Guid> tids;
+            public List<Guid> userIds;
 
             public bool MatchesUserIdInList(cUser x)
             {
                 Guid? userId = x.UserId;
                 // Users without a UserId are excluded before the list lookup, so .Value cannot
                 // throw.
-                return userId.HasValue && tids.Contains(x.UserId.Value);
+                return userId.HasValue && userIds.Contains(x.UserId.Value);
             }
         }
 
@@ -157,11 +157,11 @@ namespace MIDALOR.COM.BIZHelper
         {
             public CacheStatusLookup.RowContext RowSource;
             public CacheStatusLookup.ColumnValueFilter ColumnSource;
-            public List<int> tids;
+            public List<int> statusIds;
 
             public bool MatchesStatusIdInList(CooStatusDTO x)
             {
-                return tids.Contains(x.ID);
+                return statusIds.Contains(x.ID);
             }
         }
 
@@ -507,11 +507,11 @@ namespace MIDALOR.COM.BIZHelper
             public CacheStatusLookup.CurrentItemAttachmentMatcher CurrentItemSource;
             public CacheStatusLookup.PatternHolder PatternHolder;
             public CacheStatusLookup.AttachmentMapSource AttachmentMapSource;
-            public List<int> tids;
+            public List<int> statusIds;
 
             public bool MatchesStatusIdInSet(CooStatusDTO x)
             {
-                return tids.Contains(x.ID);
+                return statusIds.Contains(x.ID);
             }
         }
 
@@ -521,12 +521,12 @@ namespace MIDALOR.COM.BIZHelper
             public CacheStatusLookup.CurrentItemAttachmentMatcher CurrentItemSource;
             public CacheStatusLookup.PatternHolder PatternHolder;
             public CacheStatusLookup.AttachmentMapSource AttachmentMapSource;
-            public List<Guid> tids;
+            public List<Guid> userIds;
 
             public bool MatchesUserIdInSet(cUser x)
             {
                 Guid? userId = x.UserId;
-                return userId.HasValue && tids.Contains(x.UserId.Value);
+                return userId.HasValue && userIds.Contains(x.UserId.Value);
             }
         }
 
@@ -765,12 +765,12 @@ namespace MIDALOR.COM.BIZHelper
             public CacheStatusLookup.PatternJoinFilter PatternFilter;
             public CacheStatusLookup.JoinCategorySelector JoinSelector;
             public CacheStatusLookup.CooItemListSource ItemSource;
-            public List<Guid> tids;
+            public List<Guid> userIds;
 
             public bool MatchesUserIdInList(cUser x)
             {
                 Guid? userId = x.UserId;
-                return userId.HasValue && tids.Contains(x.UserId.Value);
+                return userId.HasValue && userIds.Contains(x.UserId.Value);
             }
         }
 
