@@ -406,7 +406,7 @@ namespace MIDALOR.COM.BIZHelper
                 colList.Add(dc.ColumnName);
             }
             dt.Columns.Add("deleted");
-            var regs = new Dictionary<CooItemPatternDTO, Regex>();
+            var validators = new Dictionary<CooItemPatternDTO, Regex>();
             foreach (CooItemPatternDTO pat in pats)
             {
                 if (!colList.Contains(pat.pName))
@@ -422,7 +422,7 @@ namespace MIDALOR.COM.BIZHelper
                 {
                     continue;
                 }
-                regs.Add(pat, new Regex(pat.validator));
+                validators.Add(pat, new Regex(pat.validator));
             }
             // Only the first row decides whether a type 2, 13 or 12 column holds text that needs
             // mapping. If that row already holds an int (for status) or a Guid (for a user), the
@@ -623,28 +623,28 @@ namespace MIDALOR.COM.BIZHelper
                             }
                     }
                 }
-                foreach (var item in regs)
+                foreach (var validator in validators)
                 {
-                    if (dr[item.Key.pName] == DBNull.Value)
+                    if (dr[validator.Key.pName] == DBNull.Value)
                     {
                         continue;
                     }
                     // Null cells, the literal text "null" (in any case) and blank cells skip
                     // pattern checks. An empty optional field therefore never rejects a row.
-                    if (dr[item.Key.pName].ToString().ToLower() == "null")
+                    if (dr[validator.Key.pName].ToString().ToLower() == "null")
                     {
                         continue;
                     }
-                    if (string.IsNullOrWhiteSpace(dr[item.Key.pName].ToString()))
+                    if (string.IsNullOrWhiteSpace(dr[validator.Key.pName].ToString()))
                     {
                         continue;
                     }
-                    if (!item.Value.IsMatch(dr[item.Key.pName].ToString()))
+                    if (!validator.Value.IsMatch(dr[validator.Key.pName].ToString()))
                     {
                         delete = true;
                         if (colList.Contains("sessionId"))
                         {
-                            log.Add("|" + dr["sessionId"] + "|" + item.Key.pName + "invalid");
+                            log.Add("|" + dr["sessionId"] + "|" + validator.Key.pName + "invalid");
                         }
                     }
                 }
