@@ -18,9 +18,9 @@ namespace MIDALOR.COM.BIZHelper
             nCache = Alachisoft.NCache.Web.Caching.NCache.InitializeCache(cache_name);
           
             //search for statuses
-            System.Collections.Hashtable result;
+            System.Collections.Hashtable attributeValues;
                 
-            result = new System.Collections.Hashtable();
+            attributeValues = new System.Collections.Hashtable();
             System.Collections.IDictionary entries;
 
             string sql = "SELECT CyvaVel.Distributed.CacheDTO.StatusCacheDTO WHERE  (this.companyId_NI= " + companyId + ")  ";
@@ -28,9 +28,9 @@ namespace MIDALOR.COM.BIZHelper
             // Each ID adds " or this.ID = n". The regex strips the leading "or", so IDs 3 and 7
             // give "(this.ID = 3 or this.ID = 7 )".
             string idConditions = string.Empty;
-            foreach (int item in stats_int_list)
+            foreach (int statusId in stats_int_list)
             {
-                idConditions += " or this.ID = " + item;
+                idConditions += " or this.ID = " + statusId;
 
             }
             sql = sql + " and (" + System.Text.RegularExpressions.Regex.Replace(idConditions, @"^\s*?or", "") + " )";
@@ -38,7 +38,7 @@ namespace MIDALOR.COM.BIZHelper
             //search in NCache    
 
             if (stats_int_list.Count > 0) {
-               entries = nCache.SearchEntries(sql, result);
+               entries = nCache.SearchEntries(sql, attributeValues);
 
                 if (entries.Count > 0)
                 {
