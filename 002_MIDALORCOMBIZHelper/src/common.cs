@@ -593,9 +593,9 @@ namespace MIDALOR.COM.BIZHelper
                             // parameter. With val1 "3,7" and u 4 it adds @_p4 = 3 and @_p5 = 7 and
                             // builds " @_p4, @_p5,". The trailing comma is trimmed and u is left
                             // at 6, producing an in-list of both names.
-                            var valArr = sc.val1.ToString().Split(',');
+                            var listItems = sc.val1.ToString().Split(',');
                             paramNames = string.Empty;
-                            foreach (var item in valArr)
+                            foreach (var item in listItems)
                             {
                                 parameters.Add(common.MakeParaInt("@_p" + u, item));
                                 paramNames += " @_p" + u + ",";
@@ -654,9 +654,9 @@ namespace MIDALOR.COM.BIZHelper
                         case 15:
                             // Operation 15 builds the same numbered Int list as 5, joined with "
                             // or " in append mode.
-                            var valArr3 = sc.val1.ToString().Split(',');
+                            var orListItems = sc.val1.ToString().Split(',');
                             paramNames = string.Empty;
-                            foreach (var item in valArr3)
+                            foreach (var item in orListItems)
                             {
                                 parameters.Add(common.MakeParaInt("@_p" + u, item));
                                 paramNames += " @_p" + u + ",";
@@ -803,9 +803,9 @@ namespace MIDALOR.COM.BIZHelper
                             // Operation 5 converts each comma-separated item with new Guid, so one
                             // malformed item throws before any SQL is returned. Two good items
                             // give @_p<u> and @_p<u+1>, and u grows by 2.
-                            var valArr = sc.val1.ToString().Split(',');
+                            var listItems = sc.val1.ToString().Split(',');
                             paramNames = string.Empty;
-                            foreach (var item in valArr)
+                            foreach (var item in listItems)
                             {
                                 parameters.Add(common.MakeParaGuid("@_p" + u, new Guid(item)));
                                 paramNames += " @_p" + u + ",";
@@ -834,9 +834,9 @@ namespace MIDALOR.COM.BIZHelper
                         case 15:
                             // Operation 15 builds the same Guid list as 5, joined with " or " in
                             // append mode.
-                            var valArr2 = sc.val1.ToString().Split(',');
+                            var orListItems = sc.val1.ToString().Split(',');
                             paramNames = string.Empty;
-                            foreach (var item in valArr2)
+                            foreach (var item in orListItems)
                             {
                                 parameters.Add(common.MakeParaGuid("@_p" + u, new Guid(item)));
                                 paramNames += " @_p" + u + ",";
@@ -1010,9 +1010,9 @@ namespace MIDALOR.COM.BIZHelper
                         }
                         else
                         {
-                            var valArr2 = sc.val1.ToString().Split(',');
+                            var listItems = sc.val1.ToString().Split(',');
                             paramNames = string.Empty;
-                            foreach (var item in valArr2)
+                            foreach (var item in listItems)
                             {
                                 // Each item becomes its own Int parameter and u advances once per
                                 // item, as in the category list branch.
@@ -1163,9 +1163,9 @@ namespace MIDALOR.COM.BIZHelper
                         case 5:
                             // Splits val1 on commas into numbered Int parameters. For example,
                             // "3,7" with u 4 yields @_p4 and @_p5 and leaves u at 6.
-                            var valArr = sc.val1.ToString().Split(',');
+                            var listItems = sc.val1.ToString().Split(',');
                             paramNames = string.Empty;
-                            foreach (var item in valArr)
+                            foreach (var item in listItems)
                             {
                                 parameters.Add(common.MakeParaInt("@_p" + u, item));
                                 paramNames += " @_p" + u + ",";
@@ -1262,9 +1262,9 @@ namespace MIDALOR.COM.BIZHelper
                         case 5:
                             // Each item is parsed with new Guid, so one malformed item throws
                             // FormatException.
-                            var valArr = sc.val1.ToString().Split(',');
+                            var listItems = sc.val1.ToString().Split(',');
                             paramNames = string.Empty;
-                            foreach (var item in valArr)
+                            foreach (var item in listItems)
                             {
                                 parameters.Add(common.MakeParaGuid("@_p" + u, new Guid(item)));
                                 paramNames += " @_p" + u + ",";
@@ -1374,9 +1374,9 @@ namespace MIDALOR.COM.BIZHelper
                         }
                         else
                         {
-                            var valArr2 = sc.val1.ToString().Split(',');
+                            var listItems = sc.val1.ToString().Split(',');
                             paramNames = string.Empty;
-                            foreach (var item in valArr2)
+                            foreach (var item in listItems)
                             {
                                 parameters.Add(common.MakeParaInt("@_p" + u, item));
                                 paramNames += " @_p" + u + ",";
@@ -1539,9 +1539,9 @@ namespace MIDALOR.COM.BIZHelper
                                 // that name.
                                 var startIndex = u;
                                 parameters.RemoveAll(x => x.ParameterName == "@_p" + startIndex);
-                                var valArr = sc.val1.ToString().Split(',');
+                                var listItems = sc.val1.ToString().Split(',');
                                 paramNames = string.Empty;
-                                foreach (var item in valArr)
+                                foreach (var item in listItems)
                                 {
                                     // Each list item becomes an Int parameter, and u ends one past
                                     // the last name. For example, "3,7" with u 4 leaves u at 6.
@@ -1802,9 +1802,9 @@ namespace MIDALOR.COM.BIZHelper
                             case 5:
                                 var startIndex = u;
                                 parameters.RemoveAll(x => x.ParameterName == "@_p" + startIndex);
-                                var valArr = sc.val1.ToString().Split(',');
+                                var listItems = sc.val1.ToString().Split(',');
                                 paramNames = string.Empty;
-                                foreach (var item in valArr)
+                                foreach (var item in listItems)
                                 {
                                     // Here each list item is handed to MakeParaGuid as text, so
                                     // SqlClient converts it when the command runs.
@@ -1827,8 +1827,8 @@ namespace MIDALOR.COM.BIZHelper
                         // the next / or >, and isnull supplies a fixed fallback text when no entry
                         // exists. Convert then turns the result into uniqueidentifier for the
                         // comparison.
-                        var colName = "a" + c + ".userSET";
-                        var type = "uniqueidentifier";
+                        var setColumnName = "a" + c + ".userSET";
+                        var columnType = "uniqueidentifier";
 
                         // The Guid parameter is added for every operation here, with val1 passed
                         // as given.
@@ -1838,9 +1838,9 @@ namespace MIDALOR.COM.BIZHelper
                             case 1:
                                 if (!formatEnable)
                                 {
-                                    return whereSTR + " and    Convert(" + type + ",isnull([dbo].[ufn_RegexMatch](" + colName + ",'(?<=<" + sc.patternId + ":)[^\\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + u + " ";
+                                    return whereSTR + " and    Convert(" + columnType + ",isnull([dbo].[ufn_RegexMatch](" + setColumnName + ",'(?<=<" + sc.patternId + ":)[^\\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + u + " ";
                                 }
-                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + type + ",isnull([dbo].[ufn_RegexMatch](" + colName + ",'(?<=<" + sc.patternId + ":)[^\\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + u + " "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "   Convert(" + columnType + ",isnull([dbo].[ufn_RegexMatch](" + setColumnName + ",'(?<=<" + sc.patternId + ":)[^\\/>]+'),'00000000-0000-0000-0000-000000000000')) = @_p" + u + " "); break;
                             case 5:
 
                                 var startIndex = u;
@@ -1854,9 +1854,9 @@ namespace MIDALOR.COM.BIZHelper
                                 parameters.Add(common.MakePara2("@_p" + u, valuePattern.ToString()));
                                 if (!formatEnable)
                                 {
-                                    return whereSTR + " and   [dbo].[ufn_RegExIsMatch](" + colName + ",@_p" + u + " ,1) = 1 ";
+                                    return whereSTR + " and   [dbo].[ufn_RegExIsMatch](" + setColumnName + ",@_p" + u + " ,1) = 1 ";
                                 }
-                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](" + colName + ",@_p" + u + " ,1) = 1 "); break;
+                                sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "  [dbo].[ufn_RegExIsMatch](" + setColumnName + ",@_p" + u + " ,1) = 1 "); break;
                             default:
                                 sql = Regex.Replace(whereSTR, @"\[\d+\]\s+\{" + sc.findex + @"\}", "1=1"); break;
                         }
@@ -1976,9 +1976,9 @@ namespace MIDALOR.COM.BIZHelper
                         }
                         else
                         {
-                            var valArr2 = sc.val1.ToString().Split(',');
+                            var listItems = sc.val1.ToString().Split(',');
                             paramNames = string.Empty;
-                            foreach (var item in valArr2)
+                            foreach (var item in listItems)
                             {
                                 parameters.Add(common.MakeParaInt("@_p" + u, item));
                                 paramNames += " @_p" + u + ",";
