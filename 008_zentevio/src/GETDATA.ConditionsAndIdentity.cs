@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CyvaVel.WcfCommon.DTO;
-using CyvaVel.Core;
 using System.Text.RegularExpressions;
 using System.Data;
 using MIDALOR.COM.SQLWrap;

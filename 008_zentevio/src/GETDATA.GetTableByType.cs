@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Web;
 using System.Text.RegularExpressions;
 using System.Data;
 using System.Data.SqlClient;
 
-using Newtonsoft.Json;
 using MIDALOR.COM.SQLWrap;
 using CyvaVel.WcfCommon.DTO;
 

@@ -2,11 +2,9 @@ using CyvaVel.WcfCommon.DTO;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Data;
-using CyvaVel.WcfCommon;
 using MIDALOR.COM.SQLWrap;
 namespace zentevio
 {

@@ -1,16 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MIDALOR.COM;
 using MIDALOR.COM.SQLWrap;
 using System.Data;
 using System.Data.SqlClient;
-using System.Web;
 using System.Dynamic;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using System.Text.RegularExpressions;
-using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
 using MIDALOR.COM.BIZHelper;
 namespace zentevio

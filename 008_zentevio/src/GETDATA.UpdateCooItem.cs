@@ -1,7 +1,5 @@
-using MIDALOR.COM;
 using Newtonsoft.Json;
 using CyvaVel.WcfCommon.DTO;
-using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Data;

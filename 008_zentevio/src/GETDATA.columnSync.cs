@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
 using System.Data;
-using System.Data.Common;
 using Newtonsoft.Json;
 using DocumentFormat.OpenXml.Packaging;
 using System.Security.Cryptography;

@@ -1,7 +1,5 @@
-using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using System.Linq;
-using CyvaVel.WcfCommon.DTO;
 using System.Web;
 using Newtonsoft.Json.Linq;
 using CyvaVel.WcfCommon;

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data.SqlClient;
 using CyvaVel.Core;
-using DocumentFormat.OpenXml.Drawing;
 using System.Data;
-using System.Text.RegularExpressions;
 
 using CyvaVel.WcfCommon.DTO;
 
-using Newtonsoft.Json;
 using DocumentFormat.OpenXml.Spreadsheet;
 using ICSharpCode.SharpZipLib.Zip;
 using MIDALOR.COM.SQLWrap;

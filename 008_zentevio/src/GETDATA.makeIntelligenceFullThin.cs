@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Web;
 using System.Text;
 using System.Data;
 using Newtonsoft.Json;

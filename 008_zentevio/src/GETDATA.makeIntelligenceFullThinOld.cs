@@ -3,13 +3,10 @@ using System.Collections.Generic;
 
 using CyvaVel.WcfCommon.DTO;
 using MIDALOR.COM.BIZHelper;
-using System.Web;
 using System.Text;
 using System.Linq;
 using Newtonsoft.Json;
-using System.Data.SqlClient;
 using System.Data;
-using Newtonsoft.Json.Linq;
 
 using CyvaVel.WcfCommon;
 using System.Net.NetworkInformation;

@@ -2,7 +2,6 @@ namespace zentevio
 {
     using System;
     using System.Collections.Generic;
-    using System.Web;
     using System.Web.UI;
     using System.Web.UI.HtmlControls;
     using System.Data;

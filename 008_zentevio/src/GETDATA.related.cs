@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Web;
 using System.Data;
-using System.Data.SqlClient;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Linq;
 using CyvaVel.WcfCommon.DTO;
 using System.Text.RegularExpressions;
-using CyvaVel.WcfCommon;
 using MIDALOR.COM.SQLWrap;
 
 

@@ -1,4 +1,3 @@
-using CyvaVel.Core;
 using CyvaVel.WcfCommon.DTO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -7,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Web;
 
 namespace zentevio
 {

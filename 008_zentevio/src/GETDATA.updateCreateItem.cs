@@ -1,16 +1,13 @@
-using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Spreadsheet;
 using DocumentFormat.OpenXml.Wordprocessing;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using System.Web;
 using System.Text.RegularExpressions;
 
 namespace zentevio
 {
-    using DocumentFormat.OpenXml.Packaging;
     using Newtonsoft.Json;
     using System.Data.SqlClient;
     using MIDALOR.COM.SQLWrap;

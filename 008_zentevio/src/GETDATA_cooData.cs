@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CyvaVel.WcfCommon.DTO;
 using MIDALOR.COM.BIZHelper;
 using System.Data.SqlClient;
 using System.Data;

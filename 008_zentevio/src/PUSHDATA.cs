@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Security.Cryptography;
 using System.Xml.Serialization;
 
 using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
-using MIDALOR.COM;
 using MIDALOR.COM.SQLWrap;
 
 

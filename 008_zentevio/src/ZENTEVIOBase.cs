@@ -3,7 +3,6 @@ namespace zentevio
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using System.Data.SqlClient;
 
     using CyvaVel.WcfCommon.DTO;
 

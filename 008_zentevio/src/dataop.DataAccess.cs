@@ -7,7 +7,6 @@ using System.Data.SqlClient;
 using CyvaVel.WcfCommon.DTO;
  
 
-using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
 using System.Text.RegularExpressions;
 using CyvaVel.Core;

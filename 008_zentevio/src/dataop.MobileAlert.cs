@@ -1,6 +1,4 @@
-using MIDALOR.COM;
 using MIDALOR.COM.SQLWrap;
-using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
 
 using System;
@@ -10,7 +8,6 @@ using System.Text.RegularExpressions;
 using System.Data;
 using System.Data.SqlClient;
 
-using System.Web;
 
 
 using Newtonsoft.Json;

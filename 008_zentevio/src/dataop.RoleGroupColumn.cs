@@ -2,7 +2,6 @@
  * dataop's role name of a company ("companyId:role"), the grouped statistics of AnalyticGroup
  * (ListCooItemGroup), and an Excel column of a given width.
  */
-using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;

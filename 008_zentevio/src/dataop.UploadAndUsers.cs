@@ -2,23 +2,18 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
-using System.Data.OleDb;
 using Microsoft.Win32;
 using System;
 using System.IO;
 
 using CyvaVel.WcfCommon.DTO;
-using MIDALOR.COM;
 
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Web.Security;
 using MIDALOR.COM.SQLWrap;
 
-using System.Web;
 
 using Newtonsoft.Json;
 namespace zentevio

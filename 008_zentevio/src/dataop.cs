@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using System.Web;
 
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;

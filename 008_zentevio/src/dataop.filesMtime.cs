@@ -1,13 +1,11 @@
 using System;
 using System.IO;
-using System.Web;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using System.Data;
 using CyvaVel.WcfCommon.DTO;
-using CyvaVel.WcfCommon;
 using System.Data.SqlClient;
 using CyvaVel.Core;
 using System.Security.Cryptography;

@@ -1,19 +1,14 @@
 using System;
 using System.Linq;
-using System.Web;
 using System.Data;
-using ICSharpCode.SharpZipLib.GZip;
 using System.Text;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
-using System.Security.Policy;
 using System.Net.Http;
 using System.IO;
-using System.Net.Http.Headers;
 using MIDALOR.COM;
 using System.Data.SqlClient;
 using CyvaVel.WcfCommon.DTO;
-using CyvaVel.WcfCommon;
 using System.Security.Cryptography;
 
 namespace zentevio

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using System.Text.RegularExpressions;
-using System.Web.Configuration;
 using System.Web;
 using System.IO.Compression;
 using ICSharpCode.SharpZipLib.Zip;

@@ -2,17 +2,13 @@ using System;
 using System.Linq;
 using System.Text;
 using System.IO;
-using System.Data.Common;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
-using System.Web;
 using Newtonsoft.Json.Linq;
 using CyvaVel.WcfCommon.DTO;
-using System.Data.OleDb;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Net.Http;
 using Newtonsoft.Json;
-using System.Dynamic;
 namespace zentevio
 {
     public partial class dataop

@@ -1,19 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Web;
 using System.Data;
-using System.Data.SqlClient;
 using System.Text.RegularExpressions;
-using ICSharpCode.SharpZipLib.Zip;
 using CyvaVel.Core;
 using CyvaVel.WcfCommon.DTO;
-using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml;
-using DocumentFormat.OpenXml.Wordprocessing;
 using System.Runtime.InteropServices;
 using Newtonsoft.Json;
-using zentevio;
 
 namespace zentevio
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Xml.Linq;
 using CyvaVel.WcfCommon.DTO;
 using System.Text.RegularExpressions;
 using System.Data;
@@ -10,11 +9,9 @@ using DocumentFormat.OpenXml;
 using System.IO;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
-using SheetDataTool = System.Collections.Generic.KeyValuePair<DocumentFormat.OpenXml.Spreadsheet.SheetData, DocumentFormat.OpenXml.Packaging.WorksheetPart>;
 using System.Drawing;
 using Drawing = DocumentFormat.OpenXml.Drawing;
 using Xdr = DocumentFormat.OpenXml.Drawing.Spreadsheet;
-using System.Data.OleDb;
 using System.Data.SqlClient;
 
 namespace zentevio
