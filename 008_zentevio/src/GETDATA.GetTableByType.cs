@@ -24,7 +24,7 @@ namespace zentevio
 
 			int? page = 1;
 			int? rows = 10;
-			var sidx = string.Empty;
+			var pageExpression = string.Empty;
 			var parameters = new List<SqlParameter>();
 			int parameterIndex = 0;
 
@@ -64,7 +64,7 @@ namespace zentevio
 
 					#region prePareVar
 
-					GetPageInfo((string)z["pageInfo"], ref page, ref rows, ref sidx);
+					GetPageInfo((string)z["pageInfo"], ref page, ref rows, ref pageExpression);
 					var viewPats = string2pats((string)z["viewCols"]);
 					if (page < 1) page = 1;
 

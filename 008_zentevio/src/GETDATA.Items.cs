@@ -83,9 +83,9 @@ select ID, server_identity from [dbo].[CyvaVel_{0}] where ID = SCOPE_IDENTITY()"
             var pages = argsDic["pages"] as List<CooPageDTO>;
             int? mainCategoryId = categoryId ?? pages.First(x => x.ID == pageId).categoryId;
             var parameters = new List<SqlParameter>();
-            int u = 0;
+            int parameterIndex = 0;
             string orderby = string.Empty;
-            var filter = lsc.Count > 0 ? filterBuilding(lsc, mainCategoryId, ref parameters, ref u, ref orderby) + " and " : " where ";
+            var filter = lsc.Count > 0 ? filterBuilding(lsc, mainCategoryId, ref parameters, ref parameterIndex, ref orderby) + " and " : " where ";
             parameters.Add(new SqlParameter("@_itemId", itemId));
             var atts = new List<string>();
             var users = new List<string>();

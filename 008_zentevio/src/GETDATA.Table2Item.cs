@@ -121,15 +121,15 @@ namespace zentevio
                 var row = dt.Rows[0];
                 foreach (var pat in categoryPats)
                 {
-                    dynamic v = null;
+                    dynamic value = null;
                     switch (pat.pTypeId)
                     {
-                        case 1: v = row.Field<bool?>("c" + pat.ID); break;
+                        case 1: value = row.Field<bool?>("c" + pat.ID); break;
                         case 2:
                         case 3:
                         case 13:
-                        case 26: v = row.Field<int?>("c" + pat.ID); break;
-                        case 4: v = row.Field<decimal?>("c" + pat.ID); break;
+                        case 26: value = row.Field<int?>("c" + pat.ID); break;
+                        case 4: value = row.Field<decimal?>("c" + pat.ID); break;
                         case 5:
                         case 17:
                         case 7:
@@ -137,15 +137,15 @@ namespace zentevio
                         case 24:
                         case 19:
                         case 20:
-                        case 22: v = row.Field<string>("c" + pat.ID); break;
-                        case 6: v = row.Field<DateTime?>("c" + pat.ID); break;
+                        case 22: value = row.Field<string>("c" + pat.ID); break;
+                        case 6: value = row.Field<DateTime?>("c" + pat.ID); break;
                         case 11:
                         case 12:
                         case 18:
-                        case 23: v = row.Field<Guid?>("c" + pat.ID); break;
+                        case 23: value = row.Field<Guid?>("c" + pat.ID); break;
                     }
 
-                    listMeta.list.Add(new ItemValuePair(pat.ID, pat.pTypeId.Value, v));
+                    listMeta.list.Add(new ItemValuePair(pat.ID, pat.pTypeId.Value, value));
 
                 }
                 // Only the first row is read; an empty table leaves server_identity unset.
@@ -172,15 +172,15 @@ namespace zentevio
                 var row = dt.Rows[0];
                 foreach (var pat in categoryPats)
                 {
-                    dynamic v = null;
+                    dynamic value = null;
                     switch (pat.pTypeId)
                     {
-                        case 1: v = row.Field<bool?>("c" + pat.ID); break;
+                        case 1: value = row.Field<bool?>("c" + pat.ID); break;
                         case 2:
                         case 3:
                         case 13:
-                        case 26: v = row.Field<int?>("c" + pat.ID); break;
-                        case 4: v = row.Field<decimal?>("c" + pat.ID); break;
+                        case 26: value = row.Field<int?>("c" + pat.ID); break;
+                        case 4: value = row.Field<decimal?>("c" + pat.ID); break;
                         case 5:
                         case 17:
                         case 7:
@@ -188,15 +188,15 @@ namespace zentevio
                         case 24:
                         case 19:
                         case 20:
-                        case 22: v = row.Field<string>("c" + pat.ID); break;
-                        case 6: v = row.Field<DateTime?>("c" + pat.ID); break;
+                        case 22: value = row.Field<string>("c" + pat.ID); break;
+                        case 6: value = row.Field<DateTime?>("c" + pat.ID); break;
                         case 11:
                         case 12:
                         case 18:
-                        case 23: v = row.Field<Guid?>("c" + pat.ID); break;
+                        case 23: value = row.Field<Guid?>("c" + pat.ID); break;
                     }
 
-                    listMeta.list.Add(new ItemValuePair(pat.ID,pat.pTypeId.Value, v));
+                    listMeta.list.Add(new ItemValuePair(pat.ID,pat.pTypeId.Value, value));
 
                 }
                 listMeta.server_identity = row.Field<Guid?>("server_identity");

@@ -336,12 +336,12 @@ public string replace_s2(string b)
 
     b = Regex.Replace(b, "\"<<<.*?>>>\"", match =>
     {
-        var mstr = match.Value;
-        mstr = Regex.Replace(mstr, "(\"<<<|>>>\")", "");
+        var cellJson = match.Value;
+        cellJson = Regex.Replace(cellJson, "(\"<<<|>>>\")", "");
 
         // Serializing the table escaped the cell's text once; this undoes it.
-        mstr = Regex.Replace(mstr, "\\\\([\"\\\\])", "$1");
-        return mstr;
+        cellJson = Regex.Replace(cellJson, "\\\\([\"\\\\])", "$1");
+        return cellJson;
     });
 
     b = Regex.Replace(b, "T(d{2}:d{2}:d{2})", match =>
@@ -350,10 +350,9 @@ public string replace_s2(string b)
     });
 
 
-    var presite = fileServer;
     b = Regex.Replace(b, "\"FilePath\":\"([^\"]+)\"", m =>
     {
-        return "\"FilePath\":\"" + presite + "/" + m.Groups[1].Value + "\"";
+        return "\"FilePath\":\"" + fileServer + "/" + m.Groups[1].Value + "\"";
     });
 
     return b;
@@ -383,15 +382,15 @@ public List<object> replace_datatable(DataTable dt)
 
     var json = JsonConvert.SerializeObject(dt);
 
-	const string pattern1="(?isx)\\{(?>\\{(?<Open>)|\\}(?<-Open>)|(?:(?![\\{\\}]).)*)*(?(Open)(?!))\\}";
+	const string rowPattern="(?isx)\\{(?>\\{(?<Open>)|\\}(?<-Open>)|(?:(?![\\{\\}]).)*)*(?(Open)(?!))\\}";
 
-	MatchCollection matches=Regex.Matches(json, pattern1);
+	MatchCollection matches=Regex.Matches(json, rowPattern);
 
 foreach (Match m in matches){
-    var b = m.Value;
-    b = replace_s2(b);
+    var rowJson = m.Value;
+    rowJson = replace_s2(rowJson);
 
-    dynamic row=JsonConvert.DeserializeObject(b);
+    dynamic row=JsonConvert.DeserializeObject(rowJson);
 
     var rowObject=row as object;
 

@@ -30,11 +30,11 @@ namespace zentevio
         }
 
         //get {} item list
-        private List<string> matchListString(string s)
+        private List<string> matchListString(string source)
         {
             Regex braceRegex = new Regex(@"\{[^\{\}]+\}");
 
-            MatchCollection matches = braceRegex.Matches(s);
+            MatchCollection matches = braceRegex.Matches(source);
             List<string> result = new List<string>();
             foreach (Match m in matches)
             {
@@ -43,10 +43,10 @@ namespace zentevio
             return result;
         }
 
-        private int? parseMainCategoryId(string s)
+        private int? parseMainCategoryId(string viewCol)
         {
             int mainCateId = 0;
-            string mainIdStr = Regex.Match(s, @"(?<=^\s*?\{\s*?)\d+").Value;
+            string mainIdStr = Regex.Match(viewCol, @"(?<=^\s*?\{\s*?)\d+").Value;
             if (!string.IsNullOrWhiteSpace(mainIdStr))
             {
                 mainCateId = Convert.ToInt32(mainIdStr);
@@ -128,8 +128,8 @@ namespace zentevio
                 result = Regex.Replace(caculateSource, pattern, (m) =>
                 {
                     char[] trimChars = new char[] { '@', '(', ')' };
-                    string s = m.Value.Trim(trimChars);
-                    string toExeEventString = Regex.Replace(s, @"\d+",
+                    string formula = m.Value.Trim(trimChars);
+                    string toExeEventString = Regex.Replace(formula, @"\d+",
                         (m2) =>
                         {
                             int columnIndex = Convert.ToInt32(m2.Value) - 1;
@@ -164,8 +164,8 @@ namespace zentevio
             string result = string.Empty;
             for (int i = 0; i < formulaMatches.Count; i++)
             {
-                string s = formulaMatches[i].Value.Substring(1);
-                s = Regex.Replace(s, @"\[(\d+)\]", (m2) =>
+                string formula = formulaMatches[i].Value.Substring(1);
+                formula = Regex.Replace(formula, @"\[(\d+)\]", (m2) =>
                 {
                     int patId = Convert.ToInt32(m2.Value.Trim(new char[] { '[', ']' }));
                     CooItemPatternDTO pat = pats.Where(p => p.ID == patId).FirstOrDefault();
@@ -176,7 +176,7 @@ namespace zentevio
 
                 }, RegexOptions.IgnoreCase);
 
-                result += s + ",";
+                result += formula + ",";
             }
             return result.Trim(new char[] { ',' });
         }

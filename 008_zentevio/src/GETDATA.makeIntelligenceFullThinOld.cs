@@ -451,18 +451,18 @@ namespace zentevio
                                         continue;
                                     }
 
-                                    string txt = string.Empty;
+                                    string address = string.Empty;
                                     // The address, city and coordinates are joined into JSON by
                                     // hand; address and city are written as escaped JSON strings.
                                     // Null coordinates become empty strings, for example
                                     // "longitude":"".
-                                    txt = sourceRecord.row["c" + p.ID] != DBNull.Value ? sourceRecord.row["c" + p.ID].ToString() : string.Empty;
+                                    address = sourceRecord.row["c" + p.ID] != DBNull.Value ? sourceRecord.row["c" + p.ID].ToString() : string.Empty;
 
                                     string city = sourceRecord.city;
                                     decimal? longitude = sourceRecord.longitude;
                                     decimal? latitude = sourceRecord.latitude;
 
-                                    string jsonForLocationMap = "{\"address\":" + JsonConvert.ToString(txt) + ",\"city\":" + JsonConvert.ToString(city ?? string.Empty) + ",\"longitude\":\"" + longitude + "\",\"latitude\":\"" + latitude + "\"}";
+                                    string jsonForLocationMap = "{\"address\":" + JsonConvert.ToString(address) + ",\"city\":" + JsonConvert.ToString(city ?? string.Empty) + ",\"longitude\":\"" + longitude + "\",\"latitude\":\"" + latitude + "\"}";
 
                                     row[colName] = jsonForLocationMap; 
 
@@ -517,14 +517,14 @@ namespace zentevio
 
                                                 if (linkedRecords.Count() > 0)
                                                 {
-                                                    string txt = string.Empty;
+                                                    string cellText = string.Empty;
 
                                                     if (linkedRecords.ToList()[0].row["c" + p.ID] != DBNull.Value)
                                                     {
-                                                        txt = linkedRecords.ToList()[0].row["c" + p.ID].ToString();
+                                                        cellText = linkedRecords.ToList()[0].row["c" + p.ID].ToString();
                                                     }
 
-                                                    row[colName] = txt;
+                                                    row[colName] = cellText;
                                                 }
                                             }
 
@@ -539,14 +539,14 @@ namespace zentevio
 
                                                 if (linkedRecords.Count() > 0)
                                                 {
-                                                    string txt = string.Empty;
+                                                    string cellText = string.Empty;
 
                                                     if (linkedRecords.ToList()[0].row["c" + p.ID] != DBNull.Value)
                                                     {
-                                                        txt = linkedRecords.ToList()[0].row["c" + p.ID].ToString();
+                                                        cellText = linkedRecords.ToList()[0].row["c" + p.ID].ToString();
                                                     }
 
-                                                    row[colName] = txt;
+                                                    row[colName] = cellText;
                                                 }
                                             }
 
@@ -582,7 +582,7 @@ namespace zentevio
 
                                                 if (linkedRecords.Count > 0)
                                                 {
-                                                    string txt = string.Empty;
+                                                    string cellText = string.Empty;
                                                     // Every non-null value found is joined with commas.
                                                     // For example "a" and "b" give "a,b", and the Trim
                                                     // drops the trailing comma.
@@ -590,21 +590,21 @@ namespace zentevio
                                                     {
                                                         if (q.row["c" + p.ID] != DBNull.Value)
                                                         {
-                                                            txt += q.row["c" + p.ID].ToString() + ",";
+                                                            cellText += q.row["c" + p.ID].ToString() + ",";
                                                         }
                                                     }
-                                                    txt = txt.Trim(',');
+                                                    cellText = cellText.Trim(',');
 
-                                                    row[colName] = txt;
+                                                    row[colName] = cellText;
                                                 }
                                             }
                                             else
                                             {
-                                                string txt = string.Empty;
+                                                string cellText = string.Empty;
                                                 if (sourceRecord != null)
-                                                    txt = sourceRecord.row["c" + p.ID].ToString();
+                                                    cellText = sourceRecord.row["c" + p.ID].ToString();
 
-                                                row[colName] = txt;
+                                                row[colName] = cellText;
                                             }
                                         }
 
@@ -616,14 +616,14 @@ namespace zentevio
 
                                     else
                                     {
-                                        string txt = string.Empty;
+                                        string cellText = string.Empty;
                                         if (sourceRecord != null)
                                         {
                                             // For the same category a null sourceRecord leaves the cell
                                             // DBNull instead of an empty string.
-                                            txt = sourceRecord.row["c" + p.ID] != DBNull.Value ? sourceRecord.row["c" + p.ID].ToString() : string.Empty;
+                                            cellText = sourceRecord.row["c" + p.ID] != DBNull.Value ? sourceRecord.row["c" + p.ID].ToString() : string.Empty;
 
-                                            row[colName] = protect_square(txt);
+                                            row[colName] = protect_square(cellText);
                                         }
                                     }
                                     break;

@@ -39,9 +39,9 @@ namespace zentevio
             var groupPats = lgc.Select(g => items.FirstOrDefault(p => p.ID == g.patternId)).Where(p => p != null).ToList();
             int? mainCategoryId = lsc.Select(x => x.categoryId).FirstOrDefault(x => x > 0) ?? groupPats.Select(p => p.categoryId).FirstOrDefault();
             var parameters = new List<SqlParameter>();
-            int u = 0;
+            int parameterIndex = 0;
             string orderby = string.Empty;
-            var filter = lsc.Count > 0 ? gd.filterBuilding(lsc, mainCategoryId, ref parameters, ref u, ref orderby) : " where CyvaVel_" + mainCategoryId + ".status > 0 ";
+            var filter = lsc.Count > 0 ? gd.filterBuilding(lsc, mainCategoryId, ref parameters, ref parameterIndex, ref orderby) : " where CyvaVel_" + mainCategoryId + ".status > 0 ";
             var cols = string.Join(",", groupPats.Select(p => "CyvaVel_" + mainCategoryId + ".c" + p.ID));
             var sql = string.Format("select top {0} {1}{2}count(*) as [count] from CyvaVel_{3} {4}{5} order by count(*) desc",
                 top, cols, cols.Length > 0 ? "," : "", mainCategoryId, filter, cols.Length > 0 ? " group by " + cols : "");

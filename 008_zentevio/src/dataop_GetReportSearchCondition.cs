@@ -283,10 +283,10 @@ namespace zentevio
             List<ComboBoxPairs> pageSizeEntries = formPairs.Where(m => m._Key == "__PageSize_Hid").ToList();
             if (pageSizeEntries.Count > 0 && pageSizeEntries[0]._Value != null && pageSizeEntries[0]._Value != "0")
             {
-                string v1 = pageSizeEntries[0]._Value;
-                if (v1.IsInt())
+                string pageSize = pageSizeEntries[0]._Value;
+                if (pageSize.IsInt())
                 {
-                    maxCount = Convert.ToInt32(v1);
+                    maxCount = Convert.ToInt32(pageSize);
                 }
             }
             // __OrderBy_Hid is either a bare findex or "<x>_<findex>". For example, "4_3" marks
@@ -294,14 +294,14 @@ namespace zentevio
             List<ComboBoxPairs> orderByEntries = formPairs.Where(m => m._Key == "__OrderBy_Hid").ToList();
             if (orderByEntries.Count > 0 && orderByEntries[0]._Value != null && orderByEntries[0]._Value != "0")
             {
-                string v1 = orderByEntries[0]._Value;
-                if (v1.IsInt() && lgc.Any(m => m.findex == Convert.ToInt32(v1)))
+                string orderBy = orderByEntries[0]._Value;
+                if (orderBy.IsInt() && lgc.Any(m => m.findex == Convert.ToInt32(orderBy)))
                 {
-                    lgc.Find(m => m.findex == Convert.ToInt32(v1)).orderBy = true;
+                    lgc.Find(m => m.findex == Convert.ToInt32(orderBy)).orderBy = true;
                 }
-                else if (Regex.IsMatch(v1, @"\d+_\d+"))
+                else if (Regex.IsMatch(orderBy, @"\d+_\d+"))
                 {
-                    int formatId = Convert.ToInt32(Regex.Match(v1, @"_(\d+)").Groups[1].Value);
+                    int formatId = Convert.ToInt32(Regex.Match(orderBy, @"_(\d+)").Groups[1].Value);
                     GroupCondition orderGroup = lgc.Find(m => m.findex == formatId);
                     if (orderGroup != null)
                         orderGroup.orderBy = true;
