@@ -155,8 +155,6 @@ namespace zentevio
 
                 foreach (var ci in listCooItemRet)
                 {
-                    // The comment says "C column sequence"; i is not used further on.
-                    int i = 0; //C列序列
                     DataRow row = result.NewRow();
 
                     foreach (var p in listPatterns)

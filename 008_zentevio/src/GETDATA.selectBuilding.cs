@@ -15,13 +15,12 @@ namespace zentevio
         {
             StringBuilder fromClause = new StringBuilder();
             StringBuilder selectList = new StringBuilder();
-            StringBuilder after = new StringBuilder();
 
             // This dummy first column lets every later column start with a comma.
             selectList.Append(" 1 as tempxxx");
             var viewCategoryIds = viewPats.Select(x => x.categoryId.Value).Distinct().ToList();
             List<CooPageDTO> pages = argsDic["pages"] as List<CooPageDTO>;
-            var p14 = pages.FirstOrDefault(x => x.pageType == (short)14);
+            var p14 = pages.FirstOrDefault(x => x.pageType == 14);
             List<CooPageElementDTO> elements = argsDic["elements"] as List<CooPageElementDTO>;
             var pageElements = elements.Where(c => c.pageId == page.ID).ToList();
             // Page elements whose property JSON has a "level" value, paired with their pattern and
@@ -228,7 +227,6 @@ namespace zentevio
                     }
                 }
             }
-            selectList.Append(after);
             return "select " + selectList.ToString() + fromClause.ToString();
         }
 

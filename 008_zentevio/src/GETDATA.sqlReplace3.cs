@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Caching;
-using System.Text;
 using CyvaVel.Core;
 using CyvaVel.WcfCommon.DTO;
 
@@ -19,7 +18,6 @@ namespace zentevio
         {
             var categoryId = sc.categoryId.ToString();
 
-            StringBuilder booleanMarker = new StringBuilder();
             // and_or is true exactly when findex is non-zero. Throughout the method, "!and_or"
             // therefore means "append" and the else branches mean "swap the placeholder".
             var and_or = sc.findex != 0;//判断and 或者 or  
@@ -29,8 +27,6 @@ namespace zentevio
             switch (sc.pTypeId)
             {
                 case 1://BooleanConditionCell
-                    booleanMarker = new StringBuilder();
-                    booleanMarker.AppendFormat(@"%<{0}:{1}/>%", sc.patternId, sc.val1);
                     // The yes/no parameter is added before findex is checked, so it exists for
                     // both the append and the swap forms.
                     parameters.Add(MakeParaBool("@_p" + u, sc.val1));

@@ -978,8 +978,8 @@ namespace zentevio
                 var extents = new Drawing.Extents();
                 // Sizes are in EMU, 914400 per inch. The per-pixel factor is truncated to a whole
                 // number. At 96 dpi that is 9525, so a 200-pixel-wide image gives 1,905,000.
-                extents.Cx = (long)img.Width * (long)((float)914400 / img.HorizontalResolution);
-                extents.Cy = (long)img.Height * (long)((float)914400 / img.VerticalResolution);
+                extents.Cx = img.Width * (long)(914400 / img.HorizontalResolution);
+                extents.Cy = img.Height * (long)(914400 / img.VerticalResolution);
                 img.Dispose();
                 transform2D.Extents = extents;
 
@@ -1007,7 +1007,6 @@ namespace zentevio
                 extent.Cy = extents.Cy;
 
 
-                string columnLetters = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
                 //获取指定列的宽度
 
                 double colWidth = 1;
