@@ -45,10 +45,10 @@ namespace zentevio
             string filesDir = rootDirectory + appName + @"\web\design\" + gd.companyId + @"\";//文件存放的路径
 
             string nodeDir = String.Empty;
-            var node = gd.configurations.FirstOrDefault(x => x.configuration_key == "nodePath");
-            if (node != null)
+            var nodeLocation = gd.configurations.FirstOrDefault(x => x.configuration_key == "nodePath");
+            if (nodeLocation != null)
             {
-                nodeDir = node.configuration_value;
+                nodeDir = nodeLocation.configuration_value;
             }
             int? pathType = 0; //存放附件的位置，1：fileServer 2：webDirectory 3: nodeDirectory
             string relativePath = String.Empty;//设计界面入库的附件相对路径

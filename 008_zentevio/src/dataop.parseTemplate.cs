@@ -22,14 +22,14 @@ namespace zentevio
             var path = gd.configurations.FirstOrDefault(x => x.configuration_key == "path").configuration_value;
             var folder = Regex.Match(path, @"[^\\]+(?=\\$)").Value;
             var middlePath = Regex.Match(path, @"^.+\\(?=[^\\]+\\$)").Value;
-            var text = "";
+            var mvcConfigInfo = "";
             var webDirectory = "";
 
             using (StreamReader sr = new StreamReader(osPath(middlePath + "config.txt"), Encoding.UTF8)) {
-                text = sr.ReadToEnd();
+                mvcConfigInfo = sr.ReadToEnd();
             }
 
-            dynamic mvcConfig = JsonConvert.DeserializeObject(text);
+            dynamic mvcConfig = JsonConvert.DeserializeObject(mvcConfigInfo);
             webDirectory = (string)mvcConfig.webDirectory;
             var sitePath = webDirectory + folder + @"\web\design\" + gd.companyId + @"\";
             string[] filenames = Directory.GetFiles(osPath(sitePath), "*.*", SearchOption.AllDirectories).Select(winPath).ToArray();
@@ -59,14 +59,14 @@ namespace zentevio
                         continue;
                     }
 
-                    foreach (var t in templateRelativePath) {
+                    foreach (var includePath in templateRelativePath) {
                         var templateContent = string.Empty;
-                        using (StreamReader sr = new StreamReader(osPath(sitePath + t), Encoding.UTF8)) {
+                        using (StreamReader sr = new StreamReader(osPath(sitePath + includePath), Encoding.UTF8)) {
                             templateContent = sr.ReadToEnd();
                         }
 
                         // replace
-                        masterPage = Regex.Replace(masterPage, @"<!--\s*?" + t + @"\s*?-->[\s\S]*?<!--\s*?" + t + @"\s*?-->", new MatchEvaluator(m => "<!-- " + t + " -->" + templateContent + "<!-- " + t + " -->"));
+                        masterPage = Regex.Replace(masterPage, @"<!--\s*?" + includePath + @"\s*?-->[\s\S]*?<!--\s*?" + includePath + @"\s*?-->", new MatchEvaluator(m => "<!-- " + includePath + " -->" + templateContent + "<!-- " + includePath + " -->"));
                     }
 
                     using (StreamWriter sw = new StreamWriter(osPath(filename), false, Encoding.UTF8)) {
@@ -87,14 +87,14 @@ namespace zentevio
             var path = gd.configurations.FirstOrDefault(x => x.configuration_key == "path").configuration_value;
             var folder = Regex.Match(path, @"[^\\]+(?=\\$)").Value;
             var middlePath = Regex.Match(path, @"^.+\\(?=[^\\]+\\$)").Value;
-            var text = "";
+            var mvcConfigInfo = "";
             var webDirectory = "";
 
             using (StreamReader sr = new StreamReader(osPath(middlePath + "config.txt"), Encoding.UTF8)) {
-                text = sr.ReadToEnd();
+                mvcConfigInfo = sr.ReadToEnd();
             }
 
-            dynamic mvcConfig = JsonConvert.DeserializeObject(text);
+            dynamic mvcConfig = JsonConvert.DeserializeObject(mvcConfigInfo);
             webDirectory = (string)mvcConfig.webDirectory;
             var sitePath = webDirectory + folder + @"\web\design\" + gd.companyId + @"\";
 
@@ -130,7 +130,7 @@ namespace zentevio
                 pathName = "";
             }
 
-            var returnStr = tool.retWrap("已创建", "000000");
+            var createResult = tool.retWrap("已创建", "000000");
             if (!string.IsNullOrWhiteSpace(pathName)) {
                 // 创建文件
                 if (fileName.Contains(".")) {
@@ -138,7 +138,7 @@ namespace zentevio
                     if (!File.Exists(osPath(filePath))) {
                         File.Create(osPath(filePath)).Dispose();
                     } else {
-                        returnStr = tool.retWrap("已存在", "000003");
+                        createResult = tool.retWrap("已存在", "000003");
                     }
                 }
                 // 创建目录
@@ -147,11 +147,11 @@ namespace zentevio
                     if (!Directory.Exists(osPath(directoryPath))) {
                         Directory.CreateDirectory(osPath(directoryPath));
                     } else {
-                        returnStr = tool.retWrap("已存在", "000003");
+                        createResult = tool.retWrap("已存在", "000003");
                     }
                 }
 
-                rw.data = JsonConvert.SerializeObject(returnStr);
+                rw.data = JsonConvert.SerializeObject(createResult);
             }
 
             return rw;
@@ -169,9 +169,9 @@ namespace zentevio
             var rw = new ReturnWrap();
 
             var serverPath = gd.getConfig("serverPath");
-            var fpath = serverPath + @"web\cooConfig.js";
+            var cooConfigPath = serverPath + @"web\cooConfig.js";
             var fileContent = string.Empty;
-            using (StreamReader sr = new StreamReader(osPath(fpath))) {
+            using (StreamReader sr = new StreamReader(osPath(cooConfigPath))) {
                 fileContent = sr.ReadToEnd();
             }
 
@@ -190,7 +190,6 @@ namespace zentevio
             bool modifyIndex = false;
             string version = string.Empty;
             foreach (var kv in configObj.Properties()) {
-                var valStr = kv.Value.ToString();
                 Type kvType = kv.Value.GetType();
                 if (kvType.ToString() == "Newtonsoft.Json.Linq.JValue") {
                     if (pairList.Any(x => x._Key == kv.Name)) {
@@ -211,8 +210,8 @@ namespace zentevio
                 }
                 // 配置
                 else {
-                    var kvObj = (JObject)kv.Value;
-                    foreach (var innerKv in kvObj.Properties()) {
+                    var nestedConfig = (JObject)kv.Value;
+                    foreach (var innerKv in nestedConfig.Properties()) {
                         if (pairList.Any(x => x._Key == innerKv.Name)) {
                             var posted = pairList.FirstOrDefault(x => x._Key == innerKv.Name);
                             // bool类型
@@ -242,7 +241,7 @@ namespace zentevio
 
             fileContent = Regex.Replace(fileContent, @"(?<=configObj""\s*?:\s*?)\{(?>[^\{\}]+|\{(?<Open>)|\}(?<-Open>))*(?(Open)(?!))\}", new MatchEvaluator(m => configObj.ToString()));
 
-            using (StreamWriter sw = new StreamWriter(osPath(fpath), false, Encoding.UTF8)) {
+            using (StreamWriter sw = new StreamWriter(osPath(cooConfigPath), false, Encoding.UTF8)) {
                 sw.Write(fileContent);
             }
 

@@ -119,8 +119,8 @@ namespace zentevio
 
             
 
-                var saveresult = tool.retWrap("已保存", "000000");
-                retWrap.data = JsonConvert.SerializeObject(saveresult);
+                var saveResult = tool.retWrap("已保存", "000000");
+                retWrap.data = JsonConvert.SerializeObject(saveResult);
             }
 
             return retWrap;
