@@ -45,13 +45,13 @@ namespace zentevio
                     columnSet = columnSet.Where(x => pats.Any(v => v.ID == x.source_column_id || v.ID == x.target_column_id) && pats.Any(v => v.ID == x.source_column_id || v.ID == x.target_column_id)).ToList();
                     // Records already in the target category are left out, so a category is never
                     // mapped onto itself.
-                    var list = list2.Where(x => x.categoryId != categoryId).ToList();
-                    var cates = columnSet.Select(x => x.target_category_id).Distinct().ToList();
-                    var resultlist = new List<ListItemValuePair>();
-                    foreach (var cate in cates)
+                    var sourceRecords = list2.Where(x => x.categoryId != categoryId).ToList();
+                    var targetCategoryIds = columnSet.Select(x => x.target_category_id).Distinct().ToList();
+                    var mappedRecords = new List<ListItemValuePair>();
+                    foreach (var targetCategoryId in targetCategoryIds)
                     {
                         var categoryRecords = new List<ListItemValuePair>();
-                        var categoryColumnSet = columnSet.Where(x => x.target_category_id == cate).ToList();
+                        var categoryColumnSet = columnSet.Where(x => x.target_category_id == targetCategoryId).ToList();
 
                         // Pairs each mapping with the field definition of its source column to get
                         // the source type; a mapping whose source column has no definition drops
@@ -61,32 +61,32 @@ namespace zentevio
                             , a.d.pk, a.d.target_category_id, a.d.source_category_id }).ToList();
                         iDebug(mapArray);
 
-                        foreach (var source in list)
+                        foreach (var source in sourceRecords)
                         {
                             // A new record (itemId 0) gets a server_identity before mapping so
                             // every target row links back to the same uuid.
                             if (source.itemId == 0 && (source.server_identity == null || source.server_identity == Guid.Empty))
                                 source.server_identity = Guid.NewGuid();
                             var record = new ListItemValuePair();
-                            record.categoryId = cate.Value;
+                            record.categoryId = targetCategoryId.Value;
                             record.list = new List<ItemValuePair>();
 
-                            foreach (var m in mapArray)
+                            foreach (var mapping in mapArray)
                             {
-                                var tpId = m.pTypeId.Value;
+                                var sourceTypeId = mapping.pTypeId.Value;
                                 iDebug(source);
-                                var sourceValue = source.GETVAL(m.source_column_id.Value);
+                                var sourceValue = source.GETVAL(mapping.source_column_id.Value);
                                 iDebug(sourceValue);
                                 // Empty source values are skipped, except type 16, which is taken
                                 // from the record's identity rather than its value.
-                                if (sourceValue == null && tpId != 16)
+                                if (sourceValue == null && sourceTypeId != 16)
                                 {
                                     //继续判断下一个字段是否也为空
                                     continue;
                                 }
                                 else
                                 {
-                                    switch (tpId)
+                                    switch (sourceTypeId)
                                     {
                                         // Type 16 writes the source record's identity into the
                                         // target column as a type 23 value, because the target
@@ -95,7 +95,7 @@ namespace zentevio
                                             if (source.itemId == 0)
                                             {
                                                 //vvv缓存数据的id是uuid如果映射成id的话，缓存表中数据格式就不统一，查询就有时会为空或者出现重复数据,所以这里直接使用uuid
-                                                record.PUSH(m.target_column_id.Value, 23, source.server_identity);
+                                                record.PUSH(mapping.target_column_id.Value, 23, source.server_identity);
                                             }
                                             else if (source.itemId != 0)
                                             {
@@ -107,8 +107,8 @@ namespace zentevio
                                                 // at this source record, joining the target link
                                                 // column to the source server_identity.
                                                 var existingTarget = DataProvider.GetDataTable($@"
-								select top 1 aa.ID ,aa.server_identity from CyvaVel_{m.target_category_id}  aa
-								left join CyvaVel_{m.source_category_id}  bb on aa.c{m.target_column_id} = bb.server_identity
+								select top 1 aa.ID ,aa.server_identity from CyvaVel_{mapping.target_category_id}  aa
+								left join CyvaVel_{mapping.source_category_id}  bb on aa.c{mapping.target_column_id} = bb.server_identity
 								where bb.ID = {Math.Abs(source.itemId)}				
 								", getConfig("db_conn"));
                                                 if (existingTarget.Rows.Count > 0)
@@ -130,16 +130,16 @@ namespace zentevio
                                                 // table.
                                                 if (source.server_identity != null && source.server_identity != Guid.Empty)
                                                 {
-                                                    record.PUSH(m.target_column_id.Value, 23, source.server_identity);
+                                                    record.PUSH(mapping.target_column_id.Value, 23, source.server_identity);
                                                 }
                                                 else
                                                 {
                                                     var uuidData = DataProvider.GetDataTable($@"
-										                select top 1 server_identity from CyvaVel_{m.source_category_id} where ID = {Math.Abs(source.itemId)}
+										                select top 1 server_identity from CyvaVel_{mapping.source_category_id} where ID = {Math.Abs(source.itemId)}
 										                ", getConfig("db_conn"));
                                                     if (uuidData.Rows.Count > 0)
                                                     {
-                                                        record.PUSH(m.target_column_id.Value, 23, new Guid(uuidData.Rows[0][0].ToString()));
+                                                        record.PUSH(mapping.target_column_id.Value, 23, new Guid(uuidData.Rows[0][0].ToString()));
                                                     }
                                                 }
                                             }
@@ -148,17 +148,17 @@ namespace zentevio
                                             // These casts throw if the stored value has a
                                             // different boxed type than the field type implies,
                                             // for example an int value under type 4.
-                                            record.PUSH(m.target_column_id.Value, tpId, (bool?)source.GETVAL(m.source_column_id.Value));
+                                            record.PUSH(mapping.target_column_id.Value, sourceTypeId, (bool?)source.GETVAL(mapping.source_column_id.Value));
                                             break;
                                         case 2:
                                         case 3:
                                         case 11:
                                         case 13:
                                         case 26:
-                                            record.PUSH(m.target_column_id.Value, tpId, (int?)source.GETVAL(m.source_column_id.Value));
+                                            record.PUSH(mapping.target_column_id.Value, sourceTypeId, (int?)source.GETVAL(mapping.source_column_id.Value));
                                             break;
                                         case 4:
-                                            record.PUSH(m.target_column_id.Value, tpId, (decimal?)source.GETVAL(m.source_column_id.Value));
+                                            record.PUSH(mapping.target_column_id.Value, sourceTypeId, (decimal?)source.GETVAL(mapping.source_column_id.Value));
                                             break;
                                         case 5:
                                         case 7:
@@ -168,15 +168,15 @@ namespace zentevio
                                         case 20:
                                         case 22:
                                         case 24:
-                                            record.PUSH(m.target_column_id.Value, tpId, (string)source.GETVAL(m.source_column_id.Value));
+                                            record.PUSH(mapping.target_column_id.Value, sourceTypeId, (string)source.GETVAL(mapping.source_column_id.Value));
                                             break;
                                         case 6:
-                                            record.PUSH(m.target_column_id.Value, tpId, (DateTime?)source.GETVAL(m.source_column_id.Value));
+                                            record.PUSH(mapping.target_column_id.Value, sourceTypeId, (DateTime?)source.GETVAL(mapping.source_column_id.Value));
                                             break;
                                         case 12:
                                         case 18:
                                         case 23:
-                                            record.PUSH(m.target_column_id.Value, tpId, (Guid?)source.GETVAL(m.source_column_id.Value));
+                                            record.PUSH(mapping.target_column_id.Value, sourceTypeId, (Guid?)source.GETVAL(mapping.source_column_id.Value));
                                             break;
                                     }
                                 }
@@ -185,9 +185,9 @@ namespace zentevio
                             // skipped, so it can hold no values.
                             categoryRecords.Add(record);
                         }
-                        resultlist.AddRange(categoryRecords);
+                        mappedRecords.AddRange(categoryRecords);
                     }
-                    result = resultlist;
+                    result = mappedRecords;
                 }
             }
             return result;
@@ -198,14 +198,13 @@ namespace zentevio
         {
             // Returns the category that joins back to joinCategoryId, or 0 when no reverse join
             // exists. Example: with joins 5→7 and 7→5, get3join2(5, 7) returns 7.
-            var joins = viewJoins;
-            var forwardJoins = joins.Where(x => x.categoryId == categoryId && x.joinCategoryId == joinCategoryId).ToList();
+            var forwardJoins = viewJoins.Where(x => x.categoryId == categoryId && x.joinCategoryId == joinCategoryId).ToList();
             var backCategoryId = 0;
             foreach (var forwardJoin in forwardJoins)
             {
                 // Looks for the reverse join (joinCategoryId back to categoryId); the first match
                 // wins.
-                var joinItem = joins.Where(x => x.categoryId == joinCategoryId && x.joinCategoryId == forwardJoin.categoryId).FirstOrDefault();
+                var joinItem = viewJoins.Where(x => x.categoryId == joinCategoryId && x.joinCategoryId == forwardJoin.categoryId).FirstOrDefault();
                 if (joinItem != null)
                 {
                     backCategoryId = joinItem.categoryId.Value;
