@@ -272,7 +272,7 @@ var elements=new List<CooPageElementDTO>();
 			
 			
 			
-			var patternGroup=
+			var patternGroups=
 				
 				patterns.Where(r=>pagePatternIds.Contains(r.ID))
 								.GroupBy(e=>e.categoryId.Value).Select(g=>g);
@@ -285,14 +285,14 @@ var elements=new List<CooPageElementDTO>();
 			var subViewCols=string.Empty;
             if(otherPages.Count()>0)
 			{
-                foreach (var ele in otherPages)
+                foreach (var otherPage in otherPages)
 				{
-					var subPatternGroups=pages.SelectMany(c=>elements,(c,d)=>new {c,d}).SelectMany(a=>patterns,(a,e)=>new {a,e}).Where(a=>a.a.c.mainId==ele.ID&&a.a.d.pageId==a.a.c.ID&&a.a.d.patternId==a.e.ID).GroupBy(a=>a.e.categoryId.Value,a=>a.e).Select(g=>g);
+					var subPatternGroups=pages.SelectMany(c=>elements,(c,d)=>new {c,d}).SelectMany(a=>patterns,(a,e)=>new {a,e}).Where(a=>a.a.c.mainId==otherPage.ID&&a.a.d.pageId==a.a.c.ID&&a.a.d.patternId==a.e.ID).GroupBy(a=>a.e.categoryId.Value,a=>a.e).Select(g=>g);
                     List<string> categoryCols = new List<string>();
-                    foreach (var g in subPatternGroups)
+                    foreach (var categoryGroup in subPatternGroups)
                     {
-                        categoryCols.Add(string.Format(" {0}:[{1}] ", g.Key,
-                                                      string.Join(",", g.Select(x => x.ID))));
+                        categoryCols.Add(string.Format(" {0}:[{1}] ", categoryGroup.Key,
+                                                      string.Join(",", categoryGroup.Select(x => x.ID))));
                     }
 
 					var subViewCol=string.Format("{{ {0} }}",string.Join(",",categoryCols));
@@ -304,10 +304,10 @@ var elements=new List<CooPageElementDTO>();
 
 
             List<string> mainCategoryCols = new List<string>();
-            foreach (var g in patternGroup)
+            foreach (var categoryGroup in patternGroups)
             {
-                mainCategoryCols.Add(string.Format(" {0}:[{1}] ", g.Key,
-                                              string.Join(",", g.Select(x => x.ID))));
+                mainCategoryCols.Add(string.Format(" {0}:[{1}] ", categoryGroup.Key,
+                                              string.Join(",", categoryGroup.Select(x => x.ID))));
             }
             var viewCols = string.Format("{{ {0} }}", string.Join(",", mainCategoryCols));
 

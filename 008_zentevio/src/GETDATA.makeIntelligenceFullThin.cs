@@ -216,11 +216,11 @@ namespace zentevio {
                 var joinSetting = joinMatch.Groups[1].Value;
                 if (!string.IsNullOrWhiteSpace(joinSetting)) {
                     var chainSetting = (JObject)JsonConvert.DeserializeObject(joinSetting);
-                    foreach (var p in chainSetting.Properties()) {
-                        var key = Convert.ToInt32(p.Name);
+                    foreach (var property in chainSetting.Properties()) {
+                        var key = Convert.ToInt32(property.Name);
                         var chainIds = new List<int>();
-                        foreach (var v in p.Values()) {
-                            chainIds.Add(Convert.ToInt32(v));
+                        foreach (var chainId in property.Values()) {
+                            chainIds.Add(Convert.ToInt32(chainId));
                         }
                         // Dictionary.Add throws if the same category key appears twice.
                         chainDic.Add(key, chainIds);

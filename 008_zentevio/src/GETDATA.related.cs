@@ -116,8 +116,8 @@ namespace zentevio
                         {
                             // Grandchildren may belong to different categories, so the ids are
                             // updated in the table of each one's own category.
-                            foreach (var g in removedGrandchildren.GroupBy(t => t.Key))
-                                DataProvider.ExecuteSql(@"update  [dbo].[CyvaVel_" + g.Key + @"]  set [status]=0   where ID in (" + string.Join(",", g.Select(t => t.Value)) + ") ", gd.getConfig("db_conn"));
+                            foreach (var categoryGroup in removedGrandchildren.GroupBy(t => t.Key))
+                                DataProvider.ExecuteSql(@"update  [dbo].[CyvaVel_" + categoryGroup.Key + @"]  set [status]=0   where ID in (" + string.Join(",", categoryGroup.Select(t => t.Value)) + ") ", gd.getConfig("db_conn"));
                         }
                     }
 
@@ -128,10 +128,10 @@ namespace zentevio
                 if (removedChildren.Count > 0)
                 {
                     var sql = string.Empty;
-                    foreach (var v in removedChildren)
+                    foreach (var removedChild in removedChildren)
                     {
                         sql += @"
-                       update  [dbo].[CyvaVel_" + v.Key + @"] set [status]=0    where ID in (" + Math.Abs(v.Value) + @")
+                       update  [dbo].[CyvaVel_" + removedChild.Key + @"] set [status]=0    where ID in (" + Math.Abs(removedChild.Value) + @")
                         ";
                     }
                     DataProvider.ExecuteSql(sql, gd.getConfig("db_conn"));

@@ -39,46 +39,46 @@ namespace zentevio
             {
                 var categoryPats = viewPats.Where(x => x.categoryId == viewCategoryId).ToList();
 
-                foreach (var p in categoryPats)
+                foreach (var pat in categoryPats)
                 {
-                    if (p.pTypeId == (int)PropertyType.Id)
+                    if (pat.pTypeId == (int)PropertyType.Id)
                     {
                         if (viewCategoryId != mainCategoryId)
                         {
                             // For a non-main category, the row identity is aliased per category,
                             // as c{categoryId}rowid, so it does not clash with the main table's
                             // columns.
-                            selectList.Append(string.Format(",CyvaVel_{0}.ID as c{1} ,CyvaVel_{0}.server_identity as c{0}rowid", p.categoryId, p.ID));
+                            selectList.Append(string.Format(",CyvaVel_{0}.ID as c{1} ,CyvaVel_{0}.server_identity as c{0}rowid", pat.categoryId, pat.ID));
                         }
                         else
                         {//主类基本属性
                             // For the main category, ID and server_identity are selected without
                             // an alias, next to the pattern alias.
-                            selectList.Append(string.Format(",CyvaVel_{0}.ID ,CyvaVel_{0}.ID as c{1}  ,CyvaVel_{0}.server_identity  ", p.categoryId, p.ID));
+                            selectList.Append(string.Format(",CyvaVel_{0}.ID ,CyvaVel_{0}.ID as c{1}  ,CyvaVel_{0}.server_identity  ", pat.categoryId, pat.ID));
                         }
                     }
-                    else if (p.pTypeId == (int)PropertyType.Tree)
+                    else if (pat.pTypeId == (int)PropertyType.Tree)
                     {//子元素
                         if (viewCategoryId == mainCategoryId)
                         {
-                            selectList.Append(string.Format(",c{1} ,CyvaVel_{0}.depth , CyvaVel_{0}.treeNode , CyvaVel_{0}.treeText ", p.categoryId, p.ID));
+                            selectList.Append(string.Format(",c{1} ,CyvaVel_{0}.depth , CyvaVel_{0}.treeNode , CyvaVel_{0}.treeText ", pat.categoryId, pat.ID));
                         }
                         else
                         {
-                            selectList.Append(string.Format(",c{0}", p.ID));
+                            selectList.Append(string.Format(",c{0}", pat.ID));
                         }
                     }
                     else
                     {
                         // Once a category has a leveled element, its table can appear more than
                         // once, so its columns must be qualified by the table name.
-                        if (leveledElements != null && leveledElements.Any(x => x.categoryId == p.categoryId))
+                        if (leveledElements != null && leveledElements.Any(x => x.categoryId == pat.categoryId))
                         {
-                            selectList.Append(string.Format(",CyvaVel_{0}.c{1}", p.categoryId, p.ID));
+                            selectList.Append(string.Format(",CyvaVel_{0}.c{1}", pat.categoryId, pat.ID));
                         }
                         else
                         {
-                            selectList.Append(string.Format(",c{0}", p.ID));
+                            selectList.Append(string.Format(",c{0}", pat.ID));
                         }
                     }
                 }
@@ -86,13 +86,13 @@ namespace zentevio
 
             if (leveledElements != null && leveledElements.Count > 0)
             {
-                foreach (var x in leveledElements)
+                foreach (var leveled in leveledElements)
                 {
                     // Only the category that the level join below adds for this level is selected.
-                    if (x.categoryId != mainCategoryId && leveledElements.Any(b => b.level == x.level && b.categoryId == mainCategoryId)
-                        && leveledElements.First(b => b.level == x.level && b.categoryId != mainCategoryId).categoryId == x.categoryId
-                        && viewJoins.Any(v => v.categoryId == x.categoryId && v.joinCategoryId == mainCategoryId))
-                        selectList.Append(string.Format(",CyvaVel_{0}_{1}.c{2} as c{2}_{1}", x.categoryId, x.level, x.patternId));
+                    if (leveled.categoryId != mainCategoryId && leveledElements.Any(b => b.level == leveled.level && b.categoryId == mainCategoryId)
+                        && leveledElements.First(b => b.level == leveled.level && b.categoryId != mainCategoryId).categoryId == leveled.categoryId
+                        && viewJoins.Any(v => v.categoryId == leveled.categoryId && v.joinCategoryId == mainCategoryId))
+                        selectList.Append(string.Format(",CyvaVel_{0}_{1}.c{2} as c{2}_{1}", leveled.categoryId, leveled.level, leveled.patternId));
                 }
 
             }
@@ -113,10 +113,10 @@ namespace zentevio
             // result, with a placeholder at index 0.
             if (page != null && !string.IsNullOrWhiteSpace(page.pageProperty))
             {
-                string properties = Regex.Match(page.pageProperty, @"['""]join['""]:['""]([^'""]+)['""]").Groups[1].Value;
-                if (!string.IsNullOrWhiteSpace(properties))
+                string joinJson = Regex.Match(page.pageProperty, @"['""]join['""]:['""]([^'""]+)['""]").Groups[1].Value;
+                if (!string.IsNullOrWhiteSpace(joinJson))
                 {
-                    JObject joinSetting = (JObject)JsonConvert.DeserializeObject(properties);
+                    JObject joinSetting = (JObject)JsonConvert.DeserializeObject(joinJson);
                     foreach (var item in joinSetting.Properties())
                     {
                         int cateId = Convert.ToInt32(item.Name);
@@ -131,20 +131,20 @@ namespace zentevio
             }
 
 
-            foreach (var c in viewCategoryIds)
+            foreach (var viewCategoryId in viewCategoryIds)
             {//某个类别的所有元素
-                if (c != mainCategoryId)
+                if (viewCategoryId != mainCategoryId)
                 {//不是主类元素
                     var innerJoins = new List<int>();
-                    if (dicJoins.ContainsKey(c))
+                    if (dicJoins.ContainsKey(viewCategoryId))
                     {
-                        innerJoins = dicJoins[c];
+                        innerJoins = dicJoins[viewCategoryId];
                     }
                     else
                     {                        
-                        // On success innerJoins reads [0, main, ..., c]. If c is not reached
-                        // within seven levels it stays empty and no join is added for c.
-                        chainJoins(mainCategoryId, c, viewJoins, ref innerJoins);
+                        // On success innerJoins reads [0, main, ..., viewCategoryId]. If viewCategoryId is not reached
+                        // within seven levels it stays empty and no join is added for it.
+                        chainJoins(mainCategoryId, viewCategoryId, viewJoins, ref innerJoins);
                     }
                     iDebug(innerJoins);
                     // Index 0 is always the 0 placeholder, so a usable path has at least three

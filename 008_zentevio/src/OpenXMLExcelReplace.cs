@@ -31,16 +31,16 @@ namespace zentevio
                 var sheet = wbPart.Workbook.Descendants<Sheet>().First();
                 var ws = ((WorksheetPart)wbPart.GetPartById(sheet.Id)).Worksheet;
                 var sheetData = ws.GetFirstChild<SheetData>();
-                foreach (var it in items)
+                foreach (var replacement in items)
                 {
-                    var row = sheetData.Elements<Row>().FirstOrDefault(r => r.RowIndex == it.RowIndex);
+                    var row = sheetData.Elements<Row>().FirstOrDefault(r => r.RowIndex == replacement.RowIndex);
                     if (row == null)
                     {
-                        row = new Row { RowIndex = it.RowIndex };
-                        var after = sheetData.Elements<Row>().LastOrDefault(r => r.RowIndex < it.RowIndex);
-                        if (after == null) sheetData.PrependChild(row); else sheetData.InsertAfter(row, after);
+                        row = new Row { RowIndex = replacement.RowIndex };
+                        var previousRow = sheetData.Elements<Row>().LastOrDefault(r => r.RowIndex < replacement.RowIndex);
+                        if (previousRow == null) sheetData.PrependChild(row); else sheetData.InsertAfter(row, previousRow);
                     }
-                    var reference = it.ColName + it.RowIndex;
+                    var reference = replacement.ColName + replacement.RowIndex;
                     var cell = row.Elements<Cell>().FirstOrDefault(c => c.CellReference == reference);
                     if (cell == null)
                     {
@@ -51,14 +51,14 @@ namespace zentevio
                     cell.CellValue = null;
                     cell.RemoveAllChildren<InlineString>();
                     decimal number;
-                    if ((it.TypeId == 3 || it.TypeId == 4) && decimal.TryParse(it.NewValue, NumberStyles.Number, CultureInfo.InvariantCulture, out number))
+                    if ((replacement.TypeId == 3 || replacement.TypeId == 4) && decimal.TryParse(replacement.NewValue, NumberStyles.Number, CultureInfo.InvariantCulture, out number))
                     {
                         cell.DataType = CellValues.Number;
                         cell.CellValue = new CellValue(number.ToString(CultureInfo.InvariantCulture));
                         continue;
                     }
                     cell.DataType = CellValues.InlineString;
-                    cell.Append(new InlineString(new Text(it.NewValue ?? string.Empty)));
+                    cell.Append(new InlineString(new Text(replacement.NewValue ?? string.Empty)));
                 }
                 ws.Save();
             }
