@@ -7,7 +7,6 @@ using System.Data.SqlClient;
 using CyvaVel.WcfCommon.DTO;
  
 
-using CyvaVel.WcfCommon.DTO;
 using System.Text.RegularExpressions;
 using CyvaVel.Core;
 using Excel;
@@ -45,25 +44,25 @@ namespace zentevio
 
             foreach (DataRow row in dt.Rows)
             {
-                foreach (var p in columnPats)
+                foreach (var columnPat in columnPats)
                 {
-                    if (p.Value.pTypeId == (int)CyvaVel.EnumComponentType.AccountLogin || p.Value.pTypeId == (int)CyvaVel.EnumComponentType.cMultiAccountsLogin || p.Value.pTypeId == (int)CyvaVel.EnumComponentType.cMultiEpicPhaseStatus)
+                    if (columnPat.Value.pTypeId == (int)CyvaVel.EnumComponentType.AccountLogin || columnPat.Value.pTypeId == (int)CyvaVel.EnumComponentType.cMultiAccountsLogin || columnPat.Value.pTypeId == (int)CyvaVel.EnumComponentType.cMultiEpicPhaseStatus)
                     {
-                        if (!string.IsNullOrWhiteSpace(row[p.Key].ToString()))
+                        if (!string.IsNullOrWhiteSpace(row[columnPat.Key].ToString()))
                         {
                             // Splits on ASCII or full-width period and comma, so "a,b。c" yields
                             // three names. Empty pieces such as the one after a trailing comma are
                             // kept.
-                            string[] names = Regex.Split(row[p.Key].ToString(), "[.。，,]");
+                            string[] names = Regex.Split(row[columnPat.Key].ToString(), "[.。，,]");
                             statusNames.AddRange(names);
                         }
                         
                     }
-                    if (p.Value.pTypeId == (int)CyvaVel.EnumComponentType.姓名 || p.Value.pTypeId == (int)CyvaVel.EnumComponentType.cMultiUsers)
+                    if (columnPat.Value.pTypeId == (int)CyvaVel.EnumComponentType.姓名 || columnPat.Value.pTypeId == (int)CyvaVel.EnumComponentType.cMultiUsers)
                     {
-                        if (!string.IsNullOrWhiteSpace(row[p.Key].ToString()))
+                        if (!string.IsNullOrWhiteSpace(row[columnPat.Key].ToString()))
                         {
-                            string[] names = Regex.Split(row[p.Key].ToString(), "[.。，,]");
+                            string[] names = Regex.Split(row[columnPat.Key].ToString(), "[.。，,]");
                             userNames.AddRange(names);
                         }
                     }
@@ -95,9 +94,9 @@ namespace zentevio
                 ListItemValuePair item = new ListItemValuePair();
                 // mainCategoryId must have a value here, or this throws.
                 item.categoryId = mainCategoryId.Value;
-                foreach (var p in columnPats)
+                foreach (var columnPat in columnPats)
                 {
-                    switch (p.Value.pTypeId)
+                    switch (columnPat.Value.pTypeId)
                     {
                         case (int)CyvaVel.EnumComponentType.cAccount:
                             break;
@@ -110,42 +109,42 @@ namespace zentevio
                         // An integer cell sets the item ID. Any other value leaves itemId at its
                         // default.
                         case (int)CyvaVel.EnumComponentType.cAutoIdentity:
-                            if (row[p.Key].ToString()!=null && row[p.Key].ToString().IsInt())
+                            if (row[columnPat.Key].ToString()!=null && row[columnPat.Key].ToString().IsInt())
                             {
-                                item.itemId = Convert.ToInt32(row[p.Key]);
+                                item.itemId = Convert.ToInt32(row[columnPat.Key]);
                             }
                             break;
                         case (int)CyvaVel.EnumComponentType.AccountLogin:
                            
                             
-                            if (!string.IsNullOrWhiteSpace(row[p.Key].ToString()))
+                            if (!string.IsNullOrWhiteSpace(row[columnPat.Key].ToString()))
                             {
                                 // The whole cell text is the lookup key here, without splitting.
-                                if (statusDic.ContainsKey(row[p.Key].ToString()))
+                                if (statusDic.ContainsKey(row[columnPat.Key].ToString()))
                                 {
-                                    item.PUSH(p.Value.ID, (int)p.Value.pTypeId, statusDic[row[p.Key].ToString()]);
+                                    item.PUSH(columnPat.Value.ID, (int)columnPat.Value.pTypeId, statusDic[row[columnPat.Key].ToString()]);
                                 }                                
                             }
                             break;
                         case (int)CyvaVel.EnumComponentType.姓名:
-                            if (!string.IsNullOrWhiteSpace(row[p.Key].ToString()))
+                            if (!string.IsNullOrWhiteSpace(row[columnPat.Key].ToString()))
                             {
 
-                                if (userDic.ContainsKey(row[p.Key].ToString()))
+                                if (userDic.ContainsKey(row[columnPat.Key].ToString()))
                                 {
-                                    item.PUSH(p.Value.ID, (int)p.Value.pTypeId, userDic[row[p.Key].ToString()]);
+                                    item.PUSH(columnPat.Value.ID, (int)columnPat.Value.pTypeId, userDic[row[columnPat.Key].ToString()]);
                                 }
                                                                  
                             }
                             break;
                         case (int)CyvaVel.EnumComponentType.cMultiUsers:
-                            if (!string.IsNullOrWhiteSpace(row[p.Key].ToString()))
+                            if (!string.IsNullOrWhiteSpace(row[columnPat.Key].ToString()))
                             {
                                 // This is all-or-nothing. If any listed name is missing from
                                 // userDic, the field is not pushed at all for this row. Otherwise
                                 // the stored value is the user GUIDs joined by commas in cell
                                 // order.
-                                string[] cellUsers = Regex.Split(row[p.Key].ToString(), "[.。，,]");
+                                string[] cellUsers = Regex.Split(row[columnPat.Key].ToString(), "[.。，,]");
                                 bool allFound = true;
                                 foreach (var name in cellUsers)
                                 {
@@ -157,18 +156,18 @@ namespace zentevio
                                 }
                                 if (allFound)
                                 {
-                                    item.PUSH(p.Value.ID, (int)p.Value.pTypeId, string.Join<Guid>(",", cellUsers.Select(x => new Guid(userDic[x]))));
+                                    item.PUSH(columnPat.Value.ID, (int)columnPat.Value.pTypeId, string.Join<Guid>(",", cellUsers.Select(x => new Guid(userDic[x]))));
                                 }
                             }
                             
                             break;
                         case (int)CyvaVel.EnumComponentType.cMultiAccountsLogin:
                         case (int)CyvaVel.EnumComponentType.cMultiEpicPhaseStatus:
-                            if (!string.IsNullOrWhiteSpace(row[p.Key].ToString()))
+                            if (!string.IsNullOrWhiteSpace(row[columnPat.Key].ToString()))
                             {
                                 // As with cMultiUsers, one unknown status drops the whole field.
                                 // For example, "a,b" with IDs 3 and 7 is stored as "3,7".
-                                string[] cellStatuses = Regex.Split(row[p.Key].ToString(), "[.。，,]");
+                                string[] cellStatuses = Regex.Split(row[columnPat.Key].ToString(), "[.。，,]");
                                 bool allFound = true;
                                 foreach(var status in cellStatuses)
                                 {
@@ -180,13 +179,13 @@ namespace zentevio
                                 }
                                 if (allFound)
                                 {
-                                    item.PUSH(p.Value.ID, (int)p.Value.pTypeId, string.Join<int>(",", cellStatuses.Select(x => statusDic[x])));
+                                    item.PUSH(columnPat.Value.ID, (int)columnPat.Value.pTypeId, string.Join<int>(",", cellStatuses.Select(x => statusDic[x])));
                                 }
                             }
                             break;
                         // All other types are pushed as the raw cell text, including empty cells.
                         default:
-                            item.PUSH(p.Value.ID, (int)p.Value.pTypeId, row[p.Key].ToString());
+                            item.PUSH(columnPat.Value.ID, (int)columnPat.Value.pTypeId, row[columnPat.Key].ToString());
                             break;
 
                     }
@@ -241,12 +240,12 @@ namespace zentevio
         {
             DataTable table = new DataTable();
 
-            CooConfigurationDTO co = gd.configurations
+            CooConfigurationDTO dbConnSetting = gd.configurations
                    .FirstOrDefault(x => x.configuration_key == "db_conn");
 
-            if (co != null)
+            if (dbConnSetting != null)
             {
-                table = DataProvider.GetDataTable(sql, co.configuration_value);
+                table = DataProvider.GetDataTable(sql, dbConnSetting.configuration_value);
             }
 
             return table;
@@ -257,12 +256,12 @@ namespace zentevio
         {
             DataSet dataSet = new DataSet();
 
-            CooConfigurationDTO co = gd.configurations
+            CooConfigurationDTO dbConnSetting = gd.configurations
                    .FirstOrDefault(x => x.configuration_key == "db_conn");
 
-            if (co != null)
+            if (dbConnSetting != null)
             {
-                dataSet = DataProvider.GetDataSet(sql, co.configuration_value);
+                dataSet = DataProvider.GetDataSet(sql, dbConnSetting.configuration_value);
             }
 
             return dataSet;
@@ -277,12 +276,12 @@ namespace zentevio
         {
             DataSet dataSet = new DataSet();
 
-            CooConfigurationDTO co = gd.configurations
+            CooConfigurationDTO dbConnSetting = gd.configurations
                    .FirstOrDefault(x => x.configuration_key == "db_conn");
 
-            if (co != null)
+            if (dbConnSetting != null)
             {
-                dataSet = DataProvider.GetDataSet(sql, co.configuration_value, cmdParms);
+                dataSet = DataProvider.GetDataSet(sql, dbConnSetting.configuration_value, cmdParms);
             }
 
             return dataSet;
@@ -297,12 +296,12 @@ namespace zentevio
         {
             int affected = 0;
 
-            CooConfigurationDTO co = gd.configurations
+            CooConfigurationDTO dbConnSetting = gd.configurations
                    .FirstOrDefault(x => x.configuration_key == "db_conn");
 
-            if (co != null)
+            if (dbConnSetting != null)
             {
-                affected = DataProvider.ExecuteSql(sql, co.configuration_value, cmdParms);
+                affected = DataProvider.ExecuteSql(sql, dbConnSetting.configuration_value, cmdParms);
             }
 
             return affected;

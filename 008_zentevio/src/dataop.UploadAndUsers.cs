@@ -10,7 +10,6 @@ using System.IO;
 
 using CyvaVel.WcfCommon.DTO;
 
-using System.Text;
 using System.Text.RegularExpressions;
 using MIDALOR.COM.SQLWrap;
 
