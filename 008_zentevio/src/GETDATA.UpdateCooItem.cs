@@ -18,11 +18,11 @@ namespace zentevio  {
         public bool UpdateCooItem(ListItemValuePair a, GETDATA gd) {
             a.list = a.list.Where(x => x.ptyeId != (int)PropertyType.Id).ToList();
             if (a.itemId > 0) {
-                var cateId = a.categoryId;
+                var categoryId = a.categoryId;
 
                 var allPats = gd.pats;
 
-                var addPats = allPats.Where(c => c.categoryId == cateId && c.showInAdd == "1").ToList();
+                var addPats = allPats.Where(c => c.categoryId == categoryId && c.showInAdd == "1").ToList();
                 var parameters = new List<SqlParameter>();
                 var seenPatternIds = new List<int>();
 
@@ -110,12 +110,12 @@ namespace zentevio  {
                 var sql = string.Empty;
                 sql = " update [dbo].["
 
-                 + "CyvaVel_" + cateId + "] set " + setClause.ToString().Trim(',') + " where ID = " + a.itemId;
+                 + "CyvaVel_" + categoryId + "] set " + setClause.ToString().Trim(',') + " where ID = " + a.itemId;
 
                 if (a.list.Count == 0) {
                     sql = " update [dbo].["
 
-                 + "CyvaVel_" + cateId + "] set status=1 where ID = " + a.itemId;
+                 + "CyvaVel_" + categoryId + "] set status=1 where ID = " + a.itemId;
                 }
 
 

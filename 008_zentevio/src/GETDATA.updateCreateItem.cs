@@ -48,86 +48,86 @@ namespace zentevio
                             {
                                 List<KeyValuePair<int, int>> removedKeys = new List<KeyValuePair<int, int>>();
                                 List<CyvaVel.WcfCommon.DTO.ListItemValuePair> removedRelated = new List<CyvaVel.WcfCommon.DTO.ListItemValuePair>();
-                                foreach (var inner in record.relatedList)
+                                foreach (var relatedItem in record.relatedList)
                                 {
-                                    var viewLinks = viewJoins.Where(x => x.viewId == inner.categoryId).ToList();
+                                    var viewLinks = viewJoins.Where(x => x.viewId == relatedItem.categoryId).ToList();
                                     if (viewLinks.Count > 0)
                                     {
                                         CyvaVel.WcfCommon.DTO.ItemValuePair parentLink = new CyvaVel.WcfCommon.DTO.ItemValuePair();
                                         parentLink.ptyeId = 23;
                                         parentLink.patternId = viewLinks[0].baseId.Value;
                                         parentLink.value = createdId.SERVER_IDENTITY;
-                                        inner.list = inner.list.Where(p => p.ptyeId != 23).ToList();
-                                        inner.list.Add(parentLink);
+                                        relatedItem.list = relatedItem.list.Where(p => p.ptyeId != 23).ToList();
+                                        relatedItem.list.Add(parentLink);
                                     }
 
-                                    CyvaVel.WcfCommon.DTO.IdWrap idWrap = wrapId(new CyvaVel.WcfCommon.DTO.IdWrap(inner.itemId, inner.server_identity ?? Guid.Empty), inner.categoryId, gd);
-                                    if (inner.itemId == 0) {
+                                    CyvaVel.WcfCommon.DTO.IdWrap idWrap = wrapId(new CyvaVel.WcfCommon.DTO.IdWrap(relatedItem.itemId, relatedItem.server_identity ?? Guid.Empty), relatedItem.categoryId, gd);
+                                    if (relatedItem.itemId == 0) {
 
-                                        idWrap = createItem(inner, gd);
-                                        inner.itemId = idWrap.ID;
+                                        idWrap = createItem(relatedItem, gd);
+                                        relatedItem.itemId = idWrap.ID;
 
-                                        changes.Add(new KeyValuePair<string, CyvaVel.WcfCommon.DTO.ListItemValuePair>("1,3,5", inner));
-                                        logs.Add(new en<string, CyvaVel.WcfCommon.DTO.ListItemValuePair, DataTable>("1,3,5", inner, new DataTable()));
+                                        changes.Add(new KeyValuePair<string, CyvaVel.WcfCommon.DTO.ListItemValuePair>("1,3,5", relatedItem));
+                                        logs.Add(new en<string, CyvaVel.WcfCommon.DTO.ListItemValuePair, DataTable>("1,3,5", relatedItem, new DataTable()));
                                     }
-                                    else if (inner.itemId > 0) {
+                                    else if (relatedItem.itemId > 0) {
 
-                                        DataTable row = getRow(inner.categoryId, inner.itemId, gd);
-                                        logs.Add(new en<string, CyvaVel.WcfCommon.DTO.ListItemValuePair, DataTable>("2,3,5", inner, row));
+                                        DataTable row = getRow(relatedItem.categoryId, relatedItem.itemId, gd);
+                                        logs.Add(new en<string, CyvaVel.WcfCommon.DTO.ListItemValuePair, DataTable>("2,3,5", relatedItem, row));
 
-                                        UpdateCooItem(inner, gd);
-                                        changes.Add(new KeyValuePair<string, CyvaVel.WcfCommon.DTO.ListItemValuePair>("2,3,5", inner));
+                                        UpdateCooItem(relatedItem, gd);
+                                        changes.Add(new KeyValuePair<string, CyvaVel.WcfCommon.DTO.ListItemValuePair>("2,3,5", relatedItem));
                                     }
                                     else
                                     {
-                                        removedKeys.Add(new KeyValuePair<int, int>(inner.categoryId, -inner.itemId));
-                                        removedRelated.Add(inner);
+                                        removedKeys.Add(new KeyValuePair<int, int>(relatedItem.categoryId, -relatedItem.itemId));
+                                        removedRelated.Add(relatedItem);
                                     }
 
-                                    if (inner.relatedList != null)
+                                    if (relatedItem.relatedList != null)
                                     {
                                         List<KeyValuePair<int, int>> removedSubKeys = new List<KeyValuePair<int, int>>();
                                         List<CyvaVel.WcfCommon.DTO.ListItemValuePair> removedSub = new List<CyvaVel.WcfCommon.DTO.ListItemValuePair>();
-                                        foreach (var inner001 in inner.relatedList)
+                                        foreach (var subRelatedItem in relatedItem.relatedList)
                                         {
-                                            var subProductLinks = viewJoins.Where(x => x.productId == inner001.categoryId).ToList();
+                                            var subProductLinks = viewJoins.Where(x => x.productId == subRelatedItem.categoryId).ToList();
                                             if (subProductLinks.Count > 0)
                                             {
                                                 CyvaVel.WcfCommon.DTO.ItemValuePair parentLink = new CyvaVel.WcfCommon.DTO.ItemValuePair();
                                                 parentLink.ptyeId = 23;
                                                 parentLink.patternId = subProductLinks[0].baseId.Value;
                                                 parentLink.value = idWrap.SERVER_IDENTITY;
-                                                inner001.list = inner001.list.Where(p => p.ptyeId != 23).ToList();
-                                                inner001.list.Add(parentLink);
+                                                subRelatedItem.list = subRelatedItem.list.Where(p => p.ptyeId != 23).ToList();
+                                                subRelatedItem.list.Add(parentLink);
                                             }
-                                            var subViewLinks = viewJoins.Where(x => x.viewId == inner001.categoryId).ToList();
+                                            var subViewLinks = viewJoins.Where(x => x.viewId == subRelatedItem.categoryId).ToList();
                                             if (subViewLinks.Count > 0)
                                             {
                                                 CyvaVel.WcfCommon.DTO.ItemValuePair parentLink = new CyvaVel.WcfCommon.DTO.ItemValuePair();
                                                 parentLink.ptyeId = 23;
                                                 parentLink.patternId = subViewLinks[0].baseId.Value;
                                                 parentLink.value = createdId.SERVER_IDENTITY;
-                                                inner001.list = inner001.list.Where(p => p.ptyeId != 23).ToList();
-                                                inner001.list.Add(parentLink);
+                                                subRelatedItem.list = subRelatedItem.list.Where(p => p.ptyeId != 23).ToList();
+                                                subRelatedItem.list.Add(parentLink);
                                             }
-                                            CyvaVel.WcfCommon.DTO.IdWrap subIdWrap = wrapId(new CyvaVel.WcfCommon.DTO.IdWrap(inner001.itemId, inner001.server_identity ?? Guid.Empty), inner001.categoryId, gd);
+                                            CyvaVel.WcfCommon.DTO.IdWrap subIdWrap = wrapId(new CyvaVel.WcfCommon.DTO.IdWrap(subRelatedItem.itemId, subRelatedItem.server_identity ?? Guid.Empty), subRelatedItem.categoryId, gd);
                                             if (subIdWrap.ID == 0) {
-                                                subIdWrap = createItem(inner001, gd);
-                                                inner001.itemId = subIdWrap.ID;
-                                                changes.Add(new KeyValuePair<string, CyvaVel.WcfCommon.DTO.ListItemValuePair>("1,3,5", inner001));
-                                                logs.Add(new en<string, CyvaVel.WcfCommon.DTO.ListItemValuePair, DataTable>("1,3,5", inner001, new DataTable()));
+                                                subIdWrap = createItem(subRelatedItem, gd);
+                                                subRelatedItem.itemId = subIdWrap.ID;
+                                                changes.Add(new KeyValuePair<string, CyvaVel.WcfCommon.DTO.ListItemValuePair>("1,3,5", subRelatedItem));
+                                                logs.Add(new en<string, CyvaVel.WcfCommon.DTO.ListItemValuePair, DataTable>("1,3,5", subRelatedItem, new DataTable()));
                                             }
-                                            else if (inner001.itemId > 0) {
-                                                DataTable subRow = getRow(inner001.categoryId, inner001.itemId, gd);
-                                                logs.Add(new en<string, CyvaVel.WcfCommon.DTO.ListItemValuePair, DataTable>("2,3,5", inner001, subRow));
+                                            else if (subRelatedItem.itemId > 0) {
+                                                DataTable subRow = getRow(subRelatedItem.categoryId, subRelatedItem.itemId, gd);
+                                                logs.Add(new en<string, CyvaVel.WcfCommon.DTO.ListItemValuePair, DataTable>("2,3,5", subRelatedItem, subRow));
 
-                                                UpdateCooItem(inner001, gd);
-                                                changes.Add(new KeyValuePair<string, CyvaVel.WcfCommon.DTO.ListItemValuePair>("2,3,5", inner001));
+                                                UpdateCooItem(subRelatedItem, gd);
+                                                changes.Add(new KeyValuePair<string, CyvaVel.WcfCommon.DTO.ListItemValuePair>("2,3,5", subRelatedItem));
                                             }
                                             else
                                             {
-                                                removedSubKeys.Add(new KeyValuePair<int, int>(inner001.categoryId, -inner001.itemId));
-                                                removedSub.Add(inner001);
+                                                removedSubKeys.Add(new KeyValuePair<int, int>(subRelatedItem.categoryId, -subRelatedItem.itemId));
+                                                removedSub.Add(subRelatedItem);
                                             }
                                         }
                                         if (removedSubKeys.Count > 0)
@@ -179,85 +179,85 @@ namespace zentevio
                             {
                                 List<KeyValuePair<int, int>> removedKeys = new List<KeyValuePair<int, int>>();
                                 List<CyvaVel.WcfCommon.DTO.ListItemValuePair> removedRelated = new List<CyvaVel.WcfCommon.DTO.ListItemValuePair>();
-                                foreach (var inner in record.relatedList)
+                                foreach (var relatedItem in record.relatedList)
                                 {
-                                    var viewLinks = viewJoins.Where(x => x.viewId == inner.categoryId).ToList();
+                                    var viewLinks = viewJoins.Where(x => x.viewId == relatedItem.categoryId).ToList();
                                     if (viewLinks.Count > 0)
                                     {
                                         CyvaVel.WcfCommon.DTO.ItemValuePair parentLink = new CyvaVel.WcfCommon.DTO.ItemValuePair();
                                         parentLink.ptyeId = 23;
                                         parentLink.patternId = viewLinks[0].baseId.Value;
                                         parentLink.value = record.server_identity;
-                                        inner.list = inner.list.Where(p => p.ptyeId != 23).ToList();
-                                        inner.list.Add(parentLink);
+                                        relatedItem.list = relatedItem.list.Where(p => p.ptyeId != 23).ToList();
+                                        relatedItem.list.Add(parentLink);
                                     }
-                                    CyvaVel.WcfCommon.DTO.IdWrap idWrap = wrapId(new CyvaVel.WcfCommon.DTO.IdWrap(inner.itemId, inner.server_identity ?? Guid.Empty), inner.categoryId, gd);
-                                    if (inner.itemId == 0)
+                                    CyvaVel.WcfCommon.DTO.IdWrap idWrap = wrapId(new CyvaVel.WcfCommon.DTO.IdWrap(relatedItem.itemId, relatedItem.server_identity ?? Guid.Empty), relatedItem.categoryId, gd);
+                                    if (relatedItem.itemId == 0)
                                     {
 
-                                        idWrap = createItem(inner, gd);
-                                        inner.itemId = idWrap.ID;
+                                        idWrap = createItem(relatedItem, gd);
+                                        relatedItem.itemId = idWrap.ID;
 
-                                        changes.Add(new KeyValuePair<string, CyvaVel.WcfCommon.DTO.ListItemValuePair>("1,3,5", inner));
-                                        logs.Add(new en<string, CyvaVel.WcfCommon.DTO.ListItemValuePair, DataTable>("1,3,5", inner, new DataTable()));
+                                        changes.Add(new KeyValuePair<string, CyvaVel.WcfCommon.DTO.ListItemValuePair>("1,3,5", relatedItem));
+                                        logs.Add(new en<string, CyvaVel.WcfCommon.DTO.ListItemValuePair, DataTable>("1,3,5", relatedItem, new DataTable()));
                                     }
-                                    else if (inner.itemId > 0) {
+                                    else if (relatedItem.itemId > 0) {
 
-                                        System.Data.DataTable relatedRow = getRow(inner.categoryId, inner.itemId, gd);
-                                        logs.Add(new en<string, CyvaVel.WcfCommon.DTO.ListItemValuePair, DataTable>("2,3,5", inner, relatedRow));
+                                        System.Data.DataTable relatedRow = getRow(relatedItem.categoryId, relatedItem.itemId, gd);
+                                        logs.Add(new en<string, CyvaVel.WcfCommon.DTO.ListItemValuePair, DataTable>("2,3,5", relatedItem, relatedRow));
 
-                                        UpdateCooItem(inner, gd);
-                                        changes.Add(new KeyValuePair<string, CyvaVel.WcfCommon.DTO.ListItemValuePair>("2,3,5", inner));
+                                        UpdateCooItem(relatedItem, gd);
+                                        changes.Add(new KeyValuePair<string, CyvaVel.WcfCommon.DTO.ListItemValuePair>("2,3,5", relatedItem));
                                     }
                                     else
                                     {
-                                        removedKeys.Add(new KeyValuePair<int, int>(inner.categoryId, -inner.itemId));
-                                        removedRelated.Add(inner);
+                                        removedKeys.Add(new KeyValuePair<int, int>(relatedItem.categoryId, -relatedItem.itemId));
+                                        removedRelated.Add(relatedItem);
                                     }
-                                    if (inner.relatedList != null)
+                                    if (relatedItem.relatedList != null)
                                     {
                                         List<KeyValuePair<int, int>> removedSubKeys = new List<KeyValuePair<int, int>>();
                                         List<CyvaVel.WcfCommon.DTO.ListItemValuePair> removedSub = new List<CyvaVel.WcfCommon.DTO.ListItemValuePair>();
-                                        foreach (var inner01 in inner.relatedList)
+                                        foreach (var subRelatedItem in relatedItem.relatedList)
                                         {
-                                            var subProductLinks = viewJoins.Where(x => x.productId == inner01.categoryId).ToList();
+                                            var subProductLinks = viewJoins.Where(x => x.productId == subRelatedItem.categoryId).ToList();
                                             if (subProductLinks.Count > 0)
                                             {
                                                 CyvaVel.WcfCommon.DTO.ItemValuePair parentLink = new CyvaVel.WcfCommon.DTO.ItemValuePair();
                                                 parentLink.ptyeId = 23;
                                                 parentLink.patternId = subProductLinks[0].baseId.Value;
                                                 parentLink.value = idWrap.SERVER_IDENTITY;
-                                                inner01.list = inner01.list.Where(p => p.ptyeId != 23).ToList();
-                                                inner01.list.Add(parentLink);
+                                                subRelatedItem.list = subRelatedItem.list.Where(p => p.ptyeId != 23).ToList();
+                                                subRelatedItem.list.Add(parentLink);
                                             }
-                                            var subViewLinks = viewJoins.Where(x => x.viewId == inner01.categoryId).ToList();
+                                            var subViewLinks = viewJoins.Where(x => x.viewId == subRelatedItem.categoryId).ToList();
                                             if (subViewLinks.Count > 0)
                                             {
                                                 CyvaVel.WcfCommon.DTO.ItemValuePair parentLink = new CyvaVel.WcfCommon.DTO.ItemValuePair();
                                                 parentLink.ptyeId = 23;
                                                 parentLink.patternId = subViewLinks[0].baseId.Value;
                                                 parentLink.value = record.server_identity;
-                                                inner01.list = inner01.list.Where(p => p.ptyeId != 23).ToList();
-                                                inner01.list.Add(parentLink);
+                                                subRelatedItem.list = subRelatedItem.list.Where(p => p.ptyeId != 23).ToList();
+                                                subRelatedItem.list.Add(parentLink);
                                             }
-                                            CyvaVel.WcfCommon.DTO.IdWrap subIdWrap = wrapId(new CyvaVel.WcfCommon.DTO.IdWrap(inner01.itemId, inner01.server_identity ?? Guid.Empty), inner01.categoryId, gd);
+                                            CyvaVel.WcfCommon.DTO.IdWrap subIdWrap = wrapId(new CyvaVel.WcfCommon.DTO.IdWrap(subRelatedItem.itemId, subRelatedItem.server_identity ?? Guid.Empty), subRelatedItem.categoryId, gd);
                                             if (subIdWrap.ID == 0) {
-                                                subIdWrap = createItem(inner01, gd);
-                                                inner01.itemId = subIdWrap.ID;
-                                                changes.Add(new KeyValuePair<string, CyvaVel.WcfCommon.DTO.ListItemValuePair>("1,3,5", inner01));
-                                                logs.Add(new en<string, CyvaVel.WcfCommon.DTO.ListItemValuePair, DataTable>("1,3,5", inner01, new DataTable()));
+                                                subIdWrap = createItem(subRelatedItem, gd);
+                                                subRelatedItem.itemId = subIdWrap.ID;
+                                                changes.Add(new KeyValuePair<string, CyvaVel.WcfCommon.DTO.ListItemValuePair>("1,3,5", subRelatedItem));
+                                                logs.Add(new en<string, CyvaVel.WcfCommon.DTO.ListItemValuePair, DataTable>("1,3,5", subRelatedItem, new DataTable()));
                                             }
-                                            else if (inner01.itemId > 0) {
-                                                DataTable subRow = getRow(inner01.categoryId, inner01.itemId, gd);
-                                                logs.Add(new en<string, CyvaVel.WcfCommon.DTO.ListItemValuePair, DataTable>("2,3,5", inner01, subRow));
+                                            else if (subRelatedItem.itemId > 0) {
+                                                DataTable subRow = getRow(subRelatedItem.categoryId, subRelatedItem.itemId, gd);
+                                                logs.Add(new en<string, CyvaVel.WcfCommon.DTO.ListItemValuePair, DataTable>("2,3,5", subRelatedItem, subRow));
 
-                                                UpdateCooItem(inner01, gd);
-                                                changes.Add(new KeyValuePair<string, CyvaVel.WcfCommon.DTO.ListItemValuePair>("2,3,5", inner01));
+                                                UpdateCooItem(subRelatedItem, gd);
+                                                changes.Add(new KeyValuePair<string, CyvaVel.WcfCommon.DTO.ListItemValuePair>("2,3,5", subRelatedItem));
                                             }
                                             else
                                             {
-                                                removedSubKeys.Add(new KeyValuePair<int, int>(inner01.categoryId, -inner01.itemId));
-                                                removedSub.Add(inner01);
+                                                removedSubKeys.Add(new KeyValuePair<int, int>(subRelatedItem.categoryId, -subRelatedItem.itemId));
+                                                removedSub.Add(subRelatedItem);
                                             }
                                         }
                                         if (removedSubKeys.Count > 0)

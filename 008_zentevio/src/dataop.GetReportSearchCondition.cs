@@ -122,35 +122,35 @@ namespace zentevio
             // steps still run on formPairs.
             if (formPairs != null && formPairs.Count > 0)
             {
-                foreach (var p in searchFields)
+                foreach (var searchField in searchFields)
                 {
                     SearchCondition sc = new SearchCondition();
-                    switch (p.d.pTypeId)
+                    switch (searchField.d.pTypeId)
                     {
                         case 1:
                             // Field values are looked up by _Key "<patternId>_val1" or "_val2" /
                             // "_val3". Only the first match is used.
-                            List<ComboBoxPairs> checkEntries = formPairs.Where(m => m._Key == p.d.ID.ToString() + "_" + "val1").ToList();
+                            List<ComboBoxPairs> checkEntries = formPairs.Where(m => m._Key == searchField.d.ID.ToString() + "_" + "val1").ToList();
                             // Checkbox filters apply only when checked ("true" or "1"). An
                             // unchecked box adds no condition.
                             if (checkEntries.Count > 0 && (checkEntries[0]._Value.ToLower() == "true" || checkEntries[0]._Value.ToLower() == "1"))
                             {
                                 sc.val1 = true.ToString();
-                                sc.patternId = p.d.ID;
+                                sc.patternId = searchField.d.ID;
                                 sc.operation = (int)OperationType.等于;
-                                sc.pTypeId = p.d.pTypeId.Value;
+                                sc.pTypeId = searchField.d.pTypeId.Value;
                                 conditions.Add(sc);
                             }
                             break;
                         case 5:
                         case 7:
-                            List<ComboBoxPairs> textEntries = formPairs.Where(m => m._Key == p.d.ID.ToString() + "_" + "val1").ToList();
+                            List<ComboBoxPairs> textEntries = formPairs.Where(m => m._Key == searchField.d.ID.ToString() + "_" + "val1").ToList();
                             if (textEntries.Count > 0 && !string.IsNullOrWhiteSpace(textEntries[0]._Value))
                             {
                                 sc.val1 = textEntries[0]._Value;
-                                sc.patternId = p.d.ID;
+                                sc.patternId = searchField.d.ID;
                                 sc.operation = (int)OperationType.包含;
-                                sc.pTypeId = p.d.pTypeId.Value;
+                                sc.pTypeId = searchField.d.pTypeId.Value;
                                 conditions.Add(sc);
                             }
                             break;
@@ -160,14 +160,14 @@ namespace zentevio
                             // Range types: val1 gives a lower-bound condition (operation 7) and
                             // val2 an upper-bound condition (operation 8). Either bound can be
                             // given alone, producing one condition.
-                            List<ComboBoxPairs> lowerEntries = formPairs.Where(m => m._Key == p.d.ID.ToString() + "_" + "val1").ToList();
-                            List<ComboBoxPairs> upperEntries = formPairs.Where(m => m._Key == p.d.ID.ToString() + "_" + "val2").ToList();
+                            List<ComboBoxPairs> lowerEntries = formPairs.Where(m => m._Key == searchField.d.ID.ToString() + "_" + "val1").ToList();
+                            List<ComboBoxPairs> upperEntries = formPairs.Where(m => m._Key == searchField.d.ID.ToString() + "_" + "val2").ToList();
                             if (lowerEntries.Count > 0 && !string.IsNullOrWhiteSpace(lowerEntries[0]._Value))
                             {
                                 sc.val1= lowerEntries[0]._Value;
-                                sc.patternId = p.d.ID;
+                                sc.patternId = searchField.d.ID;
                                 sc.operation = (int)OperationType.大于等于;
-                                sc.pTypeId = p.d.pTypeId.Value;
+                                sc.pTypeId = searchField.d.pTypeId.Value;
                                 conditions.Add(sc);
                             }
                             if (upperEntries.Count > 0 && !string.IsNullOrWhiteSpace(upperEntries[0]._Value))
@@ -176,46 +176,46 @@ namespace zentevio
                                 // added for the lower bound.
                                 sc = new SearchCondition();
                                 sc.val1= upperEntries[0]._Value;
-                                sc.patternId = p.d.ID;
+                                sc.patternId = searchField.d.ID;
                                 sc.operation = (int)OperationType.小于等于;
-                                sc.pTypeId = p.d.pTypeId.Value;
+                                sc.pTypeId = searchField.d.pTypeId.Value;
                                 conditions.Add(sc);
                             }
                             break;
                         case 2:
                         case 13:
-                            List<ComboBoxPairs> optionEntries = formPairs.Where(m => m._Key == p.d.ID.ToString() + "_" + "val1").ToList();
+                            List<ComboBoxPairs> optionEntries = formPairs.Where(m => m._Key == searchField.d.ID.ToString() + "_" + "val1").ToList();
                             // "0" means nothing was chosen in the list, so no filter is added.
                             if (optionEntries.Count > 0 && !string.IsNullOrWhiteSpace(optionEntries[0]._Value) && optionEntries[0]._Value != "0")
                             {
                                 sc.val1 = optionEntries[0]._Value;
-                                sc.patternId = p.d.ID;
+                                sc.patternId = searchField.d.ID;
                                 sc.operation = (int)OperationType.介于;
-                                sc.pTypeId = p.d.pTypeId.Value;
+                                sc.pTypeId = searchField.d.pTypeId.Value;
                                 conditions.Add(sc);
                             }
                             break;
                         case 12:
-                            List<ComboBoxPairs> treeEntries = formPairs.Where(m => m._Key == p.d.ID.ToString() + "_" + "val1").ToList();
+                            List<ComboBoxPairs> treeEntries = formPairs.Where(m => m._Key == searchField.d.ID.ToString() + "_" + "val1").ToList();
                             if (treeEntries.Count > 0 && !string.IsNullOrWhiteSpace(treeEntries[0]._Value)
                                 && treeEntries[0]._Value != Guid.Empty.ToString())
                             {
                                 sc.val1 = treeEntries[0]._Value;
-                                sc.patternId = p.d.ID;
+                                sc.patternId = searchField.d.ID;
                                 sc.operation = (int)OperationType.介于;
-                                sc.pTypeId = p.d.pTypeId.Value;
+                                sc.pTypeId = searchField.d.pTypeId.Value;
                                 conditions.Add(sc);
                             }
                             break;
                         case 16:
-                            List<ComboBoxPairs> idEntries = formPairs.Where(m => m._Key == p.d.ID.ToString() + "_" + "val1").ToList();
+                            List<ComboBoxPairs> idEntries = formPairs.Where(m => m._Key == searchField.d.ID.ToString() + "_" + "val1").ToList();
                             if (idEntries.Count > 0 && !string.IsNullOrWhiteSpace(idEntries[0]._Value))
                             {
                                 sc.val1 = idEntries[0]._Value;
-                                sc.patternId = p.d.ID;
+                                sc.patternId = searchField.d.ID;
                                 sc.operation = (int)OperationType.介于;
-                                sc.pTypeId = p.d.pTypeId.Value;
-                                List<ComboBoxPairs> idOperationEntries = formPairs.Where(m => m._Key == p.d.ID.ToString() + "_" + "val2").ToList();
+                                sc.pTypeId = searchField.d.pTypeId.Value;
+                                List<ComboBoxPairs> idOperationEntries = formPairs.Where(m => m._Key == searchField.d.ID.ToString() + "_" + "val2").ToList();
                                 // A val2 entry overrides the default operation 5 with its integer
                                 // value. It is converted without an IsInt check, so it must be
                                 // numeric.
@@ -225,7 +225,7 @@ namespace zentevio
                             }
                             break;
                         case 18:
-                            List<ComboBoxPairs> switchEntries = formPairs.Where(m => m._Key == p.d.ID.ToString() + "_" + "val1").ToList();
+                            List<ComboBoxPairs> switchEntries = formPairs.Where(m => m._Key == searchField.d.ID.ToString() + "_" + "val1").ToList();
                             // For type 18, val1 is a switch, and val2/val3 are combined into
                             // sc.val2 as "a,b". A non-integer first value becomes "0". For
                             // example, val2 "5" and val3 "9" give "5,9", while a missing val2 with
@@ -233,11 +233,11 @@ namespace zentevio
                             if (switchEntries.Count > 0 && switchEntries[0]._Value.ToLower() == "true")
                             {
 
-                                sc.patternId = p.d.ID;
+                                sc.patternId = searchField.d.ID;
                                 sc.operation = (int)OperationType.等于;
-                                sc.pTypeId = p.d.pTypeId.Value;
-                                List<ComboBoxPairs> val2Entries = formPairs.Where(m => m._Key == p.d.ID.ToString() + "_" + "val2").ToList();
-                                List<ComboBoxPairs> val3Entries = formPairs.Where(m => m._Key == p.d.ID.ToString() + "_" + "val3").ToList();
+                                sc.pTypeId = searchField.d.pTypeId.Value;
+                                List<ComboBoxPairs> val2Entries = formPairs.Where(m => m._Key == searchField.d.ID.ToString() + "_" + "val2").ToList();
+                                List<ComboBoxPairs> val3Entries = formPairs.Where(m => m._Key == searchField.d.ID.ToString() + "_" + "val3").ToList();
                                 if (val2Entries.Count > 0 && val2Entries[0]._Value.IsInt())
                                 {
                                     sc.val2 = val2Entries[0]._Value + ",";
@@ -252,26 +252,26 @@ namespace zentevio
                             break;
                         case 19:
                         case 20:
-                            List<ComboBoxPairs> choiceEntries = formPairs.Where(m => m._Key == p.d.ID.ToString() + "_" + "val1").ToList();
+                            List<ComboBoxPairs> choiceEntries = formPairs.Where(m => m._Key == searchField.d.ID.ToString() + "_" + "val1").ToList();
                             if (choiceEntries.Count > 0 && !string.IsNullOrWhiteSpace(choiceEntries[0]._Value) && choiceEntries[0]._Value != "0"
                                 && choiceEntries[0]._Value != Guid.Empty.ToString())
                             {
                                 sc.val1 = choiceEntries[0]._Value;
-                                sc.patternId = p.d.ID;
+                                sc.patternId = searchField.d.ID;
                                 sc.operation = (int)OperationType.介于;
-                                sc.pTypeId = p.d.pTypeId.Value;
+                                sc.pTypeId = searchField.d.pTypeId.Value;
                                 conditions.Add(sc);
                             }
                             break;
                         case 23:
-                            List<ComboBoxPairs> userEntries = formPairs.Where(m => m._Key == p.d.ID.ToString() + "_" + "val1").ToList();
+                            List<ComboBoxPairs> userEntries = formPairs.Where(m => m._Key == searchField.d.ID.ToString() + "_" + "val1").ToList();
                             // Only a well-formed GUID is accepted as a user filter.
                             if (userEntries.Count > 0 && userEntries[0]._Value.IsGuid())
                             {
                                 sc.val1 = userEntries[0]._Value;
-                                sc.patternId = p.d.ID;
+                                sc.patternId = searchField.d.ID;
                                 sc.operation = (int)OperationType.等于;
-                                sc.pTypeId = p.d.pTypeId.Value;
+                                sc.pTypeId = searchField.d.pTypeId.Value;
                                 conditions.Add(sc);
                             }
                             break;

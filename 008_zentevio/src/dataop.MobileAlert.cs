@@ -104,19 +104,19 @@ namespace zentevio
                                 // Each entry in contentPats is a field id. On the record row it
                                 // maps to a column named "c" plus the id, so id 7 reads column c7.
                                 var patIds = row["contentPats"].ToString().Split(',').ToList();
-                                foreach (var pId in patIds)
+                                foreach (var patId in patIds)
                                 {
                                     if (item.itemId > 0)
                                     {
-                                        if (ds.Tables[5].Rows.Count > 0 && ds.Tables[5].Rows[0]["c" + pId] != DBNull.Value)
+                                        if (ds.Tables[5].Rows.Count > 0 && ds.Tables[5].Rows[0]["c" + patId] != DBNull.Value)
                                         {
-                                            ccContent += ds.Tables[5].Rows[0]["c" + pId].ToString() + " ";
+                                            ccContent += ds.Tables[5].Rows[0]["c" + patId].ToString() + " ";
                                         }
 
                                     }
                                     else
                                     {
-                                        var fieldValue = (item.GETVAL(Convert.ToInt32(pId)));
+                                        var fieldValue = (item.GETVAL(Convert.ToInt32(patId)));
                                         ccContent = ccContent + (Convert.ToString(fieldValue) + " ");
                                     }
                                 }
@@ -135,13 +135,13 @@ namespace zentevio
                                 var patIds = row["ccUserPats"].ToString().Split(',').ToList();
                                 List<string> fieldUsers = new List<string>();
 
-                                foreach (var pId in patIds)
+                                foreach (var patId in patIds)
                                 {
                                     if (item.itemId > 0)
                                     {
-                                        if (ds.Tables[5].Rows.Count > 0 && ds.Tables[5].Rows[0]["c" + pId] != DBNull.Value)
+                                        if (ds.Tables[5].Rows.Count > 0 && ds.Tables[5].Rows[0]["c" + patId] != DBNull.Value)
                                         {
-                                            fieldUsers.Add(ds.Tables[5].Rows[0]["c" + pId].ToString());
+                                            fieldUsers.Add(ds.Tables[5].Rows[0]["c" + patId].ToString());
                                         }
 
                                     }
@@ -149,7 +149,7 @@ namespace zentevio
                                     {
                                         // For unsaved records, user fields must hold Guid values,
                                         // and an empty field adds no one.
-                                        Guid? fieldUser = (Guid?)(item.GETVAL(Convert.ToInt32(pId)));
+                                        Guid? fieldUser = (Guid?)(item.GETVAL(Convert.ToInt32(patId)));
                                         if(fieldUser.HasValue) fieldUsers.Add(fieldUser.Value.ToString());
                                     }
                                 }
@@ -228,21 +228,21 @@ namespace zentevio
                                     // value, no user matches and xingming and departmentId stay
                                     // null.
                                     Guid creatorId = Guid.NewGuid();
-                                    var pId = Convert.ToInt32(row["createUserPat"]);
+                                    var patId = Convert.ToInt32(row["createUserPat"]);
 
                                     if (item.itemId > 0)
                                     {
-                                        if (ds.Tables[5].Rows.Count > 0 && ds.Tables[5].Rows[0]["c" + pId] != DBNull.Value)
+                                        if (ds.Tables[5].Rows.Count > 0 && ds.Tables[5].Rows[0]["c" + patId] != DBNull.Value)
                                         {
                                             // For saved records, the column text must parse as a
                                             // Guid or the constructor throws.
-                                            creatorId = new Guid(ds.Tables[5].Rows[0]["c" + pId].ToString());
+                                            creatorId = new Guid(ds.Tables[5].Rows[0]["c" + patId].ToString());
                                         }
                                     }
                                     else
                                     {
 
-                                        Guid? creator = (Guid?)(item.GETVAL(pId));
+                                        Guid? creator = (Guid?)(item.GETVAL(patId));
                                         if (creator.HasValue) creatorId = (Guid)creator;
                                     }
 
@@ -270,19 +270,19 @@ namespace zentevio
                                     var patIds = row["informUserPats"].ToString().Split(',').ToList();
                                     List<string> fieldUsers = new List<string>();
 
-                                    foreach (var pId in patIds)
+                                    foreach (var patId in patIds)
                                     {
                                         if (item.itemId > 0)
                                         {
-                                            if (ds.Tables[5].Rows.Count > 0 && ds.Tables[5].Rows[0]["c" + pId] != DBNull.Value)
+                                            if (ds.Tables[5].Rows.Count > 0 && ds.Tables[5].Rows[0]["c" + patId] != DBNull.Value)
                                             {
-                                                fieldUsers.Add(ds.Tables[5].Rows[0]["c" + pId].ToString());
+                                                fieldUsers.Add(ds.Tables[5].Rows[0]["c" + patId].ToString());
                                             }
 
                                         }
                                         else
                                         {
-                                            Guid? fieldUser = (Guid?)(item.GETVAL(Convert.ToInt32(pId)));
+                                            Guid? fieldUser = (Guid?)(item.GETVAL(Convert.ToInt32(patId)));
                                             if (fieldUser.HasValue) fieldUsers.Add(fieldUser.Value.ToString());
                                         }
                                     }
@@ -293,19 +293,19 @@ namespace zentevio
                                 if (row["contentPats"] != DBNull.Value)
                                 {
                                     var patIds = row["contentPats"].ToString().Split(',').ToList();
-                                    foreach (var pId in patIds)
+                                    foreach (var patId in patIds)
                                     {
                                         if (item.itemId > 0)
                                         {
-                                            if (ds.Tables[5].Rows.Count > 0 && ds.Tables[5].Rows[0]["c" + pId] != DBNull.Value)
+                                            if (ds.Tables[5].Rows.Count > 0 && ds.Tables[5].Rows[0]["c" + patId] != DBNull.Value)
                                             {
-                                                ruleContent += ds.Tables[5].Rows[0]["c" + pId].ToString() + " ";
+                                                ruleContent += ds.Tables[5].Rows[0]["c" + patId].ToString() + " ";
                                             }
 
                                         }
                                         else
                                         {
-                                            var fieldValue = (item.GETVAL(Convert.ToInt32(pId)));
+                                            var fieldValue = (item.GETVAL(Convert.ToInt32(patId)));
                                             ruleContent = ruleContent + (Convert.ToString(fieldValue) + " ");
                                         }
                                     }

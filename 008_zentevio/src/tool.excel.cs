@@ -92,13 +92,13 @@ namespace zentevio
             int currentIndex = startRowIndex;
             //排序字典
 
-            foreach (var g in groupRows)
+            foreach (var group in groupRows)
             {
 
                 // Add throws on a duplicate key, but keys cannot repeat because currentIndex only
                 // grows by each group's positive count.
-                groups.Add(currentIndex, currentIndex + ":" + (currentIndex + g.list.Count - 1));
-                currentIndex = currentIndex + g.list.Count;
+                groups.Add(currentIndex, currentIndex + ":" + (currentIndex + group.list.Count - 1));
+                currentIndex = currentIndex + group.list.Count;
             }
 
             return groups;
@@ -134,18 +134,18 @@ namespace zentevio
                 foreach (Row r in sheetData.Elements<Row>())
                 {
                     var cells = r.Descendants<Cell>();
-                    foreach (var c in cells)
+                    foreach (var cell in cells)
                     {
-                        if (txtDic.ContainsKey(c.CellReference.InnerText))
+                        if (txtDic.ContainsKey(cell.CellReference.InnerText))
                         {
-                            c.CellValue = new CellValue(txtDic[c.CellReference.InnerText]);
-                            c.DataType =
+                            cell.CellValue = new CellValue(txtDic[cell.CellReference.InnerText]);
+                            cell.DataType =
                               new EnumValue<CellValues>(CellValues.String);
                         }
-                        if (formulaDic.ContainsKey(c.CellReference.InnerText))
+                        if (formulaDic.ContainsKey(cell.CellReference.InnerText))
                         {
                             // Set through the property, so the formula goes before any value the cell holds.
-                            c.CellFormula = new CellFormula(formulaDic[c.CellReference.InnerText]);
+                            cell.CellFormula = new CellFormula(formulaDic[cell.CellReference.InnerText]);
                         }
                     }
 
@@ -661,13 +661,13 @@ namespace zentevio
                 // Shifts rows below the removed range up by its size. For example, removing 8 to
                 // 24 turns row 25 into row 8.
                 uint rowIndex = Convert.ToUInt32(r.RowIndex.Value - 1 - endIndex + startIndex);
-                foreach (Cell c in r.Elements<Cell>())
+                foreach (Cell cell in r.Elements<Cell>())
                 {
 
-                    var reference = c.CellReference.Value;
+                    var reference = cell.CellReference.Value;
                     // Rewrites the row number inside each cell reference, for example "B25"
                     // becomes "B8".
-                    c.CellReference = new StringValue(reference.Replace(r.RowIndex.Value.ToString(), rowIndex.ToString()));
+                    cell.CellReference = new StringValue(reference.Replace(r.RowIndex.Value.ToString(), rowIndex.ToString()));
 
 
                 }
@@ -749,11 +749,11 @@ namespace zentevio
             foreach (Row r in sheetData.Elements<Row>())
             {
                 var cells = r.Descendants<Cell>();
-                foreach (var c in cells)
+                foreach (var cell in cells)
                 {
-                    if (fDic.ContainsKey(c.CellReference.InnerText))
+                    if (fDic.ContainsKey(cell.CellReference.InnerText))
                     {
-                        c.CellFormula = new CellFormula(fDic[c.CellReference.InnerText]);
+                        cell.CellFormula = new CellFormula(fDic[cell.CellReference.InnerText]);
                     }
                 }
 
@@ -776,13 +776,13 @@ namespace zentevio
             {
                 MergeCells mergeCells = ws.Elements<MergeCells>().First();
 
-                foreach (MergeCell mCell in mergeCells.Elements<MergeCell>().ToList())
+                foreach (MergeCell mergeCell in mergeCells.Elements<MergeCell>().ToList())
                 {
-                    string reference = mCell.Reference.InnerText;
+                    string reference = mergeCell.Reference.InnerText;
                     var rowBounds = Regex.Replace(reference, "[a-zA-Z]", "").Split(':');
                     if (Convert.ToInt32(rowBounds[0]) > endRowIndex - removeRowCount && Convert.ToInt32(rowBounds[0]) <= endRowIndex)
                     {
-                        mCell.Remove();
+                        mergeCell.Remove();
                         continue;
                     }
                     //如果合并单元格全在移除区域后
@@ -793,7 +793,7 @@ namespace zentevio
                     string newReference = Regex.Replace(reference, "\\d+(?=:)", (Convert.ToInt32(rowBounds[0]) - removeRowCount).ToString());
                     newReference = Regex.Replace(newReference, "\\d+$", (Convert.ToInt32(rowBounds[1]) - removeRowCount).ToString());
 
-                    mCell.Reference = new StringValue(newReference);
+                    mergeCell.Reference = new StringValue(newReference);
 
                 }
                 // A mergeCells element may not be left empty.
