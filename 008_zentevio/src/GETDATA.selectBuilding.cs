@@ -19,8 +19,6 @@ namespace zentevio
             // This dummy first column lets every later column start with a comma.
             selectList.Append(" 1 as tempxxx");
             var viewCategoryIds = viewPats.Select(x => x.categoryId.Value).Distinct().ToList();
-            List<CooPageDTO> pages = argsDic["pages"] as List<CooPageDTO>;
-            var p14 = pages.FirstOrDefault(x => x.pageType == 14);
             List<CooPageElementDTO> elements = argsDic["elements"] as List<CooPageElementDTO>;
             var pageElements = elements.Where(c => c.pageId == page.ID).ToList();
             // Page elements whose property JSON has a "level" value, paired with their pattern and
