@@ -22,8 +22,8 @@ namespace zentevio
 			if (!z.ContainsKey("GETTABLETYPE")) { return result; }
 			var queryType = (int)z["GETTABLETYPE"];
 
-			int? page = 1;
-			int? rows = 10;
+			int? pageIndex = 1;
+			int? pageSize = 10;
 			var pageExpression = string.Empty;
 			var parameters = new List<SqlParameter>();
 			int parameterIndex = 0;
@@ -45,9 +45,6 @@ namespace zentevio
 			}
 
 
-			var tabPages = pages.FirstOrDefault(x => x.pageType == 10); //主区域Tab
-			var eventPages = pages.FirstOrDefault(x => x.pageType == 13);//事件区域
-
 			var colsCal = string.Empty;
 			var subColsCal = string.Empty;
 
@@ -64,9 +61,9 @@ namespace zentevio
 
 					#region prePareVar
 
-					GetPageInfo((string)z["pageInfo"], ref page, ref rows, ref pageExpression);
+					GetPageInfo((string)z["pageInfo"], ref pageIndex, ref pageSize, ref pageExpression);
 					var viewPats = string2pats((string)z["viewCols"]);
-					if (page < 1) page = 1;
+					if (pageIndex < 1) pageIndex = 1;
 
 					var lsc = (List<SearchCondition>)z["lsc"];
 					var joinCols = string.Empty;
@@ -90,8 +87,7 @@ namespace zentevio
 						colsCal = "," + colsCal;
 					}
 
-					var countSql  = string.Empty;
-					countSql = Regex.Replace(pageSql, @"^select[\s\S]*?from", string.Format("select count(*) {0} from ", colsCal));
+					var countSql = Regex.Replace(pageSql, @"^select[\s\S]*?from", string.Format("select count(*) {0} from ", colsCal));
 
 					var identityColumns = string.Format(" CyvaVel_{0}.server_identity ,CyvaVel_{0}.ID , ", mainCategoryId);
 					if (viewPats.Any(x => x.cptColName == "ID"))
@@ -99,7 +95,7 @@ namespace zentevio
 						identityColumns = string.Empty;
 					}
 					pageSql = Regex.Replace(pageSql, @"^select\s*?1[^,]*?,", string.Format("select * from (select  ROW_NUMBER() OVER ( ORDER BY {0} ) AS RowNum, {1}", joinCols, identityColumns));
-					pageSql = pageSql + @" ) zz where RowNum>{0} and RowNum<={1}  ".Replace("{0}", ((page - 1) * rows).ToString()).Replace("{1}", (page * rows).ToString());
+					pageSql = pageSql + @" ) zz where RowNum>{0} and RowNum<={1}  ".Replace("{0}", ((pageIndex - 1) * pageSize).ToString()).Replace("{1}", (pageIndex * pageSize).ToString());
 
 					batchSql = batchSql + Environment.NewLine + Environment.NewLine + pageSql;
 
@@ -154,8 +150,7 @@ namespace zentevio
 			{
 				var mainPat = pats.FirstOrDefault(x => x.categoryId == mainCategoryId && x.cptColName == "ID");
 
-				var identities = new List<Guid?>();
-				identities = ds.Tables[0].AsEnumerable().Select(c => c.Field<Guid?>("server_identity")).ToList();
+				var identities = ds.Tables[0].AsEnumerable().Select(c => c.Field<Guid?>("server_identity")).ToList();
 
 
 				if(identities.Count ==0 ) identities.Add(Guid.Empty);
@@ -181,8 +176,7 @@ namespace zentevio
 						if( subJoin != null ) {
 							subJoins.Add( subJoin );
 
-							var subSql = string.Empty;
-							subSql = subSelectSql + string.Format("  where 1=1 and CyvaVel_{2}.status>0 and  CyvaVel_{0}.server_identity  in  ('{1}') ", mainCategoryId, string.Join("','",identities), parseMainCategoryId(subViewCol) );
+							var subSql = subSelectSql + string.Format("  where 1=1 and CyvaVel_{2}.status>0 and  CyvaVel_{0}.server_identity  in  ('{1}') ", mainCategoryId, string.Join("','",identities), parseMainCategoryId(subViewCol) );
 
 							iDebug(subSql);
 
@@ -204,10 +198,7 @@ namespace zentevio
 
 
 
-			var hasReferences = false;
-			if (attIds.Count + userIds.Count + statusIds.Count > 0) {
-				hasReferences = true;
-			}
+			var hasReferences = attIds.Count + userIds.Count + statusIds.Count > 0;
 
 			attIds = attIds.Where(x => !string.IsNullOrWhiteSpace(x) ).ToList();
 			userIds = userIds.Where(x => !string.IsNullOrWhiteSpace(x) ).ToList();
@@ -302,15 +293,15 @@ namespace zentevio
 					iDebug(mappedSubTables);
 					iDebug("subDs2");
 
-					foreach(DataRow dr in listItems.Rows)
+					foreach(DataRow itemRow in listItems.Rows)
 					{
 						var itemSubRows = new DataTable();
 						for(int i =0; i < subViewCols.Count; i ++)
 						{
 							var subRowsAll = mappedSubTables.Tables[i].AsEnumerable();
-							var itemMatches = subRowsAll.Where( a=>a.Field<Guid?>(string.Format("c{0}rowid",mainCategoryId)) ==dr.Field<Guid?>("server_identity")).ToList();
+							var itemMatches = subRowsAll.Where( a=>a.Field<Guid?>(string.Format("c{0}rowid",mainCategoryId)) ==itemRow.Field<Guid?>("server_identity")).ToList();
 							itemSubRows = itemMatches.Count >0 ? itemMatches.CopyToDataTable() : new DataTable();
-							subRowsByItem.Add(string.Format("{0}_{1}",parseMainCategoryId(subViewCols[i]) ,dr["server_identity"].ToString().ToLower()), itemSubRows);
+							subRowsByItem.Add(string.Format("{0}_{1}",parseMainCategoryId(subViewCols[i]) ,itemRow["server_identity"].ToString().ToLower()), itemSubRows);
 						}
 					}
 				}
@@ -329,15 +320,15 @@ namespace zentevio
 				if(z.ContainsKey("subViewCols"))
 				{
 					var subViewCols = matchListString((string)z["subViewCols"]);
-					foreach(DataRow dr in listItems.Rows)
+					foreach(DataRow itemRow in listItems.Rows)
 					{
 						var itemSubRows = new DataTable();
 						for(int i =0; i < subViewCols.Count; i ++)
 						{
 							var subRowsAll = mappedSubTables.Tables[i].AsEnumerable();
-							var itemMatches = subRowsAll.Where( a=>a.Field<Guid?>(string.Format("c{0}rowid",mainCategoryId)) ==dr.Field<Guid?>("server_identity")).ToList();
+							var itemMatches = subRowsAll.Where( a=>a.Field<Guid?>(string.Format("c{0}rowid",mainCategoryId)) ==itemRow.Field<Guid?>("server_identity")).ToList();
 							if( itemMatches.Count >0 ) itemSubRows = itemMatches.CopyToDataTable();
-							subRowsByItem.Add(string.Format("{0}_{1}",parseMainCategoryId(subViewCols[i]) ,dr["server_identity"].ToString().ToLower()), itemSubRows);
+							subRowsByItem.Add(string.Format("{0}_{1}",parseMainCategoryId(subViewCols[i]) ,itemRow["server_identity"].ToString().ToLower()), itemSubRows);
 						}
 					}
 				}
@@ -354,7 +345,7 @@ namespace zentevio
 
 		private static IEnumerable<string> safeGuids(IEnumerable<string> values)
 		{
-			return values.Select(x => { Guid g; return Guid.TryParse(x, out g) ? g.ToString() : Guid.Empty.ToString(); });
+			return values.Select(x => { Guid guid; return Guid.TryParse(x, out guid) ? guid.ToString() : Guid.Empty.ToString(); });
 		}
 	}
 }
