@@ -62,9 +62,9 @@ namespace zentevio
             var orderby = string.Empty;
 
 
-var pats=string2pats(viewCols);
-pats=newViewPats(pats,lsc );
-var selectSql=selectBuilding(pats,mainCategoryId);
+var viewPats=string2pats(viewCols);
+viewPats=newViewPats(viewPats,lsc );
+var selectSql=selectBuilding(viewPats,mainCategoryId);
 var filter=filterBuilding(lsc,mainCategoryId,ref parameters,ref parameterIndex,ref orderby);
 
 var sql=selectSql+filter;
@@ -105,8 +105,7 @@ else
             var batch = string.Empty;
             var orderby = string.Empty;
 
-var queryCategoryIds=categoryIds;
-queryCategoryIds=newCategoryIds(queryCategoryIds,lsc);
+var queryCategoryIds=newCategoryIds(categoryIds,lsc);
 
 
 var selectSql=selectBuilding(queryCategoryIds);
@@ -149,8 +148,7 @@ else
             var batch = string.Empty;
             var orderby = string.Empty;
 
-var queryCategoryIds=categoryIds;
-queryCategoryIds=newCategoryIds(queryCategoryIds,lsc);
+var queryCategoryIds=newCategoryIds(categoryIds,lsc);
 
 var selectSql=selectBuilding(queryCategoryIds);
 var filter=filterBuilding(lsc,mainCategoryId,ref parameters,ref parameterIndex,ref orderby);
@@ -193,9 +191,9 @@ else
             var orderby = string.Empty;
 
 
-var pats=string2pats(viewCols);
-pats=newViewPats(pats,lsc );
-var selectSql=selectBuilding(pats,mainCategoryId);
+var viewPats=string2pats(viewCols);
+viewPats=newViewPats(viewPats,lsc );
+var selectSql=selectBuilding(viewPats,mainCategoryId);
 var filter=filterBuilding(lsc,mainCategoryId,ref parameters,ref parameterIndex,ref orderby);
 
 var sql=selectSql+filter;
@@ -227,12 +225,9 @@ else
 
         public DynamicPage3 GetTable()
 		{
-			var args=argsDic;
-			var configs=configurations;
 
 			var lsc=new List<SearchCondition>();
 
-			var user=new cUser();
 
 
             var patterns = new List<CooItemPatternDTO>();
@@ -251,20 +246,18 @@ var elements=new List<CooPageElementDTO>();
 			
 			
 			
-			if(args.ContainsKey("lsc")){lsc=args["lsc"] as List<SearchCondition>;}
-			if(args.ContainsKey("pages")){ pages=args["pages"] as List<CooPageDTO>;}
-            if (args.ContainsKey("user")) { user = args["user"] as cUser; }
+			if(argsDic.ContainsKey("lsc")){lsc=argsDic["lsc"] as List<SearchCondition>;}
+			if(argsDic.ContainsKey("pages")){ pages=argsDic["pages"] as List<CooPageDTO>;}
 			
-			if(args.ContainsKey("patterns")){patterns=args["patterns"] as List<CooItemPatternDTO>;}
-			if(args.ContainsKey("elements")){elements=args["elements"] as List<CooPageElementDTO>;}
+			if(argsDic.ContainsKey("patterns")){patterns=argsDic["patterns"] as List<CooItemPatternDTO>;}
+			if(argsDic.ContainsKey("elements")){elements=argsDic["elements"] as List<CooPageElementDTO>;}
 			
-			if(args.ContainsKey("pageIndex")){pageIndex=(int)args["pageIndex"];}
-			if(args.ContainsKey("pageSize")){pageSize=(int)args["pageSize"];}
-            if (args.ContainsKey("pageId")) { pageId = (int)args["pageId"]; }
+			if(argsDic.ContainsKey("pageIndex")){pageIndex=(int)argsDic["pageIndex"];}
+			if(argsDic.ContainsKey("pageSize")){pageSize=(int)argsDic["pageSize"];}
+            if (argsDic.ContainsKey("pageId")) { pageId = (int)argsDic["pageId"]; }
 
 			iDebug("GetTableB");
 
-            var subPage= pages.FirstOrDefault(r => r.uri == "/NewRecordFrom");
             var otherPages = pages.Where(r => r.uri != "/NewRecordFrom").ToList();
 
             var pagePatternIds = elements.Where(x => x.pageId == pageId).Select(x => x.patternId.Value).ToList();
