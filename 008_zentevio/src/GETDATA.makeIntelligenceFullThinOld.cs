@@ -63,8 +63,6 @@ namespace zentevio
 
                 CooItemPatternDTO patSortBack = listPatterns.FirstOrDefault(x => { return x.category_sortBack == true; });
 
-                List<CooItemPatternDTO> pats = this.pats;
-                List<CooViewJoinDTO> viewJoins = this.viewJoins;
 
 
 
@@ -409,9 +407,6 @@ namespace zentevio
                                     {
                                         continue;
                                     }
-                                    // This local user shadows the class member and is not used.
-                                    cUser user = new cUser();
-
                                     Guid? cellUserId = new Guid?(Guid.Empty);
 
                                     // A null cell becomes Guid.Empty, so the column shows the

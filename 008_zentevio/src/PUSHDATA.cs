@@ -31,13 +31,13 @@ namespace zentevio
 
         public ReturnWrap MoveTableToRecycleBin(ZENTEVIOTable mt)
         {
-            List<dynamic> list = mt.list;
+            List<dynamic> records = mt.list;
             var mainCategoryId = mt.mainCategoryId;
             ReturnWrap rw = new ReturnWrap();
             List<Guid?> identities = new List<Guid?>();
             List<int?> ids = new List<int?>();
 
-            foreach (var item in list)
+            foreach (var item in records)
             {
                 // A key whose value is null (an unsaved record) is skipped.
                 if (IsPropertyExist(item, "ID") && item.ID != null)
