@@ -42,12 +42,12 @@ namespace zentevio
             foreach (DataRow row in dt.Rows)
             {
                 var item = new T();
-                foreach (var p in props)
+                foreach (var property in props)
                 {
-                    var value = row[p.Name];
+                    var value = row[property.Name];
                     if (value == DBNull.Value) continue;
-                    var type = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
-                    p.SetValue(item, type.IsInstanceOfType(value) ? value : Convert.ChangeType(value, type));
+                    var type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+                    property.SetValue(item, type.IsInstanceOfType(value) ? value : Convert.ChangeType(value, type));
                 }
                 list.Add(item);
             }

@@ -29,12 +29,12 @@ namespace zentevio
             string sqlAnd = string.Format(" and CyvaVel_{0}.status > 0 ", mainCategoryId);
             string sql = " and 4 = 4";
 
-            List<SearchCondition> listSCList = listSC.Where(x => x.findex > 0).OrderBy(x => x.findex).ToList();
-            if (listSCList.Count > 0)
+            List<SearchCondition> indexedConditions = listSC.Where(x => x.findex > 0).OrderBy(x => x.findex).ToList();
+            if (indexedConditions.Count > 0)
             {
                 int maxIndex = listSC.Select(c => c.findex).Max();
                 int maxLevel = Convert.ToInt32(Math.Log(maxIndex, 100));
-                string sqlOrder = build_conditions("", listSCList, 0, 1, maxLevel);
+                string sqlOrder = build_conditions("", indexedConditions, 0, 1, maxLevel);
                 sqlWhere = string.Format(" where CyvaVel_{0}.status > 0 and (( {1} ) ", mainCategoryId,   sqlOrder);
             }
             iDebug(listSC);

@@ -20,12 +20,12 @@ namespace zentevio
         /// <summary>Appends the value (text as is, anything else as JSON) to log/zentevio.log beside the program.</summary>
         public static void LOG(object s)
         {
-            string text = s as string ?? (s is Exception ? s.ToString() : JsonConvert.SerializeObject(s));
-            string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "log");
+            string message = s as string ?? (s is Exception ? s.ToString() : JsonConvert.SerializeObject(s));
+            string logDirectory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "log");
             lock (logLock)
             {
-                Directory.CreateDirectory(dir);
-                File.AppendAllText(Path.Combine(dir, "zentevio.log"), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + text + Environment.NewLine);
+                Directory.CreateDirectory(logDirectory);
+                File.AppendAllText(Path.Combine(logDirectory, "zentevio.log"), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + message + Environment.NewLine);
             }
         }
 
@@ -56,8 +56,8 @@ namespace zentevio
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic",
                     Convert.ToBase64String(Encoding.UTF8.GetBytes(appKey + ":" + masterSecret)));
-                var rsp = client.PostAsync(pushUrl, new StringContent(JsonConvert.SerializeObject(payload), Encoding.UTF8, "application/json")).Result;
-                return rsp.Content.ReadAsStringAsync().Result;
+                var response = client.PostAsync(pushUrl, new StringContent(JsonConvert.SerializeObject(payload), Encoding.UTF8, "application/json")).Result;
+                return response.Content.ReadAsStringAsync().Result;
             }
         }
     }
