@@ -91,24 +91,24 @@ select ID, server_identity from [dbo].[CyvaVel_{0}] where ID = SCOPE_IDENTITY()"
             var users = new List<string>();
             var statuses = new List<int?>();
             var mainPats = pats.Where(x => x.categoryId == mainCategoryId).ToList();
-            var src = DataProvider.GetDataTable(string.Format("select * from CyvaVel_{0} {1} CyvaVel_{0}.ID = @_itemId", mainCategoryId, filter), db_conn, parameters.ToArray());
-            var main = makeIntelligenceFullThin(mainCategoryId, mainPats, src, ref atts, ref users, ref statuses);
-            var identity = main.Rows.Count > 0 ? main.Rows[0]["server_identity"] : DBNull.Value;
+            var mainRows = DataProvider.GetDataTable(string.Format("select * from CyvaVel_{0} {1} CyvaVel_{0}.ID = @_itemId", mainCategoryId, filter), db_conn, parameters.ToArray());
+            var mainTable = makeIntelligenceFullThin(mainCategoryId, mainPats, mainRows, ref atts, ref users, ref statuses);
+            var identity = mainTable.Rows.Count > 0 ? mainTable.Rows[0]["server_identity"] : DBNull.Value;
 
             var joins = DataProvider.GetDataTable("select * from CooItemJoin where baseId = @id and companyId = @c", db_conn,
                 new[] { new SqlParameter("@id", itemId), new SqlParameter("@c", (object)companyId ?? DBNull.Value) });
             joinList = joins.AsEnumerable().Select(r => new CooItemJoinDTO { ID = r.Field<int>("ID"), baseId = r.Field<int?>("baseId"), joinId = r.Field<int?>("joinId"),
                 companyId = r.Field<int?>("companyId"), joinCategoryId = r.Field<int?>("joinCategoryId"), baseCategoryId = r.Field<int?>("baseCategoryId") }).ToList();
 
-            var subs = new Dictionary<int, KeyValuePair<List<CooItemPatternDTO>, DataTable>>();
+            var subTables = new Dictionary<int, KeyValuePair<List<CooItemPatternDTO>, DataTable>>();
             foreach (var subPage in pages.Where(x => x.parentId == pageId && x.categoryId.HasValue))
             {
                 var subJoin = (viewJoins ?? new List<CooViewJoinDTO>()).FirstOrDefault(t => t.v_categoryId == subPage.categoryId);
                 if (subJoin == null || identity == DBNull.Value) continue;
                 var subPats = pats.Where(x => x.categoryId == subPage.categoryId).ToList();
-                var rows = DataProvider.GetDataTable(string.Format("select * from CyvaVel_{0} where status > 0 and c{1} = @sid order by ID", subPage.categoryId, subJoin.baseId), db_conn,
+                var subRows = DataProvider.GetDataTable(string.Format("select * from CyvaVel_{0} where status > 0 and c{1} = @sid order by ID", subPage.categoryId, subJoin.baseId), db_conn,
                     new[] { new SqlParameter("@sid", identity) });
-                subs[subPage.ID] = new KeyValuePair<List<CooItemPatternDTO>, DataTable>(subPats, makeIntelligenceFullThin(subPage.categoryId, subPats, rows, ref atts, ref users, ref statuses));
+                subTables[subPage.ID] = new KeyValuePair<List<CooItemPatternDTO>, DataTable>(subPats, makeIntelligenceFullThin(subPage.categoryId, subPats, subRows, ref atts, ref users, ref statuses));
             }
 
             users = users.Where(x => !string.IsNullOrWhiteSpace(x)).ToList();
@@ -123,8 +123,8 @@ select * from cooStatus where ID in ({2})", string.Join("','", safeGuids(atts)),
             var userDic = ds.Tables[1].AsEnumerable().GroupBy(c => c.Field<Guid?>("UserId").ToString().ToLower()).ToDictionary(g => g.Key, g => g.First().Field<string>("XingMing"));
             var statusDic = ds.Tables[2].AsEnumerable().GroupBy(c => c.Field<int>("ID")).ToDictionary(g => g.Key, g => g.First().Field<string>("statusName"));
 
-            subFullDic = subs.ToDictionary(x => x.Key, x => mappingResource(x.Value.Key, x.Value.Value, ref attDic, ref userDic, ref statusDic));
-            return mappingResource(mainPats, main, ref attDic, ref userDic, ref statusDic);
+            subFullDic = subTables.ToDictionary(x => x.Key, x => mappingResource(x.Value.Key, x.Value.Value, ref attDic, ref userDic, ref statusDic));
+            return mappingResource(mainPats, mainTable, ref attDic, ref userDic, ref statusDic);
         }
     }
 }

@@ -21,26 +21,26 @@ namespace zentevio {
         }
 
         private SqlParameter MakeParameter(int cTypeId, int patternId, object value) {
-            var para = new SqlParameter();
+            var parameter = new SqlParameter();
             switch (cTypeId) {
                 case -1:
-                    para = MakeParaGuid("@global_identity", value == null ? value : new Guid(value.ToString()));
+                    parameter = MakeParaGuid("@global_identity", value == null ? value : new Guid(value.ToString()));
                     break;
                 case 0:
-                    para = MakeParaGuid("@server_identity", value == null ? value : new Guid(value.ToString()));
+                    parameter = MakeParaGuid("@server_identity", value == null ? value : new Guid(value.ToString()));
                     break;
                 case 1:
                 case 21:
-                    para = MakeParaBool("@c" + patternId, value);
+                    parameter = MakeParaBool("@c" + patternId, value);
                     break;
                 case 2:
                 case 3:
                 case 13:
                 case 26:
-                    para = MakeParaInt("@c" + patternId, value);
+                    parameter = MakeParaInt("@c" + patternId, value);
                     break;
                 case 4:
-                    para = MakeParaDecimal("@c" + patternId, value);
+                    parameter = MakeParaDecimal("@c" + patternId, value);
                     break;
                 case 5:
                 case 7:
@@ -51,21 +51,21 @@ namespace zentevio {
                 case 20:
                 case 24:
                     if (value == null)
-                        para = new SqlParameter("@c" + patternId, DBNull.Value);
+                        parameter = new SqlParameter("@c" + patternId, DBNull.Value);
                     else
-                        para = new SqlParameter("@c" + patternId, value);
+                        parameter = new SqlParameter("@c" + patternId, value);
                     break;
                 case 6:
-                    para = MakeParaDateTime("@c" + patternId, value);
+                    parameter = MakeParaDateTime("@c" + patternId, value);
                     break;
                 case 12:
                 case 18:
                 case 22:
                 case 23:
-                    para = MakeParaGuid("@c" + patternId, value == null ? value : new Guid(value.ToString()));
+                    parameter = MakeParaGuid("@c" + patternId, value == null ? value : new Guid(value.ToString()));
                     break;
             }
-            return para;
+            return parameter;
         }
 
         public SqlParameter MakeParaBool(string name, object val) {
