@@ -140,8 +140,8 @@ namespace zentevio
                     }
                     else
                     {                        
-                        // On success innerJoins reads [0, main, ..., viewCategoryId]. If viewCategoryId is not reached
-                        // within seven levels it stays empty and no join is added for it.
+                        // On success innerJoins reads [0, main, ..., viewCategoryId]. If viewCategoryId
+                        // is not reached within seven levels it stays empty and no join is added for it.
                         chainJoins(mainCategoryId, viewCategoryId, viewJoins, ref innerJoins);
                     }
                     iDebug(innerJoins);

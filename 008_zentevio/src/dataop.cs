@@ -200,7 +200,7 @@ namespace zentevio
                                     );
 
                             Cell cell = new Cell();
-                            string text = dataRow[col].ToString();
+                            string cellText = dataRow[col].ToString();
 
                             cell.StyleIndex = 1; //需要相同的样式，否则无设置的边框 
 
@@ -227,7 +227,7 @@ namespace zentevio
                                 }
                             }
 
-                            cell.CellValue = new CellValue(text);
+                            cell.CellValue = new CellValue(cellText);
                             newRow.AppendChild(cell);
                         }
                         newRow.Height = 50;
