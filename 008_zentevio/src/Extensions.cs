@@ -37,9 +37,9 @@ namespace zentevio
             foreach (DataRow row in table.Rows)
             {
                 IDictionary<string, object> members = new ExpandoObject();
-                foreach (DataColumn c in table.Columns)
+                foreach (DataColumn column in table.Columns)
                 {
-                    members[c.ColumnName] = row[c] == DBNull.Value ? null : row[c];
+                    members[column.ColumnName] = row[column] == DBNull.Value ? null : row[column];
                 }
                 yield return members;
             }
