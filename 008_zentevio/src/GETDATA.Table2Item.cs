@@ -2,8 +2,6 @@ using CyvaVel.WcfCommon.DTO;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Web.UI;
-using System.Web.UI.WebControls;
 using System.Data;
 using MIDALOR.COM.SQLWrap;
 namespace zentevio

@@ -4,7 +4,6 @@ using System.Linq;
 using MIDALOR.COM.SQLWrap;
 using System.Data;
 using System.Data.SqlClient;
-using System.Dynamic;
 using Newtonsoft.Json;
 using System.Text.RegularExpressions;
 using CyvaVel.WcfCommon.DTO;

@@ -1,4 +1,3 @@
-using Newtonsoft.Json;
 using CyvaVel.WcfCommon.DTO;
 using System;
 using System.Collections.Generic;

@@ -3,17 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using CyvaVel.WcfCommon.DTO;
 using System.Data;
-using Newtonsoft.Json;
-using DocumentFormat.OpenXml.Packaging;
-using System.Security.Cryptography;
-using DocumentFormat.OpenXml.Spreadsheet;
-using System.Security.Cryptography.X509Certificates;
-using ICSharpCode.SharpZipLib.Zip;
-using System.Net.Http;
-using System.Data.SqlClient;
 
 
-using System.Collections.Concurrent;
 using MIDALOR.COM.SQLWrap;
 
 

@@ -1,9 +1,4 @@
-using Newtonsoft.Json.Serialization;
 using System.Linq;
-using System.Web;
-using Newtonsoft.Json.Linq;
-using CyvaVel.WcfCommon;
-using Newtonsoft.Json.Converters;
 
 namespace zentevio
 {

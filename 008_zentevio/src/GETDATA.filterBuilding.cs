@@ -7,8 +7,6 @@ using System.Data;
 
 using CyvaVel.WcfCommon.DTO;
 
-using DocumentFormat.OpenXml.Spreadsheet;
-using ICSharpCode.SharpZipLib.Zip;
 using MIDALOR.COM.SQLWrap;
 
 

@@ -3,21 +3,12 @@ using System.Collections.Generic;
 
 using CyvaVel.WcfCommon.DTO;
 using MIDALOR.COM.BIZHelper;
-using System.Text;
 using System.Linq;
 using Newtonsoft.Json;
 using System.Data;
 
-using CyvaVel.WcfCommon;
-using System.Net.NetworkInformation;
-using System.Transactions;
-using System.Runtime.InteropServices;
 
-using System.Data.OleDb;
 
-using System.Dynamic;
-using System.Security.Cryptography;
-using System.Runtime.Caching;
 
 
 

@@ -2,8 +2,6 @@ namespace zentevio
 {
     using System;
     using System.Collections.Generic;
-    using System.Web.UI;
-    using System.Web.UI.HtmlControls;
     using System.Data;
     using System.Text;
     using Newtonsoft.Json;

@@ -1,5 +1,3 @@
-using DocumentFormat.OpenXml.Spreadsheet;
-using DocumentFormat.OpenXml.Wordprocessing;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -8,8 +6,6 @@ using System.Text.RegularExpressions;
 
 namespace zentevio
 {
-    using Newtonsoft.Json;
-    using System.Data.SqlClient;
     using MIDALOR.COM.SQLWrap;
     public partial class GETDATA : ZENTEVIOBase
     {

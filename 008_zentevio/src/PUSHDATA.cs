@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Security.Cryptography;
-using System.Xml.Serialization;
 
-using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
 using MIDALOR.COM.SQLWrap;
 

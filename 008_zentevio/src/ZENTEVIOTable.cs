@@ -2,10 +2,6 @@
  * Holds one query result as both an object list and a DataTable, plus an optional main-category
  * filter, with no behaviour of its own.
  */
-using System.Web;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using CyvaVel;
 using System.Collections.Generic;
 
 namespace zentevio {

@@ -1,7 +1,6 @@
 using CyvaVel.WcfCommon.DTO;
 using System.Data;
 using System.Collections.Generic;
-using Newtonsoft.Json;
 
 namespace zentevio
 {

@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using CyvaVel.Core;
 using CyvaVel.WcfCommon.DTO;
 using DocumentFormat.OpenXml;
-using System.Runtime.InteropServices;
 using Newtonsoft.Json;
 
 namespace zentevio

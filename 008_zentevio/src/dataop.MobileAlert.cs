@@ -10,15 +10,11 @@ using System.Data.SqlClient;
 
 
 
-using Newtonsoft.Json;
 
 
 
 
-using System.Net.Http;
-using System.Net.Http.Headers;
 
-using System.Runtime.Caching;
 
 namespace zentevio
 {

@@ -6,12 +6,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using System.Data;
 using CyvaVel.WcfCommon.DTO;
-using System.Data.SqlClient;
-using CyvaVel.Core;
-using System.Security.Cryptography;
-using ICSharpCode.SharpZipLib.Zip;
-using System.Runtime.Caching;
-using System.Runtime.Serialization.Json;
 
 namespace zentevio
 {

@@ -4,12 +4,8 @@ using System.Data;
 using System.Text;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
-using System.Net.Http;
 using System.IO;
-using MIDALOR.COM;
-using System.Data.SqlClient;
 using CyvaVel.WcfCommon.DTO;
-using System.Security.Cryptography;
 
 namespace zentevio
 {

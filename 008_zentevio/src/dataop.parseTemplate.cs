@@ -7,10 +7,6 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using System.Text.RegularExpressions;
-using System.Web;
-using System.IO.Compression;
-using ICSharpCode.SharpZipLib.Zip;
-using System.Runtime.Caching;
 
 namespace zentevio
 {

@@ -2,12 +2,8 @@ using System;
 using System.Linq;
 using System.Text;
 using System.IO;
-using System.Security.Cryptography;
 using System.Text.RegularExpressions;
-using Newtonsoft.Json.Linq;
 using CyvaVel.WcfCommon.DTO;
-using ICSharpCode.SharpZipLib.Zip;
-using System.Net.Http;
 using Newtonsoft.Json;
 namespace zentevio
 {

@@ -12,7 +12,6 @@ using DocumentFormat.OpenXml.Spreadsheet;
 using System.Drawing;
 using Drawing = DocumentFormat.OpenXml.Drawing;
 using Xdr = DocumentFormat.OpenXml.Drawing.Spreadsheet;
-using System.Data.SqlClient;
 
 namespace zentevio
 {
