@@ -30,7 +30,7 @@ namespace zentevio
         {
             List<dynamic> records = mt.list;
             var mainCategoryId = mt.mainCategoryId;
-            ReturnWrap rw = new ReturnWrap();
+            ReturnWrap retWrap = new ReturnWrap();
             List<Guid?> identities = new List<Guid?>();
             List<int?> ids = new List<int?>();
 
@@ -49,9 +49,9 @@ namespace zentevio
             // no row matched.
             if (ids.Count == 0 && identities.Count == 0)
             {
-                rw.message = "数据对象中未包含主键，删除失败";
-                rw.returnCode = "000003";
-                return rw;
+                retWrap.message = "数据对象中未包含主键，删除失败";
+                retWrap.returnCode = "000003";
+                return retWrap;
             }
 
             string tableName = "CyvaVel_" + mainCategoryId;
@@ -75,9 +75,9 @@ namespace zentevio
                 DataProvider.ExecuteNonQuery(sqltemplate + condition, db_conn);
             }
 
-            rw.returnCode = "000000";
+            retWrap.returnCode = "000000";
 
-            return rw;
+            return retWrap;
         }
 
         public PUSHDATA(object[] args)

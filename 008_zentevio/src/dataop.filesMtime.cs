@@ -19,10 +19,10 @@ namespace zentevio
 
 		public static ReturnWrap filesMtime(GETDATA gd)
         {
-            ReturnWrap rw = new ReturnWrap();
+            ReturnWrap retWrap = new ReturnWrap();
             // These defaults are returned as they are when no queryString is given.
-            rw.message = "not set";
-            rw.data = "[]";
+            retWrap.message = "not set";
+            retWrap.data = "[]";
 
             if (gd.argsDic.ContainsKey("queryString"))
             {
@@ -35,8 +35,8 @@ namespace zentevio
 
                 if(files.Count == 0)
                 {
-                    rw.data = JsonConvert.SerializeObject(list);
-                    return rw;
+                    retWrap.data = JsonConvert.SerializeObject(list);
+                    return retWrap;
                 }
 
                 // Only the first file's id decides the branch, so the whole batch is treated as
@@ -108,7 +108,7 @@ namespace zentevio
 
                         }
                     }
-                    rw.data = JsonConvert.SerializeObject(list);
+                    retWrap.data = JsonConvert.SerializeObject(list);
                 }
                 
                 
@@ -142,13 +142,13 @@ namespace zentevio
 
                     }
 
-                    rw.data = JsonConvert.SerializeObject(list);
+                    retWrap.data = JsonConvert.SerializeObject(list);
                 }
 
 
 
             }
-            return rw;
+            return retWrap;
         }
 
         private static bool IsWithinNodeBase(string baseDir, string fileName)

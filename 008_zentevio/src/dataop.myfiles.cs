@@ -19,7 +19,7 @@ namespace zentevio
         /// </summary>
         public static ReturnWrap myfiles(GETDATA gd)
         {
-            ReturnWrap rw = new ReturnWrap();
+            ReturnWrap retWrap = new ReturnWrap();
             int? pageIndex = 1;//当前页
             int? pageSize = 3000;//分页大小
             int? pathType = 0;//路径类型
@@ -354,10 +354,10 @@ namespace zentevio
                 var result = new gq<dynamic, int>(list, count);
                 data = JsonConvert.SerializeObject(result);
             }
-            rw.data = data;
-            rw.message = "自定格式";
-            rw.returnCode = "000000";
-            return rw;
+            retWrap.data = data;
+            retWrap.message = "自定格式";
+            retWrap.returnCode = "000000";
+            return retWrap;
         }
         #endregion
     }

@@ -14,7 +14,7 @@ namespace zentevio
     {
         public static ReturnWrap parseTemplate(GETDATA gd)
         {
-            var rw = new ReturnWrap();
+            var retWrap = new ReturnWrap();
             var path = gd.configurations.FirstOrDefault(x => x.configuration_key == "path").configuration_value;
             var folder = Regex.Match(path, @"[^\\]+(?=\\$)").Value;
             var middlePath = Regex.Match(path, @"^.+\\(?=[^\\]+\\$)").Value;
@@ -71,15 +71,15 @@ namespace zentevio
                 }
             }
 
-            rw.data = JsonConvert.SerializeObject(new { Key = "done!", Value = "000000" });
-            rw.message = "自定格式";
-            rw.returnCode = "000000";
-            return rw;
+            retWrap.data = JsonConvert.SerializeObject(new { Key = "done!", Value = "000000" });
+            retWrap.message = "自定格式";
+            retWrap.returnCode = "000000";
+            return retWrap;
         }
 
         public static ReturnWrap createfile(GETDATA gd)
         {
-            var rw = new ReturnWrap();
+            var retWrap = new ReturnWrap();
             var path = gd.configurations.FirstOrDefault(x => x.configuration_key == "path").configuration_value;
             var folder = Regex.Match(path, @"[^\\]+(?=\\$)").Value;
             var middlePath = Regex.Match(path, @"^.+\\(?=[^\\]+\\$)").Value;
@@ -147,10 +147,10 @@ namespace zentevio
                     }
                 }
 
-                rw.data = JsonConvert.SerializeObject(createResult);
+                retWrap.data = JsonConvert.SerializeObject(createResult);
             }
 
-            return rw;
+            return retWrap;
         }
 
         private static bool isUnderDirectory(string baseDir, string target)
@@ -162,7 +162,7 @@ namespace zentevio
 
         public static ReturnWrap saveConfig(GETDATA gd)
         {
-            var rw = new ReturnWrap();
+            var retWrap = new ReturnWrap();
 
             var serverPath = gd.getConfig("serverPath");
             var cooConfigPath = serverPath + @"web\cooConfig.js";
@@ -241,9 +241,9 @@ namespace zentevio
                 sw.Write(fileContent);
             }
 
-            rw.data = JsonConvert.SerializeObject(new { result = "ok" });
+            retWrap.data = JsonConvert.SerializeObject(new { result = "ok" });
 
-            return rw;
+            return retWrap;
         }
     }
 }
